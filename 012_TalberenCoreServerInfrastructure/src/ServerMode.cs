@@ -1,0 +1,10 @@
+namespace Talberen.Core.ServerInfrastructure
+{
+    public  enum ServerMode
+    {
+        /// <summary>
+        /// Values run from zero in this order; inserting a member shifts the ones after it.
+        /// </summary>
+        AutoPost, Publish, Execute,QueryLov
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using MelriTro.DAL.ProcessRepo;
+using System.Threading.Tasks;
+using MelriTro.DAL.Repositories;
+
+namespace MelriTro.DAL
+{
+    /// <summary>
+    /// Repository over WF_Assignment rows; pp is the shared context used by every query and command
+    /// here.
+    /// </summary>
+    public  class AssignmentRepository : Repository<WF_Assignment>, IAssignmentRepository
+    {
+
+        public AssignmentRepository(BradadorDbContext bradadorDbContext):base(bradadorDbContext)
+        {
+
+        }
+        public void AddAssignmentHistory(WF_Process proc,WF_Assignment assign)
+        {
+            assign.ProcessId = proc.ID;
+            proc.WFAssignmentHistory.Add(assign);
+        }
+        /// <summary>
+        /// Takes the assignment out of both process collections, unlike RemoveAssignmentTemp which
+        /// leaves _WFAssignment untouched.
+        /// </summary>
+        public void RemoveAssignment(WF_Process proc, WF_Assignment assign)
+        {
+            assign.ProcessId = proc.ID;
+            proc.WFAssignment.Remove(assign);
+            proc._WFAssignment.Remove(assign);
+        }
+
+        public void RemoveAssignmentTemp(WF_Process proc, WF_Assignment assign)
+        {
+            assign.ProcessId = proc.ID;
+            proc.WFAssignment.Remove(assign);
+        }
+
+        /// <summary>
+        /// Sets the foreign key first so the row carries its process id even before the context
+        /// links the navigation.
+        /// </summary>
+        public void AddAssignment(WF_Process process, WF_Assignment assign)
+        {
+            assign.ProcessId = process.ID;
+            process.WFAssignment.Add(assign);
+            process._WFAssignment.Add(assign);
+        }
+
+        public bool IsRecordModified(WF_Assignment assignentity)
+        {
+            // Any tracked state other than Unchanged counts as modified, including Added, Deleted
+            // and Detached.
+            if(pp.Entry(assignentity).State != System.Data.Entity.EntityState.Unchanged)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// A lock is live while its release date is at or after the current UTC time; the caller's
+        /// own assignment is excluded, and a null ProcessId or AssignmentId never matches in the
+        /// comparison.
+        /// </summary>
+        public bool hasLockedTasks(Guid? ProcessId,Guid? AssignmentId,int InternalTag)
+        {
+            int count = pp.WFAssignment.Cast<WF_Assignment>().Where(assign => assign.ProcessId == ProcessId && assign.ID != AssignmentId && assign.InternalTag == InternalTag && assign.TaskReleaseDate >= DateTime.UtcNow).Count();
+            return count > 0;
+        }
+
+        /// <summary>
+        /// Picks the first assignment whose lock has lapsed or was never set; throws
+        /// NullReferenceException when none matches.
+        /// </summary>
+        public string fetchLockingUser(Guid? ProcessId, int InternalTag)
+        {
+            var assignments=pp.WFAssignment.Cast<WF_Assignment>().Where(assign => assign.ProcessId == ProcessId && assign.InternalTag == InternalTag && (assign.TaskReleaseDate < DateTime.UtcNow || assign.TaskReleaseDate == null));
+            return assignments.FirstOrDefault().Actor;
+        }
+
+        public async Task<bool> LockTask(Guid ProcessId, Guid AssignmentId, int InternalTag, DateTime TaskReleaseDate)
+        {
+            using (IBradadorDBTransactionManager transManaged = BeginTransManaged())
+            {
+
+                try
+                {
+                    int result = 0;
+                    // DateTime.MinValue means release the lock: the procedure receives NULL
+                    // instead of a date.
+                    if (TaskReleaseDate == DateTime.MinValue)
+                    {
+                       result = await pp.Database.ExecuteSqlCommandAsync("exec WS_UpdateAssignmentLockedStatus @ProcessId, @AssignmentId,@internaltag,@TaskReleaseDate", new SqlParameter("@ProcessId", ProcessId), new SqlParameter("@AssignmentId", AssignmentId), new SqlParameter("@internaltag", InternalTag), new SqlParameter("@TaskReleaseDate", System.DBNull.Value));
+                    }
+                    else
+                    {
+                        result = await pp.Database.ExecuteSqlCommandAsync("exec WS_UpdateAssignmentLockedStatus @ProcessId, @AssignmentId,@internaltag,@TaskReleaseDate", new SqlParameter("@ProcessId", ProcessId), new SqlParameter("@AssignmentId", AssignmentId), new SqlParameter("@internaltag", InternalTag), new SqlParameter("@TaskReleaseDate", TaskReleaseDate));
+
+                    }
+                    // Commit or roll back only when this call opened the transaction, so an outer
+                    // transaction keeps control.
+                    if (transManaged.OwnTransaction)
+                        transManaged.CommitTran();
+                    // True only when the procedure reports exactly one affected row.
+                    return result == 1;
+                }
+                catch (Exception )
+                {
+                    if (transManaged.OwnTransaction)
+                        transManaged.RollbackTran();
+                    throw;
+                }
+            }
+        }
+
+    }
+}

@@ -1,0 +1,23 @@
+using MelriTro.DAL.Entities;
+using MelriTro.DAL.Models;
+using MelriTro.DAL.Projections;
+using MelriTro.DAL.Repositories.Abstract;
+using System;
+using System.Data.Entity;
+using System.Linq;
+using MelriTro.Utilities;
+using System.Linq.Expressions;
+using MelriTro.DAL;
+
+namespace MelriTro.DAL {
+    /// <summary>
+    /// User favorites, with read access through a view.
+    /// </summary>
+    public interface IFavoritesRepository : IRepository<MelriTro.DAL.Entities.Favorites>
+    {
+        /// <summary>
+        /// Deferred query over the UsersFavorites view.
+        /// </summary>
+        IQueryable<MelriTro.DAL.Entities.UsersFavorites> GetUsersFavoritesFromView(Expression<Func<MelriTro.DAL.Entities.UsersFavorites, bool>> condition);
+    }
+}

@@ -1,0 +1,253 @@
+using MelriTro.DAL.Persistence;
+using MelriTro.DAL.Repositories;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq.Expressions;
+using MelriTro.DAL.Entities;
+using MelriTro.DAL.PersistenceModel;
+using System.Data.Entity;
+
+namespace MelriTro.DAL
+{
+    public class ProcessQueryRepository : Repository<ProcessView>, IProcessQueryRepository
+    {
+        public ProcessQueryRepository(FinxDbContext finxDbContext)
+            : base(finxDbContext)
+        {
+        }
+
+        public List<ProcessHistoryProjection> GetProcessHistoryByFileId(Guid TenantId, Guid TeamspaceId, Guid storeId, Guid FileId, bool IncludeChild)
+        {
+            // Runs a stored procedure with all arguments passed as SQL parameters. The query runs
+            // at once and the rows are materialized before returning.
+            var processHistory = pp.Database.SqlQuery<ProcessHistoryProjection>("EXEC GetProcessHistoryByFileId @TenantId, @TeamspaceId, @StoreId, @FileId, @IncludeChild", new SqlParameter("@TenantId", TenantId), new SqlParameter("@TeamspaceId", TeamspaceId), new SqlParameter("@StoreId", storeId), new SqlParameter("@FileId", FileId), new SqlParameter("@IncludeChild", IncludeChild)).ToList();
+            return processHistory;
+        }
+        public IQueryable<ProcessHistoryProjection> GetProcessHistoryByProcessId(Guid TenantId, Guid TeamspaceId, Guid Id)
+        {
+            // Only the process id filters here; the tenant and teamspace arguments are not
+            // applied.
+            var processHistory = pp.ProcessView.Where(x => x.Id == Id).Select(pv => new ProcessHistoryProjection
+            {
+                Id = pv.Id,
+                DataFileId = pv.FileId,
+                StoreId = pv.StoreId,
+                LibraryId = pv.LibraryId,
+                Name = pv.Name,
+                CreationDate = pv.CreationDate,
+                CompletionDate = pv.CompletionDate,
+                Type = pv.Type,
+                TaskItemTitle = pv.TaskItemTitle,
+                Comments = pv.Comments,
+                Status = pv.Status,
+                DueDate = pv.DueDate,
+                SystemWorkflow = pv.SystemWorkflow,
+                ParentProcessId = pv.ParentProcessId
+            }).AsQueryable();
+            return processHistory;
+        }
+        public IQueryable<ProcessHistoryProjection> GetChildProcessByProcessIds(Guid TenantId, Guid TeamspaceId, List<Guid> processIds)
+        {
+            // processIds.Contains is translated to an IN list by Entity Framework; an empty list
+            // yields no rows. The query is deferred and runs when the caller enumerates it.
+            var processHistory = pp.ProcessView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && processIds.Contains(x.ParentProcessId)).Select(pv => new ProcessHistoryProjection
+            {
+                Id = pv.Id,
+                Name = pv.Name,
+                CreationDate = pv.CreationDate,
+                CompletionDate = pv.CompletionDate,
+                Type = pv.Type,
+                TaskItemTitle = pv.TaskItemTitle,
+                Comments = pv.Comments,
+                Status = pv.Status,
+                DueDate = pv.DueDate,
+                SystemWorkflow = pv.SystemWorkflow,
+                ParentProcessId = pv.ParentProcessId
+            }).AsQueryable();
+            return processHistory;
+        }
+        public IQueryable<AssignmentHistoryProjection> GetAssignmentHistoryByProcessId(Guid TenantId, Guid TeamspaceId, List<Guid> processIds)
+        {
+            // Deferred query scoped by tenant and teamspace; an empty processIds list yields no
+            // rows.
+            var assignmentHistory = pp.AssignmentView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && processIds.Contains(x.ProcessId)).Select(ag => new AssignmentHistoryProjection
+            {
+                Id = ag.Id,
+                Assignee = ag.Assignee,
+                AssigneeUserName = ag.AssigneeUserName,
+                ActivityName = ag.ActivityName,
+                AssignedDate = ag.AssignedDate,
+                ReviewDate = ag.ReviewDate,
+                DueDate = ag.DueDate,
+                CompletionDate = ag.CompletedDate,
+                Status = ag.status,
+                Comments = ag.Comments,
+                ProcessId = ag.ProcessId
+            }).AsQueryable();
+
+            return assignmentHistory;
+        }
+        /// <summary>
+        /// With a null condition the whole view is returned unfiltered.
+        /// </summary>
+        public IQueryable<WF_ProcessDetailsView> GetByAccess(Expression<Func<WF_ProcessDetailsView, bool>> condition)
+        {
+            IQueryable<WF_ProcessDetailsView> query = pp.Set<WF_ProcessDetailsView>();
+
+            if (condition != null)
+            {
+                query = pp.WF_ProcessDetailsView.Where(condition).AsQueryable();
+            }
+
+            return query;
+        
+        }
+        /// <summary>
+        /// True when at least one process names processId as its parent.
+        /// </summary>
+        public bool GetChildProcessExistsByProcessId(Guid processId)
+        {
+            WF_Process processHistory = pp.WFProcess.Where(x => x.ParentProcessId == processId).FirstOrDefault();
+            if (processHistory != null)
+            {
+                return true;
+            }
+            return false;
+        }
+        public IQueryable<ProcessHistoryProjection> GetChildProcessByProcessId(Guid TenantId, Guid TeamspaceId, Guid processId, Guid ParentAssignmentId)
+        {
+            // Restricts children to those started from one parent assignment, besides tenant,
+            // teamspace and parent process.
+            var processHistory = pp.ProcessView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.ParentProcessId == processId && x.ParentAssignmentId == ParentAssignmentId).Select(pv => new ProcessHistoryProjection
+            {
+                Id = pv.Id,
+                DataFileId = pv.FileId,
+                StoreId = pv.StoreId,
+                LibraryId = pv.LibraryId,
+                Name = pv.Name,
+                CreationDate = pv.CreationDate,
+                CompletionDate = pv.CompletionDate,
+                Type = pv.Type,
+                TaskItemTitle = pv.TaskItemTitle,
+                Comments = pv.Comments,
+                Status = pv.Status,
+                DueDate = pv.DueDate,
+                SystemWorkflow = pv.SystemWorkflow,
+                ParentProcessId = pv.ParentProcessId,
+                ParentAssignmentId = pv.ParentAssignmentId
+            }).AsQueryable();
+            return processHistory;
+        }
+        /// <summary>
+        /// With a null condition every assignment row is returned.
+        /// </summary>
+        public IQueryable<AssignmentView> GetAllAssignments(Expression<Func<AssignmentView, bool>> condition)
+        {
+            IQueryable<AssignmentView> query = pp.Set<AssignmentView>(); ;
+
+            if (condition != null)
+            {
+                query = pp.AssignmentView.Where(condition).AsQueryable();
+            }
+
+            return query;
+        }
+
+        public IList<SwimlaneList> GetAllPerformers(Guid processId)
+        {
+            // The inner join keeps one entry per performer definition of the process's definition,
+            // even with no performers assigned, because the performers come in through a group
+            // join. A process id with no match or with no definitions yields an empty list.
+            IList<SwimlaneList> performers = pp.WFProcess.Where(x => x.ID == processId)
+                                               .Join(pp.PerformerDef,
+                                                     proc => proc.DefId,
+                                                     d => d.ProcDefID,
+                                                     (proc, d) => new { proc, d })
+                                               .GroupJoin(pp.WFPerformer.Where(x => x.ProcId == processId),
+                                                     proc => proc.d.Name, perf => perf.PerformerDefName,
+                                                     (process, performer) => new SwimlaneList()
+                                                     {
+                                                         Name = process.d.Name,
+                                                         Type = process.d.Type,
+                                                         Assignees = performer.Select(x => new WFPerformerProjection
+                                                         {
+                                                             ID = x.ID,
+                                                             ProcId = x.ProcId,
+                                                             OriginalProcId = x.OriginalProcId,
+                                                             Name = x.Name,
+                                                             Email = x.Email,
+                                                             UserId = x.UserId,
+                                                             FullName = x.FullName,
+                                                             PerformerDefName = x.PerformerDefName,
+                                                             LookupKey = x.LookupKey
+                                                         }).ToList()
+                                                     }).ToList();
+            
+            return performers;
+        }
+
+        /// <summary>
+        /// The condition decides the source: with a condition, CheckDataItemPermission picks
+        /// between the permission-checked view and the one without checks. With a null condition
+        /// the plain details view is returned and CheckDataItemPermission has no effect.
+        /// </summary>
+        public IQueryable<WF_ProcessDetailsView> GetProcessDetailsViewWithoutCustomColumn(Expression<Func<WF_ProcessDetailsView, bool>> condition, bool CheckDataItemPermission)
+        {
+            IQueryable<WF_ProcessDetailsView> query = pp.Set<WF_ProcessDetailsView>();
+
+            if (condition != null)
+            {
+                if (CheckDataItemPermission)
+                    query = pp.WF_ProcessDetailsView_DataItemPermission.Where(condition).AsQueryable();
+                else
+                    query = pp.WF_ProcessDetailsView_withoutPermission.Where(condition).AsQueryable();
+            }
+
+            return query;
+        }
+
+        public class SelectProcessId
+        {
+            public Guid ProcessId;
+        }
+        public IQueryable<BulkReassignmentProcess> GetAllRunningProcessOfUserForBulkReassignment(Guid TenantId, Guid TeamSpaceId, Guid UserId, List<Guid> teamSpaces)
+        {
+            // Status 2 is the in-progress state. The tenant filter uses the teamSpaces list, not
+            // the TeamSpaceId parameter; an empty list yields no rows.
+            var result = from pv in pp.ProcessView.Where(x => x.TenantId == TenantId
+                                                          && teamSpaces.Contains(x.TeamspaceId)
+                                                          && x.Status == 2) //In Progress
+                         join perf in pp.WFPerformer
+                         on pv.Id equals perf.ProcId
+                         where perf.UserId == UserId
+                         select new BulkReassignmentProcess
+                         {
+                             // UserId is not set here, so the grouped UserId below is taken from
+                             // these rows as they stand.
+                             ProcessId = pv.Id,
+                             ProcessName = pv.Name,
+                             ProcessCreationDate = pv.CreationDate,
+                             SwimLane = perf.PerformerDefName,
+                         };
+            // The join yields one row per performer entry, so a user in several swimlanes of one
+            // process appears several times. Grouping by ProcessId folds these into one row with
+            // the swimlane names joined by commas, e.g. lanes "Reviewer" and "Approver" become
+            // "Reviewer,Approver". The grouping runs in memory after ToList, so the whole joined
+            // set is loaded first.
+            var result2 = result.ToList().GroupBy(u => u.ProcessId).Select(g => new BulkReassignmentProcess()
+            {
+                ProcessId = g.First().ProcessId,
+                UserId = g.First().UserId,
+                ProcessName = g.First().ProcessName,
+                ProcessCreationDate = g.First().ProcessCreationDate,
+                SwimLane = string.Join(",", g.Select(u => u.SwimLane)),
+            });
+            // The result is an in-memory sequence wrapped as IQueryable; further operators on it
+            // run in memory, not in SQL.
+            return result2.AsQueryable();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace MelriTro.SharedInfra.Constant
+{
+    // This enum MUST match the LibraryType entries in the data to work properly
+    public enum LibraryType
+    {
+        Transaction = 1,
+        Query = 2,
+        FormSolution = 10,
+        DataFile = 4,
+        ReferenceData = 12,
+        ExcelSolution = 11,
+        DataDictionary = 9,
+        SolutionDataset = 13
+    }
+}

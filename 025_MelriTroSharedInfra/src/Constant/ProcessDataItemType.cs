@@ -1,0 +1,16 @@
+namespace MelriTro.SharedInfra.Constant
+{
+    /// <summary>
+    /// Mirrors the LibraryType values without DataDictionary and SolutionDataset, so a cast between
+    /// the two enums holds only for the shared members.
+    /// </summary>
+    public enum ProcessDataItemType
+    {
+        Transaction = 1,
+        Query = 2,
+        FormSolution = 10,
+        DataFile = 4,
+        ReferenceData = 12,
+        ExcelSolution = 11
+    }
+}

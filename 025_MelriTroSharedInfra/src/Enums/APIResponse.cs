@@ -1,0 +1,15 @@
+namespace MelriTro.SharedInfra.Enums
+{
+	/// <summary>
+	/// No explicit values, so the order fixes each number; add new members only at the end.
+	/// </summary>
+	public enum APIResponse
+	{
+		Present,
+		AlreadyPresent,
+		Deleted,
+		Added,
+		Invalid,
+		NotDeleted
+	}
+}

@@ -1,0 +1,12 @@
+namespace MelriTro.SharedInfra.Enums
+{
+    /// <summary>
+    /// NotStarted is 0 and is the default value.
+    /// </summary>
+    public enum DeleteStatus
+    {
+        NotStarted = 0,
+        InProgress = 1,
+        Completed = 2
+    }
+}

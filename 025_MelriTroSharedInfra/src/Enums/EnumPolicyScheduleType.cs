@@ -1,0 +1,12 @@
+namespace MelriTro.SharedInfra.Enums
+{
+    /// <summary>
+    /// Values run from 1; zero is undefined.
+    /// </summary>
+    public enum EnumPolicyScheduleType : byte
+    {
+        Standard = 1,
+        Weekly,
+        Monthly
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace MelriTro.SharedInfra
+{
+    public class FinxContext
+    {
+        public Guid? LoggedInUserId { get; set; }
+        public Guid? TenantId { get; set; }
+        public Guid? TeamspaceId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelriTro.SharedInfra.Models
+{
+    public class DownloadFile
+    {
+        public string FileName { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelriTro.SharedInfra.Models
+{
+    public class PingModel
+    {
+        public string AuthMode { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+namespace MelriTro.SharedInfra.Models
+{
+    public class PublishSchemaPost
+    {
+        public string SchemaName { get; set; }
+
+        public string workflowType { get; set; }
+
+        public string SheetName { get; set; }
+
+        public string ExcelFileName { get; set; }
+
+        public bool PublishTemplate { get; set; }
+
+        public string AutoRunType { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Web;
+
+namespace MelriTro.SharedInfra.Models
+{
+    public class SamlResponse
+    {
+        public string SAMLResponse { get; set; }
+    }
+}

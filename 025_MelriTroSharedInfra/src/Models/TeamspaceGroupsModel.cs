@@ -1,0 +1,13 @@
+using System;
+
+namespace MelriTro.SharedInfra.Models
+{
+    /// <summary>
+    /// The set of groups to apply to one teamspace.
+    /// </summary>
+    public class TeamspaceGroupsModel
+    {
+        public Guid TeamspaceId { get; set; }
+        public Guid[] GroupIds { get; set; }
+    }
+}

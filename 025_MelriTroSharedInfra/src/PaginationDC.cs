@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace MelriTro.SharedInfra
+{
+    public class PaginationDC
+    {
+        public List<string> taskContentType { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelriTro.UG
+{
+    public struct InfraQueueIssueMessageType
+    {
+        public const string Activation = "Activation";
+    }
+}

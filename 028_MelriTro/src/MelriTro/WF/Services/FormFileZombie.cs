@@ -1,0 +1,9 @@
+using MelriTro.SharedInfra.Models;
+
+namespace MelriTro.WF.Services
+{
+    public class FormFileZombie : FormFile
+    {
+        public FormZombie FormContentZombie { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace MelriTro.Workflow
+{
+    /**
+     * Constructor
+     */
+    public class WFUtilities
+    {
+        /// <summary>
+        /// Holds no members.
+        /// </summary>
+        public WFUtilities()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using MelriTro.SharedInfra.Models.WF;
+using MelriTro.WF.RunTimeProxy;
+using MelriTro.SharedInfra.Constant.Logger;
+using MelriTro.SharedInfra.Contracts.Logger;
+
+namespace MelriTro.Workflow.Shared.Models.Forms
+{
+    public class DataPostingResultModel
+    {
+        public string FormXml { get; set; }
+        /// <summary>
+        /// XPaths changed by posting, returned with the updated form XML.
+        /// </summary>
+        public List<string> UpdatedXPaths { get; set; }
+    }
+}

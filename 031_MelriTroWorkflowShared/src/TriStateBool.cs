@@ -1,0 +1,11 @@
+namespace MelriTro.Workflow.Shared
+{
+    /// <summary>
+    /// Third state for when neither Yes nor No is known; as the first member, Yes is the default
+    /// value.
+    /// </summary>
+    internal enum TriStateBool
+    {
+        Yes, No, DontKnown
+    }
+}

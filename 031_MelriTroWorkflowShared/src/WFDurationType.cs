@@ -1,0 +1,14 @@
+namespace MelriTro.Workflow.Shared
+{
+    /// <summary>
+    /// Used to support server time in Days or Hours
+    /// </summary>
+    public enum WFDurationType
+    {
+        /// <summary>
+        /// Zero is Day, so an unset duration type counts in days.
+        /// </summary>
+        Day = 0,
+        Hour = 1
+    }
+}

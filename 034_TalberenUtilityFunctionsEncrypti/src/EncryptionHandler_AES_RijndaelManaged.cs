@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace Talberen.UtilityFunctions.EncryptionDecryption
+{
+    public class EncryptionHandler_AES_RijndaelManaged
+    {
+        /// <summary>
+        /// For encoding the string provided.
+        /// </summary>
+        public static string EncryptString(string pstrInputText, string encrptyKey)
+        {
+            string lstrResult = string.Empty;
+            byte[] lbtIV = { 0x50, 0x6c, 0x61, 0x63, 0x65, 0x68, 0x6f, 0x6c, 0x64, 0x65, 0x72, 0x21, 0x21 };
+            RijndaelManaged objrij = null;
+            Rfc2898DeriveBytes objkey = null;
+            MemoryStream objmemstream = null;
+            CryptoStream objcryptostream = null;
+
+            try
+            {
+                objrij = new RijndaelManaged();
+                objkey = new Rfc2898DeriveBytes(encrptyKey, lbtIV);
+                byte[] lbtKey = objkey.GetBytes(objrij.KeySize / 8);
+                byte[] lbtIV_1 = objkey.GetBytes(objrij.BlockSize / 8);
+                byte[] btByteArray = Encoding.UTF8.GetBytes(pstrInputText);
+                objmemstream = new MemoryStream();
+                objcryptostream = new CryptoStream(objmemstream, objrij.CreateEncryptor(lbtKey, lbtIV_1), CryptoStreamMode.Write);
+                objcryptostream.Write(btByteArray, 0, btByteArray.Length);
+                objcryptostream.FlushFinalBlock();
+                lstrResult = Convert.ToBase64String(objmemstream.ToArray());
+            }
+            catch (Exception ex)
+            {
+                lstrResult = ex.Message;
+            }
+            finally
+            {
+                objrij = null;
+                objkey = null;
+                objcryptostream = null;
+                objmemstream = null;
+            }
+            return lstrResult;
+        }
+
+        /// <summary>
+        /// For decoding the string provided.
+        /// </summary>
+        public static string DecryptString(string pstrInputText, string decryptKey)
+        {
+            string lstrResult = string.Empty;
+            byte[] lbtIV = { 0x50, 0x6c, 0x61, 0x63, 0x65, 0x68, 0x6f, 0x6c, 0x64, 0x65, 0x72, 0x21, 0x21 };
+            byte[] lbtDatabytearray = new byte[pstrInputText.Length + 1];
+            RijndaelManaged objrij = null;
+            Rfc2898DeriveBytes objkey = null;
+            MemoryStream objmemstream = null;
+            CryptoStream objcryptostream = null;
+            try
+            {
+                objrij = new RijndaelManaged();
+                objkey = new Rfc2898DeriveBytes(decryptKey, lbtIV);
+                byte[] lbtKey = objkey.GetBytes(objrij.KeySize / 8);
+                byte[] lbtIV_1 = objkey.GetBytes(objrij.BlockSize / 8);
+                lbtDatabytearray = Convert.FromBase64String(pstrInputText);
+                objmemstream = new MemoryStream();
+                objcryptostream = new CryptoStream(objmemstream, objrij.CreateDecryptor(lbtKey, lbtIV_1), CryptoStreamMode.Write);
+                objcryptostream.Write(lbtDatabytearray, 0, lbtDatabytearray.Length);
+                objcryptostream.FlushFinalBlock();
+                Encoding objstrencoding = Encoding.UTF8;
+                lstrResult = objstrencoding.GetString(objmemstream.ToArray());
+            }
+            //for decoding using DES. Various class are available for encoding and decoding.
+            catch (CryptographicException)
+            {
+                lstrResult = EncryptionHandler_DES.DecryptString_DES(pstrInputText, decryptKey);
+            }
+            catch (Exception ex)
+            {
+                lstrResult = ex.Message;
+            }
+            finally
+            {
+                objrij = null;
+                objkey = null;
+                objcryptostream = null;
+                objmemstream = null;
+            }
+            return lstrResult;
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace Talberen.ralneDor.ApplicationPages.Common
+{
+}

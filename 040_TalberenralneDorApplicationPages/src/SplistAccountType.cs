@@ -1,0 +1,14 @@
+namespace Talberen.ralneDor.ApplicationPages.Common
+{
+	/// <summary>
+	/// This is enumration for SP list job account settings
+	/// </summary>
+	public enum SplistAccountType
+	{
+		/// <summary>
+		/// AppPool is 0, so an unset value selects the application pool account.
+		/// </summary>
+		AppPool = 0,
+		SystemAccount = 1
+	}
+}

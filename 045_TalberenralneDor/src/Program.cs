@@ -1,0 +1,262 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint;
+using System.Security.Principal;
+using System.Security.Cryptography;
+using System.Data;
+using System.Data.SqlClient;
+using Microsoft.Win32;
+
+namespace Talberen.ralneDor
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            try
+            {
+                string connectionString = string.Empty;
+
+                if (args.Length > 0)
+                {
+                    for (int index = 0; index < args.Length; index++)
+                    {
+                        if (args[index].ToString().ToLower() == "source=;initial")
+                        {
+                            SPSecurity.RunWithElevatedPrivileges(() =>
+                            {
+                                if (SPFarm.Local.Properties.Contains("ralneDorConnectionString"))
+                                {
+                                    SPFarm.Local.Properties.Remove("ralneDorConnectionString");
+                                    SPFarm.Local.Update();
+                                }
+                            });
+                            return;
+                        }
+                        connectionString = connectionString + args[index] + " ";
+                    }
+
+                    connectionString = connectionString.Substring(0, connectionString.Length - 1);
+                    connectionString = AddIntegratedSecurityBool(connectionString);
+                    string strEncrypConn = Encrypt(connectionString, true);
+                    AddConnStringonFarm(strEncrypConn);
+                    UpdateConfigurationDB(connectionString);
+                    Console.WriteLine("Thanks!! Database Installer Sucessfully Completed . ");
+                }
+            }
+            catch { }
+        }
+
+        private static void AddConnStringonFarm(string strConn)
+        {
+            SPSecurity.RunWithElevatedPrivileges(
+                () =>
+                {
+                    if (SPFarm.Local.Properties.Contains("ralneDorConnectionString"))
+                    {
+                        SPFarm.Local.Properties.Remove("ralneDorConnectionString");
+                    }
+                    SPFarm.Local.Properties.Add("ralneDorConnectionString", strConn);
+                    SPFarm.Local.Update();
+                }
+            );
+        }
+
+        private static void UpdateConfigurationDB(string strConn)
+        {
+            try
+            {
+                string spVersion = SPVersion();
+                string willUseCentralSite = "true";
+                string sP2013UIVersion = "4";
+
+                if (SPFarm.Local.Properties.Contains("SP2013UIVersion"))
+                {
+                    sP2013UIVersion = SPFarm.Local.Properties["SP2013UIVersion"].ToString();
+                } 
+
+                if (SPFarm.Local.Properties.Contains("CentralSiteDefination"))
+                {
+                    willUseCentralSite = SPFarm.Local.Properties["CentralSiteDefination"].ToString();
+                    SPFarm.Local.Properties.Remove("CentralSPVersion");
+                }
+
+                string updateWillUseCentralSite = "UPDATE CONFIGURATION SET Value= @Value WHERE [Key] = 'CentralSiteDefinition'";
+                SqlHelper.ExecuteNonQuery(strConn, System.Data.CommandType.Text, updateWillUseCentralSite, new SqlParameter("@Value", willUseCentralSite));
+
+                string updateConfigSPVersion = "UPDATE CONFIGURATION SET Value= @Value WHERE [Key] = 'CentralSPVersion'";
+                SqlHelper.ExecuteNonQuery(strConn, System.Data.CommandType.Text, updateConfigSPVersion, new SqlParameter("@Value", spVersion));
+
+                if (spVersion.StartsWith("12"))
+                {
+                    string appMaster = "Talberenapplication.master";
+                    string master = "TalberenDefault.master";
+                    string taskMaster = "TalberenTask.master";
+
+                    string updateDefaultAppMaster = "UPDATE CONFIGURATION SET Value= '" + appMaster + "' WHERE [Key] = 'CentralDefaultAppMaster'";
+                    SqlHelper.ExecuteNonQuery(strConn, System.Data.CommandType.Text, updateDefaultAppMaster);
+
+                    string updateDefaultMaster = "UPDATE CONFIGURATION SET Value= '" + master + "' WHERE [Key] = 'CentralDefaultMaster'";
+                    SqlHelper.ExecuteNonQuery(strConn, System.Data.CommandType.Text, updateDefaultMaster);
+
+                    string updateDefaultTaskMaster = "UPDATE CONFIGURATION SET Value= '" + taskMaster + "' WHERE [Key] = 'CentralDefaultTaskMaster'";
+                    SqlHelper.ExecuteNonQuery(strConn, System.Data.CommandType.Text, updateDefaultTaskMaster);
+                }
+
+                if (spVersion.StartsWith("15") && sP2013UIVersion.Equals("15", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    string appMaster = "Talberenapplicationv15.master";
+                    string master = "TalberenDefaultv15.master";
+                    string taskMaster = "TalberenTaskv15.master";
+
+                    string updateDefaultAppMaster = "UPDATE CONFIGURATION SET Value= '" + appMaster + "' WHERE [Key] = 'CentralDefaultAppMaster'";
+                    SqlHelper.ExecuteNonQuery(strConn, System.Data.CommandType.Text, updateDefaultAppMaster);
+
+                    string updateDefaultMaster = "UPDATE CONFIGURATION SET Value= '" + master + "' WHERE [Key] = 'CentralDefaultMaster'";
+                    SqlHelper.ExecuteNonQuery(strConn, System.Data.CommandType.Text, updateDefaultMaster);
+
+                    string updateDefaultTaskMaster = "UPDATE CONFIGURATION SET Value= '" + taskMaster + "' WHERE [Key] = 'CentralDefaultTaskMaster'";
+                    SqlHelper.ExecuteNonQuery(strConn, System.Data.CommandType.Text, updateDefaultTaskMaster);
+
+                    string updateSP2013UIVersion = "UPDATE CONFIGURATION SET Value= @Value WHERE [Key] = 'SP2013UIVersion'";
+                    SqlHelper.ExecuteNonQuery(strConn, System.Data.CommandType.Text, updateSP2013UIVersion, new SqlParameter("@Value", sP2013UIVersion));
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error updating configuration strings in DB :- " + ex);
+            }
+        }
+
+        static string SPVersion()
+        {
+            string keyName = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\12.0";
+            string keyName1 = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\14.0";
+            string keyName2 = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\15.0";
+            string version = string.Empty;
+
+            try
+            {
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(keyName);
+                if (key != null)
+                {
+                    Object o = key.GetValue("SharePoint");
+                    if (o != null && o.Equals("Installed"))
+                    {
+                        Object versionObj = key.GetValue("Version");
+                        if (versionObj != null)
+                        {
+                            version = versionObj.ToString();
+                        }
+                    }
+                }
+
+                RegistryKey key1 = Registry.LocalMachine.OpenSubKey(keyName1);
+                if (key1 != null)
+                {
+                    Object o = key1.GetValue("SharePoint");
+                    if (o != null && o.Equals("Installed"))
+                    {
+                        Object versionObj = key1.GetValue("Version");
+                        if (versionObj != null)
+                        {
+                            version = versionObj.ToString();
+                        }
+                    }
+                }
+
+                RegistryKey key2 = Registry.LocalMachine.OpenSubKey(keyName2);
+                if (key2 != null)
+                {
+                    Object o = key2.GetValue("SharePoint");
+                    object versionObj = null;
+                    if (o != null && o.Equals("Installed"))
+                    {
+                        versionObj = "15.0.0.0";
+                        version = versionObj.ToString();
+                    }
+                }
+                return version;
+            }
+            catch (System.Security.SecurityException)
+            {
+                Console.WriteLine(@"Access denied. Could not read the Windows Registry key '" + keyName + @"'");
+                return version;
+            }
+        }
+
+        #region [ Utility Methods ]
+
+        /// <summary>
+        /// Returns the TripleDES encrypted value as a Base64 string.
+        /// </summary>
+        /// <param name="toEncrypt">Value to be encrypted</param>
+        /// <param name="useHashing">True if need to generate hash</param>
+        /// <returns>Encrypted string</returns>
+        private static string Encrypt(string toEncrypt, bool useHashing)
+        {
+            byte[] keyArray;
+            byte[] toEncryptArray = System.Text.UTF8Encoding.UTF8.GetBytes(toEncrypt);
+
+            //get the byte code of the string
+            string key = "ENCRYPTION_KEY_PLACEHOLDER";
+            if (useHashing)
+            {
+                MD5CryptoServiceProvider hashmd5 = new MD5CryptoServiceProvider();
+                keyArray = hashmd5.ComputeHash(System.Text.UTF8Encoding.UTF8.GetBytes(key));
+                hashmd5.Clear();
+            }
+            else
+                keyArray = System.Text.UTF8Encoding.UTF8.GetBytes(key);
+
+            TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
+            //set the secret key for the tripleDES algorithm
+            tdes.Key = keyArray;
+            //mode of operation. there are other 4 modes.
+            //We choose ECB(Electronic code Book)
+            tdes.Mode = CipherMode.ECB;
+            //padding mode(if any extra byte added)
+            tdes.Padding = PaddingMode.PKCS7;
+
+            ICryptoTransform cTransform = tdes.CreateEncryptor();
+            //transform the specified region of bytes array to resultArray
+            byte[] resultArray =
+              cTransform.TransformFinalBlock(toEncryptArray, 0,
+              toEncryptArray.Length);
+            //Release resources held by TripleDes Encryptor
+            tdes.Clear();
+            //Return the encrypted data into unreadable string format
+            return Convert.ToBase64String(resultArray, 0, resultArray.Length);
+        }
+
+        /// <summary>
+        /// Returns Connection Sting with credentials used based upon entered values
+        /// </summary>
+        /// <param name="strConnectionString">Conncection string entered by user</param>
+        /// <returns>Connection string after adding terminal credentials</returns>
+        private static string AddIntegratedSecurityBool(string strConnectionString)
+        {
+            string s = "User ID=;Password=;";
+
+            if (strConnectionString.Contains(s))
+            {
+                strConnectionString = strConnectionString + "true";
+            }
+            else
+            {
+                strConnectionString = strConnectionString + "false";
+            }
+            return strConnectionString;
+        }
+
+        #endregion [ Utility Methods ]
+
+        private static SPSecurity.CodeToRunElevated m;
+
+    }
+
+}
