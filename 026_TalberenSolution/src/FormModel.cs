@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Talberen.Solution;
 using MelriTro.Solution.Properties;
 using System.Globalization;
-using MelriTro.WFLogger;
 
 #pragma warning disable CS0618
 namespace Talberen.Solution

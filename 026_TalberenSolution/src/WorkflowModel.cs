@@ -1,5 +1,4 @@
 using System.IO;
-using MelriTro.WFLogger;
 using MelriTro.Solution.Properties;
 using System.Xml.Serialization;
 
