@@ -276,9 +276,6 @@ namespace Talberen.Common.SapConnectorApi
                     }
                     strDebugMsg = strDebugMsg + "\n";
                 }
-                // These INI-style keys are read but not used by the XML path.
-                List<string> lstDesc = GetKeys(pstrIniFilename, "Description");
-                int lstCount = lstDesc.Count;
                 bool blnMessageServer = false;
                 bool blnServerFound = false;
                 string strMsid = string.Empty;

@@ -1,6 +1,7 @@
 #region Using Directives
 
 using System;
+using Microsoft.Extensions.Logging;
 
 #endregion
 

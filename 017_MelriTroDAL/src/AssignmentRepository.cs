@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using MelriTro.DAL.ProcessRepo;
 using System.Threading.Tasks;
 using MelriTro.DAL.Repositories;
 
@@ -15,7 +14,7 @@ namespace MelriTro.DAL
     public  class AssignmentRepository : Repository<WF_Assignment>, IAssignmentRepository
     {
 
-        public AssignmentRepository(BradadorDbContext bradadorDbContext):base(bradadorDbContext)
+        public AssignmentRepository(FinxDbContext bradadorDbContext):base(bradadorDbContext)
         {
 
         }
@@ -86,7 +85,7 @@ namespace MelriTro.DAL
 
         public async Task<bool> LockTask(Guid ProcessId, Guid AssignmentId, int InternalTag, DateTime TaskReleaseDate)
         {
-            using (IBradadorDBTransactionManager transManaged = BeginTransManaged())
+            using (IFinxDBTransactionManager transManaged = BeginTransManaged())
             {
 
                 try

@@ -1306,19 +1306,19 @@ namespace MelriTro.DAL
 		/// Tenant Id.
 		/// </summary>
 		[Required]
-		[Index(Name = "Unique_Teamspace_User", Order = 6, IsUnique = true)]
+		[Index("Unique_Teamspace_User", 6, IsUnique = true)]
 		public Guid TenantId { get; set; }
 
 		/// <summary>
 		/// Teamspace Id.
 		/// </summary>
-		[Index(Name = "Unique_Teamspace_User", Order = 1, IsUnique = true)]
+		[Index("Unique_Teamspace_User", 1, IsUnique = true)]
 		public Guid? TeamspaceId { get; set; }
 
 		/// <summary>
 		/// User Id.
 		/// </summary>
-		[Index(Name = "Unique_Teamspace_User", Order = 2, IsUnique = true)]
+		[Index("Unique_Teamspace_User", 2, IsUnique = true)]
 		public Guid? UserId { get; set; }
 
 		/// <summary>
@@ -1329,26 +1329,26 @@ namespace MelriTro.DAL
 		/// <summary>
 		/// Resource type.
 		/// </summary>
-		[Index(Name = "Unique_Teamspace_User", Order = 5, IsUnique = true)]
+		[Index("Unique_Teamspace_User", 5, IsUnique = true)]
 		public byte ResourceType { get; set; }
 
 		/// <summary>
 		/// Scope.
 		/// </summary>
-		[Index(Name = "Unique_Teamspace_User", Order = 7, IsUnique = true)]
+		[Index("Unique_Teamspace_User", 7, IsUnique = true)]
 		public byte Scope { get; set; }
 
 		/// <summary>
 		/// Key Category.
 		/// </summary>
-		[Index(Name = "Unique_Teamspace_User", Order = 3, IsUnique = true)]
+		[Index("Unique_Teamspace_User", 3, IsUnique = true)]
 		public byte KeyCategory { get; set; }
 
 		/// <summary>
 		/// Key.
 		/// </summary>
 		[StringLength(50)]
-		[Index(Name = "Unique_Teamspace_User", Order = 4, IsUnique = true)]
+		[Index("Unique_Teamspace_User", 4, IsUnique = true)]
 		public string Key { get; set; }
 
 		/// <summary>

@@ -3,13 +3,12 @@ using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration.Conventions;
 using MelriTro.DAL.Entities.UG;
-using Unity.Attributes;
+using Unity;
 using MelriTro.DAL.Entities;
 using MelriTro.DAL.Entities.IS;
 using MelriTro.DAL.Entities.WF;
 using System.Data.Entity.Infrastructure;
-using DataModelValidation = MelriTro.DAL.Entities.DataModelValidation;
-using MelriTro.DAL.Entities.UG.Routing;
+using DataModelValidation = MelriTro.DAL.DataModelValidation;
 using System.Data.SqlClient;
 
 namespace MelriTro.DAL

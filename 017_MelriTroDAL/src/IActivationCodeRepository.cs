@@ -4,9 +4,7 @@ using System.Linq.Expressions;
 using System.Data.Common;
 using System.Data.Entity;
 using System.Data.SqlClient;
-using MelriTro.CodeGenerator;
 using MelriTro.DAL;
-using MelriTro.Utilities;
 
 namespace MelriTro.DAL 
 {

@@ -1,4 +1,3 @@
-using MelriTro.Utilities;
 using System;
 using System.Linq;
 using System.Linq.Expressions;

@@ -1,11 +1,8 @@
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.Models;
-using MelriTro.Utilities;
 using System;
 using System.Collections.Generic;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities.UG;
-using MelriTro.Unity.UnityContianers;
 using MelriTro.DAL.Entities.FR;
 
 namespace MelriTro.DAL  {

@@ -3,9 +3,7 @@ using System.Linq.Expressions;
 using System.Data.Common;
 using System.Data.Entity;
 using System.Data.SqlClient;
-using MelriTro.CodeGenerator;
 using MelriTro.DAL;
-using MelriTro.Utilities;
 using MelriTro.DAL.Entities;
 
 namespace MelriTro.DAL

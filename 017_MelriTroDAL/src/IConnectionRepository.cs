@@ -3,10 +3,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.Models;
 using MelriTro.DAL.Projections;
-using MelriTro.DAL.Repositories.Abstract;
-using MelriTro.Utilities;
 
 namespace MelriTro.DAL
 {

@@ -1,11 +1,8 @@
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.Models;
 using MelriTro.DAL.Projections;
-using MelriTro.DAL.Repositories.Abstract;
 using System;
 using System.Data.Entity;
 using System.Linq;
-using MelriTro.Utilities;
 using System.Linq.Expressions;
 using MelriTro.DAL;
 

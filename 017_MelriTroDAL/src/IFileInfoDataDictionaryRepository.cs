@@ -3,14 +3,9 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.Models;
 using MelriTro.DAL.Projections;
-using MelriTro.DAL.Repositories.Abstract;
 using MelriTro.DAL;
 using Microsoft.SqlServer.Server;
-using MelriTro.Utilities;
-using MelriTro.CustomExceptions;
-using MelriTro.CodeGenerator;
 
 namespace MelriTro.DAL
 {

@@ -1,4 +1,3 @@
-using MelriTro.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,9 +6,6 @@ using MelriTro.DAL.Entities;
 using System.Data.Common;
 using System.Data.Entity;
 using System.Data.SqlClient;
-using MelriTro.DAL.Models;
-using MelriTro.CustomExceptions;
-using MelriTro.CodeGenerator;
 using System.Threading.Tasks;
 using MelriTro.DAL;
 

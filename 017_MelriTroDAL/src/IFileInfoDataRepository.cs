@@ -2,11 +2,8 @@ using System;
 using System.Data.Entity;
 using System.Linq.Expressions;
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.Models;
 using MelriTro.DAL.Projections;
-using MelriTro.DAL.Repositories.Abstract;
 using MelriTro.DAL;
-using MelriTro.Utilities;
 
 namespace MelriTro.DAL {
     /// <summary>

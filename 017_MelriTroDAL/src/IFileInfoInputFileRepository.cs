@@ -3,13 +3,8 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.Models;
 using MelriTro.DAL.Projections;
-using MelriTro.DAL.Repositories.Abstract;
 using MelriTro.DAL;
-using MelriTro.Utilities;
-using MelriTro.CodeGenerator;
-using MelriTro.CustomExceptions;
 using System.Data.Common;
 using System.Data.SqlClient;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
 
-using MelriTro.DAL.ProcessRepo;
 using System.Threading.Tasks;
 using MelriTro.DAL.Repositories;
 
@@ -14,7 +13,7 @@ namespace MelriTro.DAL
 {
     public class PerformerRepository :   Repository<WF_Performer>, IPerformerRepository
     {
-        public PerformerRepository(BradadorDbContext bradadorDbContext) : base(bradadorDbContext)
+        public PerformerRepository(FinxDbContext bradadorDbContext) : base(bradadorDbContext)
         {
 
         }

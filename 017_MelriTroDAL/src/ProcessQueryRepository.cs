@@ -1,4 +1,3 @@
-using MelriTro.DAL.Persistence;
 using MelriTro.DAL.Repositories;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq.Expressions;
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.PersistenceModel;
 using System.Data.Entity;
 
 namespace MelriTro.DAL

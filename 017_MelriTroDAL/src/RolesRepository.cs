@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using MelriTro.DAL.Entities;
 using MelriTro.DAL.Entities.UG;
-using MelriTro.DAL.Mapper;
 using MelriTro.DAL.Repositories;
 
 namespace MelriTro.DAL

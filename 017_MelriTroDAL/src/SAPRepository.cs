@@ -2,7 +2,6 @@
 using System;
 using System.Linq;
 using System.Linq.Expressions;
-using MelriTro.Model;
 using MelriTro.DAL.Projections;
 using MelriTro.DAL.Repositories;
 #endregion

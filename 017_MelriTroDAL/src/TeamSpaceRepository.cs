@@ -6,7 +6,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.Mapper;
 
 namespace MelriTro.DAL
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using MelriTro.DAL.Entities;
 using MelriTro.DAL.Repositories;
-using MelriTro.DAL.ViewModels;
 
 namespace MelriTro.DAL.Repositories
 {

@@ -3,7 +3,6 @@ using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration.Conventions;
 using MelriTro.DAL;
 using System.Data.Entity.Core.Objects;
-using MelriTro.CustomExceptions;
 
 namespace MelriTro.DAL.Entities.FR {
     #region SeedDataEntity

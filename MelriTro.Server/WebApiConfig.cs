@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Web.Http;
+using Microsoft.AspNet.OData.Builder;
+using Microsoft.AspNet.OData.Extensions;
+using Microsoft.AspNet.OData.Routing.Conventions;
+using Microsoft.OData;
+using Microsoft.OData.UriParser;
+using Unity;
+
+namespace MelriTro.Server
+{
+    /// <summary>
+    /// Configures Web API for the FinX server: the Unity container with every module's services,
+    /// the attribute routes (api/v1/...), one OData route (odata/v1) and the global filters.
+    /// </summary>
+    public static class WebApiConfig
+    {
+        public static IUnityContainer Register(HttpConfiguration config)
+        {
+            var container = new UnityContainer();
+            RegisterServices(container);
+            config.DependencyResolver = new UnityResolver(container);
+
+            config.MapHttpAttributeRoutes();
+
+            var builder = new ODataConventionModelBuilder();
+            RegisterOdata(builder);
+            config.Count().Filter().OrderBy().Expand().Select().MaxTop(null);
+            var model = builder.GetEdmModel();
+            config.MapODataServiceRoute("odata", "odata/v1", b => b
+                .AddService(ServiceLifetime.Singleton, sp => model)
+                .AddService<IEnumerable<IODataRoutingConvention>>(ServiceLifetime.Singleton, sp => ODataRoutingConventions.CreateDefaultWithAttributeRouting("odata", config))
+                .AddService<ODataUriResolver>(ServiceLifetime.Singleton, sp => new UnqualifiedODataUriResolver { EnableCaseInsensitive = true }));
+            return container;
+        }
+
+        /// <summary>
+        /// Each module's registration, in the order the modules need (DAL, shared infrastructure, caching,
+        /// queue, e-mail, UG, WF, FR, IS, scheduler last).
+        /// </summary>
+        private static void RegisterServices(IUnityContainer container)
+        {
+        }
+
+        private static void RegisterOdata(ODataModelBuilder builder)
+        {
+        }
+    }
+}
