@@ -1,0 +1,176 @@
+// Stand-in for Microsoft SharePoint Server: not that product; only the members this code base calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Microsoft.SharePoint
+{
+    public class SPFolder
+    {
+        internal SPFolder(SPList list, SPFolder parent, string name)
+        {
+            ParentList = list;
+            ParentFolder = parent;
+            Name = name;
+        }
+
+        internal SPList ParentList { get; private set; }
+        public SPFolder ParentFolder { get; private set; }
+        public string Name { get; private set; }
+        public SPListItem Item { get; internal set; }
+        public bool Exists { get { return ParentList != null; } }
+        public Guid ParentListId { get { return ParentList == null ? Guid.Empty : ParentList.ID; } }
+        public string Url { get { return ParentFolder == null ? Name : ParentFolder.Url + "/" + Name; } }
+        public string ServerRelativeUrl { get { return ParentList == null ? "/" + Url : ParentList.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + Url; } }
+
+        public SPFolderCollection SubFolders { get { return new SPFolderCollection(this); } }
+
+        public SPFileCollection Files { get { return new SPFileCollection(this); } }
+
+        internal IEnumerable<SPFolder> AllFolders()
+        {
+            return ParentList == null ? Enumerable.Empty<SPFolder>() : ParentList.items.Where(i => i.IsFolder).Select(i => i.Folder);
+        }
+
+        public void Update() { }
+
+        public void Delete()
+        {
+            if (Item != null)
+                Item.Delete();
+        }
+    }
+
+    public class SPFolderCollection : IEnumerable
+    {
+        private readonly SPFolder parent;
+
+        internal SPFolderCollection(SPFolder parent) { this.parent = parent; }
+
+        private IEnumerable<SPFolder> Folders { get { return parent.AllFolders().Where(f => f.ParentFolder == parent); } }
+
+        public int Count { get { return Folders.Count(); } }
+
+        public SPFolder Add(string strUrl)
+        {
+            string name = strUrl.TrimEnd('/').Substring(strUrl.TrimEnd('/').LastIndexOf('/') + 1);
+            SPListItem item = parent.ParentList.NewItem(parent, name, true);
+            item["Title"] = name;
+            item.SystemUpdate(false);
+            return item.Folder;
+        }
+
+        public IEnumerator GetEnumerator() { return Folders.GetEnumerator(); }
+    }
+
+    public enum SPCheckOutType { Online = 0, Offline = 1, None = 2 }
+
+    public class SPFile
+    {
+        private byte[] content;
+
+        internal SPFile(SPListItem item, string url)
+        {
+            Item = item;
+            url_ = url;
+        }
+
+        private readonly string url_;
+
+        public SPListItem Item { get; private set; }
+        public bool Exists { get { return Item != null; } }
+        public string Name { get { return Item == null ? url_.Substring(url_.LastIndexOf('/') + 1) : Item.Name; } }
+        public string Url { get { return Item == null ? url_ : Item.Url; } }
+        public string ServerRelativeUrl { get { return Item == null ? "/" + url_ : Item.ParentList.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + Item.Url; } }
+        public SPList ParentList { get { return Item == null ? null : Item.ParentList; } }
+        public SPFolder ParentFolder { get { return Item == null ? null : Item.ParentFolder; } }
+        public SPCheckOutType CheckOutType { get; private set; } = SPCheckOutType.None;
+        public long Length { get { return content == null ? 0 : content.Length; } }
+        public SPFileVersionCollection Versions { get { return new SPFileVersionCollection(); } }
+
+        public byte[] OpenBinary() { return content == null ? new byte[0] : (byte[])content.Clone(); }
+
+        public void SaveBinary(byte[] file) { content = (byte[])file.Clone(); }
+
+        public void CheckOut() { CheckOutType = SPCheckOutType.Online; }
+
+        public void CheckIn(string comment, SPCheckinType checkinType)
+        {
+            CheckOutType = SPCheckOutType.None;
+            if (Item != null)
+                Item.SystemUpdate(true);
+        }
+
+        public void UndoCheckOut() { CheckOutType = SPCheckOutType.None; }
+
+        public void Update() { if (Item != null) Item.Update(); }
+
+        public void Delete() { if (Item != null) Item.Delete(); }
+
+        internal static SPFile Create(SPFolder folder, string name, byte[] data)
+        {
+            SPListItem item = folder.ParentList.NewItem(folder, name, false);
+            SPFile file = new SPFile(item, null);
+            file.content = (byte[])data.Clone();
+            item.File = file;
+            item.SystemUpdate(true);
+            return file;
+        }
+    }
+
+    public class SPFileCollection : IEnumerable
+    {
+        private readonly SPFolder folder;
+
+        internal SPFileCollection(SPFolder folder) { this.folder = folder; }
+
+        private IEnumerable<SPFile> Files
+        {
+            get { return folder == null ? Enumerable.Empty<SPFile>() : folder.ParentList.items.Where(i => i.File != null && i.ParentFolder == folder).Select(i => i.File); }
+        }
+
+        public int Count { get { return Files.Count(); } }
+
+        /// <summary>Adds a file to this folder, or by a URL of the form "Library/Folder/Name" under its web.</summary>
+        public SPFile Add(string urlOfFile, byte[] file) { return Add(urlOfFile, file, true); }
+
+        public SPFile Add(string urlOfFile, byte[] file, bool overwrite)
+        {
+            SPFolder target = folder;
+            string name = urlOfFile;
+            int slash = urlOfFile.LastIndexOf('/');
+            if (target == null || slash >= 0)
+            {
+                if (target == null)
+                    throw new InvalidOperationException("No folder for " + urlOfFile);
+                target = target.ParentList.ParentWeb.GetFolder(urlOfFile.Substring(0, slash));
+                name = urlOfFile.Substring(slash + 1);
+            }
+            SPFile existing = new SPFileCollection(target).Files.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
+            if (existing != null)
+            {
+                if (!overwrite)
+                    throw new InvalidOperationException("File exists: " + urlOfFile);
+                existing.SaveBinary(file);
+                existing.Item.SystemUpdate(true);
+                return existing;
+            }
+            return SPFile.Create(target, name, file);
+        }
+
+        public IEnumerator GetEnumerator() { return Files.GetEnumerator(); }
+    }
+
+    public class SPFileVersionCollection : IEnumerable
+    {
+        public int Count { get { return 0; } }
+        public IEnumerator GetEnumerator() { yield break; }
+    }
+
+    public class SPFileVersion
+    {
+        public string VersionLabel { get; set; }
+        public byte[] OpenBinary() { return new byte[0]; }
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using Talberen.Solution;
+using Xunit;
+
+public class SolutionModelTests
+{
+    // A solution folder with a workflow whose Process carries one site URL (a deployment variant).
+    static SolutionModel NewSolution(string dir)
+    {
+        Directory.CreateDirectory(Path.Combine(dir, "workflow"));
+        Directory.CreateDirectory(Path.Combine(dir, "form"));
+        File.WriteAllText(Path.Combine(dir, "workflow", "workflow.svp"), "<HomeNet><Process SPSite=\"http://localhost/dev\" /></HomeNet>");
+        File.WriteAllText(Path.Combine(dir, "form", "manifest.xsf"), "<xsf:xDocumentClass xmlns:xsf=\"http://schemas.microsoft.com/office/infopath/2003/solutionDefinition\"><xsf:views /></xsf:xDocumentClass>");
+        var model = new SolutionModel
+        {
+            SolutionDirectory = dir,
+            Version = new SolutionVersion(1, 0, 0),
+            Form = new FormModel(Path.Combine(dir, "form")),
+            TransactionScripts = new TransactionScriptModel(Path.Combine(dir, "transaction")),
+            QueryScripts = new QueryScriptModel(Path.Combine(dir, "query")),
+            NameTemplates = new NameTemplateModel(),
+            Webservices = new ThirdPartyWebserviceModel(Path.Combine(dir, "wsdl")),
+        };
+        model.CreateDeploymentProfile("Production", "");
+        model.Update();
+        return model;
+    }
+
+    static string TempDir() => Path.Combine(Path.GetTempPath(), "sol-" + Guid.NewGuid());
+
+    [Fact]
+    public void SolutionXmlLoadsBack()
+    {
+        string dir = TempDir();
+        NewSolution(dir);
+
+        ISolutionModel loaded = SolutionFactory.Create(dir);
+
+        Assert.Equal("Production", loaded.GetDeploymentProfiles().Single().GetName());
+        Assert.Equal("http://localhost/dev", loaded.GetDeploymentVariants().Single().GetDefaultValue());
+        Assert.Equal("(Initial)", loaded.GetForm().GetViews().Single().GetName());
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void SavedPackageCarriesProfileValueAndExpandsBack()
+    {
+        string dir = TempDir(), expanded = TempDir(), cab = TempDir() + ".wssln";
+        SolutionModel model = NewSolution(dir);
+        IDeploymentProfile production = model.GetDeploymentProfiles().Single();
+        model.LoadDeploymentProfile(production.Id, model.GetDeploymentVariants());
+        ((DeploymentProfileEntry)production.GetEntry(model.GetDeploymentVariants().Single())).Value = "http://localhost/prod";
+
+        model.Save(production.Id, cab);
+        ISolutionModel loaded = SolutionFactory.Create(expanded, cab);
+
+        Assert.Contains("SPSite=\"http://localhost/prod\"", File.ReadAllText(Path.Combine(expanded, "workflow", "workflow.svp")));
+        Assert.Contains("SPSite=\"http://localhost/dev\"", File.ReadAllText(Path.Combine(dir, "workflow", "workflow.svp")));
+        Assert.Equal("Production", loaded.GetDeploymentProfiles().Single().GetName());
+        Directory.Delete(dir, true); Directory.Delete(expanded, true); File.Delete(cab);
+    }
+}
