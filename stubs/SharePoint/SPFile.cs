@@ -122,8 +122,13 @@ namespace Microsoft.SharePoint
     public class SPFileCollection : IEnumerable
     {
         private readonly SPFolder folder;
+        private readonly SPWeb web;
 
-        internal SPFileCollection(SPFolder folder) { this.folder = folder; }
+        internal SPFileCollection(SPFolder folder, SPWeb web = null)
+        {
+            this.folder = folder;
+            this.web = web ?? (folder == null ? null : folder.ParentList.ParentWeb);
+        }
 
         private IEnumerable<SPFile> Files
         {
@@ -142,9 +147,9 @@ namespace Microsoft.SharePoint
             int slash = urlOfFile.LastIndexOf('/');
             if (target == null || slash >= 0)
             {
-                if (target == null)
-                    throw new InvalidOperationException("No folder for " + urlOfFile);
-                target = target.ParentList.ParentWeb.GetFolder(urlOfFile.Substring(0, slash));
+                target = web.GetFolder(slash < 0 ? string.Empty : urlOfFile.Substring(0, slash));
+                if (!target.Exists)
+                    throw new System.IO.DirectoryNotFoundException("No folder for " + urlOfFile);
                 name = urlOfFile.Substring(slash + 1);
             }
             SPFile existing = new SPFileCollection(target).Files.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));

@@ -75,7 +75,7 @@ namespace Microsoft.SharePoint
 
     public class SPUserToken { }
 
-    public class SPWeb : IDisposable
+    public class SPWeb : SPSecurableObject, IDisposable
     {
         private readonly List<SPWeb> webs = new List<SPWeb>();
 
@@ -90,7 +90,6 @@ namespace Microsoft.SharePoint
             SiteUsers = new SPUserCollection(this);
             SiteGroups = new SPGroupCollection(this);
             RoleDefinitions = new SPRoleDefinitionCollection(this);
-            RoleAssignments = new SPRoleAssignmentCollection();
             Features = new SPFeatureCollection();
             ContentTypes = new SPContentTypeCollection();
             RegionalSettings = new SPRegionalSettings();
@@ -117,7 +116,6 @@ namespace Microsoft.SharePoint
         public SPGroupCollection SiteGroups { get; private set; }
         public SPGroupCollection Groups { get { return SiteGroups; } }
         public SPRoleDefinitionCollection RoleDefinitions { get; private set; }
-        public SPRoleAssignmentCollection RoleAssignments { get; private set; }
         public SPFeatureCollection Features { get; private set; }
         public SPRegionalSettings RegionalSettings { get; private set; }
         public SPPropertyBag Properties { get; private set; }
@@ -137,8 +135,6 @@ namespace Microsoft.SharePoint
             SPUser user = SiteUsers.FirstOrDefault(u => string.Equals(u.LoginName, logonName, StringComparison.OrdinalIgnoreCase));
             return user ?? SiteUsers.Add(logonName, string.Empty, logonName, string.Empty);
         }
-
-        public bool DoesUserHavePermissions(SPBasePermissions permissionMask) { return true; }
 
         public bool DoesUserHavePermissions(string login, SPBasePermissions permissionMask) { return true; }
 
@@ -218,7 +214,7 @@ namespace Microsoft.SharePoint
             return new SPFolder(null, null, rel);
         }
 
-        public SPFileCollection Files { get { return new SPFileCollection(null); } }
+        public SPFileCollection Files { get { return new SPFileCollection(null, this); } }
 
         public SPListCollection GetListsOfType(SPBaseType baseType)
         {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Talberen.Core.ClientData.ObjectModel;
 
 namespace Talberen.Core.FinxServiceProxy.Data.Models
 {

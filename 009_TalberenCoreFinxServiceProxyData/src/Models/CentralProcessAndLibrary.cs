@@ -1,5 +1,4 @@
 using Talberen.Core.FinxServiceProxy.Data.Interfaces;
-using Talberen.Core.ClientData.ObjectModel;
 
 
 namespace Talberen.Core.FinxServiceProxy.Data.Models

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Talberen.Core.FinxServiceProxy.Data.Interfaces;
-using Talberen.Core.FinxServiceProxy.Data.Metadata;
 
 namespace Talberen.Core.FinxServiceProxy.Data.Models
 {

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using Talberen.Core.FinxServiceProxy.Data.XMLPersister;
-using Talberen.Core.FinxServiceProxy.Data.XMLPersister.V2;
-using Talberen.Core.ClientData.ObjectModel;
 using Newtonsoft.Json;
 
 namespace Talberen.Core.FinxServiceProxy.Data.Models

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Talberen.Core.FinxServiceProxy.Data.Utilities;
 namespace Talberen.Core.FinxServiceProxy.Data.Models
 {    
     /// <summary>

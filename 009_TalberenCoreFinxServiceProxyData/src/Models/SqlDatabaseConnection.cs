@@ -1,8 +1,6 @@
-using Talberen.Core.ClientData.ObjectModel;
 using System;
 
 
-using Talberen.Core.ClientData.Util;
 
 namespace Talberen.Core.FinxServiceProxy.Data.Models
 {

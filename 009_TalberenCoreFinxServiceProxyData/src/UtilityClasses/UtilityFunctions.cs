@@ -9,11 +9,9 @@ using System.Linq;
 using System.Xml.Linq;
 using Talberen.Common.Logging;
 using Talberen.Core.ClientData;
-using Talberen.Core.FinxServiceProxy.Data.CentralLib;
 using Talberen.Core.FinxServiceProxy.Data.Interfaces;
 using Talberen.Core.FinxServiceProxy.Data.Models;
 using Talberen.Core.FinxServiceProxy.Data.ReferenceData;
-using Talberen.Core.FinxServiceProxy.Data.ReferenceDataServiceClient;
 
 namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses
 {

@@ -2,16 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using System.IO;
-using Talberen.Core.ClientData.ObjectModel;
-using Talberen.Core.ClientData.Util.Json;
 using Microsoft.Win32;
 using System.Resources;
 using System.Xml.Serialization;
-using Talberen.Core.ClientData.Persister.ScriptSerializer;
 using System.Xml.XPath;
-using Talberen.Core.ClientData.Persister.ScriptSerializer.V2;
-using Talberen.Core.ClientData.Persister;
-using Talberen.Core.ClientData.ObjectModel.Provider;
 
 namespace Talberen.Core.FinxServiceProxy.Data.Models.SubmissionModel
 {

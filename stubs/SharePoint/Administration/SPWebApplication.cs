@@ -1,0 +1,107 @@
+// Stand-in for Microsoft SharePoint Server: not that product; only the members this code base calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Microsoft.SharePoint.Administration
+{
+    public class SPWebApplication
+    {
+        private static readonly Dictionary<string, SPWebApplication> apps = new Dictionary<string, SPWebApplication>(StringComparer.OrdinalIgnoreCase);
+
+        protected SPWebApplication(string name) { Name = name; }
+
+        /// <summary>The web application of a URL's host, kept in memory.</summary>
+        public static SPWebApplication Lookup(Uri requestUri)
+        {
+            string key = requestUri.GetLeftPart(UriPartial.Authority);
+            lock (apps)
+            {
+                SPWebApplication app;
+                if (!apps.TryGetValue(key, out app))
+                    apps[key] = app = new SPWebApplication(key);
+                return app;
+            }
+        }
+
+        public Guid Id { get; } = Guid.NewGuid();
+        public string Name { get; private set; }
+        public SPFarm Farm { get { return SPFarm.Local; } }
+        public SPFeatureCollection Features { get; } = new SPFeatureCollection();
+        public SPJobDefinitionCollection JobDefinitions { get; } = new SPJobDefinitionCollection();
+        public Hashtable Properties { get; } = new Hashtable();
+
+        public void Update() { }
+    }
+
+    /// <summary>Central administration; its outbound mail settings come from SHAREPOINT_STUB_SMTP_HOST and SHAREPOINT_STUB_MAIL_FROM.</summary>
+    public class SPAdministrationWebApplication : SPWebApplication
+    {
+        private SPAdministrationWebApplication() : base("Central Administration") { }
+
+        public static SPAdministrationWebApplication Local { get; } = new SPAdministrationWebApplication();
+
+        public string OutboundMailSenderAddress
+        {
+            get { return Environment.GetEnvironmentVariable("SHAREPOINT_STUB_MAIL_FROM") ?? "sharepoint@localhost"; }
+        }
+
+        public SPOutboundMailServiceInstance OutboundMailServiceInstance
+        {
+            get { return new SPOutboundMailServiceInstance(Environment.GetEnvironmentVariable("SHAREPOINT_STUB_SMTP_HOST") ?? "localhost"); }
+        }
+    }
+
+    public class SPOutboundMailServiceInstance
+    {
+        internal SPOutboundMailServiceInstance(string address) { Server = new SPServer(address); }
+
+        public SPServer Server { get; private set; }
+    }
+
+    public class SPServer
+    {
+        internal SPServer(string address) { Address = address; Name = address; }
+
+        public string Address { get; private set; }
+        public string Name { get; private set; }
+    }
+
+    public class SPJobDefinition
+    {
+        public SPJobDefinition() { }
+
+        public SPJobDefinition(string name, SPWebApplication webApplication, SPServer server, SPJobLockType lockType)
+        {
+            Name = name;
+            WebApplication = webApplication;
+        }
+
+        public Guid Id { get; } = Guid.NewGuid();
+        public string Name { get; set; }
+        public string Title { get; set; }
+        public bool IsDisabled { get; set; }
+        public SPWebApplication WebApplication { get; private set; }
+
+        public virtual void Execute(Guid targetInstanceId) { }
+
+        public void Update()
+        {
+            if (WebApplication != null && !WebApplication.JobDefinitions.Contains(this))
+                WebApplication.JobDefinitions.Add(this);
+        }
+
+        public void Delete()
+        {
+            if (WebApplication != null)
+                WebApplication.JobDefinitions.Remove(this);
+        }
+    }
+
+    public enum SPJobLockType { None = 0, ContentDatabase = 1, Job = 2 }
+
+    public class SPJobDefinitionCollection : List<SPJobDefinition>
+    {
+    }
+}
