@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Talberen.ralneDor.Logging;
 
-namespace Talberen.ralneDor
+namespace Talberen.ralneDor.SQL
 {
     /// <summary>
     /// Runs the callers' SQL text or stored procedures over System.Data.SqlClient; each call opens

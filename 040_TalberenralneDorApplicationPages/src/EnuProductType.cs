@@ -23,6 +23,8 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         Professional,
         Standard,
         Reviewer,
-        All = 0
+        All = 0,
+        Transaction, TransactionStandAlone, TransactionServer, TransactionDesigner,
+        Query, QueryStandAlone, QueryServer, QueryDesigner, DataRequestor, SharePoint, SQL
     }
 }

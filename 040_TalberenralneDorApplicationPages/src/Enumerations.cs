@@ -64,7 +64,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         /// Standard is 2 and Advanced is 3 by implicit numbering.
         /// </summary>
         Basic = 1,
-        Standard, Advanced
+        Standard, Advanced, Intermediate
     }
 
     public enum EnuQuerySystemUsageLevel

@@ -37,6 +37,8 @@ namespace Microsoft.SharePoint
         public bool Hidden { get; set; }
         public string DefaultValue { get; set; }
         public string Description { get; set; }
+        public string Group { get; set; }
+        public string TypeAsString { get { return Type.ToString(); } }
 
         public virtual object GetFieldValue(string value) { return value; }
 
@@ -130,6 +132,12 @@ namespace Microsoft.SharePoint
             return name;
         }
 
+        public string Add(SPField field)
+        {
+            fields.Add(field);
+            return field.InternalName;
+        }
+
         public void Delete(string strFieldName) { fields.Remove(this[strFieldName]); }
 
         public IEnumerator GetEnumerator() { return fields.GetEnumerator(); }
@@ -165,10 +173,15 @@ namespace Microsoft.SharePoint
         }
 
         public SPContentTypeId Id { get; private set; }
+        public SPContentType Parent { get; set; }
         public string Name { get; set; }
         public string Group { get; set; }
         public SPWorkflowAssociationCollection WorkflowAssociations { get; } = new SPWorkflowAssociationCollection();
         public SPFieldCollection Fields { get; } = new SPFieldCollection(null);
+
+        public SPWorkflowAssociation AddWorkflowAssociation(SPWorkflowAssociation association) { return WorkflowAssociations.Add(association); }
+
+        public void RemoveWorkflowAssociation(SPWorkflowAssociation association) { WorkflowAssociations.Remove(association); }
 
         public void Update() { }
     }

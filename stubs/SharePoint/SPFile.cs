@@ -64,10 +64,10 @@ namespace Microsoft.SharePoint
         public IEnumerator GetEnumerator() { return Folders.GetEnumerator(); }
     }
 
-    public enum SPCheckOutType { Online = 0, Offline = 1, None = 2 }
-
     public class SPFile
     {
+        public enum SPCheckOutType { Online = 0, Offline = 1, None = 2 }
+
         private byte[] content;
 
         internal SPFile(SPListItem item, string url)
@@ -87,22 +87,47 @@ namespace Microsoft.SharePoint
         public SPFolder ParentFolder { get { return Item == null ? null : Item.ParentFolder; } }
         public SPCheckOutType CheckOutType { get; private set; } = SPCheckOutType.None;
         public long Length { get { return content == null ? 0 : content.Length; } }
-        public SPFileVersionCollection Versions { get { return new SPFileVersionCollection(); } }
+        public SPFileVersionCollection Versions { get { return new SPFileVersionCollection(Item == null ? null : Item.Versions); } }
 
         public byte[] OpenBinary() { return content == null ? new byte[0] : (byte[])content.Clone(); }
 
         public void SaveBinary(byte[] file) { content = (byte[])file.Clone(); }
 
-        public void CheckOut() { CheckOutType = SPCheckOutType.Online; }
+        public SPUser CheckedOutByUser { get; private set; }
+
+        public void CheckOut()
+        {
+            CheckOutType = SPCheckOutType.Online;
+            CheckedOutByUser = Item == null ? null : Item.Web.CurrentUser;
+        }
+
+        /// <summary>Moves the item to another folder of the same web, given as a URL ending in the new name.</summary>
+        public void MoveTo(string newUrl)
+        {
+            int slash = newUrl.TrimEnd('/').LastIndexOf('/');
+            SPFolder target = Item.Web.GetFolder(newUrl.Substring(0, slash));
+            if (!target.Exists)
+                throw new System.IO.DirectoryNotFoundException("No folder for " + newUrl);
+            SPFile moved = Create(target, newUrl.Substring(slash + 1), OpenBinary());
+            foreach (KeyValuePair<string, object> v in Item.Values.ToList())
+                moved.Item.Values[v.Key] = v.Value;
+            Item.Delete();
+            Item = moved.Item;
+        }
 
         public void CheckIn(string comment, SPCheckinType checkinType)
         {
             CheckOutType = SPCheckOutType.None;
+            CheckedOutByUser = null;
             if (Item != null)
                 Item.SystemUpdate(true);
         }
 
-        public void UndoCheckOut() { CheckOutType = SPCheckOutType.None; }
+        public void UndoCheckOut()
+        {
+            CheckOutType = SPCheckOutType.None;
+            CheckedOutByUser = null;
+        }
 
         public void Update() { if (Item != null) Item.Update(); }
 
@@ -167,15 +192,38 @@ namespace Microsoft.SharePoint
         public IEnumerator GetEnumerator() { return Files.GetEnumerator(); }
     }
 
+    /// <summary>The item's versions seen as file versions (their field values as properties).</summary>
     public class SPFileVersionCollection : IEnumerable
     {
-        public int Count { get { return 0; } }
-        public IEnumerator GetEnumerator() { yield break; }
+        private readonly SPListItemVersionCollection versions;
+
+        internal SPFileVersionCollection(SPListItemVersionCollection versions) { this.versions = versions; }
+
+        public int Count { get { return versions == null ? 0 : versions.Count; } }
+
+        public SPFileVersion GetVersionFromLabel(string versionLabel)
+        {
+            SPListItemVersion v = versions == null ? null : versions.GetVersionFromLabel(versionLabel);
+            return v == null ? null : new SPFileVersion(v);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return (versions == null ? Enumerable.Empty<SPFileVersion>() : versions.Cast<SPListItemVersion>().Select(v => new SPFileVersion(v))).GetEnumerator();
+        }
     }
 
     public class SPFileVersion
     {
-        public string VersionLabel { get; set; }
-        public byte[] OpenBinary() { return new byte[0]; }
+        internal SPFileVersion(SPListItemVersion version)
+        {
+            VersionLabel = version.VersionLabel;
+            Properties = new Hashtable();
+            foreach (KeyValuePair<string, object> v in version.Values)
+                Properties[v.Key.Replace("_x0020_", string.Empty)] = v.Value;
+        }
+
+        public string VersionLabel { get; private set; }
+        public Hashtable Properties { get; private set; }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 using Microsoft.SharePoint.Workflow;
 
@@ -141,6 +142,8 @@ namespace Microsoft.SharePoint
 
         public void Update() { }
 
+        public SPWorkflowAssociation UpdateWorkflowAssociation(SPWorkflowAssociation association) { return association; }
+
         public void Delete() { ParentWeb.Lists.Delete(ID); }
     }
 
@@ -176,7 +179,7 @@ namespace Microsoft.SharePoint
         public SPQuery(SPView view)
         {
             Query = view.Query;
-            ViewFields = view.ViewFields;
+            ViewFields = view.ViewFields.SchemaXml;
             RowLimit = view.RowLimit;
         }
 
@@ -228,10 +231,15 @@ namespace Microsoft.SharePoint
         public Guid ID { get; } = Guid.NewGuid();
         public string Title { get; set; }
         public string Query { get; set; }
-        public string ViewFields { get; set; }
+        public SPViewFieldCollection ViewFields { get; } = new SPViewFieldCollection();
         public uint RowLimit { get; set; }
         public SPList ParentList { get; internal set; }
         public void Update() { }
+    }
+
+    public class SPViewFieldCollection : System.Collections.Specialized.StringCollection
+    {
+        public string SchemaXml { get { return string.Concat(this.Cast<string>().Select(f => "<FieldRef Name=\"" + f + "\"/>")); } }
     }
 
     public class SPListItemCollection : IEnumerable
@@ -258,6 +266,19 @@ namespace Microsoft.SharePoint
         }
 
         public SPListItem GetItemById(int id) { return List.GetItemById(id); }
+
+        /// <summary>The items as rowset XML: one z:row with an ows_ attribute per value.</summary>
+        public string Xml
+        {
+            get
+            {
+                XNamespace rs = "urn:schemas-microsoft-com:rowset", z = "#RowsetSchema";
+                return new XElement("xml", new XAttribute(XNamespace.Xmlns + "rs", rs), new XAttribute(XNamespace.Xmlns + "z", z),
+                    new XElement(rs + "data", new XAttribute("ItemCount", items.Count),
+                        items.Select(i => new XElement(z + "row", new XAttribute("ows_ID", i.ID),
+                            i.Values.Where(v => v.Value != null).Select(v => new XAttribute("ows_" + XmlConvert.EncodeLocalName(v.Key), Convert.ToString(v.Value))))))).ToString(SaveOptions.DisableFormatting);
+            }
+        }
 
         /// <summary>One column per field of the list, one row per item.</summary>
         public DataTable GetDataTable()

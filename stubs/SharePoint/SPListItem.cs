@@ -70,6 +70,7 @@ namespace Microsoft.SharePoint
         public Hashtable Properties { get; private set; }
         public SPWorkflowCollection Workflows { get; private set; }
         public Guid ParentListId { get { return ParentList.ID; } }
+        public SPWorkflowTaskCollection Tasks { get; } = new SPWorkflowTaskCollection();
 
         public object this[string fieldName]
         {
@@ -149,6 +150,8 @@ namespace Microsoft.SharePoint
     {
         private readonly Dictionary<string, object> values;
 
+        internal IDictionary<string, object> Values { get { return values; } }
+
         internal SPListItemVersion(SPListItem item, string label, Dictionary<string, object> values)
         {
             ListItem = item;
@@ -161,5 +164,6 @@ namespace Microsoft.SharePoint
         public string VersionLabel { get; private set; }
         public DateTime Created { get; private set; }
         public object this[string fieldName] { get { object v; return values.TryGetValue(fieldName, out v) ? v : null; } }
+        public SPFieldCollection Fields { get { return ListItem.Fields; } }
     }
 }

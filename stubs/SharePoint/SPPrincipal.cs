@@ -36,6 +36,7 @@ namespace Microsoft.SharePoint
         public string Notes { get; set; }
         public bool IsSiteAdmin { get; set; }
         public bool IsDomainGroup { get; set; }
+        public SPRegionalSettings RegionalSettings { get; set; }
         public Guid Sid { get; } = Guid.NewGuid();
         public SPGroupCollection Groups
         {

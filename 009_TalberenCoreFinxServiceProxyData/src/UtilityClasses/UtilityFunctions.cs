@@ -12,6 +12,7 @@ using Talberen.Core.ClientData;
 using Talberen.Core.FinxServiceProxy.Data.Interfaces;
 using Talberen.Core.FinxServiceProxy.Data.Models;
 using Talberen.Core.FinxServiceProxy.Data.ReferenceData;
+using Microsoft.Extensions.Logging;
 
 namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses
 {

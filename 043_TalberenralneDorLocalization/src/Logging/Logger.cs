@@ -12,9 +12,9 @@ namespace Talberen.ralneDor.Logging
     {
         private const string Category = "Talberen.ralneDor";
 
-        public static void Debug(string message, [CallerFilePath] string file = "", [CallerMemberName] string member = "")
+        public static void Debug(string message, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "")
         {
-            Write("DEBUG", message, null, file, member);
+            Write("DEBUG", message, exception, file, member);
         }
 
         public static void Error(string message, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "")

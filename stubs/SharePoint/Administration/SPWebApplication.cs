@@ -31,6 +31,7 @@ namespace Microsoft.SharePoint.Administration
         public SPFeatureCollection Features { get; } = new SPFeatureCollection();
         public SPJobDefinitionCollection JobDefinitions { get; } = new SPJobDefinitionCollection();
         public Hashtable Properties { get; } = new Hashtable();
+        public bool UseClaimsAuthentication { get; set; }
 
         public void Update() { }
     }

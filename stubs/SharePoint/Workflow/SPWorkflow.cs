@@ -94,6 +94,8 @@ namespace Microsoft.SharePoint.Workflow
     {
         public Guid Id { get; } = Guid.NewGuid();
         public string Name { get; set; }
+        public bool AutoStartCreate { get; set; }
+        public bool AutoStartChange { get; set; }
     }
 
     public class SPWorkflowTemplateCollection : IEnumerable

@@ -6,8 +6,9 @@ using Microsoft.Win32;
 using System.Resources;
 using System.Xml.Serialization;
 using System.Xml.XPath;
+using Talberen.Core.FinxServiceProxy.Data.Models.SubmissionModel;
 
-namespace Talberen.Core.FinxServiceProxy.Data.Models.SubmissionModel
+namespace Talberen.Core.FinxServiceProxy.Data.Models
 {
     #region Document
     /// <summary>

@@ -6,6 +6,7 @@ using Talberen.Core.FinxServiceProxy.Data.Models;
 using Talberen.Core.FinxServiceProxy.Data.Models.SubmissionModel;
 using Talberen.Core.FinxServiceProxy.Data.SapDownload;
 using Talberen.Common.Logging;
+using Microsoft.Extensions.Logging;
 
 namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
 {

@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Talberen.Common.Logging;
 using Talberen.Core.FinxServiceProxy.Data.ReferenceData;
 using System.Linq;
+using Microsoft.Extensions.Logging;
 
 namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
 {

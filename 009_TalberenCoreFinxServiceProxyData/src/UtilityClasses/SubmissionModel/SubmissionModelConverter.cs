@@ -14,6 +14,7 @@ using Talberen.Core.FinxServiceProxy.Data.SapDownload;
 
 
 using Talberen.Common.Logging;
+using Microsoft.Extensions.Logging;
 
 
 

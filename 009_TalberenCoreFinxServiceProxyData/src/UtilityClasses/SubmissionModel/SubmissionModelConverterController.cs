@@ -7,6 +7,7 @@ using Talberen.Core.FinxServiceProxy.Data.SapDownload;
 using Talberen.Core.FinxServiceProxy.Data.SAPDownload;
 using Talberen.Core.FinxServiceProxy.Data.SAPUpload;
 using Talberen.Core.ClientData;
+using Microsoft.Extensions.Logging;
 
 namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
 {

@@ -11,7 +11,6 @@ namespace Talberen.Composer
     using Microsoft.Xml.XMLGen;
     using Newtonsoft.Json;
     using Microsoft.Deployment.Compression.Cab;
-    using MelriTro.SolutionDeployment;
     using MelriTro.SharedInfra;
     using System.Drawing;
     using System.Web;
@@ -288,7 +287,7 @@ namespace Talberen.Composer
                 HashSet<String> imageFiles = new HashSet<String>();
                 sourceDate = new StringBuilder();
 
-                foreach (FormView fv in theFormModel.View)
+                foreach (ComposerFormView fv in theFormModel.View)
                 {
                     RepeatingCustomControls = new StringBuilder();
                     AttachmentCustomControls = new StringBuilder();
@@ -550,7 +549,7 @@ namespace Talberen.Composer
             HashSet<String> l = new HashSet<String>();
             IList<FormElement> list = new List<FormElement>();
             if (fe is FormGroup) list = ((FormGroup)fe).Elements;
-            if (fe is FormView) list = ((FormView)fe).Elements;
+            if (fe is ComposerFormView) list = ((ComposerFormView)fe).Elements;
 
             for (int j = 0, max = list.Count; j < max; j++)
             {
@@ -929,7 +928,7 @@ namespace Talberen.Composer
                 return SecurityElement.Escape(select);
             }
         }
-        private String ProcessCustomControls(FormView fv, DeploymentProfile dp)
+        private String ProcessCustomControls(ComposerFormView fv, DeploymentProfile dp)
         {
             return innerProcessCustomControls(fv.Elements, dp, null);
         }
@@ -1093,7 +1092,7 @@ namespace Talberen.Composer
             return sb.ToString();
         }
 
-        private void CheckIfViewContainsField(FormView fv, Dictionary<string, List<string>> collEncryptionFieldviews)
+        private void CheckIfViewContainsField(ComposerFormView fv, Dictionary<string, List<string>> collEncryptionFieldviews)
         {
             string strViewName = string.IsNullOrEmpty(fv.spGroup) ? fv.name : fv.name + "-" + fv.spGroup;
             innerCheckIfViewContainsField(strViewName, fv.Elements, collEncryptionFieldviews);

@@ -20,7 +20,6 @@ using Microsoft.Deployment.Compression;
 using Microsoft.Deployment.Compression.Cab;
 using System.Web;
 using System.Security.AccessControl;
-using MelriTro.SharedInfra.Models.DataServices;
 using MelriTro.Solution;
 using Talberen.Solution;
 using MelriTro.SharedInfra.Models.WF;

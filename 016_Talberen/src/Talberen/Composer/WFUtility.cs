@@ -283,10 +283,10 @@ namespace Talberen.Composer
 			return blnVal;
 		}
 
-		public static void ModifyValidateDataType(SVRemotable.TalberenWebServiceData pobjWebserviceData)
+		public static void ModifyValidateDataType(MelriTro.SVRemotable.TalberenWebServiceData pobjWebserviceData)
 		{
-			SVRemotable.TalberenMappingDataCollection m_objwmdInputItems = pobjWebserviceData.InputMappingItems;
-			foreach (SVRemotable.TalberenMappingData objItem in m_objwmdInputItems)
+			MelriTro.SVRemotable.TalberenMappingDataCollection m_objwmdInputItems = pobjWebserviceData.InputMappingItems;
+			foreach (MelriTro.SVRemotable.TalberenMappingData objItem in m_objwmdInputItems)
 			{
 				if (objItem.WebServiceField.Equals("validate", StringComparison.CurrentCultureIgnoreCase))
 				{

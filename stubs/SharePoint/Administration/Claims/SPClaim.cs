@@ -47,9 +47,8 @@ namespace Microsoft.SharePoint.Administration.Claims
 
         public SPClaim DecodeClaim(string encodedClaim)
         {
-            if (!IsEncodedClaim(encodedClaim))
-                throw new ArgumentException("Not an encoded claim: " + encodedClaim);
-            return ConvertIdentifierToClaim(encodedClaim.Substring(WindowsPrefix.Length), SPIdentifierTypes.WindowsSamAccountName);
+            string value = IsEncodedClaim(encodedClaim) ? encodedClaim.Substring(WindowsPrefix.Length) : encodedClaim;
+            return ConvertIdentifierToClaim(value, SPIdentifierTypes.WindowsSamAccountName);
         }
     }
 }
