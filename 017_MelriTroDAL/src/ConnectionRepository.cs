@@ -61,5 +61,13 @@ namespace MelriTro.DAL
             // enumerates the result.
             return val.AsQueryable();           
         }
+
+        /// <summary>
+        /// As Get; connections at the teamspace scope are kept only for the given teamspace.
+        /// </summary>
+        public IQueryable<DatabaseProjection> GetConnectionTeamspace(Expression<Func<Databases, bool>> condition, int accountScope, int teamSpaceScope, Guid teamSpaceId)
+        {
+            return Get(condition, accountScope).Where(x => x.ScopeId != teamSpaceScope || x.ScopeRefId == teamSpaceId);
+        }
     }
 }

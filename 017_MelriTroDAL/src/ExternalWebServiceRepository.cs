@@ -25,6 +25,13 @@ namespace MelriTro.DAL
                .GroupJoin(finxDbContext.Tenant, x => new { accountSAP = x.TenantId, AccountScopeId = x.ScopeId }, account => new { accountSAP = account.TenantId, AccountScopeId = accountScope }, (x, Accounts) => new { x, Accounts })
                 .SelectMany(x => x.Accounts.DefaultIfEmpty(), (x, accountJoin) => new Projections.ExternalWebServicesProjection{ ConnectionName = x.x.ConnectionName, URL = x.x.URL, APIKey = x.x.APIKey, ModifiedDate = x.x.ModifiedDate, ModifiedBy = x.x.ModifiedBy, CreatedBy = x.x.CreatedBy, CreatedDate = x.x.CreatedDate, TenantId = x.x.TenantId, ScopeId = x.x.ScopeId, ScopeRefId = x.x.ScopeRefId }).AsQueryable();
         }
-    }
 
+        /// <summary>
+        /// As Get; web services at the teamspace scope are kept only for the given teamspace.
+        /// </summary>
+        public IQueryable<Projections.ExternalWebServicesProjection> GetWebServicesTeamspace(Expression<Func<ExternalWebServices, bool>> condition, int accountScope, int teamSpaceScope, Guid teamSpaceId)
+        {
+            return Get(condition, accountScope).Where(x => x.ScopeId != teamSpaceScope || x.ScopeRefId == teamSpaceId);
+        }
+    }
 }

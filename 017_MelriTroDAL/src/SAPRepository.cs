@@ -59,5 +59,13 @@ namespace MelriTro.DAL
             // then.
             return result;
         }
+
+        /// <summary>
+        /// As Get; configurations at the teamspace (Runner) scope are kept only for the given teamspace.
+        /// </summary>
+        public IQueryable<SAPProjection> GetSAPRunner(Expression<Func<SapServerConfiguration, bool>> condition, int accountScope, int teamSpaceScope, Guid teamSpaceId)
+        {
+            return Get(condition, accountScope).Where(x => x.ScopeId != teamSpaceScope || x.ScopeRefId == teamSpaceId);
+        }
     }
 }

@@ -8,7 +8,6 @@ using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
 using Talberen.ralneDor.Logging;
 using System.Data;
 using Talberen.ralneDor.Localization;
-using Resources = Talberen.ralneDor.Localization.Resources;
 
 namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 {

@@ -5,7 +5,6 @@ using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
 using Talberen.ralneDor.Configuration;
 using Talberen.ralneDor.Logging;
 using Talberen.ralneDor.ALFManagement;
-using Talberen.ralneDor.ServerRunnerService;
 using Talberen.ralneDor.Mail;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Microsoft.SharePoint;

@@ -11,7 +11,6 @@ using System.ServiceModel;
 
 
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Workflow;

@@ -5,7 +5,6 @@ using System.DirectoryServices;
 using System.Xml;
 using Microsoft.SharePoint;
 
-using ServerRunnerInterface;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
 using Talberen.ralneDor.Configuration;

@@ -19,7 +19,6 @@ using System.Security;
 using Talberen.ralneDor.Localization;
 using Talberen.ralneDor.Logging;
 using System.Linq.Expressions;
-using Resources = Talberen.ralneDor.Localization.Resources;
 
 namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 {

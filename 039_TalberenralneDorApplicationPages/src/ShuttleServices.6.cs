@@ -11,7 +11,6 @@ using Microsoft.SharePoint;
 using System.IO;
 using System.Security.Cryptography;
 using System.Xml;
-using Talberen.ralneDor.Utility;
 using System.DirectoryServices;
 using Talberen.ralneDor.Configuration;
 using System.ServiceModel;
@@ -21,9 +20,7 @@ using System.Web.UI;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Administration;
-using TalbeRenServerInstallLocator;
 using Talberen.UtilityFunctions;
-using Talberen.WCFProxies;
 using System.Runtime.ExceptionServices;
 
 #endregion

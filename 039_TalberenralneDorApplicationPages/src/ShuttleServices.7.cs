@@ -522,19 +522,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
         }
 
         /// <summary>
-        /// Escapes the LDAP filter special characters as backslash plus hex code. The backslash
-        /// must be replaced first; otherwise the backslashes added by the later replacements would
-        /// be escaped again. For example, "a(b*" becomes "a\28b\2a". Null or empty input is
-        /// returned unchanged.
-        /// </summary>
-        private static string EscapeLdapFilterValue(string pstrValue)
-        {
-            if (string.IsNullOrEmpty(pstrValue))
-                return pstrValue;
-            return pstrValue.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
-        }
-
-        /// <summary>
         /// Site-based variant of AddDomainUsers. The group is ensured on the site, and its members
         /// are resolved by SPCommonFunctions. Rows use the same column 0 and Type layout.
         /// </summary>

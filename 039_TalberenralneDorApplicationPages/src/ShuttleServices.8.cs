@@ -9,11 +9,9 @@ using Microsoft.SharePoint;
 using Talberen.ralneDor.Logging;
 using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
 using Talberen.ralneDor.ApplicationPages.Common;
-using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer.ArchivingBLL;
 using System.Xml;
 using System.Data.SqlClient;
 using Talberen.ralneDor.Mail;
-using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer.ShareOffline;
 using ICSharpCode.SharpZipLib.Zip;
 using Talberen.ralneDor.Localization;
 using Talberen.UtilityFunctions;
@@ -208,18 +206,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 dtblFinalreviewers.Rows.Add(dtrrow);                
             }
             Logger.Debug("Exiting...");
-        }
-
-        /// <summary>
-        /// Escapes the LDAP filter special characters as backslash plus hex code so a group name is
-        /// matched literally and cannot change the filter's structure.
-        /// </summary>
-        private static string EscapeLdapFilterValue(string pstrValue)
-        {
-            // Backslash is replaced first. Done later, it would double the backslashes added by
-            // the other replacements. For example, "a*b" becomes "a\2ab" and "x\y" becomes
-            // "x\5cy".
-            return pstrValue.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
         }
 
         private static bool CheckReviewerAlreadyAdded(string pstrName, DataTable dtblShuttleReviewers)

@@ -10,11 +10,11 @@ using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.Logging;
 using Talberen.ralneDor.Configuration;
 using Talberen.ralneDor.Localization;
-using Resources = Talberen.ralneDor.Localization.Resources.Talberen_Common;
 
 
 namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 {
+    using Resources = Talberen.ralneDor.Localization.Resources.Talberen_Common;
     public partial class ShuttleServices
     {
         #region Public Methods

@@ -17,7 +17,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
 using Talberen.ralneDor.Localization;
-using Resources = Talberen.ralneDor.Localization.Resources;
 
 namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 {

@@ -9,6 +9,7 @@ using System.Security.Cryptography;
 using System.Data;
 using System.Data.SqlClient;
 using Microsoft.Win32;
+using Talberen.ralneDor.SQL;
 
 namespace Talberen.ralneDor
 {
@@ -41,7 +42,7 @@ namespace Talberen.ralneDor
 
                     connectionString = connectionString.Substring(0, connectionString.Length - 1);
                     connectionString = AddIntegratedSecurityBool(connectionString);
-                    string strEncrypConn = Encrypt(connectionString, true);
+                    string strEncrypConn = DBConnection.GetEncryptedString(connectionString);
                     AddConnStringonFarm(strEncrypConn);
                     UpdateConfigurationDB(connectionString);
                     Console.WriteLine("Thanks!! Database Installer Sucessfully Completed . ");
@@ -190,48 +191,6 @@ namespace Talberen.ralneDor
         }
 
         #region [ Utility Methods ]
-
-        /// <summary>
-        /// Returns the TripleDES encrypted value as a Base64 string.
-        /// </summary>
-        /// <param name="toEncrypt">Value to be encrypted</param>
-        /// <param name="useHashing">True if need to generate hash</param>
-        /// <returns>Encrypted string</returns>
-        private static string Encrypt(string toEncrypt, bool useHashing)
-        {
-            byte[] keyArray;
-            byte[] toEncryptArray = System.Text.UTF8Encoding.UTF8.GetBytes(toEncrypt);
-
-            //get the byte code of the string
-            string key = "ENCRYPTION_KEY_PLACEHOLDER";
-            if (useHashing)
-            {
-                MD5CryptoServiceProvider hashmd5 = new MD5CryptoServiceProvider();
-                keyArray = hashmd5.ComputeHash(System.Text.UTF8Encoding.UTF8.GetBytes(key));
-                hashmd5.Clear();
-            }
-            else
-                keyArray = System.Text.UTF8Encoding.UTF8.GetBytes(key);
-
-            TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
-            //set the secret key for the tripleDES algorithm
-            tdes.Key = keyArray;
-            //mode of operation. there are other 4 modes.
-            //We choose ECB(Electronic code Book)
-            tdes.Mode = CipherMode.ECB;
-            //padding mode(if any extra byte added)
-            tdes.Padding = PaddingMode.PKCS7;
-
-            ICryptoTransform cTransform = tdes.CreateEncryptor();
-            //transform the specified region of bytes array to resultArray
-            byte[] resultArray =
-              cTransform.TransformFinalBlock(toEncryptArray, 0,
-              toEncryptArray.Length);
-            //Release resources held by TripleDes Encryptor
-            tdes.Clear();
-            //Return the encrypted data into unreadable string format
-            return Convert.ToBase64String(resultArray, 0, resultArray.Length);
-        }
 
         /// <summary>
         /// Returns Connection Sting with credentials used based upon entered values

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using MelriTro.DAL.Entities.IS;
 
 
@@ -16,7 +17,7 @@ namespace MelriTro.DAL.IRepositories
         /// </summary>
         byte GetJobStatus(Guid condition);
 
-        byte GetJobOfStatus(byte status);
+        List<IS_JobDetail> GetJobOfStatus(byte status);
         IS_JobDetail GetJobDetail(Guid id);   
 
     }

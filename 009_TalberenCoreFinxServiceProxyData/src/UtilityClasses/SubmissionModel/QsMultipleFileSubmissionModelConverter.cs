@@ -124,7 +124,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
         /// </summary>
         protected override ScriptFileMetaInfo BasicMetaInfoCreation(dynamic Script)
         {
-            return base.BasicMetaInfoCreation(Script);
+            return base.BasicMetaInfoCreation((object)Script);
         }
 
         #endregion

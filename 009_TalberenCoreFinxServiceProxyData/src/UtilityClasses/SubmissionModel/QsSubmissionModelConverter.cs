@@ -7,6 +7,7 @@ using Talberen.Core.FinxServiceProxy.Data.Models.SubmissionModel;
 using Talberen.Core.FinxServiceProxy.Data.SapDownload;
 using Talberen.Common.Logging;
 using Microsoft.Extensions.Logging;
+using Talberen.Core.FinxServiceProxy.Data.SAPDownload;
 
 namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
 {
@@ -136,7 +137,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
         /// </summary>
         protected virtual ScriptFileMetaInfo BasicMetaInfoCreation(dynamic Script)
         {
-            return base.CreateMetaInfo(Script);
+            return base.CreateMetaInfo((object)Script);
         }
 
         #endregion

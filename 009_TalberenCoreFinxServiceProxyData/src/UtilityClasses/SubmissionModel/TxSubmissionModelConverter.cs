@@ -105,7 +105,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
         /// </summary>
         protected ScriptFileMetaInfo BasicMetaInfoCreation(dynamic txScript)
         {
-            return base.CreateMetaInfo(txScript);
+            return base.CreateMetaInfo((object)txScript);
         }
 
         protected override ScriptFiles CreateScriptFiles(dynamic txScript)
@@ -123,7 +123,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
         /// </summary>
         protected virtual ScriptFiles BasicScriptCreation(dynamic txScript)
         {
-            return base.CreateScriptFiles(txScript);
+            return base.CreateScriptFiles((object)txScript);
         }
 
     }

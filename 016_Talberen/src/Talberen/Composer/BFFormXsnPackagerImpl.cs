@@ -1073,13 +1073,13 @@ namespace Talberen.Composer
                     {
                         String matchStr = ((FormCustomControl)fe).binding;
                         String match = matchStr.Substring(matchStr.LastIndexOf("/") + 1);
-                        if (parent.repeating)
+                        if (parent != null && parent.repeating)
                             match = parent.grpbinding.Substring("my:myFields".Length + 2) + "/my:Repeating_Content/" + match;
 
                         sb.Append("<xsl:apply-templates select=\"" + match + "\" mode=\"_2\" />");
-                        AttachmentCustomControls.Append(processAttachmentCustomControl((FormCustomControl)fe, match, parent.repeating));
+                        AttachmentCustomControls.Append(processAttachmentCustomControl((FormCustomControl)fe, match, parent != null && parent.repeating));
                     }
-                    else if (parent.repeating)
+                    else if (parent != null && parent.repeating)
                     {
                         sb.Append("<xsl:apply-templates select=\"" + parent.grpbinding.Substring("my:myFields".Length + 2) + "/my:Repeating_Content\" mode=\"_2\" />");
                         RepeatingCustomControls.Append(processRepeatingCustomControl((FormCustomControl)fe, parent));

@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Security;
+using System.Xml;
+using Talberen.Composer;
+using Xunit;
+
+namespace Talberen.Composer.Tests
+{
+    public class ComposerTests
+    {
+        private const string FormJson = @"{
+ 'View': [ { 'name': 'Main', 'label': 'Main view', 'Elements': [
+   { '$type': 'Talberen.Composer.FormControl_Url, Talberen.Composer', 'binding': '/my:myFields/my:Link',
+     'linkxpath': 'my:Link', 'textxpath': 'my:Text', 'newwindow': true } ] } ],
+ 'Schema': [ { 'Form_Data': [ { 'nodeName': 'my:Link', 'binding': '/my:myFields/my:Link', 'isLeaf': true, 'datatype': 'string' } ] } ],
+ 'images': { 'images': {} } }";
+
+        [Fact]
+        public void ProcessFormPacksTheFormIntoAnXsnCabinetWithDeploymentVariantsApplied()
+        {
+            string tmp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(tmp);
+            try
+            {
+                var doc = new XmlDocument();
+                doc.LoadXml("<SolutionModel><Form_JSON>" + SecurityElement.Escape(FormJson.Replace('\'', '"')) + "</Form_JSON><FormSchemaXml>"
+                    + SecurityElement.Escape("<my:myFields xmlns:my=\"urn:my\"><my:Link/></my:myFields>") + "</FormSchemaXml></SolutionModel>");
+                var profile = new DeploymentProfile
+                {
+                    DeploymentVariants = new Dictionary<string, DeploymentVariant>
+                    {
+                        ["/my:myFields/my:Link>Link"] = new DeploymentVariant { Value = "my:ProdLink" }
+                    }
+                };
+                string xsn = Path.Combine(tmp, "Form.xsn");
+
+                new BFFormXsnPackagerImpl { SolutionName = "Form" }.ProcessForm(doc, tmp, xsn, profile);
+
+                string outDir = Path.Combine(tmp, "out");
+                using (Process p = Process.Start(new ProcessStartInfo("cabextract", "-q -d \"" + outDir + "\" \"" + xsn + "\"") { UseShellExecute = false }))
+                {
+                    p.WaitForExit();
+                    Assert.Equal(0, p.ExitCode);
+                }
+                foreach (string f in new[] { "manifest.xsf", "myschema.xsd", "template.xml", "sampledata.xml", "svcustomform.js" })
+                    Assert.True(File.Exists(Path.Combine(outDir, f)), f);
+                string view = File.ReadAllText(Path.Combine(outDir, "Main.xsl"));
+                Assert.Contains("my:ProdLink", view);
+                Assert.DoesNotContain(">my:Link<", view);
+                Assert.Contains(">-1<", view);
+                Assert.Contains("<xsf:view name=\"Main\" caption=\"Main view\">", File.ReadAllText(Path.Combine(outDir, "manifest.xsf")));
+            }
+            finally
+            {
+                Directory.Delete(tmp, true);
+            }
+        }
+
+        [Fact]
+        public void ServicesUrlPointsAtTheSiteServiceOrTheAppServiceForTheHost()
+        {
+            var deployer = new SolutionDeployer();
+            Assert.Equal("http://sp.local/sites/a/_vti_bin/WFServices.asmx", deployer.ServicesUrl(null, "sp.local/sites/a/"));
+            Assert.StartsWith("https://app.local/WFWebService/WFServices.asmx?SPHostUrl=", deployer.ServicesUrl("https://app.local", "http://sp.local"));
+        }
+    }
+}
