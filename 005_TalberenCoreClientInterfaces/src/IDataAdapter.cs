@@ -17,7 +17,7 @@ namespace Talberen.Core.ClientInterfaces
         /// Returns a success flag. The data that was read comes back through the ref document.
         /// </summary>
         bool GetData(ref XDocument pobjSourceAdapData);
-        void SetAdapterSetupData(AdapterSetupData pobjSetupData);
+        void SetAdapterSetupData(DataAdapterConfig pobjSetupData);
         /// <summary>
         /// Takes the destination document and returns a document, so results come back from the
         /// call itself rather than through a ref argument.

@@ -25,6 +25,6 @@ namespace Talberen.Core.ClientInterfaces
         /// </summary>
         string GetData(ref XDocument pobjSourceAdapData);
 
-        void SetAdapterSetupData(AdapterSetupData pobjSetupData);
+        void SetAdapterSetupData(DataAdapterConfig pobjSetupData);
     }
 }

@@ -4,12 +4,6 @@ using System;
 
 using Talberen.Common.Logging;
 using Talberen.Core.ClientUtility.ComRetry;
-using Talberen.Core.DesignSettings;
-using Talberen.Core.Exceptions;
-using Talberen.Core.FileRefreshCall;
-using Talberen.Core.FileRefreshCall.WindowsForms;
-using Talberen.Core.LibraryResources;
-using Talberen.Core.Localization.Factory;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {
@@ -87,7 +81,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
             {
                 isvalidfile = true;
             }
-            else if (ObjMSOfficeStructure.Version > AppLibrary.ExcelVersion.Excel2003)
+            else if (ObjMSOfficeStructure.Version > XLVersion.XL2003)
             {
                 if (fileExtension.Length > 5)
                 {

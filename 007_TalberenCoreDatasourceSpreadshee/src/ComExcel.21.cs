@@ -10,6 +10,7 @@ using Talberen.Core.ClientData;
 using Talberen.Core.ClientData.Resources;
 using Talberen.Core.ClientUtility;
 using Talberen.Common.Logging;
+using DataSource = Talberen.Core.ClientData.DataSource;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {

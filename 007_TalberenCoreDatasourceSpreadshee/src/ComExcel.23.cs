@@ -3,15 +3,9 @@ using System.Collections.Concurrent;
 using System.Data;
 
 using Talberen.Core.ClientData;
-using Talberen.Core.ClientData.DataSources;
 using Talberen.Core.ClientData.DataSource;
-using Talberen.Core.ClientData.DataSources.Connections;
 using Talberen.Core.ClientData.Resources;
-using Talberen.Core.ClientInterface.DataSources;
 using Talberen.Core.ClientUtility;
-using Talberen.Core.ClientData.DataSources.SpaceAction;
-using Talberen.Core.Common;
-using Talberen.Core.ClientInterfaces.Util;
 namespace Talberen.Core.Datasource.Spreadsheet
 {
     public partial class ComExcel : Excel, IDisposable

@@ -6,6 +6,7 @@ using Talberen.Core.ClientData.Resources;
 using Talberen.Core.FinxServiceProxy.Data.Models;
 using Talberen.Core.ClientData;
 using Talberen.Core.ClientUtility;
+using DataSource = Talberen.Core.ClientData.DataSource;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Talberen.Core.ClientData.Excel;
 using Talberen.Core.ClientData.DataSource;
 using Talberen.Core.ClientInterfaces;
 using Talberen.Core.ClientUtility;

@@ -2,7 +2,6 @@ using System;
 
 
 using Talberen.Core.ClientData;
-using Talberen.Core.ClientInterfaces.Interfaces;
 using Talberen.Core.Datasource;
 using Microsoft.Extensions.Logging;
 using Talberen.Core.ClientUtility.ComRetry;

@@ -5,6 +5,7 @@ using Talberen.Core.ClientData;
 using Talberen.Core.ClientInterfaces;
 using Talberen.Core.ClientUtility;
 using Talberen.Core.ClientUtility.ComRetry;
+using DataSource = Talberen.Core.ClientData.DataSource;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {

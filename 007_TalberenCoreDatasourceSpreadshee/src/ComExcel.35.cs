@@ -4,9 +4,7 @@ using Talberen.Core.ClientInterfaces;
 using Talberen.Core.ClientData.DataSource;
 using Talberen.Core.ClientData;
 using System.Collections.Generic;
-using Talberen.Core.User;
 using Talberen.Core.ClientUtility;
-using Talberen.Core.ClientUtility.Settings;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {

@@ -2,16 +2,8 @@ using System;
 using Talberen.Core.ClientData;
 using Talberen.Core.ClientUtility.ComRetry;
 using Talberen.Core.FinxServiceProxy.Data;
-using Talberen.Core.FinxServiceProxy.Data.Shared;
-using Talberen.Core.FinxServiceProxy.Data.Shared.SchemaAttributes;
-using Talberen.Core.Infra;
-using Talberen.Core.OldDataAPI;
-using Talberen.Core.Provider;
-using Talberen.Core.WmanApi;
 using Microsoft.Win32;
-using Talberen.Recorder.Definition.UiApi;
 using System.Windows.Forms;
-using Talberen.Core.Security.Util;
 
 namespace Talberen.Core.Datasource.Spreadsheet{
     /// <summary>

@@ -2,7 +2,6 @@ namespace Talberen.Core.Datasource.Spreadsheet
 {
     using System;
     using Microsoft.Win32;
-    using Talberen.Core.ClientInterfaces.Datasources;
     using Talberen.Core.ClientData;
     using Talberen.Core.ClientUtility;
     using Microsoft.Extensions.Logging;

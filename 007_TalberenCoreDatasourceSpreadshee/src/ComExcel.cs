@@ -7,6 +7,7 @@ using Talberen.Core.ClientData.Resources;
 using Talberen.Core.ClientUtility.ComRetry;
 using Talberen.Common.Logging;
 using System.Runtime.InteropServices.ComTypes;
+using DataSource = Talberen.Core.ClientData.DataSource;
 
 
 namespace Talberen.Core.Datasource.Spreadsheet
@@ -20,7 +21,6 @@ namespace Talberen.Core.Datasource.Spreadsheet
         private readonly Dictionary<string, bool> dictSheetProtect = new Dictionary<string, bool>();
         private dynamic excelApp = null;
         private bool excelBusyRequired = false;
-        private object excelWindow = null;
         private string masterGUIDPublish = string.Empty;
         private dynamic mobjWorkbook = null;
         private string mstrRowSource = string.Empty;

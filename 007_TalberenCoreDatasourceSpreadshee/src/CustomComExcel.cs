@@ -6,6 +6,7 @@ using Talberen.Core.ClientData;
 using Talberen.Core.ClientData.Transaction;
 using Talberen.Common.Logging;
 using static Talberen.Core.ClientUtility.UtilityFunctions;
+using DataSource = Talberen.Core.ClientData.DataSource;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {

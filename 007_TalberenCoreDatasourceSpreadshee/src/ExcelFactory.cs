@@ -1,6 +1,7 @@
 using System;
 using Talberen.Core.ClientData;
 using Talberen.Core.ClientInterfaces;
+using DataSource = Talberen.Core.ClientData.DataSource;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {

@@ -12,9 +12,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
     using Talberen.Core.ClientData.Resources;
     using Talberen.Core.ClientUtility;
     using Talberen.Common.Logging;
-    using DataSourcePassword = Talberen.Core.ClientInterfaces.DataSourcePassword;
     using static System.String;
-    using Worktable;
     using Microsoft.Extensions.Logging;
 
     /// <summary>

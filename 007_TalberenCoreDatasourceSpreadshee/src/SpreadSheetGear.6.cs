@@ -5,7 +5,7 @@ using System.Linq;
 using Microsoft.Extensions.Logging;
 using Talberen.Common.Logging;
 using Talberen.Core.ClientData.DataSource;
-using Excel = Talberen.Core.ClientData.DataSource.Excel;
+using Excel = Talberen.Core.Datasource.Spreadsheet.Excel;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {

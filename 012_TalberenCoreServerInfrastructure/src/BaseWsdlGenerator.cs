@@ -72,7 +72,7 @@ namespace Talberen.Core.ServerInfrastructure
             // read only when SSOType is EpLogon.
             return WsdlProps.Root.GetValueOfElement<Ssotype>("SSOType") == Ssotype.WindowsSSO
                                           || (WsdlProps.Root.GetValueOfElement<Ssotype>("SSOType") == Ssotype.EpLogon
-                                          && WsdlProps.Root.GetValueOfElement<EPLogonUsing>("EpLogonUsing") == EPLogonUsing.SSOIntegratedLogon);
+                                          && WsdlProps.Root.GetValueOfElement<EPLogonUsing>("EpLogonUsing") == EPLogonUsing.SPNego);
 
 
         }
@@ -332,9 +332,9 @@ namespace Talberen.Core.ServerInfrastructure
             // It never overlaps with IsWindowsSSO, so one mode never yields both the Windows and
             // the system credential types. Modes matching neither check get no credential types
             // from either method.
-            return (WsdlProps.Root.GetValueOfElement<Ssotype>("SSOType") == Ssotype.Logon 
+            return (WsdlProps.Root.GetValueOfElement<Ssotype>("SSOType") == Ssotype.NonSSO 
                 || (WsdlProps.Root.GetValueOfElement<Ssotype>("SSOType") == Ssotype.EpLogon 
-                && WsdlProps.Root.GetValueOfElement<EPLogonUsing>("EpLogonUsing") == EPLogonUsing.Logon) 
+                && WsdlProps.Root.GetValueOfElement<EPLogonUsing>("EpLogonUsing") == EPLogonUsing.Credentials) 
                 || WsdlProps.Root.GetValueOfElement<Ssotype>("SSOType") == Ssotype.SiteMinder);
 
 

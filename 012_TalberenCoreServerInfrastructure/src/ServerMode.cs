@@ -5,6 +5,6 @@ namespace Talberen.Core.ServerInfrastructure
         /// <summary>
         /// Values run from zero in this order; inserting a member shifts the ones after it.
         /// </summary>
-        AutoPost, Publish, Execute,QueryLov
+        None, AutoPost, Publish, Execute,QueryLov
     }
 }

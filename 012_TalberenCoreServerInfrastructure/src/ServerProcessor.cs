@@ -6,6 +6,7 @@ namespace Talberen.Core.ServerInfrastructure
     using System.Security.Principal;
     using System.Text;
     using System.Xml.Linq;
+    using Microsoft.Extensions.Logging;
     using Talberen.Common.Logging;
     using Talberen.Common.SapConnectorApi;
     using Talberen.Core.ClientData;
@@ -19,6 +20,7 @@ namespace Talberen.Core.ServerInfrastructure
     using Talberen.Core.ServerInfrastructure.Helpers;
     using Talberen.Core.ServerInfrastructure.Interfaces;
     using Talberen.UtilityFunctions.EncryptionDecryption;
+    using ProductType = Talberen.Core.Server.SapOperations.ProductType;
 
     /// <summary>
     /// core class for handling requesta from UI
@@ -493,7 +495,7 @@ namespace Talberen.Core.ServerInfrastructure
 
             // For these SSO types Windows credentials are not allowed; sending a non-empty Windows
             // user name or password to Run, RunAsync or QueryData fails with 2079.
-            if (this.SSoType == Ssotype.SiteMinder || this.SSoType == Ssotype.X509 || this.SSoType == Ssotype.SAPSSO || this.SSoType == Ssotype.Cybersafe || (this.SSoType == Ssotype.EpLogon && this.EplpgonUsing == EPLogonUsing.EP_SINGLESIGNON) || this.SSoType == Ssotype.None || (this.SSoType == Ssotype.WindowsSSO && this.executionInfoXML.Root.Element("LogonInformation").Element("SapServerInformation").Element("SSODetails").GetValueOfElement<bool>("SNCWithUserPassword")))
+            if (this.SSoType == Ssotype.SiteMinder || this.SSoType == Ssotype.X509 || this.SSoType == Ssotype.SAPSSO || this.SSoType == Ssotype.Cybersafe || (this.SSoType == Ssotype.EpLogon && this.EplpgonUsing == EPLogonUsing.Credentials) || this.SSoType == Ssotype.NonSSO || (this.SSoType == Ssotype.WindowsSSO && this.executionInfoXML.Root.Element("LogonInformation").Element("SapServerInformation").Element("SSODetails").GetValueOfElement<bool>("SNCWithUserPassword")))
             {
                 if (soapMessage.Root.Name.LocalName.Equals("Run") || soapMessage.Root.Name.LocalName.Equals("RunAsync") || soapMessage.Root.Name.LocalName.Equals("QueryData"))
                 {
@@ -522,7 +524,7 @@ namespace Talberen.Core.ServerInfrastructure
                     // if it carries a non-empty SAP user or password (2082), while the
                     // RunWithSAPCreds variants are refused as soon as the element is present
                     // (2078).
-                    if (this.SSoType == Ssotype.X509 || this.SSoType == Ssotype.SAPSSO || this.SSoType == Ssotype.Cybersafe || (this.SSoType == Ssotype.EpLogon && this.EplpgonUsing == EPLogonUsing.EP_PASSPORTTICKET) || (this.SSoType == Ssotype.WindowsSSO && !this.executionInfoXML.Root.Element("LogonInformation").Element("SapServerInformation").Element("SSODetails").GetValueOfElement<bool>("SNCWithUserPassword")))
+                    if (this.SSoType == Ssotype.X509 || this.SSoType == Ssotype.SAPSSO || this.SSoType == Ssotype.Cybersafe || (this.SSoType == Ssotype.EpLogon && this.EplpgonUsing == EPLogonUsing.SPNego) || (this.SSoType == Ssotype.WindowsSSO && !this.executionInfoXML.Root.Element("LogonInformation").Element("SapServerInformation").Element("SSODetails").GetValueOfElement<bool>("SNCWithUserPassword")))
                     {
                         if (soapMessage.Root.Name.LocalName.Equals("QueryData"))
                         {
@@ -1269,7 +1271,7 @@ namespace Talberen.Core.ServerInfrastructure
         {
             // True for the SSO types that log on to SAP with a user name and password: none, EP
             // single sign-on, SiteMinder, and Windows SSO with user-and-password SNC.
-            return this.SSoType == Ssotype.None || (this.SSoType == Ssotype.EpLogon && this.EplpgonUsing == EPLogonUsing.EP_SINGLESIGNON) || this.SSoType == Ssotype.SiteMinder || (this.SSoType == Ssotype.WindowsSSO && this.ExecutionInfoXML.Root.Element("LogonInformation").Element("SapServerInformation").Element("SSODetails").GetValueOfElement<bool>("SNCWithUserPassword"));
+            return this.SSoType == Ssotype.NonSSO || (this.SSoType == Ssotype.EpLogon && this.EplpgonUsing == EPLogonUsing.Credentials) || this.SSoType == Ssotype.SiteMinder || (this.SSoType == Ssotype.WindowsSSO && this.ExecutionInfoXML.Root.Element("LogonInformation").Element("SapServerInformation").Element("SSODetails").GetValueOfElement<bool>("SNCWithUserPassword"));
         }
 
         /// <summary>
@@ -1384,11 +1386,11 @@ namespace Talberen.Core.ServerInfrastructure
 
             switch (runStage)
             {
-                case RunStages.ReadingData:
+                case RunStages.Reading:
                     status = CoreResourceLocator.Current.GetValue(ResourceManagerName.CoreResourceManager, "IDC_ReadingData");
                     break;
 
-                case RunStages.WritingData:
+                case RunStages.Writing:
                     status = CoreResourceLocator.Current.GetValue(ResourceManagerName.CoreResourceManager, "IDC_WritingData");
                     break;
 

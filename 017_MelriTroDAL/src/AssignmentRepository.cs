@@ -63,6 +63,17 @@ namespace MelriTro.DAL
         }
 
         /// <summary>
+        /// Of the given users, the one with the fewest open (status 1) assignments of the solution;
+        /// a user with none comes first, ties keep the order of the list.
+        /// </summary>
+        public string GetLeastBusyActorForSolution(Guid SolutionId, List<string> usernameList)
+        {
+            var counts = pp.WFAssignment.Where(assign => assign.SolutionID == SolutionId && assign.Status == 1 && usernameList.Contains(assign.Actor))
+                .GroupBy(assign => assign.Actor).Select(g => new { Actor = g.Key, Count = g.Count() }).ToList();
+            return usernameList.OrderBy(u => counts.Where(c => string.Equals(c.Actor, u, StringComparison.OrdinalIgnoreCase)).Sum(c => c.Count)).FirstOrDefault();
+        }
+
+        /// <summary>
         /// A lock is live while its release date is at or after the current UTC time; the caller's
         /// own assignment is excluded, and a null ProcessId or AssignmentId never matches in the
         /// comparison.

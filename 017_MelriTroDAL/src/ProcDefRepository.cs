@@ -88,5 +88,19 @@ namespace MelriTro.DAL
 
             return query;
         }
+
+        /// <summary>
+        /// The newest version of the named definition whose solution package lies in the named
+        /// library of the named teamspace of the tenant; null when there is none.
+        /// </summary>
+        public ProcDef GetProcessDefinationByName(Guid TenantId, string teamspaceName, string libraryName, string Name)
+        {
+            return (from proc in pp.ProcDef.Where(x => x.TenantId == TenantId && x.Name == Name)
+                    join pkg in pp.FR_FileInfo_ComposerPkg.Where(x => x.IsLatest) on proc.SolutionId equals pkg.ComposerPkgID
+                    join lib in pp.FrLibraries.Where(x => x.Name == libraryName) on pkg.LibraryId equals lib.id
+                    join ts in pp.TeamSpace.Where(x => x.Name == teamspaceName) on pkg.TeamspaceID equals ts.TeamSpaceId
+                    orderby proc.Version descending
+                    select proc).FirstOrDefault();
+        }
     }
 }

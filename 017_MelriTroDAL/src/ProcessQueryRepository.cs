@@ -247,5 +247,69 @@ namespace MelriTro.DAL
             // run in memory, not in SQL.
             return result2.AsQueryable();
         }
+
+        /// <summary>
+        /// The performer (swimlane) name under which the assignment's actor takes part in its
+        /// process; null when the assignment or performer is not found.
+        /// </summary>
+        public string GetPerfomerForBulkReassignment(Guid taskAssignmentId)
+        {
+            return (from assign in pp.WFAssignment.Where(x => x.ID == taskAssignmentId)
+                    join perf in pp.WFPerformer on assign.ProcessId equals perf.ProcId
+                    where perf.UserId == assign.ActorUserId
+                    select perf.PerformerDefName).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// All processes of a solution in a library of the teamspace, without permission checks.
+        /// </summary>
+        public IQueryable<ProcessDetailProjection> GetSolutionProcessesForSite(Guid TenantId, Guid TeamSpaceId, Guid LibraryId, Guid SoluionId)
+        {
+            return pp.WF_ProcessDetailsView_withoutPermission.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamSpaceId
+                && x.LibraryId == LibraryId && x.SolutionId == SoluionId).Select(x => new ProcessDetailProjection
+            {
+                ID = x.ID,
+                DefId = x.DefId,
+                TenantId = x.TenantId,
+                TeamspaceId = x.TeamspaceId,
+                SolutionId = x.SolutionId,
+                Name = x.Name,
+                CreationDate = x.CreationDate,
+                DueDate = x.DueDate,
+                Originator = x.Originator,
+                CompletionDate = x.CompletionDate,
+                ProcessStatusCode = x.ProcessStatusCode,
+                LibraryId = x.LibraryId,
+                SolutionId_LibraryId = x.SolutionId_LibraryId,
+                DefName = x.DefName,
+                LastApprover = x.LastApprover,
+                DataFileId = x.DataFileId,
+                TaskItemTitle = x.TaskItemTitle,
+                TimeStamp = x.TimeStamp,
+                MiscInfo = x.MiscInfo,
+                ParentProcessId = x.ParentProcessId,
+                InheritanceLabel = x.InheritanceLabel,
+                Note = x.Note,
+                IsForced = x.IsForced,
+                ProcDefStatus = x.ProcDefStatus,
+                ProcDefVersion = x.ProcDefVersion,
+                ProcDefDuration = x.ProcDefDuration,
+                Author = x.Author,
+                ProcessType = x.ProcessType,
+                Description = x.Description,
+                DocOrForm = x.DocOrForm,
+                ProcDefCreationDate = x.ProcDefCreationDate,
+                ProcessStatus = x.ProcessStatus,
+                UserId = x.UserId,
+                ProcessDataItemType = x.ProcessDataItemType,
+                SystemWorkflow = x.SystemWorkflow,
+                ComposerPkgId = x.ComposerPkgId,
+                HasZenteVexPostProcessView = x.HasZenteVexPostProcessView,
+                HasZenteVexProcessStatusView = x.HasZenteVexProcessStatusView,
+                HasZenteVexResubmitView = x.HasZenteVexResubmitView,
+                ExternalFileName = x.ExternalFileName,
+                DefaultViewName = x.DefaultViewName
+            });
+        }
     }
 }

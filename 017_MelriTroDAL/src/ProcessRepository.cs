@@ -20,6 +20,19 @@ namespace MelriTro.DAL
     /// </summary>
     public class ProcessRepository : Repository<WF_Process>, IProcessRepository
     {
+        /// <summary>
+        /// Process status codes (WF_Process.Status) read here; the values follow the workflow's
+        /// process states (2 running, waiting on an assignee; 3 completed; 7 blocked).
+        /// </summary>
+        private enum ProcStatus { Completed = 3 }
+        private enum WFStatus { WaitOnAssignee = 2, Faulted = 7 }
+
+        /// <summary>
+        /// Process data item types read here, numbered as the library types (1 transaction script,
+        /// 4 data file).
+        /// </summary>
+        private enum ProcessDataItemType { Script = 1, Data = 4 }
+
         #region ctor
 
         public ProcessRepository(FinxDbContext finxDbContext) : base(finxDbContext)

@@ -1,1 +1,2 @@
 global using Resources = Talberen.ralneDor.Localization.Resources;
+global using ServiceConfiguration = Talberen.Server.ClientTools.WcfProxies.ServiceConfiguration;

@@ -13,7 +13,21 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         MultiplralneDorFile,
         LinkedShuttleFile,
         LinkedQueryFile,
-        QueryFile
+        QueryFile,
+        eSe16Transaction,
+        eSE16Embedded,
+        RESOURCEFILE,
+        WORKBOOK,
+        CUSTOM_OBJECT,
+        TXR,
+        UTXR,
+        LTXR,
+        FileBase,
+        ScriptBase,
+        MultiplralneDorBase,
+        MultipleScriptBase,
+        Shuttle = ShuttleFile,
+        Data = DataFile
     }
 
     /// <summary>
@@ -42,7 +56,16 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         Wednesday = 8,
         Thursday = 16,
         Friday = 32,
-        Saturday = 64
+        Saturday = 64,
+        ALL_DAYS = All,
+        AllDays = All,
+        SUNDAY = Sunday,
+        MONDAY = Monday,
+        TUESDAY = Tuesday,
+        WEDNESDAY = Wednesday,
+        THURSDAY = Thursday,
+        FRIDAY = Friday,
+        SATURDAY = Saturday
     }
 
     /// <summary>
@@ -52,7 +75,14 @@ namespace Talberen.ralneDor.ApplicationPages.Common
     {
         Standard = 1,
         Weekly = 2,
-        Monthly = 3
+        Monthly = 3,
+        AlwaysAccess = Standard,
+        ALWAYS_ACCESS = Standard,
+        TimeRange = Weekly,
+        WEEKLY_ACCESS = Weekly,
+        SpecificTimeRange = Monthly,
+        MONTHLY_ACCESS = Monthly,
+        MonthDays = Monthly
     };
 
     /// <summary>
@@ -64,7 +94,10 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         /// Standard is 2 and Advanced is 3 by implicit numbering.
         /// </summary>
         Basic = 1,
-        Standard, Advanced, Intermediate
+        Standard, Advanced, Intermediate,
+        BASIC = Basic,
+        STANDARD = Standard,
+        ADVANCED = Advanced
     }
 
     public enum EnuQuerySystemUsageLevel
@@ -73,12 +106,20 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         NotDefined = 0,
         Low = 1,
         Medium = 2,
-        High = 3
+        High = 3,
+        Execution,
+        View,
+        UpdateMaster,
+        NoneDefined = NotDefined
     }
 
     public enum EnuSapServerType
     {
         None = 0, Production = 1, NonProduction = 2,
+        ProductionServer = Production,
+        NonProductionServer = NonProduction,
+        All = 3,
+        Undefined = None
     }
 
     /// <summary>
@@ -124,7 +165,12 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         Completed,
         DataTemplate,
         QueryTemplate,
-        NotApplicable
+        NotApplicable,
+        NotApproved = ApprovalDenied,
+        ReadyForReview = Review,
+        DataFileReadyForReview,
+        DataFileInProgress,
+        InProgress = Work_in_Progress
     }
 
     /// <summary>
@@ -163,7 +209,12 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         QueryShuttleDDA,
         ReportsViewer,
         SystemWebServiceDeveloper,
-        AccessDevelpoers
+        AccessDevelpoers,
+        ralneDor_Site_Administrator_Role = ralneDorSiteAdministrator,
+        ralneDor_License_Administrator_Role = LicenseAdministrator,
+        ralneDor_Reports_Viewer_Role = ReportsViewer,
+        QUERY_SHUTTLE_SERVER = AccessDevelpoers + 1,
+        TxReviewer = ShuttleReviewer
     }
 
     public enum EnuDataReviewProcess
@@ -171,7 +222,13 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         DeveloperDefined,
         NoDataReview,
         RunAndReviewOneStep,
-        RunAndReviewSeparately
+        RunAndReviewSeparately,
+        NONE = DeveloperDefined,
+        NotRequired = NoDataReview,
+        NoReviewRequired = NoDataReview,
+        OneStepProcess = RunAndReviewOneStep,
+        TwoStepProcess = RunAndReviewSeparately,
+        ReviewAndPostSeparately = RunAndReviewSeparately
     }
 
 
@@ -187,7 +244,12 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         LabelControlledByServer,
         ddlControlledByServer,
         FeatureDefaultValue,
-        FeatureDataType
+        FeatureDataType,
+        ClientFeatureID = ClientFeatureId,
+        ControlByServer = ddlControlledByServer,
+        IsControlled = LabelControlledByServer,
+        Value = FeatureDefaultValue,
+        DataType = FeatureDataType
     }
 
     /// <summary>

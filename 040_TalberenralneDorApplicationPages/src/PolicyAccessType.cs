@@ -7,6 +7,14 @@ namespace Talberen.ralneDor.ApplicationPages.Common
 	{
 		FullPolicy = 1,
 		PolicyHeaderItems = 2,
-		PolicyAllowedDayAccess = 3
+		PolicyAllowedDayAccess = 3,
+		None = 0,
+		PolicyHeader = PolicyHeaderItems,
+		PolicyAllowedAccess = PolicyAllowedDayAccess,
+		ActivePolicyHeader,
+		GroupMembership,
+		DailyTime,
+		TimeBased,
+		AlwaysValidate
 	}
 }

@@ -8,7 +8,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
 		/// <summary>
 		/// AppPool is 0, so an unset value selects the application pool account.
 		/// </summary>
-		AppPool = 0,
+		SiteApplicationPoolAccount = 0,
 		SystemAccount = 1
 	}
 }

@@ -10,6 +10,16 @@ namespace Talberen.ralneDor.ApplicationPages.Common
 		/// </summary>
 		NotStarted = 1,
 		Called = 2,
-		Completed = 3
+		Completed = 3,
+		New = NotStarted,
+		Executing = Called,
+		Success = Completed,
+		Error,
+		Pending,
+		InQueue,
+		Enqueue = InQueue,
+		Queued = InQueue,
+		Scheduled = InQueue + 1,
+		WAITING = Pending
 	}
 }

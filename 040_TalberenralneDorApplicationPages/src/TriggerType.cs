@@ -12,6 +12,8 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         Daily = 1,
         Weekly = 2,
         Monthly = 3,
-        Yearly = 4
+        Yearly = 4,
+        Immediate = Yearly + 1,
+        OneTime = Once
     }
 }

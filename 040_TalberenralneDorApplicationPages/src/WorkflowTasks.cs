@@ -7,6 +7,9 @@ namespace Talberen.ralneDor.ApplicationPages.Common
 		/// </summary>
 		DataCollector = 1,
 		Review = 2,
-		RunRequired = 3
+		RunRequired = 3,
+		CreateReviewTask = Review,
+		CreateAutoApproveRunTask = RunRequired,
+		ListItemPermissionInitial
 	}
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Talberen.Core.ServerInfrastructure.Builder;
-using Talberen.Common.Sap;
 using Talberen.UtilityFunctions;
 using Talberen.Core.FinxServiceProxy.Data;
 using Talberen.Core.FinxServiceProxy.Data.ReferenceData;
@@ -68,7 +67,8 @@ namespace Talberen.Core.ServerInfrastructure.Builder
                 int fieldSize = item.GetValueOfElement<int>("FieldSize");
                 string fieldType = item.GetValueOfElement<string>("FieldType");
                 // Fields without a mapped column default to column A.
-                string mappedTo = item.GetValueOfElement<string>("MappedToColumn") ?? "A";
+                string mappedTo = item.GetValueOfElement<string>("MappedToColumn");
+                if (string.IsNullOrEmpty(mappedTo)) mappedTo = "A";
 
                 ReferenceDataModel dataModel = new ReferenceDataModel(displayFieldName, fieldDescription, fieldType, fieldSize, true, mappedTo, true, false, false, "");
                 fieldInfo.Add(dataModel);

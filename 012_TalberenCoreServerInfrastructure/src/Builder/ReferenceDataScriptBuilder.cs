@@ -5,7 +5,6 @@ using System.Text;
 using Talberen.Core.ClientData;
 using Talberen.Core.ClientData.Enums;
 using Talberen.Core.ClientData.ReferenceData;
-using Talberen.Core.ClientData.Runner;
 using Talberen.Core.FinxServiceProxy.Data;
 using Talberen.Core.FinxServiceProxy.Data.ReferenceData;
 using Talberen.Core.FinxServiceProxy.Data.UtilityClasses;
@@ -218,7 +217,7 @@ namespace Talberen.Core.ServerInfrastructure.Builder
                 field.FieldName = item.FieldName;
                 field.FieldDescription = item.FieldDescription;
                 field.FieldLength = item.FieldLength;
-                field.FieldType = ReferenceDataFieldTypes.Column;
+                field.FieldType = ReferenceDataFieldTypes.DataField;
                 field.FieldDataType = item.FieldType;
                 field.FieldFormula = item.FieldFormula;
                 field.IsVisible = item.IsVisible;

@@ -37,7 +37,7 @@ namespace Talberen.Core.ServerInfrastructure.Helpers
             if (!executionInfoXML.Root.Element("LogonInformation").Element("SapServerInformation")
                 .Element("SSODetails")
                 .GetValueOfElement<bool>("SNCWithUserPassword"))
-                if (ssotype == Ssotype.WindowsSSO || ssotype == Ssotype.EpLogon && eplogon == EPLogonUsing.epMap)
+                if (ssotype == Ssotype.WindowsSSO || ssotype == Ssotype.EpLogon && eplogon == EPLogonUsing.SPNego)
                 {
                     TalberenLogger.Instance.LogDebug("SSO Logon");
 
@@ -236,7 +236,7 @@ namespace Talberen.Core.ServerInfrastructure.Helpers
                 XDocument executionInfoXML = XDocument.Parse(decryptedString);
 
                 Ssotype ssotype = Ssotype.NonSSO;
-                EPLogonUsing eplogonusing = EPLogonUsing.epAuto;
+                EPLogonUsing eplogonusing = EPLogonUsing.Credentials;
 
 
 
@@ -274,7 +274,7 @@ namespace Talberen.Core.ServerInfrastructure.Helpers
                         throw new Exception(
                             Resources.CoreResourceLocator.Current.GetValue(
                                 Resources.ResourceManagerName.CoreResourceManager,
-                                FormatMessageHelper.ErrorCodeKey((int)EngineStatus.ImpersonationFailed)));
+                                FormatMessageHelper.ErrorCodeKey(ErrorCodes.TokenNotReceived)));
                     }
                 }
                 else
@@ -298,7 +298,7 @@ namespace Talberen.Core.ServerInfrastructure.Helpers
             ALFManager alfman = null;
             string systemUsername;
             Ssotype ssotype = Ssotype.NonSSO;
-            EPLogonUsing eplogonusing = EPLogonUsing.epAuto;
+            EPLogonUsing eplogonusing = EPLogonUsing.Credentials;
 
             try
             {
@@ -451,7 +451,7 @@ namespace Talberen.Core.ServerInfrastructure.Helpers
                     // application-server string carries no SAP credentials. The message-server
                     // branch reads UserName directly from the XML, so only the password is blanked
                     // there.
-                    if (eplogonusing == EPLogonUsing.epMap)//For load
+                    if (eplogonusing == EPLogonUsing.SPNego)//For load
                     {
                         strLogonUser = string.Empty;
                         strLogonPassword = string.Empty;

@@ -28,7 +28,7 @@ namespace MelriTro.DAL.Entities
     {
         public string LibraryName { get; set; }
 
-        public byte LibraryType { get; set; }
+        public int LibraryType { get; set; }
 
         public FR_FileInfo_ScriptFiles scriptFiles { get; set; }
     }

@@ -1244,5 +1244,58 @@ namespace MelriTro.DAL.Repositories
             SolutionFiles.ForEach(a => a.State = 2);
             return true;
         }
+
+        /// <summary>
+        /// The latest active solutions of the teamspace the user holds the given permission on,
+        /// with their library and whether the user marked them as favourite.
+        /// </summary>
+        public IQueryable<ExcelTemplates> getAllAppTemplates(Guid UserId, Guid TeamspaceId, Guid TenantId, long Mask)
+        {
+            return GetByAccess(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.State == 0 && x.IsLatest, UserId, Mask)
+                .Join(pp.FrLibraries, scriptFiles => scriptFiles.StoreId, Library => Library.id, (scriptFiles, Library) => new { scriptFiles, Library })
+                .GroupJoin(pp.Favorites.Where(x => x.UserId == UserId), h => h.scriptFiles.ScriptId, Favorites => Favorites.ObjectId, (h, db) => new { h, db })
+                .SelectMany(g => g.db.DefaultIfEmpty(), (g, sub) => new ExcelTemplates
+                {
+                    LibraryName = g.h.Library.Name,
+                    LibraryType = (int)g.h.Library.Type,
+                    scriptFiles = g.h.scriptFiles,
+                    ObjectId = sub != null
+                });
+        }
+
+        /// <summary>
+        /// Solutions of the teamspace with the number of the user's open tasks in each, per
+        /// library and process data item type.
+        /// </summary>
+        public IQueryable<AppSolutionsWithTaskProcessCount> GetAppSolutionswithTaskCountV2(Guid UserId, Guid TeamspaceId, Guid TenantId)
+        {
+            return from task in pp.AppSolutionsLibraryTask.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.ActorUserId == UserId)
+                   join assign in pp.WFAssignment on task.AssignId equals assign.ID
+                   join process in pp.WFProcess on assign.ProcessId equals process.ID
+                   join library in pp.FrLibraries on task.LibraryId equals library.id
+                   group task by new { task.SolutionId, task.SolutionName, task.LibraryId, task.LibraryName, library.Type, process.ProcessDataItemType } into g
+                   select new AppSolutionsWithTaskProcessCount
+                   {
+                       SolutionId = g.Key.SolutionId,
+                       SolutionName = g.Key.SolutionName,
+                       LibraryId = g.Key.LibraryId,
+                       LibraryName = g.Key.LibraryName,
+                       LibraryType = g.Key.Type,
+                       ProcessDataItemType = g.Key.ProcessDataItemType,
+                       TaskCount = g.Count()
+                   };
+        }
+
+        /// <summary>
+        /// The latest version of the named solution in the named library of the named teamspace;
+        /// null when there is none.
+        /// </summary>
+        public FR_FileInfo_ScriptFiles GetSolutionMetadata(string teamspaceName, string libraryName, string solutionName)
+        {
+            return (from script in pp.FR_FileInfo_ScriptFiles.Where(x => x.FileName == solutionName && x.IsLatest)
+                    join library in pp.FrLibraries.Where(x => x.Name == libraryName) on script.StoreId equals library.id
+                    join teamspace in pp.TeamSpace.Where(x => x.Name == teamspaceName) on script.TeamspaceId equals teamspace.TeamSpaceId
+                    select script).FirstOrDefault();
+        }
     }
 }

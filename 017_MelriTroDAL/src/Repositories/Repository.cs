@@ -31,6 +31,15 @@ namespace MelriTro.DAL.Repositories
         }
 
         /// <summary>
+        /// Other names under which the derived repositories use the shared context and its set.
+        /// </summary>
+        protected FinxDbContext FinxDbContext => pp;
+        protected FinxDbContext finxDbContext => pp;
+        protected FinxDbContext _DbContext => pp;
+        protected FinxDbContext _context => pp;
+        protected DbSet<T> _dbSet => pp.Set<T>();
+
+        /// <summary>
         /// Checks whether the transaction is active.
         /// </summary>
         /// <returns>True or False</returns>

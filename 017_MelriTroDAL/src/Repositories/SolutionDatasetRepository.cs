@@ -149,5 +149,17 @@ namespace MelriTro.DAL.Repositories
             updateQuery = string.Format(Query, DataPropertyValueQuery, StoreId.ToString(), datasetId.ToString(), filterQuery);
             return updateQuery;
         }
+
+        /// <summary>
+        /// The named dataset of the named library in the named teamspace, with its columns; null
+        /// when there is none.
+        /// </summary>
+        public FR_SolutionDataset GetSolutionDatasetMetadata(string teamspaceName, string libraryName, string solutionName)
+        {
+            return (from dataset in pp.FR_SolutionDataset.Include(x => x.FR_FileInfo_ReferenceSchemaInfo).Where(x => x.Name == solutionName)
+                    join library in pp.FrLibraries.Where(x => x.Name == libraryName) on dataset.LibraryId equals library.id
+                    join teamspace in pp.TeamSpace.Where(x => x.Name == teamspaceName) on dataset.TeamspaceId equals teamspace.TeamSpaceId
+                    select dataset).FirstOrDefault();
+        }
     }
 }

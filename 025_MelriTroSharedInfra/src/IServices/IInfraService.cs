@@ -16,7 +16,6 @@ using MelriTro.SharedInfra.Models.FR;
 using MelriTro.SharedInfra.Models.UG;
 using MelriTro.SharedInfra.Models.WF;
 using MelriTro.SharedInfra.Scheduler;
-using static MelriTro.SharedInfra.Constant.Constants;
 
 namespace MelriTro.SharedInfra.IServices
 {

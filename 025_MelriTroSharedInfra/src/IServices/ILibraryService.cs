@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.FR;
-using static MelriTro.SharedInfra.Constant.Constants;
 
 
 

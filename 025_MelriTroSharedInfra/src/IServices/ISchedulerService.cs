@@ -8,7 +8,6 @@ using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.UG;
 using MelriTro.SharedInfra.Scheduler;
-using static MelriTro.SharedInfra.Constant.Constants;
 
 namespace MelriTro.SharedInfra.IServices
 {

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using MelriTro.DAL;
-using MelriTro.SharedInfra.Entities;
 using MelriTro.SharedInfra.Models;
 using System.Linq;
 

@@ -79,6 +79,14 @@ namespace Microsoft.SharePoint.Administration
             WebApplication = webApplication;
         }
 
+        public SPJobDefinition(string name, SPService service, SPServer server, SPJobLockType lockType)
+        {
+            Name = name;
+            Service = service;
+        }
+
+        public SPService Service { get; private set; }
+
         public Guid Id { get; } = Guid.NewGuid();
         public string Name { get; set; }
         public string Title { get; set; }
@@ -98,6 +106,11 @@ namespace Microsoft.SharePoint.Administration
             if (WebApplication != null)
                 WebApplication.JobDefinitions.Remove(this);
         }
+    }
+
+    /// <summary>A farm service a job can belong to instead of a web application.</summary>
+    public class SPService
+    {
     }
 
     public enum SPJobLockType { None = 0, ContentDatabase = 1, Job = 2 }

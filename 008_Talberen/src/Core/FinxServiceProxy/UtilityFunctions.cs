@@ -29,7 +29,7 @@ namespace Talberen.Core.FinxServiceProxy
                 // is returned.
                 returnValue = path1.TrimEnd('/') + "/" + path2.TrimStart('/');
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 TalberenLogger.Instance.LogError("Error in combine path", ex);
             }

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using MelriTro.FR.Constant;
-using MelriTro.MMInfra.Models.UG;
 using System.Xml.Linq;
 using System.ComponentModel.DataAnnotations;
-using MelriTro.FR.Common.Enum;
 using System.Collections.Concurrent;
 
 namespace MelriTro.SharedInfra.Models.IS

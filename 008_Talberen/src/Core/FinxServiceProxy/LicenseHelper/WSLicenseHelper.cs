@@ -34,7 +34,7 @@ namespace Talberen.Core.FinxServiceProxy.LicenseHelper
                 // The static mapper configuration is reset and rebuilt on every call, which
                 // affects any other mapping registered on the static Mapper.
                 Mapper.Reset();
-                Mapper.CreateMap<ConnectMessage, LicensingServiceMessages>();
+                Mapper.Initialize(cfg => cfg.CreateMap<ConnectMessage, LicensingServiceMessages>());
                 return Mapper.Map<ICollection<ConnectMessage>, ICollection<LicensingServiceMessages>>(messages);
             }
             return null;

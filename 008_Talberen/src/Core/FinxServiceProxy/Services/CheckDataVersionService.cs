@@ -2,6 +2,7 @@
 using System;
 using Talberen.Core.FinxServiceProxy;
 using Talberen.Core.FinxServiceProxy.Data.Exceptions;
+using Talberen.Core.FinxServiceProxy.Exception;
 using Talberen.Common.Logging;
 using Microsoft.Extensions.Logging;
 
@@ -54,7 +55,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
             {
                 throw;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 // Only errors other than client and server failures are logged here; those two
                 // exception types are rethrown without logging.
@@ -105,7 +106,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
             {
                 throw;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 TalberenLogger.Instance.LogError("Exception in ReferenceData CheckVersion :", ex);
                 throw;

@@ -1,7 +1,9 @@
 using System;
 using System.Net;
 using Talberen.Common.Logging;
+using Microsoft.Extensions.Logging;
 using Talberen.Core.FinxServiceProxy.Data.Exceptions;
+using Talberen.Core.FinxServiceProxy.Exception;
 using Talberen.Core.FinxServiceProxy.Data.Models;
 
 namespace Talberen.Core.FinxServiceProxy.Services

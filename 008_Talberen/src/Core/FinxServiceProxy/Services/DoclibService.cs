@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using Talberen.Core.FinxServiceProxy.Data.Models;
 using Talberen.Common.Logging;
+using Microsoft.Extensions.Logging;
 using System.Threading.Tasks;
 
 #endregion
@@ -33,7 +34,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
                 TalberenLogger.Instance.LogInformation("Complete GetDocumentLibs");
                 return DocumentLibraries;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 TalberenLogger.Instance.LogError("Exception in GetDocumentLibs :", ex);
                 // Rethrowing the caught object here resets the stack trace, unlike the bare throw
@@ -59,7 +60,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
                 TalberenLogger.Instance.LogInformation("Complete GetDocumentLibssync");
                 return DocumentLibraries;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 TalberenLogger.Instance.LogError("Exception in GetDocLibSync :", ex);
                 throw;
@@ -83,7 +84,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
                 TalberenLogger.Instance.LogInformation("Complete GetLibrariesForSubmit");
                 return DocumentLibraries;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 TalberenLogger.Instance.LogError("Exception in GetLibrariesForSubmit :", ex);
                 throw;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Talberen.Common.Logging;
+using Microsoft.Extensions.Logging;
 using Talberen.Core.FinxServiceProxy.Data.Models;
 
 namespace Talberen.Core.FinxServiceProxy.Services
@@ -21,7 +22,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
                 TalberenLogger.Instance.LogDebug("routeurl : " + requestUrl);
                 processAndStoresIdDetails = RequestAs<OdataEntity<List<ProcessAndStoreId>>>(RequestType.GET, requestUrl).value;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 // The exception is passed as a format argument with no placeholder, so its details
                 // do not reach the log text.
@@ -43,7 +44,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
                 // Returns null when no solution matches the name.
                 fileprop = RequestAs<OdataEntity<List<ProcessAndStoreId>>>(RequestType.GET, requestUrl).value.FirstOrDefault();
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 TalberenLogger.Instance.LogError(string.Format("Error occurred while getting solution.", ex));
                 throw;

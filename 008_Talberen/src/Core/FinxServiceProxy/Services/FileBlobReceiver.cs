@@ -1,5 +1,6 @@
 using Talberen.Core.FinxServiceProxy.Data;
 using Talberen.Common.Logging;
+using Microsoft.Extensions.Logging;
 
 namespace Talberen.Core.FinxServiceProxy.Services
 {

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Talberen.Common.Logging;
+using Microsoft.Extensions.Logging;
 using Talberen.Core.FinxServiceProxy.Data.Models;
 using Newtonsoft.Json;
 
@@ -92,7 +93,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
             TalberenLogger.Instance.LogDebug("httpResponse.IsSuccessStatusCode : " + httpResponse.IsSuccessStatusCode);
             if(!httpResponse.IsSuccessStatusCode)
             {
-                throw new Exception(httpResponse.ReasonPhrase, new Exception(httpResponse.ReasonPhrase.ToString()));
+                throw new System.Exception(httpResponse.ReasonPhrase, new System.Exception(httpResponse.ReasonPhrase.ToString()));
             }
 
             TalberenLogger.Instance.LogInformation("Complete Put File");
@@ -158,9 +159,9 @@ namespace Talberen.Core.FinxServiceProxy.Services
                     }
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
-                var clientException = ex as Talberen.Core.FinxServiceProxy.Data.Exceptions.FinxClientException;
+                var clientException = ex as Talberen.Core.FinxServiceProxy.Exception.FinxClientException;
                 if (clientException == null)
                 {
                     throw;
@@ -176,13 +177,13 @@ namespace Talberen.Core.FinxServiceProxy.Services
                 {
                     throw;
                 }
-                throw new Exception(errorMessage.Message, new Exception(errorMessage.Message));
+                throw new System.Exception(errorMessage.Message, new System.Exception(errorMessage.Message));
             }
 
             TalberenLogger.Instance.LogDebug("httpResponse.IsSuccessStatusCode : " + httpResponse.IsSuccessStatusCode.ToString());
             if (!httpResponse.IsSuccessStatusCode)
             {
-                throw new Exception(httpResponse.ReasonPhrase, new Exception(httpResponse.ReasonPhrase.ToString()));
+                throw new System.Exception(httpResponse.ReasonPhrase, new System.Exception(httpResponse.ReasonPhrase.ToString()));
             }
             TalberenLogger.Instance.LogInformation("Complete Post File");
         }

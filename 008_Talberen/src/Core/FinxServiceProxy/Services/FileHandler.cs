@@ -168,7 +168,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
                     {
                         if (!scriptDatas[0]["Title"].ToString().Equals(scriptName, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            throw new Exception("invalid script name in runparameters");
+                            throw new System.Exception("invalid script name in runparameters");
                         }
                     }
                     if (scriptDatas.Count > 1 && scriptInfo[0]["MultipleScriptType"].ToString() == "1")

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Talberen.Core.FinxServiceProxy.Data;
 using Talberen.Core.FinxServiceProxy.Data.Models;
-using Talberen.Core.FinxServiceProxy.Data.Cache;
 using Microsoft.Extensions.Logging;
 using Talberen.Common.Logging;
 

@@ -2,8 +2,6 @@ using Microsoft.Extensions.Logging;
 using Talberen.Common.Logging;
 using Talberen.Core.FinxServiceProxy.Data.Models;
 using Talberen.Core.FinxServiceProxy.Exception;
-using Talberen.Core.FinxServiceProxy.Interfaces.Services;
-using Talberen.Core.FinxServiceProxy.Session;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Extensions.Logging;
 using Talberen.Common.Logging;
 using Newtonsoft.Json;
-using Talberen.Core.FinxServiceProxy.Interfaces.Services;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Talberen.Core.FinxServiceProxy;

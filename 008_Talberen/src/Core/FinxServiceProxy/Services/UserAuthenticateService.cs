@@ -62,7 +62,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
                 }
 
             }
-            catch (Exception)
+            catch (System.Exception)
             { res = false; }
             return res;
         }
@@ -133,7 +133,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
                     var responseMessage = Request(RequestType.POST, finalUrl, requestdata, true);
                     response = GetResultobject<Dictionary<string, string>>(responseMessage);
                 }
-                catch (Exception ex)
+                catch (System.Exception ex)
                 {
                     Logger.Instance.LogError("Error in getting authentication : ", ex);
                     throw ex;
@@ -197,18 +197,18 @@ namespace Talberen.Core.FinxServiceProxy.Services
                             if (httpResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                             {
                                 Logger.Instance.LogError("User is not authorized.");
-                                throw new Exception("Studio cannot start because the user name and password are incorrect or " +
+                                throw new System.Exception("Studio cannot start because the user name and password are incorrect or " +
                                     " because additional permissions are required.");
                             }
                             else
                             {
                                 Logger.Instance.LogError("User does not exist.");
-                                throw new Exception("User does not exist.");
+                                throw new System.Exception("User does not exist.");
                             }
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (System.Exception ex)
                 {
                     Logger.Instance.LogError("Error in getting authentication : ", ex);
                     throw ex;
@@ -237,7 +237,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
                 }
                 if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
-                    throw new Exception("Please check the url you have provided , it does not exist");
+                    throw new System.Exception("Please check the url you have provided , it does not exist");
                 }
                 return authType;
             }

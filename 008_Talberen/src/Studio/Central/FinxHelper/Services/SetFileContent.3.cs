@@ -12,20 +12,18 @@ namespace Talberen.Studio.Central.FinxHelper.Services
 {
     public partial class SetFileContent
     {
-        public dynamic Data { get; set; }
-
         private string GetDataSourceType(string dataSourceName)
         {
             // The input must be numeric text, because int.Parse throws on anything else, including
             // null.
             dataSourceName = Enum.GetName(typeof(DatasourceType), int.Parse(dataSourceName));
             // Matching is on enum member names, and the returned text sets its own casing: member
-            // Msaccess comes back as "MSAccess".
-            if (dataSourceName.Equals(DatasourceType.MSExcel.ToString()))
+            // Access comes back as "MSAccess".
+            if (dataSourceName.Equals(DatasourceType.Excel.ToString()))
                 return "MSExcel";
-            else if (dataSourceName.Equals(DatasourceType.Msaccess.ToString()))
+            else if (dataSourceName.Equals(DatasourceType.Access.ToString()))
                 return "MSAccess";
-            else if (dataSourceName.Equals(DatasourceType.XMLForms.ToString()))
+            else if (dataSourceName.Equals(DatasourceType.WebForm.ToString()))
                 return "XMLForms";
 
             // Any other defined member falls back to Excel.

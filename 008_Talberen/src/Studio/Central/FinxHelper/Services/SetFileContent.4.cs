@@ -61,8 +61,8 @@ namespace Talberen.Studio.Central.FinxHelper.Services
 
                     item.Add("Status", (ScriptStatus)ScriptData.Status);
                     item.Add("Runable", ScriptData.Runnable);
-                    // A workflow counts as in progress only while the status is Validated.
-                    item.Add("WorkflowInProgress", ((ScriptStatus)ScriptData.Status == ScriptStatus.Validated));
+                    // A workflow counts as in progress only while the status is PendingApproval.
+                    item.Add("WorkflowInProgress", ((ScriptStatus)ScriptData.Status == ScriptStatus.PendingApproval));
                     item.Add("DataReviewProcess", ScriptData.DataReviewProcess.ToString());
                     item.Add("StoreRefId", ScriptData.StoreId);
 

@@ -6,15 +6,8 @@ using System.IO;
 
     namespace Talberen.Studio.Central.FinxHelper.Services
     {
-        public class SetFileContent
+        public partial class SetFileContent
         {
-            // Constants for property names
-            public const string SolutionName = "SolutionName";
-            public const string LibraryName = "LibraryName";
-
-            // The input data object of dynamic type
-            public dynamic Data { get; set; }
-
             // Method to set file content in the given dictionary    
             public void SettemplateFileContents(Dictionary<string, dynamic> fileContent, string libName, string fileGuid)
             {

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 
 namespace Talberen.Studio.Central.FinxHelper.Services
 {
-    public class SetFileContent
+    public partial class SetFileContent
     {
-        public dynamic Data { get; set; }
         public void SetDDFileContent(Dictionary<string, object> fileContent)
         {
             // Any failure, such as a key already in the map or a null value, stops the filling,

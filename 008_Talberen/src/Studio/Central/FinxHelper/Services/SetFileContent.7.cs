@@ -55,7 +55,7 @@ namespace Talberen.Studio.Central.FinxHelper.Services
                     {
                         // The same JSON is read again as raw dictionaries because FileId is taken
                         // from those rather than from the typed documents.
-                        var fileDeatils = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(Data["SupportingFiles"].ToString());
+                        List<Dictionary<string, object>> fileDeatils = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(Data["SupportingFiles"].ToString());
                         foreach (SupportingDocument document in supportedDocuments)
                         {
                             // Titles are matched case-insensitively and the first match wins when
@@ -78,7 +78,7 @@ namespace Talberen.Studio.Central.FinxHelper.Services
 
         private string GetDataFileStatus(string filestatus)
         {
-            DataFileStatus status = DataFileStatus.None;
+            DataFileStatus status = default(DataFileStatus);
             // Text that does not parse leaves the enum's default value, so unknown statuses still
             // return a description.
             Enum.TryParse(filestatus, out status);

@@ -1,11 +1,8 @@
-using FinxHelper.AutoService;
-using FinxHelper.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic; 
 using System.Linq;
-using Talberen.Studio.Central.FinxHelper.Helper;
 
 namespace Talberen.Studio.Central.FinxHelper.Services
 {
