@@ -175,7 +175,8 @@ namespace SpreadsheetGear
                 case "COUNTA":
                     return (double)args.SelectMany(Values).Count(v => v != null);
                 case "COUNTBLANK":
-                    return (double)args.SelectMany(Values).Count(v => v == null || v as string == string.Empty);
+                    if (args.Count != 1 || !(args[0] is IRange blanks)) return ValueError.Value;
+                    return (double)(blanks.CellCount - Values(blanks).Count(v => v != null && v as string != string.Empty));
                 case "SUMIF":
                     if (args.Count < 2 || !(args[0] is IRange criteriaRange)) return ValueError.Value;
                     var sumRange = args.Count > 2 && args[2] is IRange r ? r : criteriaRange;
@@ -207,17 +208,16 @@ namespace SpreadsheetGear
             return op == "<>" ? cmp != 0 : op == "<" ? cmp < 0 : op == ">" ? cmp > 0 : op == "<=" ? cmp <= 0 : op == ">=" ? cmp >= 0 : cmp == 0;
         }
 
+        /// <summary>A range's values within the sheet's used block (cells outside it are blank); any other argument as itself.</summary>
         private static IEnumerable<object> Values(object arg)
         {
             if (!(arg is IRange range)) return new[] { arg };
             var used = range.Sheet.UsedRange;
-            int rowEnd = Math.Min(range.Row + range.RowCount, used.Row + used.RowCount), colEnd = Math.Min(range.Column + range.ColumnCount, used.Column + used.ColumnCount);
-            long outside = range.CellCount - (long)Math.Max(0, rowEnd - range.Row) * Math.Max(0, colEnd - range.Column);
             var list = new List<object>();
-            for (int r = range.Row; r < rowEnd; r++)
-                for (int c = range.Column; c < colEnd; c++)
+            for (int r = Math.Max(range.Row, used.Row); r < Math.Min(range.Row + range.RowCount, used.Row + used.RowCount); r++)
+                for (int c = Math.Max(range.Column, used.Column); c < Math.Min(range.Column + range.ColumnCount, used.Column + used.ColumnCount); c++)
                     list.Add(range.Sheet.GetValue(r, c));
-            return list.Concat(Enumerable.Repeat<object>(null, (int)Math.Min(outside, int.MaxValue)));
+            return list;
         }
 
         /// <summary>A range used as a single value gives its top-left cell; an empty cell counts as 0 / "".</summary>

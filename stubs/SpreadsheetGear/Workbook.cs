@@ -175,6 +175,7 @@ namespace SpreadsheetGear
         private readonly Dictionary<string, IName> names = new Dictionary<string, IName>(StringComparer.OrdinalIgnoreCase);
         internal INames(IWorkbook workbook) { this.workbook = workbook; }
 
+        internal IEnumerable<IName> All => names.Values;
         public IName this[string name] => names.TryGetValue(name ?? string.Empty, out var n) ? n : null;
 
         /// <summary>Adding a name that exists fails with an ArgumentException (HResult E_INVALIDARG).</summary>

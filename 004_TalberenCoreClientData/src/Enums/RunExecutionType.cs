@@ -25,6 +25,12 @@ namespace Talberen.Core.ClientData.Enums
         /// Manual Execution Type
         /// </summary>
         [Description("Manual")]
-        Manual
+        Manual,
+
+        /// <summary>
+        /// Scripting Execution Type
+        /// </summary>
+        [Description("Scripting")]
+        Scripting
     }
 }
