@@ -109,7 +109,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
             if ((objFomratInfo.CellFontStyle & FontStyle.Bold) == FontStyle.Bold)
             {
                 TalberenLogger.Instance.LogDebug("Fomratting - Set Font style Bold.");
-                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.Bold = true; }), nameof(objFomratInfo.Bold));
+                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.Bold = true; }), nameof(FontStyle.Bold));
             }
 
             if (objFomratInfo.VerticalAlignment != Alignment.NotSet)
@@ -145,43 +145,43 @@ namespace Talberen.Core.Datasource.Spreadsheet
             if ((objFomratInfo.CellFontStyle & FontStyle.Italic) == FontStyle.Italic)
             {
                 TalberenLogger.Instance.LogDebug("Fomratting - Set Font style Italic.");
-                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.Italic = true; }), nameof(objFomratInfo.Italic));
+                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.Italic = true; }), nameof(FontStyle.Italic));
             }
 
             if ((objFomratInfo.CellFontStyle & FontStyle.Underline) == FontStyle.Underline)
             {
                 TalberenLogger.Instance.LogDebug("Fomratting - Set Font style Underline.");
-                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.Underline = SpreadsheetGear.UnderlineStyle.Single; }), nameof(objFomratInfo.Underline));
+                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.Underline = SpreadsheetGear.UnderlineStyle.Single; }), nameof(FontStyle.Underline));
             }
 
-            if ((objFomratInfo.CellFontStyle & FontStyle.Strikethrough) == FontStyle.Strikethrough)
+            if ((objFomratInfo.CellFontStyle & FontStyle.StrikeThrough) == FontStyle.StrikeThrough)
             {
                 TalberenLogger.Instance.LogDebug("Fomratting - Set Font style Strikethrough.");
-                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.Strikethrough = true; }), nameof(objFomratInfo.Strikethrough));
+                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.Strikethrough = true; }), nameof(FontStyle.StrikeThrough));
             }
 
             if ((objFomratInfo.CellFontStyle & FontStyle.SubScript) == FontStyle.SubScript)
             {
                 TalberenLogger.Instance.LogDebug("Fomratting - Set Font style Strikethrough.");
-                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.Subscript = true; }), nameof(objFomratInfo.SubScript));
+                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.Subscript = true; }), nameof(FontStyle.SubScript));
             }
 
             if ((objFomratInfo.CellFontStyle & FontStyle.SuperScript) == FontStyle.SuperScript)
             {
                 TalberenLogger.Instance.LogDebug("Fomratting - Set Font style Strikethrough.");
-                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.SuperScript = true; }), nameof(objFomratInfo.SuperScript));
+                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.SuperScript = true; }), nameof(FontStyle.SuperScript));
             }
 
             if ((objFomratInfo.CellFontStyle & FontStyle.TintAndShade) == FontStyle.TintAndShade)
             {
                 TalberenLogger.Instance.LogDebug("Fomratting - Set Font style Strikethrough.");
-                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.TintAndShade = true; }), nameof(objFomratInfo.TintAndShade));
+                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.TintAndShade = true; }), nameof(FontStyle.TintAndShade));
             }
 
             if ((objFomratInfo.CellFontStyle & FontStyle.ThemeFont) == FontStyle.ThemeFont)
             {
                 TalberenLogger.Instance.LogDebug("Fomratting - Set Font style Strikethrough.");
-                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.ThemeFont = true; }), nameof(objFomratInfo.ThemeFont));
+                SwallowFormattingException(()=> ComRetry.ComRetryAction.Action.Execute(()=> { objRange.Font.ThemeFont = true; }), nameof(FontStyle.ThemeFont));
             }
 
             if (objFomratInfo.ReadingOrder != null)
@@ -206,7 +206,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
             if (objFomratInfo.BordersTintAndShade != null)
             {
-                SwallowFormattingException(() => ComRetry.ComRetryAction.Action.Execute(() => { objRange.Borders.TintAndShade = objFomratInfo.BordersTintAndShade; }), nameof(objFomratInfo.TintAndShade));
+                SwallowFormattingException(() => ComRetry.ComRetryAction.Action.Execute(() => { objRange.Borders.TintAndShade = objFomratInfo.BordersTintAndShade; }), nameof(FontStyle.TintAndShade));
             }
 
             if (objFomratInfo.BordersWeight != null)

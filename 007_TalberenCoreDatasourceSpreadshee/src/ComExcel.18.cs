@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using System.Linq;
 using Talberen.Core.ClientData.Resources;
 using Talberen.Common.Logging;
+using ComRetry = Talberen.Core.ClientUtility.ComRetry;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {

@@ -39,7 +39,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                         // retried, not failed at once.
                         ComRetryAction.Action.Execute(delegate ()
                         {
-                            objCellValue = mobjWorkbook.Worksheets[this.hiddenSheetName].Range[sRange].Value;
+                            objCellValue = mobjWorkbook.Worksheets[hiddenSheetName].Range[sRange].Value;
 
                         });
 
@@ -96,7 +96,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
                         var re = ConvertNumberToColumnName(j);
 
-                        var objCellValue = mobjWorkbook.Worksheets[this.hiddenSheetName].Range[re + cell];
+                        var objCellValue = mobjWorkbook.Worksheets[hiddenSheetName].Range[re + cell];
 
                         objCellValue.Clear();
 
@@ -119,7 +119,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
                             var re = ConvertNumberToColumnName(j);
 
-                            var objCellValue = mobjWorkbook.Worksheets[this.hiddenSheetName].Range[re + childCell];
+                            var objCellValue = mobjWorkbook.Worksheets[hiddenSheetName].Range[re + childCell];
 
                             objCellValue.Clear();
 
@@ -139,7 +139,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
                             var re = ConvertNumberToColumnName(j);
 
-                            var objCellValue = mobjWorkbook.Worksheets[this.hiddenSheetName].Range[re + childCell];
+                            var objCellValue = mobjWorkbook.Worksheets[hiddenSheetName].Range[re + childCell];
 
                             objCellValue.Clear();
 

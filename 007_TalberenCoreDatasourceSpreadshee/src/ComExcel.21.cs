@@ -11,6 +11,7 @@ using Talberen.Core.ClientData.Resources;
 using Talberen.Core.ClientUtility;
 using Talberen.Common.Logging;
 using DataSource = Talberen.Core.ClientData.DataSource;
+using ComRetry = Talberen.Core.ClientUtility.ComRetry;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {

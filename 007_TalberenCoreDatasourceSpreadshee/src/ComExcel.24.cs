@@ -7,6 +7,8 @@ using Talberen.Core.FinxServiceProxy.Data.Models;
 using Talberen.Core.ClientData;
 using Talberen.Core.ClientUtility;
 using DataSource = Talberen.Core.ClientData.DataSource;
+using ComRetry = Talberen.Core.ClientUtility.ComRetry;
+using Microsoft.Extensions.Logging;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {
@@ -51,7 +53,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
                     // Numeric columns always take Value, so they keep the raw number rather than
                     // the formatted text, whatever the read mode.
-                    if (readPattern == DataSource.ReadPattern.ReadValue || columnProperty.DataType == ColumnDataType.Numeric)                       
+                    if (readPattern == DataSource.ReadPattern.ReadValue || columnProperty.DataType == ColumnDataType.Integer || columnProperty.DataType == ColumnDataType.Decimal)                       
                     {
                         // Cell.Value return string if Cell is Text format or not in original format like date (but cell value in system date format)
                         columnProperty.Value = namedRange.Value;

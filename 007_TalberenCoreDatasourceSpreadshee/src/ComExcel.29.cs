@@ -26,7 +26,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 objRange = mobjWorkbook.Worksheets[RowSourceName].Range[strRange];
             });            
 
-            if (CheckRangeProtected(objRange, true) == true)
+            if (CheckRangeProtected(objRange) == true)
             {
                 return;
             }

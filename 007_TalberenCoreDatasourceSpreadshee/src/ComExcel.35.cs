@@ -5,6 +5,7 @@ using Talberen.Core.ClientData.DataSource;
 using Talberen.Core.ClientData;
 using System.Collections.Generic;
 using Talberen.Core.ClientUtility;
+using ComRetry = Talberen.Core.ClientUtility.ComRetry;
 
 namespace Talberen.Core.Datasource.Spreadsheet
 {
@@ -91,7 +92,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 // flag, never clear one. A flag is set only when the property equals boolean true.
                 objFormat.CellFontStyle = (objFormat.CellFontStyle) |
                                           (objRange.Font.Strikethrough.Equals(true)
-                                              ? FontStyle.Strikethrough
+                                              ? FontStyle.StrikeThrough
                                               : 0);
                 objFormat.CellFontStyle = (objFormat.CellFontStyle) |
                                           (objRange.Font.Bold.Equals(true) ? FontStyle.Bold
@@ -104,11 +105,11 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
                 objFormat.CellFontStyle = (objFormat.CellFontStyle) |
                                           (objRange.Font.Strikethrough.Equals(true) ? 
-                                              FontStyle.Strikethrough : 0);
+                                              FontStyle.StrikeThrough : 0);
                 objFormat.CellFontStyle = (objFormat.CellFontStyle) |
-                                          (objRange.Font.SubScript.Equals(true) ? FontStyle.Subscript : 0);
+                                          (objRange.Font.SubScript.Equals(true) ? FontStyle.SubScript : 0);
                 objFormat.CellFontStyle = (objFormat.CellFontStyle) | (objRange.Font.Superscript.Equals(true) 
-                    ? FontStyle.Superscript : 0);
+                    ? FontStyle.SuperScript : 0);
                 objFormat.CellFontStyle = (objFormat.CellFontStyle) | (objRange.Font.ThemeFont.Equals(true) ? FontStyle.ThemeFont : 0);
                 objFormat.CellFontStyle = (objFormat.CellFontStyle) | (objRange.Font.TintAndShade.Equals(true) ? FontStyle.TintAndShade : 0);
                 objFormat.CellFontStyle = (objFormat.CellFontStyle) |

@@ -36,7 +36,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 {
                     if (objRange.AllowEdit == false)
                     {
-                        throw new DataSourceException(typeof(DataSourceException), string.Format(CoreResourceLocator.Current.GetValue(ResourceManagerName.CoreResourceManager, "IDM_ReadOnlyFile"), ((dynamic)mobjWorkbook).Name));
+                        throw new DataSourceException(string.Format(CoreResourceLocator.Current.GetValue(ResourceManagerName.CoreResourceManager, "IDM_ReadOnlyFile"), ((dynamic)mobjWorkbook).Name));
                     }
                 });
 

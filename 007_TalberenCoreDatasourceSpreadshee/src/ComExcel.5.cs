@@ -46,7 +46,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                                    });
                                     break;
                                 }
-                            case DataSourceVisibility.Hide:
+                            case DataSourceVisibility.Hidden:
                                 {
                                     TalberenLogger.Instance.LogDebug("ReadOnly : DataSourceVisibility is Hidden");
                                     ComRetryAction.Action.Execute(

@@ -6,6 +6,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
     using Talberen.Core.ClientUtility;
     using Microsoft.Extensions.Logging;
     using Talberen.Common.Logging;
+    using ComRetry = Talberen.Core.ClientUtility.ComRetry;
 
     public partial class ComExcel : Excel, IDisposable
     {

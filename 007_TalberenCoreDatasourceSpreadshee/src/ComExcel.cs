@@ -18,7 +18,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
         private bool canAddNewWorkbook = false;
         private bool comExcelOpened = false;
 
-        private readonly Dictionary<string, bool> dictSheetProtect = new Dictionary<string, bool>();
+        private Dictionary<string, bool> dictSheetProtect = new Dictionary<string, bool>();
         private dynamic excelApp = null;
         private bool excelBusyRequired = false;
         private string masterGUIDPublish = string.Empty;

@@ -387,7 +387,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
             // Light blue background with bold black Tahoma text, wrapped, as the default header
             // style.
             objFormatInfo.BackgroundColor = Color.FromArgb(153, 204, 255);
-            objFormatInfo.CellFontStyle = FontStyle.FontStyleBold;
+            objFormatInfo.CellFontStyle = FontStyle.Bold;
             objFormatInfo.FontSize = 8.43;
             objFormatInfo.ForgroundColor = Color.FromArgb(0, 0, 0);
             objFormatInfo.FontName = "Tahoma";
@@ -596,7 +596,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
             // Required columns and null values are not converted, so null is returned for them.
             if (!(columnProperties.Required) && (columnProperties.Value != null))
             {
-                if (columnProperties.DataType == ColumnDataType.DATETIME)
+                if (columnProperties.DataType == ColumnDataType.Date)
                 {
                     DateTime dtm;
                     // The result of TryParse is ignored. A value that cannot be parsed leaves
@@ -606,13 +606,13 @@ namespace Talberen.Core.Datasource.Spreadsheet
                     // it as UTC and shifts it by the local offset.
                     oValue = dtm.ToLocalTime();
                 }
-                else if (columnProperties.DataType == ColumnDataType.NUMERIC)
+                else if (columnProperties.DataType == ColumnDataType.Integer || columnProperties.DataType == ColumnDataType.Decimal)
                 {
                     // Invariant culture means a '.' decimal separator is expected. A value that is
                     // not numeric throws here instead of returning null.
                     oValue = Convert.ToDecimal(columnProperties.Value, CultureInfo.InvariantCulture);
                 }
-                else if (columnProperties.DataType == ColumnDataType.BOOLEAN)
+                else if (columnProperties.DataType == ColumnDataType.Boolean)
                 {
                     // Only the text "1", after trimming, means true. "true", "yes" and every other
                     // value give false.
@@ -653,7 +653,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
         /// <returns></returns>
         public SqlServerTypeEnum GetSqlServerType()
         {
-            return SqlServerTypeEnum.Unknown;
+            return SqlServerTypeEnum.NONE;
         }
 
         #endregion

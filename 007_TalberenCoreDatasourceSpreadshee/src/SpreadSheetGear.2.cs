@@ -139,13 +139,13 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 // resets the range, to Justify vertically and General horizontally.
                 switch (objFomratInfo.VerticalAlignment)
                 {
-                    case Alignment.Top:
+                    case Alignment.XLTop:
                         this.mobjWorkbook.Worksheets[this.RowSourceName].Range[strRange].VerticalAlignment = global::SpreadsheetGear.VAlign.Top;
                         break;
-                    case Alignment.Center:
+                    case Alignment.XLCenter:
                         this.mobjWorkbook.Worksheets[this.RowSourceName].Range[strRange].VerticalAlignment = global::SpreadsheetGear.VAlign.Center;
                         break;
-                    case Alignment.Bottom:
+                    case Alignment.XLBottom:
                         this.mobjWorkbook.Worksheets[this.RowSourceName].Range[strRange].VerticalAlignment = global::SpreadsheetGear.VAlign.Bottom;
                         break;
                     default:
@@ -155,13 +155,13 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
                 switch (objFomratInfo.HorizontalAlignment)
                 {
-                    case Alignment.Right:
+                    case Alignment.XLRight:
                         this.mobjWorkbook.Worksheets[this.RowSourceName].Range[strRange].HorizontalAlignment = global::SpreadsheetGear.HAlign.Right;
                         break;
-                    case Alignment.Left:
+                    case Alignment.XLLeft:
                         this.mobjWorkbook.Worksheets[this.RowSourceName].Range[strRange].HorizontalAlignment = global::SpreadsheetGear.HAlign.Left;
                         break;
-                    case Alignment.Center:
+                    case Alignment.XLCenter:
                         this.mobjWorkbook.Worksheets[this.RowSourceName].Range[strRange].HorizontalAlignment = global::SpreadsheetGear.HAlign.Center;
                         break;
                     default:
@@ -235,18 +235,18 @@ namespace Talberen.Core.Datasource.Spreadsheet
         /// <returns>
         /// Empty roew number.
         /// </returns>
-        private string FindEmptyCellForPublish()
+        private string FindEmptyCellForPublish(string column = "G")
         {
             try
             {
                 this.GetWorkbookLock();
                 // With no hidden sheet yet, publishing starts at row 2. Otherwise rows 3 to 256
-                // are probed in column G, and the first row whose G cell has no value is returned.
+                // are probed in the column (G by default), and the first row whose cell has no value is returned.
                 if (this.ifStudioSheetExists())
                 {
                     for (short i = 3; i <= 256; i++)
                     {
-                        var rowCount = "G" + i.ToString();
+                        var rowCount = column + i.ToString();
 
                         var workSheetValue = this.mobjWorkbook.Worksheets[hiddenSheetName].Range[rowCount].Value;
                         if (workSheetValue == null)
@@ -785,7 +785,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 }
                 catch
                 {
-                    throw new Exception(string.Format(CoreResourceLocator.Current.GetValue(ResourceManagerName.CoreResourceManager, "IDM_InvalidDataForPublish"), this.hiddenSheetName));
+                    throw new Exception(string.Format(CoreResourceLocator.Current.GetValue(ResourceManagerName.CoreResourceManager, "IDM_InvalidDataForPublish"), hiddenSheetName));
                 }
             }
 
@@ -846,7 +846,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 bool studioSheetExists = false;
                 // The lookup uses Sheets, not Worksheets, so any sheet type with the hidden name
                 // counts.
-                if (this.mobjWorkbook.Sheets[this.hiddenSheetName] != null)
+                if (this.mobjWorkbook.Sheets[hiddenSheetName] != null)
                 {
                     studioSheetExists = true;
                 }

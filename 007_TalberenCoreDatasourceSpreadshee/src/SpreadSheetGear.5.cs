@@ -76,17 +76,17 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 // The flags are OR-ed onto CellFontStyle, so a style bit that is already set is
                 // never cleared. Strikethrough is tested twice, and OR-ing it a second time has no
                 // further effect.
-                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.Strikethrough.Equals(true) ? FontStyle.Strikethrough : 0);
+                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.Strikethrough.Equals(true) ? FontStyle.StrikeThrough : 0);
                 sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.Bold.Equals(true) ? FontStyle.Bold : 0);
                 sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.Italic.Equals(true) ? FontStyle.Italic : 0);
                 sformat.FontSize = rng.Font.Size;
-                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.Strikethrough.Equals(true) ? FontStyle.Strikethrough : 0);
-                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.SubScript.Equals(true) ? FontStyle.Subscript : 0);
-                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.Superscript.Equals(true) ? FontStyle.Superscript : 0);
+                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.Strikethrough.Equals(true) ? FontStyle.StrikeThrough : 0);
+                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.SubScript.Equals(true) ? FontStyle.SubScript : 0);
+                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.Superscript.Equals(true) ? FontStyle.SuperScript : 0);
                 // Equals(true) counts a flag only when the property returns a boolean true. Any
                 // other value, including a number, adds no flag.
                 sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.ThemeFont.Equals(true) ? FontStyle.ThemeFont : 0);
-                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.TintAndShade.Equals(true) ? FontStyle.TintShade : 0);
+                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.TintAndShade.Equals(true) ? FontStyle.TintAndShade : 0);
                 sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.Underline.Equals(true) ? FontStyle.Underline : 0);
                 //Cell Interior
                 sformat.InteriorPattern = rng.Interior.Color;

@@ -7,7 +7,7 @@ namespace MelriTro.Caching
         /// keys.
         /// </summary>
         public static string OutgoingEmailSettings = "OutgoingEmailSettings";
-        public static string IncoimngEmailSettings = "IncoimngEmailSettings";
+        public static string IncomingEmailSettings = "IncomingEmailSettings";
         public static string DataValidatorKey = "DataValidatorKey";
     }
 }

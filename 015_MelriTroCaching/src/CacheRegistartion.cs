@@ -1,4 +1,6 @@
+using Microsoft.Extensions.Logging;
 using Unity;
+using Unity.Injection;
 using Unity.Lifetime;
 using MelriTro.SharedInfra.Scheduler;
 
@@ -21,7 +23,9 @@ namespace MelriTro.Caching
         public static void RegisterDesktopCachingServices(IUnityContainer container)
         {
             // No lifetime manager here, so each resolve creates a new service.
-            container.RegisterType<ICacheService, FinxDesktopCacheService>();
+            // No change notifier on the desktop; the lifetime is the web service's default of 20 minutes.
+            container.RegisterType<ICacheService, FinxDesktopCacheService>(new InjectionConstructor(new InjectionParameter<ICacheChangeNotifier>(null),
+                new ResolvedParameter<ICacheStore>(), 20, new ResolvedParameter<ILogger<FinxDesktopCacheService>>()));
             container.RegisterType<ICacheStore, FinxInMemoryCacheStore>(new ContainerControlledLifetimeManager());
         }
     }

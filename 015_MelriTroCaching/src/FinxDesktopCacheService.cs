@@ -14,10 +14,9 @@ namespace MelriTro.Caching
         public override ILogger Logger { get => _cacheLogger ; set => _cacheLogger = value; }
 
         /// <summary>
-        /// Private, so the type can only be built by reflection or by the container; callers cannot
-        /// pass settings directly.
+        /// Built by the container with the values given in RegisterDesktopCachingServices.
         /// </summary>
-        private FinxDesktopCacheService(ICacheChangeNotifier cacheChangeNotifier, ICacheStore cacheStore, int cacheLifeInMinutes,ILogger logger)
+        public FinxDesktopCacheService(ICacheChangeNotifier cacheChangeNotifier, ICacheStore cacheStore, int cacheLifeInMinutes,ILogger logger)
         {
             Logger = logger;
             _cacheChangeNotifier = cacheChangeNotifier;

@@ -69,6 +69,11 @@ namespace MelriTro.Logging
                 };
                 return Task.FromResult(response);
             }
-        }         
+        }
+
+        public Task<JobResponse> JobCallBack(JobModel jobModel)
+        {
+            throw new NotSupportedException();
+        }
      }
 }

@@ -160,7 +160,7 @@ namespace MelriTro.SharedInfra
             if (auditLogger.IsAuditEnabled())
             {
                 string newValues = GetDatabasesAuditValues(database);
-                auditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.Databases, Guid.NewGuid(), oldValues, newValues, activity: EnumActivity.Create);
+                auditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.Databases, Guid.NewGuid(), oldValues, newValues, $"creating connection with name {database.ConnectionName}", activity: EnumActivity.Create);
             }
 
             logger.LogInformation("Newly created Connection: " + data.ConnectionName);
@@ -450,7 +450,7 @@ namespace MelriTro.SharedInfra
                 return response;
             }
 
-            if (dbObj.ConnectionType.Equals((int)(EnumConnectionType.SQLDB)))
+            if (dbObj.ConnectionType.Equals((int)(SqlConnectionType.SQL)))
             {
                 if (dbObj.AuthenticationType.Equals((int)(SqlAuthenticationType.SQL)))
                 {
@@ -624,7 +624,7 @@ namespace MelriTro.SharedInfra
                 return response;
             }
 
-            if (dbObj.ConnectionType.Equals((int)(EnumConnectionType.SQLDB)))
+            if (dbObj.ConnectionType.Equals((int)(SqlConnectionType.SQL)))
             {
                 if (dbObj.AuthenticationType.Equals((int)(SqlAuthenticationType.SQL)))
                 {
@@ -726,7 +726,7 @@ namespace MelriTro.SharedInfra
                 throw new Exception(theExceptionMessage);
             }
 
-            if (databases.ConnectionType == (int)EnumConnectionType.ODBCDB)
+            if (databases.ConnectionType == (int)SqlConnectionType.ODBC)
             {
                 var conn = new OdbcConnection(connectionString);
                 var cmd = new OdbcCommand { Connection = conn };
@@ -789,7 +789,7 @@ namespace MelriTro.SharedInfra
                     conn.Close();
                 }
             }
-            else if (databases.ConnectionType == (int)EnumConnectionType.OLEDB)
+            else if (databases.ConnectionType == (int)SqlConnectionType.OLEDB)
             {
                 var conn = new OleDbConnection(connectionString);
                 var cmd = new OleDbCommand { Connection = conn };
@@ -881,12 +881,12 @@ namespace MelriTro.SharedInfra
             Hashtable hashTable = new Hashtable();
             DataTable objDataTable = new DataTable();
             DataSet objDataSet = new DataSet();
-            if (databases.ConnectionType == (int)EnumConnectionType.ODBCDB)
+            if (databases.ConnectionType == (int)SqlConnectionType.ODBC)
             {
                 var adaptor = new OdbcDataAdapter("select * from " + tableName, connectionString);
                 adaptor.FillSchema(objDataSet, SchemaType.Source, tableName);
             }
-            else if (databases.ConnectionType == (int)EnumConnectionType.OLEDB)
+            else if (databases.ConnectionType == (int)SqlConnectionType.OLEDB)
             {
                 var adaptor = new OleDbDataAdapter("select * from " + tableName, connectionString);
                 adaptor.FillSchema(objDataSet, SchemaType.Source, tableName);
@@ -971,7 +971,7 @@ namespace MelriTro.SharedInfra
         private DatabaseModel ResetFieldValues(DatabaseModel data)
         {
             logger.LogDebug("Entering");
-            if (data.ConnectionType == (int)EnumConnectionType.SQLDB)
+            if (data.ConnectionType == (int)SqlConnectionType.SQL)
             {
                 data.ConnectionString = null;
                 if (data.AuthenticationType == (int)SqlAuthenticationType.SQL)

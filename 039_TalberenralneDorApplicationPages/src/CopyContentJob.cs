@@ -1,6 +1,7 @@
 namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 {
     using System;
+    using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
     using Logging;
 

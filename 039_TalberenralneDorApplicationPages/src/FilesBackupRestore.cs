@@ -472,7 +472,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 objShuttleServices = new ShuttleServices();
                 // Entry names are read with code page 437, the zip format's default for names that
                 // are not flagged as UTF-8.
-                ZipConstants.DefaultCodePage = 437;
+                ZipStrings.CodePage = 437;
                 zipFileStream = new FileStream(strZipfilePath, FileMode.Open);
                 zipFile = new ZipFile(zipFileStream);
                 // The zip entry lookup must find the metadata file. If it returns null, the next

@@ -7,7 +7,7 @@ using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.Logging;
 using Talberen.ralneDor.Localization;
 using Talberen.ralneDor.Localization.Resources;
-using Talberen.UtilityFunctions;
+using EncryptionDecryption = Talberen.UtilityFunctions.EncryptionDecryption;
 
 namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 {

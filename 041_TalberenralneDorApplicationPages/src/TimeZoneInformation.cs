@@ -27,5 +27,35 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             }
             throw new ArgumentOutOfRangeException("pintIndex", pintIndex, "No time zone has this index.");
         }
+
+        private TimeZoneInfo objZone;
+
+        private static TimeZoneInformation FromZone(TimeZoneInfo pobjZone)
+        {
+            return new TimeZoneInformation { objZone = pobjZone, StandardName = pobjZone.StandardName, DisplayName = pobjZone.DisplayName, Index = -1 };
+        }
+
+        /// <summary>The time zone of this server.</summary>
+        public static TimeZoneInformation CurrentTimeZone { get { return FromZone(TimeZoneInfo.Local); } }
+
+        /// <summary>The time zone whose standard name (or id) is given.</summary>
+        public static TimeZoneInformation FromStandardName(string pstrStandardName)
+        {
+            foreach (TimeZoneInfo objZone in TimeZoneInfo.GetSystemTimeZones())
+            {
+                if (objZone.StandardName == pstrStandardName || objZone.Id == pstrStandardName)
+                    return FromZone(objZone);
+            }
+            throw new ArgumentOutOfRangeException("pstrStandardName", pstrStandardName, "No time zone has this name.");
+        }
+
+        /// <summary>The UTC time as the clock of the named time zone shows it.</summary>
+        public static DateTime FromUniversalTime(string pstrStandardName, DateTime pdtUniversal)
+        {
+            TimeZoneInfo objZone = FromStandardName(pstrStandardName).objZone;
+            return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(pdtUniversal, DateTimeKind.Utc), objZone);
+        }
+
+        public override string ToString() { return DisplayName; }
     }
 }

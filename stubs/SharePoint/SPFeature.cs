@@ -52,7 +52,11 @@ namespace Microsoft.SharePoint
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public enum SPEventReceiverType { ItemAdding = 1, ItemUpdating = 2, ItemDeleting = 3, ItemAdded = 10001, ItemUpdated = 10002, ItemDeleted = 10003 }
+    public enum SPEventReceiverType
+    {
+        ItemAdding = 1, ItemUpdating = 2, ItemDeleting = 3, SiteDeleting = 201, WebDeleting = 202, WebMoving = 203,
+        ItemAdded = 10001, ItemUpdated = 10002, ItemDeleted = 10003, SiteDeleted = 10201, WebDeleted = 10202, WebMoved = 10203
+    }
 
     public class SPEventReceiverDefinition
     {
@@ -61,9 +65,12 @@ namespace Microsoft.SharePoint
         public string Assembly { get; set; }
         public string Class { get; set; }
         public SPEventReceiverType Type { get; set; }
+        internal SPEventReceiverDefinitionCollection Owner { get; set; }
 
-        public void Delete() { }
-        public void Update() { }
+        public void Delete() { Owner.Remove(this); }
+
+        /// <summary>Registers a definition made by Add() in its collection.</summary>
+        public void Update() { Owner.Register(this); }
     }
 
     public class SPEventReceiverDefinitionCollection : IEnumerable<SPEventReceiverDefinition>
@@ -75,8 +82,14 @@ namespace Microsoft.SharePoint
 
         public void Add(SPEventReceiverType receiverType, string assembly, string className)
         {
-            receivers.Add(new SPEventReceiverDefinition { Type = receiverType, Assembly = assembly, Class = className });
+            receivers.Add(new SPEventReceiverDefinition { Type = receiverType, Assembly = assembly, Class = className, Owner = this });
         }
+
+        public SPEventReceiverDefinition Add() { return new SPEventReceiverDefinition { Owner = this }; }
+
+        internal void Register(SPEventReceiverDefinition definition) { if (!receivers.Contains(definition)) receivers.Add(definition); }
+
+        internal void Remove(SPEventReceiverDefinition definition) { receivers.Remove(definition); }
 
         public IEnumerator<SPEventReceiverDefinition> GetEnumerator() { return receivers.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }

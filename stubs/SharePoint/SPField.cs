@@ -35,6 +35,7 @@ namespace Microsoft.SharePoint
         public SPFieldType Type { get; private set; }
         public bool Required { get; set; }
         public bool Hidden { get; set; }
+        public bool ReadOnlyField { get; set; }
         public string DefaultValue { get; set; }
         public string Description { get; set; }
         public string Group { get; set; }
@@ -178,12 +179,15 @@ namespace Microsoft.SharePoint
         public string Group { get; set; }
         public SPWorkflowAssociationCollection WorkflowAssociations { get; } = new SPWorkflowAssociationCollection();
         public SPFieldCollection Fields { get; } = new SPFieldCollection(null);
+        public SPEventReceiverDefinitionCollection EventReceivers { get; } = new SPEventReceiverDefinitionCollection();
 
         public SPWorkflowAssociation AddWorkflowAssociation(SPWorkflowAssociation association) { return WorkflowAssociations.Add(association); }
 
         public void RemoveWorkflowAssociation(SPWorkflowAssociation association) { WorkflowAssociations.Remove(association); }
 
         public void Update() { }
+
+        public void Update(bool updateChildren) { }
     }
 
     public class SPContentTypeCollection : IEnumerable
@@ -200,6 +204,8 @@ namespace Microsoft.SharePoint
             types.Add(contentType);
             return contentType;
         }
+
+        public void Delete(SPContentTypeId id) { types.RemoveAll(t => t.Id == id); }
 
         /// <summary>The content type whose id is the longest prefix of the given one.</summary>
         public SPContentTypeId BestMatch(SPContentTypeId contentTypeId)

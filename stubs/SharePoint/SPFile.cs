@@ -28,6 +28,14 @@ namespace Microsoft.SharePoint
 
         public SPFileCollection Files { get { return new SPFileCollection(this); } }
 
+        /// <summary>The content types offered for new items: the unique order when one is set, else the list's.</summary>
+        public IList<SPContentType> ContentTypeOrder
+        {
+            get { return UniqueContentTypeOrder ?? (ParentList == null ? new List<SPContentType>() : ParentList.ContentTypes.Cast<SPContentType>().ToList()); }
+        }
+
+        public IList<SPContentType> UniqueContentTypeOrder { get; set; }
+
         internal IEnumerable<SPFolder> AllFolders()
         {
             return ParentList == null ? Enumerable.Empty<SPFolder>() : ParentList.items.Where(i => i.IsFolder).Select(i => i.Folder);
@@ -91,6 +99,10 @@ namespace Microsoft.SharePoint
 
         public byte[] OpenBinary() { return content == null ? new byte[0] : (byte[])content.Clone(); }
 
+        public System.IO.Stream OpenBinaryStream() { return new System.IO.MemoryStream(OpenBinary(), false); }
+
+        public SPUser Author { get; internal set; }
+
         public void SaveBinary(byte[] file) { content = (byte[])file.Clone(); }
 
         public SPUser CheckedOutByUser { get; private set; }
@@ -115,6 +127,8 @@ namespace Microsoft.SharePoint
             Item = moved.Item;
         }
 
+        public void CheckIn(string comment) { CheckIn(comment, SPCheckinType.MinorCheckIn); }
+
         public void CheckIn(string comment, SPCheckinType checkinType)
         {
             CheckOutType = SPCheckOutType.None;
@@ -138,6 +152,7 @@ namespace Microsoft.SharePoint
             SPListItem item = folder.ParentList.NewItem(folder, name, false);
             SPFile file = new SPFile(item, null);
             file.content = (byte[])data.Clone();
+            file.Author = item.Web.CurrentUser;
             item.File = file;
             item.SystemUpdate(true);
             return file;
@@ -164,6 +179,30 @@ namespace Microsoft.SharePoint
 
         /// <summary>Adds a file to this folder, or by a URL of the form "Library/Folder/Name" under its web.</summary>
         public SPFile Add(string urlOfFile, byte[] file) { return Add(urlOfFile, file, true); }
+
+        public SPFile Add(string urlOfFile, System.IO.Stream file, bool overwrite) { return Add(urlOfFile, ReadAll(file), overwrite); }
+
+        /// <summary>Adds the file with the given author and editor ("Author"/"Editor" fields) and times.</summary>
+        public SPFile Add(string urlOfFile, System.IO.Stream file, SPUser createdBy, SPUser modifiedBy, DateTime timeCreated, DateTime timeLastModified)
+        {
+            SPFile added = Add(urlOfFile, ReadAll(file), false);
+            added.Author = createdBy;
+            added.Item.Values["Author"] = createdBy;
+            added.Item.Values["Editor"] = modifiedBy;
+            added.Item.Values["Created"] = timeCreated;
+            added.Item.Values["Modified"] = timeLastModified;
+            return added;
+        }
+
+        /// <summary>The whole content of the stream, from its start where it can seek.</summary>
+        private static byte[] ReadAll(System.IO.Stream stream)
+        {
+            if (stream.CanSeek)
+                stream.Position = 0;
+            System.IO.MemoryStream copy = new System.IO.MemoryStream();
+            stream.CopyTo(copy);
+            return copy.ToArray();
+        }
 
         public SPFile Add(string urlOfFile, byte[] file, bool overwrite)
         {

@@ -100,6 +100,7 @@ namespace Microsoft.SharePoint
         public SPWorkflowAssociationCollection WorkflowAssociations { get; private set; }
         public SPEventReceiverDefinitionCollection EventReceivers { get; private set; }
         public bool EnableVersioning { get; set; }
+        public bool ContentTypesEnabled { get; set; }
         public bool OnQuickLaunch { get; set; }
         public bool Hidden { get; set; }
         public int ItemCount { get { return items.Count; } }
@@ -222,6 +223,12 @@ namespace Microsoft.SharePoint
             return view;
         }
 
+        internal void MakeDefault(SPView view)
+        {
+            views.Remove(view);
+            views.Insert(0, view);
+        }
+
         public IEnumerator<SPView> GetEnumerator() { return views.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -234,6 +241,14 @@ namespace Microsoft.SharePoint
         public SPViewFieldCollection ViewFields { get; } = new SPViewFieldCollection();
         public uint RowLimit { get; set; }
         public SPList ParentList { get; internal set; }
+
+        /// <summary>The list's default view is the first of its views.</summary>
+        public bool DefaultView
+        {
+            get { return ParentList.Views[0] == this; }
+            set { if (value) ParentList.Views.MakeDefault(this); }
+        }
+
         public void Update() { }
     }
 

@@ -105,6 +105,15 @@ namespace Microsoft.SharePoint
 
         public void SystemUpdate() { SystemUpdate(true); }
 
+        /// <summary>Saves the changes into the current version instead of a new one.</summary>
+        public void UpdateOverwriteVersion()
+        {
+            SystemUpdate(false);
+            if (Versions.Count > 0)
+                foreach (KeyValuePair<string, object> v in values)
+                    Versions[0].Values[v.Key] = v.Value;
+        }
+
         public void SystemUpdate(bool incrementListItemVersion)
         {
             if (!added)

@@ -58,6 +58,7 @@ namespace Microsoft.SharePoint
         internal SPGroup(SPWeb web) { Users = new SPUserCollection(web); }
 
         public string Description { get; set; }
+        public bool OnlyAllowMembersViewMembership { get; set; }
         public SPUserCollection Users { get; private set; }
         public SPMember Owner { get; set; }
 

@@ -44,6 +44,7 @@ namespace Microsoft.SharePoint
         private string url;
         public SPWebApplication WebApplication { get { return data.webApplication; } private set { webApplication = value; } }
         private SPWebApplication webApplication;
+        public bool AllowUnsafeUpdates { get; set; }
         public SPUserToken SystemAccount { get { return new SPUserToken(); } }
         public string ServerRelativeUrl { get { return new Uri(Url).AbsolutePath; } }
 
@@ -120,6 +121,8 @@ namespace Microsoft.SharePoint
         public SPRegionalSettings RegionalSettings { get; private set; }
         public SPPropertyBag Properties { get; private set; }
         public SPWorkflowTemplateCollection WorkflowTemplates { get; private set; }
+        public SPEventReceiverDefinitionCollection EventReceivers { get; } = new SPEventReceiverDefinitionCollection();
+        public bool Exists { get { return true; } }
         public SPWeb ParentWeb { get; private set; }
         public bool IsRootWeb { get { return ParentWeb == null; } }
         public IList<SPWeb> Webs { get { return webs; } }

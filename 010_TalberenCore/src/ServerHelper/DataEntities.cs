@@ -11,11 +11,7 @@ using Talberen.Core.ServerHelper.Enums;
 using Talberen.Core.FinxServiceProxy.Data.Models.SubmissionModel;
 using Talberen.Core.FinxServiceProxy.Services;
 using Talberen.Core.ServerInfrastructure.Entities;
-using Talberen.Core.ServerHelper.PublicHelpers;
-using Talberen.Core.FinxServiceProxy.Data.Models.SolutionDownload;
-using static Talberen.Core.ServerHelper.Entities.ConverterEntities;
 using Talberen.Core.ServerInfrastructure;
-using Talberen.Core.ClientInfrastructureContract.Entities.AutomationProject;
 
 using ProcEnitities = Talberen.Core.ServerInfrastructure.Entities;
 

@@ -6,12 +6,10 @@ using System.Net.Mail;
 using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
-using MelriTro.QMS.Hepler;
 using MelriTro.QMS.QueueContracts;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Enums;
-using MelriTro.SharedInfra.Extentions;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
 

@@ -1,10 +1,8 @@
 using Unity;
 using MelriTro.DAL;
-using MelriTro.QMS.Hepler;
 using MelriTro.QMS.QueueContracts;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
-using MelriTro.SharedInfra.Exceptions;
 using MelriTro.SharedInfra.Models;
 namespace MelriTro.EmailService
 {

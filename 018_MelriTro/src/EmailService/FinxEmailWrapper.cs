@@ -8,7 +8,6 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.IFinxEmailWrapper;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SharedInfra.Extentions;
 
 namespace MelriTro.EmailService
 {

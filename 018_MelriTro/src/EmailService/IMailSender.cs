@@ -1,5 +1,3 @@
-using MelriTro.QMS.QueueContracts.Enums;
-using MelriTro.QMS.QueueContracts.Messages;
 using System.Collections.Generic;
 using MelriTro.SharedInfra.Models;
 using System.Net.Mail;

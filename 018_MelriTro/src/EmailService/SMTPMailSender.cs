@@ -1,8 +1,6 @@
 using System;
 using System.Net.Mail;
 using System.Threading.Tasks;
-using MelriTro.QMS.QueueContracts.Enums;
-using MelriTro.QMS.QueueContracts.Messages;
 using MelriTro.SharedInfra;
 using System.Collections.Generic;
 using MelriTro.SharedInfra.Enums;

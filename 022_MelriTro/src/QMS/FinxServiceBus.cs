@@ -88,7 +88,7 @@ namespace MelriTro.QMS
             PrepareServiceBus(handlerName, null, null);
         }
 
-        public void CreateSubscription(MessageType handlerName, List<string> NodeNames, string endpoint)
+        public void CreateSubscription(MessageType handlerName, List<string> NodeNames, string endpoint = null)
         {
             Logger.LogDebug("Creating subscription for : " + handlerName.ToString());
             PrepareServiceBus(handlerName, NodeNames, endpoint);
@@ -126,6 +126,8 @@ namespace MelriTro.QMS
                     return MessageType.SubmitFile;
                 case "submitresponse":
                     return MessageType.SubmitResponse;
+                case "addschedulecommand":
+                    return MessageType.AddScheduleCommand;
             }
             return MessageType.AutoRunFile;
         }

@@ -7,6 +7,8 @@ namespace MelriTro.SharedInfra.Enums
     {
         SQL = 1,
         WindowsSpecific,
-        WindowsAppPool
+        WindowsAppPool,
+        MIXED = WindowsSpecific,
+        WINDOWS = WindowsAppPool
     }
 }

@@ -189,8 +189,8 @@ namespace MelriTro.SharedInfra.Models
 
         public String MetaData { get; set; }
         public String HelpLink { get; set; }
-        public Finx.DAL.ServerConfigurationStatus Status { get; set; }
-        public Finx.DAL.ServerConfigurationType Type { get; set; }
+        public MelriTro.DAL.ServerConfigurationStatus Status { get; set; }
+        public MelriTro.DAL.ServerConfigurationType Type { get; set; }
         public Boolean ASyncAllowed { get; set; }
     }
 
@@ -222,8 +222,31 @@ namespace MelriTro.SharedInfra.Models
 
         public String MetaData { get; set; }
         public String HelpLink { get; set; }
-        public Finx.DAL.ServerConfigurationStatus Status { get; set; }
-        public Finx.DAL.ServerConfigurationType Type { get; set; }
+        public MelriTro.DAL.ServerConfigurationStatus Status { get; set; }
+        public MelriTro.DAL.ServerConfigurationType Type { get; set; }
+    }
+
+    /// <summary>
+    /// The fields of a plug-in configuration a caller may change: its name and XML metadata.
+    /// </summary>
+    public class WFServerConfigurationModelPut
+    {
+        [Key]
+        public Guid Id { get; set; }
+
+        [Required]
+        public String Name { get; set; }
+
+        public String MetaData { get; set; }
+
+        /// <summary>
+        /// Parsed from MetaData on every read; setting it overwrites MetaData.
+        /// </summary>
+        public XElement XmlMetaData
+        {
+            get { return XElement.Parse(MetaData); }
+            set { MetaData = value.ToString(); }
+        }
     }
 
     /// <summary>
@@ -232,8 +255,8 @@ namespace MelriTro.SharedInfra.Models
     public class WFServerConfigurationModel : WFServerConfigurationModelPut
     {
         public Guid? TenantId { get; set; }
-        public Finx.DAL.ServerConfigurationStatus Status { get; set; }
-        public Finx.DAL.ServerConfigurationType Type { get; set; }
+        public MelriTro.DAL.ServerConfigurationStatus Status { get; set; }
+        public MelriTro.DAL.ServerConfigurationType Type { get; set; }
     }
 
     /// <summary>
@@ -244,7 +267,7 @@ namespace MelriTro.SharedInfra.Models
     {
         public string name;
         public bool multiUser;
-        public List<Finx.DAL.WFPerformerProjection> assignees { get; set; }
+        public List<MelriTro.DAL.WFPerformerProjection> assignees { get; set; }
     }
 
     /// <summary>

@@ -357,7 +357,7 @@ namespace MelriTro.SharedInfra.Models
         /// <value>
         /// The automatic run status.
         /// </value>
-        [FileProperty(FieldType = typeof(Finx.FR.Constant.Status), InternalName = "AutoRunStatus")]
+        [FileProperty(FieldType = typeof(MelriTro.FR.Constant.Status), InternalName = "AutoRunStatus")]
         public byte AutoRunStatus { get; set; }
 
         /// <summary>
@@ -401,7 +401,7 @@ namespace MelriTro.SharedInfra.Models
         /// <value>
         /// The status.
         /// </value>
-        [FileProperty(FieldType = typeof(Finx.FR.Constant.DataFileStatus), InternalName = "Status")]
+        [FileProperty(FieldType = typeof(MelriTro.FR.Constant.DataFileStatus), InternalName = "Status")]
         public byte? Status { get; set; }
 
         /// <summary>

@@ -8,8 +8,6 @@ namespace MelriTro.SharedInfra.Models
     /// SapCredsGet class for holding additional fields for Put call on sap_creds table
     /// </summary>
 
-    public enum SapCredsType { nt, sm2ws, sm2em, sdmsp, epmws }
-
     /// <summary>
     /// The getter builds ConnectionDetail from ConnectionDetailStr, and the setter discards input,
     /// so incoming JSON cannot change it.

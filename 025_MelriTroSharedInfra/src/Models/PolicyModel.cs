@@ -78,6 +78,38 @@ namespace MelriTro.SharedInfra.Models
     }
 
     /// <summary>
+    /// Input model for changing a policy; its type cannot change, only its settings.
+    /// </summary>
+    public class UpdatePolicyModel : PolicyBaseModel
+    {
+        [Required, StringLength(200)]
+        public string Name { get; set; }
+
+        public string Description { get; set; }
+
+        public EnumServerType ServerType { get; set; }
+
+        public int TimeZoneId { get; set; }
+
+        public TransactionPolicyRule TransactionPolicyRule { get; set; }
+
+        public QueryPolicyRule QueryPolicyRule { get; set; }
+
+        public string SAPConnectionName { get; set; }
+
+        public Guid[] UserIds { get; set; }
+
+        public Guid[] GroupIds { get; set; }
+    }
+
+    /// <summary>
+    /// The rule of a policy; each policy type has its own (transaction or query).
+    /// </summary>
+    public class PolicyRule
+    {
+    }
+
+    /// <summary>
     /// Only the rule matching PolicyType is expected to be filled; both rule properties are
     /// optional here.
     /// </summary>

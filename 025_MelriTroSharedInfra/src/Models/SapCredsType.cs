@@ -7,6 +7,8 @@ namespace MelriTro.SharedInfra.Models
 	{
 		SapServerCreds,
 
-		WindowsCreds
+		WindowsCreds,
+
+		SAP = SapServerCreds
 	}
 }

@@ -59,6 +59,10 @@ namespace MelriTro.SharedInfra.Scheduler
     {
         None = 0,
         ExcuteScript = 1,
-        ExecuteReferenceDataScript=2
+        ExecuteReferenceDataScript=2,
+        OneTimeJob = 3,
+        OneTime = OneTimeJob,
+        RecurringJob = 4,
+        AUDIT_LOG_JOB = 5
     }
 }

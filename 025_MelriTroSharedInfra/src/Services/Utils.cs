@@ -512,7 +512,7 @@ namespace MelriTro.SharedInfra.Services
                 lDDFileWriter.WriteLine("\"" + fi.FullName + "\"");
             }
             lDDFileWriter.Close();
-            return lDDFile;
+            return lDDFFile;
         }
 
         /// <summary>

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 
 namespace Microsoft.SharePoint.Administration
@@ -18,6 +19,14 @@ namespace Microsoft.SharePoint.Administration
 
         public Guid Id { get; private set; }
         public Hashtable Properties { get; } = new Hashtable();
+        public SPTimerService TimerService { get; } = new SPTimerService();
+        public SPServiceCollection Services { get; } = new SPServiceCollection { new SPWebService() };
+
+        /// <summary>A timer job of the farm or of one of its web applications, by id; null when none.</summary>
+        public object GetObject(Guid id)
+        {
+            return SPWebApplication.All.SelectMany(a => a.JobDefinitions).Concat(Services.SelectMany(s => s.JobDefinitions)).Concat(TimerService.JobDefinitions).FirstOrDefault(j => j.Id == id);
+        }
 
         public static string StoreFile
         {

@@ -25,6 +25,8 @@ namespace Microsoft.SharePoint.Administration
             }
         }
 
+        internal static List<SPWebApplication> All { get { lock (apps) return apps.Values.ToList(); } }
+
         public Guid Id { get; } = Guid.NewGuid();
         public string Name { get; private set; }
         public SPFarm Farm { get { return SPFarm.Local; } }
@@ -92,25 +94,55 @@ namespace Microsoft.SharePoint.Administration
         public string Title { get; set; }
         public bool IsDisabled { get; set; }
         public SPWebApplication WebApplication { get; private set; }
+        public Hashtable Properties { get; } = new Hashtable();
+        public SPSchedule Schedule { get; set; }
+        public SPFarm Farm { get { return SPFarm.Local; } }
+
+        /// <summary>No timer service runs jobs here, so this stays DateTime.MinValue.</summary>
+        public DateTime LastRunTime { get; internal set; }
+
+        private SPJobDefinitionCollection Owner
+        {
+            get { return WebApplication != null ? WebApplication.JobDefinitions : Service != null ? Service.JobDefinitions : null; }
+        }
 
         public virtual void Execute(Guid targetInstanceId) { }
 
         public void Update()
         {
-            if (WebApplication != null && !WebApplication.JobDefinitions.Contains(this))
-                WebApplication.JobDefinitions.Add(this);
+            if (Owner != null && !Owner.Contains(this))
+                Owner.Add(this);
         }
 
         public void Delete()
         {
-            if (WebApplication != null)
-                WebApplication.JobDefinitions.Remove(this);
+            if (Owner != null)
+                Owner.Remove(this);
         }
     }
 
     /// <summary>A farm service a job can belong to instead of a web application.</summary>
     public class SPService
     {
+        public SPJobDefinitionCollection JobDefinitions { get; } = new SPJobDefinitionCollection();
+        public SPFarm Farm { get { return SPFarm.Local; } }
+    }
+
+    public class SPTimerService : SPService
+    {
+    }
+
+    /// <summary>The web service of the farm. There is no other server to copy application content to.</summary>
+    public class SPWebService : SPService
+    {
+        public static SPWebService ContentService { get { return SPFarm.Local.Services.GetValue<SPWebService>(); } }
+
+        public void ApplyApplicationContentToLocalServer() { }
+    }
+
+    public class SPServiceCollection : List<SPService>
+    {
+        public T GetValue<T>() where T : SPService { return this.OfType<T>().FirstOrDefault(); }
     }
 
     public enum SPJobLockType { None = 0, ContentDatabase = 1, Job = 2 }

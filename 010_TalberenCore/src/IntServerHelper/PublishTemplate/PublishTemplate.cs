@@ -38,7 +38,7 @@ namespace Talberen.Core.IntServerHelper.PublishTemplate
 
             byte[] worksheetData = null;
 
-            Excel excel = ExcelFactory.CreateExcelInstance(new DataSourceConfig(), DataSourceType.Spreadsheet, publishDetails.ExcelFileArray);
+            Excel excel = ExcelFactory.CreateExcelInstance(new DataSourceConfig(), DataSourceType.SpreadSheet, publishDetails.ExcelFileArray);
             excel.DataSourceName = lostructPublishTemplate.ExcelFileName;
             excel.Open();
 

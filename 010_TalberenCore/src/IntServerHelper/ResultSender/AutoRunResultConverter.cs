@@ -112,7 +112,7 @@ namespace Talberen.Core.IntServerHelper.ResultSender
 
             // The workbook is built before DataSource is checked for emptiness, so an empty list
             // throws here.
-            Excel excel = ExcelFactory.CreateExcelInstance(new DataSourceConfig(), DataSourceType.Spreadsheet, runResult.DataSource.FirstOrDefault().DatasourceStream);
+            Excel excel = ExcelFactory.CreateExcelInstance(new DataSourceConfig(), DataSourceType.SpreadSheet, runResult.DataSource.FirstOrDefault().DatasourceStream);
 
             if (runResult.DataSource.Any() && runResult.DataSource[0].DataProps.Element("DataFileProp").HasElements == true)
             {

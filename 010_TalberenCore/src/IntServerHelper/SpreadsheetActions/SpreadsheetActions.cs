@@ -21,7 +21,7 @@ namespace Talberen.Core.IntServerHelper.SpreadsheetActions
         {
             DataSourceConfig dataSourceConfig = new DataSourceConfig();
             dataSourceConfig.SavePhysicalFileInMemory = true;
-            Excel excel = ExcelFactory.CreateExcelInstance(dataSourceConfig, DataSourceType.Spreadsheet);
+            Excel excel = ExcelFactory.CreateExcelInstance(dataSourceConfig, DataSourceType.SpreadSheet, null);
             byte[] worksheetData = null;
             try
             {
@@ -73,7 +73,7 @@ namespace Talberen.Core.IntServerHelper.SpreadsheetActions
         /// </summary>
         public List<string> GetSheets(SpreadsheetDetails spreadsheetDetails)
         {
-            Excel excel = ExcelFactory.CreateExcelInstance(new DataSourceConfig(), DataSourceType.Spreadsheet, spreadsheetDetails.TemplateFile);
+            Excel excel = ExcelFactory.CreateExcelInstance(new DataSourceConfig(), DataSourceType.SpreadSheet, spreadsheetDetails.TemplateFile);
             List<string> lstSheets = new List<string>();
             try
             {
@@ -99,7 +99,7 @@ namespace Talberen.Core.IntServerHelper.SpreadsheetActions
         /// </summary>
         public TemplateDetails GetTemplateSchemaDetails(SpreadsheetDetails spreadsheetDetails)
         {
-            Excel excel = ExcelFactory.CreateExcelInstance(new DataSourceConfig(), DataSourceType.Spreadsheet, spreadsheetDetails.TemplateFile);
+            Excel excel = ExcelFactory.CreateExcelInstance(new DataSourceConfig(), DataSourceType.SpreadSheet, spreadsheetDetails.TemplateFile);
             TemplateDetails templateDetails = new TemplateDetails();
             try
             {
@@ -225,7 +225,7 @@ namespace Talberen.Core.IntServerHelper.SpreadsheetActions
             string formulaWithFields = formulaEvaluationModel.Formula;
 
             DataSourceConfig dataSourceConfig = new DataSourceConfig() {InMemory= true,SavePhysicalFileInMemory=true };
-            Excel excel = ExcelFactory.CreateExcelInstance(dataSourceConfig, DataSourceType.Spreadsheet);
+            Excel excel = ExcelFactory.CreateExcelInstance(dataSourceConfig, DataSourceType.SpreadSheet, null);
             try
             {
                 excel.RowSourceName = "Sheet1";

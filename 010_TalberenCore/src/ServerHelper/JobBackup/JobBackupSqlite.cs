@@ -1,6 +1,5 @@
 using System.Data.SQLite;
 using Talberen.Core.ServerHelper.Interfaces;
-using Talberen.Core.ServerHelper.Entities;
 using System;
 using System.Data;
 using Microsoft.Extensions.Logging;

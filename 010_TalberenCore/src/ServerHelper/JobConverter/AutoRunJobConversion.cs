@@ -1,27 +1,18 @@
 using Talberen.Core.ServerHelper.Interfaces;
-using Talberen.Core.ClientEntities;
 using Talberen.Core.FinxServiceProxy.Services;
 using Talberen.Core.ServerInfrastructure.Entities;
-using Talberen.Core.ServerInfrastructure.ScriptUtilities;
 using System;
 using Talberen.Core.FinxServiceProxy.Data.Models.SubmissionModel;
-using Talberen.Core.FinxServiceProxy.Data.Models.Packages;
-using ServerInfrastructure.ScriptUtilities;
-using Talberen.Core.FinxServiceProxy.Data.Models.SolutionDownload;
 using Microsoft.Extensions.Logging;
 using Talberen.Common.Logging;
 using System.Xml.Linq;
-using ScriptProps = Talberen.Core.Models.Entities;
 using ProcEnitities = Talberen.Core.ServerInfrastructure.Entities;
 using System.Collections.Generic;
 using System.Linq;
 using Talberen.Core.FinxServiceProxy.Data.Constants;
 using Talberen.Core.ClientData.DataSource;
-using Talberen.Core.ServerInfrastructure.Helpers.MsDataAccess;
 using Talberen.Core.ServerInfrastructure;
-using Talberen.Core.ClientInfrastructureContract.Entities.Scripts;
 using Talberen.Core.ServerHelper.Enums;
-using static Talberen.Core.FinxServiceProxy.Data.ComposerApiModel.ConfigJobsModel;
 
 namespace Talberen.Core.ServerHelper.JobConverter
 {

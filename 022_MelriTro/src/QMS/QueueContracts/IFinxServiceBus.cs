@@ -10,7 +10,7 @@ namespace MelriTro.QMS.QueueContracts
     public interface IFinxServiceBus
     {
         void CreateSubscription(MessageType subscriptionName);
-        void CreateSubscription(MessageType subscriptionName, List<string> NodeNames, string endpoint);
+        void CreateSubscription(MessageType subscriptionName, List<string> NodeNames, string endpoint = null);
         bool IsServiceOpen(MessageType messageType, string host);
         /// <summary>
         /// Despite the parameter name, the implementation treats this value as a private queue

@@ -13,6 +13,21 @@ namespace MelriTro.QMS.QueueContracts
         AutoRunFile,
         Infra,
         Worker,
-        QueueJournaling
+        QueueJournaling,
+        InfraUpdate,
+        ISRequest,
+        LocalSAPServiceRequest,
+        AddScheduleCommand,
+        WorkFlowCallback,
+        DeleteFinxFR,
+        SchedulerPoison,
+        WorkflowRequest,
+        WorkerQueue,
+        WorkFlow,
+        TenantQueue,
+        EvictReplayData,
+        ConfigCommand,
+        Audit,
+        ActivationCode
     }
 }

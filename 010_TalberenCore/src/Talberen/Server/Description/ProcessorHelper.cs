@@ -1,20 +1,14 @@
 using System;
-using Talberen.Core.FinxServiceProxy.Data.Models.AuthenticationModel;
 using Talberen.Core.ServerHelper.Enums;
 using Talberen.Core.FinxServiceProxy.Services;
 using Talberen.Core.ServerInfrastructure.Helpers;
-using Talberen.Core.FinxServiceProxy.Data.Models.SolutionDownload;
-using Talberen.Core.FinxServiceProxy.Data.Models.CommonDataModel;
 using Talberen.Core.FinxServiceProxy.Data.Constants;
-using static Talberen.Core.FinxServiceProxy.Services.JobStatusService;
 using Microsoft.Extensions.Logging;
 using Talberen.Common.Logging;
 using Talberen.Core.ServerInfrastructure.Interfaces;
 using Talberen.Core.ClientUtility;
-using Talberen.Core.ServerInfrastructure.Enums;
 using Talberen.Core.Datasource;
 using System.IO.Compression;
-using Talberen.Core.ClientProcessorSpreadsheet;
 using System.Data.SqlClient;
 using System.Data.Common;
 using Talberen.Core.ClientData;
@@ -22,8 +16,6 @@ using Talberen.Core.ClientData.DataSource;
 using someENT = Talberen.Core.ServerInfrastructure.Entities;
 using Talberen.Core.FinxServiceProxy.Data.Models.SubmissionModel;
 using Talberen.Core.ServerInfrastructure;
-using Talberen.Core.ServerInfrastructure.Extensions.SpreadSheetHandler;
-using Talberen.Core.ClientInfrastructureContract.Entities.Scripts;
 
 namespace Talberen.Server.Description
 {
