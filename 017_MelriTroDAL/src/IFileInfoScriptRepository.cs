@@ -77,6 +77,10 @@ namespace MelriTro.DAL
         Task<List<AppSolutionsWithDataItemCount>> GetAppSolutionswithDataItemCount(Guid UserId, Guid TeamspaceId, Guid TenantId, string filters);
         List<FR_SolutionInfo> GetAllAppsAndGlobalSolutions(Guid? TeamspaceId, Guid TenantId);
         FR_FileInfo_ScriptFiles GetSolutionMetadata(string teamspaceName, string libraryName, string solutionName);
+        /// <summary>
+        /// Runs a stored procedure with the given parameters and maps each row onto T by column name.
+        /// </summary>
+        Task<List<T>> ExecuteReaderCommand<T>(string storedProcedureName, System.Data.SqlClient.SqlParameter[] prm);
         Task<object> GetSolutionSupportingDocument(Guid solutionId, string SupportingDocumentname);
         IQueryable<AppSolutionsLibraryTask> GetAppSolutionswithTaskCount(Expression<Func<AppSolutionsLibraryTask, bool>> condition);
         IQueryable<ExcelTemplates> GetSolutionsByLibraryId(Expression<Func<FR_FileInfo_ScriptFiles, bool>> condition, Guid? UserId);

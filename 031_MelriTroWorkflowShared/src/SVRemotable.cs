@@ -3,7 +3,6 @@ using MelriTro.DAL;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.IS;
-using MelriTro.SharedInfra.Services.ServiceHelpers;
 
 namespace MelriTro.Workflow.Shared {
     public class User {

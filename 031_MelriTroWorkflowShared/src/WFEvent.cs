@@ -13,7 +13,6 @@ using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.Workflow.Interfaces;
 using System.Reflection;
-using TalberenRunTimeProxy.DTO;
 using MelriTro.SharedInfra;
 
 namespace MelriTro.Workflow.Shared

@@ -245,7 +245,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 // system, client and sheet name to be non-empty. The shuttle file path is checked
                 // here but not used afterwards.
                 ValidateParameters(pstrSiteUrl, pstrFileUrl, pstrShuttleFilePath, pstrSAPSystem, pstrSAPClient, pstrSheetName);
-                SiteConfiguration objSiteConfig = new SiteConfiguration();
+                DataAccessLayer.SiteConfiguration objSiteConfig = new DataAccessLayer.SiteConfiguration();
                 int intSiteConfigId = objSiteConfig.GetSiteConfigIDBySiteUrl(pstrSiteUrl);
                 Logger.Debug("Site config id " + intSiteConfigId);
                 //get SPListItem

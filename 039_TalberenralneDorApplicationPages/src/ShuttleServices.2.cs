@@ -580,7 +580,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             }
             else
             {
-                if (pintRoleID == (int)EnuRoles.QSDeveloper)
+                if (pintRoleID == (int)EnuUserRolesOnServer.QueryShuttleDeveloper)
                 {
                     var objSiteConfiguration = new SiteConfiguration();
                     bool hasAdmininstrationRights = false;

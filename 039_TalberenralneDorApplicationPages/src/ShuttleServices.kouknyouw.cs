@@ -41,11 +41,11 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             ArrayList objIsExecutionAllowed = new ArrayList();
             // The WQueryRunner role is looked up by its display name, so the role ID is first
             // turned into the name configured on the site.
-            string pstrReturnMessage = SPCommonFunctions.GetRoleNamefromRoleID(pstrSiteUrl, (int)eUserRoles.WQueryRunner);
+            string pstrReturnMessage = SPCommonFunctions.GetRoleNamefromRoleID(pstrSiteUrl, (int)EnuUserRolesOnServer.QueryShuttleRunner);
             blnIsServerProduction = CheckServerProduction(pstrSiteUrl, pstrSystemId, pstrClient);
             blnIsServerNonProduction = CheckServerNonProduction(pstrSiteUrl, pstrSystemId, pstrClient);
-            blnIsInQueryReviewRole = Convert.ToBoolean(CheckRoleByRoleId(pstrSiteUrl, pstrUsername, eUserRoles.QueryReviewer, puintLcid)[0]);
-            blnIsInQueryRunnerRole = Convert.ToBoolean(CheckRoleByRoleId(pstrSiteUrl, pstrUsername, eUserRoles.QueryRunner, puintLcid)[0]);
+            blnIsInQueryReviewRole = Convert.ToBoolean(CheckRoleByRoleId(pstrSiteUrl, pstrUsername, (int)EnuUserRolesOnServer.QueryShuttleReviewer, puintLcid)[0]);
+            blnIsInQueryRunnerRole = Convert.ToBoolean(CheckRoleByRoleId(pstrSiteUrl, pstrUsername, (int)EnuUserRolesOnServer.QueryShuttleRunner, puintLcid)[0]);
             blnIsInWQueryRunnerRole = RoleDefinition.CheckRole(pstrSiteUrl, pstrUsername, pstrReturnMessage);
             penuSapServerType = EnuSapServerType.None;
 
@@ -327,8 +327,8 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             ArrayList objIsExecutionAllowed = new ArrayList();
             blnIsServerProduction = CheckServerProduction(pstrSiteUrl, pstrSystemId, pstrClient);
             blnIsServerNonProduction = CheckServerNonProduction(pstrSiteUrl, pstrSystemId, pstrClient);
-            blnIsInReviewRole = Convert.ToBoolean(CheckRoleByRoleId(pstrSiteUrl, pstrUsername, eUserRoles.Reviewer, puintLcid)[0]);
-            blnIsInRunnerRole = Convert.ToBoolean(CheckRoleByRoleId(pstrSiteUrl, pstrUsername, eUserRoles.Runner, puintLcid)[0]);
+            blnIsInReviewRole = Convert.ToBoolean(CheckRoleByRoleId(pstrSiteUrl, pstrUsername, (int)EnuUserRolesOnServer.ShuttleReviewer, puintLcid)[0]);
+            blnIsInRunnerRole = Convert.ToBoolean(CheckRoleByRoleId(pstrSiteUrl, pstrUsername, (int)EnuUserRolesOnServer.Runner, puintLcid)[0]);
             penuSapServerType = EnuSapServerType.None;
 
             string pstrErrorMessage = " SAP System Name " + pstrSystemId + ":" + pstrClient + System.Environment.NewLine + " File Type "

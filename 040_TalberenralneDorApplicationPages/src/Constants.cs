@@ -562,3 +562,17 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         public const string ButtonClick = "Button Click: ";
     }
 }
+
+namespace Talberen.ralneDor.ApplicationPages.Common
+{
+    /// <summary>
+    /// Kinds of reviewer rows ("Type" column): a SharePoint group, and a local computer group or a
+    /// domain group inside one ("group@kind").
+    /// </summary>
+    public struct Constants
+    {
+        public const string strGroup = "Group";
+        public const string strLocalComputerUser = "LocalComputerUser";
+        public const string strLocalDomainUser = "DomainUser";
+    }
+}

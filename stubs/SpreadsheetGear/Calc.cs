@@ -1,7 +1,7 @@
 // Stand-in for SpreadsheetGear: not that product; only the members this code base calls.
 // A small formula evaluator: numbers, text, TRUE/FALSE, cell and range references (also Sheet!A1
-// and defined names), + - * / & and comparisons, and the functions SUM, COUNTA, COUNTBLANK,
-// SUMIF and IF. Any other function gives #NAME?.
+// and defined names), + - * / & and comparisons, and the functions SUM, COUNTA, COUNTBLANK
+// and IF. Any other function gives #NAME?.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -177,16 +177,6 @@ namespace SpreadsheetGear
                 case "COUNTBLANK":
                     if (args.Count != 1 || !(args[0] is IRange blanks)) return ValueError.Value;
                     return (double)(blanks.CellCount - Values(blanks).Count(v => v != null && v as string != string.Empty));
-                case "SUMIF":
-                    if (args.Count < 2 || !(args[0] is IRange criteriaRange)) return ValueError.Value;
-                    var sumRange = args.Count > 2 && args[2] is IRange r ? r : criteriaRange;
-                    double total = 0;
-                    for (int i = 0; i < criteriaRange.RowCount; i++)
-                        for (int j = 0; j < criteriaRange.ColumnCount; j++)
-                            if (Matches(criteriaRange.Sheet.GetValue(criteriaRange.Row + i, criteriaRange.Column + j), Scalar(args[1]))
-                                && sumRange.Sheet.GetValue(sumRange.Row + i, sumRange.Column + j) is double d)
-                                total += d;
-                    return total;
                 case "IF":
                     if (args.Count < 2) return ValueError.Value;
                     object test = Number(Scalar(args[0]));
@@ -195,17 +185,6 @@ namespace SpreadsheetGear
                 default:
                     return ValueError.Name;
             }
-        }
-
-        /// <summary>SUMIF criteria: a value, or one prefixed by =, &lt;&gt;, &lt;, &gt;, &lt;= or &gt;=.</summary>
-        private static bool Matches(object value, object criteria)
-        {
-            string c = Text(criteria);
-            var m = Regex.Match(c, @"^(<=|>=|<>|=|<|>)?(.*)$");
-            string op = m.Groups[1].Value, operand = m.Groups[2].Value;
-            int cmp = value is double d && double.TryParse(operand, NumberStyles.Float, CultureInfo.InvariantCulture, out var n)
-                ? d.CompareTo(n) : string.Compare(Text(value), operand, StringComparison.OrdinalIgnoreCase);
-            return op == "<>" ? cmp != 0 : op == "<" ? cmp < 0 : op == ">" ? cmp > 0 : op == "<=" ? cmp <= 0 : op == ">=" ? cmp >= 0 : cmp == 0;
         }
 
         /// <summary>A range's values within the sheet's used block (cells outside it are blank); any other argument as itself.</summary>

@@ -34,6 +34,8 @@ namespace SpreadsheetGear
                         }
                         var worksheetPart = workbookPart.AddNewPart<WorksheetPart>();
                         worksheetPart.Worksheet = new X.Worksheet(sheetData);
+                        if (sheet.ProtectContents)
+                            worksheetPart.Worksheet.Append(new X.SheetProtection { Sheet = true });
                         var xsheet = new X.Sheet { Id = workbookPart.GetIdOfPart(worksheetPart), SheetId = sheetId++, Name = sheet.Name };
                         if (sheet.Visible != SheetVisibility.Visible)
                             xsheet.State = sheet.Visible == SheetVisibility.Hidden ? X.SheetStateValues.Hidden : X.SheetStateValues.VeryHidden;
@@ -103,6 +105,7 @@ namespace SpreadsheetGear
                     if (xsheet.State != null)
                         sheet.Visible = xsheet.State.Value == X.SheetStateValues.Hidden ? SheetVisibility.Hidden : SheetVisibility.VeryHidden;
                     var worksheetPart = (WorksheetPart)workbookPart.GetPartById(xsheet.Id);
+                    sheet.ProtectContents = worksheetPart.Worksheet.GetFirstChild<X.SheetProtection>()?.Sheet?.Value == true;
                     foreach (var xcell in worksheetPart.Worksheet.Descendants<X.Cell>())
                     {
                         var target = sheet.Range[xcell.CellReference.Value];

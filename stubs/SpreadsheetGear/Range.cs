@@ -28,9 +28,6 @@ namespace SpreadsheetGear
         private Color(int argb) { this.argb = argb; }
         public static Color FromArgb(int red, int green, int blue) => new Color(unchecked((int)0xFF000000) | (red << 16) | (green << 8) | blue);
         public int ToArgb() => argb;
-        public byte R => (byte)(argb >> 16);
-        public byte G => (byte)(argb >> 8);
-        public byte B => (byte)argb;
     }
 
     /// <summary>A rectangular block of cells on one sheet; rows and columns are zero-based.</summary>
@@ -320,11 +317,7 @@ namespace SpreadsheetGear
         internal IInterior(IRange range) { this.range = range; }
         public Color Color { get => range.GetFormat("Interior.Color", Color.FromArgb(255, 255, 255)); set => range.SetFormat("Interior.Color", value); }
         /// <summary>-2 (no fill) removes the fill colour.</summary>
-        public int ColorIndex
-        {
-            get => range.GetFormat<object>("Interior.Color", null) == null ? -2 : 0;
-            set { if (value == -2) range.SetFormat("Interior.Color", null); }
-        }
+        public int ColorIndex { set { if (value == -2) range.SetFormat("Interior.Color", null); } }
     }
 
     public class IBorders

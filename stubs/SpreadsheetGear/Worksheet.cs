@@ -48,17 +48,8 @@ namespace SpreadsheetGear
         public INames Names { get; }
         public IWorksheetWindowInfo WindowInfo { get; }
         public IAutoFilter AutoFilter { get; }
-        public bool ProtectContents { get; private set; }
-        private string password;
-
-        public void Protect(string pwd) { password = pwd; ProtectContents = true; }
-
-        public void Unprotect(string pwd)
-        {
-            if (ProtectContents && (password ?? string.Empty) != (pwd ?? string.Empty))
-                throw new InvalidOperationException("The password is not correct.");
-            ProtectContents = false;
-        }
+        /// <summary>True for a sheet read from a file with sheet protection on.</summary>
+        public bool ProtectContents { get; internal set; }
 
         /// <summary>The smallest block holding every non-empty cell; A1 on an empty sheet.</summary>
         public IRange UsedRange
@@ -120,7 +111,6 @@ namespace SpreadsheetGear.Advanced.Cells
     {
         internal IValue(object value) { Value = value; }
         public object Value { get; }
-        public string Text => Convert.ToString(Value);
-        public override string ToString() => Text;
+        public override string ToString() => Convert.ToString(Value);
     }
 }

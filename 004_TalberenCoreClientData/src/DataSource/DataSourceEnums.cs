@@ -31,6 +31,11 @@ namespace Talberen.Core.ClientData.DataSource
         /// Defines the XLRight
         /// </summary>
         XLRight = -4152,
+
+        /// <summary>
+        /// Alignment not set
+        /// </summary>
+        NotSet = 0,
     }
 
     /// <summary>
@@ -164,7 +169,15 @@ namespace Talberen.Core.ClientData.DataSource
         /// <summary>
         /// Defines the AsStored
         /// </summary>
-        AsStored = 1
+        AsStored = 1,
+
+        ReadValue,
+        Text,
+        Cellbased,
+        TextPattern,
+        SaveCell,
+        WYSIWYG,
+        DataTemplate
     }
 
     /// <summary>

@@ -20,6 +20,16 @@ namespace Talberen.Core.ClientData.Enums
         /// <summary>
         /// Hidden mode
         /// </summary>
-        Hidden
+        Hidden,
+
+        /// <summary>
+        /// Minimized mode
+        /// </summary>
+        Minimized,
+
+        /// <summary>
+        /// Maximized mode
+        /// </summary>
+        Maximized
     }
 }

@@ -25,6 +25,11 @@ namespace Talberen.Core.ClientData.Transaction
         /// <summary>
         /// Defines the loop based on Xml
         /// </summary>
-        XmlBased
+        XmlBased,
+
+        /// <summary>
+        /// Defines the loop based on Table
+        /// </summary>
+        Table
     }
 }

@@ -9,6 +9,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.Models
         Integer,
         Boolean,
         Date,
-        Decimal
+        Decimal,
+        ExcelObject
     }
 }

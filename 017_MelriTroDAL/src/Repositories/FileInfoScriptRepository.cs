@@ -1297,5 +1297,14 @@ namespace MelriTro.DAL.Repositories
                     join teamspace in pp.TeamSpace.Where(x => x.Name == teamspaceName) on script.TeamspaceId equals teamspace.TeamSpaceId
                     select script).FirstOrDefault();
         }
+
+        /// <summary>
+        /// Runs a stored procedure with the given parameters and maps each row onto T by column name.
+        /// </summary>
+        public async Task<List<T>> ExecuteReaderCommand<T>(string storedProcedureName, SqlParameter[] prm)
+        {
+            string command = "exec " + storedProcedureName + " " + string.Join(", ", prm.Select(p => p.ParameterName));
+            return await pp.Database.SqlQuery<T>(command, prm.Cast<object>().ToArray()).ToListAsync();
+        }
     }
 }

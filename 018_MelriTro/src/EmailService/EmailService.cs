@@ -77,7 +77,7 @@ namespace MelriTro.EmailService
             {
                 mailServerType = mailTypeConfiguration.Result.ServerType;
             }
-            MailServerType mailTypeEnum = MailServerType.InvalidMailServerType;
+            MailServerType mailTypeEnum = MailServerType.InValid;
             // Parsing ignores case, so "smtp" and "SMTP" both map to SMTP. On a failed parse,
             // TryParse sets the out value to the enum's default value and not to the initializer
             // above.

@@ -4,7 +4,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading.Tasks;
 using Unity;
-using Unity.Attributes;
 using Unity.Resolution;
 using MelriTro.QMS.QueueContracts;
 namespace MelriTro.QMS

@@ -10,6 +10,9 @@ namespace MelriTro.SharedInfra.Constant
         ReferenceData = 12,
         ExcelSolution = 11,
         DataDictionary = 9,
-        SolutionDataset = 13
+        SolutionDataset = 13,
+        DataTemplate = 3,
+        SupportingDocument = 5,
+        InputFile = 6
     }
 }

@@ -10,10 +10,12 @@ namespace MelriTro.SharedInfra.Scheduler
     public enum DBJobStatus
     {
        NotStarted = 0,
+       Created = NotStarted,
        InProgress=1,
        Waiting=2,
        Completed=3,
-       Error=4
+       Error=4,
+       Cancelled = 5
 
     }
 

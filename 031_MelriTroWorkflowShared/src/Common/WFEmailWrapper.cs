@@ -4,7 +4,6 @@ using MelriTro.EmailService;
 using MelriTro.Workflow.Shared.Interfaces;
 using System;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Exceptions;
 using System.Threading.Tasks;
 
 namespace  MelriTro.Workflow.Shared.Common

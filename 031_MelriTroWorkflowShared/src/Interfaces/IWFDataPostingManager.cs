@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using SVRemotable;
-using TalberenRunTimeProxy.RFC;
+using MelriTro.SVRemotable;
 using MelriTro.SharedInfra;
 using MelriTro.Workflow.Shared.Models.Forms;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using MelriTro.Workflow.Shared;
-using SVRemotable;
+using MelriTro.SVRemotable;
 using System.Xml;
 
 namespace MelriTro.Workflow.Shared.SapPosting

@@ -1,12 +1,11 @@
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SVRemotable;
+using MelriTro.SVRemotable;
 using System.CodeDom.Compiler;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using MelriTro.WF.RunTimeProxy;
-using MelriTro.DAL.DataBase;
 
 namespace MelriTro.Workflow.Shared.SapPosting
 {

@@ -1,4 +1,4 @@
-using SVRemotable;
+using MelriTro.SVRemotable;
 using System;
 using System.Collections;
 using System.Collections.Generic;

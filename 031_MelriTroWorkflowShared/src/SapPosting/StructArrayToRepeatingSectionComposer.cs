@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Xml;
 using MelriTro.Workflow.Shared.Models;
-using SVRemotable;
+using MelriTro.SVRemotable;
 
 namespace MelriTro.Workflow.Shared.SapPosting
 {

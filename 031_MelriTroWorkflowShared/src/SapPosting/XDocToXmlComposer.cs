@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Linq;
-using SVRemotable;
+using MelriTro.SVRemotable;
 
 namespace MelriTro.Workflow.Shared.SapPosting
 {

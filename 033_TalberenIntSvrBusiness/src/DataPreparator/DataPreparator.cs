@@ -13,7 +13,8 @@ using MelriTro.SharedInfra.Models.IS;
 using Newtonsoft.Json;
 using System.Configuration;
 using Talberen.IntSvr.Business.Common;
-using Talberen.UtilityFunctions;
+using ErrorCodes = Talberen.IntSvr.Business.Common.ErrorCodes;
+using EncryptionDecryption = Talberen.UtilityFunctions.EncryptionDecryption;
 
 namespace Talberen.IntSvr.Business.DataPreparator
 {
@@ -131,7 +132,7 @@ namespace Talberen.IntSvr.Business.DataPreparator
             // renumbering that enum changes what is sent.
             logonInformation.SapServerInformation.SSOType = Convert.ToInt32(sapDetails.AuthType);
             logonInformation.SapServerInformation.SystemName = sapDetails.SystemId;
-            if (sapDetails.AuthType == EnumSapAuthType.SNC)
+            if (sapDetails.AuthType == EnumSapAuthType.ActivateSNC)
             {
                 logonInformation.SapServerInformation.SSODetails.SNCQOP = sapDetails.AuthOptions.SNCQOP.ToString();
                 logonInformation.SapServerInformation.SSODetails.SNCPartnerName = sapDetails.AuthOptions.SNCName;
@@ -139,7 +140,7 @@ namespace Talberen.IntSvr.Business.DataPreparator
                 logonInformation.SapServerInformation.SSODetails.SNCMyName = sapDetails.AuthOptions.User;
                 logonInformation.SapServerInformation.SNCLibPath = ConfigurationManager.AppSettings["SNCLibPath"];
             }
-            else if (sapDetails.AuthType == EnumSapAuthType.EPSSO)
+            else if (sapDetails.AuthType == EnumSapAuthType.SAPEnterprisePortal)
             {
                 // Value throws when EP_Logon_Using is null, so EP SSO configurations must set it.
                 logonInformation.SapServerInformation.SSODetails.EpLogonUsing = ((byte)sapDetails.AuthOptions.EP_Logon_Using.Value).ToString();
@@ -159,7 +160,7 @@ namespace Talberen.IntSvr.Business.DataPreparator
 
                 // Windows credentials are needed only for SNC, or for EP SSO with specific user
                 // credentials; they come from the same SAP credential record.
-                if (sapDetails.AuthType == EnumSapAuthType.SNC || (sapDetails.AuthType == EnumSapAuthType.EPSSO && sapDetails.AuthOptions.EP_Logon_Using == EnumEPLogonUsing.SpecificUserCredentials))
+                if (sapDetails.AuthType == EnumSapAuthType.ActivateSNC || (sapDetails.AuthType == EnumSapAuthType.SAPEnterprisePortal && sapDetails.AuthOptions.EP_Logon_Using == EnumEPLogonUsing.UserCredentials))
                 {
                     var filecreds = sapCreds;
 

@@ -1,5 +1,4 @@
 using MelriTro.FR.Constant;
-using MelriTro.FR.Db.SharedInfra.Repository.Interface;
 using MelriTro.SharedInfra.Models.IS;
 using Talberen.IntSvr.Business.Validator.Interface;
 using Talberen.IntSvr.Business.Validator.Data;

@@ -144,7 +144,7 @@ namespace Talberen.Core.IntServerHelper.ResultSender
                     // The workbook is opened a second time before its range is read.
                     excel.Open();
                     excel.ReadRange(result, ReadPattern.DataTemplate);
-                    customColumnPropertiesMap = CustomColumnPropertiesConverter.PopulateExtendedProperties(result);
+                    customColumnPropertiesMap = CustomColumnPropertiesConverter.PopulateExtendedProperties(result, false);
 
                 }
             }

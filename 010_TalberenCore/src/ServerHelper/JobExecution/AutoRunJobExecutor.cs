@@ -65,7 +65,7 @@ namespace Talberen.Core.ServerHelper.JobExecution
             try
             {
                 var parameters = request;
-                serverProcessor = ProcessorHelper.GetProcessor(ProductType);
+                serverProcessor = ProcessorHelper.GetProcessor<IServerProcessor>(ProductType);
 
                 // If cancellation was requested before the start, the processor is stopped instead
                 // of run, and null is returned.

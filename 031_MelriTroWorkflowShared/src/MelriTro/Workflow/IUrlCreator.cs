@@ -1,4 +1,3 @@
-using MelriTro.DAL.CodeFirst;
 using MelriTro.Workflow.Shared;
 
 namespace MelriTro.Workflow 

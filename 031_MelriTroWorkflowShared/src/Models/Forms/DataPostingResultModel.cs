@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using MelriTro.SharedInfra.Models.WF;
-using MelriTro.WF.RunTimeProxy;
-using MelriTro.SharedInfra.Constant.Logger;
-using MelriTro.SharedInfra.Contracts.Logger;
 
 namespace MelriTro.Workflow.Shared.Models.Forms
 {

@@ -1,7 +1,6 @@
 namespace MelriTro.Workflow.Shared.Models.Forms
 {
     using System;
-    using MelriTro.SharedInfra.Contracts.DataContext.JsonModel;
 
     public class ProcessHistoryGraph
     {

@@ -1,4 +1,4 @@
-using static MelriTro.Workflow.Shared.Models.Forms.Enums;
+using MelriTro.Workflow.Shared.Models.Forms.Enums;
 
 namespace MelriTro.Workflow.Shared.Models.Forms
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Talberen.Core.ServerInfrastructure.Entities;
 using Talberen.Core.ServerInfrastructure.Interfaces;
 using Talberen.IntSvr.Business.Helpers;
+using Talberen.Server.Description;
 using Talberen.IntSvr.Business.ProcessorActions.Interfaces;
 using System.Xml.Linq;
 using MelriTro.SharedInfra.Models;

@@ -1,5 +1,6 @@
 using Talberen.Core.ServerInfrastructure.Interfaces;
 using Talberen.IntSvr.Business.Helpers;
+using Talberen.Server.Description;
 using Talberen.IntSvr.Business.ProcessorActions.Interfaces;
 using System;
 using System.Xml.Linq;

@@ -2,6 +2,7 @@ using System;
 using Talberen.Core.ServerInfrastructure.Entities;
 using Talberen.Core.ServerInfrastructure.Interfaces;
 using Talberen.IntSvr.Business.Helpers;
+using Talberen.Server.Description;
 using System.Xml.Linq;
 using Talberen.IntSvr.Business.ProcessorActions.Interfaces;
 using MelriTro.SharedInfra;

@@ -4,6 +4,7 @@ using Talberen.Core.ServerInfrastructure.Entities;
 using Talberen.Core.ServerInfrastructure.Interfaces;
 using MelriTro.SharedInfra.Models.IS;
 using Talberen.IntSvr.Business.Helpers;
+using Talberen.Server.Description;
 using Talberen.IntSvr.Business.ProcessorActions.Interfaces;
 using System.Xml.Serialization;
 using MelriTro.SharedInfra;

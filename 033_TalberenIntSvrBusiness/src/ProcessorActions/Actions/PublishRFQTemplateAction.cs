@@ -1,6 +1,4 @@
-using Talberen.Core.ClientData.Constant;
 using Talberen.Core.ClientData.DataSource;
-using Talberen.Core.ClientData.Utility;
 using Talberen.Core.IntServerHelper.Interfaces;
 using Talberen.Core.IntServerHelper.SpreadsheetActions;
 using Talberen.IntSvr.Business.ProcessorActions.Interfaces;

@@ -1,9 +1,8 @@
 using Talberen.Core.ServerInfrastructure.Entities;
 using Talberen.Core.ServerInfrastructure.Interfaces;
-using Talberen.IntSvr.Business.Entities;
 using Talberen.IntSvr.Business.Helpers;
+using Talberen.Server.Description;
 using Talberen.IntSvr.Business.ProcessorActions.Interfaces;
-using Talberen.IntSvr.Data.ApigenLib;
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;

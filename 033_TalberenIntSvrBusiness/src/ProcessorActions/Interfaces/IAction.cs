@@ -1,4 +1,3 @@
-using Talberen.IntSvr.Business.ProcessorActions.AbstractActions;
 
 namespace Talberen.IntSvr.Business.ProcessorActions.Interfaces
 {

@@ -19,21 +19,21 @@ using Talberen.Core.ServerInfrastructure;
 
 namespace Talberen.Server.Description
 {
-    internal static class ProcessorHelper
+    public static class ProcessorHelper
     {
         /// <summary>
         /// Resolves the processor for a product type through ClientCompositionHelper. A null or
         /// empty product type throws before any lookup, and a lookup that yields no processor
         /// throws too, so callers never receive null.
         /// </summary>
-        internal static IServerProcessor GetProcessor(string productType)
+        public static T GetProcessor<T>(string productType) where T : class
         {
             if (string.IsNullOrEmpty(productType))
             {
                 throw new Exception("TextRes.SVR_WRK_OF_UnavailableProductType");
             }
 
-            IServerProcessor processor = ClientCompositionHelper.GetObject<IServerProcessor>(productType);
+            T processor = ClientCompositionHelper.GetObject<T>(productType);
 
             if (processor == null)
             {
