@@ -29,7 +29,7 @@ namespace MelriTro.Foundations.Tests
                         ServerType = "smtp",
                         fromAddress = "finx@example.test",
                         EmailSettings = new Dictionary<string, string> { { "Host", "127.0.0.1" }, { "Port", Port.ToString() },
-                            { "UseDefaultCredentials", "true" }, { "Username", "" }, { "Password", "" }, { "EnableSSL", "false" } }
+                            { "UseDefaultCredentials", "false" }, { "Username", "finx" }, { "Password", "secret" }, { "EnableSSL", "false" } }
                     }
                 });
         }

@@ -202,7 +202,7 @@ namespace Talberen.Core.ServerHelper.JobBackup
             // off.
             if (values.Length > 2)
             {
-                strQuery = col.ToString().Substring(0, col.ToString().Length - 2) + ") VALUES (" + values.ToString().Substring(0, values.ToString().Length - 2) + ")";
+                strQuery = col.ToString().Substring(0, col.ToString().Length - 2) + ", LogID) VALUES (" + values.ToString().Substring(0, values.ToString().Length - 2) + ", '" + recordLogID + "')";
             }
             return strQuery;
         }

@@ -1,6 +1,7 @@
 namespace MelriTro.Workflow.Shared.Models.Forms
 {
     using System;
+    using Talberen.Composer;
 
     public class ProcessHistoryGraph
     {
@@ -14,11 +15,11 @@ namespace MelriTro.Workflow.Shared.Models.Forms
         /// </summary>
         public float ScaleHeight { get; set; }
         public float ScaleWidth { get; set; }
-        public WFNode[] GraphNodes { get; set; }
-        public WFSwimlane[] GraphSwimlanes { get; set; }
+        public WGNode[] GraphNodes { get; set; }
+        public WGSwimlane[] GraphSwimlanes { get; set; }
         /// <summary>
         /// Nodes and swimlanes that make up the drawn graph.
         /// </summary>
-        public WFNode[] LoopNodes { get; set; }
+        public WGNode[] LoopNodes { get; set; }
     }
 }
