@@ -40,6 +40,7 @@ namespace MelriTro.Server
         {
             var config = new HttpConfiguration(new HttpRouteCollection(new Uri(address).AbsolutePath));
             WebApiConfig.Register(config);
+            config.MessageHandlers.Insert(0, new HostPipeline());
             config.EnsureInitialized();
             return new HttpServer(config);
         }

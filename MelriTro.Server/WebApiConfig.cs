@@ -5,7 +5,12 @@ using Microsoft.AspNet.OData.Extensions;
 using Microsoft.AspNet.OData.Routing.Conventions;
 using Microsoft.OData;
 using Microsoft.OData.UriParser;
+using MelriTro.DAL;
+using MelriTro.SharedInfra;
+using MelriTro.SharedInfra.Encryption;
+using Microsoft.Extensions.Logging;
 using Unity;
+using Unity.Lifetime;
 
 namespace MelriTro.Server
 {
@@ -18,8 +23,14 @@ namespace MelriTro.Server
         public static IUnityContainer Register(HttpConfiguration config)
         {
             var container = new UnityContainer();
+            var loggerFactory = new LoggerFactory();
+            container.RegisterInstance<ILoggerFactory>(loggerFactory);
+            container.RegisterType(typeof(ILogger<>), typeof(Logger<>));
+            container.RegisterType<FinxContext>(new HierarchicalLifetimeManager());
+            container.RegisterType<IEncryption, FinxEncrypt>();
             RegisterServices(container);
             config.DependencyResolver = new UnityResolver(container);
+            config.Filters.Add(new FinxExceptionFilterAttribute(loggerFactory.CreateLogger<FinxExceptionFilterAttribute>()));
 
             config.MapHttpAttributeRoutes();
 
@@ -40,6 +51,8 @@ namespace MelriTro.Server
         /// </summary>
         private static void RegisterServices(IUnityContainer container)
         {
+            DALRegistration.RegisterServices(container);
+            SharedInfraServiceRegistration.RegisterServices(container);
         }
 
         private static void RegisterOdata(ODataModelBuilder builder)

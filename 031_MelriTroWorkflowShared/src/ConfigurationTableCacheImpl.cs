@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Security.Policy;
+using MelriTro.SharedInfra;
 using MelriTro.Workflow.Interfaces;
 using Microsoft.Extensions.Logging;
 

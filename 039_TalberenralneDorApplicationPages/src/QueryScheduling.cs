@@ -8,6 +8,7 @@ using System.Threading;
 using System.Xml;
 using Talberen.ralneDor.Logging;
 using System.ServiceModel;
+using Quartz;
 
 
 using Microsoft.SharePoint;
@@ -703,7 +704,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
                 // The search starts from the current time shifted by the same difference, so the
                 // result is the first matching client-zone time after now.
-                nextRunTime = objCronExp.GetNextValidTimeAfter(dtTimeFrom);
+                nextRunTime = objCronExp.GetNextValidTimeAfter(dtTimeFrom)?.UtcDateTime;
                 // If the expression has no future match, this yields DateTime.MinValue, and the
                 // shift below is still applied.
                 DateTime dtNextExe = nextRunTime.GetValueOrDefault();

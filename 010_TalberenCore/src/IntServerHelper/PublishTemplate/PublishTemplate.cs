@@ -29,7 +29,7 @@ namespace Talberen.Core.IntServerHelper.PublishTemplate
             lostructPublishTemplate.ScriptPublishName = mstrScriptPublishName;
             lostructPublishTemplate.ScriptName = publishDetails.ScriptName;
             lostructPublishTemplate.OverWriteHeader = true;
-            lostructPublishTemplate.FileType = Talberen.Core.ClientData.DataSource.FileType.Script;
+            lostructPublishTemplate.FileType = Talberen.Core.ClientData.DataSource.FileType.Rfq;
             lostructPublishTemplate.ServerscriptLocation = publishDetails.ServerScriptLocation;
             lostructPublishTemplate.ScriptDoc = doc;
             lostructPublishTemplate.LibraryId = publishDetails.LibraryId;

@@ -40,7 +40,7 @@ namespace Talberen.Core.IntServerHelper.SpreadsheetActions
                     ScriptPublishName = mstrScriptPublishName,
                     ScriptName = publishDetails.ScriptName,
                     OverWriteHeader = true,
-                    FileType = Talberen.Core.ClientData.DataSource.FileType.Script,
+                    FileType = Talberen.Core.ClientData.DataSource.FileType.Rfq,
                     ServerscriptLocation = publishDetails.ServerScriptLocation,
                     ScriptDoc = doc,
                     LibraryId = publishDetails.LibraryId,

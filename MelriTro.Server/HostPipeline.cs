@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Security.Principal;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web;
+using MelriTro.Auth;
+using Microsoft.Owin;
+
+namespace MelriTro.Server
+{
+    /// <summary>
+    /// The host's part that IIS and its OWIN pipeline play: gives each request an HttpContext with the
+    /// request's headers, runs the authentication middleware that AppSettings["AuthType"] selects (SAML for
+    /// "SAML", else Windows), and hands the request, with the headers the middleware injected, on to Web API.
+    /// </summary>
+    public class HostPipeline : DelegatingHandler
+    {
+        private static readonly PropertyInfo ReadOnly = typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            var uri = request.RequestUri;
+            var httpContext = new HttpContext(new HttpRequest("", uri.GetLeftPart(UriPartial.Path), uri.Query.TrimStart('?')), new HttpResponse(new StringWriter()));
+            NameValueCollection headers = httpContext.Request.Headers;
+            ReadOnly.SetValue(headers, false);
+
+            var owin = new OwinContext();
+            owin.Request.Path = uri.AbsolutePath;
+            owin.Request.Method = request.Method.Method;
+            owin.Request.User = new GenericPrincipal(new GenericIdentity(""), new string[0]);
+            foreach (var header in request.Headers.Concat(request.Content?.Headers ?? Enumerable.Empty<System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.IEnumerable<string>>>()))
+            {
+                string value = string.Join(",", header.Value);
+                headers[header.Key] = value;
+                owin.Request.Headers[header.Key] = value;
+            }
+            HttpContext.Current = httpContext;
+
+            OwinMiddleware authentication = string.Equals(ConfigurationManager.AppSettings["AuthType"], "SAML", StringComparison.OrdinalIgnoreCase)
+                ? (OwinMiddleware)new SamlAuthenticationMiddleware(new End())
+                : new WindowsAuthenticationMiddleware(new End());
+            authentication.Invoke(owin).Wait();
+
+            foreach (string name in new[] { AuthConstants.HeaderTenantIdIdentifier, AuthConstants.HeaderTeamspaceIdIdentifier, AuthConstants.HeaderUserIdIdentifier })
+            {
+                request.Headers.Remove(name);
+                if (headers[name] != null) request.Headers.TryAddWithoutValidation(name, headers[name]);
+            }
+            httpContext.User = owin.Request.User;
+            request.GetRequestContext().Principal = owin.Request.User;
+            return base.SendAsync(request, cancellationToken);
+        }
+
+        private class End : OwinMiddleware
+        {
+            public End() : base(null) { }
+
+            public override Task Invoke(IOwinContext context) => Task.FromResult(0);
+        }
+    }
+}
