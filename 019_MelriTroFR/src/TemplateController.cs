@@ -6,7 +6,6 @@ using System.Web.Http;
 using MelriTro.Auth;
 using MelriTro.Shared;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.FilterUtilities;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Services;

@@ -1,4 +1,3 @@
-using MelriTro.Workflow.Base;
 using MelriTro.Workflow.Shared;
 
 namespace MelriTro.Workflow

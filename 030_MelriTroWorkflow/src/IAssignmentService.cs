@@ -4,14 +4,11 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using MelriTro.DAL;
-using MelriTro.Services.SynchronousProcessingServices;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
-using MelriTro.Workflow.Base;
 using MelriTro.Workflow.Shared;
-using MelriTro.Workflow.Shared.Constant;
 using MelriTro.Workflow.Shared.Exceptions;
 
 namespace MelriTro.Workflow
@@ -52,7 +49,7 @@ namespace MelriTro.Workflow
         /// <summary>
         /// Updates the assignment entity for the reassignment
         /// </summary>
-        WF_Assignment ReAssignPerformer(Shared.WFContext context, WF_Process processEntity, WF_Assignment assignEntity, Shared.WFProcDefModel procDefModel, string actor, Guid UserId, WFAllowAction allowAction = WFAllowAction.ReAssign);
+        WF_Assignment ReAssignPerformer(Shared.WFContext context, WF_Process processEntity, WF_Assignment assignEntity, Shared.WFProcDefModel procDefModel, string actor, Guid UserId, WFAllowAction allowAction = WFAllowAction.Reassign);
         
         /// <summary>
         /// Set the review Date

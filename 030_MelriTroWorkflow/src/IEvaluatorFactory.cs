@@ -1,5 +1,4 @@
 using MelriTro.DAL;
-using MelriTro.Workflow.Base;
 using MelriTro.Workflow.Shared;
 
 namespace MelriTro.Workflow

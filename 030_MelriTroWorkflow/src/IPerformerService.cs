@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using MelriTro.DAL;
 using MelriTro.SharedInfra;
-using MelriTro.Workflow.Base;
 using MelriTro.Workflow.Shared;
 
 namespace MelriTro.Workflow

@@ -6,17 +6,14 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
-using SVRemotable;
+using MelriTro.SVRemotable;
 using MelriTro.DAL;
-using MelriTro.Services.Common;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.FR;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.WF;
-using MelriTro.SharedInfra.Models.WF.FR;
-using MelriTro.Workflow.Base;
 using MelriTro.Workflow.Shared;
 using MelriTro.Workflow.Shared.Exceptions;
 

@@ -5,15 +5,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using MelriTro.DAL;
-using MelriTro.Service.SynchronousProcessingServices;
-using MelriTro.Services.Common;
-using MelriTro.Services.SynchronousProcessingServices;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.ApplicationDefaultsJSONSelializer;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SharedInfra.STM;
-using MelriTro.Workflow.Base;
 using MelriTro.Workflow.Shared;
 
 namespace MelriTro.Workflow

@@ -6,7 +6,6 @@ using MelriTro.DAL;
 using MelriTro.SharedInfra;
 using MelriTro.Workflow.Shared.Exceptions;
 using MelriTro.Workflow.Shared.Models;
-using MelriTro.Workflow.Base;
 
 namespace MelriTro.Workflow
 {

@@ -2,7 +2,6 @@ using MelriTro.DAL;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.FR;
 using System.Collections;
-using MelriTro.Workflow.Base;
 using MelriTro.Workflow.Shared;
 
 namespace MelriTro.Workflow

@@ -1,4 +1,3 @@
-using MelriTro.Workflow.Base;
 using System;
 using MelriTro.DAL;
 using MelriTro.SharedInfra;

@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using MelriTro.DAL;
-using MelriTro.Workflow.Base;
 using MelriTro.Workflow.Shared;
 
 namespace MelriTro.Workflow

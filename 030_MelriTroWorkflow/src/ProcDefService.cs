@@ -31,7 +31,7 @@ namespace MelriTro.Workflow
     /// process instances and lists the form and spreadsheet solutions for a workspace. Tenant,
     /// teamspace and user come from the injected FinxContext unless a method takes its own context.
     /// </summary>
-    public class ProcDefService : Interfaces.IProcDefService
+    public class ProcDefService : IProcDefService
     {
         private readonly IProcDefRepository procDefRepository = null;
         private readonly IProcessRepository processRepository = null;

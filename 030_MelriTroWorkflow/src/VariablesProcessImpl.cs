@@ -143,6 +143,11 @@ namespace MelriTro.Workflow
             // No updates are allowed here.
         }
 
+        public void setVariable(string referenceID, string varName, object val)
+        {
+            // No updates are allowed here.
+        }
+
         public bool isApproved(string activityName)
         {
             this.logger.LogDebug($"Entering");

@@ -10,19 +10,19 @@ namespace MelriTro.Workflow
     {
         #region IWFDisposition Members
 
-        public void Approved(Finx.Workflow.Shared.WFContext theContext, MelriTro.Workflow.Shared.WFProcessModel process, string container, Guid referenceId)
+        public void Approved(MelriTro.Workflow.Shared.WFContext theContext, MelriTro.Workflow.Shared.WFProcessModel process, string container, Guid referenceId)
         {
         }
 
-        public void Completed(Finx.Workflow.Shared.WFContext theContext, MelriTro.Workflow.Shared.WFProcessModel process, string container, Guid referenceId)
+        public void Completed(MelriTro.Workflow.Shared.WFContext theContext, MelriTro.Workflow.Shared.WFProcessModel process, string container, Guid referenceId)
         {
         }
 
-        public void Rejected(Finx.Workflow.Shared.WFContext theContext, MelriTro.Workflow.Shared.WFProcessModel process, string container, Guid referenceId)
+        public void Rejected(MelriTro.Workflow.Shared.WFContext theContext, MelriTro.Workflow.Shared.WFProcessModel process, string container, Guid referenceId)
         {
         }
 
-        public void Canceled(Finx.Workflow.Shared.WFContext theContext, MelriTro.Workflow.Shared.WFProcessModel process, string container, Guid referenceId)
+        public void Canceled(MelriTro.Workflow.Shared.WFContext theContext, MelriTro.Workflow.Shared.WFProcessModel process, string container, Guid referenceId)
         {
         }
 

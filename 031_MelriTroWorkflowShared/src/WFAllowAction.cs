@@ -16,6 +16,10 @@ namespace MelriTro.Workflow.Shared
         /// </summary>
         AutoApprove = 2,
         /// <summary>
+        /// Notify the performer of the work item
+        /// </summary>
+        IncludeNotification = 4,
+        /// <summary>
         /// Allow all actions. This value includes other values as well
         /// </summary>
         All = 65536

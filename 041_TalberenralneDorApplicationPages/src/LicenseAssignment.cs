@@ -51,6 +51,43 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             return Convert.ToInt32(SqlHelper.ExecuteScalar(DBConnection.SQLDBConnection, CommandType.Text, strSQL, new SqlParameter("@pstrUID", pintUID.ToString())));
         }
 
+        /// <summary>Every assignment as USERNAME, PID and LICENSEACTIVATIONID.</summary>
+        public DataTable GetAssignmentsForBackup()
+        {
+            string strSQL = "OPEN SYMMETRIC KEY ProductKey DECRYPTION BY CERTIFICATE serverSHUTTLEDBCert" +
+                            " SELECT SHUTTLEUSERS.USERNAME, CONVERT(VARCHAR(50),DECRYPTBYKEY(LICENSEASSIGNMENT.PID)) AS PID," +
+                            " CONVERT(VARCHAR(50),DECRYPTBYKEY(LICENSEASSIGNMENT.LICENSEACTIVATIONID)) AS LICENSEACTIVATIONID" +
+                            " FROM LICENSEASSIGNMENT, SHUTTLEUSERS WHERE CONVERT(VARCHAR(50),DECRYPTBYKEY(LICENSEASSIGNMENT.UID)) = SHUTTLEUSERS.UID";
+            return SqlHelper.ExecuteDataset(DBConnection.SQLDBConnection, CommandType.Text, strSQL).Tables[0];
+        }
+
+        /// <summary>
+        /// Assigns the product to the user (UID) from the activation, not checked out. Returns
+        /// [0] whether it was assigned (false when the user already holds the product), [1] a
+        /// message and [2] the activation id, whose seat the caller then takes.
+        /// </summary>
+        public System.Collections.ArrayList AssignProductByUserIDAndLicenseActivationID(int pintUID, string pstrPID, string pstrLicenseActivationID, string pstrAssignedBy)
+        {
+            Logger.Debug("Parameters: pintUID: " + pintUID + ",pstrPID: " + pstrPID + ",pstrLicenseActivationID: " + pstrLicenseActivationID + ",pstrAssignedBy: " + pstrAssignedBy);
+            System.Collections.ArrayList alResult = new System.Collections.ArrayList();
+            bool blnAssigned = false;
+            if (!IsProductExistsByUID(pintUID, pstrPID))
+            {
+                string strSQL = "OPEN SYMMETRIC KEY ProductKey DECRYPTION BY CERTIFICATE serverSHUTTLEDBCert" +
+                                " INSERT INTO LICENSEASSIGNMENT (UID, PID, LICENSEACTIVATIONID, CHECKOUT, SESSIONCOUNT) VALUES (ENCRYPTBYKEY(KEY_GUID('ProductKey'), @pstrUID)," +
+                                " ENCRYPTBYKEY(KEY_GUID('ProductKey'), @pstrPID), ENCRYPTBYKEY(KEY_GUID('ProductKey'), @pstrActivationID)," +
+                                " ENCRYPTBYKEY(KEY_GUID('ProductKey'), '0'), ENCRYPTBYKEY(KEY_GUID('ProductKey'), '0'))";
+                blnAssigned = SqlHelper.ExecuteNonQuery(DBConnection.SQLDBConnection, CommandType.Text, strSQL,
+                    new SqlParameter("@pstrUID", SqlDbType.VarChar) { Value = pintUID.ToString() },
+                    new SqlParameter("@pstrPID", SqlDbType.VarChar) { Value = pstrPID },
+                    new SqlParameter("@pstrActivationID", SqlDbType.VarChar) { Value = pstrLicenseActivationID }) > 0;
+            }
+            alResult.Add(blnAssigned);
+            alResult.Add(blnAssigned ? string.Empty : "Licence already assigned.");
+            alResult.Add(pstrLicenseActivationID);
+            return alResult;
+        }
+
         // A concurrent licence is checked out to one system at a time: CHECKOUT holds that system's id
         // ('0' when free) and SESSIONCOUNT the sessions open from it.
 

@@ -6,7 +6,6 @@ using MelriTro.Auth;
 using MelriTro.FR.Services;
 using MelriTro.Shared;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Attributes;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Validators;
 

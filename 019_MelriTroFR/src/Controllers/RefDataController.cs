@@ -10,7 +10,6 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Validators;
-using Talberen;
 
 namespace MelriTro.FR.Controllers
 {

@@ -6,19 +6,13 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
-using MelriTro.FR.Services.Helpers;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SharedInfra.QueryExtensions.OData;
 using MelriTro.SharedInfra.Constant;
 using Microsoft.Extensions.Logging;
-using MelriTro.SharedInfra.Models.Upgrade;
-using MelriTro.SharedInfra.ServicesAPICallers;
-using MelriTro.UG.Helpers;
 using Microsoft.AspNet.OData.Query;
 using Newtonsoft.Json.Linq;
-using MelriTro.SharedInfra.Constant.TeamType;
 using MelriTro.SharedInfra.Enums;
 
 namespace MelriTro.FR.Services

@@ -1,10 +1,8 @@
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Contracts.FR.DataStore;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices;
-using MelriTro.SharedInfra.Security;
 using Newtonsoft.Json;
 using System;
 using System.Data.Entity;

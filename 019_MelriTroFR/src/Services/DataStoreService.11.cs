@@ -2,11 +2,7 @@ using AutoMapper;
 using Microsoft.Extensions.Logging;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
-using MelriTro.FR.Common;
-using MelriTro.FR.Services.SchemaParser.Engine;
-using MelriTro.QMS.Models;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Helpers;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
 using MelriTro.UG;
@@ -17,7 +13,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web;
-using MelriTro.FR.Common.Interface;
 
 namespace MelriTro.FR.Services
 {

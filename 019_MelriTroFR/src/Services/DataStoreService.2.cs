@@ -12,7 +12,6 @@ using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.IS;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.IS;
-using MelriTro.SharedInfra.Utility;
 
 namespace MelriTro.FR.Services
 {

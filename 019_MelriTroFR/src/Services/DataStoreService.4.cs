@@ -18,17 +18,13 @@ using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using MelriTro.AnalyticsStore.Service;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
 using MelriTro.FR.Constant;
-using MelriTro.Models.UG;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Exceptions;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.FR;
-using MelriTro.UnitOfWork;
 
 namespace MelriTro.FR.Services
 {

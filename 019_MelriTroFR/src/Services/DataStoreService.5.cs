@@ -22,10 +22,8 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
 
-using MelriTro.Common;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
-using MelriTro.Extension;
 using MelriTro.FR.Constant;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;

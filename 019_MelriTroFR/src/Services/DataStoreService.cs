@@ -7,7 +7,6 @@ using Microsoft.Extensions.Logging;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
 using MelriTro.DAL.IRepositories;
-using MelriTro.QMS.Constants;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.Extensions;
@@ -16,7 +15,6 @@ using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.IS;
 using MelriTro.SharedInfra.IServices.UG;
 using MelriTro.SharedInfra.Models;
-using MelriTro.UG.IServices;
 namespace MelriTro.FR.Services
 {
     public partial class DataStoreService : IDataStoreService

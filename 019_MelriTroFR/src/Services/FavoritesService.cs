@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using MelriTro.QMS;
 using MelriTro.SharedInfra.Enums;
-using MelriTro.SharedInfra.IRepository;
 using MelriTro.SharedInfra.Constant;
 using System.Linq.Expressions;
 

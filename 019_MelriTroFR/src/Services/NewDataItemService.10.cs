@@ -9,14 +9,11 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.QueryParameters;
 using MelriTro.FR.Constant;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.CommonHelpers;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SharedInfra.Settings;
 
 namespace MelriTro.FR.Services
 {

@@ -18,8 +18,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.Infrastructure;
-using MelriTro.FRService.Core;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.CommonFunctions;
 using MelriTro.SharedInfra.Enums;

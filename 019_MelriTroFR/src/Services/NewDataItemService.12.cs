@@ -1,7 +1,5 @@
 using AutoMapper;
 using Microsoft.Extensions.Logging;
-using MelriTro.DAL.Models;
-using MelriTro.SharedInfra.ViewModelsValidations.ModelVM;
 
 namespace MelriTro.FR.Services
 {

@@ -15,8 +15,6 @@ using Newtonsoft.Json;
 using MelriTro.DAL.Repositories;
 using MelriTro.SharedInfra.Extensions;
 using MelriTro.SharedInfra.Services;
-using MelriTro.SharedInfra.Models.FormRunner;
-using MelriTro.SharedInfra.Models.Library;
 using System.Threading.Tasks;
 using MelriTro.SharedInfra.Models.WF;
 

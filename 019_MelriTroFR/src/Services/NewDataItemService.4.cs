@@ -16,10 +16,8 @@ using AttributeType = MelriTro.DAL.Entities.AttributeType;
 using System.Text;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
-using MelriTro.SharedInfra.Exceptions;
 using MelriTro.SharedInfra.Extensions;
 
-using static MelriTro.Auth.Permissions;
 using System.Net.Http;
 using System.Web;
 using MelriTro.SharedInfra.Models.UG;
@@ -32,7 +30,6 @@ using MelriTro.SharedInfra.Models;
 using System.Data;
 using System.Reflection;
 using MelriTro.QMS;
-using static MelriTro.DAL.Services.QualificationService;
 
 namespace MelriTro.FR.Services
 {

@@ -12,7 +12,6 @@ using MelriTro.DAL.Entities;
 using MelriTro.FR.Constant;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
-using MelriTro.SharedInfra.Helper;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
 

@@ -14,8 +14,6 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.DAL.Entities;
 using MelriTro.FR.Constant;
-using MelriTro.FR.UGExtensions;
-using MelriTro.FR.ResourceProvider;
 using System.Runtime;
 using MelriTro.SharedInfra.Models;
 

@@ -10,8 +10,6 @@ namespace MelriTro.FR.Services
     using MelriTro.DAL.Entities;
     using MelriTro.QMS;
     using MelriTro.QMS.QueueContracts;
-    using MelriTro.QMS.Request.ROI;
-    using MelriTro.QMS.Request.Tagging;
     using MelriTro.SharedInfra;
     using MelriTro.SharedInfra.IServices;
     using MelriTro.SharedInfra.IServices.FR;

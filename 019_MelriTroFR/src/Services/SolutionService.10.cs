@@ -13,9 +13,7 @@ using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.FR;
 using MelriTro.SharedInfra.IServices.UG;
-using MelriTro.SharedInfra.Mappers;
 using MelriTro.SharedInfra.Models;
-using static MelriTro.SharedInfra.DALConstants;
 
 namespace MelriTro.FR.Services
 {

@@ -10,12 +10,8 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices.FR;
-using MelriTro.SharedInfra.Logging;
 using Microsoft.Extensions.Logging;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SharedInfra.Models.Enum;
-using MelriTro.SharedInfra.Repository;
-using MelriTro.SharedInfra.Repository.FR;
 using FileInfo = System.IO.FileInfo;
 
 namespace MelriTro.FR.Services

@@ -7,7 +7,6 @@ using System.Text;
 using MelriTro.SharedInfra;
 using System.Runtime.InteropServices;
 using System.Data.SqlTypes;
-using MelriTro.FR.Services.BLs;
 using MelriTro.DAL;
 using MelriTro.SharedInfra.IServices.FR;
 using MelriTro.DAL.Entities;

@@ -5,16 +5,12 @@ using MelriTro.Auth;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
 using MelriTro.QMS;
-using MelriTro.QMS.Constants;
-using MelriTro.QMS.Models;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Models;
 using MelriTro.FR.Constant;
 using Microsoft.Extensions.Logging;
 using FR = MelriTro.FR;
 using MelriTro.SharedInfra.IServices.FR;
-using MelriTro.SharedInfra.Models.Requests.FR;
-using MelriTro.SharedInfra.Models.Objects.FR;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using System.Web;
@@ -26,21 +22,12 @@ using System.Data.SqlClient;
 using Microsoft.CSharp;
 using System.CodeDom.Compiler;
 using System.Threading.Tasks;
-using MelriTro.Auth.Models;
-using MelriTro.Auth.Constants;
 using System.Collections.Concurrent;
 using static MelriTro.SharedInfra.Enums;
 using System.Data.Entity;
 
 using System.IO;
 using System.Xml.Serialization;
-using MelriTro.UG.Models.Response.UG;
-using MelriTro.UG.Constant;
-using MelriTro.UG.Mapper;
-using MelriTro.SharedInfra.Models.Response.UG;
-using MelriTro.SharedInfra.Models.Objects.UG;
-using MelriTro.FR.Models.Request.FR;
-using MelriTro.FR.Models.Response.FR;
 
 
 namespace MelriTro.FR.Services

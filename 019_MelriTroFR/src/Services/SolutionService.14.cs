@@ -1,9 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.OData.Edm;
-using MelriTro.Auth.External.BLS.Services;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
-using MelriTro.QMS.External.BLS.Services;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices.FR;

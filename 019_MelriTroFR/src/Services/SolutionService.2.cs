@@ -4,7 +4,6 @@ namespace MelriTro.FR.Services
     using Microsoft.Extensions.Logging;
     using MelriTro.DAL;
     using MelriTro.DAL.Entities;
-    using MelriTro.DAL.Models;
     using MelriTro.SharedInfra;
     using MelriTro.SharedInfra.Constant;
     using MelriTro.SharedInfra.Models;

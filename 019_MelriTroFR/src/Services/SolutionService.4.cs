@@ -6,10 +6,8 @@ using System.Linq;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
 using MelriTro.FR.Constant;
-using MelriTro.FR.Models;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
-using MelriTro.SharedInfra.Constant.FR;
 using MelriTro.SharedInfra.IServices.FR;
 using MelriTro.SharedInfra.Models.FR;
 

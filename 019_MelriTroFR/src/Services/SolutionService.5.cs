@@ -9,7 +9,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.Entities.QA;
 using MelriTro.DAL.Entities.UG;
 using MelriTro.QMS.QueueContracts;
 using MelriTro.SharedInfra;
@@ -17,7 +16,6 @@ using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.FR;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SharedInfra.Models.QueueMessageParamModels;
 
 namespace MelriTro.FR.Services
 {

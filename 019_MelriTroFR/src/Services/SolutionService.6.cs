@@ -19,32 +19,20 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Controllers;
-using MelriTro.Auth.Models;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
 using MelriTro.FR.Constant;
-using MelriTro.FR.Models;
 using MelriTro.QMS;
-using MelriTro.Repositories;
-using MelriTro.Services;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
-using MelriTro.SharedInfra.Constants;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.FR;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.FR;
-using MelriTro.SharedInfra.Models.QMS;
 using MelriTro.SharedInfra.Models.UG;
-using MelriTro.SharedInfra.Repositories;
-using MelriTro.SharedInfra.Repositories.QMS;
 using MelriTro.SharedInfra.Services;
-using MelriTro.SharedInfra.Services.QMS;
-using MelriTro.SharedInfra.Services.UG;
 using MelriTro.SharedInfra.Validators;
 using MelriTro.UG;
-using MelriTro.UG.Entities;
-using MelriTro.UG.Models;
 
 namespace MelriTro.FR.Services
 {

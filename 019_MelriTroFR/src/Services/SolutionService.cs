@@ -20,7 +20,7 @@ namespace MelriTro.FR.Services
     /// This is the solution-library service. The lookup here reads data only and does no user or
     /// folder permission checks.
     /// </summary>
-    public class SolutionService : ISolutionService
+    public partial class SolutionService : ISolutionService
     {
         private readonly ILogger<SolutionService> Logger;
         private readonly IAuditLog AuditLogger;

@@ -21,7 +21,7 @@ namespace MelriTro.UG.Controllers
         /// Set once in the constructor and only read afterwards; every action forwards to this
         /// service and wraps its result with GetResponse.
         /// </summary>
-        readonly Finx.SharedInfra.IServices.IApplicationDefaultsService applicationDefaultService = null;
+        readonly MelriTro.SharedInfra.IServices.IApplicationDefaultsService applicationDefaultService = null;
 
         /// <summary>
         /// Kept in addition to handing it to the base class because the tenant-scoped actions read
@@ -33,7 +33,7 @@ namespace MelriTro.UG.Controllers
         /// All three dependencies are supplied by the container per request; the context is also
         /// passed to FinxApiController.
         /// </summary>
-        public ApplicationDefaultsController(Finx.SharedInfra.IServices.IApplicationDefaultsService applicationDefaultService, FinxContext finxContext, ILogger<ApplicationDefaultsController> logger) : base(finxContext)
+        public ApplicationDefaultsController(MelriTro.SharedInfra.IServices.IApplicationDefaultsService applicationDefaultService, FinxContext finxContext, ILogger<ApplicationDefaultsController> logger) : base(finxContext)
         {
             this.applicationDefaultService = applicationDefaultService;
             this.finxContext = finxContext;
@@ -51,7 +51,7 @@ namespace MelriTro.UG.Controllers
         [Route("teamspace/{teamspaceid}/defaults/rt/{resourcetype}/{Category}")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultViewer)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultViewer)]
         public async Task<IHttpActionResult> Get([FromUri] Guid teamspaceid, byte resourcetype, byte Category)
         {
             logger.LogDebug("Entering");
@@ -88,7 +88,7 @@ namespace MelriTro.UG.Controllers
         [Route("tenant/defaults/rt/{resourcetype}/{Category}/Key/{Key}")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultCorpViewer)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultCorpViewer)]
         public async Task<IHttpActionResult> Get(byte resourcetype, byte Category, string Key)
         {
             logger.LogDebug("Entering");
@@ -118,7 +118,7 @@ namespace MelriTro.UG.Controllers
         [Route("tenant/defaults/rt/sys/{Category}/Key/{Key}/Delete")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultAdminDelete)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultAdminDelete)]
         public async Task<IHttpActionResult> DeleteByKey(byte Category, string Key)
         {
             logger.LogDebug("Entering");
@@ -144,7 +144,7 @@ namespace MelriTro.UG.Controllers
         [Route("tenant/defaults/rt/sys/{Category}/Key/{Key}/Reset")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultAdminDelete)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultAdminDelete)]
         public async Task<IHttpActionResult> ResetToDefault(byte Category, string Key)
         {
             logger.LogDebug("Entering");
@@ -169,14 +169,14 @@ namespace MelriTro.UG.Controllers
         [Route("teamspace/{teamspaceid}/defaults/rt/user/update")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultViewer)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultViewer)]
 
-        public async Task<IHttpActionResult> UpdateForUser([FromBody] Finx.SharedInfra.Models.UpdateApplicationDefaults[] updateApplicationDefaults, [FromUri] Guid teamspaceid)
+        public async Task<IHttpActionResult> UpdateForUser([FromBody] MelriTro.SharedInfra.Models.UpdateApplicationDefaults[] updateApplicationDefaults, [FromUri] Guid teamspaceid)
         {
             logger.LogDebug("Entering");
             // The resource type is always User here, whatever the body holds, and the team space
             // comes only from the URI.
-            var result = await applicationDefaultService.UpdateTeamSpaceDefault(updateApplicationDefaults, teamspaceid, (byte)Finx.SharedInfra.Enums.EnumResource.User);
+            var result = await applicationDefaultService.UpdateTeamSpaceDefault(updateApplicationDefaults, teamspaceid, (byte)MelriTro.SharedInfra.Enums.EnumResource.User);
             logger.LogDebug("Exiting");
             return GetResponse(result);
 
@@ -191,13 +191,13 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/rt/sys/update")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultAdminModify)]
-        public async Task<IHttpActionResult> UpdateForGlobal([FromBody] Finx.SharedInfra.Models.UpdateApplicationDefaults[] updateApplicationDefaults)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultAdminModify)]
+        public async Task<IHttpActionResult> UpdateForGlobal([FromBody] MelriTro.SharedInfra.Models.UpdateApplicationDefaults[] updateApplicationDefaults)
         {
             logger.LogDebug("Entering");
             // System-wide updates always use the Global resource type and carry no tenant or team
             // space id from this controller.
-            var result = await applicationDefaultService.UpdateGlobalDefault(updateApplicationDefaults, (byte)Finx.SharedInfra.Enums.EnumResource.Global);
+            var result = await applicationDefaultService.UpdateGlobalDefault(updateApplicationDefaults, (byte)MelriTro.SharedInfra.Enums.EnumResource.Global);
             logger.LogDebug("Exiting");
             return GetResponse(result);
 
@@ -212,8 +212,8 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/rt/sys/{Category}/key/{Key}/update")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultAdminModify)]
-        public async Task<IHttpActionResult> UpdateForGlobalKey([FromBody] Finx.SharedInfra.Models.UpdateCompanyBrandingDefaults updateApplicationDefaults, byte Category, [FromUri] string key)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultAdminModify)]
+        public async Task<IHttpActionResult> UpdateForGlobalKey([FromBody] MelriTro.SharedInfra.Models.UpdateCompanyBrandingDefaults updateApplicationDefaults, byte Category, [FromUri] string key)
         {
             logger.LogDebug("Entering");
             if (!Enum.IsDefined(typeof(EnumKeyCategory), (int)Category))
@@ -222,7 +222,7 @@ namespace MelriTro.UG.Controllers
             }
             // The body type is UpdateCompanyBrandingDefaults, unlike the array used by
             // UpdateForGlobal, so clients must send a single object for a keyed update.
-            var result = await applicationDefaultService.UpdateGlobalDefaultByKey(updateApplicationDefaults, (byte)Finx.SharedInfra.Enums.EnumResource.Global, Category, key);
+            var result = await applicationDefaultService.UpdateGlobalDefaultByKey(updateApplicationDefaults, (byte)MelriTro.SharedInfra.Enums.EnumResource.Global, Category, key);
             logger.LogDebug("Exiting");
             return GetResponse(result);
 
@@ -237,7 +237,7 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/authorizationfields")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwner)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwner)]
         public async Task<IHttpActionResult> GetDefaultsOfAuthorizationFields()
         {
             logger.LogDebug("Entering");
@@ -250,8 +250,8 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/authorizationfields")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwnerModify)]
-        public async Task<IHttpActionResult> AddDefaultsOfAuthorizationFields([FromBody] Finx.SharedInfra.Models.AddAuthorizationFieldDefault addAuthorizationFieldDefault)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwnerModify)]
+        public async Task<IHttpActionResult> AddDefaultsOfAuthorizationFields([FromBody] MelriTro.SharedInfra.Models.AddAuthorizationFieldDefault addAuthorizationFieldDefault)
         {
             logger.LogDebug("Entering");
             var Result = await applicationDefaultService.AddDefaultsOfAuthorizationField(addAuthorizationFieldDefault);
@@ -265,8 +265,8 @@ namespace MelriTro.UG.Controllers
         [HttpPost]
         [Route("defaults/authorizationfields/{authorizationfieldsId}/update")]
         [ValidateAccountAndUser]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwnerModify)]
-        public async Task<IHttpActionResult> ChangeDefaultsOfAuthorizationFields([FromBody] Finx.SharedInfra.Models.UpdateAuthorizationFieldDefault addAuthorizationFieldDefault, [FromUri] int authorizationfieldsId)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwnerModify)]
+        public async Task<IHttpActionResult> ChangeDefaultsOfAuthorizationFields([FromBody] MelriTro.SharedInfra.Models.UpdateAuthorizationFieldDefault addAuthorizationFieldDefault, [FromUri] int authorizationfieldsId)
         {
             logger.LogDebug("Entering");
             var Result = await applicationDefaultService.UpdateDefaultsOfAuthorizationField(addAuthorizationFieldDefault, authorizationfieldsId);
@@ -282,7 +282,7 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/authorizationfields/delete")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwnerModify)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwnerModify)]
         public async Task<IHttpActionResult> DeleteDefaultsOfAuthorizationFields([FromBody] int[] deleteDefaultId)
         {
             logger.LogDebug("Entering");
@@ -295,7 +295,7 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/systemusage")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwner)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwner)]
         public async Task<IHttpActionResult> GetDefaultsOfSystemUsage()
         {
             logger.LogDebug("Entering");
@@ -308,8 +308,8 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/systemusage/update")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwnerModify)]
-        public async Task<IHttpActionResult> UpdateDefaultsOfSystemUsage([FromBody] Finx.SharedInfra.Models.GetSystemUsage updateSystemUsage)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwnerModify)]
+        public async Task<IHttpActionResult> UpdateDefaultsOfSystemUsage([FromBody] MelriTro.SharedInfra.Models.GetSystemUsage updateSystemUsage)
         {
             logger.LogDebug("Entering");
             var Result = await applicationDefaultService.UpdateDefaultsOfSystemUsage(updateSystemUsage);
@@ -321,7 +321,7 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/devprof")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwner)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwner)]
         public async Task<IHttpActionResult> GetDefaultsOfDevProfLevel()
         {
             logger.LogDebug("Entering");
@@ -334,8 +334,8 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/devprof/update")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwnerModify)]
-        public async Task<IHttpActionResult> UpdateDefaultsOfDevProfLevel([FromBody] Finx.SharedInfra.Models.GetdevProflevel updatedevprof)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwnerModify)]
+        public async Task<IHttpActionResult> UpdateDefaultsOfDevProfLevel([FromBody] MelriTro.SharedInfra.Models.GetdevProflevel updatedevprof)
         {
             var Result = await applicationDefaultService.UpdateDefaultsOfDevProfLevel(updatedevprof);
             return GetResponse(Result);
@@ -345,7 +345,7 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/runpreferences")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwner)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwner)]
         public async Task<IHttpActionResult> GetDefaultsOfPreferenceAndClientFeature()
         {
             logger.LogDebug("Entering");
@@ -358,8 +358,8 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/runpreferences/update")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwnerModify)]
-        public async Task<IHttpActionResult> UpdateDefaultsOfPreferenceAndClientFeature([FromBody] Finx.SharedInfra.Models.GetRunPreference updateRunPreference)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwnerModify)]
+        public async Task<IHttpActionResult> UpdateDefaultsOfPreferenceAndClientFeature([FromBody] MelriTro.SharedInfra.Models.GetRunPreference updateRunPreference)
         {
             logger.LogDebug("Entering");
             var Result = await applicationDefaultService.UpdateDefaultsOfRunPreference(updateRunPreference);
@@ -371,7 +371,7 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/designpreferences")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwner)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwner)]
         public async Task<IHttpActionResult> GetDefaultsOfDesignPreferences()
         {
             logger.LogDebug("Entering");
@@ -384,8 +384,8 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/designpreferences/update")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultOwnerModify)]
-        public async Task<IHttpActionResult> UpdateDefaultsOfDesignPreferences([FromBody] Finx.SharedInfra.Models.GetDesignPreference updateDesignPreference)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultOwnerModify)]
+        public async Task<IHttpActionResult> UpdateDefaultsOfDesignPreferences([FromBody] MelriTro.SharedInfra.Models.GetDesignPreference updateDesignPreference)
         {
             logger.LogDebug("Entering");
             var Result = await applicationDefaultService.UpdateDefaultsOfDesignPreference(updateDesignPreference);
@@ -403,7 +403,7 @@ namespace MelriTro.UG.Controllers
         [Route("tenant/defaults/rt/{resourcetype}/{Category}")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultViewer)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultViewer)]
         public async Task<IHttpActionResult> Get(byte resourcetype, byte Category)
         {
             logger.LogDebug("Entering");
@@ -422,7 +422,7 @@ namespace MelriTro.UG.Controllers
         [HttpPost]
         [Route("defaults/workflow/get")]
         [ValidateAccountAndUser]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultAdminModify)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultAdminModify)]
         public async Task<IHttpActionResult> GetDefaultsOfWorkflow([FromBody] string keyName)
         {
             logger.LogDebug("Entering");
@@ -439,8 +439,8 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/workflow/update")]
         [ValidateModel]
         [ValidateAccountAndUser]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultAdminModify)]
-        public async Task<IHttpActionResult> UpdateWorkflowDefaults([FromBody] Finx.SharedInfra.Models.ModifyApplicationDefaultWorkflowKey[] updateApplicationDefaults)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultAdminModify)]
+        public async Task<IHttpActionResult> UpdateWorkflowDefaults([FromBody] MelriTro.SharedInfra.Models.ModifyApplicationDefaultWorkflowKey[] updateApplicationDefaults)
         {
             logger.LogDebug("Entering");
             var result = await applicationDefaultService.ModifyWorkflowKey(updateApplicationDefaults);
@@ -452,8 +452,8 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/workflow/delete")]
         [ValidateModel]
         [ValidateAccountAndUser]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultAdminModify)]
-        public async Task<IHttpActionResult> DeleteWorkflowDefaults([FromBody] Finx.SharedInfra.Models.ModifyApplicationDefaultWorkflowKey[] deleteApplicationDefaults)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultAdminModify)]
+        public async Task<IHttpActionResult> DeleteWorkflowDefaults([FromBody] MelriTro.SharedInfra.Models.ModifyApplicationDefaultWorkflowKey[] deleteApplicationDefaults)
         {
             logger.LogDebug("Entering");
             var result = await applicationDefaultService.DeleteWorkflowKey(deleteApplicationDefaults);
@@ -469,8 +469,8 @@ namespace MelriTro.UG.Controllers
         [Route("defaults/workflow")]
         [ValidateModel]
         [ValidateAccountAndUser]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultAdminModify)]
-        public async Task<IHttpActionResult> CreateWorkflowDefaults([FromBody] Finx.SharedInfra.Models.ModifyApplicationDefaultWorkflowKey[] addApplicationDefaults)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultAdminModify)]
+        public async Task<IHttpActionResult> CreateWorkflowDefaults([FromBody] MelriTro.SharedInfra.Models.ModifyApplicationDefaultWorkflowKey[] addApplicationDefaults)
         {
             logger.LogDebug("Entering");
             var result = await applicationDefaultService.CreateWorkflowKey(addApplicationDefaults);
@@ -485,7 +485,7 @@ namespace MelriTro.UG.Controllers
         [HttpGet]
         [Route("defaults/{userType}/manageLinks")]
         [ValidateAccountAndUser]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultCorpViewer)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultCorpViewer)]
         public async Task<IHttpActionResult> GetUserManageLinks(byte userType)
         {
             // The user type is a byte taken from the route and passed unchecked to the service.
@@ -502,7 +502,7 @@ namespace MelriTro.UG.Controllers
         [HttpGet]
         [Route("defaults/AdminmanageLinks")]
         [ValidateAccountAndUser]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultCorpViewer)]
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultCorpViewer)]
         public async Task<IHttpActionResult> AdminmanageLinks()
         {
             logger.LogDebug("Entering");
@@ -518,8 +518,8 @@ namespace MelriTro.UG.Controllers
         [HttpPost]
         [Route("defaults/manageLinks/update")]
         [ValidateAccountAndUser]
-        [FinxAuthorization(Finx.Auth.EnumAuthorization.DefaultAdminModify)]        
-        public async Task<IHttpActionResult> UpdateManageLinks([FromBody] Finx.SharedInfra.Models.ManageLinks updateLinks)
+        [FinxAuthorization(MelriTro.Auth.EnumAuthorization.DefaultAdminModify)]        
+        public async Task<IHttpActionResult> UpdateManageLinks([FromBody] MelriTro.SharedInfra.Models.ManageLinks updateLinks)
         {          
             // Reading manage links needs only DefaultCorpViewer, but changing them needs
             // DefaultAdminModify.

@@ -12,13 +12,13 @@ using Microsoft.Extensions.Logging;
 namespace MelriTro.UG.Controllers
 {
     [RoutePrefix("api/v1/ug/department")]
-    public class DepartmentController : BradadorApiController
+    public class DepartmentController : FinxApiController
     {
         private readonly IDepartmentService DepartmentService = null;
-        private readonly BradadorContext bradadorContext = null;
+        private readonly FinxContext bradadorContext = null;
         private readonly ILogger<DepartmentController> logger = null;
 
-        public DepartmentController(IDepartmentService DepartmentService, BradadorContext bradadorContext, ILogger<DepartmentController> logger) : base(bradadorContext)
+        public DepartmentController(IDepartmentService DepartmentService, FinxContext bradadorContext, ILogger<DepartmentController> logger) : base(bradadorContext)
         {
             this.DepartmentService = DepartmentService;
             this.bradadorContext = bradadorContext;
@@ -29,7 +29,7 @@ namespace MelriTro.UG.Controllers
         [Route("")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [BradadorAuthorization(EnumAuthorization.Admin)]
+        [FinxAuthorization(EnumAuthorization.Admin)]
         public async Task<IHttpActionResult> Post([FromBody] CreateDepartmentModel dept)
         {
             logger.LogDebug("Entering");
@@ -42,7 +42,7 @@ namespace MelriTro.UG.Controllers
         [Route("delete")]
         [ValidateModel]
         [ValidateAccountAndUser]
-        [BradadorAuthorization(EnumAuthorization.Admin)]
+        [FinxAuthorization(EnumAuthorization.Admin)]
         public async Task<IHttpActionResult> DeleteMultipleDepartments([FromBody] Guid[] departmentIds)
         {
             logger.LogDebug("Entering");
@@ -55,7 +55,7 @@ namespace MelriTro.UG.Controllers
         [Route("{id}/update")]
         [ValidateModel]
         [ValidateAccountAndUser]
-        [BradadorAuthorization(EnumAuthorization.Admin)]
+        [FinxAuthorization(EnumAuthorization.Admin)]
         public async Task<IHttpActionResult> EditDepartment([FromBody] CreateDepartmentModel dept, [FromUri] Guid Id)
         {
             logger.LogDebug("Entering");

@@ -14,12 +14,12 @@ namespace MelriTro.UG.Controllers
 {
     [RoutePrefix("api/v1/ug")]
     [ValidateAccountAndUser]
-    public class ExternalWebServicesController : BradadorApiController
+    public class ExternalWebServicesController : FinxApiController
     {
         private readonly IExternalWebServicesService _conService = null;
-        private readonly BradadorContext bradadorContext = null;
+        private readonly FinxContext bradadorContext = null;
         private readonly ILogger<ExternalWebServicesController> logger = null;
-        public ExternalWebServicesController(IExternalWebServicesService conService, BradadorContext bradadorContext, ILogger<ExternalWebServicesController> logger) : base(bradadorContext)
+        public ExternalWebServicesController(IExternalWebServicesService conService, FinxContext bradadorContext, ILogger<ExternalWebServicesController> logger) : base(bradadorContext)
         {
             _conService = conService;
             this.bradadorContext = bradadorContext;
@@ -31,7 +31,7 @@ namespace MelriTro.UG.Controllers
         [Route("ExternalWebService")]
         [ValidateModel]
         [ValidateAccountAndUser]
-        [BradadorAuthorization(EnumAuthorization.BradadorAdmin)]
+        [FinxAuthorization(EnumAuthorization.BradadorAdmin)]
         public async Task<IHttpActionResult> AddWebService([FromBody] ExternalWebServiceModel data)
         {
             var apiResult = await _conService.AddWebService(data);
@@ -42,7 +42,7 @@ namespace MelriTro.UG.Controllers
         [Route("ExternalWebService/Update")]
         [ValidateModel]
         [ValidateAccountAndUser]
-        [BradadorAuthorization(EnumAuthorization.BradadorAdmin)]
+        [FinxAuthorization(EnumAuthorization.BradadorAdmin)]
         public async Task<IHttpActionResult> UpdateWebService([FromBody] ExternalWebServiceModel data)
         {
             var apiResult = await _conService.UpdateWebService(data);
@@ -52,7 +52,7 @@ namespace MelriTro.UG.Controllers
         [HttpPost]
         [Route("ExternalWebService/Delete")]
         [ValidateAccountAndUser]
-        [BradadorAuthorization(EnumAuthorization.BradadorAdmin)]
+        [FinxAuthorization(EnumAuthorization.BradadorAdmin)]
         public async Task<IHttpActionResult> DeleteWebServices([FromBody] string[] conNames)
         {
             var apiResult = await _conService.DeleteWebServices(conNames);
@@ -62,7 +62,7 @@ namespace MelriTro.UG.Controllers
         [HttpPost]
         [Route("ExternalWebServiceTeamspace/Delete")]
         [ValidateAccountAndUser]
-        [BradadorAuthorization(EnumAuthorization.BradadorAdmin)]
+        [FinxAuthorization(EnumAuthorization.BradadorAdmin)]
         public async Task<IHttpActionResult> DeleteWebServicesByTeamspace([FromBody] string[] conNames)
         {
             var apiResult = await _conService.DeleteWebServicesByTeamspace(conNames);

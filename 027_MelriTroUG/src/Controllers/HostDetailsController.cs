@@ -11,15 +11,15 @@ using MelriTro.UG.Services;
 namespace MelriTro.UG.Controllers
 {
     [RoutePrefix("api/v1/ug/hostdetails")]
-    public class HostDetailsController : BradadorApiController
+    public class HostDetailsController : FinxApiController
     {
-        private readonly BradadorContext bradadorContext = null;
+        private readonly FinxContext bradadorContext = null;
         private readonly ILogger<HostDetailsController> logger = null;
         private readonly HostDetailsService HostDetailsService = null;
 
         #region Defalut Constructor
         public HostDetailsController(
-                               BradadorContext bradadorContext, 
+                               FinxContext bradadorContext, 
                                ILogger<HostDetailsController> logger, 
                                HostDetailsService HostDetailsService) : base(bradadorContext)
         {

@@ -15,9 +15,9 @@ using Microsoft.Extensions.Logging;
 namespace MelriTro.UG.Controllers
 {
     [RoutePrefix("api/v1/common/infra")]
-    public class InfraController : BradadorApiController
+    public class InfraController : FinxApiController
     {
-        private readonly BradadorContext bradadorContext = null;
+        private readonly FinxContext bradadorContext = null;
         private readonly ILogger<InfraController> logger = null;
         private readonly IInfraService infraService = null;
         private readonly IInfraNodeRepository infraNodeRepository = null;
@@ -25,7 +25,7 @@ namespace MelriTro.UG.Controllers
         private readonly IAuthorizationService authorizationService = null;
         private IJobManager jobManager = null;
 
-        public InfraController(BradadorContext context,
+        public InfraController(FinxContext context,
                                ILogger<InfraController> logger,
                                IInfraService infraService,
                                IJobManager jobManager,
@@ -45,7 +45,7 @@ namespace MelriTro.UG.Controllers
         [HttpGet]
         [Route("connectionstring")]
         [ValidateAccountAndUser]
-        [BradadorAuthorization(EnumAuthorization.UGController)]
+        [FinxAuthorization(EnumAuthorization.UGController)]
         public IHttpActionResult GetConnectionString()
         {
             var result = infraService.GetConnectionString();
@@ -64,7 +64,7 @@ namespace MelriTro.UG.Controllers
 
         [HttpPost]
         [Route("service/{servideId}/unregister")]
-        [BradadorAuthorization(EnumAuthorization.UGController)]
+        [FinxAuthorization(EnumAuthorization.UGController)]
         public async Task<IHttpActionResult> UnRegisterService(Guid servideId)
         {
             var result = await infraService.UnRegisterService(servideId);
@@ -74,7 +74,7 @@ namespace MelriTro.UG.Controllers
 
         [HttpPost]
         [Route("service/{servideId}/update")]
-        [BradadorAuthorization(EnumAuthorization.UGController)]
+        [FinxAuthorization(EnumAuthorization.UGController)]
         public async Task<IHttpActionResult> UpdateServiceStatus(Guid servideId, [FromBody] InfraServiceStatusPutModel infraServicePutModel)
         {
             var result = await infraService.UpdateServiceState(servideId, infraServicePutModel);
@@ -83,7 +83,7 @@ namespace MelriTro.UG.Controllers
 
         [HttpPost]
         [Route("service/{servideId}/updatestatus")]
-        [BradadorAuthorization(EnumAuthorization.UGController)]
+        [FinxAuthorization(EnumAuthorization.UGController)]
         public async Task<IHttpActionResult> UpdateServiceRunningStatus(Guid servideId, [FromBody] InfraServiceSubStatusPutModel infraServicePutModel)
         {
             var result = await infraService.UpdateServiceSubState(servideId, infraServicePutModel);
@@ -92,7 +92,7 @@ namespace MelriTro.UG.Controllers
 
         [HttpPost]
         [Route("service/{servideId}/updatehealth")]
-        [BradadorAuthorization(EnumAuthorization.UGController)]
+        [FinxAuthorization(EnumAuthorization.UGController)]
         public async Task<IHttpActionResult> UpdateServiceHealth(Guid servideId, [FromBody] InfraServiceHealthPutModel infraServicePutModel)
         {
             var result = await infraService.UpdateServiceHealth(servideId, infraServicePutModel);
@@ -143,7 +143,7 @@ namespace MelriTro.UG.Controllers
 
         [HttpPost]
         [Route("service/{serviceId}/workercapability")]
-        [BradadorAuthorization(EnumAuthorization.UGController)]
+        [FinxAuthorization(EnumAuthorization.UGController)]
         public async Task<IHttpActionResult> UpdateWFEWorkerCapability(Guid serviceId, [FromBody] bool workerCapability)
         {
             var result = await infraService.UpdateWFEWorkerCapability(serviceId, workerCapability);
@@ -152,7 +152,7 @@ namespace MelriTro.UG.Controllers
 
         [HttpPost]
         [Route("service/{serviceId}/workerstate")]
-        [BradadorAuthorization(EnumAuthorization.UGController)]
+        [FinxAuthorization(EnumAuthorization.UGController)]
         public async Task<IHttpActionResult> UpdateWorkerState(Guid serviceId, [FromBody] bool workerState)
         {
             var result = await infraService.UpdateWorkerState(serviceId, workerState);
@@ -161,7 +161,7 @@ namespace MelriTro.UG.Controllers
 
         [HttpPost]
         [Route("{serviceId}/UpdateQueueJournaling")]
-        [BradadorAuthorization(EnumAuthorization.UGController)]
+        [FinxAuthorization(EnumAuthorization.UGController)]
         public async Task<IHttpActionResult> UpdateQueueJournaling(Guid serviceId, [FromBody] InfraNodeQueuesDetail infraNodeQueuesDetail)
         {
             var result = await infraService.UpdateQueueJournaling(serviceId, infraNodeQueuesDetail.MachineName, infraNodeQueuesDetail.QueueName, infraNodeQueuesDetail.UseJournalQueue);
@@ -170,7 +170,7 @@ namespace MelriTro.UG.Controllers
         
         [HttpGet]
         [Route("{serviceId}/GetInfraNodeQueuesDetail")]
-        [BradadorAuthorization(EnumAuthorization.UGController)]
+        [FinxAuthorization(EnumAuthorization.UGController)]
         public async Task<IHttpActionResult> GetInfraNodeQueuesDetail(Guid serviceId)
         {
             var apiResult = await infraService.GetQueuesDetail(serviceId); 

@@ -11,15 +11,15 @@ using System.Web.Http;
 namespace MelriTro.UG.Controllers
 {
     [RoutePrefix("api/v1/masterdata")]
-    public class MasterDataController : BradadorApiController
+    public class MasterDataController : FinxApiController
     {
         private readonly IMasterDataService masterDataService = null;
-        private readonly BradadorContext bradadorContext = null;
+        private readonly FinxContext bradadorContext = null;
         private readonly ILogger<MasterDataController> logger = null;
 
         public MasterDataController(IMasterDataService masterDataService, 
                                     ILogger<MasterDataController> logger, 
-                                    BradadorContext context) : base(context)
+                                    FinxContext context) : base(context)
         {
             this.bradadorContext = context;
             this.masterDataService = masterDataService;

@@ -32,7 +32,7 @@ namespace MelriTro.UG.Services
         private readonly ILogger<RoiService> logger;
         private ITransactionRoiRepository transactionRoiRepository;
         private IQueryRoiRepository queryRoiRepository;
-        private readonly BradadorContext bradadorContext = null;
+        private readonly FinxContext bradadorContext = null;
         public readonly ITenantRepository tenantRepository = null;
         /// <summary>
         /// Set by SyncLogsToConnect before the agent session starts, because Log_Initializing reads
@@ -40,7 +40,7 @@ namespace MelriTro.UG.Services
         /// </summary>
         private Guid TenantId = Guid.Empty;
 
-        public RoiService(BradadorContext bradadorContext, ILogger<RoiService> logger, ITenantRepository tenantRepository, ITransactionRoiRepository transactionRoiRepository, IQueryRoiRepository queryRoiRepository)
+        public RoiService(FinxContext bradadorContext, ILogger<RoiService> logger, ITenantRepository tenantRepository, ITransactionRoiRepository transactionRoiRepository, IQueryRoiRepository queryRoiRepository)
         {
             this.bradadorContext = bradadorContext;
             this.logger = logger;

@@ -230,7 +230,7 @@ namespace MelriTro.Workflow.Services
         /// The default Threshold of 30 in Percentage mode is what GetProcessHistoryByFileId gets,
         /// since it passes no threshold settings.
         /// </summary>
-        private List<AssignmentHistoryModel> GetProcessAssignments(List<AssignmentHistoryProjection> resultAssignment, Guid processId, int Threshold = 30, ThresholdUnits theThresholdUnits = ThresholdUnits.Percentage, bool blnSortByCompletionDate = false)
+        private List<AssignmentHistoryModel> GetProcessAssignments(List<AssignmentHistoryProjection> resultAssignment, Guid processId, int Threshold = 30, ThresholdUnits theThresholdUnits = ThresholdUnits.percentage, bool blnSortByCompletionDate = false)
         {
             Logger.LogDebug("Entering");
             var processAssignments = resultAssignment.Where(x => x.ProcessId == processId).Select(ag =>
@@ -247,7 +247,7 @@ namespace MelriTro.Workflow.Services
                         Status = ag.Status,
                         Comments = ag.Comments,
                         AssignmentDueStatus = ((((ag.DueDate.Value - (ag.CompletionDate??DateTime.UtcNow)).TotalSeconds) < 0) ? ProcessDueStatus.Overdue :
-                                                (theThresholdUnits == ThresholdUnits.Percentage ?
+                                                (theThresholdUnits == ThresholdUnits.percentage ?
                                                         (((ag.DueDate.Value - (ag.CompletionDate ?? DateTime.UtcNow)).TotalSeconds / (ag.DueDate.Value - ag.AssignedDate).TotalSeconds) * 100 < Threshold ? ProcessDueStatus.Warning : ProcessDueStatus.Normal)
                                                         : (((ag.DueDate.Value - (ag.CompletionDate ?? DateTime.UtcNow)).TotalSeconds) < Threshold ? ProcessDueStatus.Warning : ProcessDueStatus.Normal))),
                     PluginName = ag.PluginName,
@@ -348,7 +348,7 @@ namespace MelriTro.Workflow.Services
                 ProcessStatus = y.ProcessStatus,
                 UserId = y.UserId,
                 ProcessTime = (System.Data.Entity.DbFunctions.DiffSeconds((DateTime?)y.CreationDate, y.CompletionDate ?? System.DateTime.UtcNow)),
-                ProcessDueStatus = (System.Data.Entity.DbFunctions.DiffSeconds(System.DateTime.UtcNow, (DateTime?)y.DueDate) < 0) ? MelriTro.SharedInfra.Enums.ProcessDueStatus.Overdue : ((thresholdUnits != ThresholdUnits.Percentage ? System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) < Threshold : ((float)System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) / (float)System.Data.Entity.DbFunctions.DiffHours(y.CreationDate, y.DueDate)) * 100f < Threshold) ? MelriTro.SharedInfra.Enums.ProcessDueStatus.Warning : MelriTro.SharedInfra.Enums.ProcessDueStatus.Normal),
+                ProcessDueStatus = (System.Data.Entity.DbFunctions.DiffSeconds(System.DateTime.UtcNow, (DateTime?)y.DueDate) < 0) ? MelriTro.SharedInfra.Enums.ProcessDueStatus.Overdue : ((thresholdUnits != ThresholdUnits.percentage ? System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) < Threshold : ((float)System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) / (float)System.Data.Entity.DbFunctions.DiffHours(y.CreationDate, y.DueDate)) * 100f < Threshold) ? MelriTro.SharedInfra.Enums.ProcessDueStatus.Warning : MelriTro.SharedInfra.Enums.ProcessDueStatus.Normal),
                 ComposerPkgId = y.ComposerPkgId,
                 HasExternalFile = (y.ExternalFileName != null),
                 HasZenteVexPostProcessView = y.HasZenteVexPostProcessView,
@@ -406,7 +406,7 @@ namespace MelriTro.Workflow.Services
                 ProcessStatus = y.ProcessStatus,
                 UserId = y.UserId,
                 ProcessTime = (System.Data.Entity.DbFunctions.DiffSeconds((DateTime?)y.CreationDate, y.CompletionDate ?? System.DateTime.UtcNow)),
-                ProcessDueStatus = (System.Data.Entity.DbFunctions.DiffSeconds(System.DateTime.UtcNow, (DateTime?)y.DueDate) < 0) ? ProcessDueStatus.Overdue : (thresholdUnits != ThresholdUnits.Percentage ? (System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) < Threshold ? ProcessDueStatus.Warning : ProcessDueStatus.Normal) : (((float)System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) / (float)System.Data.Entity.DbFunctions.DiffHours(y.CreationDate, y.DueDate)) * 100f < Threshold ? ProcessDueStatus.Warning : ProcessDueStatus.Normal)),
+                ProcessDueStatus = (System.Data.Entity.DbFunctions.DiffSeconds(System.DateTime.UtcNow, (DateTime?)y.DueDate) < 0) ? ProcessDueStatus.Overdue : (thresholdUnits != ThresholdUnits.percentage ? (System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) < Threshold ? ProcessDueStatus.Warning : ProcessDueStatus.Normal) : (((float)System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) / (float)System.Data.Entity.DbFunctions.DiffHours(y.CreationDate, y.DueDate)) * 100f < Threshold ? ProcessDueStatus.Warning : ProcessDueStatus.Normal)),
                 ComposerPkgId = y.ComposerPkgId,
                 HasExternalFile = (y.ExternalFileName != null),
                 HasZenteVexPostProcessView = y.HasZenteVexPostProcessView,

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using MelriTro.DAL;
-using MelriTro.MicroServiceInterfaces;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.UG;
@@ -672,7 +671,7 @@ namespace MelriTro.Workflow.Services
                     return assignModel;
                 }
 
-                WF_Assignment newAssgn = this.assignmentService.ReAssignPerformer(context, processEntity, thisAssgn, procDefModel, actor, UserId, WFAllowAction.allowReassignment);
+                WF_Assignment newAssgn = this.assignmentService.ReAssignPerformer(context, processEntity, thisAssgn, procDefModel, actor, UserId, WFAllowAction.Reassign);
 
                 if (newAssgn != null)
                 {

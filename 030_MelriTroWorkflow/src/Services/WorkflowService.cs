@@ -349,7 +349,7 @@ namespace MelriTro.Workflow.Services
                 // The image XML is built from the node before the variants are applied and the
                 // arguments are decoded. Both of those steps change only attributes that the image
                 // does not read.
-                string theWorkflowImageXml = Serialize(typeof(WFWorkflow), this.GetWGWorkflow(theWorkflowNode, graphImages));
+                string theWorkflowImageXml = Serialize(typeof(Talberen.Composer.WGWorkflow), this.GetWGWorkflow(theWorkflowNode, graphImages));
                 this.processWorkflowVariants(theWorkflowNode, deploymentProfile.DeploymentVariants);
                 this.fixPluginArguments(theWorkflowNode);
 
@@ -965,7 +965,7 @@ namespace MelriTro.Workflow.Services
         /// its activity nodes in pixel coordinates, plus one swimlane for each Participant. The
         /// maxColumnCount value is computed here but not passed on.
         /// </summary>
-        private MelriTro.Workflow.Shared.WFWorkflow GetWGWorkflow(XmlNode theXmlDocument, MelriTro.SharedInfra.Models.WF.WFGraphData[] graphImages)
+        private Talberen.Composer.WGWorkflow GetWGWorkflow(XmlNode theXmlDocument, MelriTro.SharedInfra.Models.WF.WFGraphData[] graphImages)
         {
             #region Entering Function - 1
             Logger.LogDebug("Entering");
@@ -1029,11 +1029,11 @@ namespace MelriTro.Workflow.Services
                         int pixelHeight = pixelEndPoint.Y - pixelStartPoint.Y + 1;
 
                         XmlNode activityNode = nodeNode.SelectSingleNode("Activity");
-                        nodes.Add(new WFNode(activityNode.Attributes["Name"].Value, activityNode.Attributes["Type"].Value, pixelLeft, pixelTop, pixelWidth, pixelHeight));
+                        nodes.Add(new Talberen.Composer.WGNode(activityNode.Attributes["Name"].Value, activityNode.Attributes["Type"].Value, pixelLeft, pixelTop, pixelWidth, pixelHeight));
                     }
                 }
 
-                WFGraph graph = new WFGraph(ownerName, parentName, imageBytes, (WFNode[])nodes.ToArray(typeof(WFNode)));
+                Talberen.Composer.WGGraph graph = new Talberen.Composer.WGGraph(ownerName, parentName, imageBytes, (Talberen.Composer.WGNode[])nodes.ToArray(typeof(Talberen.Composer.WGNode)));
                 graphs.Add(graph);
             }
 
@@ -1049,12 +1049,12 @@ namespace MelriTro.Workflow.Services
                 {
                     string name = formElementNode.Attributes["Name"].Value;
                     string description = formElementNode.Attributes["Description"] != null ? formElementNode.Attributes["Description"].Value : "";
-                    swimlanes.Add(new WFSwimlane(name, description, swimLaneY, swimLaneHeightInPixels));
+                    swimlanes.Add(new Talberen.Composer.WGSwimlane(name, description, swimLaneY, swimLaneHeightInPixels));
                     swimLaneY += swimLaneHeightInPixels;
                 }
             }
 
-            WFWorkflow wfWorkFlow = new WFWorkflow((WFGraph[])graphs.ToArray(typeof(WFGraph)), (WFSwimlane[])swimlanes.ToArray(typeof(WFSwimlane)));
+            Talberen.Composer.WGWorkflow wfWorkFlow = new Talberen.Composer.WGWorkflow((Talberen.Composer.WGGraph[])graphs.ToArray(typeof(Talberen.Composer.WGGraph)), (Talberen.Composer.WGSwimlane[])swimlanes.ToArray(typeof(Talberen.Composer.WGSwimlane)));
 
             #region Entering Function - 3
             Logger.LogDebug("Exiting");
