@@ -1,11 +1,18 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Web.Http;
 using Microsoft.AspNet.OData.Builder;
 using Microsoft.AspNet.OData.Extensions;
 using Microsoft.AspNet.OData.Routing.Conventions;
 using Microsoft.OData;
 using Microsoft.OData.UriParser;
+using MelriTro.Caching;
 using MelriTro.DAL;
+using MelriTro.EmailService;
+using MelriTro.Logging;
+using MelriTro.QMS;
+using MelriTro.QMS.QueueContracts;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Encryption;
 using Microsoft.Extensions.Logging;
@@ -23,11 +30,13 @@ namespace MelriTro.Server
         public static IUnityContainer Register(HttpConfiguration config)
         {
             var container = new UnityContainer();
-            var loggerFactory = new LoggerFactory();
+            var loggerFactory = FinxLoggerConfiguration.Config(s => s.FilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin")).Build();
             container.RegisterInstance<ILoggerFactory>(loggerFactory);
             container.RegisterType(typeof(ILogger<>), typeof(Logger<>));
             container.RegisterType<FinxContext>(new HierarchicalLifetimeManager());
             container.RegisterType<IEncryption, FinxEncrypt>();
+            container.RegisterType<IAuditLog, AuditLog>();
+            FinxQueueSenderRegistration.RegisterServices<QueueMessage>(container);
             RegisterServices(container);
             config.DependencyResolver = new UnityResolver(container);
             config.Filters.Add(new FinxExceptionFilterAttribute(loggerFactory.CreateLogger<FinxExceptionFilterAttribute>()));
@@ -53,6 +62,9 @@ namespace MelriTro.Server
         {
             DALRegistration.RegisterServices(container);
             SharedInfraServiceRegistration.RegisterServices(container);
+            CacheRegistartion.RegisterWebCachingServices(container);
+            FinxQueueServiceRegistration.RegisterServices(container);
+            EmailServiceRegistration.RegisterServices(container);
         }
 
         private static void RegisterOdata(ODataModelBuilder builder)

@@ -5,7 +5,6 @@ using MelriTro.DAL;
 using MelriTro.DAL.IRepositories;
 using MelriTro.DAL.Repositories;
 using MelriTro.DAL.Repositories.UG;
-using MelriTro.DAL.Repositories.UG.Models;
 using MelriTro.Logging;
 using MelriTro.QMS.QueueContracts;
 using MelriTro.SharedInfra;

@@ -6,7 +6,6 @@ using MelriTro.Shared;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Validators;
-using DataEntry = MelriTro.QMS.DAL.DataEntry;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Services;
 using System.Threading.Tasks;

@@ -12,7 +12,6 @@ using MelriTro.Shared;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Validators;
-using Resources = MelriTro.SharedInfra.Resources;
 
 namespace MelriTro.FR.Controllers
 {

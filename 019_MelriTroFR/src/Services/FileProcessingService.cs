@@ -17,13 +17,13 @@ namespace MelriTro.FR.Services
     {
         private readonly ILogger<FileProcessingService> Logger;
         private readonly INewDataItemService iDataFileService = null;
-        private readonly Finx.SharedInfra.IServices.FR.ISolutionService iScriptFileService = null;
+        private readonly MelriTro.SharedInfra.IServices.FR.ISolutionService iScriptFileService = null;
         private readonly FinxContext finxContext = null;
 
         public FileProcessingService(INewDataItemService iDataFileService,
             FinxContext finxContext,
             ILogger<FileProcessingService> Logger,
-            Finx.SharedInfra.IServices.FR.ISolutionService iScriptFileService)
+            MelriTro.SharedInfra.IServices.FR.ISolutionService iScriptFileService)
         {
             this.iDataFileService = iDataFileService;
             this.iScriptFileService = iScriptFileService;

@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using MelriTro.Auth;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
-using AttributeType = MelriTro.DAL.Entities.AttributeType;
 
 using System.Text;
 using MelriTro.SharedInfra;

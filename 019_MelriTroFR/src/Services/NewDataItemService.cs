@@ -16,7 +16,6 @@ namespace MelriTro.FR.Services
     using MelriTro.SharedInfra.IServices.UG;
     using MelriTro.SharedInfra.Models;
     using MelriTro.SharedInfra.Scheduler;
-    using DocConstants = MelriTro.SharedInfra.Constants;
     using Microsoft.Extensions.Logging;
     using System.Data;
 

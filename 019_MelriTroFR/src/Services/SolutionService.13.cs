@@ -23,7 +23,7 @@ using Microsoft.CSharp;
 using System.CodeDom.Compiler;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
-using static MelriTro.SharedInfra.Enums;
+using MelriTro.SharedInfra.Enums;
 using System.Data.Entity;
 
 using System.IO;

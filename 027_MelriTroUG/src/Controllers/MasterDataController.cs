@@ -1,6 +1,5 @@
 using MelriTro.Shared;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.DatabaseModels;
 using MelriTro.SharedInfra.IServices;
 using Microsoft.Extensions.Logging;
 using System;

@@ -7,16 +7,12 @@ using MelriTro.Auth;
 using MelriTro.Logging;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Validators;
-using MelriTro.QMS.Models;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.IServices;
 
 using MelriTro.SharedInfra.Enums;
-using MelriTro.UG.Models;
 using MelriTro.DAL.Entities.UG;
 
-using MelriTro.DAL.Entities.Workflow;
-using MelriTro.DAL.Entities.Audit;
 using MelriTro.DAL.Entities;
 using MelriTro.SharedInfra.Models.UG;
 

@@ -7,7 +7,6 @@ using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Validators;
 using MelriTro.Shared;
-using MelriTro.Utils;
 using Microsoft.Extensions.Logging;
 using System;
 

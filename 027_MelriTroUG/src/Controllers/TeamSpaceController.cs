@@ -4,7 +4,6 @@ using System.Web.Http;
 using MelriTro.Auth;
 using MelriTro.Logging;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Constants;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Validators;

@@ -10,10 +10,7 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using Microsoft.Extensions.Logging;
 using MelriTro.DAL;
-using MelriTro.DataAccess;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Config.Role;
-using MelriTro.SharedInfra.FinxContract;
 using MelriTro.UG;
 
 namespace MelriTro.UG.OrderProcessing

@@ -1,8 +1,6 @@
 using MelriTro.DAL;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Gibraltar;
 using MelriTro.SharedInfra.Models;
-using MelriTro.UG.LicenseGenerator;
 using MelriTro.UG.OrderProcessing.Steps;
 using Newtonsoft.Json;
 using System;
@@ -21,7 +19,6 @@ using System.ServiceModel;
 using MelriTro.UG.ConnectServiceChannel;
 using OnPremiseUpdate = MelriTro.UG.OrderProcessing.OnPremiseUpdate.OnPremiseUpdate;
 using MelriTro.Caching;
-using MelriTro.UG.ConnectLicenseServerChannel;
 
 namespace MelriTro.UG.OrderProcessing
 {

@@ -6,10 +6,8 @@ using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
-using MelriTro.SharedInfra.Extentions;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
-using static MelriTro.SharedInfra.Enums.EnumsData;
 
 namespace MelriTro.UG.Services
 {

@@ -11,18 +11,13 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web.Http;
-using MelriTro.Common.QMS;
 using MelriTro.DAL;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Common;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices;
-using MelriTro.SharedInfra.Logging;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SharedInfra.QMSService;
 using MelriTro.UG.Controllers;
-using MelriTro.UG.Logging;
-using MelriTro.UG.Models;
 using MelriTro.UG.Services;
 
 namespace MelriTro.UG.Services

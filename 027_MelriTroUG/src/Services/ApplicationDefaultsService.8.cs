@@ -6,11 +6,8 @@ using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
-using MelriTro.SharedInfra.Helpers;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
-using MelriTro.UG.HelperServices;
-using MelriTro.Utilities;
 
 namespace MelriTro.UG.Services
 {

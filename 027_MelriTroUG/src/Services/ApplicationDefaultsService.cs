@@ -7,7 +7,6 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SharedInfra.NotificationUtility;
 using MelriTro.SharedInfra.Scheduler;
 using System;
 using System.Collections.Generic;
@@ -18,7 +17,7 @@ using System.Threading.Tasks;
 
 namespace MelriTro.UG.Services
 {
-    public class ApplicationDefaultsService : IApplicationDefaultsService, IEmailSettingStore
+    public partial class ApplicationDefaultsService : IApplicationDefaultsService, IEmailSettingStore
     {
         #region Private fields
         private readonly IServerConfigurationRepository configRepository = null;

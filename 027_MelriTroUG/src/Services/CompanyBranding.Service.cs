@@ -2,10 +2,8 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Threading.Tasks;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Extentions;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
-using static MelriTro.SharedInfra.Enums.EnumsData;
 
 namespace MelriTro.UG.Services
 {

@@ -18,7 +18,6 @@ using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.UG;
-using MelriTro.SharedInfra.QueryHelpers;
 using MelriTro.SharedInfra.Scheduler;
 
 namespace MelriTro.UG.Services

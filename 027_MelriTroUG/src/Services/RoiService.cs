@@ -6,7 +6,6 @@ using MelriTro.Logging;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.IServices.UG;
 using MelriTro.SharedInfra.Models.UG;
-using MelriTro.SharedInfra.ODataDelta;
 using Gibraltar.Agent;
 using System;
 using System.Collections.Generic;

@@ -14,7 +14,6 @@ using MelriTro.SharedInfra.Models.UG;
 using MelriTro.SharedInfra.Scheduler;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
-using MelriTro.Scheduler.ExecutorFactory;
 
 namespace MelriTro.UG.Services
 {

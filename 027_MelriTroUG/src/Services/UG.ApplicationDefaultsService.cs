@@ -10,7 +10,6 @@ using MelriTro.SharedInfra.Models;
 using System.Xml.Serialization;
 using MelriTro.SharedInfra.Common;
 using Newtonsoft.Json;
-using static MelriTro.SharedInfra.ApplicationDefaultsSharedInfra;
 
 namespace MelriTro.UG.Services
 {

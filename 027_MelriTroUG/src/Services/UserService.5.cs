@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Logger;
 using MelriTro.SharedInfra.Models;
 using MelriTro.DAL.Entities;
 using MelriTro.SharedInfra.IServices;

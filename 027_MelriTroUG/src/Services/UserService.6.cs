@@ -13,7 +13,6 @@ using MelriTro.SharedInfra.IServices;         // contracts
 using MelriTro.DAL;
 using MelriTro.Auth;
 using MelriTro.Caching;
-using MelriTro.SharedInfra.Auditing;
 
 
 

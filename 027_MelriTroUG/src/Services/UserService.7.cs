@@ -4,17 +4,14 @@ using MelriTro.Caching;
 using MelriTro.DAL;
 using MelriTro.QMS;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Exceptions;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
-using MelriTro.Utilities.Common;
 using System;
 using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.Workflow.Shared;
-using static MelriTro.ServiceProxy.Enums;
 
 namespace MelriTro.UG.Services
 {

@@ -11,7 +11,6 @@ using MelriTro.DAL.Entities;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices;
-using MelriTro.SharedInfra.Helpers;
 using MelriTro.SharedInfra.Models;
 
 

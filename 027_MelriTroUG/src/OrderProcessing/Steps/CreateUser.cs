@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using MelriTro.DAL;
-using MelriTro.QMS.v2;
 using MelriTro.SharedInfra;
 
 namespace MelriTro.UG.OrderProcessing.Steps

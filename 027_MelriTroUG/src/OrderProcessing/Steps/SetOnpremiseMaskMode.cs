@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using System.Threading.Tasks;
 using MelriTro.DAL;
-using MelriTro.QMS.v2;
 using MelriTro.SharedInfra;
 using System.ServiceModel;
 

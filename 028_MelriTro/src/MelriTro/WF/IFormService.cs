@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using MelriTro.DAL;
-using MelriTro.SharedInfra.DatabaseModels;
 using MelriTro.EmailService;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;

@@ -10,7 +10,6 @@ using MelriTro.Workflow.Shared.Models.Forms;
 using MelriTro.Workflow;
 using MelriTro.Workflow.Interfaces;
 using MelriTro.Workflow.Shared;
-using MelriTro.Workflow.Impl;
 using Microsoft.Extensions.Logging;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Models;

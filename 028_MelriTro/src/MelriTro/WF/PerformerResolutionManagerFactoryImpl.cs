@@ -6,7 +6,6 @@ using MelriTro.Plugins.PluginHelper;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.FR;
-using MelriTro.SharedInfra.Loader;
 using MelriTro.WF.Performers;
 using MelriTro.Workflow;
 using MelriTro.Workflow.Shared;

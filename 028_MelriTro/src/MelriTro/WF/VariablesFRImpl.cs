@@ -7,7 +7,6 @@ using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.FR;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SVRemotable.DataHelpers;
 using MelriTro.Workflow;
 using MelriTro.Workflow.Shared;
 using MelriTro.Workflow.Shared.Exceptions;

@@ -1,10 +1,8 @@
 using AutoMapper;
 using Microsoft.AspNet.OData.Routing;
-using MelriTro.SharedInfra.DatabaseModels;
 using MelriTro.Shared;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
-using MelriTro.SharedInfra.Models.Mappings;
 using MelriTro.SharedInfra.Validators;
 using System;
 using System.Collections.Generic;

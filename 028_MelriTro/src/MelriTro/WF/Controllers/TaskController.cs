@@ -10,7 +10,6 @@ using MelriTro.Shared;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SharedInfra.Models.Mappings;
 using MelriTro.SharedInfra.Validators;
 using MelriTro.Workflow.Interfaces;
 

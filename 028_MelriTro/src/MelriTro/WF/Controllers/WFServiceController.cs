@@ -1,5 +1,4 @@
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.DatabaseModels;
 using MelriTro.Shared;
 using System;
 using System.Collections.Generic;

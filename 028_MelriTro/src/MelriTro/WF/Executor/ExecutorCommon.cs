@@ -6,11 +6,8 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.Workflow;
-using MelriTro.SharedInfra.Models.Workflow.RequestObject;
-using MelriTro.Solution.ApiHelpers;
 using MelriTro.WF.Interfaces;
 using MelriTro.Workflow;
-using MelriTro.Workflow.Event;
 using MelriTro.Workflow.Shared;
 using MelriTro.Workflow.Shared.Models;
 

@@ -10,18 +10,14 @@ using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Scheduler;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.Workflow;
-using MelriTro.Workflow.Exceptions;
 using MelriTro.Workflow.Interfaces;
 using MelriTro.Workflow.Shared;
 using MelriTro.Workflow.Shared.Models.Forms;
-using MelriTro.WPF.Executor;
-using TalberenFormsDotNet;
 using MelriTro.WF.Interfaces;
 using Newtonsoft.Json;
 using static MelriTro.Workflow.Shared.Constants;
 using MelriTro.WF.Services;
 using System.Threading.Tasks;
-using static MelriTro.FR.Resources.Helpers;
 
 namespace MelriTro.WF.Executor
 {

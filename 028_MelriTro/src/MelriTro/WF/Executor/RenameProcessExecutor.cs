@@ -23,7 +23,6 @@ using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Threading.Tasks;
-using MelriTro.WF.Service;
 using Newtonsoft.Json;
 
 namespace MelriTro.WF.Executor

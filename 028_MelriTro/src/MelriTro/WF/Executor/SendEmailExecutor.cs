@@ -10,13 +10,9 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using MelriTro.EmailService;
-using MelriTro.ExceptionLogger;
-using MelriTro.OCAuth;
-using MelriTro.Server.Models;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Enums;
-using MelriTro.SharedInfra.IFinxEmail;
 using MelriTro.SharedInfra.IFinxEmailWrapper;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.FR;
@@ -26,19 +22,13 @@ using MelriTro.SharedInfra.Models.IS;
 using MelriTro.SharedInfra.Models.UG;
 using MelriTro.SharedInfra.Scheduler;
 using MelriTro.SharedInfra.Services;
-using MelriTro.SharedInfra.Services.WF;
 using MelriTro.SVRemotable;
-using MelriTro.UG.CollabEngine;
-using MelriTro.UG.CollabEngine.Models;
-using MelriTro.UG.CollabEngine.Services;
-using MelriTro.Upgrade;
 using MelriTro.Workflow;
 using MelriTro.Workflow.Interfaces;
 using MelriTro.Workflow.Shared;
 using MelriTro.Workflow.Shared.MessageResolver;
 using MelriTro.WF.FormPackager;
 using MelriTro.WF.Interfaces;
-using MelriTro.WSDLParsingEngine;
 
 namespace MelriTro.WF.Executor
 {

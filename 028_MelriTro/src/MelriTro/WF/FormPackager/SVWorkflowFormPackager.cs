@@ -10,7 +10,6 @@ using MelriTro.Workflow.Shared;
 using MelriTro.WF.Form;
 using MelriTro.WF.Properties;
 using MelriTro.WF.Services;
-using MelriTro.WF.Mime;
 
 namespace MelriTro.WF.FormPackager
 {

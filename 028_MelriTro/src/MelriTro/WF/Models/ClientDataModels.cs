@@ -3,7 +3,6 @@ using System.Data;
 using MelriTro.DAL;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.FR;
-using MelriTro.SharedInfra.Models.UserDataConnection;
 
 namespace MelriTro.WF.Models
 {

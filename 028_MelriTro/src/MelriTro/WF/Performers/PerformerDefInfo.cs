@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using MelriTro.Solution;
-using MelriTro.Solution.Models;
 using System.Collections.Concurrent;
 using Microsoft.Extensions.Logging;
 using MelriTro.Workflow.Shared.Models;
@@ -11,11 +9,7 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.FR;
-using MelriTro.SharedInfra.Models.UserDataConnection;
-using MelriTro.Workflow.Shared.Enumerations;
 using Newtonsoft.Json;
-using MelriTro.SharedInfra.Constants.Performers;
-using MelriTro.SharedInfra.Models.FormDesign;
 
 namespace MelriTro.WF.Performers
 {

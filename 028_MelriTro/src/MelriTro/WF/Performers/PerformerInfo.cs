@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using MelriTro.Solution;
-using MelriTro.Solution.Models;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Models;

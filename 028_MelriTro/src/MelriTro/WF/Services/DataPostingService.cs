@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using SVRemotable;
+using MelriTro.SVRemotable;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -18,7 +18,6 @@ using MelriTro.Workflow.Shared;
 using MelriTro.Workflow.Shared.Exceptions;
 using MelriTro.Workflow.Shared.Models;
 using MelriTro.WF.Interfaces;
-using MelriTro.Workflow.Shared.Helpers;
 
 namespace MelriTro.WF.Services
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Xml;
 using System.Xml.Xsl;
-using MelriTro.SharedInfra.Interfaces;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Services;
 

@@ -7,13 +7,9 @@ using System.IO;
 using System.Diagnostics;
 using System.Collections;
 
-using MelriTro.SharedInfra.Entities.Settings;
-using MelriTro.SharedInfra.DTO;
-using MelriTro.SharedInfra.DataModel;
 using MelriTro.SharedInfra.IServices;
 
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Providers;
 using MelriTro.SharedInfra.Services;
 
 using MelriTro.ComposerFormPackager;

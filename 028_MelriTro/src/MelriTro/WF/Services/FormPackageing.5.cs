@@ -6,22 +6,14 @@ using System.Management.Automation.Runspaces;
 using System.Reflection;
 using MelriTro.SharedInfra;
 using MelriTro.DAL;
-using MelriTro.DAL.Models;
 using MelriTro.QMS;
 using MelriTro.SharedInfra.Models;
-using MelriTro.DAL.Enums;
 using MelriTro.SharedInfra.Services;
-using MelriTro.SharedInfra.FinxEnums;
 using MelriTro.SharedInfra.FormPackageing;
 using MelriTro.Shared;
-using Talberen.CommonUtils;
-using Finx.ViewModels;
-using Finx.ViewModels.Processes;
-using Finx.ViewModels.ViewsAndActivities;
 using System.Linq;
 using System.IO;
 using System.IO.Compression;
-using EdmxToMetadataGenerator;
 using MelriTro.Logging;
 
 namespace MelriTro.WF.Services

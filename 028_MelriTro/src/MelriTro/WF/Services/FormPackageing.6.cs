@@ -12,8 +12,6 @@ using System.Data.SqlClient;
 using Microsoft.Win32;
 using MelriTro.SharedInfra.Services;
 using MelriTro.SharedInfra.IServices;
-using MelriTro.SharedInfra.Dto;
-using MelriTro.WF.ErrorHandling;
 
 namespace MelriTro.WF.Services
 {

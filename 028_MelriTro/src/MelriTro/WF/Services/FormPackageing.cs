@@ -15,8 +15,6 @@ using MelriTro.SharedInfra.Models.UG;
 using MelriTro.SharedInfra.Models.WF;
 using MelriTro.SharedInfra.Services;
 using MelriTro.Workflow.Shared;
-using MelriTro.WSDLParsingEngine;
-using Talberen.Publish;
 
 namespace MelriTro.WF.Services
 {

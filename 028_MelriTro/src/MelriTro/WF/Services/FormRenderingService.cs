@@ -24,7 +24,6 @@ namespace  MelriTro.WF.Services
     using MelriTro.Workflow.Shared.Models.Forms.Enums;
     using MelriTro.WF.Interfaces;
     using MelriTro.WF.Models;
-    using MelriTro.Workflow.DAL;
 
     public class FormRenderingService : IFormRenderingService
     {

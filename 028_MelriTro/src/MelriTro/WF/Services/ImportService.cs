@@ -16,7 +16,7 @@ using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.IS;
 using MelriTro.Workflow.Shared;
 using Talberen.WSDLParsingEngine;
-using SVRemotable;
+using MelriTro.SVRemotable;
 using Microsoft.Extensions.Logging;
 
 namespace MelriTro.WF.Services

@@ -1,5 +1,4 @@
 using MelriTro.Workflow.Shared;
-using MelriTro.Workflow.Shared.Statistics.ProcessesStatistics;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Models;
 using MelriTro.DAL;

@@ -1,8 +1,5 @@
 using MelriTro.Workflow.Shared;
 using MelriTro.Workflow;
-using MelriTro.Workflow.Shared.QuickData;
-using MelriTro.Server.Repositories;
-using MelriTro.Workflow.Shared.TaskReassignment;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,15 +10,11 @@ using MelriTro.SharedInfra;
 using Microsoft.Extensions.Logging;
 using MelriTro.Workflow.Shared.Models.Forms;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SharedInfra.Shared;
 using System.Threading.Tasks;
 using MelriTro.WF.Interfaces;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Services;
-using MelriTro.Workflow.Shared.Swimlane;
 using System.Diagnostics.CodeAnalysis;
-using Talberen.Auth.Models;
-using MelriTro.SharedInfra.ViewModels;
 
 namespace MelriTro.WF.Services.FormControlsRendering
 {

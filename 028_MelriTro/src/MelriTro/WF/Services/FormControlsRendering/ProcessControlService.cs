@@ -12,10 +12,8 @@ using MelriTro.SharedInfra.IServices;
 using MelriTro.Workflow;
 using MelriTro.Workflow.Common;
 using MelriTro.Workflow.Interfaces;
-using MelriTro.Workflow.Models.Forms;
 using MelriTro.Workflow.Shared;
 using MelriTro.Workflow.Shared.Models.Forms;
-using MelriTro.WorkFlow.Interfaces;
 using MelriTro.WF.Interfaces;
 using MelriTro.WF.Properties;
 

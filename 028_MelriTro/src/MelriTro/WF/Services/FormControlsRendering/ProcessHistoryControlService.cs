@@ -9,12 +9,10 @@ namespace MelriTro.WF.Services.FormControlsRendering
     using System.Web;
     using MelriTro.ComposerFormPackager;
     using MelriTro.SharedInfra;
-    using MelriTro.SharedInfra.IRepositories;
     using MelriTro.SharedInfra.IServices;
     using MelriTro.SharedInfra.Models;
     using MelriTro.WF.Interfaces;
     using MelriTro.WF.Models;
-    using Interfaces;
     using MelriTro.Workflow;
     using MelriTro.Workflow.Shared;
     using MelriTro.Workflow.Shared.Models.Forms;
