@@ -60,5 +60,45 @@ namespace MelriTro.Auth
             type = Type;
             verifyTaskFromQueryString = verifyAssignmentIdFromQueryString;
         }
+
+        /// <summary>
+        /// Authorization at the given level for the object named by Param
+        /// </summary>
+        public FinxSolutionAuthorizationAttribute(SolutionAuthLevel Level, string Param)
+        {
+            iAuthorizationRepository = new AuthorizationRepository();
+            parameterToCheck = Param;
+            solutionAuthLevel = (int)Level;
+        }
+
+        /// <summary>
+        /// Authorization at the given level; the parameter and permission come from SolIdParameterName and Authorization
+        /// </summary>
+        public FinxSolutionAuthorizationAttribute(SolutionAuthLevel Level, bool allowDownloadSupportingDoc = false)
+        {
+            iAuthorizationRepository = new AuthorizationRepository();
+            solutionAuthLevel = (int)Level;
+            this.allowDownloadSupportingDoc = allowDownloadSupportingDoc;
+        }
+
+        private bool allowDownloadSupportingDoc;
+
+        /// <summary>
+        /// Parameter that holds the solution id
+        /// </summary>
+        public string SolIdParameterName
+        {
+            get { return parameterToCheck; }
+            set { parameterToCheck = value; }
+        }
+
+        /// <summary>
+        /// Permission to check for the user
+        /// </summary>
+        public EnumAuthorization Authorization
+        {
+            get { return (EnumAuthorization)Enum.Parse(typeof(EnumAuthorization), permissionToCheck); }
+            set { permissionToCheck = Enum.GetName(typeof(EnumAuthorization), value); }
+        }
     }
 }

@@ -123,6 +123,7 @@ namespace MelriTro.FR
                 cfg.CreateMap<GetAppTemplate, AppTemplate>();
                 cfg.CreateMap<AddAppTemplate, AppTemplate>();
                 cfg.CreateMap<AppTemplate, AddAppTemplate>();
+                cfg.CreateMap<AppTemplate, UpdateAppTemplate>();
 
 
                 //From admin api

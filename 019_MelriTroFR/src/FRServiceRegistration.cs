@@ -10,7 +10,6 @@ using MelriTro.SharedInfra.IServices.FR;
 using MelriTro.SharedInfra.IServices.UG;
 using MelriTro.SharedInfra.Models.FR;
 using MelriTro.SharedInfra.Models;
-using MelriTro.UG.Services;
 
 namespace MelriTro.FR
 {
@@ -40,7 +39,6 @@ namespace MelriTro.FR
             container.RegisterType<IImageRepository, ImageRepository>();
             container.RegisterType<IFavoritesRepository, FavoritesRepository>();
 
-            container.RegisterType<IDeletedMarkedObjectsService, DeletedMarkedObjectsService>();
             // Resolving the bus here makes the container build it during registration, so any bus
             // dependency it needs must already be registered before this method runs.
             container.Resolve<IFinxServiceBus>();
@@ -74,7 +72,6 @@ namespace MelriTro.FR
 
             container.RegisterType<IDataStoreColumnRepository, DataStoreColumnRepository>();
 
-            container.RegisterType<ISchedulerService, SchedulerService>();
             container.RegisterType<INewDataItemService, NewDataItemService>();
             container.RegisterType<ISolutionService, SolutionService>();
 

@@ -43,7 +43,7 @@ namespace MelriTro.FR
         [HttpGet]
         [Route("Files/Images/user/profileimage")]
         [ValidateAccountAndUser]
-        [FinxAuthorization((int)EnumAuthorization.CanEdit)]
+        [FinxAuthorization(EnumAuthorization.CanEdit)]
         public async Task<IHttpActionResult> GetProfileImage()
         {
             // No user id is passed; the service picks the image by store type alone, and the route
@@ -88,7 +88,7 @@ namespace MelriTro.FR
         [HttpPost]
         [Route("Files/Images/tenant/companylogo/delete")]
         [ValidateAccountAndUser]
-        [FinxAuthorization((int)EnumAuthorization.CanDelete)]
+        [FinxAuthorization(EnumAuthorization.CanDelete)]
         public async Task<IHttpActionResult> DeleteCompanyLogo()
         {
             // Deletion uses POST on a "/delete" route rather than HTTP DELETE, and it needs
@@ -104,7 +104,7 @@ namespace MelriTro.FR
         [HttpPost]
         [Route("Files/Images/tenant/headerlogo/delete")]
         [ValidateAccountAndUser]
-        [FinxAuthorization((int)EnumAuthorization.CanDelete)]
+        [FinxAuthorization(EnumAuthorization.CanDelete)]
         public async Task<IHttpActionResult> DeleteHeaderLogo()
         {
             // This follows the company logo delete, but with the HeaderLogo store type.

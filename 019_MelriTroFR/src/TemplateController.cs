@@ -42,7 +42,7 @@ namespace MelriTro.FR
         [HttpGet]
         [Route("{localeId}")]
         [ValidateAccountAndUser]
-        [FinxAuthorization((int)EnumAuthorization.CanView)]
+        [FinxAuthorization(EnumAuthorization.CanView)]
         public async Task<IHttpActionResult> Get(ODataQueryOptions<GetAppTemplate> odataQueryOptions, [FromUri] short localeId)
         {
             // The cast assumes GetAllTemplates returns this exact task type; any other type throws
@@ -60,7 +60,7 @@ namespace MelriTro.FR
         [HttpGet]
         [Route("Template/{TemplateId}")]
         [ValidateAccountAndUser]
-        [FinxAuthorization((int)EnumAuthorization.CanView)]
+        [FinxAuthorization(EnumAuthorization.CanView)]
         public async Task<IHttpActionResult> GetByTemplateId([FromUri] Guid TemplateId)
         {
             // TemplateId is bound from the route as a Guid; if it is not a valid Guid, the route
@@ -79,7 +79,7 @@ namespace MelriTro.FR
         [HttpPut]
         [Route("{localeId}/{TemplateId}")]
         [ValidateAccountAndUser]
-        [FinxAuthorization((int)EnumAuthorization.CanEdit)]
+        [FinxAuthorization(EnumAuthorization.CanEdit)]
         public async Task<IHttpActionResult> Update([FromUri] short localeId, [FromUri]Guid TemplateId, [FromBody] UpdateAppTemplate templateToUpdate)
         {
             // The locale and id come from the route and the body holds the changes; all three go
@@ -97,7 +97,7 @@ namespace MelriTro.FR
         [HttpGet]
         [Route("{localeId}/{codename}/name")]
         [ValidateAccountAndUser]
-        [FinxAuthorization((int)EnumAuthorization.CanView)]
+        [FinxAuthorization(EnumAuthorization.CanView)]
         public async Task<IHttpActionResult> GetByTemplateName([FromUri] short localeId, [FromUri]string codename)
         {
             // The literal "name" segment keeps this GET apart from "Template/{TemplateId}" and
@@ -114,7 +114,7 @@ namespace MelriTro.FR
         [HttpPost]
         [Route("")]
         [ValidateAccountAndUser]
-        [FinxAuthorization((int)EnumAuthorization.CanEdit)]
+        [FinxAuthorization(EnumAuthorization.CanEdit)]
         public async Task<IHttpActionResult> Add([FromBody] AddAppTemplate templateToAdd)
         {
             // POST on the empty route, which is the prefix itself.
@@ -131,7 +131,7 @@ namespace MelriTro.FR
         [Route("{name}/{localeId}")]
         [HttpHead]
         [ValidateAccountAndUser]
-        [FinxAuthorization((int)EnumAuthorization.CanView)]
+        [FinxAuthorization(EnumAuthorization.CanView)]
         public async Task<IHttpActionResult> Head([FromUri] string name, [FromUri] int localeId)
         {
             // HEAD returns no body, so the caller reads the result only from the status code
@@ -148,7 +148,7 @@ namespace MelriTro.FR
         [HttpPost]
         [Route("Delete")]
         [ValidateAccountAndUser]
-        [FinxAuthorization((int)EnumAuthorization.CanDelete)]
+        [FinxAuthorization(EnumAuthorization.CanDelete)]
         public async Task<IHttpActionResult> Delete([FromBody]Guid[] templateId)
         {
             // Deletion takes a batch of ids in the request body, which is why it uses POST on

@@ -20,7 +20,7 @@ namespace MelriTro.Plugins
     {
         private ILogger logger;
         public AddAttachmentPlugin(
-              ILoggerFactory loggerFactory, BradadorContext bradadorContext) : base(loggerFactory, bradadorContext)
+              ILoggerFactory loggerFactory, FinxContext finxContext) : base(loggerFactory, finxContext)
         {
             this.logger = new Logger<CopyDocumentPlugin>(loggerFactory);
         }

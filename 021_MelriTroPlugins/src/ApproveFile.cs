@@ -15,7 +15,7 @@ namespace MelriTro.Plugins
         Dictionary<string, string> _fileMetaData = new Dictionary<string, string>();
 
         public ApproveFile(
-             ILoggerFactory loggerFactory, BradadorContext bradadorContext) : base(loggerFactory, bradadorContext)
+             ILoggerFactory loggerFactory, FinxContext finxContext) : base(loggerFactory, finxContext)
         {
             logger = new Logger<ApproveFile>(loggerFactory);
         }

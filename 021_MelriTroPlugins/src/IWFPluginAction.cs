@@ -10,7 +10,6 @@ using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.FR;
 using MelriTro.SharedInfra.Models.UG;
-using MelriTro.SharedInfra.Models.Workflow;
 
 
 
@@ -21,18 +20,12 @@ using System.Web;
 using System.Data;
 using System.Xml.Schema;
 using Newtonsoft.Json.Linq;
-using MelriTro.SharedInfra.Models.SV;
-using MelriTro.SharedInfra.Models.Anchor;
 using Newtonsoft.Json;
-using MelriTro.SharedInfra.Serializers;
 using System.Security.Policy;
 using MelriTro.DAL;
 using MelriTro.UG;
 
 using MelriTro.Plugins.Impl;
-using MelriTro.SharedInfra.Jobs;
-using MelriTro.Workflow.NodeParsers;
-using MelriTro.UG.CSOM;
 using MelriTro.Workflow.Shared;
 using System.Data.Odbc;
 

@@ -30,7 +30,7 @@ namespace MelriTro.Plugins
         private Guid theProcessId = Guid.Empty;
         private bool isParentProcessAvailable = true;
         private bool isChildProcessAvailable = true;
-        Constant.LibraryType LibraryType = Constant.LibraryType.All;
+        SharedInfra.Constant.LibraryType LibraryType = SharedInfra.Constant.LibraryType.All;
 
         public SetColumnWithProcessInheritance(ILoggerFactory loggerFactory, FinxContext finxContext) : base(loggerFactory, finxContext)
         {

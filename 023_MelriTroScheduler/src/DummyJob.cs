@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging.Abstractions;
 using System.Threading;
 using System.Threading.Tasks;
 using MelriTro.SharedInfra.Scheduler;
-using MelriTro.SharedInfra.Utils;
 
 namespace MelriTro.Scheduler
 {

@@ -9,7 +9,7 @@ using MelriTro.DAL.Entities;
 using MelriTro.DAL.Entities.UG;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Scheduler;
-using MelriTro.SharedInfra.Constants;
+using MelriTro.SharedInfra.Enums;
 using MelriTro.Scheduler.CommonFunctions;
 using MelriTro.DAL;
 using MelriTro.DAL.IRepositories;
@@ -66,8 +66,8 @@ namespace MelriTro.Scheduler
                 // the job.
                 List<string> HostList = new List<string>();
                 //Active Hosts of processing node
-                List<InfraServiceDetails> hosts = infraServiceRepository.Get(x => x.State == (byte)SharedInfra.Models.InfraServiceState.Active
-                 && x.ResourceType == (byte)SharedInfra.Models.InfraResourceType.Scheduler)
+                List<InfraServiceDetails> hosts = infraServiceRepository.Get(x => x.State == (byte)EnumInfraState.Enabled
+                 && x.ResourceType == (byte)EnumInfraResourceType.Scheduler)
                     .ToList();
                 foreach (InfraServiceDetails host in hosts)
                 {
@@ -86,7 +86,7 @@ namespace MelriTro.Scheduler
                     // takes this ID, so it must be set before AddJobHistory.
                     schedulerJobDetails.ID = System.Guid.NewGuid();
                     schedulerJobDetails.ProcessingHost = HostList[i];
-                    schedulerJobDetails.HostType = (byte)(SharedInfra.Models.JobHostType.Cloned);
+                    schedulerJobDetails.HostType = (byte)(JobHostType.Cloned);
                     iSchedulerJobDetailsRepository.Add(schedulerJobDetails);
                     // History is added after the job so it copies the final ID, status and start
                     // date.
@@ -103,7 +103,7 @@ namespace MelriTro.Scheduler
                 {
                     schedulerJobDetails.ProcessingHost = jobModel.ProcessingHost;
                 }
-                schedulerJobDetails.HostType = (byte)(SharedInfra.Models.JobHostType.Cloned);
+                schedulerJobDetails.HostType = (byte)(JobHostType.Cloned);
                 iSchedulerJobDetailsRepository.Add(schedulerJobDetails);
                 SchedulerCommonFunctions.AddJobHistory(schedulerJobDetails,
                         iSchedulerJobDetailsRepository);
@@ -113,7 +113,7 @@ namespace MelriTro.Scheduler
                 //LocalHost → New Job
                 schedulerJobDetails = AddSchedulerJobDetails(jobModel);
                 // A local job is not cloned, so its host type is NotApplicable.
-                schedulerJobDetails.HostType = (byte)(SharedInfra.Models.JobHostType.NotApplicable);
+                schedulerJobDetails.HostType = (byte)(JobHostType.NotApplicable);
                 iSchedulerJobDetailsRepository.Add(schedulerJobDetails);
                 SchedulerCommonFunctions.AddJobHistory(schedulerJobDetails,
                         iSchedulerJobDetailsRepository);
@@ -141,7 +141,7 @@ namespace MelriTro.Scheduler
             // The mapper returns a new object, replacing the instance created above; the fields
             // set below override whatever the mapping produced.
             schedulerJobDetails = SchedulerMap.mapper.Map<JobModel, SchedulerJobDetails>(jobModel);
-            schedulerJobDetails.Status = (byte)SharedInfra.Models.JobStatus.None;
+            schedulerJobDetails.Status = (byte)DBJobStatus.Created;
             schedulerJobDetails.CreatedBy = jobModel.CreatedBy;
             schedulerJobDetails.ModifiedBy = jobModel.CreatedBy;
             schedulerJobDetails.CreatedDate = System.DateTime.UtcNow;

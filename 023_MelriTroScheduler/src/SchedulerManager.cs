@@ -13,10 +13,8 @@ using MelriTro.DAL.Entities;
 using MelriTro.DAL.IRepositories;
 using MelriTro.DAL.Repositories;
 using MelriTro.Scheduler.CommonFunctions;
-using MelriTro.Server.Helpers;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Scheduler;
-using static MelriTro.SharedInfra.Constants;
 
 namespace MelriTro.Scheduler
 {

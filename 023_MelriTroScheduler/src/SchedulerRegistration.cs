@@ -3,7 +3,7 @@ using System.Security.Principal;
 using MelriTro.DAL.IRepositories;
 using MelriTro.DAL.Repositories;
 using MelriTro.FR.Constant;
-using MelriTro.FR.Utility;
+using MelriTro.SharedInfra.Enums;
 using MelriTro.QMS.QueueContracts;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models.UG;
@@ -52,7 +52,7 @@ namespace MelriTro.Scheduler
                 node.OS = Environment.OSVersion.ToString();
                 node.IP = Utils.GetIPAddress();
                 infraServicePostModel.NodeDetails = node;
-                infraServicePostModel.ResourceType = FinxResourceType.InternalService;
+                infraServicePostModel.ResourceType = (int)EnumInfraResourceType.Scheduler;
                 infraServicePostModel.ServiceName = "Web Server";
                 // Queue address is the private MSMQ queue on this machine, named after the
                 // ISRequest message type.

@@ -517,7 +517,7 @@ namespace MelriTro.Workflow
             if (_wfPerfDef == null)
             {
                 
-                theEvent = new WFEvent(assignEntity,this.IVariablesImpl, assignEntity.InternalTag, WFEventType.MissingParticipant, actDef.EmailFormattingType, _svDT);
+                theEvent = new WFEvent(assignEntity,this.IVariablesImpl, assignEntity.InternalTag, WFEventType.NoPerformer, actDef.EmailFormattingType, _svDT);
                 context.addEvent(theEvent);
                 return false;
 
@@ -533,7 +533,7 @@ namespace MelriTro.Workflow
             if (_thePerformers == null || _thePerformers.Count() == 0)
             {
                 //An actor could not be identified for activity:{0}
-                theEvent = new WFEvent(assignEntity, this.IVariablesImpl, assignEntity.InternalTag, WFEventType.MissingParticipant, actDef.EmailFormattingType, _svDT);
+                theEvent = new WFEvent(assignEntity, this.IVariablesImpl, assignEntity.InternalTag, WFEventType.NoPerformer, actDef.EmailFormattingType, _svDT);
                 context.addEvent(theEvent);
                 return false;
             }
@@ -555,7 +555,7 @@ namespace MelriTro.Workflow
             {
 
                 //An actor could not be identified for activity:{0}
-                theEvent = new WFEvent(assignEntity,this.IVariablesImpl, assignEntity.InternalTag, WFEventType.MissingParticipant, actDef.EmailFormattingType, _svDT);
+                theEvent = new WFEvent(assignEntity,this.IVariablesImpl, assignEntity.InternalTag, WFEventType.NoPerformer, actDef.EmailFormattingType, _svDT);
                 context.addEvent(theEvent);
                 return false;
             }
@@ -624,10 +624,10 @@ namespace MelriTro.Workflow
                             delegate1 = toSuggest[_index];
                             switch (delegate1.Type)
                             {
-                                case EnumOutOfOfficeDelegationType.DelegateAll:
+                                case EnumOutOfOfficeDelegationType.All:
                                     LoggerExtensions.LogInformation(this.Logger, "Found a delegation that matches everything.");
                                     break;
-                                case EnumOutOfOfficeDelegationType.DelegateStartsWith:
+                                case EnumOutOfOfficeDelegationType.NameStartsWith:
                                     LoggerExtensions.LogInformation(this.Logger, "About to test if the process name starts with the value.");
                                     theValue = delegate1.Value;
                                     if (theValue != null && theValue.Length > 0)
@@ -649,7 +649,7 @@ namespace MelriTro.Workflow
                                         delegate1 = null;
                                     }
                                     break;
-                                case EnumOutOfOfficeDelegationType.DelegateEndsWith:
+                                case EnumOutOfOfficeDelegationType.NameEndsWith:
                                     LoggerExtensions.LogInformation(this.Logger, "About to test if the process name ends with the value.");
                                     theValue = delegate1.Value;
                                     if (theValue != null && theValue.Length > 0)
@@ -671,7 +671,7 @@ namespace MelriTro.Workflow
                                         delegate1 = null;
                                     }
                                     break;
-                                case EnumOutOfOfficeDelegationType.DelegateContains:
+                                case EnumOutOfOfficeDelegationType.NameContains:
                                     LoggerExtensions.LogInformation(this.Logger, "About to test if the process name contains the value.");
                                     theValue = delegate1.Value;
                                     if (theValue != null && theValue.Length > 0)
@@ -719,7 +719,7 @@ namespace MelriTro.Workflow
                     if (delegate1 == null)
                     {
                         LoggerExtensions.LogInformation(this.Logger, "No delegates existed.");
-                        theEvent = new WFEvent(assgn, this.IVariablesImpl, assgn.InternalTag, WFEventType.AssignmentCreated, actDef.EmailFormattingType, _svDT);
+                        theEvent = new WFEvent(assgn, this.IVariablesImpl, assgn.InternalTag, WFEventType.Assignment, actDef.EmailFormattingType, _svDT);
                         context.addEvent(theEvent);
                         
                     }
@@ -766,14 +766,14 @@ namespace MelriTro.Workflow
             DateTime _completeDate = default(DateTime);
             _completeDate = DateTime.UtcNow;
             assignEntity.CompletedDate = _completeDate;
-            assignEntity.Status = (int)WFAssignmentState.Reassigned;
+            assignEntity.Status = (int)WFAssignmentState.ReAssigned;
 
             iAssignRep.AddAssignment(processEntity, assign);
             processService.markAssignmentHistory(processEntity, assignEntity);
 
             WFActivityDefModel _wfActDef = procDefModel.WFActivityDef.Where(x => x.InternalTag == assign.InternalTag).SingleOrDefault();
 
-            theEvent = new WFEvent(assign,this.IVariablesImpl,assign.InternalTag, WFEventType.AssignmentCreated, _wfActDef.EmailFormattingType, _svDT,prevActor);
+            theEvent = new WFEvent(assign,this.IVariablesImpl,assign.InternalTag, WFEventType.Assignment, _wfActDef.EmailFormattingType, _svDT,prevActor);
             context.addEvent(theEvent);
             Logger.LogDebug("Exiting");
             return assign;
@@ -877,7 +877,7 @@ namespace MelriTro.Workflow
 
                 case WFActivityType.NotificationOnly:
                     assignEntity.Status = (int)WFAssignmentState.Active;
-                    theEvent = new WFEvent(assignEntity, this.IVariablesImpl, assignEntity.InternalTag, WFEventType.Notification, actDef.EmailFormattingType, _svDT);
+                    theEvent = new WFEvent(assignEntity, this.IVariablesImpl, assignEntity.InternalTag, WFEventType.Notify, actDef.EmailFormattingType, _svDT);
                     context.addEvent(theEvent);
                     complete(context, processEntity, assignEntity, procDefModel, false);
                     break;
@@ -956,7 +956,7 @@ namespace MelriTro.Workflow
             // Returns null when the assignment is missing, belongs to another user, or is not in
             // an open state; Reassigned counts as open here.
             WF_Assignment EntityAssignment = await iAssignRep.GetSingle(a => a.ID == assignmentId && a.ActorUserId == userId 
-            && (a.Status == (int)WFAssignmentState.Assigned || a.Status == (int)WFAssignmentState.Active || a.Status == (int)WFAssignmentState.Reassigned));
+            && (a.Status == (int)WFAssignmentState.Assigned || a.Status == (int)WFAssignmentState.Active || a.Status == (int)WFAssignmentState.ReAssigned));
 
             Logger.LogDebug("Exiting");
             return WFMap.mapper.Map<WFAssignmentModel>(EntityAssignment);

@@ -124,7 +124,7 @@ namespace MelriTro.Workflow
             System.Linq.Expressions.Expression<Func<FR_FileInfo_ComposerPkg, Guid>> projSolStudio = x => x.ComposerPkgID;
             var SolStudioResult = await composerPackageRepository.Get(x => x.ExcelSolutionId == ExcelSolutionId &&
                                                                             x.IsLatest == true &&
-                                                                          x.Status == (short)SolutionStatus.Published &&
+                                                                          x.Status == (short)SolutionStatus.Production &&
                                                                           x.Locked == false).Select(projSolStudio).FirstOrDefaultAsync();
 
             // The definition is found by tenant, solution id and published state alone.
@@ -388,7 +388,7 @@ namespace MelriTro.Workflow
                                 if (xmlReader.GetAttribute("DataFilesList") != null)
                                 {
                                     procDef.DocOrForm = xmlReader.GetAttribute("DataFilesList");
-                                    if (libraryType == LibraryType.ComposerSolutions)
+                                    if (libraryType == LibraryType.ExcelSolution)
                                     {
                                         procDef.IsExcelWorkflow = true;
                                     }

@@ -444,7 +444,7 @@ namespace MelriTro.Workflow
         public static string GetStatusText(Shared.WFAssignmentModel assignmentModel)
         {
             if ((assignmentModel.Status == Shared.WFAssignmentState.Completed || assignmentModel.Status == Shared.WFAssignmentState.Cancelled)
-                || assignmentModel.Status == Shared.WFAssignmentState.InProgress)
+                || assignmentModel.Status == Shared.WFAssignmentState.InProcess)
             {
                 string disposition = assignmentModel.Disposition;
                 if (disposition != null && disposition.Length > 0)

@@ -340,7 +340,7 @@ namespace MelriTro.Workflow
                     "Invalid activity name: \"" + activityName + "\"");
 
             int result = this.getActivityVotes(itemEntity.InternalTag,
-                WFAssignmentState.APPROVED);
+                WFAssignmentState.Approved);
 
             this.logger.LogDebug($"Exiting");
             return result;
@@ -399,7 +399,7 @@ namespace MelriTro.Workflow
                     "Invalid activity name: \"" + activityName + "\"");
 
             int result = this.getActivityVotes(itemEntity.InternalTag,
-                WFAssignmentState.REJECTED);
+                WFAssignmentState.Rejected);
 
             this.logger.LogDebug($"Exiting");
             return result;
@@ -434,11 +434,11 @@ namespace MelriTro.Workflow
 
             foreach (WF_Assignment assignEntity in list)
             {
-                if (assignEntity.Status == (int)WFAssignmentState.REJECTED)
+                if (assignEntity.Status == (int)WFAssignmentState.Rejected)
                 {
                     rejected++;
                 }
-                if (assignEntity.Status == (int)WFAssignmentState.APPROVED)
+                if (assignEntity.Status == (int)WFAssignmentState.Approved)
                 {
                     approved++;
                 }
@@ -524,7 +524,7 @@ namespace MelriTro.Workflow
                 {
                     // Auto-approval requires that no approved assignment was approved manually.
                     // One manual approval makes the result false.
-                    if (assignEntity.Status == (int)WFAssignmentState.APPROVED && !assignEntity.AutoApproved)
+                    if (assignEntity.Status == (int)WFAssignmentState.Approved && !assignEntity.AutoApproved)
                     {
                         retVal = false;
                         break;
@@ -569,11 +569,11 @@ namespace MelriTro.Workflow
             // Step 1: calculate how many were approved and rejected
             foreach (WF_Assignment assignEntity in list)
             {
-                if (assignEntity.Status == (int)WFAssignmentState.APPROVED)
+                if (assignEntity.Status == (int)WFAssignmentState.Approved)
                 {
                     approved++;
                 }
-                if (assignEntity.Status == (int)WFAssignmentState.REJECTED)
+                if (assignEntity.Status == (int)WFAssignmentState.Rejected)
                 {
                     rejected++;
                 }
@@ -700,10 +700,10 @@ namespace MelriTro.Workflow
             bool retVal = false;
 
             // Return false if at least one assignment is active.
-            if (assignEntity.Status == (int)WFAssignmentState.APPROVED ||
-                assignEntity.Status == (int)WFAssignmentState.CANCELLED ||
-                assignEntity.Status == (int)WFAssignmentState.COMPLETED ||
-                assignEntity.Status == (int)WFAssignmentState.REJECTED)
+            if (assignEntity.Status == (int)WFAssignmentState.Approved ||
+                assignEntity.Status == (int)WFAssignmentState.Cancelled ||
+                assignEntity.Status == (int)WFAssignmentState.Completed ||
+                assignEntity.Status == (int)WFAssignmentState.Rejected)
             {
                 retVal = true;
             }

@@ -811,7 +811,7 @@ namespace MelriTro.Workflow
             // Check if the assignment is Approved, Rejected or Closed, but has a Disposition. 
             if (assignEntity.Status == (int)WFAssignmentState.Approved ||
                 assignEntity.Status == (int)WFAssignmentState.Rejected ||
-                assignEntity.Status == (int)WFAssignmentState.Closed)
+                assignEntity.Status == (int)WFAssignmentState.Completed)
             {
                 if (assignEntity.Disposition != null && assignEntity.Disposition.Length > 0)
                 {

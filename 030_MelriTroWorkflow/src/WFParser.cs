@@ -202,7 +202,7 @@ namespace MelriTro.Workflow
 
             while (_token.Type == TokenType.TIMES || _token.Type == TokenType.DIVIDE)
             {
-                BinaryOperators binaryOperator = (_token.Type == TokenType.TIMES) ? BinaryOperators.Times : BinaryOperators.DividedBy;
+                BinaryOperators binaryOperator = (_token.Type == TokenType.TIMES) ? BinaryOperators.Times : BinaryOperators.Divide;
                 ReadNextToken(TokenType.UNKNOWN);
                 WFExpression right = UnaryExpression();
 

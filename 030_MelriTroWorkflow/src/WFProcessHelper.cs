@@ -58,7 +58,7 @@ namespace MelriTro.Workflow
                         // altered. An AssignmentDetails element is still created for skipped ones
                         // but never attached.
                         if (IsValidForShowingInHistory(objCurrentAssignment) &&
-                            (isCompletedAssignment(objCurrentAssignment) || objCurrentAssignment.Status == WFAssignmentState.ALTERED))
+                            (isCompletedAssignment(objCurrentAssignment) || objCurrentAssignment.Status == WFAssignmentState.ReAssigned))
                         {
                             var assignee = objCurrentAssignment.Actor;
                             asignmentEle.SetAttribute("Assignee", assignee);
@@ -128,13 +128,13 @@ namespace MelriTro.Workflow
         public static bool isCompletedAssignment(WFAssignmentModel objCurrentAssignment)
         {
             bool completedAssignment = false;
-            if (objCurrentAssignment.Status == WFAssignmentState.PASSED
-                || objCurrentAssignment.Status == WFAssignmentState.REJECTED
-                || objCurrentAssignment.Status == WFAssignmentState.RETRACTED)
+            if (objCurrentAssignment.Status == WFAssignmentState.Approved
+                || objCurrentAssignment.Status == WFAssignmentState.Rejected
+                || objCurrentAssignment.Status == WFAssignmentState.Cancelled)
             {
                 completedAssignment = true;
             }
-            if (objCurrentAssignment.Status == WFAssignmentState.COMPLETED)
+            if (objCurrentAssignment.Status == WFAssignmentState.Completed)
             {
                 completedAssignment = true;
             }

@@ -26,6 +26,11 @@ namespace MelriTro.Workflow.Shared
         RepeatUntilCond = 2,
 
         /// <summary>
+        /// Same as WhileCond
+        /// </summary>
+        While = 1,
+
+        /// <summary>
         /// No termination condition other than specified count
         /// </summary>
         None = 3

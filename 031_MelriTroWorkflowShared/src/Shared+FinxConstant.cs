@@ -44,7 +44,9 @@ namespace  MelriTro.Workflow.Shared
         Approved,
         Rejected,
         ReSubmit,
-        Cancelled
+        Cancelled,
+        PauseError,
+        Canceled = Cancelled
     }
 
     /// <summary>
@@ -57,7 +59,20 @@ namespace  MelriTro.Workflow.Shared
         SingleRejection,
         ApprovedVote,
         RejectedVote,
-        SingleDecision
+        SingleDecision,
+
+        // Names the process designs and callers also use for the types above.
+        UNANIMOUS = Unanimous,
+        APPROVED_SINGLE = SingleApproval,
+        FirstVote = SingleApproval,
+        SINGLE = SingleRejection,
+        FirstRejection = SingleRejection,
+        APPROVERS_CONSENSUS = ApprovedVote,
+        Plurality = ApprovedVote,
+        REJECTERS_CONSENSUS = RejectedVote,
+        NegativePlurality = RejectedVote,
+        APPROVED_COMMENTSONLY = SingleDecision,
+        FirstVoteOrRejection = SingleDecision
     }
 
     /// <summary>

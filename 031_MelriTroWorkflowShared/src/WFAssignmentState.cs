@@ -70,6 +70,35 @@ namespace MelriTro.Workflow.Shared
         /// Assignment is in Processing state. Initiated when user click an action from client. Completed when
         /// user has no access to assignment, due to change situation.
         /// </summary>
-        InProcess = 10
+        InProcess = 10,
+
+        /// <summary>
+        /// The work item was passed over without being worked on
+        /// </summary>
+        Skipped = 11,
+
+        /// <summary>
+        /// A notification-only work item that is open
+        /// </summary>
+        NotificationActive = 12,
+
+        /// <summary>
+        /// None of the outgoing transitions of the completed work item could be taken
+        /// </summary>
+        TransitionError = 13,
+
+        /// <summary>
+        /// The work item is under review
+        /// </summary>
+        Review = 14,
+
+        /// <summary>
+        /// Completing the work item would have left the running process without active work
+        /// </summary>
+        Frozen = 15,
+
+        Started = 16,
+        Finite = 17,
+        Revoked = 18
     }
 }

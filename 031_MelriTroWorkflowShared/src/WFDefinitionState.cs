@@ -23,6 +23,11 @@ namespace MelriTro.Workflow.Shared
         /// <summary>
         /// Only for Adhoc Route Process Instance
         /// </summary>
-        AdhocRoute = 3
+        AdhocRoute = 3,
+
+        // Names the process designs and callers also use for the states above.
+        Published = Released,
+        Installed = Released,
+        Archived = Obsolete
     }
 }

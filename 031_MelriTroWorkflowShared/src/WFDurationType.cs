@@ -9,6 +9,12 @@ namespace MelriTro.Workflow.Shared
         /// Zero is Day, so an unset duration type counts in days.
         /// </summary>
         Day = 0,
-        Hour = 1
+        Hour = 1,
+
+        /// <summary>
+        /// The names process designs use (DurationUnit="Days").
+        /// </summary>
+        Days = Day,
+        Hours = Hour
     }
 }

@@ -10,6 +10,7 @@ namespace MelriTro.Workflow.Shared
         /// </summary>
         Html = 0,
         Text = 1,
-        HtmlAndText = 2
+        HtmlAndText = 2,
+        DoNotFormat = 3
     }
 }

@@ -20,6 +20,12 @@ namespace MelriTro.Workflow.Shared
         DefaultCompletion = 9,
         ForcedApproval = 10,
         ForcedRejetion = 11,
-        AssignmentCancellation = 12
+        AssignmentCancellation = 12,
+        /// <summary>
+        /// A completed work item of a process that was forced to complete or cancelled
+        /// </summary>
+        AssignmentForced = 13,
+        TransitionError = 14,
+        FrozenProcess = 15
     }
 }

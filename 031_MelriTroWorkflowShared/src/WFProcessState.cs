@@ -48,7 +48,11 @@ namespace MelriTro.Workflow.Shared
         /// This state is unused now
         /// </summary>
         [Obsolete]
-        Blocked = 7
+        Blocked = 7,
+        /// <summary>
+        /// The process stopped on an error and ends as rejected
+        /// </summary>
+        PauseError = 8
 
 
 

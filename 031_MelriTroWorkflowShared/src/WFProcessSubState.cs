@@ -34,7 +34,11 @@ namespace MelriTro.Workflow.Shared
         /// <summary>
         /// Indicates that the process is in completed state. This is just a flag to get all process instances with completed state.
         /// </summary>
-        Completed = 5
+        Completed = 5,
+        /// <summary>
+        /// The process is starting the application it runs for
+        /// </summary>
+        StartingApp = 6
 
     }
 }

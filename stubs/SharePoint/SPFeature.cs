@@ -67,10 +67,10 @@ namespace Microsoft.SharePoint
         public SPEventReceiverType Type { get; set; }
         internal SPEventReceiverDefinitionCollection Owner { get; set; }
 
-        public void Delete() { Owner.Remove(this); }
+        public void Delete() { if (Owner != null) Owner.Remove(this); }
 
         /// <summary>Registers a definition made by Add() in its collection.</summary>
-        public void Update() { Owner.Register(this); }
+        public void Update() { if (Owner != null) Owner.Register(this); }
     }
 
     public class SPEventReceiverDefinitionCollection : IEnumerable<SPEventReceiverDefinition>

@@ -5,7 +5,6 @@ using MelriTro.DAL.Entities;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
-using MelriTro.UG;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;

@@ -21,7 +21,6 @@ using System.Net.Http;
 using System.Web;
 using MelriTro.SharedInfra.Models.UG;
 using MelriTro.SharedInfra.IServices;
-using MelriTro.UG;
 using System.Data.Entity.Core;
 using MelriTro.FR.Constant;
 using System.Collections.Concurrent;

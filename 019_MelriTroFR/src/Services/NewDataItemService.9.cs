@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Data.Entity;
-using Unity.Attributes;
 using AutoMapper.QueryableExtensions;
 using MelriTro.DAL;
 using System.Threading.Tasks;

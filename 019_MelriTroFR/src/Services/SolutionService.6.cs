@@ -32,7 +32,6 @@ using MelriTro.SharedInfra.Models.FR;
 using MelriTro.SharedInfra.Models.UG;
 using MelriTro.SharedInfra.Services;
 using MelriTro.SharedInfra.Validators;
-using MelriTro.UG;
 
 namespace MelriTro.FR.Services
 {

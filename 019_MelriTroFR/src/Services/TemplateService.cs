@@ -109,7 +109,7 @@ namespace MelriTro.FR.Services
             AppTemplate TemplateDal = await itemplateRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId && x.LanguageId == languageId && x.TemplateId == templateId && x.State == (short)EnumRowState.Active);
             // The old state is mapped before the null check; the audit snapshot is taken from it
             // only when a row was found.
-            UpdateAppTemplate templateModel = UG.UGMap.mapper.Map<AppTemplate, UpdateAppTemplate>(TemplateDal);
+            UpdateAppTemplate templateModel = FRMap.mapper.Map<AppTemplate, UpdateAppTemplate>(TemplateDal);
             // The snapshot must be taken before the entity fields are overwritten below, otherwise
             // old and new audit values would be identical.
             if (TemplateDal != null && AuditLogger.IsAuditEnabled())
@@ -301,7 +301,7 @@ namespace MelriTro.FR.Services
                 var templatesModel = TemplateDalToDelete.ToList();
                 if (templatesModel.Any(x => x != null))
                 {
-                    templatesModel.ForEach(x => templateToDelete.Add(UG.UGMap.mapper.Map<AppTemplate, AddAppTemplate>(x)));
+                    templatesModel.ForEach(x => templateToDelete.Add(FRMap.mapper.Map<AppTemplate, AddAppTemplate>(x)));
                 }
 
 

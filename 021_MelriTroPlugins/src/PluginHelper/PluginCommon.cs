@@ -9,16 +9,12 @@ using System.Xml;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 
-using MelriTro.PluginFinx.Descript;
 using System.IO.Compression;
 using MelriTro.Workflow;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.IService;
 using Microsoft.Extensions.Logging;
-using MelriTro.SharedInfra.Utility;
 using MelriTro.Workflow.Shared;
 using MelriTro.SharedInfra.Models.UG;
-using MelriTro.SharedInfra.ClientService.Dhttp;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.DAL.Entities;
@@ -847,7 +843,7 @@ namespace MelriTro.Plugins.PluginHelper
         /// When IsDataFile is set, the lookup uses LibraryType.Data instead of the instance's
         /// library type.
         /// </summary>
-        protected Finx.SharedInfra.Models.UG.FileProperties GetFileProperties(FinxContext finxContext, bool IsDataFile = false)
+        protected MelriTro.SharedInfra.Models.UG.FileProperties GetFileProperties(FinxContext finxContext, bool IsDataFile = false)
         {
             var librarytype = this.librarytype;
             if (IsDataFile)

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using Microsoft.Extensions.Logging;
-using MelriTro.DAL.Enums;
-using MelriTro.DAL.Models;
 using MelriTro.EmailService;
 using MelriTro.Plugins.Impl;
 using MelriTro.SharedInfra;

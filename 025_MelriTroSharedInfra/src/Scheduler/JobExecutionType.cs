@@ -14,6 +14,10 @@ namespace MelriTro.SharedInfra.Scheduler
         All = 1,
         Specific = 2,
         Any = 3,
-        AllExceptThis = 4
+        AllExceptThis = 4,
+
+        // The names the scheduler's JobManager uses: a new job for any host (the interface's
+        // default 3), one clone per active host, one job for the host the model names.
+        LocalHost = Any, NewHosts = All, ScaleOut = Specific
     }
 }

@@ -48,7 +48,7 @@ namespace MelriTro.UG.Controllers
         /// <returns></returns>
         [Route("AuthenticationType")]
         [HttpGet]
-        [WindowsAuthorization(useByDefault: false)]
+        [WindowsAuthorization(CheckUserInDB: false)]
         public async System.Threading.Tasks.Task<IHttpActionResult> GetAuthType()
         {
             ServiceResponse<string> response = new ServiceResponse<string>();
@@ -66,7 +66,7 @@ namespace MelriTro.UG.Controllers
         /// <returns></returns>
         [Route("")]
         [HttpPost]
-        [WindowsAuthorization(useByDefault: false)]
+        [WindowsAuthorization(CheckUserInDB: false)]
         public async System.Threading.Tasks.Task<IHttpActionResult> CreateTenantUser([FromBody] CreateTenantParam TenantParamModel)
         {
             _logger.LogDebug("Entering");
@@ -92,7 +92,7 @@ namespace MelriTro.UG.Controllers
         /// <returns></returns>
         [Route("CheckActivationCode")]
         [HttpPost]
-        [WindowsAuthorization(useByDefault: false)]
+        [WindowsAuthorization(CheckUserInDB: false)]
         public IHttpActionResult CheckOnlineValidityOfActivationCode([FromBody] string value)
         {
             _logger.LogDebug("Entering");
@@ -151,7 +151,7 @@ namespace MelriTro.UG.Controllers
         /// <returns></returns>
         [Route("Exists")]
         [HttpGet]
-        [WindowsAuthorization(useByDefault: false)]
+        [WindowsAuthorization(CheckUserInDB: false)]
         public IHttpActionResult CheckTenantExist()
         {
             _logger.LogDebug("Entering");

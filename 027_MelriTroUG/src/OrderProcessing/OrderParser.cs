@@ -28,7 +28,7 @@ namespace MelriTro.UG.OrderProcessing
         private readonly ICapabilityRepository capabilityRepository = null;
         private readonly IUserRepository userRepository = null;
 
-        string nameSpace = "http://licensing.example/licensing/neworder/v2";
+        string nameSpace = BaseOrder.OrderNamespace;
 
         public OrderParser(ILogger<OrderParser> log, ITenantRepository tenantRepository, IProductRepository productRepository,
             ICapabilityRepository capabilityRepository, IUserRepository userRepository)

@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 using MelriTro.Logging;
 using Microsoft.Extensions.Logging;
 using MelriTro.UG.OrderProcessing.OnPremiseUpdate;
-using MelriTro.UG.OrderProcessing.AcceptedOrderXML;
 using System.Threading.Tasks;
 using System.Configuration;
 using System.Transactions;

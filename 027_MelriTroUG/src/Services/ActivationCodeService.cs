@@ -308,7 +308,7 @@ namespace MelriTro.UG.Services
                 connetUrlConfiguration = this.systemConfigurationRepository.Get(x => x.ConfigKey == SystemConfigurationkeys.CloudConnectServiceUrl).SingleOrDefault();
 
                 // Create Channel Factory
-                this.channelFactory = this.serviceFactory.GetChannelFactory<IConnectionService>(connetUrlConfiguration.ConfigValue.ToString(),UGConstants.ConnectionService);
+                this.channelFactory = this.serviceFactory.GetChannelFactory<IConnectionService>(connetUrlConfiguration.ConfigValue.ToString(),SharedInfraConstants.ConnectionService);
 
                 // Create client
                 client = this.serviceFactory.GetChannel<IConnectionService>(this.channelFactory);
@@ -352,7 +352,7 @@ namespace MelriTro.UG.Services
                 connetUrlConfiguration = this.systemConfigurationRepository.Get(x => x.ConfigKey == SystemConfigurationkeys.CloudConnectServiceUrl).SingleOrDefault();
 
                 // Create Channel Factory
-                channelFactory = this.serviceFactory.GetChannelFactory<IConnectionService>(connetUrlConfiguration.ConfigValue.ToString(),UGConstants.ConnectionService);
+                channelFactory = this.serviceFactory.GetChannelFactory<IConnectionService>(connetUrlConfiguration.ConfigValue.ToString(),SharedInfraConstants.ConnectionService);
 
                 // Create client
                 client = this.serviceFactory.GetChannel<IConnectionService>(channelFactory);

@@ -99,7 +99,7 @@ namespace MelriTro.UG.Services
                         // second time.
                         if (dict.ContainsKey("Password"))
                         {
-                            dict["Password"] = encryption.EncryptString(dict["Password"].ToString(), UGConstants.EncryptionKey);
+                            dict["Password"] = encryption.EncryptString(dict["Password"].ToString(), SharedInfraConstants.EncryptionKey);
                         }
                         obj.KeyValue = JsonConvert.SerializeObject(dict);
                     }
@@ -224,7 +224,7 @@ namespace MelriTro.UG.Services
                 if (json["Password"] != null)
                 {
                     string password = json["Password"].ToString() ;                 
-					password = encryption.EncryptString(password, UGConstants.EncryptionKey);
+					password = encryption.EncryptString(password, SharedInfraConstants.EncryptionKey);
                     //Setting the encrpyted password
                     json["Password"] = password;
                 }

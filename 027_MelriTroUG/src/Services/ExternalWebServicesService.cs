@@ -140,7 +140,7 @@ namespace MelriTro.UG.Services
 
             // The secret is encrypted before mapping, so the stored entity never holds plain text.
             // An empty or null secret is stored as null.
-            data.SecretCode = !string.IsNullOrEmpty(data.SecretCode) ? encryption.EncryptString(data.SecretCode, UGConstants.EncryptionKey) : null;
+            data.SecretCode = !string.IsNullOrEmpty(data.SecretCode) ? encryption.EncryptString(data.SecretCode, SharedInfraConstants.EncryptionKey) : null;
             webDBObj = UGMap.mapper.Map<ExternalWebServiceModel, ExternalWebServices>(data);
             // Names are stored trimmed, matching the trimmed lookups in add and update. For
             // example, " Api " is saved as "Api".
@@ -212,7 +212,7 @@ namespace MelriTro.UG.Services
 
             // An empty or missing secret clears the stored secret instead of keeping the previous
             // one.
-            webDBObj.SecretCode = !string.IsNullOrEmpty(data.SecretCode) ? encryption.EncryptString(data.SecretCode, UGConstants.EncryptionKey) : null;
+            webDBObj.SecretCode = !string.IsNullOrEmpty(data.SecretCode) ? encryption.EncryptString(data.SecretCode, SharedInfraConstants.EncryptionKey) : null;
             webDBObj.ModifiedDate = DateTime.UtcNow;
             webDBObj.ModifiedBy = finxContext.LoggedInUserId.Value;
            

@@ -46,7 +46,7 @@ namespace MelriTro.UG.Services
             IFinxServiceBus serviceBus,
             IAuthorizationRepository authorizationRepository,
             DAL.IRepositories.ISchedulerJobDetailsRepository iSchedulerJobDetailsRepository,
-            DAL.IRepositories.IDataModelValidationRepository iDataModelValidationRepository,
+            DAL.IDataModelValidationRepository iDataModelValidationRepository,
             ICacheService cacheService,
             ICacheKeyGenerator cacheKeyGenerator,
             IFinxQueueSender<QueueMessage> finxSenderBus,
@@ -83,7 +83,7 @@ namespace MelriTro.UG.Services
         readonly ISystemConfigurationRepository systemConfigurationRepository = null;
         readonly IAuthorizationService authorizationService = null;
         readonly DAL.IRepositories.ISchedulerJobDetailsRepository iSchedulerJobDetailsRepository = null;
-        readonly DAL.IRepositories.IDataModelValidationRepository iDataModelValidationRepository = null;
+        readonly DAL.IDataModelValidationRepository iDataModelValidationRepository = null;
         readonly IFinxServiceBus serviceBus = null;
         IJobManager jobManager = null;
         readonly IAuthorizationRepository authorizationRepository = null;

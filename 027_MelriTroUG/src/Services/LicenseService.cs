@@ -97,11 +97,11 @@ namespace MelriTro.UG.Services
             {
                 var connectServiceURL = systemConfigurationRepository.Get(x => x.ConfigKey == MelriTro.SharedInfra.Constant.SystemConfigurationkeys.CloudConnectServiceUrl).SingleOrDefault();
 
-                serviceChannelFactory = serviceFactory.GetChannelFactory<IConnectionService>(connectServiceURL.ConfigValue.ToString(), UGConstants.ConnectionService);
+                serviceChannelFactory = serviceFactory.GetChannelFactory<IConnectionService>(connectServiceURL.ConfigValue.ToString(), SharedInfraConstants.ConnectionService);
                 var serviceChannelClient = serviceFactory.GetChannel<IConnectionService>(serviceChannelFactory);
                 logger.LogDebug("Connect service client created");
 
-                serviceResponse.Result = serviceChannelClient.CheckIfOnline(UGConstants.CurrentState);
+                serviceResponse.Result = serviceChannelClient.CheckIfOnline(SharedInfraConstants.CurrentState);
 
                 serviceChannelFactory.Close();
             }

@@ -7,7 +7,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
 using MelriTro.DAL;
-using MelriTro.DAL.Projections;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices;
@@ -97,11 +96,11 @@ namespace MelriTro.UG.Services
                     {
                         if (sapServerConfig_Model.ConnectionDetail.PassWord != null)
                         {
-                            sapServerConfig_Model.ConnectionDetail.PassWord = encryption.EncryptString(sapServerConfig_Model.ConnectionDetail.PassWord, UGConstants.EncryptionKey);
+                            sapServerConfig_Model.ConnectionDetail.PassWord = encryption.EncryptString(sapServerConfig_Model.ConnectionDetail.PassWord, SharedInfraConstants.EncryptionKey);
                         }
                         if (sapServerConfig_Model.ConnectionDetail.SAPPassWord != null)
                         {
-                            sapServerConfig_Model.ConnectionDetail.SAPPassWord = encryption.EncryptString(sapServerConfig_Model.ConnectionDetail.SAPPassWord, UGConstants.EncryptionKey);
+                            sapServerConfig_Model.ConnectionDetail.SAPPassWord = encryption.EncryptString(sapServerConfig_Model.ConnectionDetail.SAPPassWord, SharedInfraConstants.EncryptionKey);
                         }
                     }
                 }
@@ -341,11 +340,11 @@ namespace MelriTro.UG.Services
 
                     if (sapCredsPut.ConnectionDetail.PassWord != null)
                     {
-                        sapCredsPut.ConnectionDetail.PassWord = encryption.EncryptString(sapCredsPut.ConnectionDetail.PassWord, UGConstants.EncryptionKey);
+                        sapCredsPut.ConnectionDetail.PassWord = encryption.EncryptString(sapCredsPut.ConnectionDetail.PassWord, SharedInfraConstants.EncryptionKey);
                     }
                     if (sapCredsPut.ConnectionDetail.SAPPassWord != null)
                     {
-                        sapCredsPut.ConnectionDetail.SAPPassWord = encryption.EncryptString(sapCredsPut.ConnectionDetail.SAPPassWord, UGConstants.EncryptionKey);
+                        sapCredsPut.ConnectionDetail.SAPPassWord = encryption.EncryptString(sapCredsPut.ConnectionDetail.SAPPassWord, SharedInfraConstants.EncryptionKey);
                     }
 
                 }

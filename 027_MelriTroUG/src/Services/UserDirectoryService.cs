@@ -67,7 +67,7 @@ namespace MelriTro.UG.Services
                         // The stored password is encrypted, so it is decrypted only when
                         // non-empty. An empty value is passed through unchanged.
                         if (!string.IsNullOrEmpty(password))
-                            password = encryption.DecryptString(password, UGConstants.EncryptionKey);
+                            password = encryption.DecryptString(password, SharedInfraConstants.EncryptionKey);
                         var domain = settings["Domain"].ToString();
                         var orgUnit = settings["OrganizationalUnit"].ToString();
                         // An explicit cast of the JToken. UseAppPool must be present and boolean
@@ -203,7 +203,7 @@ namespace MelriTro.UG.Services
                         var password = settings["Password"] != null ? settings["Password"].ToString() : null;
                         if (!string.IsNullOrEmpty(password))
                         {
-                            password = encryption.DecryptString(password, UGConstants.EncryptionKey);
+                            password = encryption.DecryptString(password, SharedInfraConstants.EncryptionKey);
                         }
                         var domain = settings["Domain"].ToString();
                         var orgUnit = settings["OrganizationalUnit"].ToString();
@@ -341,7 +341,7 @@ namespace MelriTro.UG.Services
                         var password = settings["Password"] != null ? settings["Password"].ToString() : null;
                         if (!string.IsNullOrEmpty(password))
                         {
-                            password = encryption.DecryptString(password, UGConstants.EncryptionKey);
+                            password = encryption.DecryptString(password, SharedInfraConstants.EncryptionKey);
                         }
                         var domain = settings["Domain"].ToString();
                         var orgUnit = settings["OrganizationalUnit"].ToString();

@@ -246,10 +246,10 @@ namespace MelriTro.Workflow.Services
                         CompletionDate = ag.CompletionDate,
                         Status = ag.Status,
                         Comments = ag.Comments,
-                        AssignmentDueStatus = ((((ag.DueDate.Value - (ag.CompletionDate??DateTime.UtcNow)).TotalSeconds) < 0) ? ProcessDueStatus.Overdue :
+                        AssignmentDueStatus = ((((ag.DueDate.Value - (ag.CompletionDate??DateTime.UtcNow)).TotalSeconds) < 0) ? ProcessDueStatus.OverDue :
                                                 (theThresholdUnits == ThresholdUnits.percentage ?
-                                                        (((ag.DueDate.Value - (ag.CompletionDate ?? DateTime.UtcNow)).TotalSeconds / (ag.DueDate.Value - ag.AssignedDate).TotalSeconds) * 100 < Threshold ? ProcessDueStatus.Warning : ProcessDueStatus.Normal)
-                                                        : (((ag.DueDate.Value - (ag.CompletionDate ?? DateTime.UtcNow)).TotalSeconds) < Threshold ? ProcessDueStatus.Warning : ProcessDueStatus.Normal))),
+                                                        (((ag.DueDate.Value - (ag.CompletionDate ?? DateTime.UtcNow)).TotalSeconds / (ag.DueDate.Value - ag.AssignedDate).TotalSeconds) * 100 < Threshold ? ProcessDueStatus.ClosedtoDue : ProcessDueStatus.Normal)
+                                                        : (((ag.DueDate.Value - (ag.CompletionDate ?? DateTime.UtcNow)).TotalSeconds) < Threshold ? ProcessDueStatus.ClosedtoDue : ProcessDueStatus.Normal))),
                     PluginName = ag.PluginName,
                         AssignmentType = ag.AssignmentType,
                         LoopOwner = ag.LoopOwner,
@@ -321,8 +321,8 @@ namespace MelriTro.Workflow.Services
             result = processRep.GetByAccess(x => x.TenantId == finxContext.TenantId.Value
                                                                 && x.TeamspaceId == finxContext.TeamspaceId.Value
                                                                 && x.UserId == finxContext.LoggedInUserId.Value
-                                                                && (x.ProcessDataItemType == (int)Access.SVRemotable.ProcessItemCategory.PriceListProcess
-                                                                    || x.ProcessDataItemType == (int)Access.SVRemotable.ProcessItemCategory.FeedProcess));
+                                                                && (x.ProcessDataItemType == (int)SVRemotable.ProcessItemCategory.PriceListProcess
+                                                                    || x.ProcessDataItemType == (int)SVRemotable.ProcessItemCategory.FeedProcess));
 
             var resultOData = result.Select(y => new ProcessModelOData
             {
@@ -348,7 +348,7 @@ namespace MelriTro.Workflow.Services
                 ProcessStatus = y.ProcessStatus,
                 UserId = y.UserId,
                 ProcessTime = (System.Data.Entity.DbFunctions.DiffSeconds((DateTime?)y.CreationDate, y.CompletionDate ?? System.DateTime.UtcNow)),
-                ProcessDueStatus = (System.Data.Entity.DbFunctions.DiffSeconds(System.DateTime.UtcNow, (DateTime?)y.DueDate) < 0) ? MelriTro.SharedInfra.Enums.ProcessDueStatus.Overdue : ((thresholdUnits != ThresholdUnits.percentage ? System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) < Threshold : ((float)System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) / (float)System.Data.Entity.DbFunctions.DiffHours(y.CreationDate, y.DueDate)) * 100f < Threshold) ? MelriTro.SharedInfra.Enums.ProcessDueStatus.Warning : MelriTro.SharedInfra.Enums.ProcessDueStatus.Normal),
+                ProcessDueStatus = (System.Data.Entity.DbFunctions.DiffSeconds(System.DateTime.UtcNow, (DateTime?)y.DueDate) < 0) ? MelriTro.SharedInfra.Enums.ProcessDueStatus.OverDue : ((thresholdUnits != ThresholdUnits.percentage ? System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) < Threshold : ((float)System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) / (float)System.Data.Entity.DbFunctions.DiffHours(y.CreationDate, y.DueDate)) * 100f < Threshold) ? MelriTro.SharedInfra.Enums.ProcessDueStatus.ClosedtoDue : MelriTro.SharedInfra.Enums.ProcessDueStatus.Normal),
                 ComposerPkgId = y.ComposerPkgId,
                 HasExternalFile = (y.ExternalFileName != null),
                 HasZenteVexPostProcessView = y.HasZenteVexPostProcessView,
@@ -406,7 +406,7 @@ namespace MelriTro.Workflow.Services
                 ProcessStatus = y.ProcessStatus,
                 UserId = y.UserId,
                 ProcessTime = (System.Data.Entity.DbFunctions.DiffSeconds((DateTime?)y.CreationDate, y.CompletionDate ?? System.DateTime.UtcNow)),
-                ProcessDueStatus = (System.Data.Entity.DbFunctions.DiffSeconds(System.DateTime.UtcNow, (DateTime?)y.DueDate) < 0) ? ProcessDueStatus.Overdue : (thresholdUnits != ThresholdUnits.percentage ? (System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) < Threshold ? ProcessDueStatus.Warning : ProcessDueStatus.Normal) : (((float)System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) / (float)System.Data.Entity.DbFunctions.DiffHours(y.CreationDate, y.DueDate)) * 100f < Threshold ? ProcessDueStatus.Warning : ProcessDueStatus.Normal)),
+                ProcessDueStatus = (System.Data.Entity.DbFunctions.DiffSeconds(System.DateTime.UtcNow, (DateTime?)y.DueDate) < 0) ? ProcessDueStatus.OverDue : (thresholdUnits != ThresholdUnits.percentage ? (System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) < Threshold ? ProcessDueStatus.ClosedtoDue : ProcessDueStatus.Normal) : (((float)System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) / (float)System.Data.Entity.DbFunctions.DiffHours(y.CreationDate, y.DueDate)) * 100f < Threshold ? ProcessDueStatus.ClosedtoDue : ProcessDueStatus.Normal)),
                 ComposerPkgId = y.ComposerPkgId,
                 HasExternalFile = (y.ExternalFileName != null),
                 HasZenteVexPostProcessView = y.HasZenteVexPostProcessView,
@@ -619,8 +619,8 @@ namespace MelriTro.Workflow.Services
                 ProcessStatus = y.ProcessStatus,
                 UserId = y.UserId,
                 ProcessTime = (System.Data.Entity.DbFunctions.DiffSeconds((DateTime?)y.CreationDate, y.CompletionDate ?? System.DateTime.UtcNow)),
-                ProcessDueStatus = (System.Data.Entity.DbFunctions.DiffSeconds(System.DateTime.UtcNow, (DateTime?)y.DueDate) < 0) ? ProcessDueStatus.Overdue :
-                                                        (System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) < Threshold ? ProcessDueStatus.Warning : ProcessDueStatus.Normal),
+                ProcessDueStatus = (System.Data.Entity.DbFunctions.DiffSeconds(System.DateTime.UtcNow, (DateTime?)y.DueDate) < 0) ? ProcessDueStatus.OverDue :
+                                                        (System.Data.Entity.DbFunctions.DiffHours(System.DateTime.UtcNow, y.DueDate) < Threshold ? ProcessDueStatus.ClosedtoDue : ProcessDueStatus.Normal),
                 ComposerPkgId = y.ComposerPkgId,
                 HasZenteVexPostProcessView = y.HasZenteVexPostProcessView,
                 HasZenteVexProcessStatusView = y.HasZenteVexProcessStatusView,

@@ -82,7 +82,7 @@ namespace MelriTro.Workflow.Services
         {
             logger.LogDebug("Entering");
 
-            WF_Process process = await this.processRepository.GetSingle(x => x.ID == processId && x.Status == (int)WFProcessState.AwaitingCompletion && x.Inactive == 0);
+            WF_Process process = await this.processRepository.GetSingle(x => x.ID == processId && x.Status == (int)WFProcessState.Running && x.Inactive == 0);
             logger.LogDebug("Exiting");
             return WFMap.mapper.Map<WF_Process, WFProcessModel>(process);
         }
@@ -186,7 +186,7 @@ namespace MelriTro.Workflow.Services
         {
             logger.LogDebug("Entering");
 
-            if (processModel.Status != WFProcessState.NotStarted)
+            if (processModel.Status != WFProcessState.Running)
             {
                 logger.LogError("WF - Can start a {0} process", processModel.Status);
                 string errMsg = string.Format("Cannot Cannot start a process in the state '{0}'", processModel.Status);
@@ -300,7 +300,7 @@ namespace MelriTro.Workflow.Services
                 processEntity.DueDate = this.wfDateTime.addBusinessDays(
                     processEntity.CreationDate, processModel.WFProcDefModel.Duration, context.ConfigurationContext);
             }
-            processEntity.Status = (int)WFProcessState.AwaitingCompletion;
+            processEntity.Status = (int)WFProcessState.Running;
 
             // Can update the note here since due to optimistic concurrency entities are not shared across service calls.
             assignEntity.Note = note;
@@ -408,7 +408,7 @@ namespace MelriTro.Workflow.Services
 
                 // A process that is not AwaitingCompletion is returned from silently; no exception
                 // is thrown and nothing is saved.
-                if (processEntity.Status == (int)WFProcessState.AwaitingCompletion)
+                if (processEntity.Status == (int)WFProcessState.Running)
                 {
                     // Only active assignments (WFAssignment) are searched, so an id that has
                     // already moved to history is reported as missing.
@@ -567,7 +567,7 @@ namespace MelriTro.Workflow.Services
                     break;
 
                 case DispositionType.Canceled:
-                    processEntity.Status = (int)WFProcessState.Canceled;
+                    processEntity.Status = (int)WFProcessState.Cancelled;
                     break;
 
                 default:
@@ -651,7 +651,7 @@ namespace MelriTro.Workflow.Services
                 // Reassignment returns null, without throwing, when the process is not running,
                 // the assignment is missing, or the assignment is not Assigned or Review. Callers
                 // must handle a null result.
-                if (processEntity.Status != (int)WFProcessState.AwaitingCompletion)
+                if (processEntity.Status != (int)WFProcessState.Running)
                 {
                     logger.LogDebug("Exiting");
                     return assignModel;
@@ -777,7 +777,7 @@ namespace MelriTro.Workflow.Services
             // process. The assignment is first marked Frozen and a FrozenProcess event is queued.
             // The throw then aborts the caller's transaction.
             if ((this.getActiveAssignmentCount(processEntity, procDefModel) == 0)
-                && (processEntity.Status == (int)WFProcessState.AwaitingCompletion))
+                && (processEntity.Status == (int)WFProcessState.Running))
             {
 
                 // theActivity is null when no definition matches the tag, and then the next line
@@ -830,7 +830,7 @@ namespace MelriTro.Workflow.Services
             // assignment has no actor. assignment.Actor must not be null here.
             if ((ErrMsg != null) &&
                 ErrMsg.StartsWith("Error:") &&
-                (procesEntity.Status == (int)WFProcessState.AwaitingCompletion)
+                (procesEntity.Status == (int)WFProcessState.Running)
                 && assignment.Actor.Length.Equals(0))
             {
                 WFActivityDefModel theActivity = procDefModel.WFActivityDef.Where(x => x.InternalTag == assignment.InternalTag).FirstOrDefault();
@@ -866,7 +866,7 @@ namespace MelriTro.Workflow.Services
             logger.LogDebug("Entering");
             try
             {
-                if (processModel.Status == WFProcessState.AwaitingCompletion)
+                if (processModel.Status == WFProcessState.Running)
                 {
 
                     WFProcDefModel procDefModel = await this.procDefService.GetProcDef(processModel.DefId);
@@ -875,12 +875,12 @@ namespace MelriTro.Workflow.Services
                     WFEvent theEvent;
                     if (!isApproved)
                     {
-                        theEvent = new WFEvent(processEntity, processModel.IVariablesImpl, WFEventType.ProcessRejected, WFEmailFormattingType.DoNotFormat, null);
+                        theEvent = new WFEvent(processEntity, processModel.IVariablesImpl, WFEventType.ForcedRejetion, WFEmailFormattingType.DoNotFormat, null);
                         dType = DispositionType.Rejected;
                     }
                     else
                     {
-                        theEvent = new WFEvent(processEntity, processModel.IVariablesImpl, WFEventType.ProcessApproved, WFEmailFormattingType.DoNotFormat, null);
+                        theEvent = new WFEvent(processEntity, processModel.IVariablesImpl, WFEventType.ForcedApproval, WFEmailFormattingType.DoNotFormat, null);
                     }
                     // AssignmentForced events are queued only for assignments that are already
                     // completed, and this happens before CompleteProcess closes the others.
@@ -934,7 +934,7 @@ namespace MelriTro.Workflow.Services
             logger.LogDebug("Entering");
             try
             {
-                if (processModel.Status == WFProcessState.AwaitingCompletion)
+                if (processModel.Status == WFProcessState.Running)
                 {
 
                     WFProcDefModel procDefModel = await this.procDefService.GetProcDef(processModel.DefId);
@@ -950,7 +950,7 @@ namespace MelriTro.Workflow.Services
                     }
                     // CompleteProcess with Canceled sets this same status again, so this line only
                     // takes effect before that call.
-                    processEntity.Status = (int)WFProcessState.Canceled;
+                    processEntity.Status = (int)WFProcessState.Cancelled;
                     string theNote = string.Format("Cancelled by {0} at {1}: {2}", user, DateTime.Now.ToString(), note);
 
                     logger.LogInformation(theNote);
@@ -958,7 +958,7 @@ namespace MelriTro.Workflow.Services
 
                     // Complete the process forever
                     CompleteProcess(context, DispositionType.Canceled, processEntity);
-                    WFEvent theEvent = new WFEvent(processEntity, processModel.IVariablesImpl, WFEventType.ProcessCancled, WFEmailFormattingType.DoNotFormat, null);
+                    WFEvent theEvent = new WFEvent(processEntity, processModel.IVariablesImpl, WFEventType.Cancellation, WFEmailFormattingType.DoNotFormat, null);
                     context.addEvent(theEvent);
 
                     await UpdateProcess(context, processEntity, theNote);
@@ -1095,7 +1095,7 @@ namespace MelriTro.Workflow.Services
             WF_Process processEntity = await this.processRepository.GetProcess(currentProcess.ID);
             if (processEntity != null && userModel != null)
             {
-                if (processEntity.Status == (int)WFProcessState.AwaitingCompletion)
+                if (processEntity.Status == (int)WFProcessState.Running)
                 {
                     WFActivityDefModel correspondingActivity = currentProcess.WFProcDefModel.WFActivityDef
                                                     .Where(a => a.InternalTag == tag).SingleOrDefault();

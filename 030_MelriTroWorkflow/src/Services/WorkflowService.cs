@@ -199,7 +199,7 @@ namespace MelriTro.Workflow.Services
             ServiceResponse<Guid> serviceResponse = new ServiceResponse<Guid>();
             ServiceResponse<SolutionFile> responseSolFile = null;
 
-            if (sol.WorkflowType == LibraryType.Excel)
+            if (sol.WorkflowType == LibraryType.ExcelSolution)
             {
                 #region Logging Step - 1
                 Logger.LogDebug("Workflow Type is Excel Solution");
@@ -222,7 +222,7 @@ namespace MelriTro.Workflow.Services
                 #endregion
                 serviceResponse.ResponseStatus = responseSolFile.ResponseStatus;
                 serviceResponse.Errors = responseSolFile.Errors;
-                return PrepareDeployResult(sol.WorkflowType == LibraryType.Form, null, serviceResponse);
+                return PrepareDeployResult(sol.WorkflowType == LibraryType.FormSolution, null, serviceResponse);
             }
             #region Logging Step - 4
             Logger.LogDebug("solution File extracted from Teamspace: {0}", finxContext.TeamspaceId);
@@ -249,7 +249,7 @@ namespace MelriTro.Workflow.Services
                 serviceResponse.ResponseStatus = ResponseStatus.NotFound;
                 serviceResponse.AddError("NO_Active_DP", "No Active Deployment profile specified in solution.");
 
-                return PrepareDeployResult(sol.WorkflowType == LibraryType.Form, theDocument, serviceResponse);
+                return PrepareDeployResult(sol.WorkflowType == LibraryType.FormSolution, theDocument, serviceResponse);
             }
             // Set deployment profile on the workflow node
             XmlNode procNode = theDocument.SelectSingleNode("/SolutionModel/HomeNet/Process");
@@ -270,13 +270,13 @@ namespace MelriTro.Workflow.Services
             // Handle the change in teamspace
             bool result = await UpdateSolutionFileAsPerTeamspace(deploymentProfile, solFile, sol, teamSpaceGuid, serviceResponse);
             if (!result)// Some Error
-                return PrepareDeployResult(sol.WorkflowType == LibraryType.Form, theDocument, serviceResponse);
+                return PrepareDeployResult(sol.WorkflowType == LibraryType.FormSolution, theDocument, serviceResponse);
             #endregion
 
             // Publish solution
             result = await PublishWorkflowSolution(teamSpaceGuid, solFile, theDocument, sol, deploymentProfile, serviceResponse);
             if (!result)// Some Error, so return error response
-                return PrepareDeployResult(sol.WorkflowType == LibraryType.Form, theDocument, serviceResponse);
+                return PrepareDeployResult(sol.WorkflowType == LibraryType.FormSolution, theDocument, serviceResponse);
 
             SaveNameTemplates(solFile, theDocument, sol.ForceUpdateNT);
 
@@ -290,7 +290,7 @@ namespace MelriTro.Workflow.Services
             #region Logging Step - 15
             Logger.LogDebug("Exiting");
             #endregion
-            return PrepareDeployResult(sol.WorkflowType == LibraryType.Form, theDocument, serviceResponse);
+            return PrepareDeployResult(sol.WorkflowType == LibraryType.FormSolution, theDocument, serviceResponse);
         }
 
         /// <summary>
@@ -353,7 +353,7 @@ namespace MelriTro.Workflow.Services
                 this.processWorkflowVariants(theWorkflowNode, deploymentProfile.DeploymentVariants);
                 this.fixPluginArguments(theWorkflowNode);
 
-                if (sol.WorkflowType == LibraryType.Excel)
+                if (sol.WorkflowType == LibraryType.ExcelSolution)
                 {
                     publishSolResponse = await processDefService.Publish(finxContext, theWorkflowNode, theWorkflowImageXml, (Guid)solFile.ExcelSolutionID, teamSpaceGuid,
                                                                          solutionViews, solFile.LibraryID, sol.WorkflowType);
@@ -478,7 +478,7 @@ namespace MelriTro.Workflow.Services
 
                 if (finxContext.TeamspaceId != teamSpaceGuid)
                 {
-                    if (sol.WorkflowType == MelriTro.SharedInfra.Constant.LibraryType.Excel)
+                    if (sol.WorkflowType == MelriTro.SharedInfra.Constant.LibraryType.ExcelSolution)
                     {
                         responseSolFileDeploy = composerPackageService.GetLatestSolutionFileAsync(finxContext, sol.SolutionName, sol.LibraryId, sol.SolutionId);
                     }
@@ -602,7 +602,7 @@ namespace MelriTro.Workflow.Services
                     // Only Active fields of Input type are kept. The filtered list, which may be
                     // null, is then saved under ExcelSolutionID when that has a value, and under
                     // SolutionID otherwise.
-                    NewPPF = NewPPF.Where(db => db.type == SharedInfra.Enums.ComposerFieldType.Input && db.status == SharedInfra.Enums.ComposerFieldStatus.Active).ToList();
+                    NewPPF = NewPPF.Where(db => db.type == SharedInfra.Enums.ComposerFieldType.UserDefined && db.status == SharedInfra.Enums.ComposerFieldStatus.Active).ToList();
 
                     if (NewPPF != null && NewPPF.Count != 0)
                     {
@@ -843,7 +843,7 @@ namespace MelriTro.Workflow.Services
             #region    FILTER PARTICIPANTRESOLVERS USING LINQ FILTERS BY CONFIGURATION TYPE-------------------
 
             Logger.LogDebug("About to filter prs");
-            var prs = serverConfig.Result.Where(x => x.Type == DAL.ServerConfigurationType.ParticipantResolver).Select(x => new ServerConfigurationModel()
+            var prs = serverConfig.Result.Where(x => x.Type == DAL.ServerConfigurationType.PR).Select(x => new ServerConfigurationModel()
             {
                 Name = x.XmlMetaData.Attribute("Name").Value,
                 ParamNames = x.XmlMetaData.Attribute("ParmNames").Value,

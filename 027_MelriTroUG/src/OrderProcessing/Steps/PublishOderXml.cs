@@ -131,7 +131,7 @@ namespace MelriTro.UG.OrderProcessing.Steps
                     string user = string.Empty;
                     // UserEmail comes from the stored license's user name. It is empty when the
                     // license or its user is not found.
-                    License licenseUpdated = await this.licenseRepository.GetSingle(x => x.CRMLicenseId == licensesId);
+                    DAL.License licenseUpdated = await this.licenseRepository.GetSingle(x => x.CRMLicenseId == licensesId);
                     if (licenseUpdated != null)
                         user = licenseUpdated.User != null ? licenseUpdated.User.UserName : string.Empty;
 

@@ -35,7 +35,7 @@ namespace MelriTro.WF
         private readonly GlobalConfigurationFactory globalConfigurationFactory = null;
         private readonly ConfigurationFactoryDefaultImpl configurationFactoryDefaultImpl = null;
         private readonly WFContextHelper wfContextHelper = null;
-        private readonly BradadorContext bradadorContext;
+        private readonly FinxContext bradadorContext;
         private readonly IFileProcessingService fileProcessingService = null;
         private readonly INewDataItemService iDataFileService = null;
         private readonly ISolutionService iScriptFileService = null;
@@ -55,7 +55,7 @@ namespace MelriTro.WF
             GlobalConfigurationFactory globalConfigurationFactory,
             ConfigurationFactoryDefaultImpl configurationFactoryDefaultImpl,
             WFContextHelper wfContextHelper,
-            BradadorContext bradadorContext,
+            FinxContext bradadorContext,
             IFileProcessingService fileProcessingService,
             IFilePropertiesService FilePropertiesService,
             INewDataItemService iDataFileService,
@@ -91,7 +91,7 @@ namespace MelriTro.WF
         #region Public Members
 
       
-        public IBradadorDBTransactionManager BeginTran()
+        public IFinxDBTransactionManager BeginTran()
         {
             return processService.BeginTransaction();
         }
@@ -341,7 +341,7 @@ namespace MelriTro.WF
                                             if (dataFileInfo.Version != dataFileVersion)
                                             {
                                                 this.logger.LogError("Invalid Version");
-                                                throw new BradadorException("InvalidVersion", "Invalid Version");
+                                                throw new FinxException("InvalidVersion", "Invalid Version");
                                             }
                                         }
 
@@ -935,7 +935,7 @@ namespace MelriTro.WF
             logger.LogDebug("Exiting");
             return serviceResponse;
         }
-        public async Task<ServiceResponse<bool>> BulkReassignmentAsync(BradadorContext bradadorContext, BulkReassingmentModel JsonData)
+        public async Task<ServiceResponse<bool>> BulkReassignmentAsync(FinxContext bradadorContext, BulkReassingmentModel JsonData)
         {
             ServiceResponse<bool> serviceResponse = new ServiceResponse<bool>();
             var bulkReassignmentPerformer = await userRepository.GetSingle(x => x.UserId == bradadorContext.LoggedInUserId && x.State != 2);

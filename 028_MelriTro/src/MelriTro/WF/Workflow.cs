@@ -15,6 +15,7 @@ using Microsoft.AspNet.OData;
 using Microsoft.AspNet.OData.Query;
 using System.Security.Cryptography;
 using AutoMapper;
+using WSDLParsingEngine = Talberen.WSDLParsingEngine;
 
 
 namespace MelriTro.WF
@@ -32,7 +33,7 @@ namespace MelriTro.WF
             set;
         }
 
-        private BradadorContext bradadorContext
+        private FinxContext bradadorContext
         {
             get;
             set;
@@ -48,7 +49,7 @@ namespace MelriTro.WF
         private WF.Interfaces.IWorkflowXmlDataSource workflowXmlDataSource = null;
 
         //constructor for DI
-        public XmlSourceProcessImpl(IUserService userservice, BradadorContext bradadorContext, Workflow.IProcessService processService, Interfaces.IWorkflowXmlDataSource workflowXmlDataSource)
+        public XmlSourceProcessImpl(IUserService userservice, FinxContext bradadorContext, Workflow.IProcessService processService, Interfaces.IWorkflowXmlDataSource workflowXmlDataSource)
         {
             this.workflowXmlDataSource = workflowXmlDataSource;
             this.processService = processService;

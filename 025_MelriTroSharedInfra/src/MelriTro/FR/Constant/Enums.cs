@@ -47,6 +47,8 @@ namespace MelriTro.FR.Constant
         RunLaterReferenceData = 1,
         AutoRun = 2,
         RunLaterSQL = 3,
+        SpreadSheetRfc = 4,
+        SpreadSheetSoap = 5,
     }
 
     public enum MultipleScriptTypes
@@ -64,6 +66,8 @@ namespace MelriTro.FR.Constant
         Transaction = 0,
         Query = 1,
         ReferenceData = 2,
+        Workflows = 4,
+        Nugg = 5,
     }
 
     public enum RecordingMode

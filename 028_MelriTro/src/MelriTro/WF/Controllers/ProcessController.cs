@@ -33,7 +33,7 @@ namespace MelriTro.WF.Controllers
         [HttpPost]
         [Route("dataitem/{dataitemid}/process/{processid}/CompleteAction")]
         [ValidateAccountAndUser]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         [FinxSolutionAuthorization(SolutionAuthLevel.ChildNode, "dataitemid", EnumAuthorization.ExecuteProcess)]
         [ValidateModel]
         public async Task<IHttpActionResult> CompleteAction([FromBody]JObject JsonData, [FromUri]Guid libraryid, [FromUri]Guid solutionid, [FromUri]Guid dataitemid, [FromUri]Guid processid)
@@ -46,7 +46,7 @@ namespace MelriTro.WF.Controllers
         [Route("dataitem/{dataitemid}/process/{processid}/CancelAction")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         public async Task<IHttpActionResult> CancelAction([FromBody]JObject JsonData, [FromUri]Guid libraryid, [FromUri]Guid solutionid, [FromUri]Guid dataitemid, [FromUri]Guid processid)
         {
             var response = await processOperationService.CancelProcess(JsonData, libraryid, solutionid, dataitemid, processid);
@@ -56,7 +56,7 @@ namespace MelriTro.WF.Controllers
         [HttpGet]
         [Route("dataitem/{dataitemid}/process/{processid}/ProcessActions")]
         [ValidateAccountAndUser]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         [FinxSolutionAuthorization(SolutionAuthLevel.ChildNode, "dataitemid", EnumAuthorization.ViewSolution)]
         [ValidateModel]
         public async Task<IHttpActionResult> GetProcessActionsByDataItem([FromUri]Guid libraryid, [FromUri]Guid solutionid, [FromUri]Guid dataitemid, [FromUri]Guid processId)
@@ -78,7 +78,7 @@ namespace MelriTro.WF.Controllers
         [Route("dataitem/{dataitemid}/process/{processid}/ChildProcessExists")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         [FinxSolutionAuthorization(SolutionAuthLevel.ChildNode, "dataitemid", EnumAuthorization.ViewSolution)]
         public bool ChildProcessExists([FromUri]Guid processId)
         {
@@ -113,7 +113,7 @@ namespace MelriTro.WF.Controllers
         [Route("dataitem/{dataitemid}/process/{processid}/ProcessesHistory")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         [FinxSolutionAuthorization(SolutionAuthLevel.ChildNode, "dataitemid", EnumAuthorization.ViewSolution)]
         public IHttpActionResult HistoryByProcessId([FromUri]Guid solutionId, [FromUri]Guid processid, Guid? ParentAssignmentId = null, bool IsChild = false)
         {
@@ -127,7 +127,7 @@ namespace MelriTro.WF.Controllers
         [Route("dataitem/{dataitemid}/process/{processid}/ProcessesHistoryForAdmin")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.Manage, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.Manage, Scope: -1)]
         public IHttpActionResult ProcessesHistoryForAdmin([FromBody]JObject teamspaceId, [FromUri]Guid solutionId, [FromUri]Guid processid, Guid? ParentAssignmentId = null, bool IsChild = false)
         {
             if (!ParentAssignmentId.HasValue) ParentAssignmentId = Guid.Empty;
@@ -141,7 +141,7 @@ namespace MelriTro.WF.Controllers
         [Route("dataitem/{dataitemid}/process/{processid}/Performers")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         [FinxSolutionAuthorization(SolutionAuthLevel.ChildNode, "dataitemid", EnumAuthorization.ExecuteProcess)]
         public IHttpActionResult PerformersbyProcessId([FromUri]Guid processid)
         {
@@ -153,7 +153,7 @@ namespace MelriTro.WF.Controllers
         [Route("dataitem/{dataitemid}/process/{processid}/ReassignPerformer")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         [FinxSolutionAuthorization(SolutionAuthLevel.ChildNode, "dataitemid", EnumAuthorization.ExecuteProcess)]
         public async Task<IHttpActionResult> ReassignPerformer([FromBody]ReassignPerformerData JsonData, [FromUri]Guid processid)
         {
@@ -164,7 +164,7 @@ namespace MelriTro.WF.Controllers
         [HttpGet]
         [Route("extended")]
         [ValidateAccountAndUser]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         public async Task<IHttpActionResult> Get(Guid libraryId, Guid solutionid)
         {
             var serviceResponse = await processOperationService.GetLibrarayProcessesExtendedAsync(finxContext, libraryId, solutionid, Request);
@@ -175,7 +175,7 @@ namespace MelriTro.WF.Controllers
         [HttpPost]
         [Route("dataitem/{dataitemid}/process/{processid}/AbortAction")]
         [ValidateAccountAndUser]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         [FinxSolutionAuthorization(SolutionAuthLevel.ChildNode, "dataitemid", EnumAuthorization.ExecuteProcess)]
         [ValidateModel]
         public async Task<IHttpActionResult> AbortAction([FromBody]JObject JsonData, [FromUri]Guid libraryid, [FromUri]Guid solutionid, [FromUri]Guid dataitemid, [FromUri]Guid processid)
@@ -187,7 +187,7 @@ namespace MelriTro.WF.Controllers
         [HttpGet]
         [Route("process/lockedTaskCount/{processid}")]
         [ValidateAccountAndUser]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         [ValidateModel]
         public int GetProcessLockedTaskCount([FromUri] Guid processid)
         {
@@ -198,7 +198,7 @@ namespace MelriTro.WF.Controllers
         [HttpGet]
         [Route("process/UnlockAllTask/{processid}")]
         [ValidateAccountAndUser]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         [ValidateModel]
         public bool UnlockAllTask([FromUri] Guid processid)
         {
@@ -210,7 +210,7 @@ namespace MelriTro.WF.Controllers
         [Route("ProcDef/{procdefid}/process/{processid}/ProcessLifeCycleView")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         public async Task<IHttpActionResult> GetProcessLifeCycleView([FromUri] Guid solutionId, [FromUri] Guid processid, [FromUri] Guid procdefid)
         {
             var response = await processOperationService.GetProcessLifeCycleView(processid, solutionId, procdefid);

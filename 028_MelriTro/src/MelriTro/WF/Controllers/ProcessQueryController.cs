@@ -35,7 +35,7 @@ namespace MelriTro.WF.Controllers
         [Route("HistoryByFileId")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.View, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.View, Scope: -1)]
         public IHttpActionResult HistoryByFileId(Guid StoreId, Guid FileId, bool IncludeChild = false)
         {
             Logger.LogDebug("Entering");
@@ -51,7 +51,7 @@ namespace MelriTro.WF.Controllers
         [Route("bulkreassignment")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.Manage, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.Manage, Scope: -1)]
         public async Task< IHttpActionResult> BulkReassignment([FromBody]BulkReassingmentModel JsonData)
         {
             var response = await processOperationService.BulkReassignmentAsync(finxContext, JsonData);

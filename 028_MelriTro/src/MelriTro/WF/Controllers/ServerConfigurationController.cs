@@ -30,7 +30,7 @@ namespace MelriTro.WF.Controllers
         [Route("")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.Edit, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.Edit, Scope: -1)]
         public async Task<IHttpActionResult> POST([FromBody]WFServerConfigurationModel serverConfigPost)
         {
             var serviceResponse =  await configService.CreatePluginConfig(serverConfigPost);
@@ -41,7 +41,7 @@ namespace MelriTro.WF.Controllers
         [Route("{PluginId}/update")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.Edit, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.Edit, Scope: -1)]
         public async Task<IHttpActionResult> PUT([FromUri]Guid PluginId,[FromBody]WFServerConfigurationModelPut serverConfigPut)
         {
             var serviceResponse = await configService.UpdatePluginConfig(PluginId, serverConfigPut);
@@ -52,7 +52,7 @@ namespace MelriTro.WF.Controllers
         [Route("delete")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.Edit, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.Edit, Scope: -1)]
         public async Task<IHttpActionResult> DELETE([FromBody]Guid[] PluginId)
         {
             var serviceResponse = await configService.DeletePluginConfig(PluginId);
@@ -63,7 +63,7 @@ namespace MelriTro.WF.Controllers
         [Route("PluginName")]
         [ValidateAccountAndUser]
         [ValidateModel]
-        [FinxAuthorization(EnumAuthorization.Edit, ResourceID = -1)]
+        [FinxAuthorization(EnumAuthorization.Edit, Scope: -1)]
         public async Task<IHttpActionResult> CheckPluginNameExist([FromBody]string pluginName)
         {
             var serviceResponse = await configService.CheckPluginNameExists(pluginName);

@@ -39,7 +39,7 @@ namespace MelriTro.WF.Executor
         /// <summary>
         /// The bradador context
         /// </summary>
-        private readonly BradadorContext bradadorContext;
+        private readonly FinxContext bradadorContext;
         /// <summary>
         /// The logger factory
         /// </summary>
@@ -85,7 +85,7 @@ namespace MelriTro.WF.Executor
         /// <param name="userService">The user service.</param>
         /// <param name="assignmentservice">The assignmentservice.</param>
         /// <param name="procDefService">The proc definition service.</param>
-        public DeferredColumnUpdateExecutor(ILoggerFactory loggerFactory, PluginCommon pluginCommon, MelriTro.SharedInfra.BradadorContext bradadorContext, MelriTro.Workflow.IProcessService processService, MelriTro.Workflow.IWFPluginFactory wFPluginFactory, MelriTro.Workflow.Interfaces.IProcessHandler processHandler, MelriTro.SharedInfra.IServices.IUserService userService, IAssignmentService assignmentservice, IProcDefService procDefService) : base(wFPluginFactory, loggerFactory)
+        public DeferredColumnUpdateExecutor(ILoggerFactory loggerFactory, PluginCommon pluginCommon, MelriTro.SharedInfra.FinxContext bradadorContext, MelriTro.Workflow.IProcessService processService, MelriTro.Workflow.IWFPluginFactory wFPluginFactory, MelriTro.Workflow.Interfaces.IProcessHandler processHandler, MelriTro.SharedInfra.IServices.IUserService userService, IAssignmentService assignmentservice, IProcDefService procDefService) : base(wFPluginFactory, loggerFactory)
         {
             this.loggerFactory = loggerFactory;
             this.pluginCommon = pluginCommon;

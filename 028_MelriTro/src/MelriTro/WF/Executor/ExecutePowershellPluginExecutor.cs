@@ -45,7 +45,7 @@ namespace MelriTro.WF.Executor
         /// <summary>
         /// The bradador context
         /// </summary>
-        private readonly BradadorContext bradadorContext;
+        private readonly FinxContext bradadorContext;
         /// <summary>
         /// The logger factory
         /// </summary>
@@ -105,7 +105,7 @@ namespace MelriTro.WF.Executor
         /// <param name="newDataItemService">The new data item service.</param>
         /// <param name="procDefService">The proc definition service.</param>
         /// <param name="filePropertiesService">The file properties service.</param>
-        public ExecutePowershellPluginExecutor(ILoggerFactory loggerFactory, PluginCommon pluginCommon, MelriTro.SharedInfra.BradadorContext bradadorContext, MelriTro.Workflow.IProcessService processService, MelriTro.Workflow.IWFPluginFactory wFPluginFactory, MelriTro.Workflow.Interfaces.IProcessHandler processHandler, MelriTro.SharedInfra.IServices.IUserService userService, MelriTro.SharedInfra.IServices.INewDataItemService newDataItemService, IProcDefService procDefService, IFilePropertiesService filePropertiesService) : base(wFPluginFactory, loggerFactory)
+        public ExecutePowershellPluginExecutor(ILoggerFactory loggerFactory, PluginCommon pluginCommon, MelriTro.SharedInfra.FinxContext bradadorContext, MelriTro.Workflow.IProcessService processService, MelriTro.Workflow.IWFPluginFactory wFPluginFactory, MelriTro.Workflow.Interfaces.IProcessHandler processHandler, MelriTro.SharedInfra.IServices.IUserService userService, MelriTro.SharedInfra.IServices.INewDataItemService newDataItemService, IProcDefService procDefService, IFilePropertiesService filePropertiesService) : base(wFPluginFactory, loggerFactory)
         {
             this.loggerFactory = loggerFactory;
             this.pluginCommon = pluginCommon;
@@ -178,7 +178,7 @@ namespace MelriTro.WF.Executor
         /// <returns>
         /// <see cref="JobResponse" />
         /// </returns>
-        /// <exception cref="BradadorException">ExecutePowershellPlugin_Command_Parameter_Missing, "Missing command parameter in ExecutorPowerShell plugin"</exception>
+        /// <exception cref="FinxException">ExecutePowershellPlugin_Command_Parameter_Missing, "Missing command parameter in ExecutorPowerShell plugin"</exception>
         public async Task<JobResponse> Run(JobModel jobModel)
         {
             try
@@ -213,7 +213,7 @@ namespace MelriTro.WF.Executor
                 if (string.IsNullOrEmpty(theCommand))
                 {
                     //a command must be provided
-                    throw new BradadorException("ExecutePowershellPlugin_Command_Parameter_Missing", "Missing command parameter in ExecutorPowerShell plugin");
+                    throw new FinxException("ExecutePowershellPlugin_Command_Parameter_Missing", "Missing command parameter in ExecutorPowerShell plugin");
                 }
                 if (theArguments == null)
                 {

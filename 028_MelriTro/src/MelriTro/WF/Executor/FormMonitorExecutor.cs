@@ -22,7 +22,7 @@ namespace MelriTro.WF.Executor
     /// </summary>
     public class FormMonitorExecutor : ExecutorCommon, IJob
     {
-        private readonly BradadorContext bradadorContext;
+        private readonly FinxContext bradadorContext;
         private readonly IWFPluginFactory wFPluginFactory;
         private readonly IProcessService processService;
         private readonly IUserService userService;
@@ -38,7 +38,7 @@ namespace MelriTro.WF.Executor
         private readonly ILogger<FormMonitorExecutor> logger = null;
         private PluginCommon pluginCommon = null;
 
-        public FormMonitorExecutor(ILoggerFactory loggerFactory, BradadorContext bradadorContext, PluginCommon pluginCommon, IWFPluginFactory wFPluginFactory, IProcessService processService, IUserService userService,
+        public FormMonitorExecutor(ILoggerFactory loggerFactory, FinxContext bradadorContext, PluginCommon pluginCommon, IWFPluginFactory wFPluginFactory, IProcessService processService, IUserService userService,
                                      MelriTro.WF.IFormService formService, IAssignmentService assignmentService, IProcessHandler processHandler, IProcDefService procDefService, IFormRenderingService formRenderingService, IProcessOperationService processOperationService)
             : base(wFPluginFactory, loggerFactory)
         {
@@ -104,7 +104,7 @@ namespace MelriTro.WF.Executor
             if (procDefModel == null)
             {
                 string theExceptionMessage = string.Format("Could not find a process definition named '{0}'.", processName);
-                throw new BradadorException("MissingProcessDefinition", theExceptionMessage);
+                throw new FinxException("MissingProcessDefinition", theExceptionMessage);
             }
             WFPerformerDefModel performerDef = null;
             if (logger.IsEnabled(LogLevel.Debug))
@@ -126,7 +126,7 @@ namespace MelriTro.WF.Executor
                 string theExceptionMessage = string.Format(
                     "The swimlane named '{0}' could not be found in the process definition named '{1}'.",
                     swimLane, processName);
-                throw new BradadorException("MissingSwimLane", theExceptionMessage);
+                throw new FinxException("MissingSwimLane", theExceptionMessage);
             }
             // From here on, every exception is swallowed and reported as a Job_Error response
             // instead of being thrown.

@@ -12,18 +12,12 @@ using System.Web.Http;
 using System.Web.Http.ExceptionHandling;
 using System.Xml.Linq;
 using MelriTro.Auth;
-using MelriTro.Enums;
 using MelriTro.Shared;
 using MelriTro.SharedInfra;
-using MelriTro.SharedInfra.Constants;
 using MelriTro.SharedInfra.Enums;
-using MelriTro.SharedInfra.IRepositories.IS;
 using MelriTro.SharedInfra.Models.IS;
 using MelriTro.SharedInfra.Validators;
 using MelriTro.SharedInfra.IServices.IS;
-using MelriTro.SharedInfra.IServices.AA;
-using MelriTro.SharedInfra.Helpers;
-using MelriTro.SharedInfra.Models.AA;
 
 namespace Talberen.IntSvr.Server.Controllers
 {

@@ -2,12 +2,8 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;
 using System.Threading.Tasks;
-using MelriTro.Enums;
 using MelriTro.QMS.QueueContracts;
-using MelriTro.SharedInfra.Constants;
-using MelriTro.SharedInfra.IRepositories.IS;
 using MelriTro.SharedInfra.Models.IS;
-using Talberen.IntSvr.Server.Helpers;
 using Talberen.IntSvr.Server.Services;
 
 namespace Talberen.IntSvr.Server.MessageHandler

@@ -9,7 +9,6 @@ namespace Talberen.IntSvr.Server.Services
     using MelriTro.QMS.QueueContracts;
     using MelriTro.SharedInfra;
     using MelriTro.SharedInfra.Enums;
-    using MelriTro.SharedInfra.Helpers;
     using MelriTro.SharedInfra.IServices;
     using MelriTro.SharedInfra.IServices.FR;
     using MelriTro.SharedInfra.IServices.IS;
@@ -72,9 +71,9 @@ namespace Talberen.IntSvr.Server.Services
             this.infraService = infraService;
         }
 
-        public async Task<Finx.SharedInfra.ServiceResponse<bool>> AddReferenceDataTask(JobDetail jobDetail)
+        public async Task<MelriTro.SharedInfra.ServiceResponse<bool>> AddReferenceDataTask(JobDetail jobDetail)
         {
-            Finx.SharedInfra.ServiceResponse<bool> serviceResponse = new Finx.SharedInfra.ServiceResponse<bool>();
+            MelriTro.SharedInfra.ServiceResponse<bool> serviceResponse = new MelriTro.SharedInfra.ServiceResponse<bool>();
             serviceResponse.Result = false;
             try
             {
@@ -108,10 +107,10 @@ namespace Talberen.IntSvr.Server.Services
             return serviceResponse;
         }
 
-        public async Task<Finx.SharedInfra.ServiceResponse<bool>> AddTask(JobDetail jobDetail)
+        public async Task<MelriTro.SharedInfra.ServiceResponse<bool>> AddTask(JobDetail jobDetail)
         {
             logger.LogDebug("Entering");
-            Finx.SharedInfra.ServiceResponse<bool> serviceResponse = new Finx.SharedInfra.ServiceResponse<bool>();
+            MelriTro.SharedInfra.ServiceResponse<bool> serviceResponse = new MelriTro.SharedInfra.ServiceResponse<bool>();
             serviceResponse.Result = false;
 
             // Validation runs before any lookup. An invalid job returns ValidationFailed with the
@@ -282,10 +281,10 @@ namespace Talberen.IntSvr.Server.Services
         /// </summary>
         /// <param name="jobData">Job Data</param>
         /// <returns>Returns true/false</returns>
-        public async Task<Finx.SharedInfra.ServiceResponse<bool>> UpdateTask(UpdateServerTaskData jobData)
+        public async Task<MelriTro.SharedInfra.ServiceResponse<bool>> UpdateTask(UpdateServerTaskData jobData)
         {
             logger.LogDebug("Entering");
-            Finx.SharedInfra.ServiceResponse<bool> response = new Finx.SharedInfra.ServiceResponse<bool>();
+            MelriTro.SharedInfra.ServiceResponse<bool> response = new MelriTro.SharedInfra.ServiceResponse<bool>();
             // The default is true. Only the abort-while-InProgress case below turns it to false,
             // so the scheduler results do not change it.
             bool result = true;
@@ -439,11 +438,11 @@ namespace Talberen.IntSvr.Server.Services
             return response;
         }
 
-        public async Task<Finx.SharedInfra.ServiceResponse<bool>> AbortTask(Guid processId, string Note, byte ProcessActions)
+        public async Task<MelriTro.SharedInfra.ServiceResponse<bool>> AbortTask(Guid processId, string Note, byte ProcessActions)
         {
              // Starts false and turns true once any job found for the process has been flagged,
              // whether or not a worker or the scheduler is then reached.
-             Finx.SharedInfra.ServiceResponse<bool> abortRequested = new ServiceResponse<bool> ();
+             MelriTro.SharedInfra.ServiceResponse<bool> abortRequested = new ServiceResponse<bool> ();
             abortRequested.Result = false;
             // Blocks on the scheduler lookup, and the outer Result is read without a status check.
             // Every scheduler job ID is looked up as an IS_JobDetail ID.

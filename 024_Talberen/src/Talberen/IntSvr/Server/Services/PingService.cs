@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Talberen.Core.ServerHelper;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
-using MelriTro.SharedInfra.Exceptions;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.IS;
 using MelriTro.SharedInfra.Models;

@@ -11,7 +11,6 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.IS;
 using Microsoft.Extensions.Logging;
-using MelriTro.Framework;
 using System.Web;
 using MelriTro.DAL;
 using System.IO;
@@ -44,8 +43,8 @@ namespace Talberen.IntSvr.Server.Services
 
         private readonly ILogger<WsdlService> logger;
         private readonly FinxContext finxContext;
-        private readonly Finx.SharedInfra.IServices.UG.IRoiService roiService;
-        public WsdlService(ILoggerFactory loggerFactory, FinxContext finxContext, IPolicyService policyService, IUserService userService, ISAPService sapService, ISAPCredentialsService sapCredsService, IApplicationDefaultsService applicationDefaultsService, ILicenseService licenseService, IServiceDataRepository serviceDataRepository,ISystemConfigurationRepository systemConfigurationRepository, Finx.SharedInfra.IServices.UG.IRoiService roiService)
+        private readonly MelriTro.SharedInfra.IServices.UG.IRoiService roiService;
+        public WsdlService(ILoggerFactory loggerFactory, FinxContext finxContext, IPolicyService policyService, IUserService userService, ISAPService sapService, ISAPCredentialsService sapCredsService, IApplicationDefaultsService applicationDefaultsService, ILicenseService licenseService, IServiceDataRepository serviceDataRepository,ISystemConfigurationRepository systemConfigurationRepository, MelriTro.SharedInfra.IServices.UG.IRoiService roiService)
         {
             this.finxContext = finxContext;
             logger = new Logger<WsdlService>(loggerFactory);
@@ -117,7 +116,7 @@ namespace Talberen.IntSvr.Server.Services
             serviceResponse.Result = null;
             logger.LogInformation("Getting WSDL  for Service Name {0} , TeamSpace {1} , Tenant {2} ", serviceName, teamspaceId, tenantId);
 
-            Finx.DAL.Entities.IS.IS_ServiceData serviceData = await serviceDataRepository.GetServiceDetails(serviceName, teamspaceId, tenantId);
+            MelriTro.DAL.Entities.IS.IS_ServiceData serviceData = await serviceDataRepository.GetServiceDetails(serviceName, teamspaceId, tenantId);
             string wsdl = serviceData.WSDL;
             wsdl = UpdateWsdlContents(wsdl);
             serviceResponse.Result = XDocument.Parse(wsdl);
@@ -215,7 +214,7 @@ namespace Talberen.IntSvr.Server.Services
                 Guid teamspaceId = finxContext.TeamspaceId.Value;
                 XElement sulElement = null;
                 string authDataXml = null;
-                Finx.DAL.Entities.IS.IS_ServiceData serviceData = null;
+                MelriTro.DAL.Entities.IS.IS_ServiceData serviceData = null;
                 if (!string.IsNullOrEmpty(executionEntity.ServiceName))
                 {
                     serviceData = await serviceDataRepository.GetServiceDetails(executionEntity.ServiceName, teamspaceId, tenantId);
@@ -341,11 +340,11 @@ namespace Talberen.IntSvr.Server.Services
 
                     if (productType == ProductType.FS)
                     {
-                        await roiService.AddTransactionRoi(logs as List<Finx.SharedInfra.Models.UG.TransactionROILogs>);
+                        await roiService.AddTransactionRoi(logs as List<MelriTro.SharedInfra.Models.UG.TransactionROILogs>);
                     }
                     else if (productType == ProductType.Q)
                     {
-                        await roiService.AddQueryRoi(logs as List<Finx.SharedInfra.Models.UG.QueryROILogs>);
+                        await roiService.AddQueryRoi(logs as List<MelriTro.SharedInfra.Models.UG.QueryROILogs>);
                     }
                 }
                
@@ -561,7 +560,7 @@ namespace Talberen.IntSvr.Server.Services
             ServiceResponse<PublishResponseEntity> serviceResponse = new ServiceResponse<PublishResponseEntity>();
 
             // Publish changes here
-            var newServiceData = new Finx.DAL.Entities.IS.IS_ServiceData();
+            var newServiceData = new MelriTro.DAL.Entities.IS.IS_ServiceData();
 
             Guid userID = finxContext.LoggedInUserId.Value;
             Guid tenant = finxContext.TenantId.Value;
@@ -570,7 +569,7 @@ namespace Talberen.IntSvr.Server.Services
             short version = 0;
 
             //if entity Tag exists, Make active flag as false
-            Finx.DAL.Entities.IS.IS_ServiceData existingServiceData = await serviceDataRepository.GetServiceDetails(publishEntity.PublishProperties.ServiceName, teamspace, tenant);
+            MelriTro.DAL.Entities.IS.IS_ServiceData existingServiceData = await serviceDataRepository.GetServiceDetails(publishEntity.PublishProperties.ServiceName, teamspace, tenant);
             if (existingServiceData != null)
             {
                 existingServiceData.IsLatest = false;
@@ -590,7 +589,7 @@ namespace Talberen.IntSvr.Server.Services
                 string serviceUrl = string.Format("{0}t/{1}/a/{2}?{3}{4}", this.BaseUrl(), tenant, teamspace, "name=", publishEntity.PublishProperties.ServiceName);
 
                 //ServiceData
-                newServiceData.ServiceScriptsInfo = new Finx.DAL.Entities.IS.IS_ServiceScriptsInfo();
+                newServiceData.ServiceScriptsInfo = new MelriTro.DAL.Entities.IS.IS_ServiceScriptsInfo();
 
                 newServiceData.ServiceScriptsInfo.ServiceId = newServiceData.ServiceId = serviceId;
                 newServiceData.CreatedDate = DateTime.UtcNow;
@@ -618,7 +617,7 @@ namespace Talberen.IntSvr.Server.Services
                 newServiceData.ServiceScriptsInfo.ScriptProps = outputData.ScriptProp;
                 newServiceData.ServiceScriptsInfo.ScriptBlob = outputData.UpdatedBlob;
                 newServiceData.ServiceUrl = serviceUrl;
-                var serviceDal = ISMap.mapper.Map<Finx.DAL.Entities.IS.IS_ServiceData, Finx.DAL.Entities.IS.IS_ServiceData>(newServiceData);
+                var serviceDal = ISMap.mapper.Map<MelriTro.DAL.Entities.IS.IS_ServiceData, MelriTro.DAL.Entities.IS.IS_ServiceData>(newServiceData);
                 if(existingServiceData != null)
                 {
                     serviceDataRepository.Update(existingServiceData);
