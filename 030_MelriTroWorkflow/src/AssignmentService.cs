@@ -995,7 +995,7 @@ namespace MelriTro.Workflow
 
             if (thePerformers != null && thePerformers.Count() > 0)
             {
-                IPerformer _thePerformer = (IPerformer)thePerformers.ElementAt(0);
+                WF_Performer _thePerformer = thePerformers.ElementAt(0);
 
                 if (_thePerformer.FullName != null && _thePerformer.FullName.Length > 0)
                 {

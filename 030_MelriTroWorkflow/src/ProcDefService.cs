@@ -449,7 +449,7 @@ namespace MelriTro.Workflow
 
                                 if (!string.IsNullOrEmpty(xmlReader.GetAttribute("User")))
                                 {
-                                    var theUser = JsonConvert.DeserializeObject<User>(xmlReader.GetAttribute("User")).id;
+                                    var theUser = JsonConvert.DeserializeObject<Shared.User>(xmlReader.GetAttribute("User")).id;
                                     performerDef.UserID = theUser;
                                     theUser = null;
                                 }

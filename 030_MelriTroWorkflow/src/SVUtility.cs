@@ -127,10 +127,10 @@ namespace MelriTro.Workflow
             //hide the passwords from xrcml
             if (!string.IsNullOrEmpty(hidePWInMe))
             {
-                hiddenPWXRCMl = Shared.SVLogUtility.SearchAndHidePasswords(hiddenPWXRCMl, "\",\"domain=", "password=", "Password=XXXXXX");
-                hiddenPWXRCMl = Shared.SVLogUtility.SearchAndHidePasswords(hiddenPWXRCMl, "\",\"domain=\"", "Pwd=", "Password=XXXXXX");
-                hiddenPWXRCMl = Shared.SVLogUtility.SearchAndHidePasswords(hiddenPWXRCMl, "\",\"domain=", "Password=", "Password=XXXXXX");
-                hiddenPWXRCMl = Shared.SVLogUtility.SearchAndHidePasswords(hiddenPWXRCMl, "\",\"query=", "Pwd=", "Password=XXXXXX");
+                hiddenPWXRCMl = ZenteVex.SVCore.SVLogUtility.SearchAndHidePasswords(hiddenPWXRCMl, "\",\"domain=", "password=", "Password=XXXXXX");
+                hiddenPWXRCMl = ZenteVex.SVCore.SVLogUtility.SearchAndHidePasswords(hiddenPWXRCMl, "\",\"domain=\"", "Pwd=", "Password=XXXXXX");
+                hiddenPWXRCMl = ZenteVex.SVCore.SVLogUtility.SearchAndHidePasswords(hiddenPWXRCMl, "\",\"domain=", "Password=", "Password=XXXXXX");
+                hiddenPWXRCMl = ZenteVex.SVCore.SVLogUtility.SearchAndHidePasswords(hiddenPWXRCMl, "\",\"query=", "Pwd=", "Password=XXXXXX");
             }
 
             return hiddenPWXRCMl;

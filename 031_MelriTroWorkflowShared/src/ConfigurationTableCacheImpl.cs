@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Security.Policy;
 using MelriTro.SharedInfra;
 using MelriTro.Workflow.Interfaces;
+using ZenteVex.SVCore;
 using Microsoft.Extensions.Logging;
 
 namespace MelriTro.Workflow.Shared {

@@ -9,6 +9,7 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.Workflow.Interfaces;
+using ZenteVex.SVCore;
 
 namespace MelriTro.Workflow.Shared
 {

@@ -24,6 +24,16 @@ namespace MelriTro.Workflow.Shared
         /// None is 0 and placed last, but as the zero value it is still the default for an unset
         /// field rather than Manual.
         /// </summary>
-        None = 0
+        None = 0,
+
+        /// <summary>
+        /// No locking type of its own: the configured TaskLock setting applies
+        /// </summary>
+        ForProcessInstanceSettings = None,
+
+        /// <summary>
+        /// Same as Automatic: the task is locked while a performer works on it
+        /// </summary>
+        Task = Automatic
     }
 }

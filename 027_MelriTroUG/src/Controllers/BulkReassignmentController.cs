@@ -14,7 +14,6 @@ using System.Data.Entity;
 
 namespace MelriTro.UG.Controllers
 {
-    using global::MelriTro.SharedInfra.Enums.UG;
     using global::MelriTro.Shared;
     using Microsoft.Extensions.Logging;
     using Newtonsoft.Json;

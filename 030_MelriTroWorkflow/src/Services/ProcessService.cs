@@ -806,9 +806,9 @@ namespace MelriTro.Workflow.Services
                     assignment.Status == (int)WFAssignmentState.Review)
                 {
                     WFActivityDefModel actDef = procDefModel.WFActivityDef.Where(x => x.InternalTag == assignment.InternalTag).FirstOrDefault();
-                    // Only Join, MultipleSplit, Split and Finite activities are counted. An
-                    // ordinary task that is Assigned or in Review is not counted here.
-                    if (!((actDef.Type != WFActivityType.Join)
+                    // Gateway assignments (Join, MultipleSplit, Split) are not counted; every
+                    // other task that is Assigned or in Review is.
+                    if (((actDef.Type != WFActivityType.Join)
                         && (actDef.Type != WFActivityType.MultipleSplit)
                         && (actDef.Type != WFActivityType.Split))
                         || (actDef.Type == WFActivityType.Finite))

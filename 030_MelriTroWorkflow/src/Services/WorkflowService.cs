@@ -365,7 +365,7 @@ namespace MelriTro.Workflow.Services
                 }
                 if (!statusUpdate)
                 {
-                    ServiceResponse<SolutionFile> updatedFileResponse = await composerPackageService.UpdateSolutionFileStatusAsync(solFile, (short)Status.Production);
+                    ServiceResponse<SolutionFile> updatedFileResponse = await composerPackageService.UpdateSolutionFileStatusAsync(solFile, (short)MelriTro.FR.Constant.Status.Production);
                     if (updatedFileResponse.Errors.Count > 0)
                     {
                         #region Logging Step - 11

@@ -13,7 +13,6 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Models.WF;
 using MelriTro.SharedInfra.Validators;
 using MelriTro.UG;
-using MelriTro.Utils;
 using MelriTro.Workflow;
 using MelriTro.Workflow.Shared.Models;
 using MelriTro.Workflow.Shared.Models.Forms;

@@ -18,7 +18,6 @@ using MelriTro.SharedInfra.Models.FR;
 using MelriTro.SharedInfra.Models.IS;
 using MelriTro.SharedInfra.Models.UG;
 using MelriTro.SharedInfra.Scheduler;
-using MelriTro.SharedInfra.Utility;
 using MelriTro.Workflow;
 using MelriTro.Workflow.Interfaces;
 using MelriTro.Workflow.Shared;

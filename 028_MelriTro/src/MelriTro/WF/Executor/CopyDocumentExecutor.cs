@@ -11,7 +11,6 @@ using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.IS;
 using MelriTro.SharedInfra.Scheduler;
-using MelriTro.SharedInfra.Utility;
 using MelriTro.Workflow;
 using MelriTro.Workflow.Interfaces;
 using MelriTro.Workflow.Shared;

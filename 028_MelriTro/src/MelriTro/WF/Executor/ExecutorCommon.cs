@@ -5,7 +5,6 @@ using MelriTro.Plugins.PluginHelper;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Models;
-using MelriTro.SharedInfra.Models.Workflow;
 using MelriTro.WF.Interfaces;
 using MelriTro.Workflow;
 using MelriTro.Workflow.Shared;

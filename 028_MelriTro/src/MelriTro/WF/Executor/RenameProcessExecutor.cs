@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using MelriTro.DAL;
-using MelriTro.DAL.Constants;
 using MelriTro.Logging;
 using MelriTro.Plugins;
 using MelriTro.Plugins.PluginHelper;

@@ -9,7 +9,6 @@ using MelriTro.DAL;
 using MelriTro.QMS;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Services;
-using MelriTro.SharedInfra.FormPackageing;
 using MelriTro.Shared;
 using System.Linq;
 using System.IO;

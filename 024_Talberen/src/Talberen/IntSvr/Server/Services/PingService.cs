@@ -61,6 +61,17 @@ namespace Talberen.IntSvr.Server.Services
         }
 
         /// <summary>
+        /// Answers that the service is up.
+        /// </summary>
+        public async Task<ServiceResponse<string>> TestService()
+        {
+            var serviceResponse = new ServiceResponse<string>();
+            serviceResponse.Result = "Finx Server is running";
+            serviceResponse.ResponseStatus = ResponseStatus.Success;
+            return serviceResponse;
+        }
+
+        /// <summary>
         /// Test SAP connection
         /// </summary> 
         public async Task<ServiceResponse<bool>> TestSAPConnection(SAPServerConfigurationTestConnection sapServerConfiguration)
@@ -137,7 +148,7 @@ namespace Talberen.IntSvr.Server.Services
                 information.WindowCreds.UserName = !string.IsNullOrEmpty(sapServerConfiguration.WinUsername) ? $"{ sapServerConfiguration.WinDomain}\\{sapServerConfiguration.WinUsername}" : information.WindowCreds.UserName;
                 information.WindowCreds.Password = !string.IsNullOrEmpty(sapServerConfiguration.WinPassword) ? sapServerConfiguration.WinPassword : information.WindowCreds.Password;
 
-                string executionInformation = DataPreparator.Instance.GetExecInfo(information);
+                string executionInformation = DataPreparator.Instance.GetExecInfo(information, null, null);
 
                 // The logon details reach the handler only as the single string built by
                 // GetExecInfo.

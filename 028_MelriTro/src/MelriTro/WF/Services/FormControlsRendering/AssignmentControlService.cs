@@ -12,7 +12,6 @@ using MelriTro.Workflow;
 using MelriTro.Workflow.Interfaces;
 using MelriTro.Workflow.Shared;
 using MelriTro.WF.Interfaces;
-using MelriTro.WF.Utils;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.DAL.Entities.WF;
 using System.Threading.Tasks;

@@ -1,0 +1,1 @@
+global using Resources = Talberen.ralneDor.Localization.Resources;
