@@ -53,7 +53,7 @@ namespace MelriTro.Plugins
             if (string.IsNullOrEmpty(binding))
             {
                 logger.LogError("Missing binding parameter in copy attachment plugin");
-                throw new BradadorException("AddAttachment_Binding_Parameter_Missing", "Missing binding parameter in copy attachment plugin");
+                throw new FinxException("AddAttachment_Binding_Parameter_Missing", "Missing binding parameter in copy attachment plugin");
             }
 
             // A file path takes precedence; the copy from another process runs only when no file
@@ -128,13 +128,13 @@ namespace MelriTro.Plugins
                 else
                 {
                     logger.LogError("process Id not correct " + sourceprocessid);
-                    throw new BradadorException("AddAttachment_Invalid_ProcessId", "Invalid Process Id in copy attachment plugin");
+                    throw new FinxException("AddAttachment_Invalid_ProcessId", "Invalid Process Id in copy attachment plugin");
                 }
             }
             else
             {
                 logger.LogError("Invalid Parameters in copy attachment plugin");
-                throw new BradadorException("AddAttachment_Invalid_Parameter", "Invalid Parameters in copy attachment plugin");
+                throw new FinxException("AddAttachment_Invalid_Parameter", "Invalid Parameters in copy attachment plugin");
             }
             return true;
         }        

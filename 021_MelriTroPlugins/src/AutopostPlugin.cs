@@ -75,7 +75,7 @@ namespace MelriTro.Plugins
             {
                 logger.LogDebug("This datafile has SystemPost Enabled");
 
-                var preference = System.Threading.Tasks.Task.Run(async () => await applicationDefaultsService.GetPreferences(TeamSpaceId, (byte)FR.Constant.ResponsibilityCenter.TeamSpace, (byte)FR.Constant.Modules.DataManagement)).Result;
+                var preference = System.Threading.Tasks.Task.Run(async () => await applicationDefaultsService.GetPreferences(TeamSpaceId, (byte)SharedInfra.Enums.EnumResource.App, (byte)SharedInfra.Enums.EnumKeyCategory.Preferences)).Result;
                 if ((SharedInfra.ResponseStatus)preference.ResponseStatus != SharedInfra.ResponseStatus.Success)
                 {
                     logger.LogError("Preferences Not Found");

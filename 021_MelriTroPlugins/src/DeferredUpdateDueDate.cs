@@ -80,14 +80,14 @@ namespace MelriTro.Plugins
                 Comments = "",
                 CronExpression = "",
                 ProcessId = processId,
-                ProductType = Finx.FR.Constant.ProductType.Process,
+                ProductType = FR.Constant.ProductType.Process,
                 FileId = ItemId,
                 FileStoreId=listId,
                 JobName = "UpdateDueDate"
             };
 
             // add the job to the scheduler.
-            var task = Task.Run(async () => await jobManager.AddJob(job, false, (byte)JobType.PluginJob));
+            var task = Task.Run(async () => await jobManager.AddJob(job, false, (byte)JobExecutionType.LocalHost));
             // Blocks the workflow thread until the job is stored, so a failure to queue surfaces
             // here as an AggregateException rather than being lost.
             task.Wait();

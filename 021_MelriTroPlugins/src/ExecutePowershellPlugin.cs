@@ -77,14 +77,14 @@ namespace MelriTro.Plugins
                 Comments = "",
                 CronExpression = "",
                 ProcessId = processId,
-                ProductType = Finx.FR.Constant.ProductType.Process,
+                ProductType = FR.Constant.ProductType.Process,
                 FileId = ItemId,
                 FileStoreId=listId,
                 JobName = "ExecutePowershellPlugin"
             };
 
             // add the job to the scheduler.
-            var task = Task.Run(async () => await jobManager.AddJob(job, false, (byte)JobType.PluginJob));
+            var task = Task.Run(async () => await jobManager.AddJob(job, false, (byte)JobExecutionType.LocalHost));
             // Waits for the job to be stored so queueing errors surface in this step; the script
             // itself runs later and its result is not seen here.
             task.Wait();

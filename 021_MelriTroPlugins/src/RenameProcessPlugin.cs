@@ -82,7 +82,7 @@ namespace MelriTro.Plugins
 
             // Blocks until the job is stored. The result is not checked, and true is returned
             // whatever it is.
-            var isAdded = System.Threading.Tasks.Task.Run(async () => await jobManager.AddJob(job, false, SchedulerStatus.Scheduled));
+            var isAdded = System.Threading.Tasks.Task.Run(async () => await jobManager.AddJob(job, false, (byte)JobExecutionType.LocalHost));
             isAdded.Wait();
             var result = isAdded.Result;
             logger.LogDebug("Exiting");

@@ -199,11 +199,11 @@ namespace MelriTro.Plugins
                 // Get the column name.
                 // Odbc does not support parameterized queries, 
                 // so a SqlConnection is being used.
-                using (SqlConnection conn = new SqlConnection())
+                using (SqlConnection conn = new SqlConnection(theConnectionString))
                 {
                     try
                     {
-                        SqlCommand cmd = new SqlCommand();
+                        SqlCommand cmd = conn.CreateCommand();
                         conn.Open();
                         cmd.CommandText = theQuery;
                         // Put the fields in a format the database can accept
@@ -367,10 +367,10 @@ namespace MelriTro.Plugins
                     case EmailDataFile.None:
                         break;
                     default:
-                        bool _AttachmentAsDataFile = theEmailDataFile == EmailDataFile.Attachment
-                            || theEmailDataFile == EmailDataFile.Both;
-                        bool _LinkToDataFile = theEmailDataFile == EmailDataFile.Link
-                            || theEmailDataFile == EmailDataFile.Both;
+                        bool _AttachmentAsDataFile = theEmailDataFile == EmailDataFile.DataFileAsAttachment
+                            || theEmailDataFile == EmailDataFile.BothLinkAndAttachment;
+                        bool _LinkToDataFile = theEmailDataFile == EmailDataFile.LinkToDataFile
+                            || theEmailDataFile == EmailDataFile.BothLinkAndAttachment;
                         jobdata.Add("LinkToDataFile", _LinkToDataFile.ToString().ToLower());
                         jobdata.Add("AttachmentAsDataFile", _AttachmentAsDataFile.ToString().ToLower());
                         break;
@@ -402,7 +402,7 @@ namespace MelriTro.Plugins
                     JobName = "sendEmail"
                 };
 
-                var isAdded = System.Threading.Tasks.Task.Run(async () => await jobManager.AddJob(job, false, SchedulerStatus.Scheduled));
+                var isAdded = System.Threading.Tasks.Task.Run(async () => await jobManager.AddJob(job, false, (byte)JobExecutionType.LocalHost));
                 isAdded.Wait();
                 // The result of adding the job is ignored. The method returns true whether or not
                 // a job was scheduled.

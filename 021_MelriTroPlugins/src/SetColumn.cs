@@ -105,7 +105,7 @@ namespace MelriTro.Plugins
                                 Guid ProcessID = processId;
                                 WFProcessModel theProcess = Task.Run(async () => await this.processService.GetProcess(ProcessID)).Result;
 
-                                var response = Task.Run(async () => await (Task<SharedInfra.ServiceResponse<SharedInfra.Models.DataFileModel>>)dataFileService.CheckDataItemByNameAsync(finxContext, theProcess.LibraryId, theProcess.SolutionId_LibraryId, sValue));
+                                var response = Task.Run(async () => await dataFileService.CheckDataItemByNameAsync(finxContext, theProcess.LibraryId, theProcess.SolutionId_LibraryId, sValue));
 
                                 if (response.Result.Result == null)
                                     this.AddToSymbolTable(target, sValue, fileProperty);
@@ -224,7 +224,7 @@ namespace MelriTro.Plugins
             {
                 this.symTable.Add(target, sValue);
             }
-            else if (field.InternalType == typeof(User))
+            else if (field.InternalType == typeof(DAL.User))
             {
                 string sValueLower = sValue.ToString().ToLower();
                 // Matching ignores case and checks, among users with State 0, the id, email, user

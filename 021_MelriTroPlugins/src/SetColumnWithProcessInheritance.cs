@@ -93,7 +93,7 @@ namespace MelriTro.Plugins
                 theArguments = writer.ToString();
             }
 
-            Constant.ProcessDataItemType lType = Constant.ProcessDataItemType.All;
+            SharedInfra.Constant.ProcessDataItemType lType = SharedInfra.Constant.ProcessDataItemType.All;
             this.logger.LogDebug("About to get current process with processid: {0}", processId);
 
             Task<WFProcessModel> task;

@@ -34,6 +34,11 @@ namespace MelriTro.SharedInfra
         PartialContent = 11,
         InProgress = 12,
         NotAcceptable = 13,
-        ExecutionContinueForInvalidData = 14
+        ExecutionContinueForInvalidData = 14,
+        OK_200 = Success,
+        ERROR_1 = Error,
+        NOTFOUND_404 = NotFound,
+        CREATED_201 = Created,
+        ALREADY_EXISTS_409 = Conflict
     }
 }

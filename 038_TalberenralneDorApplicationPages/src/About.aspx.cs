@@ -4,15 +4,13 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.Client;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
 using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer;
 using Talberen.ralneDor.Localization;
-using Talberen.ralneDor.Localization.Resources.Talberen_Common;
+using Talberen.ralneDor.Localization.Resources;
 #region Namespace
 
 #endregion Namespace

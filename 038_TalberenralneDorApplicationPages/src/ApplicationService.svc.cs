@@ -1,6 +1,5 @@
 using System.Web.Services.Protocols;
 using System.Xml;
-using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer.Classes;
 using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer;
 using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
 using Talberen.ralneDor.Configuration;

@@ -5,7 +5,6 @@ using Microsoft.SharePoint;
 using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer;
 using System.Web.UI;
 using Microsoft.SharePoint.Utilities;
-using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer.Classes;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.Logging;
 using Talberen.ralneDor.Configuration;

@@ -5,7 +5,6 @@ using System.Data;
 using System.IO;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Administration.Backup;
 using Newtonsoft.Json;
 using Talberen.ralneDor.Logging;
 using Talberen.ralneDor.Configuration;
@@ -221,7 +220,7 @@ namespace Talberen.ralneDor.ApplicationPages
             {
                 objShuttleServices = new ShuttleServices();
                 // setup SharpZipLib code page as default to IBM 437
-                ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = 437;
+                ICSharpCode.SharpZipLib.Zip.ZipStrings.CodePage = 437;
 
                 zipFile = new ICSharpCode.SharpZipLib.Zip.ZipFile(properties.ListItem.File.OpenBinaryStream());
                 entry = zipFile.GetEntry("XML.Xml");

@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Security;
 
 using Talberen.ralneDor.Configuration;
 using Talberen.ralneDor.Logging;

@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
-using Talberen.ralneDor.ApplicationPages.DataAccessLayer.Queries;
 using Talberen.ralneDor.Logging;
 
 namespace Talberen.ralneDor.ApplicationPages

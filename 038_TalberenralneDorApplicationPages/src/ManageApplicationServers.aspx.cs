@@ -9,13 +9,11 @@ using System.Data;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer;
 using System.Linq.Expressions;
-using Utility = Microsoft.SharePoint.Utilities.Utility;
 using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
 using Talberen.ralneDor.Logging;
 using Talberen.ralneDor.Localization;
 using System.Text.RegularExpressions;
 
-using Resources = Talberen.ralneDor.Localization.Resources;
 using System.Globalization;
 
 namespace Talberen.ralneDor.ApplicationPages

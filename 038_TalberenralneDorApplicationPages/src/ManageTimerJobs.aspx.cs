@@ -15,7 +15,6 @@ using System.Linq.Expressions;
 using Talberen.ralneDor.Logging;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer;
-using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer.ApplicationCore;
 using Talberen.ralneDor.Localization;
 using Talberen.ralneDor.Localization.Resources;
 using System.Web.UI.WebControls;
@@ -228,12 +227,12 @@ namespace Talberen.ralneDor.ApplicationPages
                                     // Spaces are encoded as %20 for every product except WinEDT,
                                     // whose file URL is passed to the e-mail unchanged. For
                                     // example, "a b.xls" becomes "a%20b.xls".
-                                    jobFileUrl = Convert.ToInt32(dtJobDetails.Rows[0]["ProductId"].ToString()) == (int) Products.WinEDT ? dtJobDetails.Rows[0]["FileURL"].ToString() : dtJobDetails.Rows[0]["FileURL"].ToString().Replace(" ", "%20");
+                                    jobFileUrl = Convert.ToInt32(dtJobDetails.Rows[0]["ProductId"].ToString()) == (int) ProductId.WinEDT ? dtJobDetails.Rows[0]["FileURL"].ToString() : dtJobDetails.Rows[0]["FileURL"].ToString().Replace(" ", "%20");
                                     SendJobDeletedEmail(dtJobDetails.Rows[0]["SiteURL"].ToString(), jobFileUrl, dtJobDetails.Rows[0]["Runner"].ToString());
                                     // SPDataReview jobs also set the list item's Status to "Job
                                     // cancelled" and complete the review run task, so no review
                                     // waits on a job that will never run.
-                                    if (Convert.ToInt32(dtJobDetails.Rows[0]["ProductId"].ToString()) == (int)Products.SPDataReview)
+                                    if (Convert.ToInt32(dtJobDetails.Rows[0]["ProductId"].ToString()) == (int)ProductId.SPDataReview)
                                     {
                                         Hashtable fields = new Hashtable();
                                         fields.Add("Status", "Job cancelled");

@@ -195,12 +195,12 @@ namespace Talberen.ralneDor.ApplicationPages
                             objDataRow["Description"] = dr["Description"].ToString();
                             // Product type picks the edit page and label; any other product leaves
                             // URL and ProductName empty.
-                            if (dr["ProductTypeID"].ToString() == Convert.ToInt32(DataAccessLayer.ProductType.QueryShuttle).ToString())
+                            if (dr["ProductTypeID"].ToString() == Convert.ToInt32(EnuProductType.queryShuttle).ToString())
                             {
                                 objDataRow["URL"] = "ServerPolicy_QS.aspx";
                                 objDataRow["ProductName"] = "QUERY";
                             }
-                            else if (dr["ProductTypeID"].ToString() == Convert.ToInt32(DataAccessLayer.ProductType.TransactionShuttle).ToString())
+                            else if (dr["ProductTypeID"].ToString() == Convert.ToInt32(EnuProductType.TransactionShuttle).ToString())
                             {
                                 objDataRow["URL"] = "ServerPolicy.aspx";
                                 objDataRow["ProductName"] = "TRANSACTION";

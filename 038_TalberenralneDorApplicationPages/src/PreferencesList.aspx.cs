@@ -10,8 +10,6 @@ namespace Talberen.ralneDor.ApplicationPages
     using System.Xml;
     using System.IO;
 
-    using BusinessAccessLayer = Talberen.ralneDor.ApplicationPages.BusinessAccessLayer;
-    using DataAccessLayer = Talberen.ralneDor.ApplicationPages.DataAccessLayer;
     using CommonConstants = Talberen.ralneDor.ApplicationPages.Common;
     using SPCommonFunctions = Talberen.ralneDor.ApplicationPages.Common.SPCommonFunctions;
 

@@ -9,7 +9,6 @@ using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
 using Talberen.ralneDor.Localization;
 using Talberen.ralneDor.Logging;
-using Resources = Talberen.ralneDor.Localization.Resources;
 
 namespace Talberen.ralneDor.ApplicationPages
 {

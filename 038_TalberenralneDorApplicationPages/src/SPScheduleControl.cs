@@ -8,5 +8,7 @@ namespace Talberen.ralneDor.ApplicationPages
     public abstract class SPScheduleControl : UserControl
     {
         public abstract Microsoft.SharePoint.SPSchedule Schedule { get; set; }
+
+        public bool IsEditMode { get; set; }
     }
 }

@@ -17,6 +17,7 @@ using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer;
 using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
 using System.Globalization;
+using Roles = Talberen.ralneDor.ApplicationPages.BusinessAccessLayer.Roles;
 #endregion
 
 namespace Talberen.ralneDor.ApplicationPages

@@ -9,7 +9,6 @@ using System.Web.UI.WebControls.WebParts;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Linq;
 
 using Talberen.ralneDor.ApplicationPages;
 using Talberen.ralneDor.ApplicationPages.DataAccessLayer;

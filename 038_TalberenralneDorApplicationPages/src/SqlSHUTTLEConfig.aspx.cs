@@ -20,7 +20,6 @@ using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.Localization;
 using Talberen.ralneDor.Logging;
-using Resources = Talberen.ralneDor.Localization.Resources;
 
 namespace Talberen.ralneDor.ApplicationPages
 {

@@ -10,7 +10,6 @@ using Microsoft.SharePoint.Administration;
 
 using System.Diagnostics;
 using Utilities = Talberen.UtilityFunctions;
-using SPUtil = Talberen.UtilityFunctions.SPUtilities;
 
 namespace Talberen.ralneDor.ApplicationPages
 {

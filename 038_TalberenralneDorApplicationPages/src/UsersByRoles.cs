@@ -18,9 +18,7 @@ using System.IO;
 using System.Web.UI;
 using System.Linq.Expressions;
 using System.Threading;
-using SPFunctions = Talberen.ralneDor.ApplicationPages.Common.SPFunctions;
 using SPResources = Talberen.ralneDor.Localization.SPResources;
-using Resources = Talberen.ralneDor.Localization.Resources;
 
 namespace Talberen.ralneDor.ApplicationPages
 {

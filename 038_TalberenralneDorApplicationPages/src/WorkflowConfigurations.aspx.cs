@@ -11,10 +11,8 @@ using Talberen.ralneDor.Logging;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.ApplicationPages.DataAccessLayer;
 using Talberen.ralneDor.Localization;
-using Talberen.ralneDor.Localization.Resources.Talberen_Products;
-using Talberen.ralneDor.Localization.Resources.Talberen_Common;
+using Talberen.ralneDor.Localization.Resources;
 using System.Diagnostics;
-using Microsoft.SharePoint.JSGrid;
 using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer;
 using System.Globalization;
 #region Namespace

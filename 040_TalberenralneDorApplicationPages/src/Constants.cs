@@ -575,4 +575,13 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         public const string strLocalComputerUser = "LocalComputerUser";
         public const string strLocalDomainUser = "DomainUser";
     }
+
+    /// <summary>Developer proficiency level ids (1 basic, 2 standard, 3 advanced) and a flag's default.</summary>
+    public struct CommonConstants
+    {
+        public const int INT_ONE = 1;
+        public const int INT_TWO = 2;
+        public const int INT_THREE = 3;
+        public const bool BOOL_FALSE = false;
+    }
 }

@@ -11,6 +11,9 @@ namespace Talberen.ralneDor.ApplicationPages.Common
 		TransactionServer = Transaction,
 		Query = 1003,
 		CentralAdmin = 5001,
-		Reviewer = 5006
+		Reviewer = 5006,
+		// Jobs of the Excel client and of the data review are queued as transaction jobs.
+		WinEDT = Transaction,
+		SPDataReview = Transaction
 	}
 }

@@ -56,6 +56,32 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(pdtUniversal, DateTimeKind.Utc), objZone);
         }
 
+        /// <summary>The local clock time of the named time zone as UTC.</summary>
+        public static DateTime ToUniversalTime(string pstrStandardName, DateTime pdtLocal)
+        {
+            TimeZoneInfo objZone = FromStandardName(pstrStandardName).objZone;
+            return TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(pdtLocal, DateTimeKind.Unspecified), objZone);
+        }
+
+        /// <summary>Every time zone of this machine, Index being its place in the machine's list.</summary>
+        public static TimeZoneInformation[] EnumZones()
+        {
+            System.Collections.ObjectModel.ReadOnlyCollection<TimeZoneInfo> objZones = TimeZoneInfo.GetSystemTimeZones();
+            TimeZoneInformation[] arrZones = new TimeZoneInformation[objZones.Count];
+            for (int i = 0; i < objZones.Count; i++)
+            {
+                arrZones[i] = FromZone(objZones[i]);
+                arrZones[i].Index = i;
+            }
+            return arrZones;
+        }
+
         public override string ToString() { return DisplayName; }
+    }
+
+    /// <summary>Orders time zones by their Index.</summary>
+    public sealed class TimeZoneComparer : System.Collections.Generic.IComparer<TimeZoneInformation>
+    {
+        public int Compare(TimeZoneInformation x, TimeZoneInformation y) { return x.Index.CompareTo(y.Index); }
     }
 }

@@ -9,9 +9,11 @@ namespace Microsoft.SharePoint
 {
     public class SPFeature
     {
-        internal SPFeature(Guid id) { DefinitionId = id; }
+        internal SPFeature(Guid id, object parent) { DefinitionId = id; Parent = parent; }
 
         public Guid DefinitionId { get; private set; }
+        /// <summary>The web, site or web application the feature is activated on.</summary>
+        public object Parent { get; private set; }
         public SPFeatureDefinition Definition { get { return new SPFeatureDefinition(DefinitionId); } }
     }
 
@@ -27,6 +29,9 @@ namespace Microsoft.SharePoint
     public class SPFeatureCollection : IEnumerable<SPFeature>
     {
         private readonly List<SPFeature> features = new List<SPFeature>();
+        private readonly object parent;
+
+        internal SPFeatureCollection(object parent) { this.parent = parent; }
 
         public int Count { get { return features.Count; } }
 
@@ -38,7 +43,7 @@ namespace Microsoft.SharePoint
         {
             SPFeature feature = this[featureId];
             if (feature == null)
-                features.Add(feature = new SPFeature(featureId));
+                features.Add(feature = new SPFeature(featureId, parent));
             else if (!force)
                 throw new InvalidOperationException("Feature is already activated: " + featureId);
             return feature;
@@ -79,6 +84,7 @@ namespace Microsoft.SharePoint
 
         public int Count { get { return receivers.Count; } }
         public SPEventReceiverDefinition this[int index] { get { return receivers[index]; } }
+        public SPEventReceiverDefinition this[Guid eventReceiverId] { get { return receivers.First(r => r.Id == eventReceiverId); } }
 
         public void Add(SPEventReceiverType receiverType, string assembly, string className)
         {
@@ -111,12 +117,101 @@ namespace Microsoft.SharePoint
 
     public class SPItemEventReceiver : SPEventReceiverBase
     {
+        public virtual void ItemAdding(SPItemEventProperties properties) { }
+        public virtual void ItemAdded(SPItemEventProperties properties) { }
+        public virtual void ItemUpdating(SPItemEventProperties properties) { }
+        public virtual void ItemDeleting(SPItemEventProperties properties) { }
+    }
+
+    public class SPWebEventReceiver : SPEventReceiverBase
+    {
+        public virtual void WebDeleting(SPWebEventProperties properties) { }
+    }
+
+    public abstract class SPFeatureReceiver
+    {
+        public virtual void FeatureActivated(SPFeatureReceiverProperties properties) { }
+        public virtual void FeatureDeactivating(SPFeatureReceiverProperties properties) { }
+        public virtual void FeatureInstalled(SPFeatureReceiverProperties properties) { }
+        public virtual void FeatureUninstalling(SPFeatureReceiverProperties properties) { }
+    }
+
+    public class SPFeatureReceiverProperties
+    {
+        public SPFeatureReceiverProperties(SPFeature feature) { Feature = feature; }
+
+        public SPFeature Feature { get; private set; }
+    }
+
+    public class SPEventPropertiesBase
+    {
+        public bool Cancel { get; set; }
+        public string ErrorMessage { get; set; }
+        public Guid SiteId { get; set; }
+        public string UserLoginName { get; set; }
+    }
+
+    /// <summary>The event of one list item: the receiver reads the item and may cancel with a message.</summary>
+    public class SPItemEventProperties : SPEventPropertiesBase
+    {
+        public SPItemEventProperties(SPListItem listItem)
+        {
+            ListItem = listItem;
+            SiteId = listItem.Web.Site.ID;
+        }
+
+        public SPListItem ListItem { get; private set; }
+        public Guid ListId { get { return ListItem.ParentList.ID; } }
+        public string ListTitle { get { return ListItem.ParentList.Title; } }
+        public string WebUrl { get { return ListItem.Web.Url; } }
+        public string RelativeWebUrl { get { return ListItem.Web.ServerRelativeUrl; } }
+        public SPWeb Web { get { return ListItem.Web; } }
+        public string BeforeUrl { get { return ListItem.Url; } }
+    }
+
+    public class SPWebEventProperties : SPEventPropertiesBase
+    {
+        public SPWebEventProperties(SPWeb web)
+        {
+            Web = web;
+            SiteId = web.Site.ID;
+        }
+
+        public SPWeb Web { get; private set; }
     }
 
     public class SPRegionalSettings
     {
         public SPTimeZone TimeZone { get; set; } = new SPTimeZone(TimeZoneInfo.Local);
         public uint LocaleId { get; set; } = (uint)CultureInfo.CurrentCulture.LCID;
+
+        /// <summary>The machine's current UI culture is the one installed language.</summary>
+        public static SPLanguageCollection GlobalInstalledLanguages { get { return new SPLanguageCollection { new SPLanguage(CultureInfo.CurrentUICulture.LCID) }; } }
+    }
+
+    public class SPLanguage
+    {
+        public SPLanguage(int lcid) { LCID = lcid; }
+
+        public int LCID { get; private set; }
+    }
+
+    public class SPLanguageCollection : List<SPLanguage>
+    {
+    }
+
+    /// <summary>A text with a value per UI culture.</summary>
+    public class SPUserResource
+    {
+        private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+
+        public void SetValueForUICulture(CultureInfo cultureInfo, string value) { values[cultureInfo.Name] = value; }
+
+        public string GetValueForUICulture(CultureInfo cultureInfo)
+        {
+            string value;
+            return values.TryGetValue(cultureInfo.Name, out value) ? value : null;
+        }
     }
 
     /// <summary>A time zone, backed by the machine's TimeZoneInfo.</summary>

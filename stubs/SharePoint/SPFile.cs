@@ -103,6 +103,9 @@ namespace Microsoft.SharePoint
 
         public SPUser Author { get; internal set; }
 
+        /// <summary>The property bag of the file's item.</summary>
+        public Hashtable Properties { get { return Item == null ? new Hashtable() : Item.Properties; } }
+
         public void SaveBinary(byte[] file) { content = (byte[])file.Clone(); }
 
         public SPUser CheckedOutByUser { get; private set; }
@@ -176,6 +179,15 @@ namespace Microsoft.SharePoint
         }
 
         public int Count { get { return Files.Count(); } }
+
+        public SPFile this[string urlOfFile]
+        {
+            get
+            {
+                string name = urlOfFile.Substring(urlOfFile.LastIndexOf('/') + 1);
+                return Files.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)) ?? throw new ArgumentException("File not found: " + urlOfFile);
+            }
+        }
 
         /// <summary>Adds a file to this folder, or by a URL of the form "Library/Folder/Name" under its web.</summary>
         public SPFile Add(string urlOfFile, byte[] file) { return Add(urlOfFile, file, true); }

@@ -47,6 +47,17 @@ namespace Microsoft.SharePoint
             return lists.FirstOrDefault(l => string.Equals(l.Title, listTitle, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>A list from a feature's template: its URL names the root folder; one with a document template is a library.</summary>
+        public Guid Add(string title, string description, string url, string featureId, int templateType, string docTemplateType, SPListTemplate.QuickLaunchOptions quickLaunchOptions)
+        {
+            SPList list = new SPList(web, title, description, (SPListTemplateType)templateType, url, docTemplateType != null ? SPBaseType.DocumentLibrary : SPBaseType.GenericList);
+            list.OnQuickLaunch = quickLaunchOptions == SPListTemplate.QuickLaunchOptions.On;
+            lists.Add(list);
+            return list.ID;
+        }
+
+        public Guid Add(string title, string description, SPListTemplate template) { return Add(title, description, template.Type); }
+
         public Guid Add(string title, string description, SPListTemplateType templateType)
         {
             SPList list = new SPList(web, title, description, templateType);
@@ -67,14 +78,19 @@ namespace Microsoft.SharePoint
         internal readonly List<SPListItem> items = new List<SPListItem>();
 
         internal SPList(SPWeb web, string title, string description, SPListTemplateType templateType)
+            : this(web, title, description, templateType, title.Replace(" ", string.Empty), templateType == SPListTemplateType.DocumentLibrary ? SPBaseType.DocumentLibrary : SPBaseType.GenericList)
+        {
+        }
+
+        internal SPList(SPWeb web, string title, string description, SPListTemplateType templateType, string url, SPBaseType baseType)
         {
             ParentWeb = web;
             ID = Guid.NewGuid();
             Title = title;
             Description = description;
             BaseTemplate = templateType;
-            BaseType = templateType == SPListTemplateType.DocumentLibrary ? SPBaseType.DocumentLibrary : SPBaseType.GenericList;
-            RootFolder = new SPFolder(this, null, title.Replace(" ", string.Empty));
+            BaseType = baseType;
+            RootFolder = new SPFolder(this, null, url);
             Fields = new SPFieldCollection(this);
             Fields.Add("Title", SPFieldType.Text, false);
             Views = new SPViewCollection(this);
@@ -100,6 +116,9 @@ namespace Microsoft.SharePoint
         public SPWorkflowAssociationCollection WorkflowAssociations { get; private set; }
         public SPEventReceiverDefinitionCollection EventReceivers { get; private set; }
         public bool EnableVersioning { get; set; }
+        public bool ForceCheckout { get; set; }
+        public bool EnableAssignToEmail { get; set; }
+        public SPUserResource DescriptionResource { get; } = new SPUserResource();
         public bool ContentTypesEnabled { get; set; }
         public bool OnQuickLaunch { get; set; }
         public bool Hidden { get; set; }
@@ -146,6 +165,12 @@ namespace Microsoft.SharePoint
         public SPWorkflowAssociation UpdateWorkflowAssociation(SPWorkflowAssociation association) { return association; }
 
         public void Delete() { ParentWeb.Lists.Delete(ID); }
+
+        public Guid Recycle()
+        {
+            Delete();
+            return ID;
+        }
     }
 
     internal static class Caml
@@ -316,6 +341,31 @@ namespace Microsoft.SharePoint
         }
 
         public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
+    }
+
+    public class SPListTemplate
+    {
+        public enum QuickLaunchOptions { Off = 0, On = 1, DoNotChange = 2 }
+
+        internal SPListTemplate(string internalName, SPListTemplateType type)
+        {
+            InternalName = internalName;
+            Type = type;
+        }
+
+        public string InternalName { get; private set; }
+        public SPListTemplateType Type { get; private set; }
+    }
+
+    /// <summary>The built-in list templates.</summary>
+    public class SPListTemplateCollection : List<SPListTemplate>
+    {
+        internal SPListTemplateCollection()
+        {
+            Add(new SPListTemplate("custlist", SPListTemplateType.GenericList));
+            Add(new SPListTemplate("doclib", SPListTemplateType.DocumentLibrary));
+            Add(new SPListTemplate("tasks", SPListTemplateType.Tasks));
+        }
     }
 
     public enum SPFileSystemObjectType { Invalid = -1, File = 0, Folder = 1, Web = 2 }

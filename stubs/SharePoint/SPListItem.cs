@@ -29,7 +29,12 @@ namespace Microsoft.SharePoint
         public bool DoesUserHavePermissions(SPUser user, SPBasePermissions permissionMask) { return true; }
     }
 
-    public class SPListItem : SPSecurableObject
+    public abstract class SPItem : SPSecurableObject
+    {
+        public abstract object this[string fieldName] { get; set; }
+    }
+
+    public class SPListItem : SPItem
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private bool added;
@@ -72,7 +77,7 @@ namespace Microsoft.SharePoint
         public Guid ParentListId { get { return ParentList.ID; } }
         public SPWorkflowTaskCollection Tasks { get; } = new SPWorkflowTaskCollection();
 
-        public object this[string fieldName]
+        public override object this[string fieldName]
         {
             get
             {

@@ -258,4 +258,9 @@ namespace Microsoft.SharePoint
     {
         public SPException(string message) : base(message) { }
     }
+
+    public class SPDuplicateObjectException : SPException
+    {
+        public SPDuplicateObjectException(string message) : base(message) { }
+    }
 }

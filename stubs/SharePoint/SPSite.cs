@@ -63,7 +63,12 @@ namespace Microsoft.SharePoint
             get { return data.workflowManager ?? (data.workflowManager = new SPWorkflowManager()); }
         }
 
-        public SPFeatureCollection Features { get { return RootWeb.Features; } }
+        /// <summary>The features activated on the site collection (the root web has its own).</summary>
+        public SPFeatureCollection Features { get { return data.features ?? (data.features = new SPFeatureCollection(data)); } }
+        private SPFeatureCollection features;
+
+        public SPAudit Audit { get { return data.audit ?? (data.audit = new SPAudit()); } }
+        private SPAudit audit;
 
         public SPWeb OpenWeb() { return RootWeb; }
 
@@ -91,7 +96,7 @@ namespace Microsoft.SharePoint
             SiteUsers = new SPUserCollection(this);
             SiteGroups = new SPGroupCollection(this);
             RoleDefinitions = new SPRoleDefinitionCollection(this);
-            Features = new SPFeatureCollection();
+            Features = new SPFeatureCollection(this);
             ContentTypes = new SPContentTypeCollection();
             RegionalSettings = new SPRegionalSettings();
             Properties = new SPPropertyBag();
@@ -122,6 +127,15 @@ namespace Microsoft.SharePoint
         public SPPropertyBag Properties { get; private set; }
         public SPWorkflowTemplateCollection WorkflowTemplates { get; private set; }
         public SPEventReceiverDefinitionCollection EventReceivers { get; } = new SPEventReceiverDefinitionCollection();
+        public Navigation.SPNavigation Navigation { get; } = new Navigation.SPNavigation();
+        public SPListTemplateCollection ListTemplates { get; } = new SPListTemplateCollection();
+        public string MasterUrl { get; set; }
+        public string CustomMasterUrl { get; set; }
+        public string CustomJavaScriptFileUrl { get; set; }
+        public int UIVersion { get; set; } = 15;
+
+        /// <summary>The web's owners group: the first group whose name ends in " Owners", else null.</summary>
+        public SPGroup AssociatedOwnerGroup { get { return SiteGroups.FirstOrDefault(g => g.Name.EndsWith(" Owners", StringComparison.OrdinalIgnoreCase)); } }
         public bool Exists { get { return true; } }
         public SPWeb ParentWeb { get; private set; }
         public bool IsRootWeb { get { return ParentWeb == null; } }

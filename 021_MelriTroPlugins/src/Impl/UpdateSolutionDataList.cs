@@ -243,7 +243,7 @@ namespace MelriTro.Plugins.Impl
             theArgumentsXml = FormXml;
             System.Collections.Hashtable argsThatTest = ParseArguments(arguments, false);
             ProcessArgumentSubstitutions(argsThatTest, theArgumentsXml);
-            MelriTro.Workflow.WFEvaluator evaluator = new Finx.Workflow.WFEvaluator(null, loggerFactory);
+            MelriTro.Workflow.WFEvaluator evaluator = new MelriTro.Workflow.WFEvaluator(null, loggerFactory);
 
             #endregion
             

@@ -840,14 +840,14 @@ namespace MelriTro.Plugins.PluginHelper
         }
 
         /// <summary>
-        /// When IsDataFile is set, the lookup uses LibraryType.Data instead of the instance's
+        /// When IsDataFile is set, the lookup uses LibraryType.DataFile instead of the instance's
         /// library type.
         /// </summary>
         protected MelriTro.SharedInfra.Models.UG.FileProperties GetFileProperties(FinxContext finxContext, bool IsDataFile = false)
         {
             var librarytype = this.librarytype;
             if (IsDataFile)
-                librarytype = LibraryType.Data;
+                librarytype = LibraryType.DataFile;
 
             // A value already held in fileProperties is returned before librarytype is consulted.
             // In that case IsDataFile has no effect.

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Collections.Generic;
 using MelriTro.DAL.Entities;
@@ -263,7 +264,8 @@ namespace MelriTro.Scheduler.CommonFunctions
         public static List<string> GetAllActiveHosts()
         {
             List<string> hostList = new List<string>();
-            hostList.Add("host01.example");
+            // The host comes from the "SchedulerHost" setting; by default this machine.
+            hostList.Add(ConfigurationManager.AppSettings["SchedulerHost"] ?? Environment.MachineName);
             return hostList;
         
         }

@@ -44,17 +44,17 @@ namespace Services
                 // defaults, with no ProductType, schema or props, and the action still runs.
                 switch (solutionSchema.SolutionType)
                 {
-                    case ReferenceSchemaType.Solution:
-                        createRFQActionData.ProductType = ProductType.SM.ToString();
+                    case ReferenceSchemaType.Query:
+                        createRFQActionData.ProductType = ProductType.ReferenceData.ToString();
                         createRFQActionData.JsonString = jsonSchema;
                         createRFQActionData.ScriptBlob = solutionSchema.FileBlob;
                         createRFQActionData.ScriptProps = scriptProps;
                         break;
                     // Next-generation and BDC solutions pass no ScriptBlob; only the plain
                     // Solution type sends the uploaded file.
-                    case ReferenceSchemaType.NextGenerationSolutions:
-                    case ReferenceSchemaType.BDCSolutions:
-                        createRFQActionData.ProductType = ProductType.SM.ToString();
+                    case ReferenceSchemaType.Manual:
+                    case ReferenceSchemaType.ExcelTemplate:
+                        createRFQActionData.ProductType = ProductType.ReferenceData.ToString();
                         createRFQActionData.JsonString = jsonSchema;
                         createRFQActionData.ScriptProps = scriptProps;
                         break;
@@ -132,7 +132,7 @@ namespace Services
             {
                 var inData = new GetSchemaActionData
                 {
-                    ProductType = ProductType.SM.ToString(),
+                    ProductType = ProductType.ReferenceData.ToString(),
                     JsonString = string.Empty,
                     ScriptBlob = downloadSchema.FileBlob,
                     ScriptProps = scriptProps

@@ -10,6 +10,10 @@ namespace MelriTro.SharedInfra.Enums
 		Deleted,
 		Added,
 		Invalid,
-		NotDeleted
+		NotDeleted,
+		Newly_Added,
+		Exists,
+		Not_Exists,
+		Not_Exists_In_Group
 	}
 }

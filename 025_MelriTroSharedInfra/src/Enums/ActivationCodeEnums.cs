@@ -25,6 +25,14 @@ namespace MelriTro.SharedInfra.Enums
         Errored = 8,
         Completed = 9,
         FailedToQueue = 10,
-        LicenseFileTemperedOrInvalid = 11
+        LicenseFileTemperedOrInvalid = 11,
+        Starting = 12,
+        SentToCrm = 13,
+        LicenseCreated = 14,
+        FailedToCreateLicense = 15,
+        FailedToSendToCRM = 16,
+        LicenseFileWriteFailed = 17,
+        LicenseFileTampered = LicenseFileTemperedOrInvalid,
+        Done = Completed
     }
 }

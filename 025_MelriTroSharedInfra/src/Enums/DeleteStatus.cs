@@ -7,6 +7,8 @@ namespace MelriTro.SharedInfra.Enums
     {
         NotStarted = 0,
         InProgress = 1,
-        Completed = 2
+        Completed = 2,
+        Scheduled = 3,
+        StatusNotSet = 4
     }
 }

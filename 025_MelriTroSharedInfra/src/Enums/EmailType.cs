@@ -6,6 +6,7 @@ namespace MelriTro.SharedInfra.Enums
     public enum EmailType : byte
     {
         HTML = 1,
-        Text
+        Text,
+        Workflow
     }
 }

@@ -12,8 +12,13 @@ namespace MelriTro.SharedInfra.Enums
 		LibrarySchema=5,
 		Email=6,
 		TenantPreference = 7,
-		ReferenceData  = 8
-
-
+		ReferenceData  = 8,
+		Authorization = 9,
+		Custom = 10,
+		OdcTemplate = 11,
+		Shared = 12,
+		AuthorzationField = Authorization,
+		EmailSetting = Email,
+		EmailSettings = Email
 	}
 }

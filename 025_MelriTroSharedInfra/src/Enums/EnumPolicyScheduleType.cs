@@ -7,6 +7,9 @@ namespace MelriTro.SharedInfra.Enums
     {
         Standard = 1,
         Weekly,
-        Monthly
+        Monthly,
+        Predefined = 4,
+        Day = 5,
+        Date = 6
     }
 }

@@ -9,6 +9,9 @@ namespace MelriTro.SharedInfra.Enums
         /// Implicit values from 0.
         /// </summary>
         App,
-        Users
+        Users,
+        Global,
+        Tenant,
+        User
     }
 }

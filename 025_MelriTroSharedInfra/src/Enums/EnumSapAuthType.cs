@@ -11,6 +11,13 @@ namespace MelriTro.SharedInfra.Enums
 		SiteMinder,
 		X509,
 		SAPSSO,
-		CyberSafeSSO
+		CyberSafeSSO,
+		Login = 7,
+		SingleSignOn = 8,
+		SingleSignOnTicket = 9,
+		SncLogonWithUserPasswod = 10,
+		None = Default,
+		SNC = ActivateSNC,
+		EnterprisePortal = SAPEnterprisePortal
 	}
 }

@@ -10,6 +10,11 @@ namespace MelriTro.SharedInfra.Enums
         /// </summary>
         Tenant,
         Teamspace,
-        Library
+        Library,
+        WorkBench,
+        Global,
+        Runner,
+        System,
+        TeamSpace = Teamspace
     }
 }

@@ -21,5 +21,8 @@ namespace MelriTro.SharedInfra.Enums
         /// Tenant Preferences - Auditsettings config.
         /// </summary>
         AuditSettings,
+        ADSettings,
+        LoggingAuditing,
+        EmailSettings
     }
 }

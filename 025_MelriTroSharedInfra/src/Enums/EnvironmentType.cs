@@ -8,6 +8,10 @@ namespace MelriTro.SharedInfra.Enums
 		Production=1,
 		Development =2,
 		QA =3,
-		Staging =4
+		Staging =4,
+		SANDBOX = 5,
+		BASE_SANDBOX = 6,
+		POC = 7,
+		PRODUCTION = Production
 	}
 }

@@ -6,6 +6,8 @@ namespace MelriTro.SharedInfra.Enums
 	public enum FoundationType : byte
 	{
 		Enterprise = 1,
-		Workgroup =2 
+		Workgroup =2,
+		FOUNDATION = 3,
+		RELEASE = 4
 	}
 }

@@ -8,6 +8,7 @@ namespace MelriTro.SharedInfra.Enums
         DataFile=1,
         Solution,
         Library,
-        Teamspace
+        Teamspace,
+        L5_Teamspace = 5
     }
 }

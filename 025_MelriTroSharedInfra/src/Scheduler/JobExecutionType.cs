@@ -18,6 +18,8 @@ namespace MelriTro.SharedInfra.Scheduler
 
         // The names the scheduler's JobManager uses: a new job for any host (the interface's
         // default 3), one clone per active host, one job for the host the model names.
-        LocalHost = Any, NewHosts = All, ScaleOut = Specific
+        LocalHost = Any, NewHosts = All, ScaleOut = Specific,
+        Dedicated = Any,
+        NonDedicated = Specific
     }
 }

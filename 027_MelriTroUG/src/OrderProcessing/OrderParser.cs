@@ -12,6 +12,8 @@ using Microsoft.Extensions.Logging;
 using MelriTro.DAL;
 using MelriTro.SharedInfra;
 using MelriTro.UG;
+using MelriTro.DAL.Entities.Constants;
+using MelriTro.SharedInfra.Enums;
 
 namespace MelriTro.UG.OrderProcessing
 {
@@ -518,7 +520,7 @@ namespace MelriTro.UG.OrderProcessing
             if (targetEnvironment.Equals("ConnectOnPremise", StringComparison.InvariantCultureIgnoreCase) &&
                     foundations.Count == 0)
             {
-                return (int)LicenseMaskMode.ConnectOnPremise;
+                return (int)OnPremiseMaskMode.LMSOnly;
             }
 
             if (targetEnvironment.Equals("EnterpriseOnPremise", StringComparison.InvariantCultureIgnoreCase) &&
@@ -526,11 +528,11 @@ namespace MelriTro.UG.OrderProcessing
             {
                 if (foundations.Exists(f => f.Type.ToLower() == "enterprise"))
                 {
-                    return (int)LicenseMaskMode.EnterpriseOnPremise;
+                    return (int)OnPremiseMaskMode.Enterprise;
                 }
                 else if (foundations.Exists(f => f.Type.ToLower() == "workgroup"))
                 {
-                    return (int)LicenseMaskMode.WorkgroupOnPremise;
+                    return (int)OnPremiseMaskMode.Workgroup;
                 }
             }
 
@@ -539,11 +541,11 @@ namespace MelriTro.UG.OrderProcessing
             {
                 if (foundations.Exists(f => f.Type.ToLower() == "enterprise"))
                 {
-                    return (int)LicenseMaskMode.EnterpriseOnCloud;
+                    return (int)OnPremiseMaskMode.O365Enterprise;
                 }
                 else if (foundations.Exists(f => f.Type.ToLower() == "workgroup"))
                 {
-                    return (int)LicenseMaskMode.WorkgroupOnCloud;
+                    return (int)OnPremiseMaskMode.O365Workgroup;
                 }
             }
 
@@ -552,7 +554,7 @@ namespace MelriTro.UG.OrderProcessing
                 return (int)LicenseMaskMode.Connect;
             }
 
-            return (int)LicenseMaskMode.None;
+            return (int)OnPremiseMaskMode.Undefined;
         }
     }
 

@@ -118,16 +118,4 @@ namespace MelriTro.UG.OrderProcessing
     {
         [XmlAttribute] public string Name { get; set; }
     }
-
-    /// <summary>Mask mode of a tenant's licensing, chosen from the order's environment and foundations.</summary>
-    public enum LicenseMaskMode
-    {
-        None = 0,
-        Connect = 1,
-        WorkgroupOnPremise = 2,
-        EnterpriseOnPremise = 4,
-        ConnectOnPremise = 8,
-        EnterpriseOnCloud = 16,
-        WorkgroupOnCloud = 32
-    }
 }

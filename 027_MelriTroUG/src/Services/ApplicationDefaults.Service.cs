@@ -21,7 +21,7 @@ namespace MelriTro.UG.Services
         {
             // All actions from one request are handled in one call: deletes first, then creates,
             // then updates, and a single save at the end commits them together.
-            logger.LogDebug(EnumExtensions.GetDescription(Enums.EnumLoggingMessage.Enteringlog));
+            logger.LogDebug(EnumExtensions.GetDescription(EnumLoggingMessage.Enteringlog));
             var modifyWorkflowKeys = modifyWfKey.ToList();
             // Deletes carry only the row id; nothing else on the item is read for a delete.
             var deleteKeys = modifyWorkflowKeys.Where(x => x.KeyAction == EnumKeyAction.Delete).Select(x => x.ApplicationDefaultsId).ToList();
@@ -33,16 +33,16 @@ namespace MelriTro.UG.Services
             // runs, so one bad create item throws and leaves the whole batch untouched.
             foreach (var item in createKeys)
             {
-                if (Enum.IsDefined(typeof(Enums.EnumScope), item.Scope) == false)
+                if (Enum.IsDefined(typeof(EnumScope), item.Scope) == false)
                 {
                     throw new FinxException("INVALID_SCOPE_TYPE", "Scope for the Workflow Key is not Valid");
                 }
-                else if (Enum.IsDefined(typeof(Enums.EnumKeyCategory), item.Category) == false)
+                else if (Enum.IsDefined(typeof(EnumKeyCategory), item.Category) == false)
                 {
                     throw new FinxException("INVALID_CATEGORY_TYPE", "Category Type for the TeamSpace is not valid");
                 }
             }
-            logger.LogDebug(EnumExtensions.GetDescription(Enums.EnumLoggingMessage.Enteringlog));
+            logger.LogDebug(EnumExtensions.GetDescription(EnumLoggingMessage.Enteringlog));
             var response = new ServiceResponse<List<GetApplicationDefaults>>();
             Guid? teamspaceId = null, solutionId = null;
             var addAppDefaults = new List<ApplicationDefaults>();
@@ -70,7 +70,7 @@ namespace MelriTro.UG.Services
                     response.ResponseStatus = SharedInfra.ResponseStatus.ValidationError;
                     response.AddError("Plugin_Name_NotFound ", "Plugin_Name_NotFound ");
                 }
-                logger.LogDebug(EnumExtensions.GetDescription(Enums.EnumLoggingMessage.Exitinglog));
+                logger.LogDebug(EnumExtensions.GetDescription(EnumLoggingMessage.Exitinglog));
             }
 
             if (createFlag)
@@ -89,7 +89,7 @@ namespace MelriTro.UG.Services
                             {
                                 response.ResponseStatus = SharedInfra.ResponseStatus.ValidationError;
                                 response.AddError("Teamspace_Not_Present", "Unable to find TeamSpace");
-                                logger.LogDebug(EnumExtensions.GetDescription(Enums.EnumLoggingMessage.Teamspaceisnull));                                
+                                logger.LogDebug(EnumExtensions.GetDescription(EnumLoggingMessage.Teamspaceisnull));                                
                                 // This break only leaves the switch; the error check below is what
                                 // stops processing.
                                 break;
@@ -104,7 +104,7 @@ namespace MelriTro.UG.Services
                             {
                                 response.ResponseStatus = SharedInfra.ResponseStatus.ValidationError;
                                 response.AddError("Teamspace_Library_Not_Present", "TeamSpace or Library not available");
-                                logger.LogDebug(EnumExtensions.GetDescription(Enums.EnumLoggingMessage.TeamspaceorSolutionnotprovided));                                
+                                logger.LogDebug(EnumExtensions.GetDescription(EnumLoggingMessage.TeamspaceorSolutionnotprovided));                                
                                 break;
                             }
                             teamspaceId = item.TeamspaceId;
@@ -165,7 +165,7 @@ namespace MelriTro.UG.Services
                 {
                     response.ResponseStatus = SharedInfra.ResponseStatus.ValidationError;
                     response.AddError("Request_Not_Valid", "Request_Not_Valid");
-                    logger.LogDebug(EnumExtensions.GetDescription(Enums.EnumLoggingMessage.UnwanteddataintheRequest));
+                    logger.LogDebug(EnumExtensions.GetDescription(EnumLoggingMessage.UnwanteddataintheRequest));
                     return response;
                 }
 
@@ -229,7 +229,7 @@ namespace MelriTro.UG.Services
                 AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.TenantDefaults, Guid.Empty, string.Empty, nextValueCreate, "Config Key added succesfully", EnumActivity.Create);
             if (updateFlag)
                 AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.TenantDefaults, Guid.Empty, prevValueUpdateKV, newValueUpdateKV, "Config Key updated succesfully", EnumActivity.Update);
-            logger.LogDebug(EnumExtensions.GetDescription(Enums.EnumLoggingMessage.Exitinglog));
+            logger.LogDebug(EnumExtensions.GetDescription(EnumLoggingMessage.Exitinglog));
             return response;
         }
     }

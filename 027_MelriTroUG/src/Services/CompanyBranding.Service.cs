@@ -29,7 +29,7 @@ namespace MelriTro.UG.Services
 
         public async Task<ServiceResponse<GetApplicationDefaults>> GetCompanyBrandingTheme(byte enumResourceType, byte enumCategory, Guid tenantId, string key)
         {
-            logger.LogDebug(EnumExtensions.GetDescription(Enums.EnumLoggingMessage.Enteringlog));
+            logger.LogDebug(EnumExtensions.GetDescription(EnumLoggingMessage.Enteringlog));
             var response = new ServiceResponse<GetApplicationDefaults>();
 
             // The match ignores case, so "companybranding" is also served. A null key throws here
@@ -42,7 +42,7 @@ namespace MelriTro.UG.Services
                 if (tenantDefaults != null)
                 {
                     response.Result = tenantDefaults.Result;
-                    logger.LogInformation(Enums.EnumLoggingMessage.GetValueofApplicationDefaultstarted.GetDescription(), tenantDefaults.Result);
+                    logger.LogInformation(EnumLoggingMessage.GetValueofApplicationDefaultstarted.GetDescription(), tenantDefaults.Result);
                     return response;
                 }
             }
@@ -50,9 +50,9 @@ namespace MelriTro.UG.Services
             // Both an unsupported key and a null result from the service end here with a user
             // error.
             response.ResponseStatus = SharedInfra.ResponseStatus.UserError;
-            logger.LogError(Enums.EnumLoggingMessage.ApplicationDefaultforthegivenkeynotfound.GetDescription());
+            logger.LogError(EnumLoggingMessage.ApplicationDefaultforthegivenkeynotfound.GetDescription());
             response.AddError("No_Defaults_Found", "There are no application defaults for this app");
-            logger.LogDebug(EnumExtensions.GetDescription(Enums.EnumLoggingMessage.Exitinglog));
+            logger.LogDebug(EnumExtensions.GetDescription(EnumLoggingMessage.Exitinglog));
             return response;
         }
     }

@@ -175,9 +175,9 @@ namespace MelriTro.UG.Services
             // ODBC use the stored ConnectionString instead.
             string connectionString = connectionStringBuilder.ConnectionString;
             bool isConnectionSuccessful = false;
-            if (data.ConnectionType == (Int32)DatabaseConnectionType.SqlConnection)
+            if (data.ConnectionType == (Int32)SqlConnectionType.SQL)
             {
-                if (data.AuthenticationType == (int)DatabaseAuthenticationType.SQL)
+                if (data.AuthenticationType == (int)SqlAuthenticationType.SQL)
                 {
                     // Null credentials become empty strings for the same reason as the server and
                     // database names.
@@ -197,7 +197,7 @@ namespace MelriTro.UG.Services
                         return serviceResponse;
                     }
                 }
-                else if (data.AuthenticationType == (int)DatabaseAuthenticationType.Windows)
+                else if (data.AuthenticationType == (int)SqlAuthenticationType.WindowsSpecific)
                 {
                     logger.LogInformation("Testing connection for impersonation");
                     connectionStringBuilder.IntegratedSecurity = true;
@@ -262,7 +262,7 @@ namespace MelriTro.UG.Services
                     }
                 }
             }
-            else if (data.ConnectionType == (Int32)DatabaseConnectionType.OleDbConnection || data.ConnectionType == (Int32)DatabaseConnectionType.OdbcConnection)
+            else if (data.ConnectionType == (Int32)SqlConnectionType.OLEDB || data.ConnectionType == (Int32)SqlConnectionType.ODBC)
             {
                 // Check connection 
                 try
@@ -339,18 +339,18 @@ namespace MelriTro.UG.Services
             // authentication keeps domain, username and password for impersonation.
             logger.LogDebug("Entering");
             // If SQL Server 
-            if (data.ConnectionType == (Int32)DatabaseConnectionType.SqlConnection)
+            if (data.ConnectionType == (Int32)SqlConnectionType.SQL)
             {
                 // SQL Server connections are built from the separate fields, so a stored raw
                 // string must not remain.
                 data.ConnectionString = null;
                 // On change of authentication type reset the fields 
-                if (data.AuthenticationType == (Int32)DatabaseAuthenticationType.SQL)
+                if (data.AuthenticationType == (Int32)SqlAuthenticationType.SQL)
                 {
                     // SQL authentication needs no domain
                     data.Domain = null;
                 }
-                else if (data.AuthenticationType == (Int32)DatabaseAuthenticationType.TrustedConnection)
+                else if (data.AuthenticationType == (Int32)SqlAuthenticationType.WindowsAppPool)
                 {
                     // Trusted connection uses no credentials
                     data.Domain = null;

@@ -71,7 +71,7 @@ namespace MelriTro.UG.Services
                 group_Dal.State = (short)FinxState.Active;
                 group_Dal.IsSystemGroup = false;
                 group_Dal.IsHidden = false;
-                group_Dal.Scope = (short)GroupScope.TeamSpace;
+                group_Dal.Scope = (short)EnumGroupScope.Teamspace;
                 group_Dal.SSID = teamspace.SSID;
 
                 group_Dal = groupRepository.Add(group_Dal);
@@ -121,7 +121,7 @@ namespace MelriTro.UG.Services
 
             var teamspace = await iTeamSpaceDal.GetSingle(y => y.TeamSpaceId == finxContext.TeamspaceId);
             //getting the group from database whose details needs to be updated.
-            var group_Dal = await groupRepository.GetSingle(x => x.GroupId == GroupId && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId && (x.SSID == teamspace.SSID || x.Scope == (int)GroupScope.Tenant));
+            var group_Dal = await groupRepository.GetSingle(x => x.GroupId == GroupId && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId && (x.SSID == teamspace.SSID || x.Scope == (int)EnumGroupScope.Tenant));
 
             //Check for the name duplication 
             var isExitsGroupName = groupRepository.Get(x => x.Name == group.Name && x.State == (short)FinxState.Active && x.SSID == teamspace.SSID && x.GroupId != GroupId).FirstOrDefault();
@@ -187,7 +187,7 @@ namespace MelriTro.UG.Services
             //getting the group of user if exists
             var teamspace = await iTeamSpaceDal.GetSingle(y => y.TeamSpaceId == finxContext.TeamspaceId);
             var groupDal = IncludeScope
-                ? await groupRepository.GetSingle(x => x.Name == Name && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId && (x.SSID == teamspace.SSID || x.Scope == (int)GroupScope.TeamSpace))
+                ? await groupRepository.GetSingle(x => x.Name == Name && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId && (x.SSID == teamspace.SSID || x.Scope == (int)EnumGroupScope.Teamspace))
                 : await groupRepository.GetSingle(x => x.Name == Name && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId && x.SSID == teamspace.SSID);
 
             if (groupDal == null)
@@ -538,7 +538,7 @@ namespace MelriTro.UG.Services
 
             var tenantTask = Task.Run(async () => await iTeamSpaceDal.GetSingle(y => y.TeamSpaceId == finxContext.TeamspaceId.Value));
             var teamspace = tenantTask.Result;
-            serviceResponse.Result = groupRepository.Get(x => x.State != (int)FinxState.Deleted && x.TenantId == finxContext.TenantId && x.SSID == teamspace.SSID && !x.IsHidden && !x.IsSystemGroup && x.Scope == (int)GroupScope.TeamSpace).Select(x => new ODataGroupModel
+            serviceResponse.Result = groupRepository.Get(x => x.State != (int)FinxState.Deleted && x.TenantId == finxContext.TenantId && x.SSID == teamspace.SSID && !x.IsHidden && !x.IsSystemGroup && x.Scope == (int)EnumGroupScope.Teamspace).Select(x => new ODataGroupModel
             {
                 GroupId = x.GroupId,
                 Name = x.Name,
@@ -618,7 +618,7 @@ namespace MelriTro.UG.Services
 
             var tenantTask = Task.Run(async () => await iTeamSpaceDal.GetSingle(y => y.TeamSpaceId == finxContext.TeamspaceId.Value));
             var teamspace = tenantTask.Result;
-            serviceResponse.Result = groupRepository.Get(x => x.State != (int)FinxState.Deleted && x.TenantId == finxContext.TenantId && x.SSID == teamspace.SSID && !x.IsHidden && !x.IsSystemGroup && x.Scope == (int)GroupScope.TeamSpace).Select(x => new ODataGroupListModel
+            serviceResponse.Result = groupRepository.Get(x => x.State != (int)FinxState.Deleted && x.TenantId == finxContext.TenantId && x.SSID == teamspace.SSID && !x.IsHidden && !x.IsSystemGroup && x.Scope == (int)EnumGroupScope.Teamspace).Select(x => new ODataGroupListModel
             {
                 GroupId = x.GroupId,
                 Name = x.Name,
@@ -781,7 +781,7 @@ namespace MelriTro.UG.Services
 
             var teamspace = await iTeamSpaceDal.GetSingle(y => y.TeamSpaceId == finxContext.TeamspaceId);
             //getting the group of user if exists
-            var group = await groupRepository.GetSingle(x => x.GroupId == groupId && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId && (x.SSID == teamspace.SSID || x.Scope == (int)GroupScope.Tenant));
+            var group = await groupRepository.GetSingle(x => x.GroupId == groupId && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId && (x.SSID == teamspace.SSID || x.Scope == (int)EnumGroupScope.Tenant));
 
             if (group != null)
             {

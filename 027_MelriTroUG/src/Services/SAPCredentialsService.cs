@@ -11,6 +11,8 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
+using MelriTro.DAL.Projections;
+using SAPProjection = MelriTro.SharedInfra.Models.SAPProjection;
 
 namespace MelriTro.UG.Services
 {

@@ -53,7 +53,7 @@ namespace MelriTro.UG.Services
 
             // A user app, meaning any app that is not the system app, may create a Runner-scoped
             // connection only for its own teamspace. System apps may target any ScopeRefId.
-            if (!teamSpaceService.IsSystemApp(finxContext.TeamspaceId.Value, finxContext.TenantId.Value) && sapServer.ScopeId == Enums.EnumScope.Runner && sapServer.ScopeRefId != finxContext.TeamspaceId.Value)
+            if (!teamSpaceService.IsSystemApp(finxContext.TeamspaceId.Value, finxContext.TenantId.Value) && sapServer.ScopeId == EnumScope.Runner && sapServer.ScopeRefId != finxContext.TeamspaceId.Value)
             {
                 serviceResponse.AddError("User_App_Trying_To_Make_SAP_With_Different_ScopeRefId", "User_App_Trying_To_Make_SAP_With_Different_ScopeRefId");
                 serviceResponse.ResponseStatus = ResponseStatus.Error;
@@ -107,7 +107,7 @@ namespace MelriTro.UG.Services
             _sapServerConfiguration.CreatedDate = _sapServerConfiguration.ModifiedDate = DateTime.UtcNow;
             _sapServerConfiguration.TenantId = finxContext.TenantId.Value;
 
-            if (sapServer.LogonType == Enums.EnumLogonType.ApplicationServerLogon)
+            if (sapServer.LogonType == EnumLogonType.ApplicationServerLogon)
             {
                 // For application-server logon the message-server fields are blanked before
                 // serialization, so the stored JSON only carries the fields of the chosen logon
@@ -281,7 +281,7 @@ namespace MelriTro.UG.Services
             // and option fields are rewritten.
             isExist.LogonType = (int)sapServer.LogonType;
 
-            if (sapServer.LogonType == Enums.EnumLogonType.ApplicationServerLogon)
+            if (sapServer.LogonType == EnumLogonType.ApplicationServerLogon)
             {
                 sapServer.LogonOptions.MessageServerHost = null;
                 sapServer.LogonOptions.MessageServerPort = null;
@@ -706,7 +706,7 @@ namespace MelriTro.UG.Services
 
             switch (sapServerConfig_Model.LogonType)
             {
-                case Enums.EnumLogonType.ApplicationServerLogon:
+                case EnumLogonType.ApplicationServerLogon:
                     if (sapServerConfig_Model.LogonOptions==null)
                     {
                         _logger.LogError("LogonOptions are required");
@@ -727,7 +727,7 @@ namespace MelriTro.UG.Services
                         serviceResponse.AddError("InstanceNo_Is_Required", "InstanceNo_Is_Required");
                     }
                     break;
-                case Enums.EnumLogonType.LoadBalancingLogon:
+                case EnumLogonType.LoadBalancingLogon:
                     if (sapServerConfig_Model.LogonOptions == null)
                     {
                         _logger.LogError("LogonOptions are required");
@@ -753,7 +753,7 @@ namespace MelriTro.UG.Services
                     }
                     break;
                 // AutoDetectRFCSwitch requires no logon fields.
-                case Enums.EnumLogonType.AutoDetectRFCSwitch:
+                case EnumLogonType.AutoDetectRFCSwitch:
                     break;
             }
 

@@ -52,7 +52,7 @@ namespace MelriTro.UG.Services
                 {
                     // TenantId.Value throws when the context carries no tenant, so these methods
                     // need a tenant-scoped request.
-                    var ldapSettings = await applicationDefaultsService.GetGlobalApplicationDefaultByKey((byte)Enums.AppDefaultType.SystemWide, (byte)Enums.AppDefaultCategory.Authentication, finxContext.TenantId.Value, "ActiveDirectory");
+                    var ldapSettings = await applicationDefaultsService.GetGlobalApplicationDefaultByKey((byte)AppDefaultType.SystemWide, (byte)AppDefaultCategory.Authentication, finxContext.TenantId.Value, "ActiveDirectory");
                     if (ldapSettings != null && ldapSettings.Result != null && ldapSettings.Result.KeyValue != null)
                     {
                         // Convert Settings to JObject
@@ -191,7 +191,7 @@ namespace MelriTro.UG.Services
                 // Get LDAP Settings for LDAP connection
                 if (!noSettingCheck)
                 {                    
-                    var ldapSettings = await applicationDefaultsService.GetGlobalApplicationDefaultByKey((byte)Enums.AppDefaultType.SystemWide, (byte)Enums.AppDefaultCategory.Authentication, finxContext.TenantId.Value, "ActiveDirectory");
+                    var ldapSettings = await applicationDefaultsService.GetGlobalApplicationDefaultByKey((byte)AppDefaultType.SystemWide, (byte)AppDefaultCategory.Authentication, finxContext.TenantId.Value, "ActiveDirectory");
                     if (ldapSettings.Result != null && ldapSettings.Result.KeyValue != null)
                     {
                         // Convert Settings to JObject
@@ -329,7 +329,7 @@ namespace MelriTro.UG.Services
                 // Get LDAP Settings for LDAP connection
                 if (!noSettingCheck)
                 {
-                    var ldapSettings = await applicationDefaultsService.GetGlobalApplicationDefaultByKey((byte)Enums.AppDefaultType.SystemWide, (byte)Enums.AppDefaultCategory.Authentication, finxContext.TenantId.Value, "ActiveDirectory");
+                    var ldapSettings = await applicationDefaultsService.GetGlobalApplicationDefaultByKey((byte)AppDefaultType.SystemWide, (byte)AppDefaultCategory.Authentication, finxContext.TenantId.Value, "ActiveDirectory");
                     if (ldapSettings != null && ldapSettings.Result != null && ldapSettings.Result.KeyValue != null)
                     {
                         // Convert Settings to JObject

@@ -219,13 +219,13 @@ namespace MelriTro.UG.Services
                     // Collected before any change, so the removal below affects only the groups
                     // the user held on entry.
                     var solutionGroupsPresentForTheUser = isExitsUserName.Groups
-                        .Where(y => y.SSID == teamspace.Result.SSID && y.Scope == (long) ScopeEnum.Solution).ToList();
+                        .Where(y => y.SSID == teamspace.Result.SSID && y.Scope == (long) EnumGroupScope.Solution).ToList();
                     var groupsPresentInDB = await groupRepository
                         .Get(x => x.TenantId == finxContext.TenantId.Value &&
                                   x.State == (byte) RecordState.Normal &&
                                   groupIds.Contains(x.GroupId) &&
                                   x.SSID == teamspace.Result.SSID &&
-                                  x.Scope == (long) ScopeEnum.Solution)
+                                  x.Scope == (long) EnumGroupScope.Solution)
                         .ToListAsync();
                     // A workspace is applied only when every requested id matches an active
                     // solution-scope group of this tenant and workspace SSID. Because this

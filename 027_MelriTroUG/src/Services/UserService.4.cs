@@ -13,6 +13,7 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Models;
 using System.ServiceModel;
 using MelriTro.SharedInfra.Enums;
+using MelriTro.DAL.Entities.Constants;
 
 namespace MelriTro.UG.Services
 {

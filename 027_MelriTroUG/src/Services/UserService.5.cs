@@ -10,6 +10,7 @@ using MelriTro.SharedInfra.Models;
 using MelriTro.DAL.Entities;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.Auth;
+using MelriTro.DAL.Entities.Constants;
 
 namespace MelriTro.UG.Services
 {

@@ -21,7 +21,7 @@ namespace MelriTro.UG.Services
         /// Applies an update to an active user and returns the mapped user, or NotFound if the user
         /// or any requested group is missing.
         /// </summary>
-        public async Task<ServiceResponse<UserModel>> Update(Guid userId, UpdateUserModel user)
+        public async Task<ServiceResponse<UserModel>> UpdateUser(UpdateUserModel user, Guid userId)
         {
             logger.LogDebug("Entering");
 

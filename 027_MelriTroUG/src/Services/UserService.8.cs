@@ -10,6 +10,7 @@ using MelriTro.DAL.Entities;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
+using MelriTro.SharedInfra.Constant;
 
 namespace MelriTro.UG.Services
 {

@@ -23,7 +23,7 @@ namespace MelriTro.UG.Services
         /// </summary>
         /// <param name="libraryId"></param>
         /// <returns></returns>
-        public async Task<ServiceResponse<SolutionPermissionModel>> GetSolutionPermissions(Guid libraryId)
+        public async Task<ServiceResponse<SolutionPermissionModel>> GetLibraryAppPermissions(Guid libraryId)
         {
 
             logger.LogDebug("Entering");
@@ -73,7 +73,7 @@ namespace MelriTro.UG.Services
         /// </summary>
         /// <param name="teamspaceID"></param>
         /// <returns></returns>
-        public async Task<ServiceResponse<List<LibraryRoleModel>>> GetSolutionRolesForLibraries(Guid teamspaceID)
+        public async Task<ServiceResponse<List<LibraryRoleModel>>> GetLibraryRolesForTeamspace(Guid teamspaceID)
         {
             logger.LogDebug("Entering");
             ServiceResponse<List<LibraryRoleModel>> response = new ServiceResponse<List<LibraryRoleModel>>();

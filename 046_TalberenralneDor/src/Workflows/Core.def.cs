@@ -1330,7 +1330,7 @@ namespace Talberen.ralneDor.Workflows
                     userInformation = userInformation.Substring(0, userInformation.Length - 6);
             }
             string emailBody = string.Empty;
-            WorkFlowEmailBody_DataReview.TaskCreated(strFileName, author.LoginName, userInformation, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl, out emailBody,((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale .LCID );
+            WorkFlowEmailBody_DataReview.TaskCreated(strFileName, author.LoginName, userInformation, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl, ref emailBody,((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale .LCID );
             this.TaskProperties.EmailBody = emailBody;
 
             string serverRelativeUrl = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url;
@@ -1542,7 +1542,7 @@ namespace Talberen.ralneDor.Workflows
             string strDateReviewTime = DateTime.Today.ToShortDateString();
             // strDateReviewTime is the server's current date in short format for the current
             // thread culture.
-            WorkFlowEmailBody_DataReview.TaskReassigned(strFileName, reviewer.LoginName, userInformation, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl, WorkflowComments, out emailBody, out strFromEmail, strOldReviewer, strDateReviewTime, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
+            WorkFlowEmailBody_DataReview.TaskReassigned(strFileName, reviewer.LoginName, userInformation, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl, WorkflowComments, ref emailBody, ref strFromEmail, strOldReviewer, strDateReviewTime, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
             SPUtility.SendEmail(objWeb, true, false, reviewer.Email, strFromEmail, emailBody);
             CreateWorkflowHistoryEntry("Exiting: SendReassignMail", "Exiting: SendReassignMail", string.Empty);
 
@@ -1755,7 +1755,7 @@ namespace Talberen.ralneDor.Workflows
             string fileName = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File.Name;
             // ApprovalDate must be set on the item, otherwise ToString throws.
             // SetStatusToApprovalDenied sets it first.
-            WorkFlowEmailBody_DataReview.TaskRejected(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, fileName, reviewer.LoginName, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["ApprovalDate"].ToString(), WorkflowComments, out strSubject, out strBody, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
+            WorkFlowEmailBody_DataReview.TaskRejected(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, fileName, reviewer.LoginName, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["ApprovalDate"].ToString(), WorkflowComments, ref strSubject, ref strBody, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
             sendEmailNotification.Subject = strSubject;
             sendEmailNotification.Body = strBody;
         }
@@ -1917,7 +1917,7 @@ namespace Talberen.ralneDor.Workflows
                 else
                 {
                     this.RunTaskProperties.SendEmailNotification = true;
-                    WorkFlowEmailBody_DataReview.RunRequired(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, fileName, WorkflowComments, out outEmailSubject, out outEmailBody,((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale .LCID);
+                    WorkFlowEmailBody_DataReview.RunRequired(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, fileName, WorkflowComments, ref outEmailSubject, ref outEmailBody,((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale .LCID);
                     this.RunTaskProperties.EmailBody = outEmailBody;
                 }
             }
@@ -1934,7 +1934,7 @@ namespace Talberen.ralneDor.Workflows
                 int strFilePathPosition = shuttleFilePath.LastIndexOf('/');
                 shuttleFilePath = shuttleFilePath.Substring(strFilePathPosition + 1);
                 // The run-complete text built here is kept in local variables only.
-                WorkFlowEmailBody_DataReview.RunComplete(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, fileName, string.Empty, shuttleFilePath, out outEmailSubject, out outEmailBody, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
+                WorkFlowEmailBody_DataReview.RunComplete(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, fileName, string.Empty, shuttleFilePath, ref outEmailSubject, ref outEmailBody, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
             }
             LogRunTaskCreated();
         }
@@ -2117,7 +2117,7 @@ namespace Talberen.ralneDor.Workflows
                 filePathForRunner = pobjSPListItem["ShuttleFilePath"].ToString();
             }
 
-            WorkFlowEmailBody_DataReview.RunComplete(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, pobjSPListItem.File.Name, this.WorkflowComments, filePathForRunner, out strSubject, out strEmailBody, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
+            WorkFlowEmailBody_DataReview.RunComplete(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, pobjSPListItem.File.Name, this.WorkflowComments, filePathForRunner, ref strSubject, ref strEmailBody, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
             SPUtility.SendEmail(pobjSPListItem.Web, true, false, strFrom, strSubject, strEmailBody,false);
         }
 
@@ -2364,7 +2364,7 @@ namespace Talberen.ralneDor.Workflows
 
             string emailBody = string.Empty;
             WorkFlowEmailBody_DataReview.DataCollectorTaskCreated(strFileName, author.LoginName, userInformation, 
-                ((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl, out emailBody,((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale .LCID );
+                ((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl, ref emailBody,((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale .LCID );
             this._collectorTaskProperties.EmailBody = emailBody;
 
             string serverRelativeUrl = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url;
@@ -2513,7 +2513,7 @@ namespace Talberen.ralneDor.Workflows
             //Get Runner
             string outError = string.Empty;
             // outError is not read; the runner string is queued as it is.
-            string strRunner = objAutoPost.GetRunner(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, blnIsSystemPost, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, out outError);
+            string strRunner = objAutoPost.GetRunner(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, blnIsSystemPost, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, ref outError);
 
             var fileUrl = CommonFunctions.CombineUrl(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Url);
 

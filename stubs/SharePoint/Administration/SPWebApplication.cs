@@ -10,7 +10,11 @@ namespace Microsoft.SharePoint.Administration
     {
         private static readonly Dictionary<string, SPWebApplication> apps = new Dictionary<string, SPWebApplication>(StringComparer.OrdinalIgnoreCase);
 
-        protected SPWebApplication(string name) { Name = name; }
+        protected SPWebApplication(string name)
+        {
+            Name = name;
+            Features = new SPFeatureCollection(this);
+        }
 
         /// <summary>The web application of a URL's host, kept in memory.</summary>
         public static SPWebApplication Lookup(Uri requestUri)
@@ -30,10 +34,11 @@ namespace Microsoft.SharePoint.Administration
         public Guid Id { get; } = Guid.NewGuid();
         public string Name { get; private set; }
         public SPFarm Farm { get { return SPFarm.Local; } }
-        public SPFeatureCollection Features { get; } = new SPFeatureCollection();
+        public SPFeatureCollection Features { get; private set; }
         public SPJobDefinitionCollection JobDefinitions { get; } = new SPJobDefinitionCollection();
         public Hashtable Properties { get; } = new Hashtable();
         public bool UseClaimsAuthentication { get; set; }
+        public SPWebService WebService { get { return SPWebService.ContentService; } }
 
         public void Update() { }
     }

@@ -38,6 +38,36 @@ namespace Microsoft.SharePoint.Utilities
             return infos;
         }
 
+        /// <summary>
+        /// A folder of the SharePoint install (e.g. "TEMPLATE\\XML") under SHAREPOINT_STUB_HIVE,
+        /// default %APPDATA%/SharePointStub/Hive.
+        /// </summary>
+        public static string GetGenericSetupPath(string strSubdir)
+        {
+            string hive = Environment.GetEnvironmentVariable("SHAREPOINT_STUB_HIVE");
+            if (string.IsNullOrEmpty(hive))
+                hive = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SharePointStub", "Hive");
+            return Path.Combine(hive, (strSubdir ?? string.Empty).Replace('\\', Path.DirectorySeparatorChar));
+        }
+
+        /// <summary>No form digest is posted to this process, so there is none to refuse.</summary>
+        public static bool ValidateFormDigest() { return true; }
+
+        public static bool Redirect(string url, SPRedirectFlags flags, System.Web.HttpContext context)
+        {
+            return Redirect(url, flags, context, null);
+        }
+
+        public static bool Redirect(string url, SPRedirectFlags flags, System.Web.HttpContext context, string queryString)
+        {
+            if ((flags & SPRedirectFlags.RelativeToLayoutsPage) != 0)
+                url = "/_layouts/15/" + url.TrimStart('/');
+            if (!string.IsNullOrEmpty(queryString))
+                url += (url.Contains("?") ? "&" : "?") + queryString;
+            context.Response.Redirect(url, false);
+            return true;
+        }
+
         public static string CreateISO8601DateTimeFromSystemDateTime(DateTime dtIn)
         {
             return dtIn.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
@@ -115,6 +145,9 @@ namespace Microsoft.SharePoint.Utilities
 
 namespace Microsoft.SharePoint.Utilities
 {
+    [Flags]
+    public enum SPRedirectFlags { Default = 0, CheckUrl = 1, Trusted = 2, RelativeToLayoutsPage = 4, UseSource = 8, DoNotEncodeUrl = 16, Static = 32 }
+
     [Flags]
     public enum SPPrincipalType { None = 0, User = 1, DistributionList = 2, SecurityGroup = 4, SharePointGroup = 8, All = 15 }
 

@@ -23,6 +23,7 @@ namespace MelriTro.SharedInfra.Models.IS
     {
         Object,
         Json,
-        Soap
+        Soap,
+        FlowT
     }
 }

@@ -73,7 +73,7 @@ namespace MelriTro.UG.OrderProcessing.Steps
                     if (orderContext.TargetEnvironment.Equals("EnterpriseOnPremise", StringComparison.InvariantCultureIgnoreCase)
                         || orderContext.TargetEnvironment.Equals("ConnectOnPremise", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        var user = await userRepository.GetSingle(x => x.UserId == orderContext.UserProfileId && x.State != (byte)Enums.UserState.Deleted);
+                        var user = await userRepository.GetSingle(x => x.UserId == orderContext.UserProfileId && x.State != (byte)UserState.Deleted);
                         if (user != null)
                         {
                             userName = user.UserName;

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.SharedInfra;
 using System.ServiceModel;
+using MelriTro.SharedInfra.Enums;
 
 namespace MelriTro.UG.OrderProcessing.Steps
 {
@@ -53,35 +54,35 @@ namespace MelriTro.UG.OrderProcessing.Steps
         {
             if (context.TargetEnvironment.Equals("ConnectOnPremise", System.StringComparison.InvariantCultureIgnoreCase) && context.Foundations.Count == 0)
             {
-                return (int)OnPremiseMaskMode.Connect_OnPremise;
+                return (int)OnPremiseMaskMode.LMSOnly;
             }
 
             if (context.TargetEnvironment.Equals("EnterpriseOnPremise", System.StringComparison.InvariantCultureIgnoreCase) && context.Foundations.Count > 0)
             {
                 if (context.Foundations.Exists(f => f.Type.ToLower() == "enterprise"))
                 {
-                    return (int)OnPremiseMaskMode.EnterpriseOnPremise;
+                    return (int)OnPremiseMaskMode.Enterprise;
                 }
                 if (context.Foundations.Exists(f => f.Type.ToLower() == "workgroup"))
                 {
-                    return (int)OnPremiseMaskMode.WorkgroupOnPremise;
+                    return (int)OnPremiseMaskMode.Workgroup;
                 }
             }
             if (context.TargetEnvironment.Equals("EnterpriseOnCloud", System.StringComparison.InvariantCultureIgnoreCase) && context.Foundations.Count > 0)
             {
                 if (context.Foundations.Exists(f => f.Type.ToLower() == "enterprise"))
                 {
-                    return (int)OnPremiseMaskMode.EnterpriseOnCloud;
+                    return (int)OnPremiseMaskMode.O365Enterprise;
                 }
                 if (context.Foundations.Exists(f => f.Type.ToLower() == "workgroup"))
                 {
-                    return (int)OnPremiseMaskMode.WorkgroupOnCloud;
+                    return (int)OnPremiseMaskMode.O365Workgroup;
                 }
             }
             // Plain "Connect" matches regardless of foundations.
             if (context.TargetEnvironment.Equals("Connect", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                return (int)OnPremiseMaskMode.ConnectOnCloud;
+                return (int)OnPremiseMaskMode.ConnectOnly;
             }
 
 

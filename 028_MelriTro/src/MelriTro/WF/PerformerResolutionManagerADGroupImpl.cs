@@ -3,7 +3,6 @@ using System.DirectoryServices.AccountManagement;
 using System.Collections;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
-using MelriTro.Server;
 using System.IO;
 using System.Threading.Tasks;
 using MelriTro.Workflow.Shared.Models.Forms;

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Security;
 using Talberen.ralneDor.ApplicationPages.BusinessAccessLayer;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.Logging;

@@ -49,6 +49,7 @@ namespace MelriTro.FR.Constant
         RunLaterSQL = 3,
         SpreadSheetRfc = 4,
         SpreadSheetSoap = 5,
+        SAPAutorun = 6
     }
 
     public enum MultipleScriptTypes
@@ -68,6 +69,8 @@ namespace MelriTro.FR.Constant
         ReferenceData = 2,
         Workflows = 4,
         Nugg = 5,
+        Finx = 6,
+        RPA_SAP = 7
     }
 
     public enum RecordingMode

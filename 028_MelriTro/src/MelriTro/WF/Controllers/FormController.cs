@@ -12,7 +12,6 @@ using MelriTro.Shared;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Models.WF;
 using MelriTro.SharedInfra.Validators;
-using MelriTro.UG;
 using MelriTro.Workflow;
 using MelriTro.Workflow.Shared.Models;
 using MelriTro.Workflow.Shared.Models.Forms;

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
-using MelriTro.Server;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Models;

@@ -8,7 +8,6 @@ using MelriTro.DAL;
 using MelriTro.DAL.IRepositories;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Services;
-using MelriTro.UG;
 using MelriTro.WF.Interfaces;
 using MelriTro.WF.Models;
 using MelriTro.Workflow;
@@ -60,7 +59,7 @@ namespace MelriTro.WF.Services
                 connectionString = Utils.GetConnectionString(connectionDetails.ServerName,
                                                                 "SQL",
                                                                 connectionDetails.Username,
-                                                                _encryption.DecryptString(connectionDetails.Password, UGConstants.EncryptionKey),
+                                                                _encryption.DecryptString(connectionDetails.Password, SharedInfraConstants.EncryptionKey),
                                                                 connectionDetails.DatabaseName); 
             }
             else
@@ -77,7 +76,7 @@ namespace MelriTro.WF.Services
                 // logon failed.
                 Impersonator oImpersonator = new Impersonator();
 
-                var userToken = oImpersonator.GetWindowsTokenForImpersonation(connectionDetails.Username, _encryption.DecryptString(connectionDetails.Password, UGConstants.EncryptionKey), connectionDetails.Domain);
+                var userToken = oImpersonator.GetWindowsTokenForImpersonation(connectionDetails.Username, _encryption.DecryptString(connectionDetails.Password, SharedInfraConstants.EncryptionKey), connectionDetails.Domain);
                 if (userToken != IntPtr.Zero)
                 {
                     // Impersonation is set up inside the Task.Run delegate because it only applies
@@ -149,7 +148,7 @@ namespace MelriTro.WF.Services
                 connectionString = Utils.GetConnectionString(connectionDetails.ServerName,
                                                                 "SQL",
                                                                 connectionDetails.Username,
-                                                                _encryption.DecryptString(connectionDetails.Password, UGConstants.EncryptionKey),
+                                                                _encryption.DecryptString(connectionDetails.Password, SharedInfraConstants.EncryptionKey),
                                                                 connectionDetails.DatabaseName);
             }
             else
@@ -165,7 +164,7 @@ namespace MelriTro.WF.Services
             {
                 Impersonator oImpersonator = new Impersonator();
 
-                var userToken = oImpersonator.GetWindowsTokenForImpersonation(connectionDetails.Username, _encryption.DecryptString(connectionDetails.Password, UGConstants.EncryptionKey), connectionDetails.Domain);
+                var userToken = oImpersonator.GetWindowsTokenForImpersonation(connectionDetails.Username, _encryption.DecryptString(connectionDetails.Password, SharedInfraConstants.EncryptionKey), connectionDetails.Domain);
                 if (userToken != IntPtr.Zero)
                 {
                     try

@@ -15,6 +15,7 @@ using MelriTro.SharedInfra.Models.UG;
 using MelriTro.SharedInfra.Models.WF;
 using MelriTro.SharedInfra.Services;
 using MelriTro.Workflow.Shared;
+using DeploymentProfile = Talberen.Composer.DeploymentProfile;
 
 namespace MelriTro.WF.Services
 {

@@ -12,6 +12,5 @@ namespace MelriTro.Workflow.Interfaces
         string GetPValue(string theKey);
         Hashtable GetHashtable();
         bool IsValid();
-        void Invalidate();
     }
 }

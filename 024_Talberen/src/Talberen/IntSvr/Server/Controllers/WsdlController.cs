@@ -84,7 +84,7 @@ namespace Talberen.IntSvr.Server.Controllers
         [FinxAuthorization(EnumAuthorization.ISInternalAPI)]
         public async Task<IHttpActionResult> Execute([FromBody] ExecutionEntity executionEntity)
         {
-            var serviceResponse = await _wsdlService.Execute(executionEntity, PayloadType.XML);
+            var serviceResponse = await _wsdlService.Execute(executionEntity, PayloadType.Object);
             return GetResponse(serviceResponse);
         }
 
@@ -94,7 +94,7 @@ namespace Talberen.IntSvr.Server.Controllers
         [FinxAuthorization(EnumAuthorization.ISInternalAPI)]
         public async Task<IHttpActionResult> ExecuteJson([FromBody] ExecutionEntity executionEntity)
         {
-            var serviceResponse = await _wsdlService.Execute(executionEntity, PayloadType.JSON);
+            var serviceResponse = await _wsdlService.Execute(executionEntity, PayloadType.Json);
             return GetResponse(serviceResponse);
         }
 

@@ -125,11 +125,11 @@ namespace Talberen.IntSvr.Server.Services
             // Policy type 1 is the default and 2 is used for Analytics. The value is ignored for
             // RefreshFR, which takes the reference-data path.
             byte policyType = 1;
-            if(jobDetail.ProductType == ProductType.Analytics)
+            if(jobDetail.ProductType == ProductType.Query)
             {
                 policyType = 2;
             }
-            if (jobDetail.ProductType == ProductType.RefreshFR)
+            if (jobDetail.ProductType == ProductType.ReferenceData)
             {
                 serviceResponse = await AddReferenceDataTask(jobDetail);
             }
@@ -155,7 +155,7 @@ namespace Talberen.IntSvr.Server.Services
 
                 XElement sulElement = null;
                 string authDataXml = null;
-                if (jobDetail.ProductType == ProductType.Analytics)
+                if (jobDetail.ProductType == ProductType.Query)
                 {
                     logger.LogDebug("Product for autorun is query ");
                     var systemUsageLevel = await this.applicationDefaultsService.GetTeamSpaceDefaultByKey(finxContext.TeamspaceId.Value, (byte)0, (byte)3, "systemusage");
@@ -317,7 +317,7 @@ namespace Talberen.IntSvr.Server.Services
                 // leaves the status changed without metadata or a scheduler call.
                 await this.jobDetailRepository.SaveChangesAsync();
 
-                if (jobData.JobStatus == EnumJobStatus.Completed && jobData.RunResult != null && jobData.RunResult.Count > 0)
+                if (jobData.JobStatus == EnumJobStatus.Finished && jobData.RunResult != null && jobData.RunResult.Count > 0)
                 {
                     // Both stay Guid.Empty when the run result omits them, and that empty ID is
                     // then passed to the metadata update.
@@ -418,7 +418,7 @@ namespace Talberen.IntSvr.Server.Services
                 // An abort that was flagged while the worker still reports InProgress returns
                 // Result false. The status is still Success. This is set last so it overrides the
                 // earlier true.
-                if (jobDal.IsAborted == 1 && jobData.JobStatus == EnumJobStatus.InProgress)
+                if (jobDal.IsAborted == 1 && jobData.JobStatus == EnumJobStatus.Processing)
                 {
                     result = false;
                 }

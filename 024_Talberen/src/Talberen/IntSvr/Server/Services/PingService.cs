@@ -114,7 +114,7 @@ namespace Talberen.IntSvr.Server.Services
 
                     // AuthOptions is read only for SNC and EP, so other auth types may send it as
                     // null.
-                    if (sapServerConfiguration.AuthType == EnumSapAuthType.SNC)
+                    if (sapServerConfiguration.AuthType == EnumSapAuthType.ActivateSNC)
                     {
                         information.SapServerInformation.SSODetails.SNCQOP = sapServerConfiguration.AuthOptions.SNCQOP.ToString();
                         information.SapServerInformation.SSODetails.SNCPartnerName = sapServerConfiguration.AuthOptions.SNCName;
@@ -122,7 +122,7 @@ namespace Talberen.IntSvr.Server.Services
                         information.SapServerInformation.SSODetails.SNCMyName = sapServerConfiguration.AuthOptions.User;
                         information.SapServerInformation.SNCLibPath = ConfigurationManager.AppSettings["SNCLibPath"];
                     }
-                    else if (sapServerConfiguration.AuthType == EnumSapAuthType.EP)
+                    else if (sapServerConfiguration.AuthType == EnumSapAuthType.SAPEnterprisePortal)
                     {
                         // The enum is sent as its numeric byte value, not its name.
                         information.SapServerInformation.SSODetails.EpLogonUsing = ((byte)sapServerConfiguration.AuthOptions.EP_Logon_Using).ToString();
@@ -131,7 +131,7 @@ namespace Talberen.IntSvr.Server.Services
 
                     // Windows credentials are set here only for SNC, or for EP with LogonUsing;
                     // the overrides below can still set them for any auth type.
-                    if (sapServerConfiguration.AuthType == EnumSapAuthType.SNC || (sapServerConfiguration.AuthType == EnumSapAuthType.EP && sapServerConfiguration.AuthOptions.EP_Logon_Using == EnumEPLogonUsing.LogonUsing))
+                    if (sapServerConfiguration.AuthType == EnumSapAuthType.ActivateSNC || (sapServerConfiguration.AuthType == EnumSapAuthType.SAPEnterprisePortal && sapServerConfiguration.AuthOptions.EP_Logon_Using == EnumEPLogonUsing.SPNego))
                     {
                         information.WindowCreds.UserName = sapServerConfiguration.WinUsername != null ? $"{sapServerConfiguration.WinDomain}\\{sapServerConfiguration.WinUsername}" : null;
                         information.WindowCreds.Password =  (sapServerConfiguration.WinPassword != null) ? sapServerConfiguration.WinPassword : null;

@@ -155,7 +155,7 @@ namespace Talberen.IntSvr.Server.Services
             // Build input schema here
             XDocument inputSchema;
             if (string.IsNullOrEmpty(input))
-                inputSchema = GetInputStructureXDoc(executionEntity, PayloadType.SOAP);
+                inputSchema = GetInputStructureXDoc(executionEntity, PayloadType.Soap);
             else
                 inputSchema = XDocument.Parse(input);
 
@@ -232,11 +232,11 @@ namespace Talberen.IntSvr.Server.Services
                 }
                 string connectionName = serviceData.ConnectionName;
 
-                ProductType productType = ProductType.FS;
+                ProductType productType = ProductType.Transaction;
                 Enum.TryParse<ProductType>(serviceData.ProductType, out productType);
 
                 byte policyType = 1;
-                if (productType == ProductType.Q)
+                if (productType == ProductType.Query)
                 {
                     policyType = 2;
                 }
@@ -338,11 +338,11 @@ namespace Talberen.IntSvr.Server.Services
                 {
                     var logs = RoiLogsConverter.SetRoiLogs(((IOutputData)outputData).RoiLog, productType, userdetails.Result);
 
-                    if (productType == ProductType.FS)
+                    if (productType == ProductType.Transaction)
                     {
                         await roiService.AddTransactionRoi(logs as List<MelriTro.SharedInfra.Models.UG.TransactionROILogs>);
                     }
-                    else if (productType == ProductType.Q)
+                    else if (productType == ProductType.Query)
                     {
                         await roiService.AddQueryRoi(logs as List<MelriTro.SharedInfra.Models.UG.QueryROILogs>);
                     }
@@ -379,7 +379,7 @@ namespace Talberen.IntSvr.Server.Services
             XElement xQueryParam = null;
             XElement xLanguageData = null;
             XElement xRun = new XElement("Run");
-            if (payloadType == PayloadType.JSON)
+            if (payloadType == PayloadType.Json)
             {
                 if (executionEntity.RunParameter != null)
                 {
@@ -680,11 +680,11 @@ namespace Talberen.IntSvr.Server.Services
 
             if (script != null)
             {
-                publishEntity.PublishProperties.ProductType = ProductType.Q;
+                publishEntity.PublishProperties.ProductType = ProductType.Query;
             }
             else
             {
-                publishEntity.PublishProperties.ProductType = ProductType.FS;
+                publishEntity.PublishProperties.ProductType = ProductType.Transaction;
             }
             logger.LogDebug("Exiting");
         }

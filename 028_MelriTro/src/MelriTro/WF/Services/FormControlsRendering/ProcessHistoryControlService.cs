@@ -16,6 +16,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
     using MelriTro.Workflow;
     using MelriTro.Workflow.Shared;
     using MelriTro.Workflow.Shared.Models.Forms;
+    using Talberen.Composer;
 
     public class ProcessHistoryControlService : IProcessHistoryControlService
     {
@@ -241,7 +242,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
                         // One image is produced for each graph in the deserialized package. Each
                         // image comes with its nodes, swimlanes and the scale factors needed to
                         // place overlays.
-                        WFWorkflow theWorkflow = (WFWorkflow)SVUtility.Deserialize(typeof(WFWorkflow), workflowGraphicPackage);
+                        WGWorkflow theWorkflow = (WGWorkflow)SVUtility.Deserialize(typeof(WGWorkflow), workflowGraphicPackage);
                         ArrayList theImages = new ArrayList();
                         for (int i = 0; i < theWorkflow.Graphs.Length; i++)
                         {
@@ -260,8 +261,8 @@ namespace MelriTro.WF.Services.FormControlsRendering
                             graphInfo.GraphSwimlanes = theWorkflow.Swimlanes;
                             graphInfo.ScaleHeight = theScalingSize.Height;
                             graphInfo.ScaleWidth = theScalingSize.Width;
-                            List<WFNode> loopNodes = new List<WFNode>();
-                            foreach (WFNode wfNode in graphInfo.GraphNodes)
+                            List<WGNode> loopNodes = new List<WGNode>();
+                            foreach (WGNode wfNode in graphInfo.GraphNodes)
                             {
                                 // A node whose name is also the name of a graph stands for a
                                 // nested graph, and it is listed separately as a loop node.
@@ -331,7 +332,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
             return currentControl;
         }
 
-        private byte[] GetImage(WorkflowGraphicPackagerDirective theDirective, WFWorkflow theWorkflow, int theGraphIndex, out System.Drawing.Size theSize, out System.Drawing.SizeF theScalingSize)
+        private byte[] GetImage(WorkflowGraphicPackagerDirective theDirective, WGWorkflow theWorkflow, int theGraphIndex, out System.Drawing.Size theSize, out System.Drawing.SizeF theScalingSize)
         {
             // Each box sits 6 pixels outside the node and is 3 pixels thick. For a node with Left
             // 100 and Width 50, the top edge runs from x 94 to x 155, and each pass moves it one
@@ -339,7 +340,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
             const int BOX_OFFSET = 6;
             const int BOX_HEIGHT = 3;
 
-            WFGraph theGraph = theWorkflow.Graphs[theGraphIndex];
+            WGGraph theGraph = theWorkflow.Graphs[theGraphIndex];
             byte[] graphBytes = theGraph.Graphic;
             byte[] retval = graphBytes;
             using (System.IO.MemoryStream mStream = new System.IO.MemoryStream(graphBytes))
@@ -364,7 +365,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
                             {
                                 foreach (string theNodeName in theDirective.HighlightedNodes)
                                 {
-                                    foreach (WFNode theNode in theGraph.Nodes)
+                                    foreach (WGNode theNode in theGraph.Nodes)
                                     {
                                         bool shouldHighlight = ShouldHighlight(theWorkflow, theNode, theNodeName);
                                         if (shouldHighlight)
@@ -449,7 +450,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
         /// highlighted if it stands for a subgraph and its name appears on the node path of the
         /// active task, so the enclosing node of a nested activity is outlined too.
         /// </summary>
-        private bool ShouldHighlight(WFWorkflow theWorkflow, WFNode theNode, string theNodeName)
+        private bool ShouldHighlight(WGWorkflow theWorkflow, WGNode theNode, string theNodeName)
         {
             bool result = false;
             if (theNode.Name == theNodeName)
@@ -459,7 +460,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
 
             if (!result)
             {
-                WFGraph subGraph = theWorkflow.GetGraph(theNode.Name);
+                WGGraph subGraph = theWorkflow.GetGraph(theNode.Name);
                 if (subGraph != null)
                 {
                     string[] path = theWorkflow.GetNodePath(theNodeName);

@@ -1,0 +1,65 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Web.Http;
+using MelriTro.Scheduler.CommonFunctions;
+using MelriTro.Server;
+using MelriTro.SharedInfra.IServices;
+using MelriTro.SharedInfra.IServices.IS;
+using Talberen.IntSvr.Server;
+using Talberen.IntSvr.Server.Controllers;
+using Unity;
+using Xunit;
+
+namespace MelriTro.Scheduler.Tests
+{
+    public class SchedulerTests
+    {
+        private static HttpResponseMessage Send(HttpServer server, HttpMethod method, string url)
+        {
+            using (var client = new HttpMessageInvoker(server, false))
+                return client.SendAsync(new HttpRequestMessage(method, url), default(System.Threading.CancellationToken)).Result;
+        }
+
+        [Fact]
+        public void PingAnswersThroughTheStart()
+        {
+            // Loads 024 before the start maps the attribute routes.
+            Assert.NotNull(typeof(PingController));
+            using (var server = Program.CreateServer("http://127.0.0.1:8080/svr/"))
+            {
+                var container = (IUnityContainer)server.Configuration.DependencyResolver.GetService(typeof(IUnityContainer));
+                if (!container.IsRegistered<IPingService>()) ISServiceRegistration.RegisterServices(container);
+                // PingService's SAP services come from UG (027), not loaded here; ping does not use them.
+                if (!container.IsRegistered<ISAPService>()) container.RegisterFactory<ISAPService>(c => null);
+                if (!container.IsRegistered<ISAPCredentialsService>()) container.RegisterFactory<ISAPCredentialsService>(c => null);
+
+                Assert.Equal(HttpStatusCode.OK, Send(server, HttpMethod.Head, "http://127.0.0.1:8080/svr/api/v1/is/ping").StatusCode);
+                var version = Send(server, HttpMethod.Get, "http://127.0.0.1:8080/svr/api/v1/is/ping/version");
+                Assert.Equal(HttpStatusCode.OK, version.StatusCode);
+                Assert.Contains("Finx Server 13.0", version.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void RepeatRulesGiveTheNextRunTimes()
+        {
+            var monday = new DateTime(2030, 1, 7, 9, 30, 0);
+
+            string daily = RecurrenceRule.ToCron("FREQ=Daily;WKST=SU;", monday);
+            Assert.Equal("30 9 * * *", daily);
+            Assert.Equal(new DateTime(2030, 1, 7, 9, 30, 0), SchedulerCommonFunctions.GetExecutionTimeFromCron(monday.Date, daily));
+            Assert.Equal(new DateTime(2030, 1, 8, 9, 30, 0), SchedulerCommonFunctions.NextScheduleDate(monday, daily));
+
+            var weekly = new RecurrenceRule { Frequency = RecurrenceRule.FrequencyEnum.Weekly, ByDay = RecurrenceRule.ByDayEnum.WE };
+            string weeklyCron = RecurrenceRule.ToCron(weekly.ToString(), monday);
+            Assert.Equal("30 9 * * 3", weeklyCron);
+            Assert.Equal(RecurrenceRule.ByDayEnum.WE, RecurrenceRule.FromCron(weeklyCron).ByDay);
+            Assert.Equal(new DateTime(2030, 1, 9, 9, 30, 0), SchedulerCommonFunctions.GetExecutionTimeFromCron(monday, weeklyCron));
+
+            string monthly = RecurrenceRule.ToCron("FREQ=Monthly;WKST=SU;BYMONTHDAY=15;", monday);
+            Assert.Equal(new DateTime(2030, 1, 15, 9, 30, 0), SchedulerCommonFunctions.GetExecutionTimeFromCron(monday, monthly));
+            Assert.Equal(new DateTime(2030, 2, 15, 9, 30, 0), SchedulerCommonFunctions.NextScheduleDate(new DateTime(2030, 1, 15, 9, 30, 0), monthly));
+        }
+    }
+}
