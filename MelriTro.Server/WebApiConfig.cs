@@ -13,6 +13,9 @@ using MelriTro.EmailService;
 using MelriTro.Logging;
 using MelriTro.QMS;
 using MelriTro.QMS.QueueContracts;
+using MelriTro.Scheduler;
+using Talberen.Core.ServerInfrastructure.Helpers;
+using Talberen.IntSvr.Server;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Encryption;
 using Microsoft.Extensions.Logging;
@@ -65,6 +68,17 @@ namespace MelriTro.Server
             CacheRegistartion.RegisterWebCachingServices(container);
             FinxQueueServiceRegistration.RegisterServices(container);
             EmailServiceRegistration.RegisterServices(container);
+            ISServiceRegistration.RegisterServices(container);
+            ClientCompositionHelper.AssembleComponents();
+            try
+            {
+                SchedulerRegistration.RegisterServices(container);
+            }
+            catch (Exception ex)
+            {
+                // The scheduler reads its settings from FinxDB; without the database the server still serves requests.
+                container.Resolve<ILoggerFactory>().CreateLogger("MelriTro.Server").LogError(ex, "Scheduler not started");
+            }
         }
 
         private static void RegisterOdata(ODataModelBuilder builder)

@@ -7,5 +7,6 @@ namespace MelriTro.SharedInfra
         public Guid? LoggedInUserId { get; set; }
         public Guid? TenantId { get; set; }
         public Guid? TeamspaceId { get; set; }
+        public string TenantCode { get; set; }
     }
 }

@@ -26,6 +26,7 @@ namespace MelriTro.SharedInfra
 
         public T Result { get; set; }
         public string Identifier { get; set; }
+        public string TenantCode { get; set; }
         public ResponseStatus ResponseStatus { get; set; }
         public List<ErrorModel> Errors { get; set; }
 

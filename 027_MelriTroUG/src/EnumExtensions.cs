@@ -1,13 +1,14 @@
 using System;
 using System.ComponentModel;
 using System.Configuration;
+using Newtonsoft.Json;
 
 namespace MelriTro.UG
 {
     public static class EnumExtensions
     {
         /// <summary>The Description attribute's text of an enum value, else its name.</summary>
-        public static string GetDescription(Enum value)
+        public static string GetDescription(this Enum value)
         {
             var field = value.GetType().GetField(value.ToString());
             var attribute = field == null ? null : (DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute));
@@ -21,6 +22,15 @@ namespace MelriTro.UG
         public static string GetAuthMode()
         {
             return ConfigurationManager.AppSettings["AuthType"];
+        }
+    }
+
+    public static class CommonUtil
+    {
+        /// <summary>A tenant's stored setting (JSON text) as T.</summary>
+        public static T CastDynamicToType<T>(Guid tenantId, string value)
+        {
+            return JsonConvert.DeserializeObject<T>(value);
         }
     }
 }

@@ -35,6 +35,9 @@ namespace MelriTro.UG
     /// <summary>Scope of application defaults rows: the tenant-wide (global) or a teamspace's.</summary>
     public enum ResourceScope { Global = 0, Team = 1 }
 
+    /// <summary>TenantLicConfiguration.OnPremiseMode of a tenant served from the cloud (Connect only).</summary>
+    public enum TenantLicensingConfiguration { Service = MelriTro.SharedInfra.Enums.OnPremiseMaskMode.ConnectOnly }
+
     public enum EnumApplicationDefaultsScope { Tenant = 0 }
 
     /// <summary>Resource type of application defaults rows written by this service.</summary>
@@ -58,8 +61,6 @@ namespace MelriTro.UG
     public enum EnumImageTemplateType { USER }
 
     public enum enumAuthMode { WINDOWS, OAUTH }
-
-    public enum LanguageIds { en, de, es, fr }
 
     /// <summary>Names of a teamspace's default application groups.</summary>
     public enum EnumDefaultAppGroups { CentralApplicationAdmin, SystemPostDesigner, QueryDDA }

@@ -152,6 +152,80 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                 new SqlParameter("@disallow", pstrDisallowTable), new SqlParameter("@timeZoneId", pstrTimeZoneId), new SqlParameter("@levels", pintAllowedSystemUsageLevels),
                 new SqlParameter("@user", pstrModifiedBy), new SqlParameter("@policyId", pintPolicyId)) > 0;
         }
+
+        /// <summary>The site's policies, one row per policy and member (SHUTTLEUSERNAME), ordered by policy.</summary>
+        public DataTable GetAllPoliciesListWithUsersBySiteConfigId(int pintSiteConfigId)
+        {
+            return GetPolicyListWithUsers(pintSiteConfigId, null);
+        }
+
+        /// <summary>The site's policies of one product, one row per policy and member, ordered by policy.</summary>
+        public DataTable GetPolicyListWithUsersBySiteConfigId(int pintSiteConfigId, int pintProductTypeId)
+        {
+            return GetPolicyListWithUsers(pintSiteConfigId, pintProductTypeId);
+        }
+
+        private DataTable GetPolicyListWithUsers(int pintSiteConfigId, int? pintProductTypeId)
+        {
+            Logger.Debug("Parameters: pintSiteConfigId: " + pintSiteConfigId + ",pintProductTypeId: " + pintProductTypeId);
+            string strSql = "SELECT POLICY.*, POLICYSERVER.SAPSERVERCONFIGID, POLICYSERVER.SERVERTYPE, POLICYUSER.SHUTTLEUSERNAME " +
+                "FROM POLICY INNER JOIN POLICYSERVER ON POLICYSERVER.POLICYID = POLICY.POLICYID " +
+                "LEFT JOIN POLICYUSER ON POLICYUSER.POLICYID = POLICY.POLICYID WHERE POLICY.SITECONFIGID = @siteConfigId" +
+                (pintProductTypeId == null ? string.Empty : " AND POLICY.PRODUCTTYPEID = @productTypeId") + " ORDER BY POLICY.POLICYID";
+            return SqlHelper.ExecuteDataset(DBConnection.SQLDBConnection, CommandType.Text, strSql,
+                new SqlParameter("@siteConfigId", pintSiteConfigId), new SqlParameter("@productTypeId", (object)pintProductTypeId ?? DBNull.Value)).Tables[0];
+        }
+
+        /// <summary>POLICYID of each of the site's policies.</summary>
+        public DataTable GetPolicyIDBySiteConfigId(int pintSiteConfigId)
+        {
+            return SqlHelper.ExecuteDataset(DBConnection.SQLDBConnection, CommandType.Text, "SELECT POLICYID FROM POLICY WHERE SITECONFIGID = @siteConfigId",
+                new SqlParameter("@siteConfigId", pintSiteConfigId)).Tables[0];
+        }
+
+        /// <summary>Whether the site has a policy of that name for the product.</summary>
+        public bool IsPolicyExistInSite(string pstrPolicyName, int pintSiteConfigId, EnuProductType penuProductType)
+        {
+            return GetPolicyIDByPolicyNameforProductForSite(pstrPolicyName, (int)penuProductType, pintSiteConfigId) != -1;
+        }
+
+        /// <summary>The transaction policy with its server, one row per allowed access (ACCESSTYPE, MONTH, DAY, TIMEFROM, TIMETO).</summary>
+        public DataTable GetPolicyDetailsByPolicyId(int pintPolicyId)
+        {
+            Logger.Debug("Parameters: pintPolicyId: " + pintPolicyId);
+            return SqlHelper.ExecuteDataset(DBConnection.SQLDBConnection, CommandType.Text,
+                "SELECT POLICY.*, POLICYSERVER.SAPSERVERCONFIGID, POLICYSERVER.SERVERTYPE, ALLOWEDACCESS.ACCESSTYPE, ALLOWEDACCESS.MONTH, ALLOWEDACCESS.DAY, " +
+                "ALLOWEDACCESS.TIMEFROM, ALLOWEDACCESS.TIMETO FROM POLICY INNER JOIN POLICYSERVER ON POLICYSERVER.POLICYID = POLICY.POLICYID " +
+                "LEFT JOIN ALLOWEDACCESS ON ALLOWEDACCESS.POLICYID = POLICY.POLICYID WHERE POLICY.POLICYID = @policyId",
+                new SqlParameter("@policyId", pintPolicyId)).Tables[0];
+        }
+
+        /// <summary>The query policy with its server, one row per allowed access.</summary>
+        public DataTable GetPolicyDetailsByPolicyId_QS(int pintPolicyId)
+        {
+            return GetPolicyDetailsByPolicyId(pintPolicyId);
+        }
+
+        /// <summary>Deletes the policy with its members, allowed access and server.</summary>
+        public bool DeletePolicyByPolicyId(int pintPolicyId)
+        {
+            Logger.Debug("Parameters: pintPolicyId: " + pintPolicyId);
+            return SqlHelper.ExecuteNonQuery(DBConnection.SQLDBConnection, CommandType.Text,
+                "DELETE FROM POLICYUSER WHERE POLICYID = @policyId; DELETE FROM ALLOWEDACCESS WHERE POLICYID = @policyId; " +
+                "DELETE FROM POLICYSERVER WHERE POLICYID = @policyId; DELETE FROM POLICY WHERE POLICYID = @policyId",
+                new SqlParameter("@policyId", pintPolicyId)) > 0;
+        }
+
+        public bool DeletePolicyByPolicyId(int pintPolicyId, string pstrDeletedBy)
+        {
+            Logger.Debug("Parameters: pintPolicyId: " + pintPolicyId + ",pstrDeletedBy: " + pstrDeletedBy);
+            return DeletePolicyByPolicyId(pintPolicyId);
+        }
+
+        public bool DeletePolicyByPolicyId_QS(int pintPolicyId, string pstrDeletedBy)
+        {
+            return DeletePolicyByPolicyId(pintPolicyId, pstrDeletedBy);
+        }
     }
 
     /// <summary>The SAP server a policy applies to (table POLICYSERVER).</summary>

@@ -37,7 +37,7 @@ namespace MelriTro.FR.Services
         /// </summary>
         private OutputReferenceDataModel GetDataFromSolution(FinxContext finxContext, ReferenceSchemaDataModel inputDataModel, System.Data.SqlClient.SqlConnection connection)
         {
-            Logger.LogDebug(LogConstants.Entering);
+            Logger.LogDebug(FRConstants.ENTERING);
             OutputReferenceDataModel referenceDataModel = new OutputReferenceDataModel();
 
             var sqlParameters = new List<System.Data.SqlClient.SqlParameter>
@@ -98,7 +98,7 @@ namespace MelriTro.FR.Services
                 }
                 Logger.LogError("Solution_Columns_Not_Found", new object[] { $"Solution columns {props} does not exists for the solution" });
             }
-            Logger.LogDebug(LogConstants.Exiting);
+            Logger.LogDebug(FRConstants.EXITING);
             return referenceDataModel;
         }
         /// <summary>
@@ -107,7 +107,7 @@ namespace MelriTro.FR.Services
         /// </summary>
         private JObject GetReferenceDataSchemaColumns(DataTable referenceDataSchemaTable, List<string> properties)
         {
-            Logger.LogDebug(LogConstants.Entering);
+            Logger.LogDebug(FRConstants.ENTERING);
             JObject referenceDataSchemaColumns = new JObject();
 
             var dataSourceColumns = new List<DataSourceSchemaColumns>();
@@ -147,7 +147,7 @@ namespace MelriTro.FR.Services
             properties.Add("R_H_ID");
 
             referenceDataSchemaColumns = ValidateAndAddPropertiesForRefDataQuery(dataSourceColumns, properties);
-            Logger.LogDebug(LogConstants.Exiting);
+            Logger.LogDebug(FRConstants.EXITING);
             return referenceDataSchemaColumns;
         }
         /// <summary>
@@ -196,7 +196,7 @@ namespace MelriTro.FR.Services
         /// </summary>
         private async Task<ServiceResponse<JObject>> GetDataValues(Guid? teamspaceId, Guid storeId, string solutionName, HttpRequestMessage httpRequestMessage)
         {
-            Logger.LogDebug(LogConstants.Entering, Array.Empty<object>());
+            Logger.LogDebug(FRConstants.ENTERING, Array.Empty<object>());
             var dataStoreResult = new ServiceResponse<JObject>
             {
                 ResponseStatus = ResponseStatus.Failed
@@ -280,7 +280,7 @@ namespace MelriTro.FR.Services
                 modelBuilder.AddEntitySet(solutionViewName, typeConfig);
                 IEdmModel edmModel = modelBuilder.GetEdmModel();
 
-                var context = new ODataQueryContext(edmModel, entityType, new ODataPath());
+                var context = new ODataQueryContext(edmModel, entityType, new Microsoft.AspNet.OData.Routing.ODataPath());
 
                 var oDataQueryOptions = new ODataQueryOptions(context, httpRequestMessage);
 
@@ -332,14 +332,14 @@ namespace MelriTro.FR.Services
             }
             #endregion Code for Local Database Builder Object
 
-            Logger.LogDebug(LogConstants.Exiting, Array.Empty<object>());
+            Logger.LogDebug(FRConstants.EXITING, Array.Empty<object>());
             return dataStoreResult;
         }
 
         #region Private Methods
         private PropertyCustomAttributeBuilderInfo GetCustomPropertyBuilder()
         {
-            Logger.LogDebug(LogConstants.Entering, Array.Empty<object>());
+            Logger.LogDebug(FRConstants.ENTERING, Array.Empty<object>());
             var builderInfo = new PropertyCustomAttributeBuilderInfo(typeof(KeyAttribute))
             {
                 AttributeConstructorInfo = typeof(KeyAttribute).GetConstructor(Type.EmptyTypes),
@@ -347,12 +347,12 @@ namespace MelriTro.FR.Services
                 Properties = new PropertyInfo[] { },
                 PropertyValues = new object[] { }
             };
-            Logger.LogDebug(LogConstants.Exiting, Array.Empty<object>());
+            Logger.LogDebug(FRConstants.EXITING, Array.Empty<object>());
             return builderInfo;
         }
         private PropertyCustomAttributeBuilderInfo GetCustomColumnKeyPropertyBuilder(string value)
         {
-            Logger.LogDebug(LogConstants.Entering, Array.Empty<object>());
+            Logger.LogDebug(FRConstants.ENTERING, Array.Empty<object>());
             var builderInfo = new PropertyCustomAttributeBuilderInfo(typeof(ColumnAttribute))
             {
                 AttributeConstructorInfo = typeof(ColumnAttribute).GetConstructor(new[] { typeof(string) }),
@@ -360,12 +360,12 @@ namespace MelriTro.FR.Services
                 Properties = new PropertyInfo[] { },
                 PropertyValues = new object[] { }
             };
-            Logger.LogDebug(LogConstants.Exiting, Array.Empty<object>());
+            Logger.LogDebug(FRConstants.EXITING, Array.Empty<object>());
             return builderInfo;
         }
         private PropertyCustomAttributeBuilderInfo GetCustomJsonKeyPropertyBuilder(string value)
         {
-            Logger.LogDebug(LogConstants.Entering, Array.Empty<object>());
+            Logger.LogDebug(FRConstants.ENTERING, Array.Empty<object>());
             var builderInfo = new PropertyCustomAttributeBuilderInfo(typeof(JsonPropertyAttribute))
             {
                 AttributeConstructorInfo = typeof(JsonPropertyAttribute).GetConstructor(new[] { typeof(string) }),
@@ -373,12 +373,12 @@ namespace MelriTro.FR.Services
                 Properties = new PropertyInfo[] { },
                 PropertyValues = new object[] { }
             };
-            Logger.LogDebug(LogConstants.Exiting, Array.Empty<object>());
+            Logger.LogDebug(FRConstants.EXITING, Array.Empty<object>());
             return builderInfo;
         }
         private PropertyCustomAttributeBuilderInfo GetCustomJsonIgnorePropertyBuilder()
         {
-            Logger.LogDebug(LogConstants.Entering, Array.Empty<object>());
+            Logger.LogDebug(FRConstants.ENTERING, Array.Empty<object>());
             var builderInfo = new PropertyCustomAttributeBuilderInfo(typeof(JsonIgnoreAttribute))
             {
                 AttributeConstructorInfo = typeof(JsonIgnoreAttribute).GetConstructor(Type.EmptyTypes),
@@ -386,7 +386,7 @@ namespace MelriTro.FR.Services
                 Properties = new PropertyInfo[] { },
                 PropertyValues = new object[] { }
             };
-            Logger.LogDebug(LogConstants.Exiting, Array.Empty<object>());
+            Logger.LogDebug(FRConstants.EXITING, Array.Empty<object>());
             return builderInfo;
         }
         /// <summary>
@@ -395,7 +395,7 @@ namespace MelriTro.FR.Services
         /// </summary>
         private FR_MetaInfo_ScriptFiles AddScriptMetaInfo(FR_FileBlob_ScriptFiles fR_FileBlob_Script, short version, string title, string description, Guid scriptId, BlobType type)
         {
-            Logger.LogDebug(LogConstants.Entering);
+            Logger.LogDebug(FRConstants.ENTERING);
 
             var fR_MetaInfo_Script = new FR_MetaInfo_ScriptFiles()
             {
@@ -414,18 +414,18 @@ namespace MelriTro.FR.Services
             // ClientData nests the ScriptProps element under a ClientData root.
             fR_MetaInfo_Script.ClientData = new XDocument(
                 new XElement("ClientData", XElement.Parse(GetFileInfo(fR_MetaInfo_Script.FileName)))).ToString();
-            Logger.LogDebug(LogConstants.Exiting);
+            Logger.LogDebug(FRConstants.EXITING);
             return fR_MetaInfo_Script;
         }
         private string GetFileInfo(string fileName)
         {
-            Logger.LogDebug(LogConstants.Entering);
+            Logger.LogDebug(FRConstants.ENTERING);
             XElement ClientData = new XElement("ScriptProps",
                                         new XElement(MetaInfoColumns.ScriptType, "Query"),
                                         new XElement(MetaInfoColumns.GuiDependency, "None"),
                                         new XElement("SheetName", string.Empty),
                                         new XElement("ScriptName", fileName));
-            Logger.LogDebug(LogConstants.Exiting);
+            Logger.LogDebug(FRConstants.EXITING);
             return ClientData.ToString();
         }
 
@@ -439,12 +439,12 @@ namespace MelriTro.FR.Services
                 FileContent = File
             };
 
-            Logger.LogDebug(LogConstants.Exiting);
+            Logger.LogDebug(FRConstants.EXITING);
             return scriptFileBlob;
         }
         private void UpdateScriptInfoForSelectedWorkflow(string workflowType, string autoRunType, FR_FileInfo_ScriptFiles scriptFile)
         {
-            Logger.LogDebug(LogConstants.Entering);
+            Logger.LogDebug(FRConstants.ENTERING);
             scriptFile.Runnable = true;
             Logger.LogDebug($"Workflow type " + workflowType + " of Solution");
             // A runner is required unless the workflow is null, empty or "No Data Review Process",
@@ -468,12 +468,12 @@ namespace MelriTro.FR.Services
             scriptFile.DataReviewProcessName = workflowType;
             iFileInfoScriptRepository.Update(scriptFile);
 
-            Logger.LogDebug(LogConstants.Exiting);
+            Logger.LogDebug(FRConstants.EXITING);
         }
 
         private FR_FileBlob_DataTemplates AddDataTemplateBlob(byte[] File)
         {
-            Logger.LogDebug(LogConstants.Entering);
+            Logger.LogDebug(FRConstants.ENTERING);
             Logger.LogDebug("Entering ");
             var dataTemplateFileBlob = new FR_FileBlob_DataTemplates
             {
@@ -481,7 +481,7 @@ namespace MelriTro.FR.Services
                 FileContent = File
             };
 
-            Logger.LogDebug(LogConstants.Exiting);
+            Logger.LogDebug(FRConstants.EXITING);
             return dataTemplateFileBlob;
         }
         #endregion

@@ -75,7 +75,7 @@ namespace MelriTro.FR.Services
         public async Task<ServiceResponse<OutputReferenceDataModel>> GetSolutionDatasetData(Guid libraryId, string datasetName, ReferenceSchemaDataModel solutionDS)
         {
             Logger.LogDebug("Entering");
-            ServiceResponse<OutputReferenceDataModel> serviceResponse = new ServiceResponse<OutputReferenceDataModel>() { ResponseStatus = Finx.SharedInfra.ResponseStatus.EmptyResponse };
+            ServiceResponse<OutputReferenceDataModel> serviceResponse = new ServiceResponse<OutputReferenceDataModel>() { ResponseStatus = SharedInfra.ResponseStatus.EmptyResponse };
             OutputReferenceDataModel outputModel ;
             try { 
             outputModel = GetDataFromDataset(libraryId, datasetName, solutionDS);
@@ -84,7 +84,7 @@ namespace MelriTro.FR.Services
             }
             catch (Exception ex)
             {
-                serviceResponse.ResponseStatus = Finx.SharedInfra.ResponseStatus.Failure;
+                serviceResponse.ResponseStatus = SharedInfra.ResponseStatus.Failure;
                 serviceResponse.Errors.Add(new ErrorModel() { Message = ex.Message });
                 Logger.LogError("Exception occured while fetching Reference Data: ", ex.ToString());
                 Logger.LogDebug("ExitingGetReferenceData");
@@ -92,7 +92,7 @@ namespace MelriTro.FR.Services
                 // gets the exception.
                 throw;
             }
-            serviceResponse.ResponseStatus = Finx.SharedInfra.ResponseStatus.Success;
+            serviceResponse.ResponseStatus = SharedInfra.ResponseStatus.Success;
             serviceResponse.Result = outputModel;
             Logger.LogDebug("Exiting");
             return serviceResponse;
@@ -329,7 +329,7 @@ namespace MelriTro.FR.Services
                         {
                             // Returning here, before the bulk insert, means one bad value rejects
                             // the whole batch. This path reports EmptyResponse, not Failure.
-                            serviceResponse.AddError("Invalid_Data_Supplied", "Invalid data for column: " + prop.Name + " supplied.").ResponseStatus = Finx.SharedInfra.ResponseStatus.EmptyResponse;
+                            serviceResponse.AddError("Invalid_Data_Supplied", "Invalid data for column: " + prop.Name + " supplied.").ResponseStatus = SharedInfra.ResponseStatus.EmptyResponse;
                             serviceResponse.Result = false;
                             return serviceResponse;
                         }
@@ -372,7 +372,7 @@ namespace MelriTro.FR.Services
                 int rowsAffected = sqlManager.InsertDataIntoDataset("InsertDataIntoDataset", CommandType.StoredProcedure, connection, parameters.ToArray());
 
 
-                serviceResponse.ResponseStatus = Finx.SharedInfra.ResponseStatus.Success;
+                serviceResponse.ResponseStatus = SharedInfra.ResponseStatus.Success;
                 serviceResponse.Result = true;
             }
             catch (Exception ex)

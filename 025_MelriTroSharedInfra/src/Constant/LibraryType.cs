@@ -13,6 +13,8 @@ namespace MelriTro.SharedInfra.Constant
         SolutionDataset = 13,
         DataTemplate = 3,
         SupportingDocument = 5,
-        InputFile = 6
+        InputFile = 6,
+        DataPreparation = ExcelSolution,
+        SmartForms = FormSolution
     }
 }

@@ -8,6 +8,7 @@ namespace MelriTro.SharedInfra.Enums
         None,
         Add,
         Edit,
-        Delete
+        Delete,
+        SystemKeys
     }
 }

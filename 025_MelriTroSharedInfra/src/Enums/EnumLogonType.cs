@@ -7,6 +7,9 @@ namespace MelriTro.SharedInfra.Enums
     {
         SAPServer = 1,
         SAPLogonGroup,
-        None
+        None,
+        AutoDetectRFCSwitch = 4,
+        ApplicationServerLogon = SAPServer,
+        LoadBalancingLogon = SAPLogonGroup
     }
 }

@@ -16,6 +16,8 @@ namespace MelriTro.SharedInfra.Models
         public byte Category { get; set; }
         public string KeyName { get; set; }
         public string KeyValue { get; set; }
+        public Guid? SolutionId { get; set; }
+        public DateTime ModifiedDate { get; set; }
     }
 
     

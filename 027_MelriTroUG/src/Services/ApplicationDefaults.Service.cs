@@ -25,8 +25,8 @@ namespace MelriTro.UG.Services
             var modifyWorkflowKeys = modifyWfKey.ToList();
             // Deletes carry only the row id; nothing else on the item is read for a delete.
             var deleteKeys = modifyWorkflowKeys.Where(x => x.KeyAction == EnumKeyAction.Delete).Select(x => x.ApplicationDefaultsId).ToList();
-            var createKeys = modifyWorkflowKeys.FindAll(x => x.KeyAction == EnumKeyAction.Create);
-            var updateKeys = modifyWorkflowKeys.FindAll(x => x.KeyAction == EnumKeyAction.Update);
+            var createKeys = modifyWorkflowKeys.FindAll(x => x.KeyAction == EnumKeyAction.Add);
+            var updateKeys = modifyWorkflowKeys.FindAll(x => x.KeyAction == EnumKeyAction.Edit);
             string prevValueCreate = string.Empty, nextValueCreate = string.Empty, prevValueUpdateKV = string.Empty, newValueUpdateKV = string.Empty, teamSpaceResult = string.Empty;
             bool createFlag = createKeys.Count > 0, updateFlag = updateKeys.Count > 0, deleteFlag = deleteKeys.Count > 0;
             // Scope and category are checked for every create before any delete, add or update

@@ -342,7 +342,7 @@ namespace MelriTro.UG.Services
             {
                 logger.LogDebug("Invalidate IncomingMailServerSettings cache for database key {0}", input.KeyName);
                 //generating the key to invalidate in cache
-                string key = cacheKeyGenerator.GenerateKey(finxContext.TenantId.ToString(), string.Empty, string.Empty, CacheEntity.IncoimngEmailSettings);
+                string key = cacheKeyGenerator.GenerateKey(finxContext.TenantId.ToString(), string.Empty, string.Empty, CacheEntity.IncomingEmailSettings);
                 if (!listOfUpdatedCachedKeys.Contains(key))
                 {
                     logger.LogDebug("Key added to invalidate :{0}", key);

@@ -91,7 +91,7 @@ namespace MelriTro.UG.Services
         /// the design view of "preference" from the run view; for every other key the flag must be
         /// false.
         /// </summary>
-        private string GetAuditApplicationDefaultValues(ApplicationDefaults appDefaults_Dal, bool isDesignPrefernce)
+        private string GetAuditApplicationDefaultValues(ApplicationDefaults appDefaults_Dal, bool isDesignPrefernce = false)
         {
             var type = appDefaults_Dal.Key;
             var value = appDefaults_Dal.KeyValue;

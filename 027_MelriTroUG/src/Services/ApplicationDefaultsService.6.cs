@@ -55,9 +55,9 @@ namespace MelriTro.UG.Services
             {
                 logger.LogInformation("OutgoingEmailSettings not found in cache.");
 
-                List<ApplicationDefaults> ap_data = await applicationDefaultDal.Get(x => x.ResourceType == EnumResourceType.Application & x.TenantId == TenantId &&
-                x.KeyCategory == EnumKeyCategory.EmailSettings &&
-                x.Scope == EnumScope.Global &&
+                List<ApplicationDefaults> ap_data = await applicationDefaultDal.Get(x => x.ResourceType == (byte)EnumResourceType.Application & x.TenantId == TenantId &&
+                x.KeyCategory == (byte)EnumKeyCategory.EmailSettings &&
+                x.Scope == (byte)EnumScope.Global &&
                 (x.Key == "OutgoingMailServerType" || x.Key == "OutgoingMailServerSettings" || x.Key == "FromAddress"))
                     .ToListAsync();
 
@@ -148,8 +148,8 @@ namespace MelriTro.UG.Services
                 logger.LogInformation("IncomingEmailSettings not found in cache.");
 
                 List<ApplicationDefaults> ap_data = await applicationDefaultDal.Get(x => x.TenantId == TenantId &&
-                x.KeyCategory == EnumKeyCategory.EmailSettings &&
-                x.Scope == EnumScope.Global &&
+                x.KeyCategory == (byte)EnumKeyCategory.EmailSettings &&
+                x.Scope == (byte)EnumScope.Global &&
                 (x.Key == "IncomingMailServerType" || x.Key == "IncomingMailServerSettings" || x.Key == "EmailApprovalAccount"))
                     .ToListAsync();
 

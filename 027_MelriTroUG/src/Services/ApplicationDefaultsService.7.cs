@@ -99,7 +99,7 @@ namespace MelriTro.UG.Services
             this.logger.LogInformation("Calling cacheKeyGenerator for generating cache keys");
             // The key is scoped by tenant only, so all callers for one tenant share a single
             // cached entry.
-            string cacheKey = this.cacheKeyGenerator.GenerateKey(TenantId.ToString(), string.Empty, string.Empty, CacheEntity.IncoimngEmailSettings);
+            string cacheKey = this.cacheKeyGenerator.GenerateKey(TenantId.ToString(), string.Empty, string.Empty, CacheEntity.IncomingEmailSettings);
             this.logger.LogDebug("Get value from cache for key {0}", cacheKey);
             IncomingMailConfigurations cacheEmailConfigurations;
             // A cached null is treated as a miss, so the database is queried again rather than
@@ -137,19 +137,19 @@ namespace MelriTro.UG.Services
                     {
                         case EmailAddressKeys.IncomingMailServerType:
                             this.logger.LogInformation(EmailAddressKeys.IncomingMailServerType);
-                            emailConfigurations.ServerType = settingDefault.Value;
+                            emailConfigurations.ServerType = settingDefault.KeyValue;
                             break;
 
                         case EmailAddressKeys.IncomingMailServerSettings:
                             this.logger.LogInformation(EmailAddressKeys.IncomingMailServerSettings);
                             // The stored value is converted to a string dictionary of server
                             // settings; TenantId is passed along for the conversion.
-                            emailConfigurations.EmailSettings = CommonUtil.CastDynamicToType<Dictionary<string, string>>(TenantId, settingDefault.Value);
+                            emailConfigurations.EmailSettings = CommonUtil.CastDynamicToType<Dictionary<string, string>>(TenantId, settingDefault.KeyValue);
                             break;
 
                         case EmailAddressKeys.EmailApprovalAccount:
                             this.logger.LogInformation(EmailAddressKeys.EmailApprovalAccount);
-                            emailConfigurations.EmailApprovalAccount = settingDefault.Value.ToString();
+                            emailConfigurations.EmailApprovalAccount = settingDefault.KeyValue.ToString();
                             break;
 
                         // The query already limits keys, so this branch is reached only if the

@@ -8,6 +8,7 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
+using Microsoft.Extensions.Logging;
 
 namespace MelriTro.UG.Services
 {
@@ -125,7 +126,7 @@ namespace MelriTro.UG.Services
             {
                 string auditValues = GetAuditAppDefaultValues(dbresults);
                 // One audit entry covers the whole batch, with an empty resource id and name.
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.ApplicationDefaults, Guid.Empty, string.Empty, auditValues, "Added New Config Key");
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.ApplicationDefaults, Guid.Empty, string.Empty, auditValues, "Added New Config Key", EnumActivity.Create);
                 auditValues = null;
             }
 

@@ -69,7 +69,7 @@ namespace MelriTro.UG.Services
         public async Task<ServiceResponse<List<GetApplicationDefaults>>> CreateAppDefaults(CreateApplicationDefaults ResourceDefaults)
         {
             ServiceResponse<List<GetApplicationDefaults>> serviceResponse = new ServiceResponse<List<GetApplicationDefaults>>();
-            IUnitOfWork unitOfWork;
+            IFinxDBTransactionManager unitOfWork = null;
             if (finxContext.TenantId == null)
             {
                 logger.LogDebug("Tenant Details not found");
@@ -82,12 +82,11 @@ namespace MelriTro.UG.Services
                 serviceResponse.TenantCode = finxContext.TenantCode;
                 serviceResponse = await checkFinxContextExists(serviceResponse);
                 if (serviceResponse.Errors.Count() > 0) return serviceResponse;
-                unitOfWork = applicationDefaultDal.UnitOfWork;
-                unitOfWork.EnableTransactions();
+                unitOfWork = applicationDefaultDal.BeginTransManaged();
             }
             List<ApplicationDefaults> applicationDefaults = new List<ApplicationDefaults>();
             DateTime dateTimeOfOperation = DateTime.UtcNow;
-            foreach (CreateApplicationDefaultsInfo defaults in ResourceDefaults.Defaults)
+            foreach (CategoryDetails defaults in ResourceDefaults.categoryDetails)
             {
                 ApplicationDefaults applicationDefault = new ApplicationDefaults()
                 {
@@ -97,19 +96,18 @@ namespace MelriTro.UG.Services
                     ModifiedBy = finxContext.LoggedInUserId,
                     ResourceType = (byte)ResourceType.ApplicationDefaults,
                     UserId = null,
-                    UserEmail = null,
                     CreatedDate = dateTimeOfOperation,
                     ModifiedDate = dateTimeOfOperation,
                     TeamspaceId = finxContext.TeamspaceId.Value,
                     SolutionId = ResourceDefaults.SolutionId,
-                    Key = defaults.Key,
-                    KeyCategory = defaults.KeyCategory,
+                    Key = defaults.KeyName,
+                    KeyCategory = (byte)ResourceDefaults.Category,
                     KeyValue = defaults.KeyValue,
-                    Scope = (byte)defaults.Scope
+                    Scope = (byte)ResourceDefaults.Scope
                 };
 
-                List<ApplicationDefaults> existingApplicationDefaults = applicationDefaultDal.Get(x => x.SolutionId == ResourceDefaults.SolutionId && x.Key == defaults.Key &&
-                                                                     x.KeyValue == defaults.KeyValue && x.KeyCategory == defaults.KeyCategory &&
+                List<ApplicationDefaults> existingApplicationDefaults = applicationDefaultDal.Get(x => x.SolutionId == ResourceDefaults.SolutionId && x.Key == defaults.KeyName &&
+                                                                     x.KeyValue == defaults.KeyValue && x.KeyCategory == (byte)ResourceDefaults.Category &&
                                                                      x.TeamspaceId == finxContext.TeamspaceId.Value && x.TenantId == finxContext.TenantId.Value &&
                                                                      x.ResourceType == (byte)ResourceType.ApplicationDefaults)?.ToList();
 
@@ -119,7 +117,7 @@ namespace MelriTro.UG.Services
                 }
             }
             await applicationDefaultDal.SaveChangesAsync();
-            unitOfWork?.CommitChanges();
+            unitOfWork?.CommitTran();
             List<GetApplicationDefaults> getApplicationDefaults = new List<GetApplicationDefaults>();
             applicationDefaults.ForEach(x => getApplicationDefaults.Add(UGMap.mapper.Map<ApplicationDefaults, GetApplicationDefaults>(x)));
             serviceResponse.ResponseStatus = ResponseStatus.OK;
@@ -175,7 +173,7 @@ namespace MelriTro.UG.Services
             serviceResponse = await checkFinxContextExists(serviceResponse);
             if (serviceResponse.Errors.Count() > 0) return serviceResponse;
 
-            User user = await userRepository.GetSingle(x => x.UserId == UserId && x.State != EnumUserState.Deleted);
+            User user = await userRepository.GetSingle(x => x.UserId == UserId && x.State != (short)EnumUserState.Deleted);
             if (user == null)
             {
                 serviceResponse.AddError("User_NotFound", String.Format("Username doesn't exists", ""));
@@ -239,7 +237,7 @@ namespace MelriTro.UG.Services
             serviceResponse = await checkFinxContextExists(serviceResponse);
             if (serviceResponse.Errors.Count() > 0) return serviceResponse;
 
-            User user = await userRepository.GetSingle(x => x.UserId == UserId && x.State != EnumUserState.Deleted);
+            User user = await userRepository.GetSingle(x => x.UserId == UserId && x.State != (short)EnumUserState.Deleted);
             if (user == null)
             {
                 serviceResponse.AddError("User_NotFound", String.Format("Username doesn't exists", ""));

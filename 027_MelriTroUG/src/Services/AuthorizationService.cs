@@ -183,7 +183,7 @@ namespace MelriTro.UG.Services
         {
             // The int is turned into its EnumAuthorization name. A value with no defined member
             // passes null as the name.
-            return authorizationRepository.CheckPermission(Username,UserId, TeamspaceId, TenantId, Enum.GetName(typeof(EnumAuthorization), AuthorizationToCheck));
+            return authorizationRepository.CheckPermission(Username,UserId, TeamspaceId, TenantId, Enum.GetName(typeof(EnumAuthorization), AuthorizationToCheck), -1);
         }
      }
 }

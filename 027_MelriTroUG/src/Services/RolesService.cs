@@ -38,7 +38,7 @@ namespace MelriTro.UG.Services
             var serviceResponse = new ServiceResponse<List<RoleModel>>();
             // The projection stays a query until ToListAsync, so the mapping to RoleModel is
             // translated into the database select rather than applied in memory.
-            var Response = rolesRepository.Get().Select(x => new RoleModel
+            var Response = rolesRepository.Get(x => true).Select(x => new RoleModel
             {
                 RoleCodeName = x.RoleCodeName,
                 RoleDescription = x.Description,

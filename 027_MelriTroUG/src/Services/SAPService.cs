@@ -13,6 +13,7 @@ using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
+using SAPProjection = MelriTro.DAL.Projections.SAPProjection;
 
 namespace MelriTro.UG.Services
 {

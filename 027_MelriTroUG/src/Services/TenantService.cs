@@ -13,6 +13,7 @@ using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Models;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
+using MelriTro.SharedInfra.Enums;
 
 namespace MelriTro.UG.Services
 {
@@ -46,7 +47,7 @@ namespace MelriTro.UG.Services
         {
             Logger.LogDebug("Entering");
             ServiceResponse<bool> response = new ServiceResponse<bool>();
-            var isTenant = tenantRepository.Get().FirstOrDefault();
+            var isTenant = tenantRepository.Get(x => true).FirstOrDefault();
             if (isTenant != null)
             {
                 response.ResponseStatus = ResponseStatus.Sucess;
@@ -69,7 +70,7 @@ namespace MelriTro.UG.Services
             ServiceResponse<Guid> response = new ServiceResponse<Guid>();
             // Only one tenant is allowed. Any existing row rejects the request before files are
             // read or anything is written.
-            var isTenantExist = tenantRepository.Get().Count();
+            var isTenantExist = tenantRepository.Get(x => true).Count();
             if (isTenantExist > 0)
             {
                 Logger.LogError("Tenant Already Exist");
@@ -79,7 +80,7 @@ namespace MelriTro.UG.Services
             }
             // Only de, en, es and fr pass. Each needs a matching settings file under
             // bin\Resources, checked further down.
-            if ((TenantParam.Language != LanguageIds.de && TenantParam.Language != LanguageIds.en && TenantParam.Language != LanguageIds.es && TenantParam.Language != LanguageIds.fr))
+            if ((TenantParam.Language != EnumLanguage.de && TenantParam.Language != EnumLanguage.en && TenantParam.Language != EnumLanguage.es && TenantParam.Language != EnumLanguage.fr))
             {
                 Logger.LogError("Inavlid Language Id");
                 response.AddError("Invalid_Language_Id", "Invalid_Language_Id").ResponseStatus = ResponseStatus.Error;
@@ -107,7 +108,7 @@ namespace MelriTro.UG.Services
             // Each entry in the SupportedMailLanguage configuration names a template file, without
             // its extension, under bin\Resources. The whole creation stops at the first missing
             // file.
-            var Configuration = await systemConfigurationRepository.GetSingle(x => x.ConfigKey == Constant.SystemConfigurationkeys.SupportedMailLanguage);
+            var Configuration = await systemConfigurationRepository.GetSingle(x => x.ConfigKey == SharedInfra.Constant.SystemConfigurationkeys.SupportedMailLanguage);
             var SupoortedJson = Configuration.ConfigValue;
             List<SupportedMailLanguageFile> supportedMailLanguageFiles = JsonConvert.DeserializeObject<List<SupportedMailLanguageFile>>(SupoortedJson);
             foreach (var MailFile in supportedMailLanguageFiles)

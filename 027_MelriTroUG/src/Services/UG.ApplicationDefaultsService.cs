@@ -309,7 +309,7 @@ namespace MelriTro.UG.Services
             // Lookup is by tenant at tenant scope, not by teamspace. SingleOrDefaultAsync throws
             // if more than one tenant row matches the given type, category and key.
             var tenantDefaults = await applicationDefaultDal.Get(x => x.TenantId == tenantId
-                                                       && x.Scope == (byte)ApplicationDefaultsSharedInfra.Scope.Tenant
+                                                       && x.Scope == (byte)EnumScope.Tenant
                                                     && x.ResourceType == enumResourceType
                                                     && x.KeyCategory == enumCategory && x.Key == key).SingleOrDefaultAsync();
             if (tenantDefaults == null)
@@ -319,16 +319,16 @@ namespace MelriTro.UG.Services
                 // result.
                 switch (key)
                 {
-                    case nameof(CompanyBranding):
-                        // The "Create" mode passed to CopyFromMaster tells it the tenant row is
+                    case nameof(EnumTenantPreference.CompanyBranding):
+                        // The "Create" mode passed to GetApplicationDefaultAsyncForEmailTemplate tells it the tenant row is
                         // missing. ResetToDefault passes "Reset" instead.
-                        serviceResponse = await CopyFromMaster(enumCategory, key, "Create");
+                        serviceResponse = await GetApplicationDefaultAsyncForEmailTemplate(key, enumCategory, "Create");
                         break;
                     case "LogsSettings":
-                        serviceResponse = await CopyFromMaster(enumCategory, key, "Create");
+                        serviceResponse = await GetApplicationDefaultAsyncForEmailTemplate(key, enumCategory, "Create");
                         break;
                     case "AuditSettings":
-                        serviceResponse = await CopyFromMaster(enumCategory, key, "Create");
+                        serviceResponse = await GetApplicationDefaultAsyncForEmailTemplate(key, enumCategory, "Create");
                         break;
                     default:
                         serviceResponse.ResponseStatus = ResponseStatus.NotFound;
@@ -372,8 +372,8 @@ namespace MelriTro.UG.Services
             ServiceResponse<GetApplicationDefaults> serviceResponse = new ServiceResponse<GetApplicationDefaults>();
             switch (key)
             {
-                case nameof(CompanyBranding):
-                    var masterResponse = await CopyFromMaster(enumCategory, key, "Reset");
+                case nameof(EnumTenantPreference.CompanyBranding):
+                    var masterResponse = await GetApplicationDefaultAsyncForEmailTemplate(key, enumCategory, "Reset");
                     // The master copy response is returned directly, so the exit log line below is
                     // not written on this path.
                     return masterResponse;

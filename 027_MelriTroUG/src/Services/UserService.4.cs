@@ -170,7 +170,7 @@ namespace MelriTro.UG.Services
             // requested lists are loaded. Requested ids that match no such user end up in no
             // group. For example, AdminUser {A, B} with B inactive leaves the group with A only.
             List<User> UsersInDB = await userRepository
-                .Get(x => x.TenantId == finxContext.TenantId && x.State == State.Active
+                .Get(x => x.TenantId == finxContext.TenantId && x.State == (short)State.Active
                 && (updateAdminDetails.AdminUser.Contains(x.UserId) || updateAdminDetails.ULAUser.Contains(x.UserId) ||
                 updateAdminDetails.VisitorUser.Contains(x.UserId) || updateAdminDetails.ReportsAdmin.Contains(x.UserId))).ToListAsync();
             ServiceResponse<TeamSpace> AdminTeamspace = await teamSpaceService.getAdminAppDetails();

@@ -270,7 +270,7 @@ namespace MelriTro.UG.Services
             ServiceResponse<List<Guid>> serviceResponse = new ServiceResponse<List<Guid>>();
             // Contains on the in-memory list is turned by Entity Framework into an IN clause; an
             // empty list gives an empty result.
-            List<Guid> userDal = await userRepository.Get(x => userName.Contains(x.UserName) && x.State == (int)MelriTro.DAL.Entities.Status.Active).Select(x => x.UserId).ToListAsync();
+            List<Guid> userDal = await userRepository.Get(x => userName.Contains(x.UserName) && x.State == (int)MelriTro.DAL.Entities.Constants.State.Active).Select(x => x.UserId).ToListAsync();
             serviceResponse.Result = userDal;
             return serviceResponse;
         }

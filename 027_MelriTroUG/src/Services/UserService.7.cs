@@ -98,7 +98,7 @@ namespace MelriTro.UG.Services
                 // The user's current scope 2 groups are only logged here; membership is not
                 // changed in this method.
                 var users = user_Dal.Groups.Where(x => x.Scope == 2).ToList();
-                users.ForEach(x => logger.LogDebug(x.GroupName));
+                users.ForEach(x => logger.LogDebug(x.Name));
 
                 // A requested group counts only if it is active, scope 2 and in the caller's
                 // tenant. TenantId.Value throws when the context has no tenant.
@@ -112,7 +112,7 @@ namespace MelriTro.UG.Services
                 // ends in NotFound even when every group exists.
                 if (solutionGroups.Count() == user.GroupId.Count())
                 {
-                    solutionGroups.ForEach(x => logger.LogDebug(x.GroupName));
+                    solutionGroups.ForEach(x => logger.LogDebug(x.Name));
                 }
                 else
                 {

@@ -259,6 +259,51 @@ namespace MelriTro.WF
             return null;
         }
 
+        public bool isApproved(string activityName)
+        {
+            return false;
+        }
+
+        public bool isExplicitlyApproved(string activityname)
+        {
+            return false;
+        }
+
+        public bool isAutoApproved(string activityname)
+        {
+            return false;
+        }
+
+        public bool isRejected(string activityName)
+        {
+            return false;
+        }
+
+        public bool inRole(string swimLane, string roleName)
+        {
+            return false;
+        }
+
+        public bool IsAssignmentValid(string theSwimLane)
+        {
+            return false;
+        }
+
+        public string SwimlaneParticipants(string theSwimlane)
+        {
+            return string.Empty;
+        }
+
+        public int getApprovedVotes(string activityName)
+        {
+            return 0;
+        }
+
+        public int getRejectedVotes(string activityName)
+        {
+            return 0;
+        }
+
     }
 
 

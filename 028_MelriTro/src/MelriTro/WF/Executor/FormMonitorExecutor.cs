@@ -200,5 +200,10 @@ namespace MelriTro.WF.Executor
                 status = status == true ? JobStatus.Success : JobStatus.Errored
             };
         }
+
+        public Task<JobResponse> JobCallBack(JobModel jobModel)
+        {
+            throw new NotSupportedException();
+        }
     }
 }
