@@ -288,9 +288,9 @@ namespace Talberen.ralneDor.ApplicationPages
                             if (ApplicationGlobal.eConnectEnabled)
                             {
                                 Logging.Logger.Debug("ArcheiveDataFiles:File  move: SerializeToJson");
-                                string strDestinationPath = DataAccessLayer.ShuttleServices.ReplaceFirst(strFileByName, ApplicationGlobal.DestinationURLIngoare, ApplicationGlobal.eConnectIngoreToUrl);
+                                string strDestinationPath = CommonFunctions.ReplaceFirst(strFileByName, ApplicationGlobal.DestinationURLIngoare, ApplicationGlobal.eConnectIngoreToUrl);
                                 object changeEvent = new { EventDateTime = DateTime.Now, ChangeType = "Renamed", ObjectType = "File", ItemName = System.IO.Path.GetFileName(strFileByName), ChangedBy = objSPWeb.CurrentUser.ToString(), ByServer = ApplicationGlobal.ServerName, ClientAppVersion = ApplicationGlobal.Version, SiteId = objSPWeb.ID, DestinationPath = strDestinationPath, PreviousName = System.IO.Path.GetFileName(strFileUrl), OldDestinationPath = (string)null };
-                                ApplicationPages.BusinessAccessLayer.Utility.PushEvent(changeEvent);
+                                ApplicationGlobal.PushEvent(changeEvent);
                             }
                             objSPWeb.AllowUnsafeUpdates = false;
                         }

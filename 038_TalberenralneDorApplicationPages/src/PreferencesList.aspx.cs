@@ -841,7 +841,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         // without any row click writes it back unchanged.
                         hidSelectedReviewProcessID.Value = intReviewProcessId.ToString();
 
-                        string strSiteConfigID = objSiteConfiguration.GetSiteConfigIDBySiteID(strSiteID);
+                        string strSiteConfigID = objSiteConfiguration.GetSiteConfigIDBySiteID(strSiteID).ToString();
 
                         foreach (GridViewRow dr in grdSitePreferences.Rows)
                         {

@@ -52,6 +52,13 @@ namespace Talberen.ralneDor.ApplicationPages.Common
 
             return enuDataReview;
         }
+        /// <summary>The text with the first occurrence of pstrSearch (if any) replaced by pstrReplace.</summary>
+        public static string ReplaceFirst(string pstrText, string pstrSearch, string pstrReplace)
+        {
+            int intIndex = string.IsNullOrEmpty(pstrSearch) ? -1 : pstrText.IndexOf(pstrSearch, StringComparison.Ordinal);
+            return intIndex < 0 ? pstrText : pstrText.Substring(0, intIndex) + pstrReplace + pstrText.Substring(intIndex + pstrSearch.Length);
+        }
+
         /// <summary>
         /// Get the query string  by getting Passed Parameters
         /// </summary>

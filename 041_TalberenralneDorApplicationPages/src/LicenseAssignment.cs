@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
 using Talberen.ralneDor.SQL;
 using Talberen.ralneDor.ApplicationPages.Common;
 using Talberen.ralneDor.Logging;
@@ -166,6 +167,112 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                 new SqlParameter("@pdtLogin", DateTime.UtcNow),
                 new SqlParameter("@pstrUID", new ShuttleUsers().GetUserIdByUsername(pstrUserName).ToString()),
                 new SqlParameter("@pstrPID", pintPID.ToString())) > 0;
+        }
+
+        private const string CstrOpenKey = "OPEN SYMMETRIC KEY ProductKey DECRYPTION BY CERTIFICATE serverSHUTTLEDBCert ";
+
+        /// <summary>Assigns the product from the activation; a user without a CENTRAL licence (5001) also gets one, from an activation with a free seat, for a product that is not an enterprise licence.</summary>
+        public System.Collections.ArrayList AssignProductByUserID(int pintUID, string pstrPID, string pstrLicenseActivationID, string pstrAssignedBy)
+        {
+            System.Collections.ArrayList alResult = AssignProductByUserIDAndLicenseActivationID(pintUID, pstrPID, pstrLicenseActivationID, pstrAssignedBy);
+            if (Convert.ToBoolean(alResult[0]) && pstrPID != "5001" && !CommonFunctions.IsEnterpriseLicensing(Convert.ToInt32(pstrPID)) && !IsProductExistsByUID(pintUID, "5001"))
+            {
+                LicensesActivated objLicensesActivated = new LicensesActivated();
+                string strCentralActivationID = objLicensesActivated.GetActivationIDWithAvailableLicense("5001");
+                if (strCentralActivationID != null && Convert.ToBoolean(AssignProductByUserIDAndLicenseActivationID(pintUID, "5001", strCentralActivationID, pstrAssignedBy)[0]))
+                    objLicensesActivated.UpdateAvailableByLicenseActivationId(strCentralActivationID, false);
+            }
+            return alResult;
+        }
+
+        /// <summary>Takes the product back from the user. Returns [0] whether it was held, [1] a message and [2] the activation it came from.</summary>
+        public System.Collections.ArrayList ReclaimProductByUserID(int pintUID, string pstrPID, string pstrReclaimedBy)
+        {
+            Logger.Debug("Parameters: pintUID: " + pintUID + ",pstrPID: " + pstrPID + ",pstrReclaimedBy: " + pstrReclaimedBy);
+            object objActivationID = SqlHelper.ExecuteScalar(DBConnection.SQLDBConnection, CommandType.Text, CstrOpenKey +
+                "SELECT CONVERT(VARCHAR(50),DECRYPTBYKEY(LICENSEACTIVATIONID)) FROM LICENSEASSIGNMENT WHERE CONVERT(VARCHAR(50),DECRYPTBYKEY(UID)) = @pstrUID AND CONVERT(VARCHAR(50),DECRYPTBYKEY(PID)) = @pstrPID",
+                new SqlParameter("@pstrUID", pintUID.ToString()), new SqlParameter("@pstrPID", pstrPID));
+            return DeleteProductByUserIdAndLicenseActivationId(pintUID, pstrPID, Convert.ToString(objActivationID), pstrReclaimedBy);
+        }
+
+        /// <summary>Removes the user's assignment of the product from the activation. Returns [0] whether one was removed, [1] a message and [2] the activation id.</summary>
+        public System.Collections.ArrayList DeleteProductByUserIdAndLicenseActivationId(int pintUID, string pstrPID, string pstrLicenseActivationID, string pstrDeletedBy)
+        {
+            Logger.Debug("Parameters: pintUID: " + pintUID + ",pstrPID: " + pstrPID + ",pstrLicenseActivationID: " + pstrLicenseActivationID + ",pstrDeletedBy: " + pstrDeletedBy);
+            bool blnDeleted = SqlHelper.ExecuteNonQuery(DBConnection.SQLDBConnection, CommandType.Text, CstrOpenKey +
+                "DELETE FROM LICENSEASSIGNMENT WHERE CONVERT(VARCHAR(50),DECRYPTBYKEY(UID)) = @pstrUID AND CONVERT(VARCHAR(50),DECRYPTBYKEY(PID)) = @pstrPID" +
+                " AND CONVERT(VARCHAR(50),DECRYPTBYKEY(LICENSEACTIVATIONID)) = @pstrActivationID",
+                new SqlParameter("@pstrUID", pintUID.ToString()), new SqlParameter("@pstrPID", pstrPID), new SqlParameter("@pstrActivationID", pstrLicenseActivationID ?? string.Empty)) > 0;
+            return new System.Collections.ArrayList { blnDeleted, blnDeleted ? string.Empty : "Licence not assigned.", pstrLicenseActivationID };
+        }
+
+        /// <summary>Whether the user holds a CENTRAL (5001) or Reviewer (5006) licence.</summary>
+        public bool CheckUserHasCentralOrReviewerLicense(string pstrUserName)
+        {
+            return new ShuttleUsers().CheckUserHasCentralLicense(pstrUserName);
+        }
+
+        /// <summary>CENTRAL licences the picked users need: those who hold none yet.</summary>
+        public int GetRequiredralneDorLicenses(System.Collections.ArrayList palstPickerEntities)
+        {
+            ShuttleUsers objUsers = new ShuttleUsers();
+            int intRequired = 0;
+            foreach (Microsoft.SharePoint.WebControls.PickerEntity objEntity in palstPickerEntities)
+            {
+                if (!objUsers.UserExists(objEntity.Key) || !IsProductExistsByUID(objUsers.GetUserIdByUsername(objEntity.Key), "5001"))
+                    intRequired++;
+            }
+            return intRequired;
+        }
+
+        /// <summary>
+        /// CENTRAL licences a change needs: users (UId) getting a product who hold no CENTRAL
+        /// licence, less the CENTRAL licences (PId 5001) being reclaimed.
+        /// </summary>
+        public int GetRequiredralneDorLicenses(DataTable pdtblAssign, DataTable pdtblReclaim)
+        {
+            int intRequired = pdtblAssign.AsEnumerable().Select(r => Convert.ToInt32(r["UId"])).Distinct().Count(uid => !IsProductExistsByUID(uid, "5001"));
+            return intRequired - pdtblReclaim.AsEnumerable().Count(r => Convert.ToString(r["PId"]) == "5001");
+        }
+
+        /// <summary>UId, UserName, PId and ProductName of the assignments made from the activation code.</summary>
+        public DataTable GetAssignedUserListByActivationCode(string pstrActivationCode)
+        {
+            return GetAssignedUserList("LICENSEACTIVATION.ACTIVATIONCODE = @value", pstrActivationCode);
+        }
+
+        /// <summary>UId, UserName, PId and ProductName of the assignments of the product.</summary>
+        public DataTable GetAssignedUserListByPID(string pstrPID)
+        {
+            return GetAssignedUserList("CONVERT(VARCHAR(50),DECRYPTBYKEY(LICENSEASSIGNMENT.PID)) = @value", pstrPID);
+        }
+
+        private DataTable GetAssignedUserList(string pstrFilter, string pstrValue)
+        {
+            Logger.Debug("Parameters: pstrValue: " + pstrValue);
+            string strSQL = CstrOpenKey + "SELECT SHUTTLEUSERS.UID AS UId, SHUTTLEUSERS.USERNAME AS UserName, CONVERT(VARCHAR(50),DECRYPTBYKEY(LICENSEASSIGNMENT.PID)) AS PId, PRODUCTS.NAME AS ProductName" +
+                            " FROM LICENSEASSIGNMENT INNER JOIN SHUTTLEUSERS ON CONVERT(VARCHAR(50),DECRYPTBYKEY(LICENSEASSIGNMENT.UID)) = SHUTTLEUSERS.UID" +
+                            " INNER JOIN PRODUCTS ON CONVERT(VARCHAR(50),DECRYPTBYKEY(PRODUCTS.PID)) = CONVERT(VARCHAR(50),DECRYPTBYKEY(LICENSEASSIGNMENT.PID))" +
+                            " INNER JOIN LICENSEACTIVATION ON LICENSEACTIVATION.LICENSEACTIVATIONID = CONVERT(VARCHAR(50),DECRYPTBYKEY(LICENSEASSIGNMENT.LICENSEACTIVATIONID))" +
+                            " WHERE " + pstrFilter + " AND CONVERT(VARCHAR(50),DECRYPTBYKEY(LICENSEACTIVATION.SPFARMID)) = @FarmID";
+            return SqlHelper.ExecuteDataset(DBConnection.SQLDBConnection, CommandType.Text, strSQL, new SqlParameter("@value", pstrValue),
+                new SqlParameter("@FarmID", SPCommonFunctions.GetSPFarmID())).Tables[0];
+        }
+
+        /// <summary>Frees checked-out licences: the user's licence of the product, or every licence (pblnResetAll); the reset time is recorded.</summary>
+        public void Reset(string pstrUserName, int pintPID, bool ResetAll)
+        {
+            Logger.Debug("Parameters: pstrUserName: " + pstrUserName + ",pintPID: " + pintPID + ",ResetAll: " + ResetAll);
+            string strSQL = CstrOpenKey + "UPDATE LICENSEASSIGNMENT SET CHECKOUT = ENCRYPTBYKEY(KEY_GUID('ProductKey'), '0'), SESSIONCOUNT = ENCRYPTBYKEY(KEY_GUID('ProductKey'), '0'), LASTRESETTIME = GETUTCDATE()" +
+                            (ResetAll ? string.Empty : " WHERE CONVERT(VARCHAR(50),DECRYPTBYKEY(UID)) = @pstrUID AND CONVERT(VARCHAR(50),DECRYPTBYKEY(PID)) = @pstrPID");
+            SqlHelper.ExecuteNonQuery(DBConnection.SQLDBConnection, CommandType.Text, strSQL,
+                new SqlParameter("@pstrUID", ResetAll ? string.Empty : new ShuttleUsers().GetUserIdByUsername(pstrUserName).ToString()), new SqlParameter("@pstrPID", pintPID.ToString()));
+        }
+
+        /// <summary>After an upgrade no licence stays checked out.</summary>
+        public void ResetOnUpgrade()
+        {
+            Reset(string.Empty, -1, true);
         }
     }
 }

@@ -551,7 +551,7 @@ namespace MelriTro.UG.OrderProcessing
 
             if (targetEnvironment.Equals("Connect", StringComparison.InvariantCultureIgnoreCase))
             {
-                return (int)LicenseMaskMode.Connect;
+                return (int)OnPremiseMaskMode.ConnectOnly;
             }
 
             return (int)OnPremiseMaskMode.Undefined;

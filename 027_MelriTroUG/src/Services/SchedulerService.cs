@@ -125,7 +125,7 @@ namespace MelriTro.UG.Services
 					schedulerJobGet.RecurrenceRule = job.FrequencyRule;
 				else if (!string.IsNullOrEmpty(job.CronExpression))
 				{
-					string recurrenceRule = RecurrenceRule.FromCron(job.CronExpression);
+					string recurrenceRule = RecurrenceRule.FromCron(job.CronExpression).ToString();
 					schedulerJobGet.RecurrenceRule = recurrenceRule;
 				}
 

@@ -12,6 +12,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using MelriTro.SharedInfra.Enums;
 using MelriTro.Workflow.Shared;
+using User = MelriTro.DAL.User;
 
 namespace MelriTro.UG.Services
 {

@@ -134,6 +134,14 @@ namespace MelriTro.WF
         {
             return null;
         }
+
+        /// <summary>
+        /// Performers are resolved without user input, so there is no markup to render.
+        /// </summary>
+        public string GetMarkup(PerformerResolutionManagerGetMarkupContext theContext)
+        {
+            return string.Empty;
+        }
     }
 
 }

@@ -163,5 +163,13 @@ namespace MelriTro.WF
 		{
 			return null;
 		}
+
+		/// <summary>
+		/// Performers are resolved without user input, so there is no markup to render.
+		/// </summary>
+		public string GetMarkup(PerformerResolutionManagerGetMarkupContext theContext)
+		{
+			return string.Empty;
+		}
 	}
 }

@@ -11,6 +11,10 @@ namespace MelriTro.WF.Models
 		/// <summary>
 		/// Values run from least to most severe: OK is 0, Warn 1, Error 2.
 		/// </summary>
-		OK, Warn, Error
+		OK, Warn, Error,
+		/// <summary>
+		/// Names that validator plug-ins use for OK and Error.
+		/// </summary>
+		Success = OK, ValidatorError = Error
 	}
 }
