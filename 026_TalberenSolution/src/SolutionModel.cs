@@ -872,17 +872,6 @@ namespace Talberen.Solution
 			// cannot find the output.
 			string theTempPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 			string theFilename = Path.GetFileName(theXSNFile);
-			if (SolutionUtility.UseCabTools)
-			{
-				Directory.CreateDirectory(theTempPath);
-				string theFiles = "";
-				foreach (FileInfo theFile in GetFormDirectory().GetFiles("*.*"))
-					theFiles += " \"" + theFile.FullName + "\"";
-				SolutionUtility.RunCabTool("gcab", "-c -n -z \"" + theFilename + "\"" + theFiles, theTempPath);
-				File.Move(Path.Combine(theTempPath, theFilename), theXSNFile);
-				Directory.Delete(theTempPath, true);
-				return;
-			}
 			string theDDFFile = SolutionUtility.MakeDDFFile(theTempPath, GetFormDirectory().FullName, theFilename);
 
 			Process theProcess = new Process();
@@ -1453,7 +1442,7 @@ namespace Talberen.Solution
 
 			// MakeCab is expected to leave the cabinet in the CAB subfolder of the temp folder. An
 			// existing target file is overwritten.
-			File.Copy(Path.Combine(theTempDir, "CAB", theCABFilename), theFilename, true);
+			File.Copy(Path.Combine(theTempDir, "CAB\\" + theCABFilename), theFilename, true);
 
 			Directory.Delete(theTempDir, true);
 			// The dirty flag is cleared only after the cabinet has been copied out. If any earlier

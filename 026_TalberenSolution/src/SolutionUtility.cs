@@ -73,11 +73,6 @@ namespace Talberen.Solution
 				Directory.CreateDirectory(wsdlpath);
 			}
 
-			if (UseCabTools)
-			{
-				RunCabTool("cabextract", "-q -d \"" + theDirectory + "\" \"" + new FileInfo(theSolutionPath).FullName + "\"", theDirectory);
-				return;
-			}
 			// call expand to extract the cab based on the OS version of the system.
             if (Environment.OSVersion.Version.Major > 5)
             {
@@ -818,28 +813,6 @@ namespace Talberen.Solution
             return hash.ToString();
         }
 
-		/// <summary>
-		/// Where Windows' expand.exe and makecab.exe are absent (Linux/Mono), Debian's cabextract and gcab do their part.
-		/// </summary>
-		internal static bool UseCabTools
-		{
-			get { return Environment.OSVersion.Platform == PlatformID.Unix; }
-		}
-
-		internal static void RunCabTool(string theTool, string theArguments, string theWorkingDirectory)
-		{
-			Process prc = new Process();
-			prc.StartInfo.UseShellExecute = false;
-			prc.StartInfo.RedirectStandardOutput = true;
-			prc.StartInfo.FileName = theTool;
-			prc.StartInfo.Arguments = theArguments;
-			prc.StartInfo.CreateNoWindow = true;
-			prc.StartInfo.WorkingDirectory = theWorkingDirectory;
-			prc.Start();
-			prc.StandardOutput.ReadToEnd();
-			prc.WaitForExit(30000);
-		}
-
         public static void MakeCab(string theDirectory, string theCabName)
 		{
 			MakeCab(theDirectory, theCabName, HIERARCHY_DEPTH);
@@ -880,16 +853,6 @@ namespace Talberen.Solution
 			// introduced by its own DestinationDir line.
 			dirDdf += ScanCabDirs(theDirectory, depth, MaxDepth, "");
 
-			if (UseCabTools)
-			{
-				// gcab packs the files the DDF lists (relative to theDirectory) into CAB\theCabName, as makecab does.
-				Directory.CreateDirectory(Path.Combine(theDirectory, "CAB"));
-				string theFiles = "";
-				foreach (string theLine in dirDdf.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
-					if (theLine.StartsWith("\"")) theFiles += " " + theLine.Replace('\\', '/');
-				RunCabTool("gcab", "-c -z \"CAB/" + theCabName + "\"" + theFiles, theDirectory);
-				return;
-			}
 			// write the directory contents and then call cab..
             string ddfFile = theDirectory + @"\dir.ddf";
 			WriteFile( ddfFile, dirDdf, System.Text.Encoding.Default ) ; 

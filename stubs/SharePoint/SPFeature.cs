@@ -206,12 +206,6 @@ namespace Microsoft.SharePoint
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
 
         public void SetValueForUICulture(CultureInfo cultureInfo, string value) { values[cultureInfo.Name] = value; }
-
-        public string GetValueForUICulture(CultureInfo cultureInfo)
-        {
-            string value;
-            return values.TryGetValue(cultureInfo.Name, out value) ? value : null;
-        }
     }
 
     /// <summary>A time zone, backed by the machine's TimeZoneInfo.</summary>

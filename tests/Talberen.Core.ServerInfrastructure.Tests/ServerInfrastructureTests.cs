@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
-using System.Resources;
 using System.Xml.Linq;
-using Talberen.Core.ClientData.Resources;
 using Talberen.Core.FinxServiceProxy.Data.ReferenceData;
 using Talberen.Core.FinxServiceProxy.Data.UtilityClasses;
 using Talberen.Core.ServerInfrastructure;
@@ -15,12 +12,6 @@ using Xunit;
 
 public class ServerInfrastructureTests
 {
-    // No core resources assembly is in the repo: message lookups answer with the key.
-    class KeyResources : ResourceManager { public override string GetString(string name, CultureInfo c) => name; }
-
-    public ServerInfrastructureTests() =>
-        CoreResourceLocator.Current.RegisterResourceManager(ResourceManagerName.CoreResourceManager, new KeyResources());
-
     static XElement Licence(string name, bool blocked, int days) =>
         new XElement("License", new XElement("LicenseName", name), new XElement("IsBlocked", blocked),
             new XElement("ExpiryDate", DateTime.Now.AddDays(days).ToUniversalTime().ToString("u")), new XElement("CapabilityString", name + "-cap"));
@@ -66,7 +57,10 @@ public class ServerInfrastructureTests
 
         var none = new XDocument(new XElement("ServerParams", new XElement("LicenseData", new XElement("ArrayOfLicense",
             Licence("Professional", false, -1), Licence("Standard", true, 30)))));
-        Assert.Equal(2053, Assert.Throws<ServerProcessorException>(() => new Processor().Activate(none)).ErrorCode);
+        var refused = Assert.Throws<ServerProcessorException>(() => new Processor().Activate(none));
+        Assert.Equal(2053, refused.ErrorCode);
+        // The message comes from Talberen.Core.Resources.dll, found by CoreResourceLocator.
+        Assert.Equal("The licence is not valid.", refused.Message);
     }
 
     [Fact]

@@ -1,11 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Talberen.Solution;
 using Xunit;
 
 public class SolutionModelTests
 {
+    // The packing and expanding go to expand.exe and MAKECAB.EXE, which stubs/CabTools stands in for.
+    static SolutionModelTests() => Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(SourceDir(), "../../stubs/CabTools")) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+    static string SourceDir([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
+
     // A solution folder with a workflow whose Process carries one site URL (a deployment variant).
     static SolutionModel NewSolution(string dir)
     {
@@ -60,5 +65,17 @@ public class SolutionModelTests
         Assert.Contains("SPSite=\"http://localhost/dev\"", File.ReadAllText(Path.Combine(dir, "workflow", "workflow.svp")));
         Assert.Equal("Production", loaded.GetDeploymentProfiles().Single().GetName());
         Directory.Delete(dir, true); Directory.Delete(expanded, true); File.Delete(cab);
+    }
+
+    [Fact]
+    public void InfoPathFilePacksTheFormFolder()
+    {
+        string dir = TempDir(), expanded = TempDir(), xsn = TempDir() + ".xsn";
+        NewSolution(dir).CreateInfoPathFile(xsn);
+
+        SolutionUtility.ExpandCab(expanded, xsn);
+
+        Assert.True(File.Exists(Path.Combine(expanded, "manifest.xsf")));
+        Directory.Delete(dir, true); Directory.Delete(expanded, true); File.Delete(xsn);
     }
 }

@@ -50,7 +50,6 @@ namespace Microsoft.SharePoint.WebControls
     public class PickerEntity
     {
         public string Key { get; set; }
-        public string DisplayText { get; set; }
         public string Description { get; set; }
         public bool IsResolved { get; set; }
     }
@@ -72,10 +71,7 @@ namespace Microsoft.SharePoint.WebControls
             SPUser user = web == null ? null : web.SiteUsers.FirstOrDefault(u => string.Equals(u.LoginName, needsValidation.Key, StringComparison.OrdinalIgnoreCase));
             needsValidation.IsResolved = user != null;
             if (user != null)
-            {
-                needsValidation.DisplayText = user.Name;
                 needsValidation.Description = user.LoginName;
-            }
             return needsValidation;
         }
 
