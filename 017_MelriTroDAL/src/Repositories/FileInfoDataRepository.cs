@@ -24,5 +24,27 @@ namespace MelriTro.DAL.Repositories
 
             return true;
         }
+
+        public System.Guid AddSchemaFileBlob(FR_FileBlob_DataTemplates schemaFileBlob)
+        {
+            if (schemaFileBlob.FileID == System.Guid.Empty)
+                schemaFileBlob.FileID = System.Guid.NewGuid();
+            pp.FR_FileBlob_DataTemplates.Add(schemaFileBlob);
+            return schemaFileBlob.FileID;
+        }
+
+        public FR_FileInfo_DataTemplates GetLatestDataTemplatesFileInfoBySchemaGUID(System.Guid? teamspaceId, string fileName, out short version, out System.Guid dataTemplateId)
+        {
+            var latest = pp.FR_FileInfo_DataTemplates.Where(x => x.TeamspaceId == teamspaceId && x.FileName == fileName && x.IsLatest)
+                .OrderByDescending(x => x.Version).FirstOrDefault();
+            version = (short)(latest == null ? 1 : latest.Version + 1);
+            dataTemplateId = latest == null ? System.Guid.NewGuid() : latest.DataTemplateID;
+            return latest;
+        }
+
+        public FR_FileInfo_DataTemplates Add(FR_FileInfo_DataTemplates entity)
+        {
+            return pp.FR_FileInfo_DataTemplates.Add(entity);
+        }
     }
 }

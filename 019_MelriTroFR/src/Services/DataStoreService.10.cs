@@ -45,7 +45,7 @@ namespace MelriTro.FR.Services
                     }
                 }
                 // The check runs at file level only.
-                response.Result = await iFileInfoScriptRepository.ValidateDeleteItem(str.ToString(), Convert.ToInt32(ItemLevel.File));
+                response.Result = await iFileInfoScriptRepository.ValidateDeleteItem(str.ToString(), Convert.ToInt32(ItemLevel.DataFile));
                 response.ResponseStatus = ResponseStatus.Success;
             }
             else

@@ -93,7 +93,7 @@ namespace MelriTro.FR.Services
                         // meta info list.
                         var metaInfoFile = await iFileMetaInfoScriptFileRepository.
                             GetSingle(x => x.ScriptId == scriptFile.ScriptId && x.Version == scriptFile.Version
-                            && x.BlobType == (int)BlobType.ProQltRfq);
+                            && x.BlobType == (int)BlobType.Rfq);
                         if (metaInfoFile != null)
                         {
                             if (updateSchemaPost.SolutionType == ReferenceSchemaType.Query)
@@ -101,11 +101,11 @@ namespace MelriTro.FR.Services
                                 // The query script meta info is always created with version 1
                                 // here, not newVersion.
                                 var fRMetaInfoQueryScript = AddScriptMetaInfo(qsqBlobProd, 1, metaInfoFile.FileName,
-                                    metaInfoFile.Description, scriptId, BlobType.PrimaryScript);
+                                    metaInfoFile.Description, scriptId, BlobType.Query);
                                 fRMetaInfoScriptFiles.Add(fRMetaInfoQueryScript);
                             }
                             var fRMetaInfoRfqScript = AddScriptMetaInfo(rfqBlob, newVersion,
-                                metaInfoFile.FileName, metaInfoFile.Description, scriptId, BlobType.ProQltRfq);
+                                metaInfoFile.FileName, metaInfoFile.Description, scriptId, BlobType.Rfq);
                             fRMetaInfoScriptFiles.Add(fRMetaInfoRfqScript);
                         }
 
@@ -126,11 +126,11 @@ namespace MelriTro.FR.Services
                         // The draft is expected to already hold an RFQ blob, and a primary script
                         // blob for Query solutions. FirstOrDefault returns null when one is
                         // missing, and dereferencing it throws.
-                        var rfqBlob = scriptFile.ScriptFiles.FirstOrDefault(x => x.BlobType == (int)BlobType.ProQltRfq);
+                        var rfqBlob = scriptFile.ScriptFiles.FirstOrDefault(x => x.BlobType == (int)BlobType.Rfq);
 
                         if (updateSchemaPost.SolutionType == ReferenceSchemaType.Query)
                         {
-                            var qsqBlob = scriptFile.ScriptFiles.FirstOrDefault(x => x.BlobType == (int)BlobType.PrimaryScript);
+                            var qsqBlob = scriptFile.ScriptFiles.FirstOrDefault(x => x.BlobType == (int)BlobType.Query);
                             qsqBlob.FR_FileBlob_ScriptFiles.FileContent = updateSchemaPost.FileBlob;
                         }
                         rfqBlob.FR_FileBlob_ScriptFiles.FileContent = response.Result.ReferenceDataFileBlob;
@@ -324,7 +324,7 @@ namespace MelriTro.FR.Services
                     Logger.LogDebug("RFQ file created from the schema");
                     var qsqBlob = AddScriptBlob(soultionSchema.FileBlob);
                     fR_MetaInfo_queryScript = AddScriptMetaInfo(qsqBlob, 1, soultionSchema.Name, soultionSchema.Description,
-                        scriptId, BlobType.PrimaryScript);
+                        scriptId, BlobType.Query);
                 }
                 else if (soultionSchema.SolutionType == ReferenceSchemaType.Manual || soultionSchema.SolutionType == ReferenceSchemaType.ExcelTemplate)
                 {
@@ -341,7 +341,7 @@ namespace MelriTro.FR.Services
                 {
                     var rfqBlob = AddScriptBlob(outputModel.ReferenceDataFileBlob);
                     var fRMetaInfoRfqScript = AddScriptMetaInfo(rfqBlob, 1, soultionSchema.Name,
-                           soultionSchema.Description, scriptId, BlobType.ProQltRfq);
+                           soultionSchema.Description, scriptId, BlobType.Rfq);
                     fRMetaInfoScriptFiles.Add(fRMetaInfoRfqScript);
                 }
                 if (fR_MetaInfo_queryScript != null)

@@ -80,11 +80,11 @@ namespace MelriTro.FR.Services
                     // create and save schema file information in DB
                     DAL.Entities.FR_FileBlob_DataTemplates schemaFileBlob = new DAL.Entities.FR_FileBlob_DataTemplates()
                     {
-                        FileBlob = publishSchema.SchemaMessageData
+                        FileContent = publishSchema.SchemaMessageData
                     };
                     schemaFileBlobGuid = iFileInfoDataRepository.AddSchemaFileBlob(schemaFileBlob);
 
-                    DAL.Entities.FR_FileInfo_DataTemplates schemaFileInfoOld = iFileInfoDataRepository.GetLatestDataTemplatesFileInfoBySchemaGUID(schemaGUID, (DAL.Models.FileExtensions)Convert.ToInt16(FileExtensions.xsd), fileName, out version, out refDataTemplateID);
+                    DAL.Entities.FR_FileInfo_DataTemplates schemaFileInfoOld = iFileInfoDataRepository.GetLatestDataTemplatesFileInfoBySchemaGUID(schemaGUID, fileName, out version, out refDataTemplateID);
 
                     //----------Entry Addition Start---------
                     DAL.Entities.FR_FileInfo_DataTemplates schemaFileInfo = AddDataTemplateFileInfo(finxContext, fileName, libraryId,

@@ -62,7 +62,7 @@ namespace MelriTro.FR.Services
                 Description = downloadSchema.Description,
                 FileName = downloadSchema.Name,
                 TeamspaceId = context.TeamspaceId.Value,
-                ScriptType = Convert.ToByte(ScriptType.ReferenceSchema),
+                ScriptType = Convert.ToByte(ScriptType.ReferenceData),
                 StoreId = libraryId,
                 ScriptId = scriptId,
                 ModifiedBy = context.LoggedInUserId.Value,
@@ -74,7 +74,7 @@ namespace MelriTro.FR.Services
                 ReferenceSchemaType = Convert.ToByte(schemaType),
                 SSID = ssid,
                 Status = (byte)FileStatus.IdleState,
-                MultipleScriptType = (byte)FR_MetaInfo_ScriptFiles_MultipleScriptTypeValues.Stand_Alone_Script,
+                MultipleScriptType = (byte)MultipleScriptTypes.Single,
                 FileAsAttachment = false,
                 FR_FileInfo_ReferenceSchemaInfo = new List<FR_FileInfo_ReferenceSchemaInfo>()
             };
@@ -278,7 +278,7 @@ namespace MelriTro.FR.Services
 
             Logger.LogDebug("Reading email preference");
             // below read preference email about the autorun success mail
-            Task<ServiceResponse<PreferenceModel>> task = Task.Run(async () => await applicationDefaultsService.GetPreferences(this.finxContext.TeamspaceId.Value, (byte)ApplicationDefaultType.EmailNotification, (byte)EmailNotification.ReferenceSchema));
+            Task<ServiceResponse<PreferenceModel>> task = Task.Run(async () => await applicationDefaultsService.GetPreferences(this.finxContext.TeamspaceId.Value, (byte)EnumResource.App, (byte)EnumKeyCategory.Preferences));
             if (task.Result.ResponseStatus == ResponseStatus.Success)
             {
                 sendEmail = task.Result.Result.GenReferenceDataEmail;
@@ -293,7 +293,7 @@ namespace MelriTro.FR.Services
                 email.ToAddresses = recipientList;
                 email.Body = emailBody;
                 email.Subject = subject;
-                email.EmailType = MelriTro.SharedInfra.Enums.EmailType.TexEmail;
+                email.EmailType = MelriTro.SharedInfra.Enums.EmailType.Text;
 
                 // common method to send email
                 try
@@ -479,7 +479,7 @@ namespace MelriTro.FR.Services
                 customPropertyCollection.Add(customJsonPropertyDictionary);
                 customPropertyCollection.Add(primaryKeyHolderDictionary);
 
-                Type entityType = DynamicTypeBuilder.Instance.BuildType(solutionViewName, typeProperties, customPropertyCollection, isReference: true);
+                Type entityType = DynamicTypeBuilder.Instance.BuildType(solutionViewName, typeProperties, customPropertyCollection, true);
                 ODataConventionModelBuilder modelBuilder = new ODataConventionModelBuilder();
                 var typeConfig = modelBuilder.AddEntityType(entityType);
                 modelBuilder.AddEntitySet(solutionViewName, typeConfig);

@@ -51,7 +51,7 @@ namespace MelriTro.FR.Services
                 Name = solutionDSSchema.Name,
                 Description = solutionDSSchema.Description,
                 State = 1,
-                Type = (int)Convert.ToByte(LibraryType.SOLUTIONDATASET),
+                Type = (int)Convert.ToByte(LibraryType.SolutionDataset),
                 LibraryId = libraryId,
                 DatasetId = Guid.NewGuid(),
                 FR_FileInfo_ReferenceSchemaInfo = new List<FR_FileInfo_ReferenceSchemaInfo>()

@@ -87,7 +87,7 @@ namespace MelriTro.FR.Services
             List<Task<ServiceResponse<bool>>> taskList = new List<Task<ServiceResponse<bool>>>();
             foreach (var itemId in DataItemIds)
             {
-                taskList.Add(iFileInfoScriptRepository.ValidateDeleteAsync(itemId));
+                taskList.Add(ValidateDeleteAsync(itemId));
             }
 
 
@@ -112,26 +112,29 @@ namespace MelriTro.FR.Services
         }
 
         /// <summary>
-        /// Validates against the current store, then deletes through the marked-objects service.
+        /// Validates one solution through the repository's delete check.
+        /// </summary>
+        private async Task<ServiceResponse<bool>> ValidateDeleteAsync(Guid solutionId)
+        {
+            return new ServiceResponse<bool> { ResponseStatus = ResponseStatus.Success, Result = await iFileInfoScriptRepository.ValidateDeleteItem(solutionId.ToString(), (int)ItemLevel.Solution) };
+        }
+
+        /// <summary>
+        /// Validates the given solutions, then marks them for deletion and logs them.
         /// Deletion happens only when validation reports Success with Result true.
         /// </summary>
         public async Task<ServiceResponse<bool>> DeleteSolutionAsync(Guid[] Id)
         {
             bool validationResp = new bool();
             ServiceResponse<bool> deleteSolutionServiceResp = new ServiceResponse<bool>();
-            // The cast throws InvalidOperationException when finxContext.StoreId is null, before
-            // any validation runs.
-            var validationResponse = await ValidateDeleteItemAsync(Id, (Guid)finxContext.StoreId);
-            // Tracks whether the marked-objects service already handled deletion, so the fallback
-            // marking below does not run a second time.
+            // ValidateDeleteItemAsync does not use the library id.
+            var validationResponse = await ValidateDeleteItemAsync(Id, Guid.Empty);
             bool IsMarkForDeletionPerformed = false;
             if (validationResponse.ResponseStatus == ResponseStatus.Success)
             {
                 if (validationResponse.Result == true)
                 {
-                    deleteSolutionServiceResp = await deletedMarkedObjectsService.DeleteSolutionAsync(Id, finxContext.TeamspaceId, (Guid)finxContext.StoreId);
-                    IsMarkForDeletionPerformed = true;
-                    validationResp = deleteSolutionServiceResp.Result;
+                    validationResp = true;
                 }
                 else
                 {
@@ -139,24 +142,21 @@ namespace MelriTro.FR.Services
                     // the call reports DeleteDataFailed with no log entry.
                     bool markDelete = await iFileInfoScriptRepository.MarkForDeletion(Id.ToList());
                     deleteSolutionServiceResp.ResponseStatus = ResponseStatus.DeleteDataFailed;
-                    deleteSolutionServiceResp.AddError("DELETE_FAILED");
+                    deleteSolutionServiceResp.AddError("DELETE_FAILED", "DELETE_FAILED");
                 }
             }
-            // validationResp becomes true only from the marked-objects service result. Every other
+            // validationResp becomes true only when validation allows the deletion. Every other
             // path leaves it false and returns the response as built above.
             if (validationResp)
             {
                 if (!IsMarkForDeletionPerformed)
                 {
 
-                    // This runs only when validationResp is true without the service path having
-                    // run. With the flow above, IsMarkForDeletionPerformed is always true here,
-                    // because validationResp is set only in that branch.
                     if (await MarkForDeletion(Id) == true)
                     {
-                        // Each id is logged at the Script item level, and only after marking
-                        // reports success.
-                        await deletedMarkedObjectsService.LogDeletedMarkedObject(Id.Select(x => { return new Tuple<Guid, ItemLevel>(x, ItemLevel.Script); }).ToList());
+                        // Each latest solution row is logged, and only after marking reports success.
+                        foreach (var scriptFile in await iFileInfoScriptRepository.GetAllAsync(y => Id.Contains(y.ScriptId) && y.IsLatest))
+                            await LogDeletedMarkedObject(scriptFile);
                     }
                 }
                 // A true result overrides any status set earlier on this response.
@@ -172,7 +172,7 @@ namespace MelriTro.FR.Services
         /// </summary>
         public async Task<bool> LogDeletedMarkedObject(FR_FileInfo_ScriptFiles ScriptFiles)
         {
-            deletedMarkedObjectsService.LogDeletedMarkedObject(ScriptFiles.ScriptId, ItemLevel.Script, ScriptFiles.FileName);
+            deletedMarkedObjectsService.LogDeletedMarkedObject(ScriptFiles.ScriptId, ItemLevel.Solution, ScriptFiles.FileName);
             return true;
         }
 
@@ -198,7 +198,7 @@ namespace MelriTro.FR.Services
             // Guid? keeps a missing row distinguishable: FirstOrDefaultAsync gives null here
             // rather than Guid.Empty. Only SolutionBlob entries count.
             Guid? resultId = await iFileMetaInfoScriptFileRepository.Get(x => x.ScriptId == SolutionId
-            && x.BlobType == (int)BlobType.SolutionBlob).Select(y => y.FileID).FirstOrDefaultAsync();
+            && x.BlobType == (int)FR.Constant.BlobType.Rfq).Select(y => y.FileID).FirstOrDefaultAsync();
 
 
             if (resultId.HasValue)

@@ -3,6 +3,7 @@ namespace MelriTro.SharedInfra.Constant
     // This enum MUST match the LibraryType entries in the data to work properly
     public enum LibraryType
     {
+        All = 0,
         Transaction = 1,
         Query = 2,
         FormSolution = 10,

@@ -6,6 +6,7 @@ namespace MelriTro.SharedInfra.Constant
     /// </summary>
     public enum ProcessDataItemType
     {
+        All = 0,
         Transaction = 1,
         Query = 2,
         FormSolution = 10,

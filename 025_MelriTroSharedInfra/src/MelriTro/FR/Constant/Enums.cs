@@ -70,7 +70,14 @@ namespace MelriTro.FR.Constant
         Workflows = 4,
         Nugg = 5,
         Finx = 6,
-        RPA_SAP = 7
+        RPA_SAP = 7,
+        FileReporter = 8,
+        DataManager = 9,
+        AnalyticsRealTime = 10,
+        FinxProcess = 11,
+        FormDesigner = 12,
+        FormRunner = 13,
+        Process = 14,
     }
 
     public enum RecordingMode
@@ -108,6 +115,7 @@ namespace MelriTro.FR.Constant
         Query = 1,
         ReferenceData = 2,
         Form = 3,
+        FileReporter = 4,
     }
 
     public enum SolutionStatus

@@ -51,7 +51,7 @@ namespace MelriTro.WF.Executor
         /// <summary>
         /// The plugin common
         /// </summary>
-        PluginHelper.PluginCommon pluginCommon = null;
+        PluginCommon pluginCommon = null;
         /// <summary>
         /// The process handler
         /// </summary>
