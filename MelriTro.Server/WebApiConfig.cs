@@ -10,10 +10,12 @@ using Microsoft.OData.UriParser;
 using MelriTro.Caching;
 using MelriTro.DAL;
 using MelriTro.EmailService;
+using MelriTro.FR;
 using MelriTro.Logging;
 using MelriTro.QMS;
 using MelriTro.QMS.QueueContracts;
 using MelriTro.Scheduler;
+using MelriTro.UG;
 using Talberen.Core.ServerInfrastructure.Helpers;
 using Talberen.IntSvr.Server;
 using MelriTro.SharedInfra;
@@ -68,21 +70,33 @@ namespace MelriTro.Server
             CacheRegistartion.RegisterWebCachingServices(container);
             FinxQueueServiceRegistration.RegisterServices(container);
             EmailServiceRegistration.RegisterServices(container);
+            Start(container, "UG", UGServiceRegistration.RegisterServices);
+            Start(container, "FR", FRServiceRegistration.RegisterServices);
             ISServiceRegistration.RegisterServices(container);
             ClientCompositionHelper.AssembleComponents();
+            Start(container, "Scheduler", SchedulerRegistration.RegisterServices);
+        }
+
+        /// <summary>
+        /// Runs a module's registration whose last steps read FinxDB (the bus subscription, the scheduler's settings);
+        /// without the database the failure is logged and the server still serves requests.
+        /// </summary>
+        private static void Start(IUnityContainer container, string module, Action<IUnityContainer> registerServices)
+        {
             try
             {
-                SchedulerRegistration.RegisterServices(container);
+                registerServices(container);
             }
             catch (Exception ex)
             {
-                // The scheduler reads its settings from FinxDB; without the database the server still serves requests.
-                container.Resolve<ILoggerFactory>().CreateLogger("MelriTro.Server").LogError(ex, "Scheduler not started");
+                container.Resolve<ILoggerFactory>().CreateLogger("MelriTro.Server").LogError(ex, module + " registration not completed");
             }
         }
 
         private static void RegisterOdata(ODataModelBuilder builder)
         {
+            UGServiceRegistration.RegisterOdata(builder);
+            FRServiceRegistration.RegisterOdata(builder);
         }
     }
 }

@@ -46,6 +46,19 @@ namespace MelriTro.FR
 
                 cfg.CreateMap<FR_FileInfo_DataFiles, FR_FileInfo_DataFiles>();
 
+                // Data item lists: FileId is the data item id (DataFileID).
+                cfg.CreateMap<FR_FileInfo_DataItemDetailsView, DataFileListItem>()
+                    .ForMember(dest => dest.FileId, opt => opt.MapFrom(src => src.DataFileID));
+                cfg.CreateMap<FR_FileInfo_DataFiles, DataFileListItemWithSupporitngDocsDetails>()
+                    .ForMember(dest => dest.FileId, opt => opt.MapFrom(src => src.DataFileID))
+                    .ForMember(dest => dest.CreatedByDisplayName, opt => opt.MapFrom(src => src.CreatedByUser.DisplayName))
+                    .ForMember(dest => dest.ModifiedByDisplayName, opt => opt.MapFrom(src => src.ModifiedByUser.DisplayName))
+                    .ForMember(dest => dest.SupportingDocuments, opt => opt.MapFrom(src => src.FR_FileInfo_SupportingDocuments));
+                cfg.CreateMap<FR_FileInfo_SupportingDocuments, SupportingDocument>()
+                    .ForMember(dest => dest.FileId, opt => opt.MapFrom(src => src.SupportingDocumentID))
+                    .ForMember(dest => dest.Title, opt => opt.MapFrom(src => src.FileName))
+                    .ForMember(dest => dest.StoreRefId, opt => opt.MapFrom(src => src.StoreId));
+
                 // Enum values are stored as Int16. Convert.ToInt16 throws OverflowException for an
                 // enum value outside -32768..32767 rather than truncating it.
                 cfg.CreateMap<SolutionFile, FR_FileInfo_ComposerPkg>()
@@ -102,6 +115,7 @@ namespace MelriTro.FR
                     ForMember(dest => dest.Type, opt => opt.MapFrom(src => (LibraryType)src.Type))        //LibraryType version, use custom typed fields
                     .ForMember(dest => dest.workFlowType, opt => opt.MapFrom(src => (WorkFlowType)src.WorkflowType))
                     .ForMember(dest => dest.state, opt => opt.MapFrom(src => (EnumState)src.State));
+                cfg.CreateMap<FrLibrary, LibraryWithPropertyDetails>().IncludeBase<FrLibrary, NewLibrary>();
 
                 // These request-model maps match members by name only. A renamed member is not
                 // copied, and no error is raised here because the configuration is never

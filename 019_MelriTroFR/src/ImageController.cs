@@ -48,7 +48,7 @@ namespace MelriTro.FR
         {
             // No user id is passed; the service picks the image by store type alone, and the route
             // needs CanEdit even though it only reads.
-            ServiceResponse<ImageTemplate> serviceResponse = await ImageService.GetByStoreType((short)EnumStoreType.ProfileImage);
+            ServiceResponse<ImageTemplate> serviceResponse = await ImageService.GetByStoreType((short)SharedInfra.Enums.StoreType.Profile);
             return GetResponse(serviceResponse);
         }
 
@@ -63,7 +63,7 @@ namespace MelriTro.FR
         public async Task<IHttpActionResult> GetCompanyLogo()
         {
             // The logo routes need only an authenticated user, not a FinxAuthorization permission.
-            ServiceResponse<ImageTemplate> serviceResponse = await ImageService.GetByStoreType((short)EnumStoreType.CompanyLogo);
+            ServiceResponse<ImageTemplate> serviceResponse = await ImageService.GetByStoreType((short)SharedInfra.Enums.StoreType.CompanyLogo);
             return GetResponse(serviceResponse);
         }
 
@@ -77,7 +77,7 @@ namespace MelriTro.FR
         [Authorize]
         public async Task<IHttpActionResult> GetHeaderLogo()
         {
-            ServiceResponse<ImageTemplate> serviceResponse = await ImageService.GetByStoreType((short)EnumStoreType.HeaderLogo);
+            ServiceResponse<ImageTemplate> serviceResponse = await ImageService.GetByStoreType((short)SharedInfra.Enums.StoreType.HeaderLogo);
             return GetResponse(serviceResponse);
         }
 
@@ -93,7 +93,7 @@ namespace MelriTro.FR
         {
             // Deletion uses POST on a "/delete" route rather than HTTP DELETE, and it needs
             // CanDelete.
-            ServiceResponse<bool> serviceResponse = await ImageService.DeleteByStoreType((short)EnumStoreType.CompanyLogo);
+            ServiceResponse<bool> serviceResponse = await ImageService.DeleteByStoreType((short)SharedInfra.Enums.StoreType.CompanyLogo);
             return GetResponse(serviceResponse);
         }
 
@@ -108,7 +108,7 @@ namespace MelriTro.FR
         public async Task<IHttpActionResult> DeleteHeaderLogo()
         {
             // This follows the company logo delete, but with the HeaderLogo store type.
-            ServiceResponse<bool> serviceResponse = await ImageService.DeleteByStoreType((short)EnumStoreType.HeaderLogo);
+            ServiceResponse<bool> serviceResponse = await ImageService.DeleteByStoreType((short)SharedInfra.Enums.StoreType.HeaderLogo);
             return GetResponse(serviceResponse);
         }
         #endregion

@@ -43,7 +43,7 @@ namespace MelriTro.UG
     /// <summary>Resource type of application defaults rows written by this service.</summary>
     public enum ResourceType { ApplicationDefaults = 0, UserDefaults = 1 }
 
-    public enum ApplicationDefaultCategory { InfraServicesConfiguration }
+    public enum ApplicationDefaultCategory { InfraServicesConfiguration, FR }
 
     public enum AppDefaultType { SystemWide }
 

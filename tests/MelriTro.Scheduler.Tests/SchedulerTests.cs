@@ -15,6 +15,13 @@ namespace MelriTro.Scheduler.Tests
 {
     public class SchedulerTests
     {
+        static SchedulerTests()
+        {
+            // No FinX database here: the model-validation rules the start would read from it are given in memory.
+            if (MelriTro.SharedInfra.Validators.DataModelValidator.datamodelvalidator.Count == 0)
+                MelriTro.SharedInfra.Validators.DataModelValidator.datamodelvalidator.Add(new MelriTro.DAL.DataModelValidation { ApiName = "", Value = "[]" });
+        }
+
         private static HttpResponseMessage Send(HttpServer server, HttpMethod method, string url)
         {
             using (var client = new HttpMessageInvoker(server, false))
@@ -28,11 +35,10 @@ namespace MelriTro.Scheduler.Tests
             Assert.NotNull(typeof(PingController));
             using (var server = Program.CreateServer("http://127.0.0.1:8080/svr/"))
             {
+                // PingService's SAP services are built over FinxDB (through the scheduler), which is not here; ping does not use them.
                 var container = (IUnityContainer)server.Configuration.DependencyResolver.GetService(typeof(IUnityContainer));
-                if (!container.IsRegistered<IPingService>()) ISServiceRegistration.RegisterServices(container);
-                // PingService's SAP services come from UG (027), not loaded here; ping does not use them.
-                if (!container.IsRegistered<ISAPService>()) container.RegisterFactory<ISAPService>(c => null);
-                if (!container.IsRegistered<ISAPCredentialsService>()) container.RegisterFactory<ISAPCredentialsService>(c => null);
+                container.RegisterFactory<ISAPService>(c => null);
+                container.RegisterFactory<ISAPCredentialsService>(c => null);
 
                 Assert.Equal(HttpStatusCode.OK, Send(server, HttpMethod.Head, "http://127.0.0.1:8080/svr/api/v1/is/ping").StatusCode);
                 var version = Send(server, HttpMethod.Get, "http://127.0.0.1:8080/svr/api/v1/is/ping/version");

@@ -7,19 +7,39 @@ namespace MelriTro.Server.Tests
 {
     public class ServerTests
     {
-        private static HttpResponseMessage Send(HttpServer server, HttpMethod method, string url)
+        static ServerTests()
+        {
+            // No FinX database here: the model-validation rules the start would read from it are given in memory.
+            if (MelriTro.SharedInfra.Validators.DataModelValidator.datamodelvalidator.Count == 0)
+                MelriTro.SharedInfra.Validators.DataModelValidator.datamodelvalidator.Add(new MelriTro.DAL.DataModelValidation { ApiName = "", Value = "[]" });
+        }
+
+        private static HttpResponseMessage Send(HttpServer server, HttpMethod method, string path)
         {
             using (var client = new HttpMessageInvoker(server, false))
-                return client.SendAsync(new HttpRequestMessage(method, url), default(System.Threading.CancellationToken)).Result;
+                return client.SendAsync(new HttpRequestMessage(method, "http://127.0.0.1:8080/svr/" + path), default(System.Threading.CancellationToken)).Result;
         }
 
         [Fact]
-        public void UnknownRouteAnswers404AndODataServiceDocumentIsServed()
+        public void UnknownRouteAnswers404AndTheODataModelHoldsTheModules()
         {
             using (var server = Program.CreateServer("http://127.0.0.1:8080/svr/"))
             {
-                Assert.Equal(HttpStatusCode.NotFound, Send(server, HttpMethod.Get, "http://127.0.0.1:8080/svr/api/v1/nothing").StatusCode);
-                Assert.Equal(HttpStatusCode.OK, Send(server, HttpMethod.Get, "http://127.0.0.1:8080/svr/odata/v1/").StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, Send(server, HttpMethod.Get, "api/v1/nothing").StatusCode);
+                var metadata = Send(server, HttpMethod.Get, "odata/v1/$metadata");
+                Assert.Equal(HttpStatusCode.OK, metadata.StatusCode);
+                Assert.Contains("EntitySet Name=\"OdataUG\"", metadata.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void ControllerAnswersWithTheRequestQueryThroughTheHost()
+        {
+            using (var server = Program.CreateServer("http://127.0.0.1:8080/svr/"))
+            {
+                var answer = Send(server, HttpMethod.Get, "api/v1/ug/hostdetails?HostName=node1");
+                Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+                Assert.Equal("{\"HostName\":\"node1\",\"AuthType\":0}", answer.Content.ReadAsStringAsync().Result);
             }
         }
     }

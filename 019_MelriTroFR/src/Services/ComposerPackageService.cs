@@ -131,7 +131,7 @@ namespace MelriTro.FR.Services
                     if (AuditLogger.IsAuditEnabled())
                     {
                         string newValues = GetSolutionFileAudit(AddedFile);
-                        AuditLogger.Audit(solutionFile.ModifiedBy, EnumResourceType.LibraryPackage, solutionFile.ComposerPkgID,
+                        AuditLogger.Audit(solutionFile.ModifiedBy, EnumResourceType.ComposerSolution, solutionFile.ComposerPkgID,
                                           oldValues, newValues, string.Empty, EnumActivity.Update);
                     }
 
@@ -234,7 +234,7 @@ namespace MelriTro.FR.Services
                             if (AuditLogger.IsAuditEnabled())
                             {
                                 string newValues = GetSolutionFileAudit(ResultFile);
-                                AuditLogger.Audit(ResultFile.ModifiedBy, EnumResourceType.LibraryPackage, ResultFile.ComposerPkgID,
+                                AuditLogger.Audit(ResultFile.ModifiedBy, EnumResourceType.ComposerSolution, ResultFile.ComposerPkgID,
                                                   oldValues, newValues, string.Empty, EnumActivity.Update);
                             }
 
@@ -298,7 +298,7 @@ namespace MelriTro.FR.Services
                             if (AuditLogger.IsAuditEnabled())
                             {
                                 string newValues = GetSolutionFileAudit(AddedFile);
-                                AuditLogger.Audit(AddedFile.ModifiedBy, EnumResourceType.LibraryPackage, AddedFile.ComposerPkgID,
+                                AuditLogger.Audit(AddedFile.ModifiedBy, EnumResourceType.ComposerSolution, AddedFile.ComposerPkgID,
                                                   oldValues, newValues, string.Empty, EnumActivity.Update);
                             }
 
@@ -377,7 +377,7 @@ namespace MelriTro.FR.Services
                 if (AuditLogger.IsAuditEnabled())
                 {
                     string newValues = GetSolutionFileAudit(ResultFile);
-                    AuditLogger.Audit(ResultFile.ModifiedBy, EnumResourceType.LibraryPackage, ResultFile.ComposerPkgID,
+                    AuditLogger.Audit(ResultFile.ModifiedBy, EnumResourceType.ComposerSolution, ResultFile.ComposerPkgID,
                                       oldValues, newValues, string.Empty, EnumActivity.Update);
                 }
 

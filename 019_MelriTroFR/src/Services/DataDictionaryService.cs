@@ -43,7 +43,7 @@ namespace MelriTro.FR.Services
             int isAuthorized = 0;
             // The repository reports permission through isAuthorized. Only the value 1 grants
             // access; any other value with a found record yields UNAUTHORIZED.
-            DataDictionaryProjectionEnt Datadictionary = iFileInfoDataDictionaryRepository.GetDataDictionaryByName(finxContext.TenantId.Value, finxContext.TeamspaceId.Value, finxContext.LoggedInUserId.Value, Filename, (int)BusinessOperation.ViewDataDictionary, out isAuthorized);
+            DataDictionaryProjectionEnt Datadictionary = iFileInfoDataDictionaryRepository.GetDataDictionaryByName(finxContext.TenantId.Value, finxContext.TeamspaceId.Value, finxContext.LoggedInUserId.Value, Filename, (int)Auth.EnumAuthorization.View, ref isAuthorized);
 
             // A missing record is reported as NOTFOUND before permission is considered, so an
             // unauthorized user can tell whether a name exists.
@@ -91,7 +91,7 @@ namespace MelriTro.FR.Services
                 .GetByAccess(
                     x => x.TenantId == finxContext.TenantId &&
                     x.TeamspaceId == finxContext.TeamspaceId &&
-                    x.IsLatest == true, finxContext.LoggedInUserId.Value, (int)BusinessOperation.ViewDataDictionary)
+                    x.IsLatest == true, finxContext.LoggedInUserId.Value, (int)Auth.EnumAuthorization.View)
                 .Select(y => new DataDictionaryListItem
                 {
                     TeamspaceId = y.TeamspaceId,

@@ -24,7 +24,7 @@ namespace MelriTro.FR.Services
         /// fresh id. It returns BadRequest when SolutionId is empty, NotFound when no latest match
         /// exists, and Success only after the copy is saved.
         /// </summary>
-        public async Task<ServiceResponse<bool>> PublishSchemaToDataStoreSolution(Guid libraryId, ReferenceDataCopySolutionPost publishSchema)
+        public async Task<ServiceResponse<bool>> CopyReferenceDataSolution(ReferenceDataCopySolutionPost publishSchema, Guid libraryId)
         {
             Logger.LogDebug($"Entering");
             ServiceResponse<bool> response = new ServiceResponse<bool>

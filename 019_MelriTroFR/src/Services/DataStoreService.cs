@@ -112,11 +112,13 @@ namespace MelriTro.FR.Services
         }
 
         /// <summary>
-        /// Validates one solution through the repository's delete check.
+        /// Validates one solution through the repository's delete check. It completes before it
+        /// returns, because the checks share one context, which runs one command at a time.
         /// </summary>
-        private async Task<ServiceResponse<bool>> ValidateDeleteAsync(Guid solutionId)
+        private Task<ServiceResponse<bool>> ValidateDeleteAsync(Guid solutionId)
         {
-            return new ServiceResponse<bool> { ResponseStatus = ResponseStatus.Success, Result = await iFileInfoScriptRepository.ValidateDeleteItem(solutionId.ToString(), (int)ItemLevel.Solution) };
+            bool canDelete = iFileInfoScriptRepository.ValidateDeleteItem(solutionId.ToString(), (int)ItemLevel.Solution).GetAwaiter().GetResult();
+            return Task.FromResult(new ServiceResponse<bool> { ResponseStatus = ResponseStatus.Success, Result = canDelete });
         }
 
         /// <summary>
@@ -151,12 +153,12 @@ namespace MelriTro.FR.Services
             {
                 if (!IsMarkForDeletionPerformed)
                 {
-
                     if (await MarkForDeletion(Id) == true)
                     {
                         // Each latest solution row is logged, and only after marking reports success.
                         foreach (var scriptFile in await iFileInfoScriptRepository.GetAllAsync(y => Id.Contains(y.ScriptId) && y.IsLatest))
                             await LogDeletedMarkedObject(scriptFile);
+                        await iFileInfoScriptRepository.SaveChangesAsync();
                     }
                 }
                 // A true result overrides any status set earlier on this response.

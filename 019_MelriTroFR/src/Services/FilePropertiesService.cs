@@ -62,12 +62,12 @@ namespace MelriTro.FR.Services
                 // For data files and validations, the property promotion metadata is read from the
                 // latest active script whose ScriptId matches the store id; it stays null when
                 // there is no such script.
-                if (libraryType == LibraryType.DataFiles || libraryType == LibraryType.Validations)
+                if (libraryType == LibraryType.DataFile || libraryType == LibraryType.Validations)
                     PropPromotionFileds = await fileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId &&
                     x.TeamspaceId == finxContext.TeamspaceId &&
                     x.ScriptId == StoreId &&
                     x.IsLatest == true &&
-                    x.State == (int)ScriptFileState.Active)
+                    x.State == (int)DAL.Entities.Constants.State.Active)
                         .Select(x => x.PropertyPromotionMetadata)
                         .FirstOrDefaultAsync();
                 FileProperties fileProperties = new FileProperties(finxContext, StoreId, libraryType, FileId, FileDetails, PropPromotionFileds, ModelType, EntityType);
@@ -97,14 +97,14 @@ namespace MelriTro.FR.Services
                     // SingleOrDefaultAsync throws if more than one active latest row matches, so
                     // there must be at most one current version per script.
                     var FileDetails = await fileInfoScriptRepository
-                    .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreId && x.ScriptId == FileId  && x.IsLatest == true && x.State == (int)(ScriptFileState.Active))
+                    .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreId && x.ScriptId == FileId  && x.IsLatest == true && x.State == (int)(DAL.Entities.Constants.State.Active))
                     .SingleOrDefaultAsync();
                     return (FileDetails, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
                 #endregion
                 #region          ScriptFolders
                 case LibraryType.ScriptFolders:
                     var FileDetails1 = await fileInfoScriptRepository
-                        .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreId && x.ScriptId == FileId && x.IsLatest == true && x.State == (int)(ScriptFileState.Active))
+                        .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreId && x.ScriptId == FileId && x.IsLatest == true && x.State == (int)(DAL.Entities.Constants.State.Active))
                         .SingleOrDefaultAsync();
                     return (FileDetails1, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
                 #endregion 
@@ -112,21 +112,21 @@ namespace MelriTro.FR.Services
                 #region          Scripts
                 case LibraryType.Script:
                     var FileDetails2 = await fileInfoScriptRepository
-                     .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreId && x.ScriptId == FileId  && x.IsLatest == true && x.State == (int)(ScriptFileState.Active)).SingleOrDefaultAsync();
+                     .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreId && x.ScriptId == FileId  && x.IsLatest == true && x.State == (int)(DAL.Entities.Constants.State.Active)).SingleOrDefaultAsync();
                     return (FileDetails2, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
                 #endregion
                 #region          Validations
                 case LibraryType.Validations:
                     var FileDetails4 = await fileInfoScriptRepository
-                    .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId &&  x.StoreId == StoreId && x.ScriptId == FileId && x.IsLatest == true  && x.State == (int)(ScriptFileState.Active)).SingleOrDefaultAsync();
+                    .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId &&  x.StoreId == StoreId && x.ScriptId == FileId && x.IsLatest == true  && x.State == (int)(DAL.Entities.Constants.State.Active)).SingleOrDefaultAsync();
                     return (FileDetails4, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
                 #endregion
                 #region          DataFile
-                case LibraryType.DataFiles:
+                case LibraryType.DataFile:
                     // FirstOrDefaultAsync, unlike the script cases, takes the first match when
                     // several rows are marked latest.
                     var Response = await fileInfoDataFileRepository
-                    .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreId&& x.DataFileID == FileId && x.IsLatest == true && x.State == (int)(DataFileState.Active))
+                    .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreId&& x.DataFileID == FileId && x.IsLatest == true && x.State == (int)(DAL.Entities.Constants.State.Active))
                     .FirstOrDefaultAsync();
                     return (Response, typeof(DataFileListItem), typeof(FR_FileInfo_DataFiles));
                 #endregion
@@ -150,7 +150,7 @@ namespace MelriTro.FR.Services
             {
                 #region          DataFile
 
-                case LibraryType.DataFiles:
+                case LibraryType.DataFile:
                 case LibraryType.Validations:
                     // Update always passes false, so a call through this method is handled as a
                     // user edit and creates a new version.

@@ -115,7 +115,7 @@ namespace MelriTro.FR.Services
             {
                 Logger.LogError("File Name" + FileName + "doesn't exists");
                 serviceResponse.ResponseStatus = ResponseStatus.DataError;
-                serviceResponse.AddError(error: "FormFile_NOT_FOUND", description: "Form File not found");
+                serviceResponse.AddError("FormFile_NOT_FOUND", "Form File not found");
                 Logger.LogDebug("Exiting");
                 return serviceResponse;
             }
@@ -132,7 +132,7 @@ namespace MelriTro.FR.Services
         {
             // The script is looked up within the current tenant and teamspace only.
             var scriptresponse = await (_fileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId
-                                        && x.ScriptId == solutionId && x.IsLatest == true && x.State == (int)ScriptStateEnum.Active)).FirstOrDefaultAsync();
+                                        && x.ScriptId == solutionId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active)).FirstOrDefaultAsync();
             Dictionary<string, object> values = new Dictionary<string, object>();
             if (scriptresponse?.PropertyPromotionMetadata != null)
             {

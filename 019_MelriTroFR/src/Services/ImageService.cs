@@ -44,7 +44,7 @@ namespace MelriTro.FR.Services
             // Personalization images are keyed by the logged-in user rather than the tenant, so
             // the tenant filter is replaced, not combined, and a user's image is found regardless
             // of tenant.
-            if (type.Equals(StoreType.Personalization))
+            if (type.Equals(StoreType.Profile))
                 condition = (x => x.UserId == finxContext.LoggedInUserId && x.StoreType == storeType);            
             //Fetch Image
             FR_Image ImageDal = await iimageRepository.Get(condition).FirstOrDefaultAsync();
@@ -54,7 +54,7 @@ namespace MelriTro.FR.Services
                 // A missing Personalization image is not an error: the user has simply never set
                 // one, so the call succeeds; any other store type must already exist for the
                 // tenant.
-                if (type.Equals(StoreType.Personalization))
+                if (type.Equals(StoreType.Profile))
                 {
                     serviceResponse.Result = null;
                     serviceResponse.ResponseStatus = ResponseStatus.Success;
@@ -85,7 +85,7 @@ namespace MelriTro.FR.Services
             // StoreType is nullable; .Value throws when the caller sends no store type.
             var type = (StoreType)imageToUpdate.StoreType.Value;
             Expression<Func<FR_Image, bool>> condition = (x => x.TenantId == finxContext.TenantId && x.StoreType == imageToUpdate.StoreType);
-            if (type.Equals(StoreType.Personalization))
+            if (type.Equals(StoreType.Profile))
                 condition = (x => x.UserId == finxContext.LoggedInUserId && x.StoreType == imageToUpdate.StoreType);        
             //Fetch image
             FR_Image ImageDal = await iimageRepository.Get(condition).FirstOrDefaultAsync();            
@@ -100,7 +100,7 @@ namespace MelriTro.FR.Services
 
             if (ImageDal == null)
             {
-                if (type.Equals(StoreType.Personalization))
+                if (type.Equals(StoreType.Profile))
                 {
                     // Only Personalization images are created on demand, with TenantId left null
                     // so the row belongs to the user alone; tenant-level images must already
@@ -138,7 +138,7 @@ namespace MelriTro.FR.Services
             if (AuditLogger.IsAuditEnabled())
             {
                 string newValues = GetImagesAudit(ImageDal);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.Image, ImageDal.ImageID, oldValues, newValues, "Image updated", EnumActivity.Update);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.ImageConfiguration, ImageDal.ImageID, oldValues, newValues, "Image updated", EnumActivity.Update);
             }
 
             serviceResponse.Result = FRMap.mapper.Map<FR_Image, ImageTemplate>(ImageDal);
@@ -152,7 +152,7 @@ namespace MelriTro.FR.Services
             ServiceResponse<bool> serviceResponse = new ServiceResponse<bool>();
             var type = (StoreType)storeType;
             Expression<Func<FR_Image, bool>> condition = (x => x.TenantId == finxContext.TenantId && x.StoreType == storeType);
-            if (type.Equals(StoreType.Personalization))
+            if (type.Equals(StoreType.Profile))
                 condition = (x => x.UserId == finxContext.LoggedInUserId && x.StoreType == storeType);           
             //Fetch Image
             FR_Image ImageDal = await iimageRepository.Get(condition).FirstOrDefaultAsync();
@@ -179,7 +179,7 @@ namespace MelriTro.FR.Services
             if (AuditLogger.IsAuditEnabled())
             {
                 string newValues = GetImagesAudit(ImageDal);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.Image, ImageDal.ImageID, oldValues, newValues, "Image Deleted", EnumActivity.Delete);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.ImageConfiguration, ImageDal.ImageID, oldValues, newValues, "Image Deleted", EnumActivity.Delete);
             }
             serviceResponse.Result = true;
             serviceResponse.ResponseStatus = ResponseStatus.Success;

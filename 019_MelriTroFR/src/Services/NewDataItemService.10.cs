@@ -211,7 +211,7 @@ namespace MelriTro.FR.Services
                 // Files with no review process start as NotSubmitted. All other processes keep
                 // Status 0.
                 if (dataFile.DataReviewProcess.Equals("No Data Review Process", StringComparison.InvariantCultureIgnoreCase))
-                    dataFile.Status = (int)Status.NotSubmitted;
+                    dataFile.Status = (int)DataFileStatus.NotSubmitted;
 
                 // Supporting files are attached only when the top-level JSON has a
                 // "SupportingFiles" key. They are not read from the DataFile entry.
@@ -242,7 +242,7 @@ namespace MelriTro.FR.Services
                     // string leaves StoreWorkFlowType at its default.
                     if (dataFile.DataReviewProcess.Equals("Custom Workflow", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        obj.StoreWorkFlowType = WorkFlowType.Custom;
+                        obj.StoreWorkFlowType = WorkFlowType.UserDefined;
                         obj.WFName = scriptFile.DataReviewProcessName;
                     }
                     else if (dataFile.DataReviewProcess.Equals("No Data Review Process", StringComparison.InvariantCultureIgnoreCase))

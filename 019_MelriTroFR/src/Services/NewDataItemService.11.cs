@@ -28,7 +28,7 @@ namespace MelriTro.FR.Services
 {
     public partial class NewDataItemService : INewDataItemService
     {
-        public async Task<ServiceResponse<JObject>> GetDataItems(
+        public async Task<ServiceResponse<JObject>> GetSolutionDataItemsExtendedAsync(
            FinxContext finxContext,
            Guid StoreId,
            Guid SolutionId,
@@ -98,7 +98,7 @@ namespace MelriTro.FR.Services
                         // matches a DataFileListItemWithUser property name also throws.
                         dictionary.Add(
                             key: ((JValue)data["RuntimeId"]).Value.ToString(),
-                            value: CommonFunctions.TypeNameTOSystemType(typeString));
+                            value: SharedInfra.CommonFunctions.CommonFunctions.TypeNameTOSystemType(typeString));
 
                         // The SQL precision comes from the character length of the sample value.
                         // For example, "12.34" has length 5 and gives decimal(4,2). A value of
@@ -111,14 +111,14 @@ namespace MelriTro.FR.Services
                         {
                             customFields = customFields + " "
                                 + columnName
-                                + " " + CommonFunctions.SystemTypeToDbType(typeString)
+                                + " " + SharedInfra.CommonFunctions.CommonFunctions.SystemTypeToDbType(typeString)
                                 + "(" + (lenght - 1).ToString() + ",2),";
                         }
                         else
                         {
                             customFields = customFields + " "
                             + columnName
-                            + " " + CommonFunctions.SystemTypeToDbType(typeString)
+                            + " " + SharedInfra.CommonFunctions.CommonFunctions.SystemTypeToDbType(typeString)
                             + ",";
                         }
                     }
@@ -270,6 +270,7 @@ namespace MelriTro.FR.Services
             return response;
         }
 
+#if FR_OTHER_VERSION // left out: nothing calls it; it reads FR_FileInfo_Data and DataFileListItem/FR_FileInfo_DataFiles members that exist nowhere (another version)
         public async Task<ServiceResponse<object>> GetDataItemById(
            FinxContext finxContext,
            Guid LibraryId,
@@ -315,6 +316,7 @@ namespace MelriTro.FR.Services
             Logger.LogDebug("Exiting");
             return response;
         }
+#endif
 
         private static string QuoteSqlIdentifier(string name)
         {

@@ -25,7 +25,7 @@ namespace MelriTro.FR.Services
         public async Task<MelriTro.SharedInfra.ServiceResponse<bool>> SubmitSync(FinxContext finxContext, bool triggerWF, JObject JsonObj, Guid LibraryId, Guid SolutionId)
         {
             await DataItemProcessor(finxContext, JsonObj, null, triggerWF, LibraryId, SolutionId);
-            return new ServiceResponse<bool>(null, true);
+            return new ServiceResponse<bool> { ResponseStatus = ResponseStatus.Success, Result = true };
         }
 
         private async Task DataItemProcessor(FinxContext finxContext, JObject JsonObj, Dictionary<string, byte[]> FileDictionary, bool triggerWF, Guid LibraryId, Guid SolutionId)
@@ -33,7 +33,7 @@ namespace MelriTro.FR.Services
             /*This method will be used to process JSON data received after call for autofill*/
             Logger.LogDebug("Entering");
             var FormExcelID = (Guid)JsonObj["FormExcelId"];
-            var formxml = MelriTro.SharedInfra.Extensions.StringExtensions.GetPreserveTimeFormat(((JValue)JsonObj["FormXML"]).Value.ToString());
+            var formxml = ((JValue)JsonObj["FormXML"]).Value.ToString();
             var formDescription = ((JValue)JsonObj["FormDescription"]).Value.ToString();
             // Promoted fields are recomputed from the submitted form XML on every submit.
             var promotedFields = await _formFileService.GetPromotedFieldsJsonString(FormExcelID, formxml);  //getting promoted fields
@@ -85,7 +85,7 @@ namespace MelriTro.FR.Services
             // keeps whatever permissions are already stored against its DataFileID.
             if (isNewDataItem)
             {
-                await authorizationService.UpdateDataItemPermission(_dataFileID, (int)MelriTro.SharedInfra.Models.Permission.FormRead, (int)EntityType.DataItem,
+                await authorizationService.UpdateDataItemPermission(_dataFileID, (long)SharedInfra.Enums.EnumRoleMask.Viewer, (int)SharedInfra.Enums.EnumPermissionUpdate.Add,
                     (new List<Guid> { finxContext.LoggedInUserId.Value }), false);
             }
 
@@ -98,7 +98,7 @@ namespace MelriTro.FR.Services
             Logger.LogDebug("Entering");
 
             //Get Excel file associated with the Solution
-            var ExcelSolutionId = await composerPackageRepository.Get(filter: x => x.TenantId == finxContext.TenantId.Value
+            var ExcelSolutionId = await composerPackageRepository.Get(x => x.TenantId == finxContext.TenantId.Value
                                                                     && x.TeamspaceID == finxContext.TeamspaceId.Value && x.ExcelSolutionId == SolutionId 
                                                                     && x.IsLatest == true)
                                                                     .Select(x => x.ExcelSolutionId)
@@ -134,7 +134,7 @@ namespace MelriTro.FR.Services
             LoggedInuser.Add(finxContext.LoggedInUserId.Value);
 
             fileInfoDataFileRepository.Add(formItem);
-            await authorizationService.UpdateDataItemPermission(formItem.DataFileID, (int)MelriTro.SharedInfra.Models.Permission.FormRead, (int)EntityType.DataItem,
+            await authorizationService.UpdateDataItemPermission(formItem.DataFileID, (long)SharedInfra.Enums.EnumRoleMask.Viewer, (int)SharedInfra.Enums.EnumPermissionUpdate.Add,
                     LoggedInuser, false);
 
             await fileInfoDataFileRepository.SaveChangesAsync();
@@ -147,7 +147,7 @@ namespace MelriTro.FR.Services
         {
             Logger.LogDebug("Entering");
             // Only the latest row in state 0 can be updated.
-            var formItem = await fileInfoDataFileRepository.Get(filter: x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
+            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
             if (formItem == null)
             {
                 throw new FinxException("DataFile_NOT_FOUND", "Data File not Found");
@@ -179,7 +179,7 @@ namespace MelriTro.FR.Services
 
         public String GetFormAttachmentXML(Guid dataItemId)
         {
-            var formItemAttachmentXML = fileInfoDataFileRepository.Get(filter: x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
+            var formItemAttachmentXML = fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
             // Blocks on the query. The item must exist; when no row matches, Result is null and
             // reading AttachmentXml throws.
             string attachmentXML = formItemAttachmentXML.Result.AttachmentXml;
@@ -193,7 +193,7 @@ namespace MelriTro.FR.Services
         public async Task AddFormItemAttachments(Guid dataItemId, List<FormAttachmentFile> filesToAdd, List<string> dontReplaceBindings)
         {
             Logger.LogDebug("Entering");
-            var formItem = await fileInfoDataFileRepository.Get(filter: x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
+            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
             if (formItem == null)
             {
                 throw new FinxException("DataFile_NOT_FOUND", "Data File not Found");
@@ -245,7 +245,7 @@ namespace MelriTro.FR.Services
                 await DeleteFormAttachments(dataItemId, filesToRemove);
 
                 // update the formItem and attachmentXml and formXMlDoc after removing the files
-                formItem = await fileInfoDataFileRepository.Get(filter: x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true).SingleOrDefaultAsync();
+                formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true).SingleOrDefaultAsync();
                 attachmentXml = formItem.AttachmentXml;
                 if (string.IsNullOrWhiteSpace(attachmentXml))
                 {
@@ -332,7 +332,7 @@ namespace MelriTro.FR.Services
         public async Task DeleteFormAttachments(Guid dataItemId, List<string> filesToBeRemoved)
         {
             Logger.LogDebug("Entering");
-            var formItem = await fileInfoDataFileRepository.Get(filter: x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
+            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
             if (formItem == null)
             {
                 throw new FinxException("DataFile_NOT_FOUND", "Data File not Found");
@@ -400,7 +400,7 @@ namespace MelriTro.FR.Services
             Logger.LogDebug("Entering");
             // This query has no IsLatest filter. SingleOrDefault throws if several state-0 rows
             // share the same DataFileID.
-            var formItem = await fileInfoDataFileRepository.Get(filter: x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.State == 0).SingleOrDefaultAsync();
+            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.State == 0).SingleOrDefaultAsync();
             if (formItem == null)
             {
                 throw new FinxException("DataFile_NOT_FOUND", "Data File not Found");

@@ -53,7 +53,7 @@ namespace MelriTro.FR.Services
         private async Task<bool> TriggerWF(JObject JsonObj, DataFileMessageModel dataFileMsgModel, FR_FileInfo_DataFiles dataFile, Task<int> saveFile)
         {
             Logger.LogDebug("Entering");
-            if (dataFileMsgModel.StoreWorkFlowType != Constant.WorkFlowType.None)
+            if (dataFileMsgModel.StoreWorkFlowType != SharedInfra.Constant.WorkFlowType.None)
             {
                 // A message is queued in two cases. With no reviewer (null or Guid.Empty), the
                 // process must be "No Data Review Process" or anything other than the two
@@ -89,7 +89,7 @@ namespace MelriTro.FR.Services
                     // For a store-level task document review, the library name and process
                     // definition come from the message model. Every other workflow type picks a
                     // fixed process name from DataReviewProcess, with an empty library name.
-                    if (dataFileMsgModel.StoreWorkFlowType != Constant.WorkFlowType.TaskDocumentReview)
+                    if (dataFileMsgModel.StoreWorkFlowType != SharedInfra.Constant.WorkFlowType.TaskDocumentReview)
                     {
                         if (dataFile.DataReviewProcess.Equals("No Data Review Process", StringComparison.InvariantCultureIgnoreCase))
                         {

@@ -115,7 +115,7 @@ namespace MelriTro.FR.Services
                                                           && x.StoreId == StoreId
                                                           && x.DataFileID == DataFileID
                                                           && x.MovedToCompleted == false
-                                                          && x.State == (int)DataFileState.ACTIVE
+                                                          && x.State == (int)DAL.Entities.Constants.State.Active
                                                           ));
             Logger.LogDebug("Got the Result");
             if (result != null)
@@ -419,7 +419,7 @@ namespace MelriTro.FR.Services
                         IdArray.Append(",").Append(DataItemIds[i].ToString());
                     }
                 }
-                response.Result = await fileInfoDataFileRepository.ValidateDeleteItem(IdArray.ToString(), Convert.ToInt32(ItemLevel.itemversion));
+                response.Result = await fileInfoDataFileRepository.ValidateDeleteItem(IdArray.ToString(), Convert.ToInt32(ItemLevel.DataFile));
                 response.ResponseStatus = ResponseStatus.Success;
             }
             else

@@ -24,7 +24,7 @@ namespace MelriTro.FR.Services
 
             var ScriptFile = await fileInfoScriptRepository.GetSingle(x =>
                    x.ScriptId == SolutionId && x.StoreId == libraryId && x.TeamspaceId == finxContext.TeamspaceId &&
-                   x.IsLatest == true && x.State == (int)EntityState.ActiveWithContent);
+                   x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active);
 
             // Both checks must pass before anything is marked, so nothing is deleted against a
             // missing solution.

@@ -19,10 +19,10 @@ namespace MelriTro.FR.Services
         /// </summary>
         public async Task<bool> LogMarkForDeletion(List<Guid> DataFileIds)
         {
-            List<FR_FileInfo_DataFiles> Datafiles = await fileInfoDataFileRepository.GetAllAsync(y => DataFileIds.Contains(y.DataFileID) && y.IsLatest == true); // Get all the DataFileId of the Attachment and Instructions that is marked for deleted
+            List<FR_FileInfo_DataFiles> Datafiles = (List<FR_FileInfo_DataFiles>)await fileInfoDataFileRepository.GetAllAsync(y => DataFileIds.Contains(y.DataFileID) && y.IsLatest == true); // Get all the DataFileId of the Attachment and Instructions that is marked for deleted
             foreach (var item in Datafiles)
             {
-                deletedMarkedObjectsService.LogDeletedMarkedObject(item.DataFileID, ItemLevel.File, item.Title);
+                deletedMarkedObjectsService.LogDeletedMarkedObject(item.DataFileID, ItemLevel.DataFile, item.Title);
             }
             return true;
         }

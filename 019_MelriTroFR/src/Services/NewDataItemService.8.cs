@@ -26,7 +26,7 @@ namespace MelriTro.FR.Services
         /// names, the stored version must match, and the file contents can be replaced. Succeeds
         /// without changes when there is nothing to update.
         /// </summary>
-        public async Task<ServiceResponse<bool>> UpdateNewDataFileItemProperties(FinxContext finxContext, System.Guid LibraryId, System.Guid SolutionId, JObject JsonObj, System.Guid dataitemid, bool triggerWF = false)
+        public async Task<ServiceResponse<bool>> ResubmitSync(FinxContext finxContext, bool triggerWF, JObject JsonObj, System.Guid LibraryId, System.Guid SolutionId, System.Guid dataitemid)
         {
             this.Logger.LogDebug("Entering");
             ServiceResponse<bool> response = new ServiceResponse<bool>();
@@ -43,7 +43,7 @@ namespace MelriTro.FR.Services
                     // unless "FileContents" is also present.
                     if ((json.Count > 0 && jsonpropobject.Count > 1) || (json.Count > 0 && json.ContainsKey("FileContents")))
                     {
-                        LibraryType type = LibraryType.File;
+                        LibraryType type = LibraryType.DataFile;
                         FileProperties fileProperties = await this.filePropertiesService.GetFileProperties(finxContext, SolutionId, type, dataitemid);
 
                         List<GetPPF> data = (await this.solutionService.GetCustomFieldsForFieldViewtype(finxContext, SolutionId, null)).Result;
@@ -141,6 +141,7 @@ namespace MelriTro.FR.Services
             this.Logger.LogDebug("Exiting");
             return response;
         }
+#if FR_OTHER_VERSION // left out: nothing calls it; it uses a GetFileProperties overload, DataFileListItem members and FileRepository that exist nowhere (another version)
         private async Task<ServiceResponse<object>> UpdateDataFileProperties(FinxContext finxContext, Guid LibraryId, Guid SolutionId, Guid ItemId)
         {
             ServiceResponse<object> response = new ServiceResponse<object>();
@@ -170,6 +171,7 @@ namespace MelriTro.FR.Services
 
             return response;
         }
+#endif
         #endregion
     }
 }

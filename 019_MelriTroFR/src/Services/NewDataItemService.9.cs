@@ -25,7 +25,7 @@ namespace MelriTro.FR.Services
         /// teamspace; a non-system call finds the file but changes nothing and returns a default
         /// response.
         /// </summary>
-        public async Task<ServiceResponse<bool>> Resubmit(Guid StoreId, Guid DataFileID, Dictionary<string, string> metaData, bool IsSystemUpdate)
+        public async Task<ServiceResponse<bool>> UpdateDataFileMetadata(Guid StoreId, Guid DataFileID, Dictionary<string, string> metaData, bool IsSystemUpdate)
         {
             Logger.LogDebug("Entering");
 
@@ -83,7 +83,7 @@ namespace MelriTro.FR.Services
         /// Errors are logged and then rethrown, so the caller never receives the error response
         /// built in the catch blocks; a returned response always reports COMPLETED.
         /// </summary>
-        public async Task<ServiceResponse<bool>> ResubmitSync(FinxContext finxContext, JObject JsonObj, bool triggerWF, Guid LibraryId, Guid SolutionId, Guid ItemId)
+        public async Task<ServiceResponse<bool>> ReSubmitSync(FinxContext finxContext, bool triggerWF, JObject JsonObj, Guid LibraryId, Guid SolutionId, Guid ItemId)
         {
             Logger.LogDebug("Entering");
             ServiceResponse<bool> response = new ServiceResponse<bool>();
@@ -113,7 +113,7 @@ namespace MelriTro.FR.Services
                 {
                     // The data file is processed only when a DataFile element with at least one
                     // child is present; otherwise the call still reports COMPLETED.
-                    await ResubmitDataItemProcessor(finxContext, JsonObj, FileDictionary, triggerWF, LibraryId, SolutionId, ItemId);
+                    await ProcessDataFile(finxContext, LibraryId, SolutionId, ItemId, JsonObj, FileDictionary, triggerWF);
 
                 }
 

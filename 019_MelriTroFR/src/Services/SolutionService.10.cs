@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
@@ -42,7 +43,7 @@ namespace MelriTro.FR.Services
                 }
                 // A non-success preference lookup aborts the revision before any script is read or
                 // changed.
-                var preference = await ApplicationDefaultsService.GetPreferences(finxContext.TeamspaceId.Value, Preference.Preference, LibraryType.FR);
+                var preference = await ApplicationDefaultsService.GetPreferences(finxContext.TeamspaceId.Value, (byte)EnumResource.App, (byte)EnumKeyCategory.Preferences);
 
                 if (preference.ResponseStatus != ResponseStatus.Success)
                 {
@@ -64,7 +65,7 @@ namespace MelriTro.FR.Services
                 short version = Convert.ToInt16((((JValue)DataTemplate["Version"]).Value).ToString());
                 // Only the latest published library row for this tenant and teamspace is revised.
                 // Older or draft rows are never picked.
-                FR_FileInfo_ScriptFiles script = iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.ScriptId == solutionid && x.IsLatest == true && x.State == (int)State.Published && x.ScriptType == (int)ScriptType.Library).FirstOrDefault();
+                FR_FileInfo_ScriptFiles script = iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.ScriptId == solutionid && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active && x.ScriptType == (int)FR.Constant.ScriptType.Library).FirstOrDefault();
                 if (script == null)
                 {
                     Logger.LogError("Script File does not exists");
@@ -221,8 +222,8 @@ namespace MelriTro.FR.Services
         public async Task<ServiceResponse<bool>> ValidateDeleteItemAsync(Guid[] DataItemIds, Guid libraryId)
         {
             var response = new ServiceResponse<bool>();
-            bool isScripts = await iFileInfoScriptRepository.IsExists(i => (DataItemIds.Contains(i.ScriptId)
-               && i.TeamspaceId == finxContext.TeamspaceId));
+            bool isScripts = await iFileInfoScriptRepository.Get(i => (DataItemIds.Contains(i.ScriptId)
+               && i.TeamspaceId == finxContext.TeamspaceId)).AnyAsync();
             if (!isScripts)
                 response.Result = true;
 
@@ -246,7 +247,7 @@ namespace MelriTro.FR.Services
             {
                 response.Result = false;
                 response.ResponseStatus = ResponseStatus.Failure;
-                response.Errors.Add(new ErrorModel { ErrorCode = CommonExceptions.FileNotFound.ErrorCode, Message = CommonExceptions.FileNotFound.ErrorMessage });
+                response.Errors.Add(new ErrorModel { ErrorCode = "FileNotFound", Message = "File not found" });
             }
             else
             {
@@ -264,7 +265,7 @@ namespace MelriTro.FR.Services
             var scriptFiles = (List<FR_FileInfo_ScriptFiles>)(await iFileInfoScriptRepository.GetAllAsync(y => ScriptId.Contains(y.ScriptId) && y.IsLatest == true));
             foreach (var file in scriptFiles)
             {
-                deletedMarkedObjectsService.LogDeletedMarkedObject(file.ScriptId, ItemLevel.File, file.FileName);
+                deletedMarkedObjectsService.LogDeletedMarkedObject(file.ScriptId, ItemLevel.Solution, file.FileName);
             }
             return true;
         }

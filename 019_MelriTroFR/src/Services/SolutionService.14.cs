@@ -23,7 +23,7 @@ namespace MelriTro.FR.Services
             ServiceResponse<bool> serviceResponse = new ServiceResponse<bool>();
             StringBuilder error = new StringBuilder();
 
-            FrLibrary library = await libraryRepository.GetSingle(x => x.id == libraryId && x.TeamspaceId == (Guid?)finxContext.TeamspaceId && x.State == (int?)LibraryStateEnum.Active);
+            FrLibrary library = await libraryRepository.GetSingle(x => x.id == libraryId && x.TeamspaceId == (Guid?)finxContext.TeamspaceId && x.State == (int?)DAL.Entities.Constants.State.Active);
 
             // A null SolutionIDs array throws here rather than giving BadRequest.
             if (library != null && SolutionIDs.Length > 0)

@@ -52,7 +52,7 @@ namespace MelriTro.FR.Services
           
                 // Only packages in ActiveChangesSaved state are returned. SingleOrDefaultAsync
                 // throws if more than one matches, and the catch turns that into SERVER_ERROR.
-                var result = await iFileInfoScriptRepository.GetLatest(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.LibraryId == LibraryId && x.ComposerPkgID == excelSolutionId && x.State == (short)LibraryState.ActiveChangesSaved)
+                var result = await composerPackageRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceID == finxContext.TeamspaceId && x.LibraryId == LibraryId && x.ComposerPkgID == excelSolutionId && x.State == (short)SharedInfra.Enums.EnumState.New)
                        .Select(y => new SolutionFile
                        {
                            ComposerPkgID = y.ComposerPkgID,
@@ -101,8 +101,8 @@ namespace MelriTro.FR.Services
                 // own name.
                 var result = await composerPackageRepository.Get(g =>
             g.TeamspaceID == solutionFile.TeamspaceID &&
-            g.FR_File_Info.TenantId == solutionFile.TenantId &&
-            g.FR_File_Info.FileName == solutionFile.FileName &&
+            g.TenantId == solutionFile.TenantId &&
+            g.FileName == solutionFile.FileName &&
             g.FileName == solutionFile.FileName &&
             g.ComposerPkgID != solutionFile.ComposerPkgID &&
             g.LibraryId == solutionFile.LibraryID).FirstOrDefaultAsync();
@@ -143,7 +143,7 @@ namespace MelriTro.FR.Services
 
                 // For WorkFlow packages, the lookup must also match ExcelSolutionId and LibraryId.
                 // Other types are matched by teamspace and ID only.
-                if (solutionFile.WorkflowType == LibraryType.WorkFlow)
+                if (solutionFile.WorkflowType == LibraryType.ExcelSolution)
                 {
                    ResultFile= await composerPackageRepository.GetSingle(x => x.TeamspaceID == solutionFile.TeamspaceID && x.ComposerPkgID == SolutionId && x.ExcelSolutionId == solutionFile.ExcelSolutionID && x.LibraryId == solutionFile.LibraryID);
                 }
@@ -235,7 +235,7 @@ namespace MelriTro.FR.Services
                             ResultFile.IsLatest = false;
                             ResultFile.State = (short)0;
 
-                            if (solutionFile.WorkflowType == LibraryType.SolutionFor10)
+                            if (solutionFile.WorkflowType == LibraryType.FormSolution)
                             {
                                 // Only the SolutionFor10 path writes a linked form script. It
                                 // looks up the latest script whose ScriptId equals the new

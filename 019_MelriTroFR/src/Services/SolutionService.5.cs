@@ -93,7 +93,7 @@ namespace MelriTro.FR.Services
                 // applies. A null value or "No Data Review Process" (trimmed, any case) means the
                 // file goes live with no runner.
                 fR_FileInfo_ScriptFiles.RunnerRequired = true;
-                fR_FileInfo_ScriptFiles.Status = (byte)StatusType.Active;
+                fR_FileInfo_ScriptFiles.Status = (byte)DAL.Entities.Constants.State.Active;
                 if (fR_FileInfo_ScriptFiles.DataReviewProcess == null || fR_FileInfo_ScriptFiles.DataReviewProcess.Trim().Equals("No Data Review Process", StringComparison.OrdinalIgnoreCase))
                 {
                     fR_FileInfo_ScriptFiles.RunnerRequired = false;

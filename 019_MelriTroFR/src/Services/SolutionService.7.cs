@@ -186,15 +186,15 @@ namespace MelriTro.FR.Services
                         {
                             // A value that parses but is none of Sync, Content or Task still
                             // reports SUCCESS, with a null Result.
-                            if (Newfieldviewtype == EnumFieldViewtype.Sync)
+                            if (Newfieldviewtype == EnumFieldViewtype.sync)
                             {
                                 GetPPF = ScriptPPF.Where(db => db.sync == true).Select(db => new MelriTro.SharedInfra.Models.GetPPF() { name = db.name, RuntimeId = db.RuntimeId, sync = db.sync, maxLength = db.maxLength, displayContent = db.displayContent, displayTask = db.displayTask, value = db.value, dataType = db.dataType, required = db.required }).ToList();
                             }
-                            else if (Newfieldviewtype == EnumFieldViewtype.Content)
+                            else if (Newfieldviewtype == EnumFieldViewtype.displayContent)
                             {
                                 GetPPF = ScriptPPF.Where(db => db.displayContent == true).Select(db => new MelriTro.SharedInfra.Models.GetPPF() { name = db.name, RuntimeId = db.RuntimeId, sync = db.sync, maxLength = db.maxLength, displayContent = db.displayContent, displayTask = db.displayTask, value = db.value, dataType = db.dataType, required = db.required }).ToList();
                             }
-                            else if (Newfieldviewtype == EnumFieldViewtype.Task)
+                            else if (Newfieldviewtype == EnumFieldViewtype.displayTask)
                             {
                                 GetPPF = ScriptPPF.Where(db => db.displayTask == true).Select(db => new MelriTro.SharedInfra.Models.GetPPF() { name = db.name, RuntimeId = db.RuntimeId, sync = db.sync, maxLength = db.maxLength, displayContent = db.displayContent, displayTask = db.displayTask, value = db.value, dataType = db.dataType, required = db.required }).ToList();
                             }

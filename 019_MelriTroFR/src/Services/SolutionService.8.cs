@@ -35,7 +35,7 @@ namespace MelriTro.FR.Services
 
             // Only the latest active version in this teamspace, library and solution is edited;
             // older or inactive versions of the same script are never touched.
-            FR_FileInfo_ScriptFiles scriptFiles = await this.iFileInfoScriptRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId.Value && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == (int)FR_State.Active);
+            FR_FileInfo_ScriptFiles scriptFiles = await this.iFileInfoScriptRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId.Value && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active);
             if (scriptFiles != null)
             {
                 // If the stored metadata is the JSON literal null, ExistingProp is null and the

@@ -82,7 +82,7 @@ namespace MelriTro.FR.Services
             ServiceResponse<GetAppTemplate> serviceResponse = new ServiceResponse<GetAppTemplate>();
             // Only active rows in the caller's teamspace are found, so a template from another
             // teamspace or in a non-active state reads as not found.
-            AppTemplate TemplateDal = await itemplateRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId && x.TemplateId == templateId && x.State == (short)EnumRowState.Active);
+            AppTemplate TemplateDal = await itemplateRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId && x.TemplateId == templateId && x.State == (short)DAL.Entities.Constants.State.Active);
             if (TemplateDal == null)
             {
                 Logger.LogError("Template with id " + templateId + " doesn't exists");
@@ -106,7 +106,7 @@ namespace MelriTro.FR.Services
             ServiceResponse<GetAppTemplate> serviceResponse = new ServiceResponse<GetAppTemplate>();
             // The lookup also requires the language to match, so a valid id with the wrong
             // language returns NOT_FOUND.
-            AppTemplate TemplateDal = await itemplateRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId && x.LanguageId == languageId && x.TemplateId == templateId && x.State == (short)EnumRowState.Active);
+            AppTemplate TemplateDal = await itemplateRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId && x.LanguageId == languageId && x.TemplateId == templateId && x.State == (short)DAL.Entities.Constants.State.Active);
             // The old state is mapped before the null check; the audit snapshot is taken from it
             // only when a row was found.
             UpdateAppTemplate templateModel = FRMap.mapper.Map<AppTemplate, UpdateAppTemplate>(TemplateDal);
@@ -134,7 +134,7 @@ namespace MelriTro.FR.Services
                 // The new values come from the request model, not the saved entity, so they hold
                 // exactly what the caller sent for Description, Value and Subject.
                 string newValues = UpdateTemplate_ModelValues(templateToUpdate);
-                AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.EmailTemplate, default(Guid), oldValues, newValues, "Email Template Updated", EnumActivity.Updated);
+                AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.EmailTemplate, default(Guid), oldValues, newValues, "Email Template Updated", EnumActivity.Update);
             }
 
             serviceResponse.Result = FRMap.mapper.Map<AppTemplate, GetAppTemplate>(TemplateDal);
@@ -155,7 +155,7 @@ namespace MelriTro.FR.Services
 
             // Names must be unique among active templates per teamspace and language; an inactive
             // row with the same name does not block creation.
-            AppTemplate TemplateDal = await itemplateRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId.Value && x.LanguageId == addAppTemplate.LanguageId && x.Name == addAppTemplate.Name && x.State == (short)EnumRowState.Active);
+            AppTemplate TemplateDal = await itemplateRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId.Value && x.LanguageId == addAppTemplate.LanguageId && x.Name == addAppTemplate.Name && x.State == (short)DAL.Entities.Constants.State.Active);
             if (TemplateDal != null)
             {
                 Logger.LogError("Template with name " + addAppTemplate.Name + " already exists");
@@ -168,7 +168,7 @@ namespace MelriTro.FR.Services
             // created template is found by the name it was created with.
             template.CodeName = addAppTemplate.Name;
             template.TemplateId = Guid.NewGuid();
-            template.State = (short)EnumRowState.Active;
+            template.State = (short)DAL.Entities.Constants.State.Active;
             // Tenant and teamspace come from the context, not the request, so a template is always
             // created in the caller's own scope; the .Value reads throw if either is unset.
             template.TenantId = finxContext.TenantId.Value;
@@ -183,7 +183,7 @@ namespace MelriTro.FR.Services
             if (AuditLogger.IsAuditEnabled())
             {
                 string newValues = AddTemplate_ModelValues(addAppTemplate);
-                AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.EmailTemplate, default(Guid), oldValues, newValues, "Email Template Created", EnumActivity.Created);
+                AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.EmailTemplate, default(Guid), oldValues, newValues, "Email Template Created", EnumActivity.Create);
             }
 
             serviceResponse.Result = FRMap.mapper.Map<AppTemplate, GetAppTemplate>(template);
@@ -201,7 +201,7 @@ namespace MelriTro.FR.Services
         {
 
             ServiceResponse<Boolean> serviceResponse = new ServiceResponse<Boolean>();
-            AppTemplate TemplateDal = await itemplateRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId.Value && x.LanguageId == languageId && x.Name == name && x.State == (short)EnumRowState.Active);
+            AppTemplate TemplateDal = await itemplateRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId.Value && x.LanguageId == languageId && x.Name == name && x.State == (short)DAL.Entities.Constants.State.Active);
 
             if (TemplateDal != null)
             {
@@ -230,7 +230,7 @@ namespace MelriTro.FR.Services
             ServiceResponse<GetAppTemplate> serviceResponse = new ServiceResponse<GetAppTemplate>();
             // The name is trimmed before comparison, so leading or trailing spaces in the request
             // still match; a null name throws.
-            AppTemplate TemplateDal = await itemplateRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId && x.CodeName == templateName.Trim() && x.LanguageId == languageId && x.State == (short)EnumRowState.Active);
+            AppTemplate TemplateDal = await itemplateRepository.GetSingle(x => x.TeamspaceId == finxContext.TeamspaceId && x.CodeName == templateName.Trim() && x.LanguageId == languageId && x.State == (short)DAL.Entities.Constants.State.Active);
             if (TemplateDal == null)
             {
                 serviceResponse.ResponseStatus = ResponseStatus.RECORDNOTFOUND;
@@ -318,7 +318,7 @@ namespace MelriTro.FR.Services
             if (AuditLogger.IsAuditEnabled())
             {
                 // Deletion records only old values; the new value is empty.
-                AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.EmailTemplate, default(Guid), oldValues, String.Empty,  "Template/Email template deleted", EnumActivity.Deleted);
+                AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.EmailTemplate, default(Guid), oldValues, String.Empty,  "Template/Email template deleted", EnumActivity.Delete);
             }
 
 

@@ -16,6 +16,19 @@ namespace MelriTro.SharedInfra.Constant
         SupportingDocument = 5,
         InputFile = 6,
         DataPreparation = ExcelSolution,
-        SmartForms = FormSolution
+        SmartForms = FormSolution,
+        Script = Transaction,
+        Scripts = 101,
+        Solutions = 102,
+        SolutionsLibrary = 103,
+        Templates = 104,
+        PersonalUse = 105,
+        TransactionWorkflow = 106,
+        OneClickTask = 107,
+        AutomationScriptTask = 108,
+        DataFileTask = 109,
+        Validations = 110,
+        ValidationFolders = 111,
+        ScriptFolders = 112,
     }
 }

@@ -9,6 +9,9 @@ namespace MelriTro.SharedInfra.Constant
         NoWorkFlow = 0,
         None = NoWorkFlow,
         OOB = 1,
-        UserDefined = 99
+        UserDefined = 99,
+        ReviewAndPost = 101,
+        TaskDocumentReview = 102,
+        Library = 103,
     }
 }

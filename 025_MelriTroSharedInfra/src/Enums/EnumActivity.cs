@@ -10,6 +10,9 @@ namespace MelriTro.SharedInfra.Enums
         /// </summary>
         Create,
         Update,
-        Delete
+        Delete,
+        CustomerEdit,
+        AsIs,
+        None = 101,
     }
 }

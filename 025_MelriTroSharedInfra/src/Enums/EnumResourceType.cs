@@ -55,7 +55,6 @@ namespace MelriTro.SharedInfra.Enums
         WebService = 46,
         Worker = 47,
         hub = 48,
-        Teamspace = TeamSpace,
-        APPLICATIONDEFAULTS = ApplicationDefaults
+        ProcDef = 101,
     }
 }

@@ -7,6 +7,7 @@ namespace MelriTro.SharedInfra.Enums
         /// </summary>
         Enabled,
         Disabled,
-        Deleted
+        Deleted,
+        New = 101,
     }
 }

@@ -13,5 +13,13 @@ namespace MelriTro.SharedInfra.Models
         public bool PublishTemplate { get; set; }
 
         public string AutoRunType { get; set; }
+
+        public string Title { get; set; }
+
+        public string FileName { get; set; }
+
+        public System.Guid SolutionId { get; set; }
+
+        public byte[] SchemaMessageData { get; set; }
     }
 }

@@ -281,8 +281,8 @@ namespace MelriTro.UG.Services
             if (AuditLogger.IsAuditEnabled())
             {
                 string newValues = GetAuditApplicationDefaultValues(response);
-                AuditLogger.Audit(finxContext.LoggedInUserId, MelriTro.SharedInfra.Enums.EnumResourceType.APPLICATIONDEFAULTS, response.ApplicationDefaultsId,
-                    oldValues, newValues, "Application Default Updated for key " + key, MelriTro.SharedInfra.Enums.EnumActivity.Updated);
+                AuditLogger.Audit(finxContext.LoggedInUserId, MelriTro.SharedInfra.Enums.EnumResourceType.ApplicationDefaults, response.ApplicationDefaultsId,
+                    oldValues, newValues, "Application Default Updated for key " + key, MelriTro.SharedInfra.Enums.EnumActivity.Update);
 
             }
             var defaults = UGMap.mapper.Map<ApplicationDefaults, GetApplicationDefaults>(response);

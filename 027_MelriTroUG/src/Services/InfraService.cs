@@ -737,7 +737,7 @@ namespace MelriTro.UG.Services
                 if (AuditLogger.IsAuditEnabled())
                 {
                     string newValues = node.State.ToString(); 
-                    AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.UGNode, node.Id, oldValues, newValues, "Node State has been modified", EnumActivity.Modify);
+                    AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.UGNode, node.Id, oldValues, newValues, "Node State has been modified", EnumActivity.Update);
                 }
                 serviceResponse.Result = true;
                 serviceResponse.ResponseStatus = ResponseStatus.Success;
@@ -824,7 +824,7 @@ namespace MelriTro.UG.Services
                 if (AuditLogger.IsAuditEnabled())
                 {
                     string newValues = service.WorkerCapability.ToString();
-                    AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.UGNode, service.Id, oldValues, newValues, "Worker Capability has been modified", EnumActivity.Modify);
+                    AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.UGNode, service.Id, oldValues, newValues, "Worker Capability has been modified", EnumActivity.Update);
                 }
                 serviceResponse.Result = true;
                 serviceResponse.ResponseStatus = ResponseStatus.Success;
@@ -875,7 +875,7 @@ namespace MelriTro.UG.Services
                 if (AuditLogger.IsAuditEnabled())
                 {
                     string newValues = service.State.ToString();
-                    AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.UGNode, service.Id, oldValues, newValues, "Worker State has been modified", EnumActivity.Modify);
+                    AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.UGNode, service.Id, oldValues, newValues, "Worker State has been modified", EnumActivity.Update);
                 }
                 serviceResponse.Result = true;
                 serviceResponse.ResponseStatus = ResponseStatus.Success;

@@ -206,7 +206,7 @@ namespace MelriTro.UG.Services
             if (auditLogger.IsAuditEnabled())
             {
                 string newValues = GetLicenseAudit(saveCodeResponse.Result);
-                auditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.hub, saveCodeResponse.Result.ActivationCodeId, string.Empty, newValues, "Activate License", EnumActivity.Creation);
+                auditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.hub, saveCodeResponse.Result.ActivationCodeId, string.Empty, newValues, "Activate License", EnumActivity.Create);
             }
 
             logger.LogDebug("Activation code saved to database .");
@@ -298,7 +298,7 @@ namespace MelriTro.UG.Services
                 if (auditLogger.IsAuditEnabled())
                 {
                     var newValues = GetLicenseAudit(license);
-                    auditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.hub, license.LicenseId, oldValues, newValues, "License Assigned", EnumActivity.Creation);
+                    auditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.hub, license.LicenseId, oldValues, newValues, "License Assigned", EnumActivity.Create);
                 }
 
                 serviceResponse.Result = true;
@@ -1701,7 +1701,7 @@ namespace MelriTro.UG.Services
                 {
                     var oldvalues = GetLicenseAudit(license);
                     var newValues = GetLicenseAudit(assignLicenseData);
-                    auditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.hub, license.LicenseId, oldvalues, newValues, "License Assigned", EnumActivity.Creation);
+                    auditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.hub, license.LicenseId, oldvalues, newValues, "License Assigned", EnumActivity.Create);
                 }
             }
             else
@@ -1767,7 +1767,7 @@ namespace MelriTro.UG.Services
                     {
                         var oldvalues = GetLicenseAudit(license);
                         var newValues = GetLicenseAudit(assignLicenseData);
-                        auditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.hub, license.LicenseId, oldvalues, newValues, "License Assigned", EnumActivity.Creation);
+                        auditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.hub, license.LicenseId, oldvalues, newValues, "License Assigned", EnumActivity.Create);
                     }
                 }
                 else

@@ -74,7 +74,7 @@ namespace MelriTro.UG.Services
             if (AuditLogger.IsAuditEnabled())
             {
                 string newValues = GetOutOfOfficeDelegationModelValues(outOfOfficeDelegation_Dal);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.OutOfOfficeDelegation, outOfOfficeDelegation_Dal.OutOfOfficeDelegationId, oldValues, newValues, "OutOfOfficeDelegation Created", EnumActivity.Created);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.OutOfOfficeDelegation, outOfOfficeDelegation_Dal.OutOfOfficeDelegationId, oldValues, newValues, "OutOfOfficeDelegation Created", EnumActivity.Create);
             }
 
             serviceResponse.ResponseStatus = ResponseStatus.Created;
@@ -163,7 +163,7 @@ namespace MelriTro.UG.Services
                 string newValues = GetOutOfOfficeDelegationModelValuesListValues(delegationIds);
                 // A swap touches two records, so no single resource id is logged. Both records
                 // appear in the old and new values instead.
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.OutOfOfficeDelegation, default(Guid), oldValues, newValues, "OutOfOfficeDelegation Created", EnumActivity.Updated);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.OutOfOfficeDelegation, default(Guid), oldValues, newValues, "OutOfOfficeDelegation Created", EnumActivity.Update);
             }
             serviceResponse.Result = true;
             _logger.LogDebug("Exiting");
@@ -230,7 +230,7 @@ namespace MelriTro.UG.Services
             {
                 // The deletion audit lists every affected delegation in the old values and leaves
                 // the new values empty.
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.OutOfOfficeDelegation, default(Guid), oldValues, string.Empty, "OutOfOfficeDelegation Created", EnumActivity.Deleted);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.OutOfOfficeDelegation, default(Guid), oldValues, string.Empty, "OutOfOfficeDelegation Created", EnumActivity.Delete);
             }
             serviceResponse.ResponseStatus = ResponseStatus.OK;
             _logger.LogDebug("Exiting");

@@ -228,7 +228,7 @@ namespace MelriTro.UG.Services
             {
                 logger.LogDebug("Trying to add Auditing for Policy Service layer..");
                 var operationDetails = CreatePolicy_ModelValues(policyModel);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.Policy, createPolicy.PolicyId, requestJson, operationDetails, "Policy Created", EnumActivity.Created);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.Policy, createPolicy.PolicyId, requestJson, operationDetails, "Policy Created", EnumActivity.Create);
                 operationDetails = null;
             }           
             serviceResponse.Result = UGMap.mapper.Map<Policy, GetPolicyModel>(policy);
@@ -689,7 +689,7 @@ namespace MelriTro.UG.Services
                 await policyRepository.SaveChangesAsync();
                 if (AuditLogger.IsAuditEnabled())
                 {
-                    AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.Policy, default(Guid), oldValues, string.Empty, "Policy Deleted", EnumActivity.Deleted);
+                    AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.Policy, default(Guid), oldValues, string.Empty, "Policy Deleted", EnumActivity.Delete);
                 }
                 serviceResponse.Result = true;
                 serviceResponse.ResponseStatus = ResponseStatus.Success;
@@ -741,7 +741,7 @@ namespace MelriTro.UG.Services
             await policyRepository.SaveChangesAsync();
             if (AuditLogger.IsAuditEnabled())
             {
-                AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.Policy, default(Guid), oldValues, string.Empty, "Policies/Policy Deleted", EnumActivity.Deleted);
+                AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.Policy, default(Guid), oldValues, string.Empty, "Policies/Policy Deleted", EnumActivity.Delete);
             }
 
             serviceResponse.ResponseStatus = ResponseStatus.Success;
@@ -781,7 +781,7 @@ namespace MelriTro.UG.Services
             }
             if (AuditLogger.IsAuditEnabled())
             {
-                AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.Policy, default(Guid), oldValues, string.Empty, "Policies/Policy Deleted", EnumActivity.Deleted);
+                AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.Policy, default(Guid), oldValues, string.Empty, "Policies/Policy Deleted", EnumActivity.Delete);
             }
 
             serviceResponse.ResponseStatus = ResponseStatus.Success;
@@ -991,7 +991,7 @@ namespace MelriTro.UG.Services
                 if (AuditLogger.IsAuditEnabled())
                 {
                     var operationDetails = UpdatePolicy_ModelValues(policyRecord);
-                    AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.Policy, default(Guid), oldValues, operationDetails, "Policy Updated", EnumActivity.Updated);
+                    AuditLogger.Audit(this.finxContext.LoggedInUserId, EnumResourceType.Policy, default(Guid), oldValues, operationDetails, "Policy Updated", EnumActivity.Update);
                 }
                 serviceResponse.ResponseStatus = ResponseStatus.Created;
                 serviceResponse.Result = policyRecord;

@@ -120,7 +120,7 @@ namespace MelriTro.UG.Services
             if(AuditLogger.IsAuditEnabled())
 			{
                 string newValues = GetAuditSapCredValues(sapServerConfig_Model);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SapCreds, default(Guid), "", newValues, "", EnumActivity.Insert);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SapCreds, default(Guid), "", newValues, "", EnumActivity.Create);
             } 
 
             serviceResponse.Result = sapServerConfiguration.UserCredsId;

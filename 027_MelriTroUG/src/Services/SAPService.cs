@@ -168,7 +168,7 @@ namespace MelriTro.UG.Services
                 // The audit stores the saved entity, with its options as JSON strings, as the new
                 // value. The old value is empty because this is a creation.
                 string sSappostValuesToString = JsonConvert.SerializeObject(_sapServerConfiguration);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SAPConnectionRunner, Guid.Empty, "", sSappostValuesToString, "Creating SAP Server", EnumActivity.Creation);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SAPConnectionRunner, Guid.Empty, "", sSappostValuesToString, "Creating SAP Server", EnumActivity.Create);
             }
 
             return serviceResponse;
@@ -328,7 +328,7 @@ namespace MelriTro.UG.Services
             if (AuditLogger.IsAuditEnabled())
             {
                 var sSappostValuesToString = GetSAPServerValues(isExist);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SAPConnectionRunner, Guid.Empty, oldValues, sSappostValuesToString, "Updating SAP Server", EnumActivity.Updation);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SAPConnectionRunner, Guid.Empty, oldValues, sSappostValuesToString, "Updating SAP Server", EnumActivity.Update);
             }
             
             serviceResponse.Result = true;
@@ -465,7 +465,7 @@ namespace MelriTro.UG.Services
             if (AuditLogger.IsAuditEnabled())
             {
                 var sSappostValuesToString = GetSAPServerValues(isExist);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SAPConnectionRunner, Guid.Empty, oldValues, sSappostValuesToString, "Updating SAP Server Runner", EnumActivity.Updation);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SAPConnectionRunner, Guid.Empty, oldValues, sSappostValuesToString, "Updating SAP Server Runner", EnumActivity.Update);
             }
 
             serviceResponse.Result = true;
@@ -563,7 +563,7 @@ namespace MelriTro.UG.Services
                     foreach (var sap in sapServerDal)
                     {
                         string sSappostValuesToString = JsonConvert.SerializeObject(sap);
-                        AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SAPConnectionRunner, Guid.Empty, sSappostValuesToString, "", "Deleting SAP Server Runner", EnumActivity.Deletion);
+                        AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SAPConnectionRunner, Guid.Empty, sSappostValuesToString, "", "Deleting SAP Server Runner", EnumActivity.Delete);
                     }
                 }
 
@@ -609,7 +609,7 @@ namespace MelriTro.UG.Services
                     foreach (var sap in sapServerDal)
                     {
                         string sSappostValuesToString = JsonConvert.SerializeObject(sap);
-                        AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SAPConnectionRunner, Guid.Empty, sSappostValuesToString, "", "Deleting at teamspace", EnumActivity.Deletion);
+                        AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.SAPConnectionRunner, Guid.Empty, sSappostValuesToString, "", "Deleting at teamspace", EnumActivity.Delete);
                     }
                 }
 

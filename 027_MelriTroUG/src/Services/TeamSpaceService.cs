@@ -118,7 +118,7 @@ namespace MelriTro.UG.Services
                 if (AuditLogger.IsAuditEnabled())
                 {
                     var newValues = BaseTeamspace_ModelValues(baseteamSpace_Model);
-                    AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.Teamspace, createdTeamspace.TeamSpaceId, oldValues, newValues, "TeamSpace Created", EnumActivity.AsIs);
+                    AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.TeamSpace, createdTeamspace.TeamSpaceId, oldValues, newValues, "TeamSpace Created", EnumActivity.AsIs);
 
                 }
             }
@@ -226,7 +226,7 @@ namespace MelriTro.UG.Services
             if (AuditLogger.IsAuditEnabled())
             {
                 var newValues = BaseTeamspace_ModelValues(baseteamSpace_Model);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.Teamspace, response.Result.TeamspaceId, oldValues, newValues, "Teamspace Updated", EnumActivity.Update);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.TeamSpace, response.Result.TeamspaceId, oldValues, newValues, "Teamspace Updated", EnumActivity.Update);
                
             }
             response.ResponseStatus = SharedInfra.ResponseStatus.Success;

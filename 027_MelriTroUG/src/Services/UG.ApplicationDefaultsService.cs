@@ -164,7 +164,7 @@ namespace MelriTro.UG.Services
                 // The "after" snapshot is taken once the save has finished, so it reflects what
                 // was stored. The false flag selects the run-preference form of the audit values.
                 string newKeyValue = GetAuditApplicationDefaultValues(preference, false);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.ApplicationDefaults, preference.ApplicationDefaultsId, oldKeyValue, newKeyValue, "Run Prefernces will get updated along", EnumActivity.Edited);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.ApplicationDefaults, preference.ApplicationDefaultsId, oldKeyValue, newKeyValue, "Run Prefernces will get updated along", EnumActivity.Update);
             }
             logger.LogDebug("Exiting");
             return serviceResponse;
@@ -288,7 +288,7 @@ namespace MelriTro.UG.Services
                 // The "after" snapshot uses the same design flag as the "before" snapshot, so the
                 // two values can be compared.
                 string newValues = GetAuditApplicationDefaultValues(Preference, true);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.ApplicationDefaults, Preference.ApplicationDefaultsId, oldValues, newValues, "Design Prefernces will get updated along", EnumActivity.Edited);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.ApplicationDefaults, Preference.ApplicationDefaultsId, oldValues, newValues, "Design Prefernces will get updated along", EnumActivity.Update);
             }
             logger.LogDebug("Exiting");
             return serviceResponse;

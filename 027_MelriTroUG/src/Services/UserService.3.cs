@@ -173,7 +173,7 @@ namespace MelriTro.UG.Services
                     //Begin Audit logging
                     if (AuditLogger.IsAuditEnabled())
                     {
-                        AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, Guid.NewGuid(), oldValues, "", "it soft deletes", EnumActivity.Deleted);
+                        AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, Guid.NewGuid(), oldValues, "", "it soft deletes", EnumActivity.Delete);
                     }
                 }
                 foreach (Guid id in alreadyDeletedGroupId)
@@ -260,7 +260,7 @@ namespace MelriTro.UG.Services
                     if (AuditLogger.IsAuditEnabled())
                     {
                         string newValues = GetAuditUserValues(isExitsUserName);
-                        AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, isExitsUserName.UserId, "", newValues, "", EnumActivity.Added);
+                        AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, isExitsUserName.UserId, "", newValues, "", EnumActivity.Create);
                     }
                 }
 

@@ -237,9 +237,9 @@ namespace MelriTro.UG.Services
                 string newvalues_SystemAdminGroup = GetAuditGroupValue(SystemAdminGroup);
                 // One Modified record is written per group, pairing the old and new membership
                 // strings under UserManagement for the current tenant.
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.UserManagement, finxContext.TenantId.Value, oldvalues_VisitorGroup, newvalues_VisitorGroup, "", EnumActivity.Modified);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.UserManagement, finxContext.TenantId.Value, oldvalues_EnterpriseLicenseAdminGroup, newvalues_EnterpriseLicenseAdminGroup, "", EnumActivity.Modified);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.UserManagement, finxContext.TenantId.Value, oldvalues_SystemAdminGroup, newvalues_SystemAdminGroup, "", EnumActivity.Modified);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.UserManagement, finxContext.TenantId.Value, oldvalues_VisitorGroup, newvalues_VisitorGroup, "", EnumActivity.Update);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.UserManagement, finxContext.TenantId.Value, oldvalues_EnterpriseLicenseAdminGroup, newvalues_EnterpriseLicenseAdminGroup, "", EnumActivity.Update);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.UserManagement, finxContext.TenantId.Value, oldvalues_SystemAdminGroup, newvalues_SystemAdminGroup, "", EnumActivity.Update);
             }
             logger.LogDebug("Exiting");
             return response;

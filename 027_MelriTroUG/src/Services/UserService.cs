@@ -131,7 +131,7 @@ namespace MelriTro.UG.Services
                 {
                     // The resource id is a fresh Guid because one audit entry covers the whole
                     // batch of users.
-                    AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, Guid.NewGuid(), oldValues, "", "", EnumActivity.DELETE);
+                    AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, Guid.NewGuid(), oldValues, "", "", EnumActivity.Delete);
                 }
                 serviceResponse.ResponseStatus = ResponseStatus.OK_200;
                 serviceResponse.Result = true;
@@ -282,7 +282,7 @@ namespace MelriTro.UG.Services
                 if (AuditLogger.IsAuditEnabled())
                 {
                     string newValues = GetAuditUserValues(user_Dal);
-                    AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, user_Dal.UserId, "", newValues, "", EnumActivity.ADD);
+                    AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, user_Dal.UserId, "", newValues, "", EnumActivity.Create);
                 }
                 logger.LogDebug("Newly created UserID: {0} ", user_Dal.UserId);
                 serviceResponse.ResponseStatus = ResponseStatus.CREATED_201;
@@ -357,7 +357,7 @@ namespace MelriTro.UG.Services
             if (AuditLogger.IsAuditEnabled())
             {
                 string newValues = GetAuditUserValues(user_Dal);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, user_Dal.UserId, oldValues, newValues, "", EnumActivity.UPDATE);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, user_Dal.UserId, oldValues, newValues, "", EnumActivity.Update);
             }
             serviceResponse.ResponseStatus = ResponseStatus.OK_200;
             logger.LogDebug("The personal info of user is updated successfully: {0}",userId);

@@ -16,6 +16,7 @@ using MelriTro.Workflow.Interfaces;
 using MelriTro.Workflow.Shared;
 using MelriTro.Workflow.Shared.Models.Forms;
 using Constant = MelriTro.SharedInfra.Constant;
+using SVLogUtility = ZenteVex.SVCore.SVLogUtility;
 
 namespace MelriTro.WF
 {

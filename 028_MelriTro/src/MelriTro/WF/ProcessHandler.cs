@@ -274,7 +274,7 @@ namespace MelriTro.WF
                 var theUserName = user.UserName;
                 if (!ValidateAssignment(theUserName, theAssignment))
                 {
-                    if (!this.userService.CheckPermissionOnParameter(theUserName, bradadorContext.LoggedInUserId, bradadorContext.TeamspaceId, bradadorContext.TenantId, (int)SecuredResourceTypesEnum.DataFiles, theProcess.DataFileId.ToString(), Enum.GetName(typeof(EnumAuthorization), EnumAuthorization.Manage_Data_File)).Result)
+                    if (!this.userService.CheckPermissionOnParameter(theUserName, bradadorContext.LoggedInUserId, bradadorContext.TeamspaceId, bradadorContext.TenantId, (int)SolutionAuthLevel.DataItem, theProcess.DataFileId.ToString(), Enum.GetName(typeof(EnumAuthorization), EnumAuthorization.Manage_Data_File)).Result)
                     {
                         string theProcessMessageString = "Corresponding assignment does not belong to logged in user or user does not have managed permission.";
                         logger.LogError(theProcessMessageString);
@@ -282,7 +282,7 @@ namespace MelriTro.WF
                     }
                 }
                 var theContext = this.wfContextHelper.GetOpenContext(this.bradadorContext, theProcess.DataFileId);
-                IWFVariables theVariablesImpl = new VariablesFRImpl(theProcess.TeamspaceId, theProcess.TenantId, theProcess.DataFileId, theProcess.SolutionId_LibraryId, theContext, FilePropertiesService, theProcess.ProcessDataItemType, bradadorContext, userService, new Logger<VariablesFRImpl>(logFactory));
+                IWFVariables theVariablesImpl = new VariablesFRImpl(theProcess.TeamspaceId, theProcess.TenantId, theProcess.DataFileId, theProcess.SolutionId_LibraryId, theContext, FilePropertiesService, (LibraryType)theProcess.ProcessDataItemType, bradadorContext, userService, new Logger<VariablesFRImpl>(logFactory));
                 theProcess.IVariablesImpl = theVariablesImpl;
 
                 using (var tran = this.processService.BeginTransaction())
@@ -316,7 +316,7 @@ namespace MelriTro.WF
                                             return await this.FilePropertiesService.GetFileProperties(this.bradadorContext, Libraryid, libraryType, Itemid);
                                         }).Result;
 
-                                        var customfields = await this.iScriptFileService.GetCustomFieldsForFieldViewtype(this.bradadorContext, Libraryid);
+                                        var customfields = await this.iScriptFileService.GetCustomFieldsForFieldViewtype(this.bradadorContext, Libraryid, null);
 
                                         if (customfields.Result != null)
                                         {
@@ -527,11 +527,11 @@ namespace MelriTro.WF
                         string CommonFormData = string.Empty;
                         this.AddDefaultContextImplementations(theContext);
                         var theProcessModel = this.procDefService.CreateInstance(theContext, theProcDefModel, theArguments.ProcessDataItemType, theArguments.ProcessName, theProcessOriginator, teamSpaceId, itemId, theArguments.SolutionLibraryId, CommonFormData, theProcessXMLSourceFilePath, theProcessXMLSource, theArguments.ParentProcessId, null, theArguments.ParentAssignmentId,theTaskName);
-                        IWFVariables theVariablesImpl = new VariablesFRImpl(theArguments.TeamspaceGuid, theArguments.TenantId, theArguments.ItemId, theArguments.ReferenceId, theContext, FilePropertiesService, theProcessModel.ProcessDataItemType, bradadorContext, userService, new Logger<VariablesFRImpl>(logFactory));
+                        IWFVariables theVariablesImpl = new VariablesFRImpl(theArguments.TeamspaceGuid, theArguments.TenantId, theArguments.ItemId, theArguments.ReferenceId, theContext, FilePropertiesService, (LibraryType)theProcessModel.ProcessDataItemType, bradadorContext, userService, new Logger<VariablesFRImpl>(logFactory));
 
                         theProcessModel.IVariablesImpl = theVariablesImpl;
 
-                        theProcessModel.IDispositionImpl = new DispositionImpl(DispositionType.LibraryDenyReadWriteUpdate, new Logger<DispositionImpl>(logFactory));
+                        theProcessModel.IDispositionImpl = new DispositionImpl((int)DispositionType.LibraryDenyReadWriteUpdate, new Logger<DispositionImpl>(logFactory));
 
                         #region Setup the Performers Property, Resolve the Performers
 
@@ -700,7 +700,7 @@ namespace MelriTro.WF
 
                 var theProcess = await this.processService.GetProcessByAssignmentId(assignmentId);
                 var theContext = this.wfContextHelper.GetOpenContext(this.bradadorContext, theProcess.DataFileId );
-                IWFVariables theVariablesImpl = new VariablesFRImpl(theProcess.TeamspaceId, theProcess.TenantId, theProcess.DataFileId, theProcess.SolutionId_LibraryId, theContext, FilePropertiesService, theProcess.ProcessDataItemType, bradadorContext, userService, new Logger<VariablesFRImpl>(logFactory));
+                IWFVariables theVariablesImpl = new VariablesFRImpl(theProcess.TeamspaceId, theProcess.TenantId, theProcess.DataFileId, theProcess.SolutionId_LibraryId, theContext, FilePropertiesService, (LibraryType)theProcess.ProcessDataItemType, bradadorContext, userService, new Logger<VariablesFRImpl>(logFactory));
                 theProcess.IVariablesImpl = theVariablesImpl;
 
                 // Get the Activity def model to figure out task description
@@ -712,7 +712,7 @@ namespace MelriTro.WF
                 var user = await GetUserDetails(bradadorContext.LoggedInUserId.Value);
                 if (!ValidateAssignment(user.UserName, assignModel))
                 {
-                    if (!this.userService.CheckPermissionOnParameter(user.UserName, bradadorContext.LoggedInUserId, bradadorContext.TeamspaceId, bradadorContext.TenantId, (int)SecuredResourceTypesEnum.DataFiles, theProcess.DataFileId.ToString(), Enum.GetName(typeof(EnumAuthorization), EnumAuthorization.Manage_Data_File)).Result)
+                    if (!this.userService.CheckPermissionOnParameter(user.UserName, bradadorContext.LoggedInUserId, bradadorContext.TeamspaceId, bradadorContext.TenantId, (int)SolutionAuthLevel.DataItem, theProcess.DataFileId.ToString(), Enum.GetName(typeof(EnumAuthorization), EnumAuthorization.Manage_Data_File)).Result)
                     {
                         string theProcessMessageString = "Corresponding assignment does not belong to logged in user.";
                         throw new WorkflowException("InvalidAssignmentUser", theProcessMessageString);
@@ -813,7 +813,7 @@ namespace MelriTro.WF
                         var user = await this.userService.GetById(this.bradadorContext.LoggedInUserId.Value);
                         var userName = user.Result.DisplayName;
                         var theContext = this.wfContextHelper.GetOpenContext(this.bradadorContext, theProcess.DataFileId);
-                        IWFVariables theVariablesImpl = new VariablesFRImpl(theProcess.TeamspaceId, theProcess.TenantId, theProcess.DataFileId, theProcess.SolutionId_LibraryId, theContext, FilePropertiesService, theProcess.ProcessDataItemType, bradadorContext, userService, new Logger<VariablesFRImpl>(logFactory));
+                        IWFVariables theVariablesImpl = new VariablesFRImpl(theProcess.TeamspaceId, theProcess.TenantId, theProcess.DataFileId, theProcess.SolutionId_LibraryId, theContext, FilePropertiesService, (LibraryType)theProcess.ProcessDataItemType, bradadorContext, userService, new Logger<VariablesFRImpl>(logFactory));
                         theProcess.IVariablesImpl = theVariablesImpl;
                         AddDefaultContextImplementations(theContext);
                         await this.processService.ForcedComplete(theContext, theProcess, isApproved, userName, theNote);
@@ -863,11 +863,11 @@ namespace MelriTro.WF
                     if (theProcess.LibraryId == libraryid && theProcess.SolutionId_LibraryId == solutionid && theProcess.DataFileId == dataitemid)
                     {
                         var user = await this.userService.GetById(this.bradadorContext.LoggedInUserId.Value);
-                        if (user.Result.UserName.Equals(theProcess.Originator, StringComparison.InvariantCultureIgnoreCase) || this.userService.CheckPermissionOnParameter(user.Result.UserName, this.bradadorContext.LoggedInUserId, this.bradadorContext.TeamspaceId, this.bradadorContext.TenantId, (int)SecuredResourceTypesEnum.DataFiles, theProcess.DataFileId.ToString(), Enum.GetName(typeof(EnumAuthorization), EnumAuthorization.Cancel_A_Task)).Result)
+                        if (user.Result.UserName.Equals(theProcess.Originator, StringComparison.InvariantCultureIgnoreCase) || this.userService.CheckPermissionOnParameter(user.Result.UserName, this.bradadorContext.LoggedInUserId, this.bradadorContext.TeamspaceId, this.bradadorContext.TenantId, (int)SolutionAuthLevel.DataItem, theProcess.DataFileId.ToString(), Enum.GetName(typeof(EnumAuthorization), EnumAuthorization.Cancel_A_Task)).Result)
                         {
                             var userName = user.Result.DisplayName;
                             var theContext = this.wfContextHelper.GetOpenContext(this.bradadorContext, theProcess.DataFileId);
-                            IWFVariables theVariablesImpl = new VariablesFRImpl(theProcess.TeamspaceId, theProcess.TenantId, theProcess.DataFileId, theProcess.SolutionId_LibraryId, theContext, FilePropertiesService, theProcess.ProcessDataItemType, bradadorContext, userService, new Logger<VariablesFRImpl>(logFactory));
+                            IWFVariables theVariablesImpl = new VariablesFRImpl(theProcess.TeamspaceId, theProcess.TenantId, theProcess.DataFileId, theProcess.SolutionId_LibraryId, theContext, FilePropertiesService, (LibraryType)theProcess.ProcessDataItemType, bradadorContext, userService, new Logger<VariablesFRImpl>(logFactory));
                             theProcess.IVariablesImpl = theVariablesImpl;
 
                             await this.processService.CancelProcess(theContext, theProcess, userName, theNote);

@@ -29,6 +29,8 @@ namespace MelriTro.FR.Constant
         ErrorsWhilePosting = 5,
         Error = 6,
         TalberenServerError = 7,
+        Approved = 101,
+        NotSubmitted = 102,
     }
 
     public enum DataSource : byte
@@ -116,6 +118,11 @@ namespace MelriTro.FR.Constant
         ReferenceData = 2,
         Form = 3,
         FileReporter = 4,
+        NormalScript = 101,
+        Solution = 102,
+        Template = 103,
+        Legacy = 104,
+        Library = 105,
     }
 
     public enum SolutionStatus

@@ -25,6 +25,7 @@ using MelriTro.Workflow.Shared;
 using MelriTro.Workflow.Shared.MessageResolver;
 
 using scriptService = MelriTro.SharedInfra.IServices.FR.ISolutionService;   
+using ApplicationDefaultCategory = MelriTro.UG.ApplicationDefaultCategory;
 
 namespace MelriTro.WF.Executor
 {

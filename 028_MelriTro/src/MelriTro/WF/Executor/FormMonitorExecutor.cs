@@ -13,6 +13,7 @@ using MelriTro.Workflow;
 using MelriTro.Workflow.Interfaces;
 using MelriTro.Workflow.Shared;
 using MelriTro.Workflow.Shared.Models.Forms;
+using Constant = MelriTro.SharedInfra.Constant;
 
 namespace MelriTro.WF.Executor
 {

@@ -281,7 +281,7 @@ namespace MelriTro.WF.Executor
                             logger.LogInformation("Attachment is NON-NULL.");
                             try
                             {
-                                var dataFile = (await dataFileService.GetDataFileByIdAsync(finxContext, ScriptId, DataFileId)).DataFile.FirstOrDefault();
+                                var dataFile = ((MelriTro.DAL.Entities.DataFileProjectionEnt)dataFileService.GetDataFileByIdAsync(finxContext, ScriptId, DataFileId).Result).DataFile.FirstOrDefault();
 
                                 var FileId = dataFile.FileId;
 

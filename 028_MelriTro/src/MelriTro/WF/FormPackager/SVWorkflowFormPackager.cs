@@ -10,6 +10,8 @@ using MelriTro.Workflow.Shared;
 using MelriTro.WF.Form;
 using MelriTro.WF.Properties;
 using MelriTro.WF.Services;
+using MelriTro.WF.Mime;
+using XSLTransformationHelper = MelriTro.Workflow.Shared.Models.CommonInfra.XslTransformationHelper;
 
 namespace MelriTro.WF.FormPackager
 {

@@ -77,7 +77,7 @@ namespace MelriTro.WF.Impl
                 var processes = new List<WFProcessModel>();
                 // Synchronous .Result on an async call inside an async method blocks the thread.
                 // All processes are fetched and then filtered in memory by DataFileId.
-                var ProcIDList = _processQueryService.GetAllProcesses(this.finxContext).Result.Where(p => p.DataFileId == dataItemId).Select(p => p.ID).ToList();
+                var ProcIDList = _processQueryService.GetAllProcesses(this.finxContext, 0, MelriTro.SharedInfra.Enums.ThresholdUnits.hours).Result.Where(p => p.DataFileId == dataItemId).Select(p => p.ID).ToList();
                 SVDateTime svDt = new SVDateTime(_loggerFactory);
                 var ProcDef = new List<WFProcDefModel>();
 
@@ -159,9 +159,9 @@ namespace MelriTro.WF.Impl
                             var prc = processes[i];
                             // The return type is cast straight to the process-state enum, so every
                             // value other than All must share its numeric value with a
-                            // WFProcessStateEnum member. Child processes are never included on
+                            // WFProcessState member. Child processes are never included on
                             // this path.
-                            if (prc.Status == (WFProcessStateEnum)theType)
+                            if (prc.Status == (WFProcessState)theType)
                                 ProcessList.Add(prc);
                         }
 

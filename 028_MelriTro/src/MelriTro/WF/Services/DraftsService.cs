@@ -95,7 +95,7 @@ namespace MelriTro.WF.Services
 
             if (AuditLogger.IsAuditEnabled())
             {
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.DRAFT, draftId, oldValues, "", "Deleting Draft", EnumActivity.DELETE);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.DRAFT, draftId, oldValues, "", "Deleting Draft", EnumActivity.Delete);
             }
 
             logger.LogDebug("Exiting");

@@ -7,6 +7,7 @@ using System.Collections;
 using MelriTro.SharedInfra.Models;
 using System.Text;
 using MelriTro.SharedInfra.Services;
+using Utils = MelriTro.SharedInfra.Services.Utils;
 using MelriTro.Workflow.Shared;
 using Newtonsoft.Json;
 using System.Security;

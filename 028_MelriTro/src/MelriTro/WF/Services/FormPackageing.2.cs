@@ -14,6 +14,7 @@ using Newtonsoft.Json.Linq;
 using Talberen.Composer;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Services;
+using Utils = MelriTro.SharedInfra.Services.Utils;
 using MelriTro.WF.Properties;
 using System.Security.Cryptography.X509Certificates;
 using MelriTro.SharedInfra.Models;

@@ -12,6 +12,7 @@ using System.Data.SqlClient;
 using Microsoft.Win32;
 using MelriTro.SharedInfra.Services;
 using MelriTro.SharedInfra.IServices;
+using MelriTro.WF.Common;
 
 namespace MelriTro.WF.Services
 {
@@ -85,33 +86,33 @@ namespace MelriTro.WF.Services
 
                     // Process all params and add to hashtable
                     ArrayList arrayList = new ArrayList();
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamFieldChange);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamDataSourceName);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamTable);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamDisplayColumns);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamOrderBy);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamSearchOperator);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamSearchColumn);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamAutoRunAtStart);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamAutoRunAtEnd);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamRunQueryOnly);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamInteractive);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamInteractiveType);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamAutoWildcardStart);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamAutoWildcardEnd);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamMinimumSearchKeySize);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamDropDownList);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamRawWhere);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamAutorunLockouts);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamAllowMultiple);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamAppend);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamWindowTitle);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamTableTitle);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamWindowWidth);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamWindowHeight);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamOrdinal);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamImageUrl);
-                    arrayList.Add(SharedInfra.Constants.XdocLookupParamClearWhenEmpty);
+                    arrayList.Add(Constants.XdocLookupParamFieldChange);
+                    arrayList.Add(Constants.XdocLookupParamDataSourceName);
+                    arrayList.Add(Constants.XdocLookupParamTable);
+                    arrayList.Add(Constants.XdocLookupParamDisplayColumns);
+                    arrayList.Add(Constants.XdocLookupParamOrderBy);
+                    arrayList.Add(Constants.XdocLookupParamSearchOperator);
+                    arrayList.Add(Constants.XdocLookupParamSearchColumn);
+                    arrayList.Add(Constants.XdocLookupParamAutoRunAtStart);
+                    arrayList.Add(Constants.XdocLookupParamAutoRunAtEnd);
+                    arrayList.Add(Constants.XdocLookupParamRunQueryOnly);
+                    arrayList.Add(Constants.XdocLookupParamInteractive);
+                    arrayList.Add(Constants.XdocLookupParamInteractiveType);
+                    arrayList.Add(Constants.XdocLookupParamAutoWildcardStart);
+                    arrayList.Add(Constants.XdocLookupParamAutoWildcardEnd);
+                    arrayList.Add(Constants.XdocLookupParamMinimumSearchKeySize);
+                    arrayList.Add(Constants.XdocLookupParamDropDownList);
+                    arrayList.Add(Constants.XdocLookupParamRawWhere);
+                    arrayList.Add(Constants.XdocLookupParamAutorunLockouts);
+                    arrayList.Add(Constants.XdocLookupParamAllowMultiple);
+                    arrayList.Add(Constants.XdocLookupParamAppend);
+                    arrayList.Add(Constants.XdocLookupParamWindowTitle);
+                    arrayList.Add(Constants.XdocLookupParamTableTitle);
+                    arrayList.Add(Constants.XdocLookupParamWindowWidth);
+                    arrayList.Add(Constants.XdocLookupParamWindowHeight);
+                    arrayList.Add(Constants.XdocLookupParamOrdinal);
+                    arrayList.Add(Constants.XdocLookupParamImageUrl);
+                    arrayList.Add(Constants.XdocLookupParamClearWhenEmpty);
 
                     // Only the parameters named here are read. A parameter that appears twice on
                     // the object is read only once, because SelectSingleNode returns the first
@@ -128,7 +129,7 @@ namespace MelriTro.WF.Services
                                 // A bare dropdown name is qualified with the form prefix, so
                                 // "Cities" with prefix "my" becomes "my:Cities". The element bound
                                 // to it is then tagged with a fresh SVLookupGuid.
-                                if (parValue.Length > 0 && var == SharedInfra.Constants.XdocLookupParamDropDownList && parValue.IndexOf(":") == -1)
+                                if (parValue.Length > 0 && var == Constants.XdocLookupParamDropDownList && parValue.IndexOf(":") == -1)
                                 {
                                     parValue = theXmlPrefix + ":" + parValue;
 
@@ -150,24 +151,24 @@ namespace MelriTro.WF.Services
 
                     // A missing RunQueryOnly defaults to "0", which means not lazy. Any other
                     // value, including an empty string, turns lazy query on.
-                    if (hashtable[SharedInfra.Constants.XdocLookupParamRunQueryOnly] == null)
-                        hashtable[SharedInfra.Constants.XdocLookupParamRunQueryOnly] = "0";
+                    if (hashtable[Constants.XdocLookupParamRunQueryOnly] == null)
+                        hashtable[Constants.XdocLookupParamRunQueryOnly] = "0";
 
                     string seedFunctionName = "";
-                    bool supportsLazyQuery = (hashtable[SharedInfra.Constants.XdocLookupParamRunQueryOnly] != null && (string)hashtable[SharedInfra.Constants.XdocLookupParamRunQueryOnly] != "0");
+                    bool supportsLazyQuery = (hashtable[Constants.XdocLookupParamRunQueryOnly] != null && (string)hashtable[Constants.XdocLookupParamRunQueryOnly] != "0");
 
                     // The DataSourceName parameter must be present. Without it, dataSourceName is
                     // null and the Replace call throws.
-                    string dataSourceName = (string)hashtable[SharedInfra.Constants.XdocLookupParamDataSourceName];
+                    string dataSourceName = (string)hashtable[Constants.XdocLookupParamDataSourceName];
                     // Doubled braces are unescaped, so "{{x}}" becomes "{x}".
                     dataSourceName = dataSourceName.Replace("{{", "{");
                     dataSourceName = dataSourceName.Replace("}}", "}");
-                    hashtable[SharedInfra.Constants.XdocLookupParamDataSourceName] = dataSourceName;
+                    hashtable[Constants.XdocLookupParamDataSourceName] = dataSourceName;
 
                     ArrayList fields = new ArrayList();
-                    fields.Add(SharedInfra.Constants.XdocLookupParamSearchKeyField);
-                    fields.Add(SharedInfra.Constants.XdocLookupParamSetFields);
-                    fields.Add(SharedInfra.Constants.XdocLookupParamFieldChangeField);
+                    fields.Add(Constants.XdocLookupParamSearchKeyField);
+                    fields.Add(Constants.XdocLookupParamSetFields);
+                    fields.Add(Constants.XdocLookupParamFieldChangeField);
                     foreach (string var in fields)
                     {
                         XmlNode par = node.SelectSingleNode("param[@NAME='" + var + "']", theManager);
@@ -207,7 +208,7 @@ namespace MelriTro.WF.Services
 
                     bool isTableFetch = false;
 
-                    if (hashtable[SharedInfra.Constants.XdocLookupParamDataSourceName] != null && ((string)hashtable[SharedInfra.Constants.XdocLookupParamDataSourceName]).Length > 0)
+                    if (hashtable[Constants.XdocLookupParamDataSourceName] != null && ((string)hashtable[Constants.XdocLookupParamDataSourceName]).Length > 0)
                     {
                         string sourceName = (string)hashtable["DataSourceName"];
 
@@ -281,7 +282,7 @@ namespace MelriTro.WF.Services
 
                         // A missing Interactive parameter is null, which is not "0", so such a
                         // lookup is treated as interactive.
-                        if ((string)hashtable[SharedInfra.Constants.XdocLookupParamInteractive] != "0")
+                        if ((string)hashtable[Constants.XdocLookupParamInteractive] != "0")
                         {
                             // The braces wrap an XPath to the bound node's SVFormElementId
                             // attribute. The script side resolves it.
@@ -291,25 +292,25 @@ namespace MelriTro.WF.Services
                             string dropdownListCaptionsJs;
                             // Type "1" fills a dropdown list in place. Any other type opens a
                             // lookup window.
-                            if ((string)hashtable[SharedInfra.Constants.XdocLookupParamInteractiveType] == "1")
+                            if ((string)hashtable[Constants.XdocLookupParamInteractiveType] == "1")
                             {
                                 windowFuncName = "SVFormPopulateLookupDropdownList";
-                                dropdownListCaptionsJs = ", '" + Utils.ScriptEncode((string)hashtable[SharedInfra.Constants.XdocLookupParamDropDownList]) + "', " + (count++).ToString();
+                                dropdownListCaptionsJs = ", '" + Utils.ScriptEncode((string)hashtable[Constants.XdocLookupParamDropDownList]) + "', " + (count++).ToString();
                             }
                             else
                             {
                                 windowFuncName = "SVFormPopLookup";
                                 // Only "-1" counts as true for these flags.
-                                bool allowmultiple = (string)hashtable[SharedInfra.Constants.XdocLookupParamAllowMultiple] == "-1";
-                                bool append = (string)hashtable[SharedInfra.Constants.XdocLookupParamAppend] == "-1";
-                                string autorunLockouts = Convert.ToString(hashtable[SharedInfra.Constants.XdocLookupParamAutorunLockouts]);
-                                string windowTitle = Convert.ToString(hashtable[SharedInfra.Constants.XdocLookupParamWindowTitle]);
+                                bool allowmultiple = (string)hashtable[Constants.XdocLookupParamAllowMultiple] == "-1";
+                                bool append = (string)hashtable[Constants.XdocLookupParamAppend] == "-1";
+                                string autorunLockouts = Convert.ToString(hashtable[Constants.XdocLookupParamAutorunLockouts]);
+                                string windowTitle = Convert.ToString(hashtable[Constants.XdocLookupParamWindowTitle]);
                                 if (windowTitle.Length == 0)
                                 {
                                     windowTitle = "Talberen Lookup";
                                 }
-                                string tableTitle = Convert.ToString(hashtable[SharedInfra.Constants.XdocLookupParamTableTitle]);
-                                string windowWidth = Convert.ToString(hashtable[SharedInfra.Constants.XdocLookupParamWindowWidth]);
+                                string tableTitle = Convert.ToString(hashtable[Constants.XdocLookupParamTableTitle]);
+                                string windowWidth = Convert.ToString(hashtable[Constants.XdocLookupParamWindowWidth]);
                                 if (windowWidth.Length == 0)
                                 {
                                     windowWidth = "250";
@@ -317,7 +318,7 @@ namespace MelriTro.WF.Services
                                 // Non-numeric sizes fall back to the defaults, so only a number
                                 // reaches the generated call without quotes.
                                 windowWidth = JsNumberOrDefault(windowWidth, "250");
-                                string windowHeight = Convert.ToString(hashtable[SharedInfra.Constants.XdocLookupParamWindowHeight]);
+                                string windowHeight = Convert.ToString(hashtable[Constants.XdocLookupParamWindowHeight]);
                                 if (windowHeight.Length == 0)
                                 {
                                     windowHeight = "200";
@@ -334,8 +335,8 @@ namespace MelriTro.WF.Services
                                     windowHeight;
                             }
 
-                            string searchKeyField = Convert.ToString(hashtable[SharedInfra.Constants.XdocLookupParamSearchKeyField]);
-                            string minimumSearchKeySize = Convert.ToString(hashtable[SharedInfra.Constants.XdocLookupParamMinimumSearchKeySize]);
+                            string searchKeyField = Convert.ToString(hashtable[Constants.XdocLookupParamSearchKeyField]);
+                            string minimumSearchKeySize = Convert.ToString(hashtable[Constants.XdocLookupParamMinimumSearchKeySize]);
                             if (minimumSearchKeySize.Length == 0)
                             {
                                 minimumSearchKeySize = "0";
@@ -383,9 +384,9 @@ namespace MelriTro.WF.Services
 
                                 XmlNode img = theXmlDocument.CreateElement("img");
                                 XmlAttribute attr = theXmlDocument.CreateAttribute("src");
-                                if (hashtable[SharedInfra.Constants.XdocLookupParamImageUrl] != null && ((string)hashtable[SharedInfra.Constants.XdocLookupParamImageUrl]).Length > 0)
+                                if (hashtable[Constants.XdocLookupParamImageUrl] != null && ((string)hashtable[Constants.XdocLookupParamImageUrl]).Length > 0)
                                 {
-                                    attr.Value = (string)hashtable[SharedInfra.Constants.XdocLookupParamImageUrl];
+                                    attr.Value = (string)hashtable[Constants.XdocLookupParamImageUrl];
                                 }
                                 else
                                 {
@@ -458,7 +459,7 @@ namespace MelriTro.WF.Services
                     if (!isTableFetch)
                     {
                         string targetBinding = binding.Substring(binding.LastIndexOf(":") + 1);
-                        string trimmedSourceName = ((string)hashtable[SharedInfra.Constants.XdocLookupParamDataSourceName]).Trim();
+                        string trimmedSourceName = ((string)hashtable[Constants.XdocLookupParamDataSourceName]).Trim();
                         string errorMessage;
                         if (string.IsNullOrEmpty(trimmedSourceName))
                         {
@@ -473,9 +474,9 @@ namespace MelriTro.WF.Services
 
                     // A missing FieldChange parameter is also treated as enabled. The entry is
                     // written only when a field-change field is given.
-                    if ((string)hashtable[SharedInfra.Constants.XdocLookupParamFieldChange] != "0")
+                    if ((string)hashtable[Constants.XdocLookupParamFieldChange] != "0")
                     {
-                        string path = (string)hashtable[SharedInfra.Constants.XdocLookupParamFieldChangeField];
+                        string path = (string)hashtable[Constants.XdocLookupParamFieldChangeField];
                         if (!string.IsNullOrEmpty(path))
                         {
                             if (needsComma)
@@ -486,7 +487,7 @@ namespace MelriTro.WF.Services
                             if (path.StartsWith("//"))
                                 path = path.Substring(2);
 
-                            var searchKeyField = Convert.ToString(hashtable[SharedInfra.Constants.XdocLookupParamSearchKeyField]);
+                            var searchKeyField = Convert.ToString(hashtable[Constants.XdocLookupParamSearchKeyField]);
 
                             if (searchKeyField.StartsWith("//"))
                                 searchKeyField = searchKeyField.Substring(2);
@@ -569,14 +570,14 @@ namespace MelriTro.WF.Services
 
                     // Process all params and add to hashtable
                     ArrayList arrayList = new ArrayList();
-                    arrayList.Add(SharedInfra.Constants.XdocWsParamWebServiceName);
-                    arrayList.Add(SharedInfra.Constants.XdocWsParamWebServiceNameArray);
-                    arrayList.Add(SharedInfra.Constants.XdocWsParamButtonLabel);
-                    arrayList.Add(SharedInfra.Constants.XdocWsParamRunWhenButtonPressed);
-                    arrayList.Add(SharedInfra.Constants.XdocWsParamRunWhenFormLoads);
-                    arrayList.Add(SharedInfra.Constants.XdocWsParamRunWhenFieldChanges);
-                    arrayList.Add(SharedInfra.Constants.XdocWsParamAutoRunField);
-                    arrayList.Add(SharedInfra.Constants.XdocWsParamOrdinal);
+                    arrayList.Add(Constants.XdocWsParamWebServiceName);
+                    arrayList.Add(Constants.XdocWsParamWebServiceNameArray);
+                    arrayList.Add(Constants.XdocWsParamButtonLabel);
+                    arrayList.Add(Constants.XdocWsParamRunWhenButtonPressed);
+                    arrayList.Add(Constants.XdocWsParamRunWhenFormLoads);
+                    arrayList.Add(Constants.XdocWsParamRunWhenFieldChanges);
+                    arrayList.Add(Constants.XdocWsParamAutoRunField);
+                    arrayList.Add(Constants.XdocWsParamOrdinal);
 
                     foreach (string var in arrayList)
                     {
@@ -593,7 +594,7 @@ namespace MelriTro.WF.Services
                     }
                     
                     // Exact and case-sensitive: only "True" enables the button path.
-                    if ((string)hashtable[SharedInfra.Constants.XdocWsParamRunWhenButtonPressed] == "True")
+                    if ((string)hashtable[Constants.XdocWsParamRunWhenButtonPressed] == "True")
                     {
                         string windowFuncCallingCode =
                             "SVFormProcessTalberenWebService('" + Utils.ScriptEncode(binding) + "', '" +
@@ -611,7 +612,7 @@ namespace MelriTro.WF.Services
                         at2c.Value = "javascript:SVFormInternalOnSetFocus(this)";
                         buttonTag.Attributes.Append(at2c);
 
-                        string buttonLabel = (string)hashtable[SharedInfra.Constants.XdocWsParamButtonLabel];
+                        string buttonLabel = (string)hashtable[Constants.XdocWsParamButtonLabel];
                         if (String.IsNullOrEmpty(buttonLabel))
                             buttonLabel = "Submit";
                         buttonTag.InnerText = buttonLabel;
@@ -627,9 +628,9 @@ namespace MelriTro.WF.Services
 
                     // Only "True" registers a field-change trigger, and only when an AutoRunField
                     // is given.
-                    if ((string)hashtable[SharedInfra.Constants.XdocWsParamRunWhenFieldChanges] == "True")
+                    if ((string)hashtable[Constants.XdocWsParamRunWhenFieldChanges] == "True")
                     {
-                        string autoRunField = (string)hashtable[SharedInfra.Constants.XdocWsParamAutoRunField];
+                        string autoRunField = (string)hashtable[Constants.XdocWsParamAutoRunField];
                         if (!string.IsNullOrEmpty(autoRunField))
                         {
                             if (needsComma)

@@ -16,6 +16,8 @@ using MelriTro.SharedInfra.Models.WF;
 using MelriTro.SharedInfra.Services;
 using MelriTro.Workflow.Shared;
 using DeploymentProfile = Talberen.Composer.DeploymentProfile;
+using DataConnection = MelriTro.Workflow.Shared.DataConnection;
+using Utils = MelriTro.SharedInfra.Services.Utils;
 
 namespace MelriTro.WF.Services
 {

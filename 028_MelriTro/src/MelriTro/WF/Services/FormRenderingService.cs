@@ -670,7 +670,7 @@ namespace  MelriTro.WF.Services
                         {
                             assignmentCompletionButtons = currentConfiguration.GetValue(Constants.AssignmentCompletionButtons, Constants.AllButtonProp);
                         }
-                        if (assignmentType == (byte)AssignmentType.Approval)
+                        if (assignmentType == (byte)WFActivityType.Approval)
                         {
                             bool useAssignmentCancel = assignmentCompletionButtons == Constants.AllButtonProp || (assignmentCompletionButtons.ToLower().IndexOf(Constants.CancelButtonProp) != -1);
                             string approveButtonLabel = currentConfiguration.GetValue(Constants.ButtonLabelApprove);
@@ -726,7 +726,7 @@ namespace  MelriTro.WF.Services
 
 
                         }
-                        else if (assignmentType == (byte)AssignmentType.Acknowledgment)
+                        else if (assignmentType == (byte)WFActivityType.Activity)
                         {
                             string continueButtonLabel = currentConfiguration.GetValue(Constants.ButtonLabelContinue);
                             currentButtons.Add(new WFButtonProps()

@@ -14,6 +14,7 @@ using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.IServices.IS;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.IS;
+using ScriptProps = MelriTro.SharedInfra.Models.IS.ScriptProps;
 using MelriTro.Workflow.Shared;
 using Talberen.WSDLParsingEngine;
 using MelriTro.SVRemotable;
@@ -177,7 +178,7 @@ namespace MelriTro.WF.Services
                     };
                 };
 
-                h<string, TalberenWebServiceData> result = new h<string, TalberenWebServiceData>("OK", wsData);
+                var result = new { status = "OK", data = wsData };
                 response.Result = result;
                 response.ResponseStatus = ResponseStatus.SUCCESS;
 

@@ -5,6 +5,7 @@ using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra;
 using MelriTro.Workflow.Shared;
 using Talberen.Solution;
+using SystemUsageLevel = Talberen.Solution.SystemUsageLevel;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

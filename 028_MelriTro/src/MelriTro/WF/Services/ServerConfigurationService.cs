@@ -15,6 +15,7 @@ using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.Models;
 using MelriTro.Workflow;
 using MelriTro.Workflow.Interfaces;
+using MelriTro.WF.Common;
 
 namespace MelriTro.WF.Services
 {

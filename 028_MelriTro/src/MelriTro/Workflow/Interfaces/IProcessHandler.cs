@@ -27,7 +27,7 @@ namespace MelriTro.Workflow.Interfaces
         /// <summary>
         /// FileMetadata is sent with the decision as a plain string.
         /// </summary>
-        Task<bool> CompleteAssignment(Guid assignmentId, Decision decision, string theNote, string FileMetadata);
+        Task<bool> CompleteAssignment(Guid assignmentId, Decision decision, string theNote, string FileMetadata = null);
         Task<ServiceResponse<string>> ReAssignment(Guid theActivityId, Guid ActorId, string theNote);
         /// <summary>
         /// Starts a database transaction; the caller owns it and must commit or dispose it.

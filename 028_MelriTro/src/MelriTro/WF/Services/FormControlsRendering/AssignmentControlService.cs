@@ -12,6 +12,7 @@ using MelriTro.Workflow;
 using MelriTro.Workflow.Interfaces;
 using MelriTro.Workflow.Shared;
 using MelriTro.WF.Interfaces;
+using MelriTro.WF.Extensions;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.DAL.Entities.WF;
 using System.Threading.Tasks;
