@@ -21,14 +21,17 @@ namespace MelriTro.Server.Tests
         }
 
         [Fact]
-        public void UnknownRouteAnswers404AndTheODataModelHoldsTheModules()
+        public void UnknownRouteIs404UnsignedCallIsRefusedAndTheODataModelHoldsTheModules()
         {
             using (var server = Program.CreateServer("http://127.0.0.1:8080/svr/"))
             {
                 Assert.Equal(HttpStatusCode.NotFound, Send(server, HttpMethod.Get, "api/v1/nothing").StatusCode);
+                Assert.Equal(HttpStatusCode.Unauthorized, Send(server, HttpMethod.Get, "api/v1/masterdata/timezones").StatusCode);
                 var metadata = Send(server, HttpMethod.Get, "odata/v1/$metadata");
                 Assert.Equal(HttpStatusCode.OK, metadata.StatusCode);
-                Assert.Contains("EntitySet Name=\"OdataUG\"", metadata.Content.ReadAsStringAsync().Result);
+                string model = metadata.Content.ReadAsStringAsync().Result;
+                Assert.Contains("EntitySet Name=\"OdataUG\"", model);
+                Assert.Contains("EntitySet Name=\"LibraryOdata\"", model);
             }
         }
 
@@ -40,6 +43,30 @@ namespace MelriTro.Server.Tests
                 var answer = Send(server, HttpMethod.Get, "api/v1/ug/hostdetails?HostName=node1");
                 Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
                 Assert.Equal("{\"HostName\":\"node1\",\"AuthType\":0}", answer.Content.ReadAsStringAsync().Result);
+            }
+        }
+    
+        [Fact]
+        public void HostServesTheStartOverHttp()
+        {
+            string address = "http://127.0.0.1:18473/svr/";
+            new System.Threading.Thread(() => Program.Main(new[] { address })) { IsBackground = true }.Start();
+            using (var client = new HttpClient())
+            {
+                for (int i = 0; ; i++)
+                {
+                    try
+                    {
+                        var answer = client.GetAsync(address + "api/v1/ug/hostdetails?HostName=web1").Result;
+                        Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+                        Assert.Equal("{\"HostName\":\"web1\",\"AuthType\":0}", answer.Content.ReadAsStringAsync().Result);
+                        return;
+                    }
+                    catch (System.AggregateException) when (i < 50)
+                    {
+                        System.Threading.Thread.Sleep(200);
+                    }
+                }
             }
         }
     }

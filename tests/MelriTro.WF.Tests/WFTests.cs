@@ -99,7 +99,7 @@ namespace MelriTro.WF.Tests
                     Assert.True(File.Exists(Path.Combine(tmp, f)), f);
                 string manifest = File.ReadAllText(Path.Combine(tmp, "manifest.xsf"));
                 Assert.Contains("<xsf:view name=\"Main\" caption=\"Main view\">", manifest);
-                Assert.Contains("Link", manifest);
+                Assert.Contains("<xsf:field name=\"Link\" type=\"xsd:string\" node=\"/my:myFields/my:Link\"", manifest);
             }
             finally
             {

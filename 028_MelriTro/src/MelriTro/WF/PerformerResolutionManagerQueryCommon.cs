@@ -203,9 +203,9 @@ namespace MelriTro.WF
 		#region Swimlane
 
 
-		private List<UserModel> DoFilteredQuery(Guid theSiteGuid, string theLoginName, Guid theReferenceId, string theQuery, string theArguments, string theFormXml, bool theIncludeSelf, Guid DocumentLibraryId, Guid DocumentId, Guid theWebGuid, Constant.ProcessDataItemType ProcessDataItemType = ProcessDataItemType.NONE)
+		private List<UserModel> DoFilteredQuery(Guid theSiteGuid, string theLoginName, Guid theReferenceId, string theQuery, string theArguments, string theFormXml, bool theIncludeSelf, Guid DocumentLibraryId, Guid DocumentId, Guid theWebGuid, Constant.ProcessDataItemType ProcessDataItemType = ProcessDataItemType.All)
 		{
-			if (ProcessDataItemType == Constant.ProcessDataItemType.NONE)
+			if (ProcessDataItemType == Constant.ProcessDataItemType.All)
 				ProcessDataItemType = Constant.ProcessDataItemType.TaskLibrary;
 			List<UserModel> theReturnMe = DoQuery(theSiteGuid, theLoginName, theReferenceId, theQuery, theArguments, theFormXml, ProcessDataItemType, DocumentLibraryId, DocumentId, theWebGuid);
 
@@ -261,7 +261,7 @@ namespace MelriTro.WF
 			{
 				string theQuery = this.ProcessQueryArgumentSubstitutions(PoolQuery, theContext.ReferenceId, theContext.FormXml, theContext.TeamspaceId, theContext.TenantId, theContext.Process.ProcessDataItemType);
 
-				theReturnMe = this.DoFilteredQuery(theContext.TeamspaceId, theContext.CurrentUserName, theContext.ReferenceId, theQuery, PoolArguments, null, theContext.IncludeSelf, theContext.DocumentLibraryId, theContext.DocumentId, theContext.TenantId,ProcessDataItemType.NONE);
+				theReturnMe = this.DoFilteredQuery(theContext.TeamspaceId, theContext.CurrentUserName, theContext.ReferenceId, theQuery, PoolArguments, null, theContext.IncludeSelf, theContext.DocumentLibraryId, theContext.DocumentId, theContext.TenantId,ProcessDataItemType.All);
 				// Filter current process' actors from list
 				if (theReturnMe != null && theReturnMe.Count > 0 && theContext.Process != null && theContext.Assignment != null)
 				{
@@ -271,7 +271,7 @@ namespace MelriTro.WF
 
 					WFProcessModel processModel = theContext.Process;
 					WFAssignmentModel assignmentModel = theContext.Assignment;
-					List<string> actors = processModel.WFAssignment.Where(o => o.InternalTag == assignmentModel.InternalTag && (o.Status == WFAssignmentState.Complete || o.Status == WFAssignmentState.Executing)).Select(x => x.Actor).ToList();
+					List<string> actors = processModel.WFAssignment.Where(o => o.InternalTag == assignmentModel.InternalTag && (o.Status == WFAssignmentState.Completed || o.Status == WFAssignmentState.InProcess)).Select(x => x.Actor).ToList();
 					Hashtable alreadyActors = new Hashtable();
 
 					foreach (string a in actors)
@@ -327,7 +327,7 @@ namespace MelriTro.WF
 
 					string theQuery = this.ProcessQueryArgumentSubstitutions(Query, theContext.ReferenceId, theContext.FormXml, theSiteId, theWebId, theContext.ProcessDataItemType);
 
-					List<UserModel> userList = DoFilteredQuery(theSiteId, theCurrentUserName, theContext.ReferenceId, theQuery, Arguments, null, theIncludeSelf, theContext.DocumentLibraryId, theContext.DocumentId, theWebId, ProcessDataItemType.NONE);
+					List<UserModel> userList = DoFilteredQuery(theSiteId, theCurrentUserName, theContext.ReferenceId, theQuery, Arguments, null, theIncludeSelf, theContext.DocumentLibraryId, theContext.DocumentId, theWebId, ProcessDataItemType.All);
 
 					
 					if (userList.Any())
@@ -509,7 +509,7 @@ namespace MelriTro.WF
 
 					string theQuery = this.ProcessQueryArgumentSubstitutions(Query, theContext.ReferenceId, theContext.FormXml, theSiteId, theWebId, theContext.ProcessDataItemType);
 
-					userList = DoFilteredQuery(theSiteId, theCurrentUserName, theContext.ReferenceId, theQuery, Arguments, null, theIncludeSelf, theContext.DocumentLibraryId, theContext.DocumentId, theWebId, ProcessDataItemType.NONE);
+					userList = DoFilteredQuery(theSiteId, theCurrentUserName, theContext.ReferenceId, theQuery, Arguments, null, theIncludeSelf, theContext.DocumentLibraryId, theContext.DocumentId, theWebId, ProcessDataItemType.All);
 
 					await Task.Run(() =>
 					{

@@ -303,7 +303,7 @@ namespace MelriTro.WF
                                 ProcessDataItemType FileType = theProcess.ProcessDataItemType;
                                 switch (FileType)
                                 {
-                                    case ProcessDataItemType.Script:
+                                    case ProcessDataItemType.Transaction:
                                     case ProcessDataItemType.KnowledgeDoc:
                                     case ProcessDataItemType.Query:
                                         await this.iScriptFileService.UpdateTaskScriptMetadata(Libraryid, Itemid, dictionary);

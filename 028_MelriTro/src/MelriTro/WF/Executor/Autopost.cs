@@ -263,7 +263,7 @@ namespace MelriTro.WF.Executor
                         }
 
                         // To set the status of WFProcess 'inprocess'
-                        var updateProcessSubstatus = Task.Run(async () => await this.processHandler.UpdateProcessSubStatus(this.pluginCommon.processId, WFProcessSubState.InProcess)).Result;
+                        var updateProcessSubstatus = Task.Run(async () => await this.processHandler.UpdateProcessSubStatus(this.pluginCommon.processId, WFProcessSubState.BackgroundProcessing)).Result;
                         if (updateProcessSubstatus.ResponseStatus != ResponseStatus.Success)
                         {
                             logger.LogWarning("Error in updating Process sub status, {0}.", updateProcessSubstatus.Errors);
@@ -304,7 +304,7 @@ namespace MelriTro.WF.Executor
                             DataFileSolutionId = this.pluginCommon.listId,
                             RunInfoXML = "<RunInfoXML>" + FileInfo + "</RunInfoXML>",
                             RunnerFullName = username,
-                            JobType = FR.Constant.JobType.Autorun,
+                            JobType = FR.Constant.JobType.AutoRun,
                             DataFileName = jobModel.JobName,
                             SolutionId = ScriptId,
                             SolutionLibraryId = ScriptStoreid,
@@ -526,7 +526,7 @@ namespace MelriTro.WF.Executor
                                     {
                                         logger.LogDebug("AssignmentId is not null");
                                         logger.LogDebug("AssignmentId {0}", jobModel.AssignmentId);
-                                        var dec = Decision.Complete;
+                                        var dec = Decision.Approved;
                                         await processHandler.CompleteAssignment(jobModel.AssignmentId.Value, dec, jobModel.Comments);
                                     }
                                     break;
@@ -541,7 +541,7 @@ namespace MelriTro.WF.Executor
                         {
                             logger.LogDebug("AssignmentId is not null");
                             logger.LogDebug("AssignmentId {0}", jobModel.AssignmentId);
-                            var dec = Decision.Complete;
+                            var dec = Decision.Approved;
                             await processHandler.CompleteAssignment(jobModel.AssignmentId.Value, dec, jobModel.Comments);
                         }
                     }
@@ -566,7 +566,7 @@ namespace MelriTro.WF.Executor
                             // data file status AutorunFailure.
                             jobStatus = JobStatus.Completed;
 
-                            if (product == ProductType.Script)
+                            if (product == ProductType.Transaction)
                             {
                                 sendTransactionAutorunEmail(jobModel, "AutoPostFailed");
                             }
@@ -584,7 +584,7 @@ namespace MelriTro.WF.Executor
                         }
                         else
                         {
-                            if (product == ProductType.Script)
+                            if (product == ProductType.Transaction)
                             {
                                 // For scripts, any error row downgrades the file to
                                 // CompletedWithErrors, while the job itself still completes.
@@ -611,7 +611,7 @@ namespace MelriTro.WF.Executor
                         }
 
                         logger.LogDebug("ProductType: {0}", jobModel.ProductType);
-                        if (product == ProductType.Script)
+                        if (product == ProductType.Transaction)
                         {
                             logger.LogDebug("About to call CompleteTransactionDataFileOperation");
                             // The response must carry DataFileId. The status is written against
@@ -662,9 +662,9 @@ namespace MelriTro.WF.Executor
                                 jobStatus = JobStatus.Error;
                                 logger.LogDebug("JobStatus: {0}", jobStatus);
 
-                                if (product == ProductType.Script)
+                                if (product == ProductType.Transaction)
                                 {
-                                    logger.LogDebug("ProductType: {0}", ProductType.Script);
+                                    logger.LogDebug("ProductType: {0}", ProductType.Transaction);
                                     var dataFileId = jobModel.FileId.Value;
                                     logger.LogDebug("DataFileId: {0}", dataFileId);
                                     logger.LogDebug("DataFileStatus: {0}", dataFileStatus);
@@ -812,7 +812,7 @@ namespace MelriTro.WF.Executor
                     MailAttachment attachment = new MailAttachment();
                     attachment.FileId = jobModel.FileId.Value;
                     attachment.StoreId = jobModel.FileStoreId.Value;
-                    attachment.LibraryType = MelriTro.SharedInfra.Constant.LibraryType.script;
+                    attachment.LibraryType = MelriTro.SharedInfra.Constant.LibraryType.Script;
                     MailAttachment[] attachments = { attachment };
                     finxEmail.Attachments = attachments;
                     try {

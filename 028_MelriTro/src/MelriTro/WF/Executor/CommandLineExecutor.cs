@@ -174,7 +174,7 @@ namespace MelriTro.WF.Executor
                     logger.LogDebug("ProcessId: " + "{0}", theProcess.ID);
                 }
                 logger.LogInformation("BRANCH: Should not wait for the process end.");
-                Decision decision = Decision.Valid;
+                Decision decision = Decision.Approved;
                 var fileProperties = Task.Run(async () => await filePropertiesService.GetFileProperties(finxContext, theProcess.SolutionId_LibraryId, pluginCommon.librarytype, theProcess.DataFileId));
                 if (fileProperties.Result != null)
                 {

@@ -104,7 +104,7 @@ namespace MelriTro.WF.Executor
                 this.logger.LogDebug("AssignmentId is not null");
                 this.logger.LogDebug("AssignmentId {0}", jobModel.AssignmentId);
 
-                Decision decision = Decision.Approve;
+                Decision decision = Decision.Approved;
                 // No caller-supplied decision exists, so an assignment completed by this job is
                 // always approved, using the comments stored on the job.
                 await processHandler.CompleteAssignment((Guid)jobModel.AssignmentId, decision, jobModel.Comments, null);

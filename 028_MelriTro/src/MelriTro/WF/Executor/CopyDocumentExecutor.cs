@@ -94,7 +94,7 @@ namespace MelriTro.WF.Executor
                     logger.LogDebug("Process Status: " + "{0}", theProcess.Status);
                     logger.LogDebug("ProcessId: " + "{0}", theProcess.ID);
                 }
-                if ((!shouldWaitForProcessEnd || (theProcess.Status == WFProcessState.InProgress)) || (theProcess.Status == WFProcessState.Completed))
+                if ((!shouldWaitForProcessEnd || (theProcess.Status == WFProcessState.Running)) || (theProcess.Status == WFProcessState.Completed))
                 {
                     logger.LogInformation("About to call ExecutePlugin: Copy Document");
 
@@ -106,7 +106,7 @@ namespace MelriTro.WF.Executor
                     {
                         logger.LogInformation("BRANCH: Should not wait for the process end.");
                         
-                        Decision decision = Decision.Valid;
+                        Decision decision = Decision.Approved;
                         using (IFinxDBTransactionManager tran = processService.BeginTransaction())
                         {
                             try

@@ -145,7 +145,7 @@ namespace MelriTro.WF.Executor
 
 
                 logger.LogInformation("DeferredColumnUpdate Completed");
-                if (theProcess.Status == WFProcessState.Completed || (theProcess.Status == WFProcessState.Error && !pluginCommon.pluginSync))
+                if (theProcess.Status == WFProcessState.Completed || (theProcess.Status == WFProcessState.PauseError && !pluginCommon.pluginSync))
                 {                   
                     var decision = Decision.Approved;
                     using (var tran = processService.BeginTransaction())

@@ -171,7 +171,7 @@ namespace MelriTro.WF.Executor
                     ItemId = response.ItemId,
                     CurrentUserId = bradadorContext.LoggedInUserId.Value,
                     TenantId = bradadorContext.TenantId.Value,
-                    ProcessDataItemType = Constant.ProcessDataItemType.Default,
+                    ProcessDataItemType = Constant.ProcessDataItemType.FormSolution,
                     ProcessName = response.ItemName,
                     ParentProcessId = Guid.Empty,
                     WFSwimlaneParams = new Dictionary<string, string>(),

@@ -1102,7 +1102,7 @@ namespace MelriTro.WF.Executor
                     ItemId = formItem.ItemId,
                     CurrentUserId = finxContext.LoggedInUserId.Value,
                     TenantId = finxContext.TenantId.Value,
-                    ProcessDataItemType = ProcessDataItemType.Form,
+                    ProcessDataItemType = ProcessDataItemType.FormSolution,
                     ProcessName = formItem.ItemName,
                     ParentProcessId = ParentProcessId,
                     WFSwimlaneParams = new Dictionary<string, string>(),

@@ -105,7 +105,7 @@ namespace MelriTro.WF.Executor
                 name = SVUtility.GetString((string)h["name"]);
 
                 logger.LogInformation("BRANCH: Should not wait for the process end.");
-                var decision = Decision.Approve;
+                var decision = Decision.Approved;
 
                 using (IFinxDBTransactionManager tranScope = processService.BeginTransaction())
                 {

@@ -226,7 +226,7 @@ namespace MelriTro.WF.Executor
                             // for plain text messages is "\r\n".
                             this.Body = this.Body.Replace("\n", "\r\n");
 
-                            this.BodyFormat = SharedInfra.Enums.EmailType.PlainText;
+                            this.BodyFormat = SharedInfra.Enums.EmailType.Text;
                         }
 
                         // Blocks on the async lookup; AssignmentId must have a value or .Value

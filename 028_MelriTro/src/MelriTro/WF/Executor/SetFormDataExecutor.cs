@@ -106,7 +106,7 @@ namespace MelriTro.WF.Executor
                     logger.LogInformation("About to call ExecutePlugin: SetFormData");
                     ExecutePlugin("Set Form Data", jobAruguments);
                     logger.LogInformation("SetFormData Completed");
-                    SharedInfra.Models.Decision decision = Decision.CompleteAssignment;
+                    SharedInfra.Models.Decision decision = Decision.Approved;
 
                     // Completing the assignment is wrapped in a transaction so a failure leaves no
                     // partial update.

@@ -112,7 +112,7 @@ namespace MelriTro.WF.Executor
                 interval = SVUtility.GetString((string)h["interval"]);
 
                 logger.LogInformation("BRANCH: Should not wait for the process end.");
-                var decision = Decision.Approve;
+                var decision = Decision.Approved;
 
                 using (IFinxDBTransactionManager tranScope = processService.BeginTransaction())
                 {

@@ -48,10 +48,10 @@ namespace MelriTro.WF.MessageHandler
 
             // Approval is the default, and only an explicit false for IsApproved turns it into a
             // rejection.
-            Decision decision = Decision.ApproveTask;
+            Decision decision = Decision.Approved;
             Guid AssignmentId = (Guid)message.MessageProperties["AssignmentId"];
             Boolean isApproved = (Boolean)message.MessageProperties["IsApproved"];
-            if (!isApproved) decision = Decision.RejectTask;
+            if (!isApproved) decision = Decision.Rejected;
             // Convert.ToString turns a null note or metadata into an empty string rather than
             // failing.
             String note = Convert.ToString(message.MessageProperties["Note"]);

@@ -122,7 +122,7 @@ namespace MelriTro.WF.Performers
                 // For form items the form XML is reloaded from the stored document and the passed
                 // formXml is not used. If documentId is empty or the load fails, substitutions run
                 // with no form XML.
-                if (dataItemType == ProcessDataItemType.Form)
+                if (dataItemType == ProcessDataItemType.FormSolution)
                 {
                     if(documentId != Guid.Empty)
                     {

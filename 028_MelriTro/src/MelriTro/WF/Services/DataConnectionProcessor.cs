@@ -157,7 +157,7 @@ namespace MelriTro.WF.Services
             string commandText = connectionNode.Attributes["commandText"].Value;
             // The table name is only used inside the uniqueLabel subquery, never for the FROM of
             // commandText.
-            string whereClause = CreateWhereClause(filters, uniqueLabel, tableName, DatabaseDriverType.SQLServer);
+            string whereClause = CreateWhereClause(filters, uniqueLabel, tableName, DatabaseDriverType.SQL);
             _logger.LogDebug("Created where clause.");
             commandText = InsertWhereClause(commandText, whereClause);
             var connectionDetails = await _connectionService.GetConnectionDetails(connectionName);
@@ -252,11 +252,11 @@ namespace MelriTro.WF.Services
             _logger.LogDebug("Entering");
             char openQuote = '[';
             char closeQuote = ']';
-            if (databaseDriverType == DatabaseDriverType.Oracle || databaseDriverType == DatabaseDriverType.OracleLegacy)
+            if (databaseDriverType == DatabaseDriverType.ORACLE || databaseDriverType == DatabaseDriverType.OracleLegacy)
             {
                 closeQuote = openQuote = '\"';
             }
-            else if (databaseDriverType == DatabaseDriverType.MySql)
+            else if (databaseDriverType == DatabaseDriverType.MYSQL)
             {
                 closeQuote = openQuote = '`';
             }

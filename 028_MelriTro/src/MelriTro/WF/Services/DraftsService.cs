@@ -64,7 +64,7 @@ namespace MelriTro.WF.Services
             if (AuditLogger.IsAuditEnabled())
             {
                 var newValues = JsonConvert.SerializeObject(createdDraft);
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.DRAFT, createdDraft.Id, "", newValues, "Creating new Draft", EnumActivity.CREATE);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.DraftSolution, createdDraft.Id, "", newValues, "Creating new Draft", EnumActivity.Create);
             }
 
             logger.LogDebug("Exiting");
@@ -95,7 +95,7 @@ namespace MelriTro.WF.Services
 
             if (AuditLogger.IsAuditEnabled())
             {
-                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.DRAFT, draftId, oldValues, "", "Deleting Draft", EnumActivity.Delete);
+                AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.DraftSolution, draftId, oldValues, "", "Deleting Draft", EnumActivity.Delete);
             }
 
             logger.LogDebug("Exiting");

@@ -872,7 +872,7 @@ namespace  MelriTro.WF.Services
             updateResult.Result = new WFExtendedControls();
             try
             {
-                if (controlInfo.ControlType == WFControlType.Participant)
+                if (controlInfo.ControlType == WFControlType.WorkflowParticipant)
                 {
                     updateResult.Result.WorkflowParticipantControls = new List<WorkflowParticipantInfo>();
 
@@ -888,7 +888,7 @@ namespace  MelriTro.WF.Services
                     }
                     updateResult.Result.WorkflowParticipantControls.Add(await GetParticipantControlFromBinding(controlInfo.Binding, procDefId, theAssignmentId, theItemId, controlInfo.ViewName, controlInfo.ProcessId, controlInfo.FormXml));
                 }
-                else if (controlInfo.ControlType == WFControlType.ProcessHistory)
+                else if (controlInfo.ControlType == WFControlType.WorkflowHistory)
                 {
                     WFProcessModel currentProcess = null;
                     if (!string.IsNullOrWhiteSpace(controlInfo.AssignmentId))

@@ -84,7 +84,7 @@ namespace MelriTro.WF.Services
                         }
 
                         spp.ServiceName = txs.WebServiceName;
-                        spp.ProductType = ProductType.ApplicationModernization;
+                        spp.ProductType = ProductType.Transaction;
                         spp.IsAsync = true;
                         spp.ServiceDescription = txs.WebServiceDescription;
                         spp.EnableCache = false;
@@ -132,7 +132,7 @@ namespace MelriTro.WF.Services
                         }
 
                         spp.ServiceName = qys.WebServiceName;
-                        spp.ProductType = ProductType.KnowledgeBase;
+                        spp.ProductType = ProductType.Query;
                         spp.IsAsync = true;
                         spp.ServiceDescription = qys.WebServiceDescription;
                         spp.EnableCache = false;

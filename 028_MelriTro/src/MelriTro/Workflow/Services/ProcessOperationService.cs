@@ -107,7 +107,7 @@ namespace MelriTro.Workflow.Services
                         case ProcessAction.Approve:
                             isApproved = true;
                             break;
-                        case ProcessAction.Decline:
+                        case ProcessAction.Reject:
                             isApproved = false;
                             break;
                         default:
@@ -452,7 +452,7 @@ namespace MelriTro.Workflow.Services
                 ItemId = formProcessStartModel.ItemId,
                 CurrentUserId = finxContext.LoggedInUserId.Value,
                 TenantId = finxContext.TenantId.Value,
-                ProcessDataItemType = ProcessDataItemType.Form,
+                ProcessDataItemType = ProcessDataItemType.FormSolution,
                 ProcessName = itemTitle,
                 ParentProcessId = Guid.Empty,
                 WFSwimlaneParams = new Dictionary<string, string>(),
@@ -987,7 +987,7 @@ namespace MelriTro.Workflow.Services
                     // These actions first set the substate to System and then ask the integration
                     // server to abort. The response of the abort replaces the response of the
                     // substate update.
-                    if (action == ProcessAction.ForcedComplete || action == ProcessAction.ForcedCompleteWithDeclined || action == ProcessAction.Abort)
+                    if (action == ProcessAction.ForceCompleteWithApprove || action == ProcessAction.ForceCompleteWithCancel || action == ProcessAction.Abort)
                     {
                         var processres = await processHandler.UpdateProcessSubStatus(processid, WFProcessSubState.System);
                         serviceResponse = processres;

@@ -160,7 +160,7 @@ namespace MelriTro.Workflow.Services
                 FormView = tsk.FormView,
                 InternalTag = tsk.InternalTag,
                 IsTaskLocked = tsk.TaskReleaseDate == null || tsk.TaskReleaseDate < DateTime.UtcNow ? false : true,
-                TaskDueStatus = DbFunctions.DiffSeconds(DateTime.UtcNow, tsk.DueDate) < 0 ? TaskDueStatus.OVERDUE : DbFunctions.DiffHours(DateTime.UtcNow, tsk.DueDate) > Threshold ? TaskDueStatus.NORMAL : TaskDueStatus.DUESOON
+                TaskDueStatus = DbFunctions.DiffSeconds(DateTime.UtcNow, tsk.DueDate) < 0 ? TaskDueStatus.OverDue : DbFunctions.DiffHours(DateTime.UtcNow, tsk.DueDate) > Threshold ? TaskDueStatus.Normal : TaskDueStatus.ClosedtoDue
             }).AsQueryable();
 
 
@@ -700,7 +700,7 @@ namespace MelriTro.Workflow.Services
                 ComposerPkgId = tsk.ComposerPkgId,
                 ProcDefId = tsk.ProcDefId,
                 FormView = tsk.FormView,
-                TaskDueStatus = DbFunctions.DiffSeconds(DateTime.UtcNow, tsk.DueDate) < 0 ? TaskDueStatus.OVERDUE : DbFunctions.DiffHours(DateTime.UtcNow, tsk.DueDate) > Threshold ? TaskDueStatus.NORMAL : TaskDueStatus.DUESOON
+                TaskDueStatus = DbFunctions.DiffSeconds(DateTime.UtcNow, tsk.DueDate) < 0 ? TaskDueStatus.OverDue : DbFunctions.DiffHours(DateTime.UtcNow, tsk.DueDate) > Threshold ? TaskDueStatus.Normal : TaskDueStatus.ClosedtoDue
 
             }).AsQueryable();
             Logger.LogDebug("Exiting");

@@ -58,9 +58,9 @@ namespace MelriTro.WF.Services.FormControlsRendering
                 bool bForcedTitleUpdate =( (String)item["ForceTitleUpdate"]=="-1");
                 // Once the process has ended, a forced update is dropped, so a title already set
                 // is never replaced by a newly generated one.
-                if (bForcedTitleUpdate && (processState==MelriTro.Workflow.Shared.WFProcessState.aborted ||
+                if (bForcedTitleUpdate && (processState==MelriTro.Workflow.Shared.WFProcessState.Cancelled ||
                     processState == MelriTro.Workflow.Shared.WFProcessState.deleted ||
-                    processState == MelriTro.Workflow.Shared.WFProcessState.completed ||
+                    processState == MelriTro.Workflow.Shared.WFProcessState.Completed ||
                     processState== MelriTro.Workflow.Shared.WFProcessState.closed))
                 {
                     //To prevent overwrite of subform names formnamecontrols if processstate is completed.
@@ -264,7 +264,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
 
                 // The link to the process is filled only after submission. Unsubmitted and saved
                 // forms have no process to point at yet.
-                if (processState != WFProcessState.unsubmitted && processState != WFProcessState.saved)
+                if (processState != WFProcessState.Undefined && processState != WFProcessState.Draft)
                 {
                     _logger.LogInformation("Reference ID is non-null.  About to process URL field in form name control.");
 
@@ -298,7 +298,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
 
                 // The same state rule applies to the process definition name and version. Each of
                 // them is written only into an empty field.
-                if (processState != WFProcessState.unsubmitted && processState != WFProcessState.saved)
+                if (processState != WFProcessState.Undefined && processState != WFProcessState.Draft)
                 {
                     _logger.LogInformation("Process is non-null.  About to process the name and version attributes in the Form Name Control.");
 
@@ -470,13 +470,13 @@ namespace MelriTro.WF.Services.FormControlsRendering
         {
             string result = string.Empty;
 
-            if (wFProcessState != WFProcessState.unsubmitted && wFProcessState != WFProcessState.saved)
+            if (wFProcessState != WFProcessState.Undefined && wFProcessState != WFProcessState.Draft)
             {
                 string viewName = string.Empty;
 
                 // A new process links to the running view. Every other submitted state links to
                 // the post-process view.
-                if (wFProcessState == WFProcessState.@new)
+                if (wFProcessState == WFProcessState.Running)
                 {
                     viewName = runningViewName;
                 }

@@ -147,14 +147,14 @@ namespace MelriTro.WF.Services.FormControlsRendering
                             foreach (WFAssignmentModel theAssignment in assignments)
                             {
                                 WFActivityDefModel theActivityDef = currentProcDef.WFActivityDef.FirstOrDefault(a => a.InternalTag == theAssignment.InternalTag);
-                                if (theAssignment.Status == WFAssignmentState.WFSASTATE_ACTIVE)
+                                if (theAssignment.Status == WFAssignmentState.Active)
                                 {
                                     _logger.LogInformation("Found an active assignment.");
                                     theActivityDef = currentProcDef.WFActivityDef.FirstOrDefault(a => a.InternalTag == theAssignment.InternalTag);
                                     al.Add(theActivityDef.Name);
                                     _logger.LogInformation("Task Name: {0}", theActivityDef.Name);
                                 }
-                                else if (theAssignment.Status == WFAssignmentState.WFSASTATE_COMPLETE || theAssignment.Status == WFAssignmentState.WFSASTATE_RETURNED || theAssignment.Status == WFAssignmentState.WFSASTATE_REJECTED
+                                else if (theAssignment.Status == WFAssignmentState.Completed || theAssignment.Status == WFAssignmentState.WFSASTATE_RETURNED || theAssignment.Status == WFAssignmentState.Rejected
                                     || theAssignment.Status == WFAssignmentState.WFSASTATE_INMANAGERQUEUE)
                                 {
                                     bool showHistory = true;
