@@ -16,6 +16,7 @@ using MelriTro.QMS;
 using MelriTro.QMS.QueueContracts;
 using MelriTro.Scheduler;
 using MelriTro.UG;
+using MelriTro.WF;
 using Talberen.Core.ServerInfrastructure.Helpers;
 using Talberen.IntSvr.Server;
 using MelriTro.SharedInfra;
@@ -71,6 +72,7 @@ namespace MelriTro.Server
             FinxQueueServiceRegistration.RegisterServices(container);
             EmailServiceRegistration.RegisterServices(container);
             Start(container, "UG", UGServiceRegistration.RegisterServices);
+            Start(container, "WF", WFServiceRegistration.RegisterServices);
             Start(container, "FR", FRServiceRegistration.RegisterServices);
             ISServiceRegistration.RegisterServices(container);
             ClientCompositionHelper.AssembleComponents();
@@ -96,6 +98,7 @@ namespace MelriTro.Server
         private static void RegisterOdata(ODataModelBuilder builder)
         {
             UGServiceRegistration.RegisterOdata(builder);
+            WFServiceRegistration.RegisterOdata(builder);
             FRServiceRegistration.RegisterOdata(builder);
         }
     }

@@ -113,7 +113,8 @@ namespace MelriTro.DAL
         Plugin = 1,
         PR = 2,
         FormControl = 3,
-        ConfigOption = 4
+        ConfigOption = 4,
+        WorkflowConfig = 5
     }
 
     /// <summary>

@@ -8,5 +8,6 @@ namespace MelriTro.SharedInfra
         BadRequest = 0,
         AccountIdOrUserIdMissing = 1,
         InternalServerError = 2,
+        Error = 3
     }
 }

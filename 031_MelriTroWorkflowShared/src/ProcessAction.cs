@@ -26,6 +26,10 @@ namespace MelriTro.Workflow.Shared
         AbortCancel = 3,
         AbortApprove = 4,
         AbortReject = 5,
-        Abort = 6
+        Abort = 6,
+        ForceCompleteWithApprove = 7,
+        ForceCompleteWithCancel,
+        ForceTimerTrigger,
+        TerminateAndRestart
     }
 }

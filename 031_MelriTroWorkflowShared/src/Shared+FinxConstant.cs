@@ -46,7 +46,8 @@ namespace  MelriTro.Workflow.Shared
         ReSubmit,
         Cancelled,
         PauseError,
-        Canceled = Cancelled
+        Canceled = Cancelled,
+        LibraryDenyReadWriteUpdate = 6
     }
 
     /// <summary>

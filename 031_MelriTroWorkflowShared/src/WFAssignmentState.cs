@@ -99,6 +99,14 @@ namespace MelriTro.Workflow.Shared
 
         Started = 16,
         Finite = 17,
-        Revoked = 18
+        Revoked = 18,
+        WFSASTATE_RETURNED = 19,
+        WFSASTATE_INMANAGERQUEUE,
+        AS_START,
+        AS_STEP,
+        AS_END,
+        Delegated,
+        To_be_Handled,
+        Handled_Complete_Pending
     }
 }

@@ -52,7 +52,11 @@ namespace MelriTro.Workflow.Shared
         /// <summary>
         /// The process stopped on an error and ends as rejected
         /// </summary>
-        PauseError = 8
+        PauseError = 8,
+        deleted = 9,
+        closed,
+        Suspended,
+        Terminated
 
 
 

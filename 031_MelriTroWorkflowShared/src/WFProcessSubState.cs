@@ -38,7 +38,8 @@ namespace MelriTro.Workflow.Shared
         /// <summary>
         /// The process is starting the application it runs for
         /// </summary>
-        StartingApp = 6
+        StartingApp = 6,
+        System = 7
 
     }
 }

@@ -20,6 +20,12 @@ namespace Talberen.WSDLParsingEngine
         /// <summary>
         /// Marks a field that belongs to no part of the service message.
         /// </summary>
-        NonServiceField
+        NonServiceField,
+        Unknown,
+        Group,
+        InputArray,
+        OutputArray,
+        Input_Primary,
+        Output_Primary
     }
 }

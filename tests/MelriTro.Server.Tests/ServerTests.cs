@@ -32,6 +32,7 @@ namespace MelriTro.Server.Tests
                 string model = metadata.Content.ReadAsStringAsync().Result;
                 Assert.Contains("EntitySet Name=\"OdataUG\"", model);
                 Assert.Contains("EntitySet Name=\"LibraryOdata\"", model);
+                Assert.Contains("EntitySet Name=\"OdataWF\"", model);
             }
         }
 

@@ -30,5 +30,12 @@ namespace MelriTro.SharedInfra.Constant
         Validations = 110,
         ValidationFolders = 111,
         ScriptFolders = 112,
+        ILC = 113,
+        Libraries = 114,
+        ProcessCaptureDrafts = 115,
+        RenameProcess = 116,
+        SharePoint = 117,
+        Task = 118,
+        TaskLibrary = 119
     }
 }

@@ -12,6 +12,8 @@ namespace MelriTro.SharedInfra.Constant
         FormSolution = 10,
         DataFile = 4,
         ReferenceData = 12,
-        ExcelSolution = 11
+        ExcelSolution = 11,
+        TaskLibrary = 119,
+        KnowledgeDoc = 120
     }
 }

@@ -7,6 +7,7 @@ namespace MelriTro.SharedInfra.Enums
     {
         HTML = 1,
         Text,
-        Workflow
+        Workflow,
+        AUTORUN
     }
 }

@@ -56,5 +56,6 @@ namespace MelriTro.SharedInfra.Enums
         Worker = 47,
         hub = 48,
         ProcDef = 101,
+        Plugin = 102
     }
 }

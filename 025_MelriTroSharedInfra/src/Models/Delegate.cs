@@ -7,7 +7,8 @@ namespace MelriTro.SharedInfra.Models
 	{
 		Rejected,
 		Approved,
-		Save
+		Save,
+		Submited
 	}
 
 	/// <summary>

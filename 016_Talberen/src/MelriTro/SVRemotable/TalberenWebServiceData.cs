@@ -57,6 +57,13 @@ namespace MelriTro.SVRemotable
 
     public class TalberenWebServiceDataCollection : List<TalberenWebServiceData>
     {
+        /// <summary>
+        /// The first web service with this name, or null.
+        /// </summary>
+        public TalberenWebServiceData GetDataByName(string name)
+        {
+            return Find(w => w.Name == name);
+        }
     }
 
     public class TalberenMappingDataCollection : List<TalberenMappingData>

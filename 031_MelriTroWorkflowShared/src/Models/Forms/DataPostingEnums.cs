@@ -33,7 +33,13 @@ namespace MelriTro.Workflow.Shared.Models.Forms
         /// Original and Pool didn't work
         /// Assiging the first one
         /// </summary>
-        Fallback = 2
+        Fallback = 2,
+        Resolved = 3,
+        Users,
+        RoleTable,
+        PersonFromGroup,
+        GroupDefaultParticipant,
+        MismatchedTeamspace
 
     }
 
@@ -45,6 +51,7 @@ namespace MelriTro.Workflow.Shared.Models.Forms
         SQL, //To support SQL Server Database
         ORACLE, //To support Oracle Database
         DB2,//To support DB2 Database
-        MYSQL//To Support MySql Database
+        MYSQL,//To Support MySql Database
+        OracleLegacy
     }
 }

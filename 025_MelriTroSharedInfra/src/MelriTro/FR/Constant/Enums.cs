@@ -31,6 +31,9 @@ namespace MelriTro.FR.Constant
         TalberenServerError = 7,
         Approved = 101,
         NotSubmitted = 102,
+        AutorunFailure = 103,
+        CompletedWithErrors = 104,
+        ReadyForReview = 105
     }
 
     public enum DataSource : byte
@@ -109,6 +112,11 @@ namespace MelriTro.FR.Constant
         PendingApproval = 0,
         Approved = 1,
         ApprovalDenied = 2,
+    }
+
+    public enum ScriptInputType
+    {
+        DataFile = 3,
     }
 
     public enum ScriptType

@@ -21,7 +21,11 @@ namespace MelriTro.Workflow.Shared.Models.Forms.Enums
         Save = 8,
         Cancel = 9,
         Lock = 10,
-        Unlock = 11
+        Unlock = 11,
+        Approve = 12,
+        Reject,
+        Acknowledgment,
+        Route
 
     }
 }
