@@ -33,7 +33,7 @@ namespace MelriTro.Caching
                 // in-memory store.
                 cacheService.Remove(key);
                 logger.LogDebug("Key removed from cache .{0}", key);
-                var jobReponse = new JobResponse { JobId = jobModel.JobId, status = JobStatus.Success, JobData = jobModel.JobData, JobMessage = "" };
+                var jobReponse = new JobResponse { JobId = jobModel.JobId, status = JobStatus.Completed, JobData = jobModel.JobData, JobMessage = "" };
                 return Task.FromResult(jobReponse);
             }
             catch(Exception ex)

@@ -63,7 +63,7 @@ namespace MelriTro.Logging
                 JobResponse response = new JobResponse
                 {
                     JobId = jobModel.JobId,
-                    status = JobStatus.Errored,
+                    status = JobStatus.Error,
                     JobData = jobModel.JobData,
                     JobMessage = "LoggingAuditing_Job_Errored_Out"
                 };

@@ -23,7 +23,7 @@ namespace MelriTro.Scheduler
             return new JobResponse()
             {
                 JobId = jobModel.JobId,
-                status = JobStatus.Failed
+                status = JobStatus.Error
             };
 
         }
@@ -40,7 +40,7 @@ namespace MelriTro.Scheduler
             return new JobResponse()
             {
                 JobId = jobModel.JobId,
-                status = JobStatus.Failed
+                status = JobStatus.Error
             };
         }
     }

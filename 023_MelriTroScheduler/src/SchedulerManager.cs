@@ -238,7 +238,7 @@ namespace MelriTro.Scheduler
                             Logger.LogError("no Job found to update status with ID " + response.JobId);
                         }
                         break;
-                    case JobStatus.Warning:
+                    case JobStatus.Waiting:
                         // A Warning response parks an InProgress job in Waiting. ExecuteCallBack
                         // later resumes only jobs in that status.
                         Job = await iSchedulerJobDetailsRepository.Get(x => x.ID == response.JobId && x.Status == (int)DBJobStatus.InProgress).SingleOrDefaultAsync();
@@ -257,7 +257,7 @@ namespace MelriTro.Scheduler
                             Logger.LogError("no Job found to update status with ID " + response.JobId);
                         }
                         break;
-                    case JobStatus.Running:
+                    case JobStatus.Reschedule:
                         // A Running response puts the job back in the queue: it becomes Created
                         // again at RescheduleTime, and its host lock is cleared so any host may
                         // pick it.

@@ -356,7 +356,7 @@ namespace MelriTro.SharedInfra
             string connectionString = @"Data Source=" + data.ServerName + ";" + "Initial Catalog=" + data.DatabaseName;
             bool isTestSucceed = false;
 
-            if (data.AuthenticationType != (int)SqlAuthenticationType.MIXED)
+            if (data.AuthenticationType != (int)SqlAuthenticationType.WindowsSpecific)
             {
                 if (data.AuthenticationType == (int)SqlAuthenticationType.SQL)
                 {
@@ -468,7 +468,7 @@ namespace MelriTro.SharedInfra
                         return response;
                     }
                 }
-                else if (dbObj.AuthenticationType.Equals((int)(SqlAuthenticationType.MIXED)))
+                else if (dbObj.AuthenticationType.Equals((int)(SqlAuthenticationType.WindowsSpecific)))
                 {
                     connectionString = Utils.GetConnectionString(dbObj.ServerName, ((SqlAuthenticationType)dbObj.AuthenticationType).ToString(), null, null, dbObj.DatabaseName);
 
@@ -641,7 +641,7 @@ namespace MelriTro.SharedInfra
                         return response;
                     }
                 }
-                else if (dbObj.AuthenticationType.Equals((int)(SqlAuthenticationType.MIXED)))
+                else if (dbObj.AuthenticationType.Equals((int)(SqlAuthenticationType.WindowsSpecific)))
                 {
                     connectionString = Utils.GetConnectionString(dbObj.ServerName, ((SqlAuthenticationType)dbObj.AuthenticationType).ToString(), null, null, dbObj.DatabaseName);
 
@@ -978,7 +978,7 @@ namespace MelriTro.SharedInfra
                 {
                     data.Domain = null;
                 }
-                else if (data.AuthenticationType == (int)SqlAuthenticationType.WINDOWS)
+                else if (data.AuthenticationType == (int)SqlAuthenticationType.WindowsAppPool)
                 {
                     data.Domain = null;
                     data.Username = null;

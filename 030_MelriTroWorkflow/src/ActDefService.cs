@@ -57,7 +57,7 @@ namespace MelriTro.Workflow
             bool isAsync = false;
             Logger.LogDebug("Activity Type: {0}", actDefModel.Type);
             //isAsync is irrelevant unless this is a plugin.
-            if (actDefModel.Type != WFActivityType.PLUGIN)
+            if (actDefModel.Type != WFActivityType.Action)
                 return isAsync;
 
             Logger.LogDebug("Pluginname: {0}", actDefModel.PluginName);

@@ -472,7 +472,7 @@ namespace MelriTro.Workflow
                      select new { assign, act }).Where(a =>
                      a.act.Name.Equals(activityName, StringComparison.InvariantCultureIgnoreCase) &&
                      ((a.assign.Status == (int)WFAssignmentState.Approved && a.act.Type == WFActivityType.Approval) ||
-                      (a.assign.Status == (int)WFAssignmentState.Completed && a.act.Type == WFActivityType.Normal))
+                      (a.assign.Status == (int)WFAssignmentState.Completed && a.act.Type == WFActivityType.Activity))
                      )
                      .Select(a => a.assign).Distinct()
                      ;
@@ -571,7 +571,7 @@ namespace MelriTro.Workflow
             {
 
 
-                if (_wfPerfDef.Type == WFPerformerType.Multiple)
+                if (_wfPerfDef.Type == WFPerformerType.TeamFromRole)
                 {
                     theAssignments[i] = WFMap.mapper.Map<WF_Assignment>(assignEntity);
 
@@ -836,7 +836,7 @@ namespace MelriTro.Workflow
             switch (actDef.Type)
             {
                 case WFActivityType.Approval:
-                case WFActivityType.Normal:
+                case WFActivityType.Activity:
 
                     bool performersAssigned = assignPerformers(context, procDefModel, assignEntity, processEntity);
                     if (!performersAssigned)
@@ -875,7 +875,7 @@ namespace MelriTro.Workflow
                     break;
 
 
-                case WFActivityType.NotificationOnly:
+                case WFActivityType.Notification:
                     assignEntity.Status = (int)WFAssignmentState.Active;
                     theEvent = new WFEvent(assignEntity, this.IVariablesImpl, assignEntity.InternalTag, WFEventType.Notify, actDef.EmailFormattingType, _svDT);
                     context.addEvent(theEvent);
@@ -1217,7 +1217,7 @@ namespace MelriTro.Workflow
                 {
                     assignEntity.Disposition = activityDef.ApproveDispText;
                 }
-                if (activityDef.Type == WFActivityType.Normal)
+                if (activityDef.Type == WFActivityType.Activity)
                 {
 
 

@@ -155,7 +155,7 @@ namespace MelriTro.Workflow
 
             // && binds tighter than ||, so the block check applies only to WORK: NOREPLY or REPEAT
             // always pass, and WORK passes only when BlockID is -1.
-            if (objActivityDef.Type == WFActivityType.NOREPLY || objActivityDef.Type == WFActivityType.REPEAT || objActivityDef.Type == WFActivityType.WORK && objActivityDef.BlockID == -1)
+            if (objActivityDef.Type == WFActivityType.Notification || objActivityDef.Type == WFActivityType.Loop || objActivityDef.Type == WFActivityType.Activity && objActivityDef.BlockID == -1)
             {
                 result = true;
             }

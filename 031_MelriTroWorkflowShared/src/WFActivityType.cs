@@ -20,20 +20,6 @@ namespace MelriTro.Workflow.Shared
         Action = 10,
         Set = 11,
         SubProcess = 12,
-        Finite = 13,
-
-        // Names the process designs and callers also use for the types above.
-        Normal = Activity,
-        WORK = Activity,
-        Step = Activity,
-        NotificationOnly = Notification,
-        NOREPLY = Notification,
-        PLUGIN = Action,
-        REPEAT = Loop,
-        Join = And,
-        MultipleSplit = And,
-        Split = Xor,
-        WFSATYPE_FLOW_JOIN = And,
-        WFSATYPE_FLOW_SPLIT = Xor
+        Finite = 13
     }
 }

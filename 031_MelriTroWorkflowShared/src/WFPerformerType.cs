@@ -25,19 +25,6 @@ namespace MelriTro.Workflow.Shared
         /// that is i added this cos we may need
         /// to get person from this role
         /// </summary>
-        ApplicationRole = 4,
-
-        // Names the process designs and callers also use for the types above.
-        User = Person,
-        OneOne = Person,
-        One = PersonFromRole,
-        ResolvedSingle = PersonFromRole,
-        PERSONFROMROLE = PersonFromRole,
-        Team = TeamFromRole,
-        TEAMFROMROLE = TeamFromRole,
-        /// <summary>
-        /// Every performer of the role gets the work item
-        /// </summary>
-        Multiple = TeamFromRole
+        ApplicationRole = 4
     }
 }

@@ -697,7 +697,7 @@ namespace Talberen.ralneDor.ApplicationPages
             // The same UTC time is passed both as the scheduled time and as the next run time. The
             // schedule type index is passed so the job knows whether the schedule recurs.
             timerJobObj.AddUpdateJobToQueue(Web.Url, jobTitle, string.Empty, null, 1, schDateTime, Guid.Empty,
-                TimerJobStatus.Queued, schDateTime, Web.Site.WebApplication.Id, jobDescription, Web.CurrentUser.LoginName, Web.CurrentUser.LoginName, string.Empty, true, DateTime.UtcNow, cronExpression, string.Empty, string.Empty, 5001, scheduleTypeList.SelectedIndex, strEncodeMessage);
+                TimerJobStatus.InQueue, schDateTime, Web.Site.WebApplication.Id, jobDescription, Web.CurrentUser.LoginName, Web.CurrentUser.LoginName, string.Empty, true, DateTime.UtcNow, cronExpression, string.Empty, string.Empty, 5001, scheduleTypeList.SelectedIndex, strEncodeMessage);
 
         }
     }

@@ -358,7 +358,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         // rollback here, so if a later level fails, the earlier levels remain
                         // saved.
                         isUpdate = objQsDevelopmentProfileLevel.Update(
-                             EnuDevProfLevel.BASIC,
+                             EnuDevProfLevel.Basic,
                              siteConfigID,
                              blnBasicAllowJoins,
                              blnBasicAllowClusterPoolJoins,
@@ -370,7 +370,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         if (isUpdate)
                         {
                             isUpdate = objQsDevelopmentProfileLevel.Update(
-                                EnuDevProfLevel.STANDARD, siteConfigID,
+                                EnuDevProfLevel.Standard, siteConfigID,
                                 blnStandardAllowJoins, blnStandardAllowClusterPoolJoins,
                                 blnStandardEnableQueryCreationOnInfosets,
                                 intStandardMaxTableInQB, modifiedBy,
@@ -381,7 +381,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         if (isUpdate)
                         {
                             isUpdate = objQsDevelopmentProfileLevel.Update(
-                                 EnuDevProfLevel.ADVANCED, siteConfigID,
+                                 EnuDevProfLevel.Advanced, siteConfigID,
                                  blnAdvanceAllowJoins,
                                  blnAdvanceAllowClusterPoolJoins,
                                  blnAdvanceEnableQueryCreationOnInfosets,

@@ -96,7 +96,7 @@ namespace Talberen.ralneDor.ApplicationPages
 
             ddlProduct.Items.Insert(0, "TRANSACTION Web Services");
             ddlProduct.Items.Insert(1, "QUERY Web Services");
-            ddlProduct.SelectedValue = pintProductID == Convert.ToInt32(EnuProductType.Transact) ? "TRANSACTION Web Services" : "QUERY Web Services";
+            ddlProduct.SelectedValue = pintProductID == Convert.ToInt32(EnuProductType.TransactionShuttle) ? "TRANSACTION Web Services" : "QUERY Web Services";
 
             Logger.Debug("Exiting...");
         }
@@ -147,7 +147,7 @@ namespace Talberen.ralneDor.ApplicationPages
             Logger.Debug("Entering...");
             mdtblLog = new DataTable();
 
-            pintProductID = ddlProduct.SelectedIndex == 0 ? Convert.ToInt32(EnuProductType.Transact) : Convert.ToInt32(EnuProductType.Query);
+            pintProductID = ddlProduct.SelectedIndex == 0 ? Convert.ToInt32(EnuProductType.TransactionShuttle) : Convert.ToInt32(EnuProductType.Query);
 
             TalberenServerLogManager objLogs = new TalberenServerLogManager();
             mdtblLog = objLogs.GetLogByProductType(pintProductID);

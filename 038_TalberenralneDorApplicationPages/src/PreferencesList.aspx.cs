@@ -254,7 +254,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 Logger.Debug("Entering...");
 
                 DataAccessLayer.SitePrefrences objSitePrefrences = new DataAccessLayer.SitePrefrences();
-                DataTable dt = objSitePrefrences.GetSitePrefrenceList(CommonConstants.EnuProductType.Queries);
+                DataTable dt = objSitePrefrences.GetSitePrefrenceList(CommonConstants.EnuProductType.queryShuttle);
 
                 dgvQsPreferences.PagerTemplate = null;
                 dgvQsPreferences.DataSource = dt;
@@ -288,7 +288,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 // lookup to work.
                 if (intPreferenceID == 0)
                 {
-                    SetPreferencesByProduct((int)CommonConstants.EnuProductType.Queries);
+                    SetPreferencesByProduct((int)CommonConstants.EnuProductType.queryShuttle);
                     SetPreferencesByProduct((int)CommonConstants.EnuProductType.Transaction);
                 }
                 else
@@ -523,7 +523,7 @@ namespace Talberen.ralneDor.ApplicationPages
                             }
                         }
 
-                        SavePreferencesByProduct((int)CommonConstants.EnuProductType.Queries);
+                        SavePreferencesByProduct((int)CommonConstants.EnuProductType.queryShuttle);
 
                         break;
                     case 1002:
@@ -531,7 +531,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         SavePreferencesByProduct((int)CommonConstants.EnuProductType.Transaction);
                         // An exception in the transaction save is rethrown and skips this call, so
                         // the query settings are not saved.
-                        SavePreferencesByProduct((int)CommonConstants.EnuProductType.Queries);
+                        SavePreferencesByProduct((int)CommonConstants.EnuProductType.queryShuttle);
                         break;
                 }
             }

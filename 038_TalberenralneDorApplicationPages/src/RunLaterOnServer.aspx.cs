@@ -241,7 +241,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         //STEP-16 CREAT JOB TO RUN ON THE SERVER FOR THE FILE
 
                         TimerJob objTimerJob = new TimerJob();                        
-                        objTimerJob.AddUpdateJobToQueue(Web.Url, strFileURL, strFileName, fileItem, 0, dtmScheduleDateandTime, new Guid(), TimerJobStatus.WAITING, dtmScheduleDateandTime, Web.Site.WebApplication.Id, SPResources.GetPropertyName(() => Resources.Talberen_Common._TimerJobType_IDS_RunLaterServer__), ((SPPrincipal)Web.CurrentUser).LoginName, strAuthor, strReviewer, false, DateTime.Now, string.Empty, string.Empty, string.Empty, 1001, 0, string.Empty);
+                        objTimerJob.AddUpdateJobToQueue(Web.Url, strFileURL, strFileName, fileItem, 0, dtmScheduleDateandTime, new Guid(), TimerJobStatus.Pending, dtmScheduleDateandTime, Web.Site.WebApplication.Id, SPResources.GetPropertyName(() => Resources.Talberen_Common._TimerJobType_IDS_RunLaterServer__), ((SPPrincipal)Web.CurrentUser).LoginName, strAuthor, strReviewer, false, DateTime.Now, string.Empty, string.Empty, string.Empty, 1001, 0, string.Empty);
                         Logger.Debug("Job Created.");                        
 
                         //STEP-17 DISALLOW UNSAFE UPDATES

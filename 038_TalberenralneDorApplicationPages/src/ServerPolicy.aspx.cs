@@ -765,7 +765,7 @@ namespace Talberen.ralneDor.ApplicationPages
                     intAccessType = (EnuSAPAccessType)Convert.ToInt32(drowPolicyDetails["ACCESSTYPE"]);
                     switch (intAccessType)
                     {
-                        case EnuSAPAccessType.ALWAYS_ACCESS:
+                        case EnuSAPAccessType.Standard:
                             rdostandardAccess.Checked = true;
 
                             //For UI Display
@@ -774,7 +774,7 @@ namespace Talberen.ralneDor.ApplicationPages
                             divWeeklyAccess.Attributes["Style"] = "display: none";
 
                             break;
-                        case EnuSAPAccessType.WEEKLY_ACCESS:
+                        case EnuSAPAccessType.Weekly:
                             rdoWeeklyAccess.Checked = true;
                             strTimeZoneId = Convert.ToString(drowPolicyDetails["TIMEZONEID"]);
 
@@ -783,28 +783,28 @@ namespace Talberen.ralneDor.ApplicationPages
                             DayOfWeek = (DaysOfTheWeek)Convert.ToInt32(drowPolicyDetails["DAY"]);
                             switch (DayOfWeek)
                             {
-                                case DaysOfTheWeek.ALL_DAYS:
+                                case DaysOfTheWeek.All:
                                     SetTime(chkAllDays, ddlAllDaysFromHour, ddlAllDaysFromMinute, ddlAllDaysToHour, ddlAllDaysToMinute, drowPolicyDetails, strTimeZoneId);
                                     break;
-                                case DaysOfTheWeek.MONDAY:
+                                case DaysOfTheWeek.Monday:
                                     SetTime(chkMonday, ddlMondayFromHour, ddlMondayFromMinute, ddlMondayToHour, ddlMondayToMinute, drowPolicyDetails, strTimeZoneId);
                                     break;
-                                case DaysOfTheWeek.TUESDAY:
+                                case DaysOfTheWeek.Tuesday:
                                     SetTime(chkTuesday, ddlTuesdayFromHour, ddlTuesdayFromMinute, ddlTuesdayToHour, ddlTuesdayToMinute, drowPolicyDetails, strTimeZoneId);
                                     break;
-                                case DaysOfTheWeek.WEDNESDAY:
+                                case DaysOfTheWeek.Wednesday:
                                     SetTime(chkWednesday, ddlWednesdayFromHour, ddlWednesdayFromMinute, ddlWednesdayToHour, ddlWednesdayToMinute, drowPolicyDetails, strTimeZoneId);
                                     break;
-                                case DaysOfTheWeek.THURSDAY:
+                                case DaysOfTheWeek.Thursday:
                                     SetTime(chkThursday, ddlThursdayFromHour, ddlThursdayFromMinute, ddlThursdayToHour, ddlThursdayToMinute, drowPolicyDetails, strTimeZoneId);
                                     break;
-                                case DaysOfTheWeek.FRIDAY:
+                                case DaysOfTheWeek.Friday:
                                     SetTime(chkFriday, ddlFridayFromHour, ddlFridayFromMinute, ddlFridayToHour, ddlFridayToMinute, drowPolicyDetails, strTimeZoneId);
                                     break;
-                                case DaysOfTheWeek.SATURDAY:
+                                case DaysOfTheWeek.Saturday:
                                     SetTime(chkSaturday, ddlSaturdayFromHour, ddlSaturdayFromMinute, ddlSaturdayToHour, ddlSaturdayToMinute, drowPolicyDetails, strTimeZoneId);
                                     break;
-                                case DaysOfTheWeek.SUNDAY:
+                                case DaysOfTheWeek.Sunday:
                                     SetTime(chkSunday, ddlSundayFromHour, ddlSundayFromMinute, ddlSundayToHour, ddlSundayToMinute, drowPolicyDetails, strTimeZoneId);
                                     break;
                             }
@@ -816,7 +816,7 @@ namespace Talberen.ralneDor.ApplicationPages
                             divWeeklyAccess.Attributes["Style"] = "display: block";
 
                             break;
-                        case EnuSAPAccessType.MONTHLY_ACCESS:
+                        case EnuSAPAccessType.Monthly:
                             rdoMonthlyAccess.Checked = true;
                             strTimeZoneId = Convert.ToString(drowPolicyDetails["TIMEZONEID"]);
                             int month = Convert.ToInt32(drowPolicyDetails["MONTH"]);
@@ -961,7 +961,7 @@ namespace Talberen.ralneDor.ApplicationPages
                     {
                         AddUser();
                     }
-                    CommonFunctions.NavigateToPage(Request.RawUrl, "PolicyList.aspx?PID=" + ((int)EnuProductType.SERVER_POLICY).ToString(), Response, Server);
+                    CommonFunctions.NavigateToPage(Request.RawUrl, "PolicyList.aspx?PID=" + ((int)EnuProductType.TransactionShuttle).ToString(), Response, Server);
                 }
                 catch (Exception ex)
                 {
@@ -1036,7 +1036,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         mintSiteConfigId = objSiteConfig.GetSiteConfigIDBySiteID(strSPSiteId);
 
                         //Error when policy name exists in the list
-                        if (objPolicy.IsPolicyExistInSite(txtName.Text, mintSiteConfigId, EnuProductType.SERVER_POLICY) == true)
+                        if (objPolicy.IsPolicyExistInSite(txtName.Text, mintSiteConfigId, EnuProductType.TransactionShuttle) == true)
                         {
                             lblError.Text = SPResources.GetLocalizedString<string>(Resources.Talberen_Products.ResourceManager.BaseName, () => Resources.Talberen_Products.ServerPolicy_IDM_AlreadyExists);
                             return;
@@ -1108,7 +1108,7 @@ namespace Talberen.ralneDor.ApplicationPages
                             {
                                 AddUser();
                             }
-                            CommonFunctions.NavigateToPage(Request.RawUrl, "PolicyList.aspx?PID=" + ((int)EnuProductType.SERVER_POLICY).ToString(), Response, Server);
+                            CommonFunctions.NavigateToPage(Request.RawUrl, "PolicyList.aspx?PID=" + ((int)EnuProductType.TransactionShuttle).ToString(), Response, Server);
                         }
                         catch (Exception ex)
                         {
@@ -1240,7 +1240,7 @@ namespace Talberen.ralneDor.ApplicationPages
                     int ilid = objsite.GetSiteConfigIDBySiteID(this.Web.ID.ToString());
 
                     AuditLogManager.AddPolicyUsersAuditLog(mintPolicyId, strAddedUsers, this.Web.CurrentUser.LoginName,
-                        ilid, EnuProductType.SERVER_POLICY);
+                        ilid, EnuProductType.TransactionShuttle);
                 }
             }
         }
@@ -1253,7 +1253,7 @@ namespace Talberen.ralneDor.ApplicationPages
         protected void BtnCancel_Click(object sender, EventArgs e)
         {
             Logger.Debug("Button Click: ");
-            CommonFunctions.NavigateToPage(Request.RawUrl, "PolicyList.aspx?PID=" + ((int)EnuProductType.SERVER_POLICY).ToString(), Response, Server);
+            CommonFunctions.NavigateToPage(Request.RawUrl, "PolicyList.aspx?PID=" + ((int)EnuProductType.TransactionShuttle).ToString(), Response, Server);
         }
 
         /// <summary>
@@ -1322,7 +1322,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         int ilid = objsite.GetSiteConfigIDBySiteID(this.Web.ID.ToString());
 
                         AuditLogManager.DeletedPolicyUsersAuditLog(mintPolicyId, strDeletedUsers, this.Web.CurrentUser.LoginName,
-                            ilid, EnuProductType.SERVER_POLICY);
+                            ilid, EnuProductType.TransactionShuttle);
                     }
                 }
                 catch (Exception ex)
@@ -1357,7 +1357,7 @@ namespace Talberen.ralneDor.ApplicationPages
                     lblError.Text = SPResources.GetLocalizedString<string>(Resources.Talberen_Products.ResourceManager.BaseName, () => Resources.Talberen_Products.ServerPolicy_IDM_DeletionFailed);
                 }
 
-                CommonFunctions.NavigateToPage(Request.RawUrl, "PolicyList.aspx?PID=" + ((int)EnuProductType.SERVER_POLICY).ToString(), Response, Server);
+                CommonFunctions.NavigateToPage(Request.RawUrl, "PolicyList.aspx?PID=" + ((int)EnuProductType.TransactionShuttle).ToString(), Response, Server);
             }
             catch (Exception ex)
             {
@@ -1623,7 +1623,7 @@ namespace Talberen.ralneDor.ApplicationPages
             String currDateString = dt.Date.ToShortDateString();
             String completeString = currDateString + " 00:00:00 ";
             DateTime dtTimeFrom = DateTime.Parse(completeString);
-            objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.ALWAYS_ACCESS, 0, Convert.ToInt64(DaysOfTheWeek.ALL_DAYS), dtTimeFrom, dtTimeFrom);
+            objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.Standard, 0, Convert.ToInt64(DaysOfTheWeek.All), dtTimeFrom, dtTimeFrom);
             Logger.Debug("Exiting...");
         }
 
@@ -1636,17 +1636,17 @@ namespace Talberen.ralneDor.ApplicationPages
             Logger.Debug("Entering...");
             if (chkAllDays.Checked)
             {
-                AllowAccessForDay(DaysOfTheWeek.ALL_DAYS, chkAllDays.Checked, ddlAllDaysFromHour, ddlAllDaysFromMinute, ddlAllDaysToHour, ddlAllDaysToMinute, mintPolicyId, objAllowedAccess);
+                AllowAccessForDay(DaysOfTheWeek.All, chkAllDays.Checked, ddlAllDaysFromHour, ddlAllDaysFromMinute, ddlAllDaysToHour, ddlAllDaysToMinute, mintPolicyId, objAllowedAccess);
             }
             else
             {
-                AllowAccessForDay(DaysOfTheWeek.MONDAY, chkMonday.Checked, ddlMondayFromHour, ddlMondayFromMinute, ddlMondayToHour, ddlMondayToMinute, mintPolicyId, objAllowedAccess);
-                AllowAccessForDay(DaysOfTheWeek.TUESDAY, chkTuesday.Checked, ddlTuesdayFromHour, ddlTuesdayFromMinute, ddlTuesdayToHour, ddlTuesdayToMinute, mintPolicyId, objAllowedAccess);
-                AllowAccessForDay(DaysOfTheWeek.WEDNESDAY, chkWednesday.Checked, ddlWednesdayFromHour, ddlWednesdayFromMinute, ddlWednesdayToHour, ddlWednesdayToMinute, mintPolicyId, objAllowedAccess);
-                AllowAccessForDay(DaysOfTheWeek.THURSDAY, chkThursday.Checked, ddlThursdayFromHour, ddlThursdayFromMinute, ddlThursdayToHour, ddlThursdayToMinute, mintPolicyId, objAllowedAccess);
-                AllowAccessForDay(DaysOfTheWeek.FRIDAY, chkFriday.Checked, ddlFridayFromHour, ddlFridayFromMinute, ddlFridayToHour, ddlFridayToMinute, mintPolicyId, objAllowedAccess);
-                AllowAccessForDay(DaysOfTheWeek.SATURDAY, chkSaturday.Checked, ddlSaturdayFromHour, ddlSaturdayFromMinute, ddlSaturdayToHour, ddlSaturdayToMinute, mintPolicyId, objAllowedAccess);
-                AllowAccessForDay(DaysOfTheWeek.SUNDAY, chkSunday.Checked, ddlSundayFromHour, ddlSundayFromMinute, ddlSundayToHour, ddlSundayToMinute, mintPolicyId, objAllowedAccess);
+                AllowAccessForDay(DaysOfTheWeek.Monday, chkMonday.Checked, ddlMondayFromHour, ddlMondayFromMinute, ddlMondayToHour, ddlMondayToMinute, mintPolicyId, objAllowedAccess);
+                AllowAccessForDay(DaysOfTheWeek.Tuesday, chkTuesday.Checked, ddlTuesdayFromHour, ddlTuesdayFromMinute, ddlTuesdayToHour, ddlTuesdayToMinute, mintPolicyId, objAllowedAccess);
+                AllowAccessForDay(DaysOfTheWeek.Wednesday, chkWednesday.Checked, ddlWednesdayFromHour, ddlWednesdayFromMinute, ddlWednesdayToHour, ddlWednesdayToMinute, mintPolicyId, objAllowedAccess);
+                AllowAccessForDay(DaysOfTheWeek.Thursday, chkThursday.Checked, ddlThursdayFromHour, ddlThursdayFromMinute, ddlThursdayToHour, ddlThursdayToMinute, mintPolicyId, objAllowedAccess);
+                AllowAccessForDay(DaysOfTheWeek.Friday, chkFriday.Checked, ddlFridayFromHour, ddlFridayFromMinute, ddlFridayToHour, ddlFridayToMinute, mintPolicyId, objAllowedAccess);
+                AllowAccessForDay(DaysOfTheWeek.Saturday, chkSaturday.Checked, ddlSaturdayFromHour, ddlSaturdayFromMinute, ddlSaturdayToHour, ddlSaturdayToMinute, mintPolicyId, objAllowedAccess);
+                AllowAccessForDay(DaysOfTheWeek.Sunday, chkSunday.Checked, ddlSundayFromHour, ddlSundayFromMinute, ddlSundayToHour, ddlSundayToMinute, mintPolicyId, objAllowedAccess);
             }
 
             Logger.Debug("Exiting...");
@@ -1669,7 +1669,7 @@ namespace Talberen.ralneDor.ApplicationPages
             {
                 if (malngDaysSelectedInMonths[i] > 0)
                 {
-                    objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.MONTHLY_ACCESS, i, malngDaysSelectedInMonths[i], dtTimeFrom, dtTimeFrom);
+                    objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.Monthly, i, malngDaysSelectedInMonths[i], dtTimeFrom, dtTimeFrom);
                     blnAdded = true;
 
                     if (i == 0)//To add it in 0th month
@@ -1680,7 +1680,7 @@ namespace Talberen.ralneDor.ApplicationPages
             }
             if (blnAdded == false)
             {
-                objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.MONTHLY_ACCESS, -1, -1, dtTimeFrom, dtTimeFrom);
+                objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.Monthly, -1, -1, dtTimeFrom, dtTimeFrom);
             }
             Logger.Debug("Exiting...");
         }
@@ -1734,7 +1734,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 DateTime dtUniTimeFrom = TimeZoneInformation.ToUniversalTime(this.ddlTimeZones.SelectedValue, dtTimeFrom);
                 DateTime dtUniTimeTo = TimeZoneInformation.ToUniversalTime(this.ddlTimeZones.SelectedValue, dtTimeTo);
 
-                bool bReturn = pobjAllowedAccess.Add(pintPolicyId, EnuSAPAccessType.WEEKLY_ACCESS, 0, Convert.ToInt64(pDay), dtUniTimeFrom, dtUniTimeTo);
+                bool bReturn = pobjAllowedAccess.Add(pintPolicyId, EnuSAPAccessType.Weekly, 0, Convert.ToInt64(pDay), dtUniTimeFrom, dtUniTimeTo);
                 if (bReturn == false)
                 {
                     lblError.Text = SPResources.GetLocalizedString<string>(Resources.Talberen_Products.ResourceManager.BaseName, () => Resources.Talberen_Products.ServerPolicy_IDM_ErrorAllowingAccess) + "'" + pDay.ToString() + "'";

@@ -495,7 +495,7 @@ namespace  Talberen.ralneDor.ApplicationPages
                         }
 
                         //check if policy name already exists within site
-                        if ((policyObj.IsPolicyExistInSite(txtName.Text, intSiteconfigid, Common.EnuProductType.CentralShuttleQS)))
+                        if ((policyObj.IsPolicyExistInSite(txtName.Text, intSiteconfigid, Common.EnuProductType.queryShuttle)))
                         {
                             lblError.Text = SPResources.GetLocalizedString<string>(Resources.Talberen_Products.ResourceManager.BaseName, () => Resources.Talberen_Products.ServerPolicy_IDM_AlreadyExists);
                             return;
@@ -713,7 +713,7 @@ namespace  Talberen.ralneDor.ApplicationPages
                         SiteConfiguration siteconfigobj = new SiteConfiguration();
                         int siteConfigId = siteconfigobj.GetSiteConfigIDBySiteID(base.Web.ID.ToString());
 
-                        AuditLogManager.DeletedPolicyUsersAuditLog(mintPolicyId, deletedUsers, base.Web.CurrentUser.LoginName, siteConfigId, Common.EnuProductType.CentralShuttleQS);
+                        AuditLogManager.DeletedPolicyUsersAuditLog(mintPolicyId, deletedUsers, base.Web.CurrentUser.LoginName, siteConfigId, Common.EnuProductType.queryShuttle);
                     }
                 }
                 catch (Exception theEx)
@@ -988,7 +988,7 @@ namespace  Talberen.ralneDor.ApplicationPages
                                 // Check the value of the day and enable/disable related controls
                                 switch (enmDay)
                                 {
-                                    case DaysOfTheWeek.AllDays:
+                                    case DaysOfTheWeek.All:
                                         {
                                             SetTime(chkAllDays, ddlAllDaysFromHour, ddlAllDaysFromMinute, ddlAllDaysToHour, ddlAllDaysToMinute, dttablePolicy.Rows[i], saveLocationTimeZoneIndex);
                                             break;
@@ -1037,7 +1037,7 @@ namespace  Talberen.ralneDor.ApplicationPages
                             }
 
                         // It's monthly access
-                        case EnuSAPAccessType.MonthDays:
+                        case EnuSAPAccessType.Monthly:
                             {
                                 rdoMonthlyAccess.Checked = true;
                                 saveLocationTimeZoneIndex = Convert.ToString(dttablePolicy.Rows[i]["TIMEZONEID"]);
@@ -1205,7 +1205,7 @@ namespace  Talberen.ralneDor.ApplicationPages
                 {
                     SiteConfiguration siteconfigobj = new SiteConfiguration();
                     int siteConfigId = siteconfigobj.GetSiteConfigIDBySiteID(base.Web.ID.ToString());
-                    AuditLogManager.AddPolicyUsersAuditLog(mintPolicyId, sAddedUsers, base.Web.CurrentUser.LoginName, siteConfigId, Common.EnuProductType.CentralShuttleQS);
+                    AuditLogManager.AddPolicyUsersAuditLog(mintPolicyId, sAddedUsers, base.Web.CurrentUser.LoginName, siteConfigId, Common.EnuProductType.queryShuttle);
                 }
             }
         }
@@ -1602,7 +1602,7 @@ namespace  Talberen.ralneDor.ApplicationPages
             DateTime time = DateTime.Parse(strDateTime);
 
             // A standard policy is a single row covering all days.
-            objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.Standard, 0, Convert.ToInt64(DaysOfTheWeek.AllDays), time, time);
+            objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.Standard, 0, Convert.ToInt64(DaysOfTheWeek.All), time, time);
             Logger.Debug("Exiting...");
         }
 
@@ -1613,7 +1613,7 @@ namespace  Talberen.ralneDor.ApplicationPages
             {
                 // When all days is ticked, a single AllDays row is written and the per-day boxes
                 // are ignored.
-                AllowAccessForDay(DaysOfTheWeek.AllDays, chkAllDays.Checked, ddlAllDaysFromHour, ddlAllDaysFromMinute, ddlAllDaysToHour, ddlAllDaysToMinute, mintPolicyId, objAllowedAccess);
+                AllowAccessForDay(DaysOfTheWeek.All, chkAllDays.Checked, ddlAllDaysFromHour, ddlAllDaysFromMinute, ddlAllDaysToHour, ddlAllDaysToMinute, mintPolicyId, objAllowedAccess);
             }
             else
             {
@@ -1646,7 +1646,7 @@ namespace  Talberen.ralneDor.ApplicationPages
                 if (malngDaysSelectedInMonths[intI] > 0)
                 {
 
-                    objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.MonthDays, intI, malngDaysSelectedInMonths[intI], time, time);
+                    objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.Monthly, intI, malngDaysSelectedInMonths[intI], time, time);
                     blnMonthDaysAdded = true;
 
                     // When slot 0 has days, it is the only row written and months 1..12 are
@@ -1659,7 +1659,7 @@ namespace  Talberen.ralneDor.ApplicationPages
             {
                 // With no days in any month, one row with month -1 and mask -1 is written.
                 // Validate_input normally prevents reaching this.
-                objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.MonthDays, -1, -1, time, time);
+                objAllowedAccess.Add(mintPolicyId, EnuSAPAccessType.Monthly, -1, -1, time, time);
 
             }
 

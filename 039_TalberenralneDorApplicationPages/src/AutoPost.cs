@@ -1400,7 +1400,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             // Only recurring jobs on their first attempt (Recurrence 0) queue the next occurrence.
             // Validation retries raise Recurrence, so a retried run does not queue the next
             // occurrence a second time.
-            if (mQueuedJobInfo.TriggerType > (int)TriggerType.OneTime && mQueuedJobInfo.Recurrence == 0)
+            if (mQueuedJobInfo.TriggerType > (int)TriggerType.Once && mQueuedJobInfo.Recurrence == 0)
             {
                 Logger.Debug("Adding next run time");
                 DateTime nextExecutionTime = _objQuery.SetNextExecutionTime(mQueuedJobInfo.ExecutionTime, mQueuedJobInfo.CronString, tmzInfo);
@@ -2155,7 +2155,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     // Recurring backup jobs queue their next occurrence only after a successful
                     // run. The cron time is worked out in the creator's local time and stored in
                     // UTC.
-                    if (mQueuedJobInfo.TriggerType > (int)TriggerType.OneTime)
+                    if (mQueuedJobInfo.TriggerType > (int)TriggerType.Once)
                     {
                         SPSchedule _cronschedule = SPSchedule.FromString(mQueuedJobInfo.CronString);
                         DateTime nextExecutionTime = _cronschedule.NextOccurrence(SPCommonFunctions.GetCurrentDateTimeForUser( mQueuedJobInfo.SiteURL ,  mQueuedJobInfo.CreatedBy));

@@ -352,7 +352,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                   
             ArrayList alReturnValues = new ArrayList();
             // The site-user role is checked first and the admin role only as a fallback.
-            DataSet dsValidatePermissions = ShuttleServices.ShuttleUserExists(pstrRunner, (int)EnuProductType.QsRunner, puintLcid);
+            DataSet dsValidatePermissions = ShuttleServices.ShuttleUserExists(pstrRunner, (int)EnuProductType.xShuttle, puintLcid);
             if (dsValidatePermissions != null)
             {
                 blnShuttleUserExists = Convert.ToBoolean(dsValidatePermissions.Tables[0].Rows[0]["authenticated"].ToString());
@@ -367,7 +367,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             {
                 // This second lookup overwrites both flags from the first one. The outcome depends
                 // only on the central-license result whenever this branch runs.
-                dsValidatePermissions = ShuttleServices.ShuttleUserExists(pstrRunner, (int)EnuProductType.ShuttleQs, puintLcid);
+                dsValidatePermissions = ShuttleServices.ShuttleUserExists(pstrRunner, (int)EnuProductType.queryShuttle, puintLcid);
                 if (dsValidatePermissions != null)
                 {
                     blnShuttleUserExists = Convert.ToBoolean(dsValidatePermissions.Tables[0].Rows[0]["authenticated"].ToString());
@@ -414,7 +414,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             bool blnCentralLicOnly = true;
             ArrayList alReturnValues = new ArrayList();
             // The lite-design role is checked first, then SPDesign as the fallback.
-            DataSet dsValidatePermissions = ShuttleServices.ShuttleUserExists(pstrRunner, (int)EnuProductType.TxRunner, puintLcid);
+            DataSet dsValidatePermissions = ShuttleServices.ShuttleUserExists(pstrRunner, (int)EnuProductType.RunShuttle, puintLcid);
             
             if (dsValidatePermissions != null)
             {
@@ -428,7 +428,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             //if the user is not a lite user or if it is a lite user and only central license do the same validation for central license
             if (!blnShuttleUserExists || blnCentralLicOnly)
             {
-                dsValidatePermissions = ShuttleServices.ShuttleUserExists(pstrRunner, (int)EnuProductType.Tx, puintLcid);
+                dsValidatePermissions = ShuttleServices.ShuttleUserExists(pstrRunner, (int)EnuProductType.TransactionShuttle, puintLcid);
                 if (dsValidatePermissions != null)
                 {
                     blnShuttleUserExists = Convert.ToBoolean(dsValidatePermissions.Tables[0].Rows[0]["authenticated"].ToString());

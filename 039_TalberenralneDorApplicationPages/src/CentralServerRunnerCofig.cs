@@ -153,7 +153,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 // Start time is passed both as local time and as UTC, and DateTime.UtcNow is taken
                 // separately. A new Guid() is the all-zero Guid, because no server job exists yet.
                 // The job is tagged with the TransactionServer product and status New.
-                id = autopostTimerJob.AddUpdateJobToQueue(pstrSiteUrl, pstrFileUrl, objSPListItem.File.Name, objSPListItem, 0, objStartDateTime, new System.Guid(), TimerJobStatus.New, objStartDateTime.ToUniversalTime(), objSPListItem.Web.Site.WebApplication.Id, strJobType, strRunner, strCreatorEmail, strRunnerEmail, true, DateTime.UtcNow, string.Empty, string.Empty, string.Empty, (int)ProductId.TransactionServer, 0, string.Empty);
+                id = autopostTimerJob.AddUpdateJobToQueue(pstrSiteUrl, pstrFileUrl, objSPListItem.File.Name, objSPListItem, 0, objStartDateTime, new System.Guid(), TimerJobStatus.NotStarted, objStartDateTime.ToUniversalTime(), objSPListItem.Web.Site.WebApplication.Id, strJobType, strRunner, strCreatorEmail, strRunnerEmail, true, DateTime.UtcNow, string.Empty, string.Empty, string.Empty, (int)ProductId.TransactionServer, 0, string.Empty);
                 Logger.Debug("Job added to queue Successfully");
             }
             return id;
@@ -224,7 +224,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
                 TimerJob autopostTimerJob = new TimerJob();
                 Logger.Debug("autopostTimerJob created Successfully.");
-                autopostTimerJob.AddUpdateJobToQueue(pstrSiteUrl, pstrFileUrl, objSPListItem.File.Name, objSPListItem, 0, objStartDateTime, new System.Guid(), TimerJobStatus.New, objStartDateTime.ToUniversalTime(), objSPListItem.Web.Site.WebApplication.Id, strJobType, strRunner, strCreatorEmail, strRunnerEmail, true, DateTime.UtcNow, string.Empty, string.Empty, string.Empty, (int)ProductId.TransactionServer, 0, string.Empty);
+                autopostTimerJob.AddUpdateJobToQueue(pstrSiteUrl, pstrFileUrl, objSPListItem.File.Name, objSPListItem, 0, objStartDateTime, new System.Guid(), TimerJobStatus.NotStarted, objStartDateTime.ToUniversalTime(), objSPListItem.Web.Site.WebApplication.Id, strJobType, strRunner, strCreatorEmail, strRunnerEmail, true, DateTime.UtcNow, string.Empty, string.Empty, string.Empty, (int)ProductId.TransactionServer, 0, string.Empty);
                 Logger.Debug("Job added to queue Successfully");
             }
         }
@@ -328,7 +328,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 // For example, a setting of 5 gives UTC now plus 5 minutes. A missing setting
                 // converts to 0, which schedules the check immediately.
                 dataFileJobInfoJob.ExecutionTime = DateTime.Now.ToUniversalTime().AddMinutes(Convert.ToInt32(Talberen.ralneDor.Configuration.ConfigurationSettings.AppSettings["DurationBetweenCheckDataPostedMints"]));
-                dataFileJobInfoJob.StatusID = TimerJobStatus.Executing;
+                dataFileJobInfoJob.StatusID = TimerJobStatus.Called;
                 // -1 stands for a job that has no timer queue row, since it was sent straight to
                 // the server.
                 dataFileJobInfoJob.TimerJobQueueingID = -1;

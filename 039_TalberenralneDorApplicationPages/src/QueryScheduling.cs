@@ -100,7 +100,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 // For a recurring job, the recalculated time is used both as the next run time and
                 // as the scheduled time. The job info records the client's UTC offset so later
                 // recalculations use the same offset.
-                objTimerJob.AddUpdateJobToQueue(pstrSiteUrl, pstrFileName, strName, file, 0, dtTime, new Guid(), TimerJobStatus.Enqueue, dtTime, gWebApplicationId, SPResources.GetPropertyName (()=>Resources.Talberen_Common._TimerJobType_IDS_RunLaterServer__), pstrUserName, pstrUserName, string.Empty, true, DateTime.Now, pstrCronString, strSystemID, strClient, 1003, intTriggerType, GetJobInfoString(pstrJobInfo, pstrUtcOffSet));
+                objTimerJob.AddUpdateJobToQueue(pstrSiteUrl, pstrFileName, strName, file, 0, dtTime, new Guid(), TimerJobStatus.InQueue, dtTime, gWebApplicationId, SPResources.GetPropertyName (()=>Resources.Talberen_Common._TimerJobType_IDS_RunLaterServer__), pstrUserName, pstrUserName, string.Empty, true, DateTime.Now, pstrCronString, strSystemID, strClient, 1003, intTriggerType, GetJobInfoString(pstrJobInfo, pstrUtcOffSet));
             }    
             Logger.Debug("Exiting...");
             return blnAllowQuery;
@@ -135,7 +135,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             // DateTime.UtcNow serves as both the run time and the scheduled time, so the job is
             // due at once. The cron string is empty and the trigger type is 0, which marks a
             // one-off job.
-            int intQueueID = objTimerJob.AddUpdateJobToQueue(pstrSiteUrl, pstrFileName, strName, file, 0, DateTime.UtcNow, new Guid(), TimerJobStatus.Enqueue, DateTime.UtcNow, gWebApplicationId, SPResources.GetPropertyName (()=>Resources.Talberen_Common._TimerJobType_IDS_RunLaterServer__), pstrUserName, pstrUserName, string.Empty, true, DateTime.Now, string.Empty, strSystemID, strClient, 1003, 0, GetJobInfoString(string.Empty, utcOffset));
+            int intQueueID = objTimerJob.AddUpdateJobToQueue(pstrSiteUrl, pstrFileName, strName, file, 0, DateTime.UtcNow, new Guid(), TimerJobStatus.InQueue, DateTime.UtcNow, gWebApplicationId, SPResources.GetPropertyName (()=>Resources.Talberen_Common._TimerJobType_IDS_RunLaterServer__), pstrUserName, pstrUserName, string.Empty, true, DateTime.Now, string.Empty, strSystemID, strClient, 1003, 0, GetJobInfoString(string.Empty, utcOffset));
    
             Logger.Debug("Exiting...");
 

@@ -41,18 +41,18 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
         public bool CheckralneDorSiteAdmin(SPWeb site)
         {
-            bool blnRetVal = CheckRole(EnuUserRolesOnServer.ralneDor_Site_Administrator_Role, site);
+            bool blnRetVal = CheckRole(EnuUserRolesOnServer.ralneDorSiteAdministrator, site);
             return blnRetVal;
         }
 
         public bool CheckralneDorLicenseAdmin(SPWeb site)
         {
-            bool blnRetVal = CheckRole(EnuUserRolesOnServer.ralneDor_License_Administrator_Role, site);
+            bool blnRetVal = CheckRole(EnuUserRolesOnServer.LicenseAdministrator, site);
             return blnRetVal;
         }
         public bool CheckeReportsViewerRole(SPWeb site)
         {
-            bool blnRetVal = CheckRole(EnuUserRolesOnServer.ralneDor_Reports_Viewer_Role, site);
+            bool blnRetVal = CheckRole(EnuUserRolesOnServer.ReportsViewer, site);
             return blnRetVal;
         }
     }

@@ -494,7 +494,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
                     QueuedJobInfo  objQueuedJobInfo = new QueuedJobInfo();
                     objQueuedJobInfo.Populate(drQueuedJobDetails);
-                    objQueuedJobInfo.StatusID = TimerJobStatus.Success;
+                    objQueuedJobInfo.StatusID = TimerJobStatus.Completed;
                     objQueuedJobInfo.Update();
                 }
             }
@@ -567,7 +567,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
             ShuttleServices objShuttleServices = new ShuttleServices();
 
-            EnuSapServerType enuSapServerType = EnuSapServerType.Undefined;
+            EnuSapServerType enuSapServerType = EnuSapServerType.None;
 
             DataTable objDataTable = new DataTable();
             objDataTable.Columns.Add("CanExecuteAction", typeof(bool));

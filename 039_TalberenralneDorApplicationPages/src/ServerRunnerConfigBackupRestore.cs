@@ -102,7 +102,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
                 // The transaction product type is passed even though the result carries the query
                 // and database-tool tables as well.
-                DataSet lobjDataSet = new ServerRunnerConfiguration().GetConfigurationForBackup(lintSiteConfigID, EnuProductType.Tx);
+                DataSet lobjDataSet = new ServerRunnerConfiguration().GetConfigurationForBackup(lintSiteConfigID, EnuProductType.TransactionShuttle);
                    
                 if (lobjDataSet != null)
                 {

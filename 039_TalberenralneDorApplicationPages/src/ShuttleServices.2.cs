@@ -105,7 +105,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             var intSiteConfigId = objSiteConfiguration.GetSiteConfigIDBySiteID(strSiteID);
 
             // Fetch site preferences
-            var dsSitePrefrences = objSitePrefrences.GetSitePrefrencesBySiteConfigID(intSiteConfigId, EnuProductType.TxRunner);
+            var dsSitePrefrences = objSitePrefrences.GetSitePrefrencesBySiteConfigID(intSiteConfigId, EnuProductType.RunShuttle);
 
             // This assumes the preferences query returns at least one row. With no row this throws
             // an index exception. The column text must parse as a boolean ("True" or "False", any
@@ -172,7 +172,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             var intSiteConfigId = objSiteConfiguration.GetSiteConfigIDBySiteID(strSiteID);
 
             // Fetch site preferences
-            var dsSitePrefrences = objSitePrefrences.GetSitePrefrencesBySiteConfigID(intSiteConfigId, EnuProductType.QsRunner);
+            var dsSitePrefrences = objSitePrefrences.GetSitePrefrencesBySiteConfigID(intSiteConfigId, EnuProductType.xShuttle);
 
             // This has the same single-row and boolean-text rules as the Txr preference, but reads
             // the QUERYFILEAPPROVAL column of the QsRunner preferences.

@@ -38,7 +38,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 // with an Error text, and only the end of the method sets it true.
                 pdrow["CanExecuteAction"] = blnCanExecuteAction;
                 //S026
-                DataSet objFullPolicyHeader = GetFullPolicy(pstrSiteUrl, pstrUserName, PolicyAccessType.PolicyHeader, EnuProductType.ralneDorServerEnterprise);
+                DataSet objFullPolicyHeader = GetFullPolicy(pstrSiteUrl, pstrUserName, PolicyAccessType.PolicyHeaderItems, EnuProductType.ralneDorServerEnterprise);
                 DataTable dtFullPolicyHeader = objFullPolicyHeader.Tables[0];
                 if (dtFullPolicyHeader.Rows.Count == 0)
                 {
@@ -195,7 +195,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 dsetPolicyHeaders.Dispose();
 
                 dsetAllowedAccess = new DataSet();
-                dsetAllowedAccess = clsShuttleServices.GetFullPolicy(pstrSiteUrl, pstrUsername, PolicyAccessType.PolicyAllowedAccess, penuProductType);
+                dsetAllowedAccess = clsShuttleServices.GetFullPolicy(pstrSiteUrl, pstrUsername, PolicyAccessType.PolicyAllowedDayAccess, penuProductType);
 
                 dsetAllowedAccess = GetAllowedAccessTable(dsetAllowedAccess, puintLcid);
 

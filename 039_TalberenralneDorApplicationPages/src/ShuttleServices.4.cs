@@ -87,7 +87,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 // The int is cast to the enum as it is, with no range check. A value of 0
                 // (NoneDefined) skips the usage-level check entirely.
                 EnuQuerySystemUsageLevel enuQuerySystemUsageLevel = (EnuQuerySystemUsageLevel)pintQuerySystemUsageLevel;
-                if (enuQuerySystemUsageLevel == EnuQuerySystemUsageLevel.NoneDefined)
+                if (enuQuerySystemUsageLevel == EnuQuerySystemUsageLevel.NotDefined)
                 {
                     blnAction = true; //In case Usage Level is 0, then do not evaluate
                 }
@@ -259,7 +259,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 }
                 // The int is cast without validation. 0 (NoneDefined) skips the usage-level check.
                 EnuQuerySystemUsageLevel enuQuerySystemUsageLevel = (EnuQuerySystemUsageLevel)pintQuerySystemUsageLevel;
-                if (enuQuerySystemUsageLevel == EnuQuerySystemUsageLevel.NoneDefined)
+                if (enuQuerySystemUsageLevel == EnuQuerySystemUsageLevel.NotDefined)
                 {
                     blnAction = true; //In case Usage Level is 0, then do not evaluate
                 }

@@ -71,11 +71,11 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             Logger.Debug("Parameters: pstrSiteUrl: " + pstrSiteUrl);
             bool blnValue = false;
             // Product types other than the two developer kinds always return false.
-            if (pobjEnuProductType == EnuProductType.TxDevelopers)
+            if (pobjEnuProductType == EnuProductType.TxDeveloper)
             {
                 blnValue = RoleDefinition.CheckTxDeveloperMetaDataListExistByUserName(pstrSiteUrl, pstrUserName);
             }
-            else if (pobjEnuProductType == EnuProductType.QsDevelopers)
+            else if (pobjEnuProductType == EnuProductType.ShuttleQsDeveloper)
             {
                 blnValue = RoleDefinition.CheckQsDeveloperMetaDataListExistByUserName(pstrSiteUrl, pstrUserName);
             }

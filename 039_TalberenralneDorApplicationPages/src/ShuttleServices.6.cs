@@ -56,12 +56,12 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             // here, and any other type returns false.
             switch ((EnuSAPAccessType)System.Convert.ToInt32(drowSchedule["ACCESSTYPE"]))
             {
-                case EnuSAPAccessType.AlwaysAccess:
-                case EnuSAPAccessType.SpecificTimeRange:
+                case EnuSAPAccessType.Standard:
+                case EnuSAPAccessType.Monthly:
                     blnIsApplicable = true;
                     break;
 
-                case EnuSAPAccessType.TimeRange:
+                case EnuSAPAccessType.Weekly:
                     {
                         short sint16ScheduledDay = System.Convert.ToInt16(DateTime.Now.DayOfWeek);
                         //convert DayOfWeek to our Enumeration
@@ -155,12 +155,12 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             // false.
             switch (enuAccessType)
             {
-                case EnuSAPAccessType.AlwaysAccess:
-                case EnuSAPAccessType.SpecificTimeRange:
+                case EnuSAPAccessType.Standard:
+                case EnuSAPAccessType.Monthly:
                     blnIsApplicable = true;
                     break;
 
-                case EnuSAPAccessType.TimeRange:
+                case EnuSAPAccessType.Weekly:
                     {
                         short sint16ScheduledDay = 0;
 
@@ -338,12 +338,12 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             DataTable dtblPolicy = new DataTable();
 
             // Any product type other than Excell or QstartUp gets an empty table with no columns.
-            if (penuProductType == EnuProductType.Excell)
+            if (penuProductType == EnuProductType.TransactionShuttle)
             {
                 //Retrieve the policies assigned to the users currently logged in directly or through SP Groups  
                 dtblPolicy = pobjPolicy.GetPolicyByUserName(pstrUserName, pintSiteConfigId, pobjPolicyAccessType);
             }
-            else if (penuProductType == EnuProductType.QstartUp)
+            else if (penuProductType == EnuProductType.queryShuttle)
             {
                 dtblPolicy = pobjPolicy.GetPolicyByUserName_Qs(pstrUserName, pintSiteConfigId, pobjPolicyAccessType);
             }
@@ -471,7 +471,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     // whatever server and client were asked for.
                     if (dtRowCurrent["SERVERTYPE"].ToString().Equals("True"))
                     {
-                        if (penuSapServerType == EnuSapServerType.ProductionServer && dtRowCurrent["IsProduction"].ToString() == "1"
+                        if (penuSapServerType == EnuSapServerType.Production && dtRowCurrent["IsProduction"].ToString() == "1"
                             || penuSapServerType == EnuSapServerType.NonProduction && dtRowCurrent["IsProduction"].ToString() == "0")
                         {
                             dtblServerPolicies.ImportRow(dtRowCurrent);
@@ -561,13 +561,13 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     switch (enuAccessType)
                     {
                         //ALWAYS... just add as it is
-                        case EnuSAPAccessType.AlwaysAccess:
+                        case EnuSAPAccessType.Standard:
                             dtblPoliciesForToday.ImportRow(drowCurPolicy);
 
                             break;
 
                         //ANY DAY... has constant ACCESSTYPE value (2)
-                        case EnuSAPAccessType.TimeRange:
+                        case EnuSAPAccessType.Weekly:
                             {
                                 // The weekday is taken after conversion to the policy's time zone,
                                 // so a run at 23:30 local time can fall on the next day in a zone
@@ -588,7 +588,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                             }
 
                         //ANY Month... has constant ACCESSTYPE value (3)... match month and day of month
-                        case EnuSAPAccessType.SpecificTimeRange:
+                        case EnuSAPAccessType.Monthly:
                             {
                                 DateTime objLTZ = TimeZoneInformation.FromUniversalTime(strTimeZoneID, objUTZ);
                                 int intScheduledMonth = objLTZ.Month;

@@ -221,13 +221,13 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
         {
             Logger.Debug("Entering...");
             ArrayList alResult = null;
-            if ((pintPID == (int)EnuProductType.Transaction_User) || (pintPID == (int)EnuProductType.Transaction_Developer))
+            if ((pintPID == (int)EnuProductType.TransactionShuttle) || (pintPID == (int)EnuProductType.TxDeveloper))
             {
                 // The transaction upload takes only the first table, while the query upload takes
                 // the whole DataSet.
                 alResult = UploadLog_Tx(pdsetLog.Tables[0], pintPID, pstrSiteUrl, pstrUserName);
             }
-            else if ((pintPID == (int)EnuProductType.Query_User) || (pintPID == (int)EnuProductType.Query_Developer))
+            else if ((pintPID == (int)EnuProductType.queryShuttle) || (pintPID == (int)EnuProductType.ShuttleQsDeveloper))
             {
                 alResult = UploadLog_QS(pdsetLog, pintPID, pstrSiteUrl, pstrUserName);
             }
@@ -533,7 +533,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
             switch (penuProductType)
             {
-                case (int)EnuProductType.Transaction_User:
+                case (int)EnuProductType.TransactionShuttle:
 
                     TransactionRoleDefinitionName trd = new TransactionRoleDefinitionName(pstrSiteURL);
                     Type type7 = trd.GetType();
@@ -550,7 +550,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     }
                     break;
 
-                case (int)EnuProductType.Query_Developer:
+                case (int)EnuProductType.ShuttleQsDeveloper:
                     QueryRoleDefinitionName qrsroleNames = new QueryRoleDefinitionName(pstrSiteURL);
 
                     Type type9 = qrsroleNames.GetType();
@@ -597,7 +597,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
             // The product type arrives as text and is compared with the enum's integer value
             // written as a string, for example "3" rather than a member name.
-            if (pstrProductType == ((int)EnuProductType.Transaction_User).ToString())
+            if (pstrProductType == ((int)EnuProductType.TransactionShuttle).ToString())
             {
                 trd = new TransactionRoleDefinitionName(pstrSiteUrl);
 
@@ -633,7 +633,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     }
                 }
             }
-            else if (pstrProductType == ((int)EnuProductType.Query_Developer).ToString())
+            else if (pstrProductType == ((int)EnuProductType.ShuttleQsDeveloper).ToString())
             {
                 QueryRoleDefinitionName qrs = new QueryRoleDefinitionName(pstrSiteUrl);
                 type7 = qrs.GetType();

@@ -73,7 +73,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 // diagnostic text as the message.
                 switch (penuFileStatus)
                 {
-                    case EnuFileStatus.NotApproved:
+                    case EnuFileStatus.ApprovalDenied:
                         {
                             pstrErrorMessage = SPResources.GetLocalizedString("Talberen.Common", "_BAL_IDS_CannotRunApprovalDeniedQuery__", puintLcid);
                             break;
@@ -90,7 +90,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                             }
                             break;
                         }
-                    case EnuFileStatus.ReadyForReview:
+                    case EnuFileStatus.Review:
                         {
                             if (blnIsInQueryReviewRole)
                             {
@@ -108,7 +108,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                             }
                             break;
                         }
-                    case EnuFileStatus.InProgress:
+                    case EnuFileStatus.Work_in_Progress:
                         {
                             pstrErrorMessage = SPResources.GetLocalizedString("Talberen.Common", "_BAL_IDS_CannotRunWIPQuery__", puintLcid);
                             break;
@@ -120,13 +120,13 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             // message set above is still returned alongside true.
             if (blnRetunValue)
             {
-                penuSapServerType = EnuSapServerType.ProductionServer;
+                penuSapServerType = EnuSapServerType.Production;
             }
             else
             {
                 if (blnIsServerNonProduction)
                 {
-                    penuSapServerType = EnuSapServerType.NonProductionServer;
+                    penuSapServerType = EnuSapServerType.NonProduction;
                     blnRetunValue = true;
                 }
             }
@@ -360,7 +360,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                                 // message.
                                 if (penuFileStatus == EnuFileStatus.Production)
                                 {
-                                    if (penuDataReviewProcess == EnuDataReviewProcess.NotRequired)
+                                    if (penuDataReviewProcess == EnuDataReviewProcess.NoDataReview)
                                         blnRetunValue = true;
                                     else
                                         pstrErrorMessage = SPResources.GetLocalizedString<string>(Resources.Talberen_Common.ResourceManager.BaseName, () => Resources.Talberen_Common._BAL_IDS_CanRunNDRTxrOnly__, puintLcid);
@@ -382,20 +382,20 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                             {
                                 // A system post, or a process that needs no review, bypasses the
                                 // data-file status and role-on-file checks.
-                                if (penuDataReviewProcess == EnuDataReviewProcess.NotRequired || pblnIsSytemPost)
+                                if (penuDataReviewProcess == EnuDataReviewProcess.NoDataReview || pblnIsSytemPost)
                                     blnRetunValue = true;
                                 else if (penuFileStatus == EnuFileStatus.DataFileReadyForReview || penuFileStatus == EnuFileStatus.DataFileInProgress)
                                 {
                                     // In a one-step review the file's Reviewer may run it. In a
                                     // two-step review the file's Creator may run it.
-                                    if (penuDataReviewProcess == EnuDataReviewProcess.OneStepProcess)
+                                    if (penuDataReviewProcess == EnuDataReviewProcess.RunAndReviewOneStep)
                                     {
                                         if ((pintUserRolesOnFile & Convert.ToInt32(EnuUserRolesOnFile.Reviewer)) > 0)
                                             blnRetunValue = true;
                                         else
                                             pstrErrorMessage = SPResources.GetLocalizedString<string>(Resources.Talberen_Common.ResourceManager.BaseName, () => Resources.Talberen_Common._BAL_IDS_OnlyReviewerOfDFinOneStep__, puintLcid);
                                     }
-                                    else if (penuDataReviewProcess == EnuDataReviewProcess.TwoStepProcess)
+                                    else if (penuDataReviewProcess == EnuDataReviewProcess.RunAndReviewSeparately)
                                     {
                                         if ((pintUserRolesOnFile & Convert.ToInt32(EnuUserRolesOnFile.Creator)) > 0)
                                             blnRetunValue = true;
@@ -422,13 +422,13 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             // otherwise any non-production server is allowed.
             if (blnRetunValue)
             {
-                penuSapServerType = EnuSapServerType.ProductionServer;
+                penuSapServerType = EnuSapServerType.Production;
             }
             else
             {
                 if (blnIsServerNonProduction)
                 {
-                    penuSapServerType = EnuSapServerType.NonProductionServer;
+                    penuSapServerType = EnuSapServerType.NonProduction;
                     blnRetunValue = true;
                 }
             }

@@ -39,7 +39,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 if (strTalberenServerURL != string.Empty)
                 {
                     ProductEnum SMPROIDataProductEnum = ProductEnum.DataMaint;
-                    SyncLogs(SMPROIDataProductEnum, EnuProductType.ShuttleQs, strTalberenServerURL, intLogFetchCount);
+                    SyncLogs(SMPROIDataProductEnum, EnuProductType.queryShuttle, strTalberenServerURL, intLogFetchCount);
 
                     ProductEnum DeveloperProductEnum = ProductEnum.Developer;
                     SyncLogs(DeveloperProductEnum, EnuProductType.ShuttleQsDeveloper, strTalberenServerURL, intLogFetchCount);
@@ -87,7 +87,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             {
                 // The earlier session is always looked up for ShuttleQs, whatever penuProductType
                 // is.
-                string  strPreReportSessionID = objDB.VerifySessionIDCleanUp(EnuProductType.ShuttleQs);
+                string  strPreReportSessionID = objDB.VerifySessionIDCleanUp(EnuProductType.queryShuttle);
                 
                 if (strPreReportSessionID != string.Empty)
                 {

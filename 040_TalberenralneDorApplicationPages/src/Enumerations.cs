@@ -25,9 +25,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         FileBase,
         ScriptBase,
         MultiplralneDorBase,
-        MultipleScriptBase,
-        Shuttle = ShuttleFile,
-        Data = DataFile
+        MultipleScriptBase
     }
 
     /// <summary>
@@ -56,16 +54,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         Wednesday = 8,
         Thursday = 16,
         Friday = 32,
-        Saturday = 64,
-        ALL_DAYS = All,
-        AllDays = All,
-        SUNDAY = Sunday,
-        MONDAY = Monday,
-        TUESDAY = Tuesday,
-        WEDNESDAY = Wednesday,
-        THURSDAY = Thursday,
-        FRIDAY = Friday,
-        SATURDAY = Saturday
+        Saturday = 64
     }
 
     /// <summary>
@@ -75,14 +64,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
     {
         Standard = 1,
         Weekly = 2,
-        Monthly = 3,
-        AlwaysAccess = Standard,
-        ALWAYS_ACCESS = Standard,
-        TimeRange = Weekly,
-        WEEKLY_ACCESS = Weekly,
-        SpecificTimeRange = Monthly,
-        MONTHLY_ACCESS = Monthly,
-        MonthDays = Monthly
+        Monthly = 3
     };
 
     /// <summary>
@@ -94,10 +76,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         /// Standard is 2 and Advanced is 3 by implicit numbering.
         /// </summary>
         Basic = 1,
-        Standard, Advanced, Intermediate,
-        BASIC = Basic,
-        STANDARD = Standard,
-        ADVANCED = Advanced
+        Standard, Advanced, Intermediate
     }
 
     public enum EnuQuerySystemUsageLevel
@@ -109,17 +88,13 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         High = 3,
         Execution,
         View,
-        UpdateMaster,
-        NoneDefined = NotDefined
+        UpdateMaster
     }
 
     public enum EnuSapServerType
     {
         None = 0, Production = 1, NonProduction = 2,
-        ProductionServer = Production,
-        NonProductionServer = NonProduction,
-        All = 3,
-        Undefined = None
+        All = 3
     }
 
     /// <summary>
@@ -166,11 +141,8 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         DataTemplate,
         QueryTemplate,
         NotApplicable,
-        NotApproved = ApprovalDenied,
-        ReadyForReview = Review,
         DataFileReadyForReview,
-        DataFileInProgress,
-        InProgress = Work_in_Progress
+        DataFileInProgress
     }
 
     /// <summary>
@@ -210,11 +182,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         ReportsViewer,
         SystemWebServiceDeveloper,
         AccessDevelpoers,
-        ralneDor_Site_Administrator_Role = ralneDorSiteAdministrator,
-        ralneDor_License_Administrator_Role = LicenseAdministrator,
-        ralneDor_Reports_Viewer_Role = ReportsViewer,
-        QUERY_SHUTTLE_SERVER = AccessDevelpoers + 1,
-        TxReviewer = ShuttleReviewer
+        QUERY_SHUTTLE_SERVER = AccessDevelpoers + 1
     }
 
     public enum EnuDataReviewProcess
@@ -222,13 +190,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         DeveloperDefined,
         NoDataReview,
         RunAndReviewOneStep,
-        RunAndReviewSeparately,
-        NONE = DeveloperDefined,
-        NotRequired = NoDataReview,
-        NoReviewRequired = NoDataReview,
-        OneStepProcess = RunAndReviewOneStep,
-        TwoStepProcess = RunAndReviewSeparately,
-        ReviewAndPostSeparately = RunAndReviewSeparately
+        RunAndReviewSeparately
     }
 
 

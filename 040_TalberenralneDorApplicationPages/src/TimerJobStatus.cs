@@ -11,15 +11,9 @@ namespace Talberen.ralneDor.ApplicationPages.Common
 		NotStarted = 1,
 		Called = 2,
 		Completed = 3,
-		New = NotStarted,
-		Executing = Called,
-		Success = Completed,
 		Error,
 		Pending,
 		InQueue,
-		Enqueue = InQueue,
-		Queued = InQueue,
-		Scheduled = InQueue + 1,
-		WAITING = Pending
+		Scheduled = InQueue + 1
 	}
 }

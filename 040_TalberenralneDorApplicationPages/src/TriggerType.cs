@@ -13,7 +13,6 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         Weekly = 2,
         Monthly = 3,
         Yearly = 4,
-        Immediate = Yearly + 1,
-        OneTime = Once
+        Immediate = Yearly + 1
     }
 }

@@ -83,7 +83,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
         private static string PolicyConfigurationType(Talberen.ralneDor.ApplicationPages.Common.EnuProductType penuProductType)
         {
-            return penuProductType == Talberen.ralneDor.ApplicationPages.Common.EnuProductType.CentralShuttleQS ? "QUERY Server Policy Users" : "TRANSACTION Server Policy Users";
+            return penuProductType == Talberen.ralneDor.ApplicationPages.Common.EnuProductType.queryShuttle ? "QUERY Server Policy Users" : "TRANSACTION Server Policy Users";
         }
 
         /// <summary>

@@ -41,13 +41,13 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string strFilter = "INNER JOIN POLICYUSER ON POLICYUSER.POLICYID = POLICY.POLICYID " +
                 "WHERE POLICYUSER.SHUTTLEUSERNAME = @userName AND POLICY.SITECONFIGID = @siteConfigId " +
                 "AND POLICY.PRODUCTTYPEID " + pstrQsCompare + " @qsProductTypeId";
-            string strSql = penuPolicyAccessType == PolicyAccessType.PolicyAllowedAccess
+            string strSql = penuPolicyAccessType == PolicyAccessType.PolicyAllowedDayAccess
                 ? "SELECT ALLOWEDACCESS.* FROM ALLOWEDACCESS INNER JOIN POLICY ON POLICY.POLICYID = ALLOWEDACCESS.POLICYID " + strFilter
                 : PolicyHeaderSql + strFilter;
             return SqlHelper.ExecuteDataset(DBConnection.SQLDBConnection, CommandType.Text, strSql,
                 new SqlParameter("@userName", pstrUserName),
                 new SqlParameter("@siteConfigId", pintSiteConfigId),
-                new SqlParameter("@qsProductTypeId", (int)EnuProductType.CentralShuttleQS)).Tables[0];
+                new SqlParameter("@qsProductTypeId", (int)EnuProductType.queryShuttle)).Tables[0];
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                 "VALUES(@name, @perJob, @siteConfigId, @description, @allow, @disallow, @timeZoneId, @productTypeId, @user, GETDATE())",
                 new SqlParameter("@name", pstrName), new SqlParameter("@perJob", pintTransactionPerJob), new SqlParameter("@siteConfigId", pintSiteConfigId),
                 new SqlParameter("@description", pstrDescription), new SqlParameter("@allow", pstrAllowTransaction), new SqlParameter("@disallow", pstrDisallowTransaction),
-                new SqlParameter("@timeZoneId", pstrTimeZoneId), new SqlParameter("@productTypeId", (int)EnuProductType.SERVER_POLICY), new SqlParameter("@user", pstrCreatedBy)) > 0;
+                new SqlParameter("@timeZoneId", pstrTimeZoneId), new SqlParameter("@productTypeId", (int)EnuProductType.TransactionShuttle), new SqlParameter("@user", pstrCreatedBy)) > 0;
         }
 
         /// <summary>Adds a query policy.</summary>
@@ -128,7 +128,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                 new SqlParameter("@name", pstrName), new SqlParameter("@perRun", pintRecordsPerRun), new SqlParameter("@siteConfigId", pintSiteConfigId),
                 new SqlParameter("@description", pstrDescription), new SqlParameter("@allow", pstrAllowTable), new SqlParameter("@disallow", pstrDisallowTable),
                 new SqlParameter("@timeZoneId", pstrTimeZoneId), new SqlParameter("@levels", pintAllowedSystemUsageLevels),
-                new SqlParameter("@productTypeId", (int)EnuProductType.CentralShuttleQS), new SqlParameter("@user", pstrCreatedBy)) > 0;
+                new SqlParameter("@productTypeId", (int)EnuProductType.queryShuttle), new SqlParameter("@user", pstrCreatedBy)) > 0;
         }
 
         /// <summary>Updates a transaction policy.</summary>

@@ -57,7 +57,7 @@ namespace MelriTro.Foundations.Tests
             var job = Assert.Single(jobs.Added);
             var response = await c.Resolve<IJob>(job.ClassName).Run(job);
 
-            Assert.Equal(JobStatus.Success, response.status);
+            Assert.Equal(JobStatus.Completed, response.status);
             Assert.False(cache.GetValue("t^^^job", out int _));
         }
     }

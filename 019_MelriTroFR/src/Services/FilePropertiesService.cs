@@ -110,7 +110,7 @@ namespace MelriTro.FR.Services
                 #endregion 
 
                 #region          Scripts
-                case LibraryType.Script:
+                case LibraryType.Transaction:
                     var FileDetails2 = await fileInfoScriptRepository
                      .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreId && x.ScriptId == FileId  && x.IsLatest == true && x.State == (int)(DAL.Entities.Constants.State.Active)).SingleOrDefaultAsync();
                     return (FileDetails2, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
@@ -163,7 +163,7 @@ namespace MelriTro.FR.Services
                     break;
                 #endregion
                 #region          Scripts
-                case LibraryType.Script:
+                case LibraryType.Transaction:
                     //not support
                     break;
                 #endregion

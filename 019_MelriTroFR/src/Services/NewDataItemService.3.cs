@@ -53,7 +53,7 @@ namespace MelriTro.FR.Services
         private async Task<bool> TriggerWF(JObject JsonObj, DataFileMessageModel dataFileMsgModel, FR_FileInfo_DataFiles dataFile, Task<int> saveFile)
         {
             Logger.LogDebug("Entering");
-            if (dataFileMsgModel.StoreWorkFlowType != SharedInfra.Constant.WorkFlowType.None)
+            if (dataFileMsgModel.StoreWorkFlowType != SharedInfra.Constant.WorkFlowType.NoWorkFlow)
             {
                 // A message is queued in two cases. With no reviewer (null or Guid.Empty), the
                 // process must be "No Data Review Process" or anything other than the two

@@ -34,7 +34,7 @@ namespace MelriTro.FR.Services
             }
             bool boolWFPreference = false;
             // Check genTransactionWorkflow preference
-            if ((LibraryType)scriptMsgModel.LibraryType == LibraryType.Script || (LibraryType)scriptMsgModel.LibraryType == LibraryType.TransactionWorkflow)
+            if ((LibraryType)scriptMsgModel.LibraryType == LibraryType.Transaction || (LibraryType)scriptMsgModel.LibraryType == LibraryType.TransactionWorkflow)
                 boolWFPreference = preference.Result.GenTransactionWorkflowrequired;
             else
                 boolWFPreference = preference.Result.GenQueryScriptApproval;

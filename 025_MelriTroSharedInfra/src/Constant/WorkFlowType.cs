@@ -7,7 +7,6 @@ namespace MelriTro.SharedInfra.Constant
     public enum WorkFlowType
     {
         NoWorkFlow = 0,
-        None = NoWorkFlow,
         OOB = 1,
         UserDefined = 99,
         ReviewAndPost = 101,

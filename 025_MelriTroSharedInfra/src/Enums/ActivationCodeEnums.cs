@@ -31,8 +31,6 @@ namespace MelriTro.SharedInfra.Enums
         LicenseCreated = 14,
         FailedToCreateLicense = 15,
         FailedToSendToCRM = 16,
-        LicenseFileWriteFailed = 17,
-        LicenseFileTampered = LicenseFileTemperedOrInvalid,
-        Done = Completed
+        LicenseFileWriteFailed = 17
     }
 }

@@ -8,8 +8,6 @@ namespace MelriTro.SharedInfra.Enums
         SAPServer = 1,
         SAPLogonGroup,
         None,
-        AutoDetectRFCSwitch = 4,
-        ApplicationServerLogon = SAPServer,
-        LoadBalancingLogon = SAPLogonGroup
+        AutoDetectRFCSwitch = 4
     }
 }

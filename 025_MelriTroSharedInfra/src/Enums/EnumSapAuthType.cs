@@ -15,9 +15,6 @@ namespace MelriTro.SharedInfra.Enums
 		Login = 7,
 		SingleSignOn = 8,
 		SingleSignOnTicket = 9,
-		SncLogonWithUserPasswod = 10,
-		None = Default,
-		SNC = ActivateSNC,
-		EnterprisePortal = SAPEnterprisePortal
+		SncLogonWithUserPasswod = 10
 	}
 }

@@ -14,7 +14,6 @@ namespace MelriTro.SharedInfra.Enums
         WorkBench,
         Global,
         Runner,
-        System,
-        TeamSpace = Teamspace
+        System
     }
 }

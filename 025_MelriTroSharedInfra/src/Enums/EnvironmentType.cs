@@ -11,7 +11,6 @@ namespace MelriTro.SharedInfra.Enums
 		Staging =4,
 		SANDBOX = 5,
 		BASE_SANDBOX = 6,
-		POC = 7,
-		PRODUCTION = Production
+		POC = 7
 	}
 }

@@ -7,8 +7,6 @@ namespace MelriTro.SharedInfra.Enums
     {
         SQL = 1,
         WindowsSpecific,
-        WindowsAppPool,
-        MIXED = WindowsSpecific,
-        WINDOWS = WindowsAppPool
+        WindowsAppPool
     }
 }

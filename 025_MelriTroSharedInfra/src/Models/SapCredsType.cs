@@ -7,8 +7,6 @@ namespace MelriTro.SharedInfra.Models
 	{
 		SapServerCreds,
 
-		WindowsCreds,
-
-		SAP = SapServerCreds
+		WindowsCreds
 	}
 }

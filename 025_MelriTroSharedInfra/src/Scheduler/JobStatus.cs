@@ -16,12 +16,6 @@ namespace MelriTro.SharedInfra.Scheduler
         Error = 2,
         Reschedule = 3,
         ErrorRetrying = 4,
-        CompletedWithError = 5,
-
-        // The same outcomes under the other names the jobs report them by.
-        Success = Completed, Complete = Completed,
-        Failed = Error, Errored = Error,
-        Warning = Waiting, Pending = Waiting, Submitted = Waiting,
-        Running = Reschedule, Rescheduled = Reschedule, Resume = Reschedule, BackOff = Reschedule, NotStarted = Reschedule
+        CompletedWithError = 5
     }
 }

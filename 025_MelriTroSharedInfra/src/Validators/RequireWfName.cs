@@ -12,7 +12,7 @@ namespace MelriTro.SharedInfra.Validators
             {
                 return ValidationResult.Success;
             }
-            else if ((model.workFlowType == Constant.WorkFlowType.None) && string.IsNullOrEmpty(model.WorkFlowName))
+            else if ((model.workFlowType == Constant.WorkFlowType.NoWorkFlow) && string.IsNullOrEmpty(model.WorkFlowName))
             {
                 return ValidationResult.Success;
             }

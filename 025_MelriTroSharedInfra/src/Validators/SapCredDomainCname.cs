@@ -8,7 +8,7 @@ namespace MelriTro.SharedInfra.Validators
         protected override ValidationResult IsValid(object value, ValidationContext validationContext)
         {
             SapCredsPut model = (SapCredsPut)validationContext.ObjectInstance;
-            if ((model.ConnectionType == SapCredsType.SAP) && !string.IsNullOrEmpty(model.ConnectionName))
+            if ((model.ConnectionType == SapCredsType.SapServerCreds) && !string.IsNullOrEmpty(model.ConnectionName))
             {
                 return ValidationResult.Success;
             }

@@ -54,7 +54,7 @@ namespace MelriTro.UG.Executor
                     foreach (string svc in serviceId)
                         SetPermission(Guid.Parse(svc), "AutoRunFile", MessageType.TenantQueue, givePermissions, createSubscriptionOn);
                     jobResponse.JobId = jobModel.JobId;
-                    jobResponse.status = JobStatus.Pending;
+                    jobResponse.status = JobStatus.Waiting;
                     break;
                 default:
                     break;

@@ -31,7 +31,7 @@ namespace MelriTro.UG.Executor
             await roiService.SyncLogsToConnect(TenantId);
 
             // Reports Pending and leaves the job id and reschedule time unset.
-            jobResponse.status = SharedInfra.Scheduler.JobStatus.Pending;
+            jobResponse.status = SharedInfra.Scheduler.JobStatus.Waiting;
             return jobResponse;
         }
     }

@@ -60,7 +60,7 @@ namespace MelriTro.UG.Services
         {
             var serviceResponse = new ServiceResponse<bool>();
             var states = new int[] { (int)ActivationProcessState.Starting, (int)ActivationProcessState.SentToCrm, (int)ActivationProcessState.FailedToSendToCRM
-            , (int)ActivationProcessState.LicenseFileWriteFailed,(int)ActivationProcessState.LicenseCreated,(int)ActivationProcessState.Done };
+            , (int)ActivationProcessState.LicenseFileWriteFailed,(int)ActivationProcessState.LicenseCreated,(int)ActivationProcessState.Completed };
             var result = this.activationCodeRepository.GetActivationByCodeForStates(code, tenantId, states);
             if (result == null || result.Count == 0)
             {
@@ -267,7 +267,7 @@ namespace MelriTro.UG.Services
                 else
                 {
                     // Update Status: Tempered file
-                     ac.State = (int)ActivationProcessState.LicenseFileTampered;
+                     ac.State = (int)ActivationProcessState.LicenseFileTemperedOrInvalid;
                      this.activationCodeRepository.Update(ac);
                      await this.activationCodeRepository.SaveChangesAsync();
                      return response;

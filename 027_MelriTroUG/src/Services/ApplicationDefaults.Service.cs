@@ -84,7 +84,7 @@ namespace MelriTro.UG.Services
                             teamspaceId = null;
                             solutionId = null;
                             break;
-                        case EnumScope.TeamSpace:
+                        case EnumScope.Teamspace:
                             if (item.TeamspaceId == null)
                             {
                                 response.ResponseStatus = SharedInfra.ResponseStatus.ValidationError;

@@ -38,10 +38,10 @@ namespace MelriTro.UG.Services
             {
                 // A list built by ToList is never null, so only the Count check below can succeed.
                 // LoggedInUserId.Value throws if no user is logged in.
-                userDefaultsInDB = applicationDefaultDal.Get(x => x.TeamspaceId == teamSpaceId && x.Scope == (byte)EnumScope.TeamSpace && x.ResourceType == (byte)EnumResource.User && x.KeyCategory == enumKeyCategory && x.UserId == finxContext.LoggedInUserId.Value).ToList();
+                userDefaultsInDB = applicationDefaultDal.Get(x => x.TeamspaceId == teamSpaceId && x.Scope == (byte)EnumScope.Teamspace && x.ResourceType == (byte)EnumResource.User && x.KeyCategory == enumKeyCategory && x.UserId == finxContext.LoggedInUserId.Value).ToList();
                 if (userDefaultsInDB == null || userDefaultsInDB.Count() == 0)
                 {
-                    List<ApplicationDefaults> applicationDefault = applicationDefaultDal.Get(x => x.TeamspaceId == teamSpaceId && x.Scope == (byte)EnumScope.TeamSpace && x.ResourceType == (byte)EnumResource.Tenant && x.KeyCategory == enumKeyCategory).ToList();
+                    List<ApplicationDefaults> applicationDefault = applicationDefaultDal.Get(x => x.TeamspaceId == teamSpaceId && x.Scope == (byte)EnumScope.Teamspace && x.ResourceType == (byte)EnumResource.Tenant && x.KeyCategory == enumKeyCategory).ToList();
                     if (applicationDefault == null || applicationDefault.Count() == 0)
                     {
                         response.ResponseStatus = ResponseStatus.NotFound;
@@ -73,7 +73,7 @@ namespace MelriTro.UG.Services
                         Appdefaults.Key = x.Key;
                         Appdefaults.KeyCategory = enumKeyCategory;
                         Appdefaults.KeyValue = x.KeyValue;
-                        Appdefaults.Scope = (byte)EnumScope.TeamSpace;
+                        Appdefaults.Scope = (byte)EnumScope.Teamspace;
                         // The value returned by Add is collected, not the local object, so the
                         // response is built from what the data layer hands back.
                         userDefaultsInDB.Add(applicationDefaultDal.Add(Appdefaults));
@@ -86,7 +86,7 @@ namespace MelriTro.UG.Services
             }
             else if (enumResource == (byte)EnumResource.Tenant)
             {
-                userDefaultsInDB = applicationDefaultDal.Get(x => x.TeamspaceId == teamSpaceId && x.Scope == (byte)EnumScope.TeamSpace && x.ResourceType == (byte)EnumResource.Tenant && x.KeyCategory == (byte)enumKeyCategory).ToList();
+                userDefaultsInDB = applicationDefaultDal.Get(x => x.TeamspaceId == teamSpaceId && x.Scope == (byte)EnumScope.Teamspace && x.ResourceType == (byte)EnumResource.Tenant && x.KeyCategory == (byte)enumKeyCategory).ToList();
                 if (userDefaultsInDB == null || userDefaultsInDB.Count() == 0)
                 {
                     response.ResponseStatus = ResponseStatus.NotFound;
@@ -250,7 +250,7 @@ namespace MelriTro.UG.Services
             List<ApplicationDefaults> userDefaultsInDB = new List<ApplicationDefaults>();
             if (enumResource == (byte)EnumResource.User)
             {
-                userDefaultsInDB = applicationDefaultDal.Get(x => x.TeamspaceId == teamSpaceId && x.Scope == (byte)EnumScope.TeamSpace && x.ResourceType == (byte)EnumResource.User && x.KeyCategory == enumKeyCategory && x.UserId == finxContext.LoggedInUserId.Value && x.Key == Key).ToList();
+                userDefaultsInDB = applicationDefaultDal.Get(x => x.TeamspaceId == teamSpaceId && x.Scope == (byte)EnumScope.Teamspace && x.ResourceType == (byte)EnumResource.User && x.KeyCategory == enumKeyCategory && x.UserId == finxContext.LoggedInUserId.Value && x.Key == Key).ToList();
                 // No copy from the tenant rows is made here, unlike in GetTeamSpaceDefault.
                 if (userDefaultsInDB == null || userDefaultsInDB.Count() == 0)
                 {
@@ -263,7 +263,7 @@ namespace MelriTro.UG.Services
             }
             else if (enumResource == (byte)EnumResource.Tenant)
             {
-                userDefaultsInDB = applicationDefaultDal.Get(x => x.TeamspaceId == teamSpaceId && x.Scope == (byte)EnumScope.TeamSpace && x.ResourceType == (byte)EnumResource.Tenant && x.KeyCategory == (byte)enumKeyCategory && x.Key == Key).ToList();
+                userDefaultsInDB = applicationDefaultDal.Get(x => x.TeamspaceId == teamSpaceId && x.Scope == (byte)EnumScope.Teamspace && x.ResourceType == (byte)EnumResource.Tenant && x.KeyCategory == (byte)enumKeyCategory && x.Key == Key).ToList();
                 if (userDefaultsInDB == null || userDefaultsInDB.Count() == 0)
                 {
                     response.ResponseStatus = ResponseStatus.NotFound;

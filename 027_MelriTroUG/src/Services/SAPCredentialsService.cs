@@ -35,7 +35,7 @@ namespace MelriTro.UG.Services
         {
             logger.LogDebug("Entering");
             var serviceResponse = new ServiceResponse<Guid>();
-            if (sapServerConfig_Model.ConnectionType == SapCredsType.SAP)
+            if (sapServerConfig_Model.ConnectionType == SapCredsType.SapServerCreds)
             {
                 SapServerLogonType authDetails = sapCredsRepository.GetSAPServerAuthType(x => x.ConnectionName == sapServerConfig_Model.ConnectionName.Trim(), finxContext.TeamspaceId);
                 if (authDetails == null)
@@ -68,7 +68,7 @@ namespace MelriTro.UG.Services
                                 return serviceResponse;
                             }
                                 break;
-                        case EnumSapAuthType.EnterprisePortal:
+                        case EnumSapAuthType.SAPEnterprisePortal:
                             if (Convert.ToInt32(authOptions["EP_Logon_Using"]) == 1)
                             {
                                 if (string.IsNullOrEmpty(sapServerConfig_Model.ConnectionDetail.SAPUserName) || string.IsNullOrEmpty(sapServerConfig_Model.ConnectionDetail.SAPPassWord))
@@ -311,7 +311,7 @@ namespace MelriTro.UG.Services
                             return serviceResponse;
                         }
                         break;
-                    case EnumSapAuthType.EnterprisePortal:
+                    case EnumSapAuthType.SAPEnterprisePortal:
                         if (Convert.ToInt32(authOptions["EP_Logon_Using"]) == 1)
                         {
                             if (string.IsNullOrEmpty(sapCredsPut.ConnectionDetail.SAPUserName) || string.IsNullOrEmpty(sapCredsPut.ConnectionDetail.SAPPassWord))

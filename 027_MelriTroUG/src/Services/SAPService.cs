@@ -108,7 +108,7 @@ namespace MelriTro.UG.Services
             _sapServerConfiguration.CreatedDate = _sapServerConfiguration.ModifiedDate = DateTime.UtcNow;
             _sapServerConfiguration.TenantId = finxContext.TenantId.Value;
 
-            if (sapServer.LogonType == EnumLogonType.ApplicationServerLogon)
+            if (sapServer.LogonType == EnumLogonType.SAPServer)
             {
                 // For application-server logon the message-server fields are blanked before
                 // serialization, so the stored JSON only carries the fields of the chosen logon
@@ -282,7 +282,7 @@ namespace MelriTro.UG.Services
             // and option fields are rewritten.
             isExist.LogonType = (int)sapServer.LogonType;
 
-            if (sapServer.LogonType == EnumLogonType.ApplicationServerLogon)
+            if (sapServer.LogonType == EnumLogonType.SAPServer)
             {
                 sapServer.LogonOptions.MessageServerHost = null;
                 sapServer.LogonOptions.MessageServerPort = null;
@@ -707,7 +707,7 @@ namespace MelriTro.UG.Services
 
             switch (sapServerConfig_Model.LogonType)
             {
-                case EnumLogonType.ApplicationServerLogon:
+                case EnumLogonType.SAPServer:
                     if (sapServerConfig_Model.LogonOptions==null)
                     {
                         _logger.LogError("LogonOptions are required");
@@ -728,7 +728,7 @@ namespace MelriTro.UG.Services
                         serviceResponse.AddError("InstanceNo_Is_Required", "InstanceNo_Is_Required");
                     }
                     break;
-                case EnumLogonType.LoadBalancingLogon:
+                case EnumLogonType.SAPLogonGroup:
                     if (sapServerConfig_Model.LogonOptions == null)
                     {
                         _logger.LogError("LogonOptions are required");
@@ -758,7 +758,7 @@ namespace MelriTro.UG.Services
                     break;
             }
 
-            if (sapServerConfig_Model.AuthType != EnumSapAuthType.None)
+            if (sapServerConfig_Model.AuthType != EnumSapAuthType.Default)
             {
                 // A missing AuthOptions is reported once here. The per-type checks below guard
                 // against null so that no second error is added.
@@ -769,14 +769,14 @@ namespace MelriTro.UG.Services
                 }
                 switch (sapServerConfig_Model.AuthType)
                 {
-                    case EnumSapAuthType.SNC:
+                    case EnumSapAuthType.ActivateSNC:
                         if (sapServerConfig_Model.AuthOptions!=null && String.IsNullOrEmpty(sapServerConfig_Model.AuthOptions.SNCName))
                         {
                             serviceResponse.AddError("SNCName_Is_Required", "SNCName_Is_Required");
                             _logger.LogError("SNCName is required");
                         }
                         break;
-                    case EnumSapAuthType.EnterprisePortal:
+                    case EnumSapAuthType.SAPEnterprisePortal:
                         if (sapServerConfig_Model.AuthOptions!=null && String.IsNullOrEmpty(sapServerConfig_Model.AuthOptions.EPURL))
                         {
                             serviceResponse.AddError("Enterprise_Portal_URL_Is_Required", "Enterprise_Portal_URL_Is_Required");
@@ -813,7 +813,7 @@ namespace MelriTro.UG.Services
                             _logger.LogError("CyberSafe SSO Partner is required");
                         }
                         break;
-                    case EnumSapAuthType.None:
+                    case EnumSapAuthType.Default:
                         break;
                 }
             }

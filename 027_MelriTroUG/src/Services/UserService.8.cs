@@ -110,7 +110,7 @@ namespace MelriTro.UG.Services
             }
 
             // DataPreparation libraries are reported under the Excel property of the model.
-            List<Guid> ExcelLibsSSID = libs.Where(x => x.Type == (byte)LibraryType.DataPreparation).Select(x => x.SSID).ToList(); //Get all DataPreparation sslds from the list
+            List<Guid> ExcelLibsSSID = libs.Where(x => x.Type == (byte)LibraryType.ExcelSolution).Select(x => x.SSID).ToList(); //Get all DataPreparation sslds from the list
             userPermissionModel.Excel = new SolutionPermissionModel();
             if (ExcelLibsSSID.Count > 0) {
                 userPermissionModel.Excel.Create = userPermissionMaskDetails.Exists(x => ExcelLibsSSID.Contains(x.SSID) && x.Mask >> (int)LibraryPermissionId.CreateLibrary == 1);
@@ -133,7 +133,7 @@ namespace MelriTro.UG.Services
             }
 
             // SmartForms libraries are reported under the Form property of the model.
-            List<Guid> FormLibsSSID = libs.Where(x => x.Type == (byte)LibraryType.SmartForms).Select(x => x.SSID).ToList(); //Get all Form sslds from the list
+            List<Guid> FormLibsSSID = libs.Where(x => x.Type == (byte)LibraryType.FormSolution).Select(x => x.SSID).ToList(); //Get all Form sslds from the list
             userPermissionModel.Form = new SolutionPermissionModel();
             if (FormLibsSSID.Count() > 0) {
                 userPermissionModel.Form.Create = userPermissionMaskDetails.Exists(x => FormLibsSSID.Contains(x.SSID) && x.Mask >> (int)LibraryPermissionId.CreateLibrary == 1);

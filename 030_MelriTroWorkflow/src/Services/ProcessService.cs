@@ -808,9 +808,9 @@ namespace MelriTro.Workflow.Services
                     WFActivityDefModel actDef = procDefModel.WFActivityDef.Where(x => x.InternalTag == assignment.InternalTag).FirstOrDefault();
                     // Gateway assignments (Join, MultipleSplit, Split) are not counted; every
                     // other task that is Assigned or in Review is.
-                    if (((actDef.Type != WFActivityType.Join)
-                        && (actDef.Type != WFActivityType.MultipleSplit)
-                        && (actDef.Type != WFActivityType.Split))
+                    if (((actDef.Type != WFActivityType.And)
+                        && (actDef.Type != WFActivityType.And)
+                        && (actDef.Type != WFActivityType.Xor))
                         || (actDef.Type == WFActivityType.Finite))
                     {
                         activeCount++;

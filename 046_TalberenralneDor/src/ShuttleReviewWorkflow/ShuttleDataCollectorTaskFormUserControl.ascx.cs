@@ -190,7 +190,7 @@ namespace Talberen.ralneDor.ShuttleReviewWorkflow
                     case EnuFileType.FileBase:
                     case EnuFileType.MultiplralneDorBase:
                     case EnuFileType.MultipleScriptBase:
-                        dsetPrefrences = ShuttleServices.GetSitePrefrences(Web.Url, EnuProductType.Central);
+                        dsetPrefrences = ShuttleServices.GetSitePrefrences(Web.Url, EnuProductType.ralneDor);
                         drowPrefrence = dsetPrefrences.Tables[0].Rows[0];
 
                         if (Convert.ToBoolean(drowPrefrence["ShuttleFileApproval"]) == false)
@@ -288,7 +288,7 @@ namespace Talberen.ralneDor.ShuttleReviewWorkflow
                 {
                     bool blnUploadTypeFile = false;
 
-                    dsetPrefrences = ShuttleServices.GetSitePrefrences(Web.Url, EnuProductType.Central);
+                    dsetPrefrences = ShuttleServices.GetSitePrefrences(Web.Url, EnuProductType.ralneDor);
                     drowPrefrence = dsetPrefrences.Tables[0].Rows[0];
                     SPUser reviewer = null;
 
@@ -654,7 +654,7 @@ namespace Talberen.ralneDor.ShuttleReviewWorkflow
                         divSchedule.Visible = false;
 
 
-                        dsetPrefrences = ShuttleServices.GetSitePrefrences(Web.Url, EnuProductType.Central);
+                        dsetPrefrences = ShuttleServices.GetSitePrefrences(Web.Url, EnuProductType.ralneDor);
                         drowPrefrence = dsetPrefrences.Tables[0].Rows[0];
 
                         if (Convert.ToBoolean(drowPrefrence["ALLOWAUTOPOST"]))
@@ -877,7 +877,7 @@ namespace Talberen.ralneDor.ShuttleReviewWorkflow
 
             dtblDataReviewProcess = dtblReviewProcess;
 
-            dsetPrefrences = ShuttleServices.GetSitePrefrences(Web.Url, EnuProductType.Central);
+            dsetPrefrences = ShuttleServices.GetSitePrefrences(Web.Url, EnuProductType.ralneDor);
             drowPrefrence = dsetPrefrences.Tables[0].Rows[0];
             // This site preference is used directly as a dropdown index, not looked up by value.
             // Any value above 0 forces that entry and locks the dropdown, both here and in each
@@ -1049,7 +1049,7 @@ namespace Talberen.ralneDor.ShuttleReviewWorkflow
                 case EnuFileType.FileBase:
                 case EnuFileType.MultiplralneDorBase:
                 case EnuFileType.MultipleScriptBase:
-                    dsetPrefrences = ShuttleServices.GetSitePrefrences(Web.Url, EnuProductType.Central);
+                    dsetPrefrences = ShuttleServices.GetSitePrefrences(Web.Url, EnuProductType.ralneDor);
                     drowPrefrence = dsetPrefrences.Tables[0].Rows[0];
                     // With site approval off, the reviewer label shows the "no review required"
                     // text instead of a login. Other code checks only that the label is not empty,

@@ -1685,7 +1685,7 @@ namespace Talberen.ralneDor.Workflows
                 // run-complete mail read it back as text.
                 item["ApprovalDate"] = DateTime.Now;
             }
-            else if (enuDataReviewSelected == EnuDataReviewProcess.ReviewAndPostSeparately)
+            else if (enuDataReviewSelected == EnuDataReviewProcess.RunAndReviewSeparately)
             {
                 item["ApprovalDate"] = DateTime.Now;
                 if (item["Reviewer"] != null)
@@ -1702,7 +1702,7 @@ namespace Talberen.ralneDor.Workflows
                     throw new Exception(SPResources.GetLocalizedString<string>(Talberen.ralneDor.Localization.Resources.Talberen_Common.ResourceManager.BaseName, () => Talberen_Common.Messages_IDM_ReviewerNotFound));
                 }
             }
-            else if (enuDataReviewSelected == EnuDataReviewProcess.NoReviewRequired)
+            else if (enuDataReviewSelected == EnuDataReviewProcess.NoDataReview)
             {
                 item["ApprovalDate"] = DateTime.Now;
                 if (item["Author"] != null)
@@ -2520,7 +2520,7 @@ namespace Talberen.ralneDor.Workflows
             objTimerJobTask.AddUpdateJobToQueue(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, fileUrl,
                 ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Name, 
                 ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item,
-                0, DateTime.Now, System.Guid.Empty, TimerJobStatus.Queued, objRunDateTime,
+                0, DateTime.Now, System.Guid.Empty, TimerJobStatus.InQueue, objRunDateTime,
                 ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Site.WebApplication.Id,
                 SPResources.GetPropertyName<string>(() => Talberen_Common._TimerJobType_IDS_AutoPost__),
                 strRunner, requestedBy, requestedfor, false, DateTime.Now, string.Empty, string.Empty, string.Empty,

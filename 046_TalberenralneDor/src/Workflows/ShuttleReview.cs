@@ -320,7 +320,7 @@ namespace Talberen.ralneDor.Workflows
                 item["RunnerRequired"] = true;
 
                 // ToString() needs DataReviewProcess to hold a value; a null field throws here.
-                if (CommonFunctions.GetDataReviewProcessFromName(item["DataReviewProcess"].ToString()) == EnuDataReviewProcess.NONE)
+                if (CommonFunctions.GetDataReviewProcessFromName(item["DataReviewProcess"].ToString()) == EnuDataReviewProcess.DeveloperDefined)
                 {
                     item["RunnerRequired"] = false;
                 }
@@ -384,7 +384,7 @@ namespace Talberen.ralneDor.Workflows
             item["SAPSystemID"] = string.Empty;
             item["SAPClient"] = string.Empty;
 
-            DataSet ds = ShuttleServices.GetSitePrefrences(WorkflowProperties.Web.Url, EnuProductType.ShuttleConnect);
+            DataSet ds = ShuttleServices.GetSitePrefrences(WorkflowProperties.Web.Url, EnuProductType.TransactionShuttle);
             // Assumes the site-preference service returns at least one row; an empty table throws
             // here, and the fault handler then terminates the workflow.
             DataRow sitePrefrence = ds.Tables[0].Rows[0];
@@ -957,7 +957,7 @@ namespace Talberen.ralneDor.Workflows
                 currentItem["RunnerRequired"] = true;
 
                 // ToString() needs DataReviewProcess to hold a value; null throws.
-                if (CommonFunctions.GetDataReviewProcessFromName(currentItem["DataReviewProcess"].ToString()) == EnuDataReviewProcess.NONE)
+                if (CommonFunctions.GetDataReviewProcessFromName(currentItem["DataReviewProcess"].ToString()) == EnuDataReviewProcess.DeveloperDefined)
                 {
                     currentItem["RunnerRequired"] = false;
                 }
@@ -1012,7 +1012,7 @@ namespace Talberen.ralneDor.Workflows
                         // GetListItem throws if the listed path does not exist in this web.
                         currentListItem = WorkflowProperties.Web.GetListItem(strFilePath);
                         currentListItem["RunnerRequired"] = true;
-                        if (CommonFunctions.GetDataReviewProcessFromName(currentListItem["DataReviewProcess"].ToString()) == EnuDataReviewProcess.NONE)
+                        if (CommonFunctions.GetDataReviewProcessFromName(currentListItem["DataReviewProcess"].ToString()) == EnuDataReviewProcess.DeveloperDefined)
                         {
                             currentListItem["RunnerRequired"] = false;
                         }

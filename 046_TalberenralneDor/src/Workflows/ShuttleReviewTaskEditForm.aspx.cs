@@ -50,7 +50,7 @@ namespace Talberen.ralneDor.Workflows
         protected string strPageHeader;
         string strItemUrl = string.Empty;
         ArrayList alstFields = new ArrayList();
-        EnuFileType objEnuFileType = EnuFileType.Shuttle;
+        EnuFileType objEnuFileType = EnuFileType.ShuttleFile;
 
         /// <summary>
         /// Initializes the culture info
@@ -91,7 +91,7 @@ namespace Talberen.ralneDor.Workflows
                 // postbacks, so they are rebuilt on every request before any handler runs.
                 strItemUrl = GetListItemUrl();
                 objEnuFileType = CommonFunctions.GetFileType(strItemUrl);
-                if (objEnuFileType == EnuFileType.Data)
+                if (objEnuFileType == EnuFileType.DataFile)
                 {
                     lblSelectReviewerDesc.Text = SPResources.GetLocalizedString<String>(Talberen_Common.ResourceManager.BaseName, () => Talberen_Common.Messages_IDM_SelectReviewerDesc_Data);
                     strPageTitle = strPageHeader = SPResources.GetLocalizedString<String>(Talberen_Common.ResourceManager.BaseName, () => Talberen_Common.Messages_IDM_ReviewTaskTitle_Data);
@@ -108,7 +108,7 @@ namespace Talberen.ralneDor.Workflows
                 {
                     Logger.Debug("Page load started.");
 
-                    if (objEnuFileType == EnuFileType.Data)
+                    if (objEnuFileType == EnuFileType.DataFile)
                     {
                         divSelectedReviewer.Visible = false;
                         alstFields.Clear();                    
@@ -310,7 +310,7 @@ namespace Talberen.ralneDor.Workflows
 
                         // A rejected data file keeps its stored SAP system and client, because
                         // only approve and reassign rewrite them.
-                        if (objEnuFileType == EnuFileType.Data && !ddlStatus.SelectedItem.Value.Equals("2"))
+                        if (objEnuFileType == EnuFileType.DataFile && !ddlStatus.SelectedItem.Value.Equals("2"))
                         {
                             blnIsAutoPost = IsFileAutoPost(phstItemFields);
 
@@ -374,7 +374,7 @@ namespace Talberen.ralneDor.Workflows
                             DataSet objDataSet = ShuttleServices.GetSitePrefrences(Web.Url, EnuProductType.Workflow);
                             DataRow objDataRow = objDataSet.Tables[0].Rows[0];
 
-                            if (objEnuFileType == EnuFileType.Data)
+                            if (objEnuFileType == EnuFileType.DataFile)
                             {
                                 // Data and transaction files each have their own setting that
                                 // decides whether a rejection needs a comment. Whitespace-only
@@ -517,7 +517,7 @@ namespace Talberen.ralneDor.Workflows
             // The file type is read again from the item url and does not depend on the page field.
             EnuFileType objEnuFileType = CommonFunctions.GetFileType(strItemUrl);
              
-            if (objEnuFileType == EnuFileType.Data)
+            if (objEnuFileType == EnuFileType.DataFile)
             {
                 // Reviewers are fetched for the current user, split by file type.
                 objReviewers = ShuttleServices.GetDataReviewers_XML(Web.Url, SPContext.Current.Web.CurrentUser.LoginName );
@@ -555,7 +555,7 @@ namespace Talberen.ralneDor.Workflows
                 strValidationMessage = SPResources.GetLocalizedString<String>(Talberen_Common.ResourceManager.BaseName, () => Talberen_Common.IDM_SelectReviewer);
             }
 
-            if (pobjEnuFileType == EnuFileType.Data)
+            if (pobjEnuFileType == EnuFileType.DataFile)
             {                
                 alstFields.Clear();
                 alstFields.Add("SAPSystemID");
@@ -677,14 +677,14 @@ namespace Talberen.ralneDor.Workflows
             else
             {
                 Roles objRoles = new Roles();
-                if (objEnuFileType == EnuFileType.Data)
+                if (objEnuFileType == EnuFileType.DataFile)
                 {
                     bFlag = objRoles.CheckRole(EnuUserRolesOnServer.DataReviewer, Web);
                     strMsg = SPResources.GetLocalizedString<String>(Talberen_Common.ResourceManager.BaseName, () => Talberen_Common.Messages_IDM_DataRevRoleReqd);
                 }
                 else
                 {
-                    bFlag = objRoles.CheckRole(EnuUserRolesOnServer.TxReviewer, Web);
+                    bFlag = objRoles.CheckRole(EnuUserRolesOnServer.ShuttleReviewer, Web);
                     strMsg = SPResources.GetLocalizedString<String>(Talberen_Common.ResourceManager.BaseName, () => Talberen_Common.Messages_IDM_TxRevRoleReqd);
                 }
 

@@ -7,9 +7,6 @@ namespace Talberen.Core.FinxServiceProxy.Data.Models.SubmissionModel
     {
         Single = 0,
         Link = 1,
-        Multi = 2,
-        // Names the multiple-file Tx converter uses: a "(Link)" destination is a reference, any other is reusable.
-        Reference = Link,
-        Reusable = Multi
+        Multi = 2
     }
 }

@@ -44,7 +44,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
                     // Always writes to the first ScriptInfo entry, so with several metadata
                     // documents the last one's destination sets the type of the first. A
                     // destination ending in "(Link)" marks a reference; anything else is reusable.
-                    submissionDataModel.ScriptInfo[0].MultipleScriptType = documentItem.FileDestination.EndsWith("(Link)") ? MultipleScriptType.Reference : MultipleScriptType.Reusable;
+                    submissionDataModel.ScriptInfo[0].MultipleScriptType = documentItem.FileDestination.EndsWith("(Link)") ? MultipleScriptType.Link : MultipleScriptType.Multi;
                 }
                 if (documentItem.GetFileType().Equals("ScriptFiles"))
                 {

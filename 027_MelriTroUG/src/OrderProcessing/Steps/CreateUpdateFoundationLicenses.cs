@@ -120,10 +120,10 @@ namespace MelriTro.UG.OrderProcessing.Steps
                         // Environment and type are compared with a lower-cased enum name, so the
                         // order must send them in lower case; any value that does not match stays
                         // PRODUCTION or FOUNDATION.
-                        EnvironmentType envType = EnvironmentType.PRODUCTION;
-                        if (env.Equals(EnvironmentType.PRODUCTION.ToString().ToLower()))
+                        EnvironmentType envType = EnvironmentType.Production;
+                        if (env.Equals(EnvironmentType.Production.ToString().ToLower()))
                         {
-                            envType = EnvironmentType.PRODUCTION;
+                            envType = EnvironmentType.Production;
                         }
                         else if (env.Equals(EnvironmentType.SANDBOX.ToString().ToLower()))
                         {

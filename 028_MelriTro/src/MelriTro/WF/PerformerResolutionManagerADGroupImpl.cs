@@ -455,7 +455,7 @@ namespace MelriTro.WF
 
                 // Only TEAMFROMROLE and PERSONFROMROLE produce performers. Any other performer
                 // type returns an empty list even when the group has members.
-                if (performer.Type == WFPerformerType.TEAMFROMROLE)
+                if (performer.Type == WFPerformerType.TeamFromRole)
                 {
                     logger.LogInformation("TeamFromRole - assigning to all group members");
 
@@ -486,7 +486,7 @@ namespace MelriTro.WF
                         }
                     }
                 }
-                else if (performer.Type == WFPerformerType.PERSONFROMROLE)
+                else if (performer.Type == WFPerformerType.PersonFromRole)
                 {
                     logger.LogInformation("PersonFromRole - assigning to first group member");
 

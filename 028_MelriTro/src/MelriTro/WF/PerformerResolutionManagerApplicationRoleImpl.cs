@@ -183,7 +183,7 @@ namespace MelriTro.WF
                                 return (x.UserName == currentUser);
                             });
                         }
-                        if (thePerformerDefModel.Type == WFPerformerType.OneOne)
+                        if (thePerformerDefModel.Type == WFPerformerType.Person)
                         {
                             int i = 0;
                             if (theUsersForRole != null && theUsersForRole.Count > i)
@@ -236,7 +236,7 @@ namespace MelriTro.WF
         }
         public List<UserModel> GetPool(PerformerResolutionManagerGetPoolContext PoolContext)
         {
-            WFPerformerType type = WFPerformerType.One;
+            WFPerformerType type = WFPerformerType.PersonFromRole;
 
             List<UserModel> usermodel = new List<UserModel>();
             var theProcess = PoolContext.Process;

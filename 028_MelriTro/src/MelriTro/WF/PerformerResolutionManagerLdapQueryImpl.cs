@@ -231,7 +231,7 @@ namespace MelriTro.WF
 		public override async Task<ParticipantResolverResult> GetUsers(PerformerResolutionManagerGetMarkupContext theContext)
 		{
 			WFPerformerDefModel thePerformer = theContext.PerformerDefModel;
-			bool isTeam = (thePerformer.Type == WFPerformerType.Team);
+			bool isTeam = (thePerformer.Type == WFPerformerType.TeamFromRole);
 			string theCurrentUserName = theContext.CurrentUserName;
             ParticipantResolverResultType resultType = ParticipantResolverResultType.Users;
             List<UserModel> ldapUsers = new List<UserModel>();
@@ -300,7 +300,7 @@ namespace MelriTro.WF
 		public string GetMarkup(PerformerResolutionManagerGetMarkupContext theContext)
 		{
 			WFPerformerDefModel thePerformer = theContext.PerformerDefModel;
-			bool isTeam = (thePerformer.Type == WFPerformerType.Team);
+			bool isTeam = (thePerformer.Type == WFPerformerType.TeamFromRole);
 			System.Collections.Hashtable theUserIdTable = theContext.UserIdTable;
 			WFProcDefModel theProcDef = theContext.ProcDefModel;
 			Guid theTeamspaceId = theContext.TeamspaceId;

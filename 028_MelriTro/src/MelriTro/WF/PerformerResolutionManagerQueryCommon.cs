@@ -366,7 +366,7 @@ namespace MelriTro.WF
 								theFieldName = "RecipientId_" + theUniqueIdentifier.ToString() + "_" + theProcessDef.ID.ToString();
 								markupStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" id=\\\"" + theFieldName + "\\\" name=\\\"" + theFieldName + "\\\" value=\\\"" + theUuid + "\\\">\";");
 							}
-							if (thePerformer.Type == WFPerformerType.ResolvedSingle)
+							if (thePerformer.Type == WFPerformerType.PersonFromRole)
 							{
 								break;
 							}
@@ -523,7 +523,7 @@ namespace MelriTro.WF
 
 				if (userList != null && userList.Count > 0)
 				{
-					if (thePerformer.Type == WFPerformerType.ResolvedSingle && userList.Count > 1)
+					if (thePerformer.Type == WFPerformerType.PersonFromRole && userList.Count > 1)
 					{
 						userList.RemoveRange(1, userList.Count - 1);
 					}

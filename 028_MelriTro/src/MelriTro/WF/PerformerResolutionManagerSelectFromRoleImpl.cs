@@ -43,7 +43,7 @@ namespace MelriTro.WF
 			WFPerformerDefModel performerDefModel = theContext.PerformerDefModel;
 			WFProcessModel process = theContext.Process;
 
-			if (performerDefModel.Type == WFPerformerType.User &&
+			if (performerDefModel.Type == WFPerformerType.Person &&
 				performerDefModel.Name != "Originator" &&
 				performerDefModel.Name != "ProcessOwner")
 			{

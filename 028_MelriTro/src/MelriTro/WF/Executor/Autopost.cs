@@ -407,7 +407,7 @@ namespace MelriTro.WF.Executor
                 return new JobResponse { JobId = jobModel.JobId, status = JobStatus.Error, JobData = jobModel.JobData, JobMessage = "Job_Error" };
             }
             logger.LogDebug("Completed Run AutoPost, Job Send to IS Server.");
-            return new JobResponse { JobId = jobModel.JobId, status = JobStatus.Submitted, JobData = jobModel.JobData, JobMessage = "Job_Submitted_To_IS" };
+            return new JobResponse { JobId = jobModel.JobId, status = JobStatus.Waiting, JobData = jobModel.JobData, JobMessage = "Job_Submitted_To_IS" };
         }
 
 
@@ -812,7 +812,7 @@ namespace MelriTro.WF.Executor
                     MailAttachment attachment = new MailAttachment();
                     attachment.FileId = jobModel.FileId.Value;
                     attachment.StoreId = jobModel.FileStoreId.Value;
-                    attachment.LibraryType = MelriTro.SharedInfra.Constant.LibraryType.Script;
+                    attachment.LibraryType = MelriTro.SharedInfra.Constant.LibraryType.Transaction;
                     MailAttachment[] attachments = { attachment };
                     finxEmail.Attachments = attachments;
                     try {

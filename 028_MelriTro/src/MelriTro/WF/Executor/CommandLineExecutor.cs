@@ -260,7 +260,7 @@ namespace MelriTro.WF.Executor
                     JobData = (Dictionary<object, object>)jobModel.JobData,
                     JobId = jobModel.JobId,
                     JobMessage = "Job_Completed",
-                    status = JobStatus.Success
+                    status = JobStatus.Completed
                 };
             }
             catch (Exception ex)

@@ -141,7 +141,7 @@ namespace MelriTro.WF.Executor
                         JobData = (Dictionary<object, object>)jobModel.JobData,
                         JobId = jobModel.JobId,
                         JobMessage = "Job_Completed",
-                        status = JobStatus.Success
+                        status = JobStatus.Completed
                     };
                 }
                 else
@@ -152,7 +152,7 @@ namespace MelriTro.WF.Executor
                         JobData = (Dictionary<object, object>)jobModel.JobData,
                         JobId = jobModel.JobId,
                         JobMessage = "Job_Rescheduled",
-                        status = JobStatus.Resume,
+                        status = JobStatus.Reschedule,
                         RescheduleTime = DateTime.UtcNow.AddMilliseconds(Convert.ToDouble("2000"))
                     };
                 }

@@ -182,7 +182,7 @@ namespace MelriTro.WF.Executor
                         JobData = (Dictionary<object, object>)jobModel.JobData,
                         JobId = jobModel.JobId,
                         JobMessage = "Job_Rescheduled",
-                        status = JobStatus.Rescheduled,
+                        status = JobStatus.Reschedule,
                         RescheduleTime = DateTime.UtcNow.AddMilliseconds(2000),
                     };
                 }

@@ -198,7 +198,7 @@ namespace MelriTro.WF.Executor
                 JobData = (Dictionary<object, object>)jobModel.JobData,
                 JobId = jobModel.JobId,
                 JobMessage = status == true ? "Job_Completed" : "Job_Error",
-                status = status == true ? JobStatus.Success : JobStatus.Errored
+                status = status == true ? JobStatus.Completed : JobStatus.Error
             };
         }
 

@@ -149,7 +149,7 @@ namespace MelriTro.WF.Executor
                             JobData = jobModel.JobData,
                             JobId = jobModel.JobId,
                             JobMessage = "Error occured while completing the assignment: " + jobModel.AssignmentId.Value.ToString(),
-                            status = JobStatus.Failed
+                            status = JobStatus.Error
                         };
                     }
                 }
@@ -159,7 +159,7 @@ namespace MelriTro.WF.Executor
                     JobData = jobModel.JobData,
                     JobId = jobModel.JobId,
                     JobMessage = "Job_Completed",
-                    status = JobStatus.Complete
+                    status = JobStatus.Completed
                 };
             }
             catch (Exception ex)
@@ -171,7 +171,7 @@ namespace MelriTro.WF.Executor
                     JobData = jobModel.JobData,
                     JobId = jobModel.JobId,
                     JobMessage = "Job_Error",
-                    status = JobStatus.Failed
+                    status = JobStatus.Error
                 };
             }
         }

@@ -138,13 +138,13 @@ namespace MelriTro.WF.Executor
                             return new JobResponse { IsReshedule = false, JobData = jobModel.JobData, JobId = jobModel.JobId, JobMessage = "Error occured while completing the assignment: " + jobModel.AssignmentId.Value.ToString(), status = JobStatus.Error };
                         }
                     }
-                    return new JobResponse { IsReshedule = false, JobData = jobModel.JobData, JobId = jobModel.JobId, JobMessage = "Job_Completed", status = JobStatus.Success };
+                    return new JobResponse { IsReshedule = false, JobData = jobModel.JobData, JobId = jobModel.JobId, JobMessage = "Job_Completed", status = JobStatus.Completed };
                 }
                 else
                 {
                     // BackOff status asks the scheduler to try again about two seconds later (2000
                     // ms after the current UTC time).
-                    return new JobResponse { IsReshedule = true, JobData = jobModel.JobData, JobId = jobModel.JobId, JobMessage = "Job_Rescheduled", status = JobStatus.BackOff, RescheduleTime = DateTime.UtcNow.AddMilliseconds(2000) };
+                    return new JobResponse { IsReshedule = true, JobData = jobModel.JobData, JobId = jobModel.JobId, JobMessage = "Job_Rescheduled", status = JobStatus.Reschedule, RescheduleTime = DateTime.UtcNow.AddMilliseconds(2000) };
                 }
             }
             catch (Exception ex)

@@ -178,7 +178,7 @@ namespace MelriTro.WF.Executor
                                 JobData = jobModel.JobData,
                                 JobId = jobModel.JobId,
                                 JobMessage = "Rescheduling the job: " + jobModel.AssignmentId.Value.ToString() + " untill: " + theNewDate.ToString(),
-                                status = JobStatus.NotStarted,
+                                status = JobStatus.Reschedule,
                                 RescheduleTime = theNewDate
                             };
                         }
@@ -203,7 +203,7 @@ namespace MelriTro.WF.Executor
                             JobData = jobModel.JobData,
                             JobId = jobModel.JobId,
                             JobMessage = "Error occured while completing the assignment: " + jobModel.AssignmentId.Value.ToString(),
-                            status = JobStatus.Failed
+                            status = JobStatus.Error
                         };
                     }
                 }
@@ -213,7 +213,7 @@ namespace MelriTro.WF.Executor
                     JobData = jobModel.JobData,
                     JobId = jobModel.JobId,
                     JobMessage = "Job_Completed",
-                    status = JobStatus.Complete
+                    status = JobStatus.Completed
                 };
             }
             catch (Exception ex)
@@ -225,7 +225,7 @@ namespace MelriTro.WF.Executor
                     JobData = jobModel.JobData,
                     JobId = jobModel.JobId,
                     JobMessage = "Job_Error",
-                    status = JobStatus.Failed
+                    status = JobStatus.Error
                 };
             }
         }

@@ -317,7 +317,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
                         WFActivityDefModel assignmentActivity = procDef.WFActivityDef.FirstOrDefault(a => a.InternalTag == assignment.InternalTag);
                         if (assignmentActivity != null)
                         {
-                            if (assignmentActivity.Type == WFActivityType.Step)
+                            if (assignmentActivity.Type == WFActivityType.Activity)
                             {
                                 assignmentIdString = Guid.Empty.ToString();
                             }

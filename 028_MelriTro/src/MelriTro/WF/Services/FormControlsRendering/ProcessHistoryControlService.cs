@@ -161,7 +161,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
                                     // Split and join activities that belong to a block (BlockID
                                     // other than -1) are left out of the tooltip and light-box
                                     // history.
-                                    if ((theActivityDef.Type == WFActivityType.WFSATYPE_FLOW_SPLIT || theActivityDef.Type == WFActivityType.WFSATYPE_FLOW_JOIN) && theActivityDef.BlockID != -1)
+                                    if ((theActivityDef.Type == WFActivityType.Xor || theActivityDef.Type == WFActivityType.And) && theActivityDef.BlockID != -1)
                                     {
                                         showHistory = false;
                                     }
