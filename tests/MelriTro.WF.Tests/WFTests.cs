@@ -106,5 +106,31 @@ namespace MelriTro.WF.Tests
                 Directory.Delete(tmp, true);
             }
         }
+    
+        [Fact]
+        public void InfoPathTemplateIsExtractedAndItsViewsRead()
+        {
+            string tmp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string form = Path.Combine(tmp, "form");
+            Directory.CreateDirectory(form);
+            try
+            {
+                File.WriteAllText(Path.Combine(form, "manifest.xsf"),
+                    "<xsf:xDocumentClass xmlns:xsf=\"http://schemas.microsoft.com/office/infopath/2003/solutionDefinition\">" +
+                    "<xsf:views><xsf:view name=\"Main\"><xsf:mainpane transform=\"view1.xsl\"/></xsf:view></xsf:views></xsf:xDocumentClass>");
+                string xsn = Path.Combine(tmp, "form.xsn");
+                using (var gcab = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("gcab", "-c -n \"" + xsn + "\" \"" + Path.Combine(form, "manifest.xsf") + "\"") { UseShellExecute = false }))
+                    gcab.WaitForExit();
+
+                var helper = new InfoPathHelper(xsn, Path.Combine(tmp, "out") + "\\");
+                helper.extract();
+
+                Assert.Equal(new[] { "view1.xsl" }, helper.Views);
+            }
+            finally
+            {
+                Directory.Delete(tmp, true);
+            }
+        }
     }
 }

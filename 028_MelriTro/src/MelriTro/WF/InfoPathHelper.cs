@@ -108,7 +108,7 @@ namespace MelriTro.WF
 				}
 
 				//extractor /Y /E /L "c:\TestExport" manifest.xsf           
-				cmdParam = "/y /e /l " + " \"" + expandDir + "\"" + "  \""+ templateFile  + "\"" ;
+				cmdParam = "/y /e /l " + " \"" + expandDir.TrimEnd('\\') + "\"" + "  \""+ templateFile  + "\"" ;
 				Process p = Process.Start("extrac32",cmdParam);
 				// The wait is capped at 60 seconds; after that the method returns while extraction
 				// may still be running.
