@@ -24,6 +24,10 @@ namespace MelriTro.WF.Tests
 {
     public class WFTests
     {
+        // InfoPath templates are unpacked with extrac32, which stubs/CabTools stands in for.
+        static WFTests() => Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(SourceDir(), "../../stubs/CabTools")) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        static string SourceDir([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetDirectoryName(file);
+
         /// <summary>Any interface, answered by method name (null when not answered).</summary>
         private class Fake<T> : RealProxy
         {
