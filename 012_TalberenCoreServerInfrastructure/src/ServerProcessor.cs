@@ -28,9 +28,9 @@ namespace Talberen.Core.ServerInfrastructure
     public abstract class ServerProcessor : IServerProcessor, IDisposable
     {
         /// <summary>
-        /// Password used to decrypt the execution information
+        /// Password used to decrypt the execution information (033's DataPreparator encrypts it with the same)
         /// </summary>
-        private const string ExecutionInfoPassword = "EXECUTION_INFO_PASSWORD_PLACEHOLDER";
+        protected const string ExecutionInfoPassword = "EXEC_INFO_ENCRYPTION_KEY_PLACEHOLDER";
 
         /// <summary>
         /// SSO type read from the execution information
