@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -34,6 +35,25 @@ public class SolutionModelTests
     }
 
     static string TempDir() => Path.Combine(Path.GetTempPath(), "sol-" + Guid.NewGuid());
+
+    [Fact]
+    public void NewSolutionWritesItsFormAndReopens()
+    {
+        string dir = TempDir();
+        ISolutionModel created = SolutionFactory.Create(new SolutionVersion(1, 0, 0), dir, new Hashtable());
+        IFormViewModel view = created.GetForm().GetDefaultFormView();
+        string layout = Path.Combine(created.GetSolutionFormPath(), view.GetDefaultLayout().InfoPathName);
+
+        Assert.True(File.Exists(layout));
+        Assert.Contains("<xsf:view name=\"(Initial)\"", File.ReadAllText(Path.Combine(created.GetSolutionFormPath(), "manifest.xsf")));
+        Assert.True(File.Exists(created.GetLaunchableWorkflowPath()));
+
+        ISolutionModel reopened = SolutionFactory.Create(dir);
+
+        Assert.Equal(view.Id, reopened.GetForm().GetDefaultFormView().Id);
+        Assert.Equal(view.GetDefaultLayout().InfoPathName, reopened.GetForm().GetDefaultFormView().GetDefaultLayout().InfoPathName);
+        Directory.Delete(dir, true);
+    }
 
     [Fact]
     public void SolutionXmlLoadsBack()
