@@ -1,0 +1,6 @@
+<%@ Page Language="C#" Inherits="Talberen.ralneDor.ApplicationPages.ApplicationServersList, Talberen.ralneDor.ApplicationPages" %>
+<asp:Content ContentPlaceHolderID="PlaceHolderPageTitle" runat="server"><%= strPageTitle %></asp:Content>
+<asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server"><%= strPageTitleInArea %></asp:Content>
+<asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">
+<asp:GridView ID="dgvApplicationServers" runat="server" OnPageIndexChanging="DgvApplicationServers_PageIndexChanging" AllowPaging="true" />
+</asp:Content>

@@ -1,0 +1,7 @@
+<%@ Control Language="C#" Inherits="Talberen.ralneDor.ApplicationPages.SPDailyScheduleControl, Talberen.ralneDor.ApplicationPages" %>
+<asp:TextBox ID="beginHourTextBox" runat="server" />
+<asp:TextBox ID="beginMinuteTextBox" runat="server" />
+<asp:TextBox ID="beginSecondTextBox" runat="server" />
+<asp:TextBox ID="endHourTextBox" runat="server" />
+<asp:TextBox ID="endMinuteTextBox" runat="server" />
+<asp:TextBox ID="endSecondTextBox" runat="server" />

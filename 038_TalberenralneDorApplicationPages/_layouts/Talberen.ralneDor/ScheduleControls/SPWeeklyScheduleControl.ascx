@@ -1,0 +1,9 @@
+<%@ Control Language="C#" Inherits="Talberen.ralneDor.ApplicationPages.SPWeeklyScheduleControl, Talberen.ralneDor.ApplicationPages" %>
+<asp:TextBox ID="beginHourTextBox" runat="server" />
+<asp:TextBox ID="beginMinuteTextBox" runat="server" />
+<asp:TextBox ID="beginSecondTextBox" runat="server" />
+<asp:TextBox ID="endHourTextBox" runat="server" />
+<asp:TextBox ID="endMinuteTextBox" runat="server" />
+<asp:TextBox ID="endSecondTextBox" runat="server" />
+<asp:DropDownList ID="beginDayOfWeekList" runat="server" />
+<asp:DropDownList ID="endDayOfWeekList" runat="server" />

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="Talberen.ralneDor.ApplicationPages.WSLicense, Talberen.ralneDor.ApplicationPages" %>
