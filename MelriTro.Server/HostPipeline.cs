@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Security.Principal;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
@@ -17,7 +18,7 @@ namespace MelriTro.Server
     /// <summary>
     /// The host's part that IIS and its OWIN pipeline play: gives each request an HttpContext with the
     /// request's headers, runs the authentication middleware that AppSettings["AuthType"] selects (SAML for
-    /// "SAML", else Windows), and hands the request, with the headers the middleware injected, on to Web API.
+    /// "SAML", else Windows, with the Basic-authenticated user as the Windows identity), and hands the request, with the headers the middleware injected, on to Web API.
     /// </summary>
     public class HostPipeline : DelegatingHandler
     {
@@ -36,6 +37,15 @@ namespace MelriTro.Server
             owin.Request.Path = uri.AbsolutePath;
             owin.Request.Method = request.Method.Method;
             owin.Request.User = new GenericPrincipal(new GenericIdentity(""), new string[0]);
+            bool saml = string.Equals(ConfigurationManager.AppSettings["AuthType"], "SAML", StringComparison.OrdinalIgnoreCase);
+            var basic = request.Headers.Authorization;
+            if (!saml && basic != null && string.Equals(basic.Scheme, "Basic", StringComparison.OrdinalIgnoreCase) && basic.Parameter != null)
+            {
+                // IIS's Windows sign-in: the user name of the listener's Basic scheme, as HttpListenerBasicIdentity gives it.
+                // A sign-in stand-in: no domain checks the password here.
+                string credentials = Encoding.UTF8.GetString(Convert.FromBase64String(basic.Parameter));
+                owin.Request.User = new GenericPrincipal(new GenericIdentity(credentials.Split(':')[0], "Basic"), new string[0]);
+            }
             foreach (var header in request.Headers.Concat(request.Content?.Headers ?? Enumerable.Empty<System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.IEnumerable<string>>>()))
             {
                 string value = string.Join(",", header.Value);
@@ -44,7 +54,7 @@ namespace MelriTro.Server
             }
             HttpContext.Current = httpContext;
 
-            OwinMiddleware authentication = string.Equals(ConfigurationManager.AppSettings["AuthType"], "SAML", StringComparison.OrdinalIgnoreCase)
+            OwinMiddleware authentication = saml
                 ? (OwinMiddleware)new SamlAuthenticationMiddleware(new End())
                 : new WindowsAuthenticationMiddleware(new End());
             authentication.Invoke(owin).Wait();

@@ -23,6 +23,9 @@ namespace MelriTro.Server
             using (var listener = new HttpListener())
             {
                 listener.Prefixes.Add(address);
+                // IIS's Windows authentication: the listener asks for and parses Basic credentials (HostPipeline).
+                if (!string.Equals(ConfigurationManager.AppSettings["AuthType"], "SAML", StringComparison.OrdinalIgnoreCase))
+                    listener.AuthenticationSchemes = AuthenticationSchemes.Basic;
                 listener.Start();
                 Console.WriteLine("FinX server listening on " + address);
                 while (listener.IsListening)

@@ -1,33 +1,24 @@
+using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Web.Http;
+using Talberen.Core.FinxServiceProxy.Services;
 using Xunit;
 
 namespace MelriTro.Server.Tests
 {
     public class ServerTests
     {
-        static ServerTests()
-        {
-            // No FinX database here: the model-validation rules the start would read from it are given in memory.
-            if (MelriTro.SharedInfra.Validators.DataModelValidator.datamodelvalidator.Count == 0)
-                MelriTro.SharedInfra.Validators.DataModelValidator.datamodelvalidator.Add(new MelriTro.DAL.DataModelValidation { ApiName = "", Value = "[]" });
-        }
-
-        private static HttpResponseMessage Send(HttpServer server, HttpMethod method, string path)
-        {
-            using (var client = new HttpMessageInvoker(server, false))
-                return client.SendAsync(new HttpRequestMessage(method, "http://127.0.0.1:8080/svr/" + path), default(System.Threading.CancellationToken)).Result;
-        }
-
         [Fact]
         public void UnknownRouteIs404UnsignedCallIsRefusedAndTheODataModelHoldsTheModules()
         {
-            using (var server = Program.CreateServer("http://127.0.0.1:8080/svr/"))
+            using (var finx = new FinxTestServer())
             {
-                Assert.Equal(HttpStatusCode.NotFound, Send(server, HttpMethod.Get, "api/v1/nothing").StatusCode);
-                Assert.Equal(HttpStatusCode.Unauthorized, Send(server, HttpMethod.Get, "api/v1/masterdata/timezones").StatusCode);
-                var metadata = Send(server, HttpMethod.Get, "odata/v1/$metadata");
+                Assert.Equal(HttpStatusCode.NotFound, finx.Send(HttpMethod.Get, "api/v1/nothing").StatusCode);
+                Assert.Equal(HttpStatusCode.Unauthorized, finx.Send(HttpMethod.Get, "api/v1/masterdata/timezones").StatusCode);
+                var metadata = finx.Send(HttpMethod.Get, "odata/v1/$metadata");
                 Assert.Equal(HttpStatusCode.OK, metadata.StatusCode);
                 string model = metadata.Content.ReadAsStringAsync().Result;
                 Assert.Contains("EntitySet Name=\"OdataUG\"", model);
@@ -39,35 +30,70 @@ namespace MelriTro.Server.Tests
         [Fact]
         public void ControllerAnswersWithTheRequestQueryThroughTheHost()
         {
-            using (var server = Program.CreateServer("http://127.0.0.1:8080/svr/"))
+            using (var finx = new FinxTestServer())
             {
-                var answer = Send(server, HttpMethod.Get, "api/v1/ug/hostdetails?HostName=node1");
+                var answer = finx.Send(HttpMethod.Get, "api/v1/ug/hostdetails?HostName=node1");
                 Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
                 Assert.Equal("{\"HostName\":\"node1\",\"AuthType\":0}", answer.Content.ReadAsStringAsync().Result);
             }
         }
-    
+
         [Fact]
-        public void HostServesTheStartOverHttp()
+        public void BasicSignInReturnsTheUserOfFinxDBAndRefusesANameFinxDBDoesNotKnow()
         {
-            string address = "http://127.0.0.1:18473/svr/";
-            new System.Threading.Thread(() => Program.Main(new[] { address })) { IsBackground = true }.Start();
-            using (var client = new HttpClient())
+            using (var finx = new FinxTestServer())
             {
+                Guid tenant = Guid.NewGuid(), user = Guid.NewGuid();
+                using (var db = finx.Db())
+                {
+                    db.Tenant.Add(new MelriTro.DAL.Tenant { TenantId = tenant, Name = "Contoso", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.User.Add(new MelriTro.DAL.User { UserId = user, TenantId = tenant, UserName = "CORP\\alice", DisplayName = "Alice", Email = "alice@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.SaveChanges();
+                }
+                var answer = finx.Send(HttpMethod.Post, "api/v1/ug/auth/login", "CORP\\alice", new StringContent("{\"ApplicationName\":\"Studio\"}", Encoding.UTF8, "application/json"));
+                string body = answer.Content.ReadAsStringAsync().Result;
+                Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+                Assert.Contains(user.ToString(), body);
+                Assert.Contains(tenant.ToString(), body);
+                var refused = finx.Send(HttpMethod.Post, "api/v1/ug/auth/login", "CORP\\mallory", new StringContent("{\"ApplicationName\":\"Studio\"}", Encoding.UTF8, "application/json"));
+                Assert.NotEqual(HttpStatusCode.OK, refused.StatusCode);
+                Assert.DoesNotContain(user.ToString(), refused.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void HostServesTheStartOverHttpAndTheClientSignsInWithItsCredentials()
+        {
+            string server = "http://127.0.0.1:18473";
+            using (var finx = new FinxTestServer())
+            using (var client = new HttpClient(new HttpClientHandler { Credentials = new NetworkCredential("alice", "secret", "CORP") }))
+            {
+                Guid tenant = Guid.NewGuid(), user = Guid.NewGuid();
+                using (var db = finx.Db())
+                {
+                    db.Tenant.Add(new MelriTro.DAL.Tenant { TenantId = tenant, Name = "Contoso", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.User.Add(new MelriTro.DAL.User { UserId = user, TenantId = tenant, UserName = "CORP\\alice", DisplayName = "Alice", Email = "alice@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.SaveChanges();
+                }
+                new System.Threading.Thread(() => Program.Main(new[] { server + "/svr/" })) { IsBackground = true }.Start();
                 for (int i = 0; ; i++)
                 {
                     try
                     {
-                        var answer = client.GetAsync(address + "api/v1/ug/hostdetails?HostName=web1").Result;
+                        var answer = client.GetAsync(server + "/svr/api/v1/ug/hostdetails?HostName=web1").Result;
                         Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
                         Assert.Equal("{\"HostName\":\"web1\",\"AuthType\":0}", answer.Content.ReadAsStringAsync().Result);
-                        return;
+                        break;
                     }
-                    catch (System.AggregateException) when (i < 50)
+                    catch (AggregateException) when (i < 50)
                     {
                         System.Threading.Thread.Sleep(200);
                     }
                 }
+                var signIn = new UserAuthenticateService(server).Post(server,
+                    new Dictionary<string, string> { ["UserName"] = "alice", ["Password"] = "secret", ["Domain"] = "CORP" }, "Studio");
+                Assert.Equal(user.ToString(), signIn["UserId"]);
+                Assert.Equal(tenant.ToString(), signIn["TenantId"]);
             }
         }
     }

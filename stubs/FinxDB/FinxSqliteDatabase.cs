@@ -1,0 +1,71 @@
+// Stand-in for the FinX database (FinxDB, SQL Server): not that database. Makes on SQLite the tables of the FinX model
+// that are missing, as EF's initializer makes them on SQL Server, and on a new file adds the configuration rows of
+// FinxDB.rows.sql. The stored procedures of FinxDB are not made: their calls fail here.
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Infrastructure;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using MelriTro.DAL;
+
+namespace FinxDB.Sqlite
+{
+    public class FinxSqliteDatabase : IDatabaseInitializer<FinxDbContext>
+    {
+        public void InitializeDatabase(FinxDbContext context)
+        {
+            if (!(context.Database.Connection is SQLiteConnection))
+            {
+                new CreateDatabaseIfNotExists<FinxDbContext>().InitializeDatabase(context);
+                return;
+            }
+            var container = ((IObjectContextAdapter)context).ObjectContext.MetadataWorkspace.GetItems<EntityContainer>(DataSpace.SSpace).Single();
+            var existing = new HashSet<string>(context.Database.SqlQuery<string>("SELECT name FROM sqlite_master WHERE type = 'table'"), StringComparer.OrdinalIgnoreCase);
+            foreach (EntitySet set in container.EntitySets.Where(s => !existing.Contains(s.Table ?? s.Name)))
+            {
+                string table = Quote(set.Table ?? set.Name);
+                var keys = set.ElementType.KeyMembers.Select(k => k.Name).ToList();
+                bool rowidKey = keys.Count == 1 && set.ElementType.Properties[keys[0]].IsStoreGeneratedIdentity;
+                var columns = new List<string>();
+                var filled = new List<string>();
+                foreach (EdmProperty column in set.ElementType.Properties)
+                {
+                    string type = column.TypeUsage.EdmType.Name;
+                    if (rowidKey && column.Name == keys[0])
+                    {
+                        columns.Add(Quote(column.Name) + " integer PRIMARY KEY AUTOINCREMENT");
+                        continue;
+                    }
+                    // What SQL Server generates (identity and rowversion columns) a trigger fills in after the insert.
+                    bool generated = column.IsStoreGeneratedIdentity || column.IsStoreGeneratedComputed;
+                    if (generated)
+                        filled.Add(Quote(column.Name) + " = " + (type == "rowversion" || type == "blob" ? "randomblob(8)" : type == "uniqueidentifier" ? "lower(hex(randomblob(4)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(6)))" : "NEW.rowid"));
+                    columns.Add(Quote(column.Name) + " " + type + (column.Nullable || generated ? "" : " NOT NULL"));
+                }
+                if (!rowidKey)
+                    columns.Add("PRIMARY KEY (" + string.Join(", ", keys.Select(Quote)) + ")");
+                context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, "CREATE TABLE " + table + " (" + string.Join(", ", columns) + ")");
+                if (filled.Count > 0)
+                    context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction,
+                        "CREATE TRIGGER " + Quote(set.Name + "_generated") + " AFTER INSERT ON " + table + " BEGIN UPDATE " + table + " SET " + string.Join(", ", filled) + " WHERE rowid = NEW.rowid; END");
+                var versions = set.ElementType.Properties.Where(p => p.TypeUsage.EdmType.Name == "rowversion").Select(p => Quote(p.Name) + " = randomblob(8)").ToList();
+                if (versions.Count > 0)
+                    context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction,
+                        "CREATE TRIGGER " + Quote(set.Name + "_rowversion") + " AFTER UPDATE ON " + table + " BEGIN UPDATE " + table + " SET " + string.Join(", ", versions) + " WHERE rowid = NEW.rowid; END");
+            }
+            if (existing.Count == 0)
+            {
+                using (var rows = new StreamReader(typeof(FinxSqliteDatabase).Assembly.GetManifestResourceStream("FinxDB.rows.sql")))
+                    context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, rows.ReadToEnd());
+            }
+        }
+
+        private static string Quote(string name)
+        {
+            return "\"" + name + "\"";
+        }
+    }
+}

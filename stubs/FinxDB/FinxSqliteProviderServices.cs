@@ -1,0 +1,105 @@
+// Stand-in for the FinX database (FinxDB, SQL Server): not that database. The SQLite replacement hands EF's work to
+// SQLite's own EF6 provider (System.Data.SQLite.EF6); this wrapper only adds to SQLite's provider manifest the three
+// SQL Server store types the FinX model names (xml, rowversion from [Timestamp], datetimeoffset of the log entities).
+using System.Data.Common;
+using System.Data.Entity.Core.Common;
+using System.Data.Entity.Core.Common.CommandTrees;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.SQLite.EF6;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+
+namespace FinxDB.Sqlite
+{
+    /// <summary>SQLite's EF6 provider services, handing out the manifest below.</summary>
+    public class FinxSqliteProviderServices : DbProviderServices
+    {
+        private readonly DbProviderServices inner;
+
+        public FinxSqliteProviderServices(DbProviderServices inner)
+        {
+            this.inner = inner;
+        }
+
+        protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest providerManifest, DbCommandTree commandTree)
+        {
+            return inner.CreateCommandDefinition(((FinxSqliteManifest)providerManifest).Inner, commandTree);
+        }
+
+        protected override string GetDbProviderManifestToken(DbConnection connection)
+        {
+            return inner.GetProviderManifestToken(connection);
+        }
+
+        protected override DbProviderManifest GetDbProviderManifest(string manifestToken)
+        {
+            return new FinxSqliteManifest(inner.GetProviderManifest(manifestToken));
+        }
+
+        protected override void SetDbParameterValue(DbParameter parameter, TypeUsage parameterType, object value)
+        {
+            inner.SetParameterValue(parameter, parameterType, value);
+        }
+    }
+
+    /// <summary>SQLite's provider manifest plus the store types xml, rowversion and datetimeoffset.</summary>
+    public class FinxSqliteManifest : DbXmlEnabledProviderManifest
+    {
+        internal readonly DbProviderManifest Inner;
+
+        public FinxSqliteManifest(DbProviderManifest inner) : base(Manifest())
+        {
+            Inner = inner;
+        }
+
+        private static XmlReader Manifest()
+        {
+            XDocument manifest;
+            using (var stream = typeof(SQLiteProviderFactory).Assembly.GetManifestResourceStream("System.Data.SQLite.SQLiteProviderServices.ProviderManifest.xml"))
+                manifest = XDocument.Load(stream);
+            XNamespace ns = manifest.Root.Name.Namespace;
+            manifest.Root.Element(ns + "Types").Add(
+                new XElement(ns + "Type", new XAttribute("Name", "xml"), new XAttribute("PrimitiveTypeKind", "String"),
+                    new XElement(ns + "FacetDescriptions",
+                        new XElement(ns + "MaxLength", new XAttribute("DefaultValue", "2147483647"), new XAttribute("Constant", "true")),
+                        new XElement(ns + "Unicode", new XAttribute("DefaultValue", "true"), new XAttribute("Constant", "true")),
+                        new XElement(ns + "FixedLength", new XAttribute("DefaultValue", "false"), new XAttribute("Constant", "true")))),
+                new XElement(ns + "Type", new XAttribute("Name", "rowversion"), new XAttribute("PrimitiveTypeKind", "Binary"),
+                    new XElement(ns + "FacetDescriptions",
+                        new XElement(ns + "MaxLength", new XAttribute("DefaultValue", "8"), new XAttribute("Constant", "true")),
+                        new XElement(ns + "FixedLength", new XAttribute("DefaultValue", "true"), new XAttribute("Constant", "true")))),
+                new XElement(ns + "Type", new XAttribute("Name", "datetimeoffset"), new XAttribute("PrimitiveTypeKind", "DateTimeOffset"),
+                    new XElement(ns + "FacetDescriptions",
+                        new XElement(ns + "Precision", new XAttribute("DefaultValue", "7"), new XAttribute("Constant", "false"), new XAttribute("Minimum", "0"), new XAttribute("Maximum", "7")))));
+            return manifest.CreateReader();
+        }
+
+        public override TypeUsage GetEdmType(TypeUsage storeType)
+        {
+            switch (storeType.EdmType.Name)
+            {
+                case "xml":
+                    return TypeUsage.CreateStringTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.String), true, false);
+                case "rowversion":
+                    return TypeUsage.CreateBinaryTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.Binary), true, 8);
+                case "datetimeoffset":
+                    return TypeUsage.CreateDateTimeOffsetTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.DateTimeOffset), null);
+            }
+            return Inner.GetEdmType(storeType);
+        }
+
+        public override TypeUsage GetStoreType(TypeUsage edmType)
+        {
+            if (((PrimitiveType)edmType.EdmType).PrimitiveTypeKind == PrimitiveTypeKind.DateTimeOffset)
+                return TypeUsage.CreateDefaultTypeUsage(StoreTypeNameToStorePrimitiveType["datetimeoffset"]);
+            TypeUsage storeType = Inner.GetStoreType(edmType);
+            return TypeUsage.Create(StoreTypeNameToStorePrimitiveType[storeType.EdmType.Name], storeType.Facets);
+        }
+
+        protected override XmlReader GetDbInformation(string informationType)
+        {
+            return Inner.GetInformation(informationType);
+        }
+    }
+}

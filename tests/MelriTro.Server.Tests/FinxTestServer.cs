@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading;
+using System.Web.Http;
+using MelriTro.DAL;
+using Xunit;
+
+// One FinxDB file at a time: the FinX code and EF read FinxDB through the one connection string of the config.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MelriTro.Server.Tests
+{
+    /// <summary>
+    /// A FinX server (Program.CreateServer with the real registrations) over a fresh SQLite FinxDB in a temporary
+    /// folder, with the tables and configuration rows the replacement (stubs/FinxDB) makes at start.
+    /// Use: <c>using (var finx = new FinxTestServer()) { using (var db = finx.Db()) { db.User.Add(...); db.SaveChanges(); }
+    /// var answer = finx.Send(HttpMethod.Post, "api/v1/ug/auth/login", "CORP\\alice", new StringContent("{...}", Encoding.UTF8, "application/json")); }</c>
+    /// Send's user goes as a Basic Authorization header (the host's Windows sign-in); null sends none.
+    /// </summary>
+    public sealed class FinxTestServer : IDisposable
+    {
+        public const string Address = "http://127.0.0.1:8080/svr/";
+
+        public HttpServer Server { get; }
+
+        /// <summary>The temporary folder of FinxDB.sqlite (|DataDirectory| of the FinxDB connection string).</summary>
+        public string Folder { get; }
+
+        public FinxTestServer()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "finxdb-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            AppDomain.CurrentDomain.SetData("DataDirectory", Folder);
+            using (var db = new FinxDbContext())
+                db.Database.Initialize(true);
+            Server = Program.CreateServer(Address);
+        }
+
+        /// <summary>A FinxDbContext on the same FinxDB file, to add or read rows.</summary>
+        public FinxDbContext Db() => new FinxDbContext();
+
+        public HttpResponseMessage Send(HttpMethod method, string path, string user = null, HttpContent content = null)
+        {
+            var request = new HttpRequestMessage(method, Address + path) { Content = content };
+            if (user != null)
+                request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":secret")));
+            using (var client = new HttpMessageInvoker(Server, false))
+                return client.SendAsync(request, CancellationToken.None).Result;
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+}
