@@ -28,7 +28,9 @@ namespace FinxDB.Sqlite
             {
                 string table = Quote(set.Table ?? set.Name);
                 var keys = set.ElementType.KeyMembers.Select(k => k.Name).ToList();
-                bool rowidKey = keys.Count == 1 && set.ElementType.Properties[keys[0]].IsStoreGeneratedIdentity;
+                Func<EdmProperty, bool> counter = p => p.IsStoreGeneratedIdentity && (p.PrimitiveType.ClrEquivalentType == typeof(long) || p.PrimitiveType.ClrEquivalentType == typeof(int));
+                // An identity key of integers is SQLite's rowid, which EF reads back after the insert (last_insert_rowid()).
+                bool rowidKey = keys.Count == 1 && counter(set.ElementType.Properties[keys[0]]);
                 var columns = new List<string>();
                 var filled = new List<string>();
                 foreach (EdmProperty column in set.ElementType.Properties)
@@ -39,11 +41,11 @@ namespace FinxDB.Sqlite
                         columns.Add(Quote(column.Name) + " integer PRIMARY KEY AUTOINCREMENT");
                         continue;
                     }
-                    // What SQL Server generates (identity and rowversion columns) a trigger fills in after the insert.
-                    bool generated = column.IsStoreGeneratedIdentity || column.IsStoreGeneratedComputed;
-                    if (generated)
-                        filled.Add(Quote(column.Name) + " = " + (type == "rowversion" || type == "blob" ? "randomblob(8)" : type == "uniqueidentifier" ? "lower(hex(randomblob(4)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(6)))" : "NEW.rowid"));
-                    columns.Add(Quote(column.Name) + " " + type + (column.Nullable || generated ? "" : " NOT NULL"));
+                    // What SQL Server generates (identity counters, rowversion) a trigger fills in after the insert.
+                    string fill = type == "rowversion" ? "randomblob(8)" : counter(column) ? "NEW.rowid" : null;
+                    if (fill != null)
+                        filled.Add(Quote(column.Name) + " = " + fill);
+                    columns.Add(Quote(column.Name) + " " + type + (column.Nullable || fill != null ? "" : " NOT NULL"));
                 }
                 if (!rowidKey)
                     columns.Add("PRIMARY KEY (" + string.Join(", ", keys.Select(Quote)) + ")");

@@ -1,11 +1,16 @@
 // Stand-in for the FinX database (FinxDB, SQL Server): not that database. The SQLite replacement hands EF's work to
 // SQLite's own EF6 provider (System.Data.SQLite.EF6); this wrapper only adds to SQLite's provider manifest the three
 // SQL Server store types the FinX model names (xml, rowversion from [Timestamp], datetimeoffset of the log entities).
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Data.Common;
 using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Core.Common.CommandTrees.ExpressionBuilder;
 using System.Data.SQLite.EF6;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -24,7 +29,28 @@ namespace FinxDB.Sqlite
 
         protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest providerManifest, DbCommandTree commandTree)
         {
-            return inner.CreateCommandDefinition(((FinxSqliteManifest)providerManifest).Inner, commandTree);
+            return inner.CreateCommandDefinition(((FinxSqliteManifest)providerManifest).Inner, DateTimeOffsetAsText.Rewrite(commandTree));
+        }
+
+        /// <summary>SQLite's provider makes no parameter of a DateTimeOffset: an insert or update writes its text (ISO 8601).</summary>
+        private class DateTimeOffsetAsText : DefaultExpressionVisitor
+        {
+            public override DbExpression Visit(DbConstantExpression expression)
+            {
+                return expression.Value is DateTimeOffset value ? DbExpression.FromString(value.ToString("o", CultureInfo.InvariantCulture)) : base.Visit(expression);
+            }
+
+            internal static DbCommandTree Rewrite(DbCommandTree tree)
+            {
+                var visitor = new DateTimeOffsetAsText();
+                Func<IList<DbModificationClause>, ReadOnlyCollection<DbModificationClause>> clauses = set => set.Cast<DbSetClause>()
+                    .Select(c => (DbModificationClause)DbExpressionBuilder.SetClause(c.Property, c.Value.Accept(visitor))).ToList().AsReadOnly();
+                if (tree is DbInsertCommandTree insert)
+                    return new DbInsertCommandTree(insert.MetadataWorkspace, insert.DataSpace, insert.Target, clauses(insert.SetClauses), insert.Returning);
+                if (tree is DbUpdateCommandTree update)
+                    return new DbUpdateCommandTree(update.MetadataWorkspace, update.DataSpace, update.Target, update.Predicate, clauses(update.SetClauses), update.Returning);
+                return tree;
+            }
         }
 
         protected override string GetDbProviderManifestToken(DbConnection connection)
@@ -69,9 +95,12 @@ namespace FinxDB.Sqlite
                     new XElement(ns + "FacetDescriptions",
                         new XElement(ns + "MaxLength", new XAttribute("DefaultValue", "8"), new XAttribute("Constant", "true")),
                         new XElement(ns + "FixedLength", new XAttribute("DefaultValue", "true"), new XAttribute("Constant", "true")))),
-                new XElement(ns + "Type", new XAttribute("Name", "datetimeoffset"), new XAttribute("PrimitiveTypeKind", "DateTimeOffset"),
+                // The DateTimeOffset columns are text (see DateTimeOffsetAsText).
+                new XElement(ns + "Type", new XAttribute("Name", "datetimeoffset"), new XAttribute("PrimitiveTypeKind", "String"),
                     new XElement(ns + "FacetDescriptions",
-                        new XElement(ns + "Precision", new XAttribute("DefaultValue", "7"), new XAttribute("Constant", "false"), new XAttribute("Minimum", "0"), new XAttribute("Maximum", "7")))));
+                        new XElement(ns + "MaxLength", new XAttribute("DefaultValue", "34"), new XAttribute("Constant", "true")),
+                        new XElement(ns + "Unicode", new XAttribute("DefaultValue", "true"), new XAttribute("Constant", "true")),
+                        new XElement(ns + "FixedLength", new XAttribute("DefaultValue", "false"), new XAttribute("Constant", "true")))));
             return manifest.CreateReader();
         }
 
