@@ -1,6 +1,7 @@
 // Stand-in for the FinX database (FinxDB, SQL Server): not that database. The SQLite replacement hands EF's work to
-// SQLite's own EF6 provider (System.Data.SQLite.EF6); this wrapper only adds to SQLite's provider manifest the three
-// SQL Server store types the FinX model names (xml, rowversion from [Timestamp], datetimeoffset of the log entities).
+// SQLite's own EF6 provider (System.Data.SQLite.EF6); this wrapper adds to SQLite's provider manifest the three SQL
+// Server store types the FinX model names (xml, rowversion from [Timestamp], datetimeoffset of the log entities) and
+// writes DateTimeOffset values as text, which SQLite's provider can't bind.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
