@@ -517,7 +517,7 @@ namespace MelriTro.UG.Services
                 else
                 {
                     response.AddError("TeamSpace_NotFound", "Admin teamspace not found");
-                    response.ResponseStatus = ResponseStatus.ValidationFailed;
+                    response.ResponseStatus = ResponseStatus.NotFound;
                     response.Result = null;
                     Logger.LogDebug("Exiting");
                     return response;

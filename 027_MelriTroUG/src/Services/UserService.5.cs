@@ -47,18 +47,18 @@ namespace MelriTro.UG.Services
             // comparisons.
             UserPermissionModel userPermissionModel = new UserPermissionModel()
             {
-                ManageUserAndGroups = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_MANAGE_USERS_AND_GROUPS),
-                ViewUserAndGroups = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_VIEW_USERS_AND_GROUPS),
-                ManageTenant = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_MANAGE_TENANT),
-                AccessTenant = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_ACCESS_TENANT),
-                AccessTeamspace = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_ACCESS_TEAMSPACE),
-                ManageTeamspaceConfiguration = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_MANAGE_TEAMSPACE_CONFIGURATION),
-                ViewTeamspaceConfiguration = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_VIEW_TEAMSPACE_CONFIGURATION),
-                ViewUsageReports = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_VIEW_USAGE_REPORTS),
-                ViewLicenseReport = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_VIEW_LICENSE_REPORTS),
-                ManageLicense = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_MANAGE_ENTERPRISE_LICENSE),
-                SystemPostDesigner = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_SYSTEM_POST_DESIGNER),
-                QueryDDA = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_QUERY_DDA),
+                ManageUserAndGroups = Result.Exists(x => x.Mask == (long)EnumAuthorization.ManageUserAndGroups),
+                ViewUserAndGroups = Result.Exists(x => x.Mask == (long)EnumAuthorization.ViewUserAndGroups),
+                ManageTenant = Result.Exists(x => x.Mask == (long)EnumAuthorization.ManageTenant),
+                AccessTenant = Result.Exists(x => x.Mask == (long)EnumAuthorization.AccessTenant),
+                AccessTeamspace = Result.Exists(x => x.Mask == (long)EnumAuthorization.AccessTeamspace),
+                ManageTeamspaceConfiguration = Result.Exists(x => x.Mask == (long)EnumAuthorization.ManageTeamspaceConfiguration),
+                ViewTeamspaceConfiguration = Result.Exists(x => x.Mask == (long)EnumAuthorization.ViewTeamspaceConfiguration),
+                ViewUsageReports = Result.Exists(x => x.Mask == (long)EnumAuthorization.ViewUsageReports),
+                ViewLicenseReport = Result.Exists(x => x.Mask == (long)EnumAuthorization.ViewLicenseReport),
+                ManageLicense = Result.Exists(x => x.Mask == (long)EnumAuthorization.ManageLicense),
+                SystemPostDesigner = Result.Exists(x => x.Mask == (long)EnumAuthorization.SystemPostDesigner),
+                QueryDDA = Result.Exists(x => x.Mask == (long)EnumAuthorization.QueryDDA),
             };
 
 
@@ -104,16 +104,16 @@ namespace MelriTro.UG.Services
 
             UserPermissionModelForTenant userPermissionModel = new UserPermissionModelForTenant()
             {
-                ManageUserAndGroups = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_MANAGE_USERS_AND_GROUPS),
-                ViewUserAndGroups = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_VIEW_USERS_AND_GROUPS),
-                ManageTenant = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_MANAGE_TENANT),
-                AccessTenant = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_ACCESS_TENANT),
-                AccessTeamspace = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_ACCESS_TEAMSPACE),
-                ManageTeamspaceConfiguration = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_MANAGE_TEAMSPACE_CONFIGURATION),
-                ViewTeamspaceConfiguration = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_VIEW_TEAMSPACE_CONFIGURATION),
-                ViewUsageReports = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_VIEW_USAGE_REPORTS),
-                ViewLicenseReport = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_VIEW_LICENSE_REPORTS),
-                ManageLicense = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_MANAGE_ENTERPRISE_LICENSE),
+                ManageUserAndGroups = Result.Exists(x => x.Mask == (long)EnumAuthorization.ManageUserAndGroups),
+                ViewUserAndGroups = Result.Exists(x => x.Mask == (long)EnumAuthorization.ViewUserAndGroups),
+                ManageTenant = Result.Exists(x => x.Mask == (long)EnumAuthorization.ManageTenant),
+                AccessTenant = Result.Exists(x => x.Mask == (long)EnumAuthorization.AccessTenant),
+                AccessTeamspace = Result.Exists(x => x.Mask == (long)EnumAuthorization.AccessTeamspace),
+                ManageTeamspaceConfiguration = Result.Exists(x => x.Mask == (long)EnumAuthorization.ManageTeamspaceConfiguration),
+                ViewTeamspaceConfiguration = Result.Exists(x => x.Mask == (long)EnumAuthorization.ViewTeamspaceConfiguration),
+                ViewUsageReports = Result.Exists(x => x.Mask == (long)EnumAuthorization.ViewUsageReports),
+                ViewLicenseReport = Result.Exists(x => x.Mask == (long)EnumAuthorization.ViewLicenseReport),
+                ManageLicense = Result.Exists(x => x.Mask == (long)EnumAuthorization.ManageLicense),
             };
 
             if (tenantConfiguration != null)
@@ -175,9 +175,9 @@ namespace MelriTro.UG.Services
             // listed twice would give a different sum.
             UserRoleModelForTenant userRoleModelForTenant = new UserRoleModelForTenant()
             {
-                TenantAdmin = Result.Exists(x => x.Mask == ((long)EnumAuthorization.EA_VIEW_USERS_AND_GROUPS +  (long)EnumAuthorization.EA_MANAGE_USERS_AND_GROUPS + (long)EnumAuthorization.EA_ACCESS_TENANT + (long)EnumAuthorization.EA_MANAGE_TENANT + (long)EnumAuthorization.EA_VIEW_LICENSE_REPORTS + (long)EnumAuthorization.EA_MANAGE_ENTERPRISE_LICENSE + (long)EnumAuthorization.EA_VIEW_TEAMSPACE_CONFIGURATION + (long)EnumAuthorization.EA_MANAGE_TEAMSPACE_CONFIGURATION + (long)EnumAuthorization.EA_VIEW_USAGE_REPORTS + (long)EnumAuthorization.EA_ACCESS_TEAMSPACE + (long)EnumAuthorization.EA_SYSTEM_POST_DESIGNER + (long)EnumAuthorization.EA_QUERY_DDA) && x.SSID == TenantSSID),
-                EnterpriseLicenseAdmin = Result.Exists(x => x.Mask == ((long)EnumAuthorization.EA_VIEW_USERS_AND_GROUPS + (long)EnumAuthorization.EA_MANAGE_USERS_AND_GROUPS + (long)EnumAuthorization.EA_ACCESS_TENANT + (long)EnumAuthorization.EA_VIEW_LICENSE_REPORTS + (long)EnumAuthorization.EA_MANAGE_ENTERPRISE_LICENSE + (long)EnumAuthorization.EA_ACCESS_TEAMSPACE) && x.SSID == TenantSSID),
-                VisitorAuditor = Result.Exists(x => x.Mask == ((long)EnumAuthorization.EA_VIEW_USERS_AND_GROUPS + (long)EnumAuthorization.EA_ACCESS_TENANT + (long)EnumAuthorization.EA_VIEW_LICENSE_REPORTS + (long)EnumAuthorization.EA_VIEW_TEAMSPACE_CONFIGURATION + (long)EnumAuthorization.EA_VIEW_USAGE_REPORTS + (long)EnumAuthorization.EA_ACCESS_TEAMSPACE) && x.SSID == TenantSSID),
+                TenantAdmin = Result.Exists(x => x.Mask == ((long)EnumAuthorization.ViewUserAndGroups +  (long)EnumAuthorization.ManageUserAndGroups + (long)EnumAuthorization.AccessTenant + (long)EnumAuthorization.ManageTenant + (long)EnumAuthorization.ViewLicenseReport + (long)EnumAuthorization.ManageLicense + (long)EnumAuthorization.ViewTeamspaceConfiguration + (long)EnumAuthorization.ManageTeamspaceConfiguration + (long)EnumAuthorization.ViewUsageReports + (long)EnumAuthorization.AccessTeamspace + (long)EnumAuthorization.SystemPostDesigner + (long)EnumAuthorization.QueryDDA) && x.SSID == TenantSSID),
+                EnterpriseLicenseAdmin = Result.Exists(x => x.Mask == ((long)EnumAuthorization.ViewUserAndGroups + (long)EnumAuthorization.ManageUserAndGroups + (long)EnumAuthorization.AccessTenant + (long)EnumAuthorization.ViewLicenseReport + (long)EnumAuthorization.ManageLicense + (long)EnumAuthorization.AccessTeamspace) && x.SSID == TenantSSID),
+                VisitorAuditor = Result.Exists(x => x.Mask == ((long)EnumAuthorization.ViewUserAndGroups + (long)EnumAuthorization.AccessTenant + (long)EnumAuthorization.ViewLicenseReport + (long)EnumAuthorization.ViewTeamspaceConfiguration + (long)EnumAuthorization.ViewUsageReports + (long)EnumAuthorization.AccessTeamspace) && x.SSID == TenantSSID),
                 TeamspacesList = new List<UserRoleModelForTeamspace>()
             };
 
@@ -189,9 +189,9 @@ namespace MelriTro.UG.Services
                 // Per-workspace roles only count rows whose SSID is that workspace's own SSID, so
                 // a role granted at organisation level does not show up here. The workspace name
                 // comes from the SSID map and the ID map built together above.
-                teamspaceRoles.CentralAppAdmin = Result.Exists(x => x.Mask == ((long)EnumAuthorization.EA_VIEW_USERS_AND_GROUPS + (long)EnumAuthorization.EA_MANAGE_USERS_AND_GROUPS + (long)EnumAuthorization.EA_ACCESS_TENANT + (long)EnumAuthorization.EA_MANAGE_TEAMSPACE_CONFIGURATION + (long)EnumAuthorization.EA_VIEW_TEAMSPACE_CONFIGURATION + (long)EnumAuthorization.EA_VIEW_USAGE_REPORTS + (long)EnumAuthorization.EA_ACCESS_TEAMSPACE + (long)EnumAuthorization.EA_VIEW_LICENSE_REPORTS + (long)EnumAuthorization.EA_MANAGE_ENTERPRISE_LICENSE + (long)EnumAuthorization.EA_SYSTEM_POST_DESIGNER + (long)EnumAuthorization.EA_QUERY_DDA) && x.SSID == teamspace.Key);
-                teamspaceRoles.SystemPostDesigner = Result.Exists(x => x.Mask == ((long)EnumAuthorization.EA_ACCESS_TENANT + (long)EnumAuthorization.EA_SYSTEM_POST_DESIGNER + (long)EnumAuthorization.EA_ACCESS_TEAMSPACE) && x.SSID == teamspace.Key);
-                teamspaceRoles.DataDictionaryAdmin = Result.Exists(x => x.Mask == ((long)EnumAuthorization.EA_ACCESS_TENANT + (long)EnumAuthorization.EA_QUERY_DDA + (long)EnumAuthorization.EA_ACCESS_TEAMSPACE) && x.SSID == teamspace.Key);
+                teamspaceRoles.CentralAppAdmin = Result.Exists(x => x.Mask == ((long)EnumAuthorization.ViewUserAndGroups + (long)EnumAuthorization.ManageUserAndGroups + (long)EnumAuthorization.AccessTenant + (long)EnumAuthorization.ManageTeamspaceConfiguration + (long)EnumAuthorization.ViewTeamspaceConfiguration + (long)EnumAuthorization.ViewUsageReports + (long)EnumAuthorization.AccessTeamspace + (long)EnumAuthorization.ViewLicenseReport + (long)EnumAuthorization.ManageLicense + (long)EnumAuthorization.SystemPostDesigner + (long)EnumAuthorization.QueryDDA) && x.SSID == teamspace.Key);
+                teamspaceRoles.SystemPostDesigner = Result.Exists(x => x.Mask == ((long)EnumAuthorization.AccessTenant + (long)EnumAuthorization.SystemPostDesigner + (long)EnumAuthorization.AccessTeamspace) && x.SSID == teamspace.Key);
+                teamspaceRoles.DataDictionaryAdmin = Result.Exists(x => x.Mask == ((long)EnumAuthorization.AccessTenant + (long)EnumAuthorization.QueryDDA + (long)EnumAuthorization.AccessTeamspace) && x.SSID == teamspace.Key);
                 userRoleModelForTenant.TeamspacesList.Add(teamspaceRoles);
             }
 
@@ -247,8 +247,8 @@ namespace MelriTro.UG.Services
                 solRoles.SolutionName = solution.Key;
                 // Creator and reviewer each need a row for that solution whose mask is exactly
                 // that one permission; a combined mask that includes it does not count.
-                solRoles.Creator = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_SOLUTION_DESIGNER && x.SSID == solution.Value);
-                solRoles.Reviewer = Result.Exists(x => x.Mask == (long)EnumAuthorization.EA_REVIEW_SOLUTION && x.SSID == solution.Value);
+                solRoles.Creator = Result.Exists(x => x.Mask == (long)EnumAuthorization.Create && x.SSID == solution.Value);
+                solRoles.Reviewer = Result.Exists(x => x.Mask == (long)EnumAuthorization.Review && x.SSID == solution.Value);
                 solutionRoleModel.Add(solRoles);
             }
             serviceResponse.ResponseStatus = ResponseStatus.Success;
@@ -280,7 +280,7 @@ namespace MelriTro.UG.Services
             var serviceResponse = new ServiceResponse<List<UsersForPermission>>();
             // The permission is passed by its enum member name, not its numeric value, so renaming
             // the enum member changes the lookup.
-            var UsersOnTeamSpace = await userRepository.GetUsersForPermission(System.Enum.GetName(typeof(MelriTro.Auth.EnumAuthorization), EnumAuthorization.EA_ACCESS_TEAMSPACE), tenantId, teamspceid);
+            var UsersOnTeamSpace = await userRepository.GetUsersForPermission(System.Enum.GetName(typeof(MelriTro.Auth.EnumAuthorization), EnumAuthorization.AccessTeamspace), tenantId, teamspceid);
             serviceResponse.Result = UsersOnTeamSpace;
             serviceResponse.ResponseStatus = ResponseStatus.Success;
             return serviceResponse;
