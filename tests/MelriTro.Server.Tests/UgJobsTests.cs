@@ -1,0 +1,144 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using MelriTro.DAL;
+using MelriTro.DAL.Entities.UG;
+using Xunit;
+
+namespace MelriTro.Server.Tests
+{
+    /// <summary>
+    /// The UG jobs (groups 1-4 of issue 16) through the started server on the SQLite FinxDB: each group's main call on
+    /// rows the test makes, and one refused call.
+    /// </summary>
+    public class UgJobsTests
+    {
+        private static readonly Guid TenantSsid = Guid.NewGuid(), TeamspaceSsid = Guid.NewGuid(), TenantId = Guid.NewGuid(), UserId = Guid.NewGuid(), TeamspaceId = Guid.NewGuid();
+
+        /// <summary>A tenant, its teamspace and the user CORP\alice, who may manage users (mask 1 on the tenant) and open the teamspace (16).</summary>
+        private static FinxTestServer Start()
+        {
+            var finx = new FinxTestServer();
+            using (var db = finx.Db())
+            {
+                db.Tenant.Add(new Tenant { TenantId = TenantId, Name = "Contoso", SSID = TenantSsid, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                db.User.Add(new User { UserId = UserId, TenantId = TenantId, UserName = "CORP\\alice", DisplayName = "Alice", FirstName = "Alice", Email = "alice@corp", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                db.TeamSpace.Add(new TeamSpace { TeamSpaceId = TeamspaceId, TenantId = TenantId, Name = "Finance", Description = "Finance", SSID = TeamspaceSsid, CreatedBy = UserId, ModifiedBy = UserId, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                db.UserProfile.Add(new UserProfile { UserProfileId = Guid.NewGuid(), UserId = UserId, TenantId = TenantId });
+                db.UserPermissionMaskDetails.Add(new UserPermissionMaskDetails { UserId = UserId, SSID = TeamspaceSsid, Mask = 16 });
+                db.UserPermissionMaskDetails.Add(new UserPermissionMaskDetails { UserId = UserId, SSID = TenantSsid, Mask = 1 });
+                db.SaveChanges();
+            }
+            return finx;
+        }
+
+        /// <summary>
+        /// A call as the signed-in client (008 BaseService) makes it: the tenant, teamspace and user in the h1 header,
+        /// AES-encrypted with a key that goes RSA-encrypted (the identifier's public key) in the k header.
+        /// </summary>
+        private static HttpResponseMessage Call(FinxTestServer finx, HttpMethod method, string path, string json = null)
+        {
+            Identifiers identifier;
+            using (var db = finx.Db()) identifier = db.Identifiers.First();
+            string key = Guid.NewGuid().ToString("N"), iv = Guid.NewGuid().ToString("N").Substring(0, 16);
+            string h1 = "{\"H\":{\"_v1\":\"" + TenantId + "\",\"_v2\":\"" + TeamspaceId + "\",\"_v3\":\"" + UserId + "\",\"_v4\":\"" + DateTime.UtcNow.Ticks + "\",\"_v5\":\"1\"},\"O\":\"TTAIUITKRN\"}";
+            byte[] sealedKey;
+            using (var rsa = new RSACryptoServiceProvider(2048))
+            {
+                rsa.FromXmlString(identifier.PublicXmlIdentifier);
+                sealedKey = rsa.Encrypt(Encoding.ASCII.GetBytes(key), false);
+            }
+            byte[] data = Encoding.ASCII.GetBytes(h1), cipher;
+            using (var aes = new AesCryptoServiceProvider { Key = Encoding.ASCII.GetBytes(key), IV = Encoding.ASCII.GetBytes(iv) })
+                cipher = aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length);
+            var request = new HttpRequestMessage(method, FinxTestServer.Address + path);
+            if (json != null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("CORP\\alice:secret")));
+            request.Headers.Add("h1", Uri.EscapeDataString(Convert.ToBase64String(cipher)));
+            request.Headers.Add("k", Uri.EscapeDataString(Convert.ToBase64String(sealedKey) + "#;#" + iv + "#;#" + identifier.Id));
+            using (var client = new HttpMessageInvoker(finx.Server, false))
+                return client.SendAsync(request, default(System.Threading.CancellationToken)).Result;
+        }
+
+        [Fact]
+        public void SignInThenTheUsersTenantPermissionsAndAnUnsignedCallIsRefused()
+        {
+            using (var finx = Start())
+            {
+                var login = finx.Send(HttpMethod.Post, "api/v1/ug/auth/login", "CORP\\alice", new StringContent("{\"ApplicationName\":\"Studio\"}", Encoding.UTF8, "application/json"));
+                Assert.Equal(HttpStatusCode.OK, login.StatusCode);
+                Assert.Contains("\"IdentifierId\":", Body(login));
+                var permissions = Call(finx, HttpMethod.Get, "api/v1/ug/auth/PermissionsForTenant");
+                Assert.Equal(HttpStatusCode.OK, permissions.StatusCode);
+                Assert.Contains("\"ManageUserAndGroups\":true", Body(permissions));
+                Assert.Contains("\"ManageTenant\":false", Body(permissions));
+                Assert.Equal(HttpStatusCode.Unauthorized, finx.Send(HttpMethod.Get, "api/v1/ug/auth/PermissionsForTenant").StatusCode);
+            }
+        }
+
+        [Fact]
+        public void DepartmentIsCreatedInTheUsersTenantTheTeamspaceIsReadAndAnUnknownTeamspaceIsNotFound()
+        {
+            using (var finx = Start())
+            {
+                var created = Call(finx, HttpMethod.Post, "api/v1/ug/department", "{\"Name\":\" Audit \"}");
+                Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+                using (var db = finx.Db())
+                    Assert.Equal("Audit", db.Department.Single(d => d.TenantId == TenantId).Name);
+                var teamspace = Call(finx, HttpMethod.Get, "api/v1/ug/Teamspaces/" + TeamspaceId);
+                Assert.Equal(HttpStatusCode.OK, teamspace.StatusCode);
+                Assert.Contains("\"Name\":\"Finance\"", Body(teamspace));
+                Assert.Equal(HttpStatusCode.NotFound, Call(finx, HttpMethod.Get, "api/v1/ug/Teamspaces/" + Guid.NewGuid()).StatusCode);
+            }
+        }
+
+        [Fact]
+        public void UserIsCreatedAndAddedToANewGroupAndAUserWithoutEmailIsRefused()
+        {
+            using (var finx = Start())
+            {
+                var user = Call(finx, HttpMethod.Post, "api/v1/ug/users", "{\"DisplayName\":\"Carol\",\"Email\":\"carol@corp\",\"UserName\":\"CORP\\\\carol\",\"DeveloperProficiency\":1}");
+                Assert.Equal(HttpStatusCode.Created, user.StatusCode);
+                Guid carol;
+                using (var db = finx.Db()) carol = db.User.Single(u => u.UserName == "CORP\\carol").UserId;
+                var group = Call(finx, HttpMethod.Post, "api/v1/ug/groups", "{\"Name\":\"Approvers\",\"Description\":\"Sign-off\"}");
+                Assert.Equal(HttpStatusCode.Created, group.StatusCode);
+                string groupId = Body(group).Substring(Body(group).IndexOf("\"GroupId\":\"") + 11, 36);
+                Assert.Equal(HttpStatusCode.OK, Call(finx, HttpMethod.Post, "api/v1/ug/groups/" + groupId + "/users", "[\"" + carol + "\"]").StatusCode);
+                Assert.Contains("\"UserName\":\"CORP\\\\carol\"", Body(Call(finx, HttpMethod.Get, "api/v1/ug/groups/" + groupId + "/users")));
+                Assert.Equal(HttpStatusCode.BadRequest, Call(finx, HttpMethod.Post, "api/v1/ug/users", "{\"DisplayName\":\"Dave\",\"UserName\":\"CORP\\\\dave\",\"DeveloperProficiency\":1}").StatusCode);
+            }
+        }
+
+        [Fact]
+        public void MyLicenceInfoListsTheAssignedLicenceAndCheckoutStaysRefused()
+        {
+            using (var finx = Start())
+            {
+                Guid product = Guid.NewGuid(), family = Guid.NewGuid(), type = Guid.NewGuid();
+                using (var db = finx.Db())
+                {
+                    db.Capabilities.Add(new Capability { CapabilityId = Guid.NewGuid(), Name = "Runner", IsEnabled = true, BaseWeight = 1 });
+                    db.ProductFamilies.Add(new ProductFamily { ProductFamilyId = family, Name = "Studio" });
+                    db.Products.Add(new Product { ProductId = product, Name = "Studio", CreatedDate = DateTime.UtcNow });
+                    db.LicenseType.Add(new LicenseType { LicenseTypeId = type, Name = "Named", CRMLicenseType = "Named", CreatedDate = DateTime.UtcNow });
+                    db.Licenses.Add(new License { LicenseId = Guid.NewGuid(), ProductId = product, ProductFamilyId = family, LicenseTypeId = type, TenantId = TenantId, UserId = UserId, LicenseOwnerId = UserId,
+                        IsAssigned = true, IsEnabled = true, Capabilities = 1, StartDate = DateTime.UtcNow, ExpiryDate = DateTime.UtcNow.AddYears(1), MaintenanceExpDate = DateTime.UtcNow.AddYears(1),
+                        RenewalNotificationDate = DateTime.UtcNow, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.SaveChanges();
+                }
+                var mine = Call(finx, HttpMethod.Get, "api/v1/ug/license/MyLicenseInfo");
+                Assert.Equal(HttpStatusCode.OK, mine.StatusCode);
+                Assert.Contains("\"LicenseName\":\"Named\"", Body(mine));
+                Assert.Contains("\"Status\":true", Body(mine));
+                var checkout = Call(finx, HttpMethod.Post, "api/v1/ug/license/checkout", "{\"ProductFamily\":\"Studio\",\"MachineSignature\":\"m1\",\"IPAddress\":\"127.0.0.1\",\"ClientVersion\":\"1.0\"}");
+                Assert.False(checkout.IsSuccessStatusCode);
+            }
+        }
+
+        private static string Body(HttpResponseMessage answer) => answer.Content.ReadAsStringAsync().Result;
+    }
+}
