@@ -52,6 +52,7 @@ namespace MelriTro.Server
             var builder = new ODataConventionModelBuilder();
             RegisterOdata(builder);
             config.Count().Filter().OrderBy().Expand().Select().MaxTop(null);
+            config.EnableDependencyInjection();
             var model = builder.GetEdmModel();
             config.MapODataServiceRoute("odata", "odata/v1", b => b
                 .AddService(ServiceLifetime.Singleton, sp => model)
