@@ -29,8 +29,8 @@ namespace MelriTro.Scheduler
 
         public static void AutoMapSchedulerModelToEntity()
         {
-            // JobData is stored as a JSON string, so model to entity serializes it, while entity
-            // to model copies the stored string as it stands.
+            // JobData is stored as a JSON string, so model to entity serializes it, and entity to
+            // model reads it back into the dictionary the jobs index.
             var config = new MapperConfiguration(cfg =>
             {
                 // Scheduler Model
@@ -47,7 +47,7 @@ namespace MelriTro.Scheduler
                 // only in the other, so a round trip does not carry every field.
                 cfg.CreateMap<SchedulerJobDetails, JobModel>()
                  .ForMember(dest => dest.JobId, opt => opt.MapFrom(src => src.ID))
-                 .ForMember(dest => dest.JobData, opt => opt.MapFrom(src => src.JobData))
+                 .ForMember(dest => dest.JobData, opt => opt.MapFrom(src => src.JobData == null ? null : JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<object, object>>(src.JobData)))
                  .ForMember(dest => dest.Type, opt => opt.MapFrom(src => src.Type))
                  .ForMember(dest => dest.ClassName, opt => opt.MapFrom(src => src.ClassName))
                  .ForMember(dest => dest.MoreInfo, opt => opt.MapFrom(src => src.MoreInfo))

@@ -494,8 +494,8 @@ namespace MelriTro.UG.Services
 
         /// <summary>
         /// Queues a one-time RoiSyncJob for the current tenant. TenantId.Value throws when there is
-        /// no tenant, and this returns false in that case. The tenant and action values are placed
-        /// in jobTypeProperties, which is never attached to jobData.
+        /// no tenant, and this returns false in that case. The tenant and action values go to the
+        /// executor under RoiJobData.
         /// </summary>
         private bool ScheduleRoiJob()
         {
@@ -508,6 +508,7 @@ namespace MelriTro.UG.Services
                 jobTypeProperties.Add("Action", "RoiJob");
 
                 jobTypeProperties.Add("TenantId", finxContext.TenantId.Value);
+                jobData.Add("RoiJobData", jobTypeProperties);
                 Guid id = Guid.NewGuid();
                 JobModel jobModel = new JobModel
                 {
