@@ -41,7 +41,8 @@ namespace MelriTro.Scheduler
                 .ForMember(dest => dest.ClassName, opt => opt.MapFrom(src => src.ClassName))
                 .ForMember(dest => dest.MoreInfo, opt => opt.MapFrom(src => src.MoreInfo))
                 .ForMember(dest => dest.CronExpression, opt => opt.MapFrom(src => src.CronExpression))
-                .ForMember(dest => dest.ProductType, opt => opt.MapFrom(src => src.ProductType != null ? (byte?)src.ProductType : null));
+                .ForMember(dest => dest.ProductType, opt => opt.MapFrom(src => src.ProductType != null ? (byte?)src.ProductType : null))
+                .ForMember(dest => dest.ScheduleType, opt => opt.MapFrom(src => (byte?)src.ScheduleType));
 
                 // StartDate and CreatedBy are mapped only in this direction, and CronExpression
                 // only in the other, so a round trip does not carry every field.
@@ -53,7 +54,8 @@ namespace MelriTro.Scheduler
                  .ForMember(dest => dest.MoreInfo, opt => opt.MapFrom(src => src.MoreInfo))
                  .ForMember(dest => dest.StartDate, opt => opt.MapFrom(src => src.StartDate))
                  .ForMember(dest => dest.CreatedBy, opt => opt.MapFrom(src => src.CreatedBy))
-                 .ForMember(dest => dest.ProductType, opt => opt.MapFrom(src => src.ProductType != null ? (ProductType?)src.ProductType : null));
+                 .ForMember(dest => dest.ProductType, opt => opt.MapFrom(src => src.ProductType != null ? (ProductType?)src.ProductType : null))
+                 .ForMember(dest => dest.ScheduleType, opt => opt.MapFrom(src => (SchedulerJobType)(src.ScheduleType ?? 0)));
             });
             // Members not named in either map fall back to AutoMapper's matching by name.
             mapper = config.CreateMapper();
