@@ -1,0 +1,204 @@
+using System;
+using System.Configuration;
+using System.Reflection;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using MelriTro.DAL;
+using MelriTro.DAL.Entities;
+using MelriTro.SharedInfra.Scheduler;
+using Unity;
+using Xunit;
+
+namespace MelriTro.Server.Tests
+{
+    /// <summary>Scheduled jobs and ROI, master data and infra, the integration server, and the jobs behind e-mail, caching and logging.</summary>
+    public class InfraJobsTests
+    {
+        private static readonly Guid Tenant = Guid.NewGuid(), Teamspace = Guid.NewGuid(), User = Guid.NewGuid();
+
+        /// <summary>
+        /// A started server with the user alice of Contoso. Under the test runner's AppDomain, Mono's System.Web configuration
+        /// (installed with the first HttpContext) doesn't read the test's config file, so that inside a request FinxDB's
+        /// connection string and the appSettings were missing; the server exe reads its own. ConfigurationManager goes back
+        /// to the client configuration, as in the exe.
+        /// </summary>
+        private static FinxTestServer Start()
+        {
+            var finx = new FinxTestServer();
+            finx.Send(HttpMethod.Get, "api/v1/ug/hostdetails?HostName=node1");
+            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
+            using (var db = finx.Db())
+            {
+                db.Tenant.Add(new Tenant { TenantId = Tenant, Name = "Contoso", CRMTenantId = "CRM-7", CRMTenantName = "Contoso Ltd", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                db.User.Add(new User { UserId = User, TenantId = Tenant, UserName = "CORP\\alice", DisplayName = "Alice", Email = "alice@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                db.UserProfile.Add(new UserProfile { UserProfileId = Guid.NewGuid(), UserId = User, TenantId = Tenant });
+                db.SaveChanges();
+            }
+            return finx;
+        }
+
+        private static IUnityContainer Container(FinxTestServer finx) => (IUnityContainer)finx.Server.Configuration.DependencyResolver.GetService(typeof(IUnityContainer));
+
+        /// <summary>
+        /// A signed-in call as the FinX client (008) makes it: Basic sign-in, and the tenant, teamspace and user in
+        /// the h1 header, encrypted with a key that the k header carries under FinxDB's public key.
+        /// </summary>
+        private static HttpResponseMessage Call(FinxTestServer finx, HttpMethod method, string path, string json = null)
+        {
+            var request = new HttpRequestMessage(method, FinxTestServer.Address + path);
+            if (json != null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("CORP\\alice:secret")));
+            string header = "{\"O\":\"TTAIUITK\",\"H\":{\"a\":\"" + Tenant + "\",\"b\":\"" + Teamspace + "\",\"c\":\"" + User + "\",\"d\":\"" + DateTime.UtcNow.Ticks + "\"}}";
+            string key = "0123456789abcdef", iv = "fedcba9876543210";
+            using (var db = finx.Db())
+            using (var aes = new AesCryptoServiceProvider { Key = Encoding.ASCII.GetBytes(key), IV = Encoding.ASCII.GetBytes(iv) })
+            using (var rsa = new RSACryptoServiceProvider())
+            {
+                var identifier = db.Identifiers.First();
+                rsa.FromXmlString(identifier.PublicXmlIdentifier);
+                byte[] plain = Encoding.ASCII.GetBytes(header);
+                request.Headers.Add("h1", Uri.EscapeDataString(Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length))));
+                request.Headers.Add("k", Uri.EscapeDataString(Convert.ToBase64String(rsa.Encrypt(Encoding.ASCII.GetBytes(key), false)) + "#;#" + iv + "#;#" + identifier.Id));
+            }
+            using (var client = new HttpMessageInvoker(finx.Server, false))
+                return client.SendAsync(request, CancellationToken.None).Result;
+        }
+
+        private static string Body(HttpResponseMessage answer) => answer.Content.ReadAsStringAsync().Result;
+
+        /// <summary>Runs the scheduler engine (what its timer does each minute) until the job has left Created and InProgress.</summary>
+        private static SchedulerJobDetails RunScheduler(FinxTestServer finx, Func<SchedulerJobDetails, bool> job)
+        {
+            for (int i = 0; ; i++)
+            {
+                Container(finx).Resolve<ISchedulerManager>().Execute().Wait();
+                using (var db = finx.Db())
+                {
+                    var row = db.SchedulerJobDetails.AsEnumerable().SingleOrDefault(job);
+                    if (row != null && (row.Status != (byte)DBJobStatus.Created && row.Status != (byte)DBJobStatus.InProgress) || i == 60) return row;
+                }
+                Thread.Sleep(500);
+            }
+        }
+
+        [Fact]
+        public void ScheduledJobIsListedAndRoiIsStored()
+        {
+            using (var finx = Start())
+            {
+                var added = Call(finx, HttpMethod.Post, "api/v1/ug/scheduler/autorun",
+                    "[{\"ScriptId\":\"" + Guid.NewGuid() + "\",\"ScriptStoreId\":\"" + Guid.NewGuid() + "\",\"ScriptVersion\":1,\"ScriptFileName\":\"Vendors.xlsx\",\"AutoRunTime\":\"2030-01-07T09:30:00Z\",\"RecurranceExpression\":\"FREQ=Daily;WKST=SU;\",\"ProductType\":6,\"JobType\":2}]");
+                Assert.Equal(HttpStatusCode.OK, added.StatusCode);
+                Assert.Equal("true", Body(added));
+                var jobs = Call(finx, HttpMethod.Get, "api/v1/ug/scheduler/getjobs");
+                Assert.Contains("\"Title\":\"Vendors.xlsx\"", Body(jobs));
+                Assert.Contains("FREQ=Daily", Body(jobs));
+
+                var roi = Call(finx, HttpMethod.Post, "api/v1/ug/roi/transaction",
+                    "[{\"LogId\":\"" + Guid.NewGuid() + "\",\"ScriptName\":\"Vendors\",\"TotalProcessedSuccess\":12,\"DateTimeofRun\":\"2030-01-07T09:30:00Z\",\"TimeToExecute\":\"2030-01-07T09:31:00Z\"}]");
+                Assert.Equal(HttpStatusCode.OK, roi.StatusCode);
+                using (var db = finx.Db())
+                    Assert.Equal("CRM-7", db.TransactionRoi.Select(x => x.CRMCustomerId).Single());
+
+                Assert.Equal(HttpStatusCode.NotFound, Call(finx, HttpMethod.Get, "api/v1/ug/scheduler/" + Guid.NewGuid() + "/getTransactionPostingJobs").StatusCode);
+            }
+        }
+
+        [Fact]
+        public void MasterDataBrandingInfraUGServiceAndTheClientsODataFunctionsAnswer()
+        {
+            using (var finx = Start())
+            {
+                Guid node = Guid.NewGuid(), service = Guid.NewGuid();
+                using (var db = finx.Db())
+                {
+                    db.TimeZones.Add(new MelriTro.DAL.TimeZone { TimeZoneId = 1, TimeZoneValue = "(UTC+01:00) Berlin", UtcTimeOffset = 60 });
+                    db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = Guid.NewGuid(), TenantId = Tenant, ResourceType = 2, Scope = 0, KeyCategory = 7, Key = "CompanyBranding", KeyValue = "{\"Theme\":\"Blue\"}", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.InfraNodeDetails.Add(new MelriTro.DAL.Entities.UG.InfraNodeDetails { Id = node, NodeName = "web1", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow, NodeParamUpdatedOn = DateTime.UtcNow });
+                    db.InfraServiceDetails.Add(new MelriTro.DAL.Entities.UG.InfraServiceDetails { Id = service, NodeId = node, ServiceName = "Web Server", ServiceAccount = "CORP\\finx", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow, LastUpTime = DateTime.UtcNow, LastPingReceivedDateTime = DateTime.UtcNow });
+                    db.SaveChanges();
+                }
+                Assert.Contains("\"TimeZoneValue\":\"(UTC+01:00) Berlin\"", Body(Call(finx, HttpMethod.Get, "api/v1/masterdata/timezones")));
+                Assert.Contains("{\\\"Theme\\\":\\\"Blue\\\"}", Body(Call(finx, HttpMethod.Get, "api/v1/ug/tenant/defaults/rt/2/7/Authorize/Key/CompanyBranding")));
+                Assert.Equal(HttpStatusCode.BadRequest, Call(finx, HttpMethod.Get, "api/v1/ug/tenant/defaults/rt/2/7/Authorize/Key/Logo").StatusCode);
+                Assert.Equal("\"Policy: Tax created successfull\"", Body(Call(finx, HttpMethod.Post, "api/ug/UGService", "\"Tax\"")));
+
+                Assert.Contains("\"NodeName\":\"web1\"", Body(Call(finx, HttpMethod.Get, "api/v1/common/infra/getActiveNodes")));
+                Assert.Equal("true", Body(Call(finx, HttpMethod.Post, "api/v1/common/infra/service/" + service + "/updatestatus", "{\"SubState\":1,\"Note\":\"stopped\"}")));
+                Assert.Equal(HttpStatusCode.BadRequest, Call(finx, HttpMethod.Post, "api/v1/common/infra/service/" + Guid.NewGuid() + "/updatestatus", "{\"SubState\":1}").StatusCode);
+                Assert.Contains("\"SubState\":\"Close\"", Body(Call(finx, HttpMethod.Get, "odata/v1/OdataUG/getAllServices()?$filter=NodeName eq 'web1'")));
+
+                // The OData functions the client (008) calls, in its own form (SapCredentialsGetURL, SqlConnectionUrl).
+                Assert.Contains("\"value\":[]", Body(Call(finx, HttpMethod.Get, "odata/v1/OdataUG/getCreds()")));
+                Assert.Contains("\"value\":[]", Body(Call(finx, HttpMethod.Get, "odata/v1/OdataUG/GetDatabasesTeamspace()?$filter=ConnectionType eq 1 and  AppliesToSQL eq true")));
+            }
+        }
+
+        [Fact]
+        public void IntegrationServerFindsAServiceByNameAndUpdatesAJob()
+        {
+            using (var finx = Start())
+            {
+                Guid job = Guid.NewGuid();
+                using (var db = finx.Db())
+                {
+                    db.IS_ServiceData.Add(new MelriTro.DAL.Entities.IS.IS_ServiceData { Id = Guid.NewGuid(), ServiceId = Guid.NewGuid(), SolutionId = Guid.NewGuid(), ServiceName = "VendorLookup", TeamSpaceId = Teamspace, TenantId = Tenant, Version = 1, IsLatest = true, CreatedBy = User, ModifiedBy = User, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.IS_JobDetails.Add(new MelriTro.DAL.Entities.IS.IS_JobDetail { Id = job, TenantID = Tenant, UserID = User, TeamspaceID = Teamspace, CurrentState = 1 });
+                    db.SaveChanges();
+                }
+                Assert.Equal(HttpStatusCode.OK, Call(finx, HttpMethod.Head, "api/v1/is/Validate/VendorLookup").StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, Call(finx, HttpMethod.Head, "api/v1/is/Validate/Nothing").StatusCode);
+                Assert.Equal("true", Body(Call(finx, HttpMethod.Post, "api/v1/is/job/update", "{\"JobID\":\"" + job + "\",\"JobStatus\":2}")));
+                using (var db = finx.Db())
+                    Assert.Equal(2, db.IS_JobDetails.Single().CurrentState);
+                Assert.Equal(HttpStatusCode.NotFound, Call(finx, HttpMethod.Post, "api/v1/is/job/update", "{\"JobID\":\"" + Guid.NewGuid() + "\",\"JobStatus\":2}").StatusCode);
+            }
+        }
+
+        [Fact]
+        public void SettingsUpdatesRunTheLoggingAndCacheJobsThroughTheScheduler()
+        {
+            string nlog = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin", "nlog.config");
+            string given = System.IO.File.ReadAllText(nlog);
+            try
+            {
+                using (var finx = Start())
+                {
+                    Guid logging = Guid.NewGuid(), from = Guid.NewGuid();
+                    using (var db = finx.Db())
+                    {
+                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = logging, TenantId = Tenant, ResourceType = 29, KeyCategory = 7, Key = "LoggingAuditing", KeyValue = "{}", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = from, TenantId = Tenant, ResourceType = 29, KeyCategory = 6, Key = "FromAddress", KeyValue = "finx@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                        db.SaveChanges();
+                    }
+                    // The outgoing mail settings that e-mail (018) reads are cached (015) under this key until the update invalidates them.
+                    var cache = Container(finx).Resolve<MelriTro.Caching.ICacheService>();
+                    string mailKey = Tenant + "^^^OutgoingEmailSettings";
+                    cache.AddOrUpdate(mailKey, "cached");
+
+                    Assert.Equal(HttpStatusCode.OK, Call(finx, HttpMethod.Post, "api/v1/ug/defaults/rt/sys/7/key/LoggingAuditing/update",
+                        "{\"KeyValue\":\"{\\\"EnableLogging\\\":\\\"Warning\\\",\\\"DestinationPathForLogFiles\\\":\\\"\\\",\\\"FileSize\\\":\\\"10\\\",\\\"MaxRollingFileCount\\\":\\\"5\\\"}\"}").StatusCode);
+                    Assert.Contains("noreply@corp.example", Body(Call(finx, HttpMethod.Post, "api/v1/ug/defaults/rt/sys/update",
+                        "[{\"ApplicationDefaultsId\":\"" + from + "\",\"Category\":6,\"KeyName\":\"FromAddress\",\"KeyValue\":\"noreply@corp.example\"}]")));
+                    Assert.Equal(HttpStatusCode.BadRequest, Call(finx, HttpMethod.Post, "api/v1/ug/defaults/rt/sys/update",
+                        "[{\"ApplicationDefaultsId\":\"" + Guid.NewGuid() + "\",\"Category\":6,\"KeyName\":\"FromAddress\",\"KeyValue\":\"x\"}]").StatusCode);
+
+                    Assert.Equal((byte)DBJobStatus.Completed, RunScheduler(finx, x => x.ClassName == "LoggingAuditingJob").Status);
+                    Assert.Contains("minlevel=\"Warn\"", System.IO.File.ReadAllText(nlog));
+                    Assert.Equal((byte)DBJobStatus.Completed, RunScheduler(finx, x => x.ClassName == "CacheInvalidationJob").Status);
+                    Assert.False(cache.GetValue<string>(mailKey, out _));
+                }
+            }
+            finally
+            {
+                System.IO.File.WriteAllText(nlog, given);
+            }
+        }
+    }
+}
