@@ -9,7 +9,7 @@ namespace MelriTro.WF.Common
         public const string Exiting = "Exiting";
 
         /// <summary>Attribute of the plug-in metadata root element that holds its name.</summary>
-        public const string Name = "name";
+        public const string Name = "Name";
 
         /// <summary>MSXML versions of the stored view renderings (see Utils.GetViewFilename).</summary>
         public const int eXMLDOCUMENT_MSXML3 = 3;

@@ -228,10 +228,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
         //solution/input file content
         public string GetInputFileUrl => FinxBaseUrl + "/svr/api/v1/fr/library/{0}/solutions/{1}/inputfiles/{2}/content";
         public string GetSuppurdingDocUrl => FinxBaseUrl + "/svr/api/v1/fr/library/{0}/solutions/{1}/supportingdocs/{2}/content";
-        /// <summary>
-        /// The path contains a double slash before "dataitem"; callers format it as written.
-        /// </summary>
-        public string GetSupportingDocForDataItemUrl => FinxBaseUrl + "/svr/api/v1/fr/library/{0}/solutions/{1}//dataitem/{2}/supportingdocs/{3}/content";
+        public string GetSupportingDocForDataItemUrl => FinxBaseUrl + "/svr/api/v1/fr/library/{0}/solutions/{1}/dataitem/{2}/supportingdocs/{3}/content";
         public string GetScriptFileUrl => FinxBaseUrl + "/svr/api/v1/fr/library/{0}/solutions/{1}/scripts/{2}/content";
 
         public string GetDataFileURL => FinxBaseUrl + "/svr/api/v1/fr/library/{0}/solutions/{1}/dataitem/{2}/content";
