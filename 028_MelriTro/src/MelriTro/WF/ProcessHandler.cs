@@ -20,7 +20,7 @@ using MelriTro.Workflow.Shared.Exceptions;
 
 namespace MelriTro.WF
 {
-    public class ProcessHandler : MelriTro.Workflow.Interfaces.IProcessHandler
+    public class ProcessHandler : MelriTro.Workflow.Interfaces.IProcessHandler, IProcess
     {
         #region Declarations
         private readonly ILogger<ProcessHandler> logger = null;
@@ -257,6 +257,20 @@ namespace MelriTro.WF
 
 
         #region CompleteAssignment
+
+        /// <summary>
+        /// IProcess (WFServiceController): starts a process for the caller in the caller's teamspace; with no
+        /// process definition given, StartProcess starts none.
+        /// </summary>
+        Task IProcess.Start(FinxContext finxContext)
+        {
+            return StartProcess(new StartProcessContext { TenantId = finxContext.TenantId.Value, TeamspaceGuid = finxContext.TeamspaceId.Value, ReferenceId = finxContext.TeamspaceId.Value, CurrentUserId = finxContext.LoggedInUserId.Value });
+        }
+
+        Task<bool> IProcess.CompleteAssignment(Guid assignmentId, bool approve, string note)
+        {
+            return CompleteAssignment(assignmentId, approve ? Decision.Approved : Decision.Rejected, note, null);
+        }
 
         public async Task<bool> CompleteAssignment(Guid assignmentId, Decision decision, string theNote, string FileMetadata)
         {

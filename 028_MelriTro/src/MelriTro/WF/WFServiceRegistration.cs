@@ -109,6 +109,7 @@ namespace MelriTro.WF
             container.RegisterType<IPerformerService, PerformerService>();
             container.RegisterType<IPerformerRepository, PerformerRepository>();
             container.RegisterType<IProcessHandler, ProcessHandler>();
+            container.RegisterType<IProcess, ProcessHandler>();
             container.RegisterType<IWFPluginFactory, WFPluginFactory>();
 
             container.RegisterType<IXmlSource, XmlSourceProcessImpl>();
