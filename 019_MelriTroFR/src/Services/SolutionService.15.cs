@@ -81,10 +81,37 @@ namespace MelriTro.FR.Services
 
         private ServiceResponse<IQueryable<ScriptFileInfo>> Solutions(FinxContext finxContext, Guid LibraryId, Expression<Func<ExcelTemplates, bool>> condition)
         {
+            // GetSolutionsByLibraryId sets only the solution and favourite flag of ExcelTemplates (and EF allows no second,
+            // different initializer of it in the query), so the library's name and type go into the projection as values.
+            var library = libraryRepository.Get(x => x.id == LibraryId && x.TeamspaceId == finxContext.TeamspaceId).Select(x => new { x.Name, x.Type }).FirstOrDefault();
             var result = iFileInfoScriptRepository.GetSolutionsByLibraryId(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.IsLatest && x.State == 0, finxContext.LoggedInUserId)
                 .Where(condition)
-                .Select(ToScriptFileInfo);
+                .Select((Expression<Func<ExcelTemplates, ScriptFileInfo>>)new LibraryValues(library?.Name, library?.Type ?? 0).Visit(ToScriptFileInfo));
             return new ServiceResponse<IQueryable<ScriptFileInfo>> { ResponseStatus = ResponseStatus.Success, Result = result };
+        }
+
+        /// <summary>
+        /// Puts the given library name and type in place of ExcelTemplates.LibraryName and LibraryType.
+        /// </summary>
+        private class LibraryValues : ExpressionVisitor
+        {
+            private readonly string name;
+            private readonly int type;
+
+            public LibraryValues(string name, int type)
+            {
+                this.name = name;
+                this.type = type;
+            }
+
+            protected override Expression VisitMember(MemberExpression node)
+            {
+                if (node.Expression is ParameterExpression && node.Member.Name == nameof(ExcelTemplates.LibraryName))
+                    return Expression.Constant(name, typeof(string));
+                if (node.Expression is ParameterExpression && node.Member.Name == nameof(ExcelTemplates.LibraryType))
+                    return Expression.Constant(type);
+                return base.VisitMember(node);
+            }
         }
 
         /// <summary>
