@@ -35,8 +35,11 @@ namespace MelriTro.Workflow
 
 				// The stored ProcessDataItemType value is cast to the enum, so a number with no
 				// matching member still maps without error.
+				// Salt is a byte? on the entity and a byte[] on the model, which no map joins (AutoMapper 8.0 stops
+				// building the whole configuration on such a member), so it is left unmapped.
 				cfg.CreateMap<WF_Process, WFProcessModel>()
 					.ForMember(dest => dest.svDt, opt => opt.Ignore())
+					.ForMember(dest => dest.Salt, opt => opt.Ignore())
 					.ForMember(dest => dest.ProcessDataItemType, opt => opt.MapFrom(src => (ProcessDataItemType)src.ProcessDataItemType))
 					.ForMember(dest => dest.WFAssignmentHistory, opt => opt.Ignore()) // WorkFlow Assignment
 					.ForMember(dest => dest.WFProcDefModel, opt => opt.Ignore()); // WorkFlow ProcDef
