@@ -1,0 +1,132 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using MelriTro.DAL;
+using MelriTro.DAL.Entities;
+using MelriTro.DAL.Entities.UG;
+using Talberen.Core.FinxServiceProxy.Services;
+using Xunit;
+
+namespace MelriTro.Server.Tests
+{
+    /// <summary>
+    /// The Repository (FR) and Workflow jobs of the started server (issue 16, groups 7 and 8), on rows each test makes.
+    /// </summary>
+    public class RepositoryWorkflowJobsTests
+    {
+        /// <summary>
+        /// Waits for two things of the host (MelriTro.Server), outside this test: under Mono, once System.Web has made an HttpContext,
+        /// ConfigurationManager answers from machine.config only, so 017's SqlManager finds no FinxDB connection string and the
+        /// controllers that need it (ProcessController, FormController, ...) can't be built; and 001's ClassLibrary1.dll, which the
+        /// validator names, is not deployed beside the server (no project references 001).
+        /// </summary>
+        private const string SKIP = "Needs the host to keep the exe configuration during requests and 001 deployed beside the server";
+
+        private static readonly Guid Tenant = Guid.NewGuid(), Teamspace = Guid.NewGuid(), User = Guid.NewGuid();
+
+        /// <summary>
+        /// A call of the signed-in user CORP\alice with the FinX header (h1, k) as the 008 client makes it, encrypted with the key pair
+        /// of the replacement's rows.
+        /// </summary>
+        private static HttpResponseMessage Call(FinxTestServer finx, HttpMethod method, string path, string json = null)
+        {
+            Identifiers key;
+            using (var db = finx.Db())
+                key = db.Set<Identifiers>().First();
+            BaseService.PublicXmlIdentifier = key.PublicXmlIdentifier;
+            BaseService.IdentifierId = key.Id.ToString();
+            var client = new TeamSpaceService(FinxTestServer.Address);
+            var aes = client.GenerateAESKey();
+            string header = "{\"O\":\"TTAIUITKRN\",\"H\":{\"_v1\":\"" + Tenant + "\",\"_v2\":\"" + Teamspace + "\",\"_v3\":\"" + User + "\",\"_v4\":\"" + DateTime.UtcNow.Ticks + "\",\"_v5\":\"7\"}}";
+            var request = new HttpRequestMessage(method, FinxTestServer.Address + path) { Content = json == null ? null : new StringContent(json, Encoding.UTF8, "application/json") };
+            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("CORP\\alice:secret")));
+            request.Headers.Add("h1", Uri.EscapeDataString(client.EncryptedHeader(aes, header)));
+            request.Headers.Add("k", Uri.EscapeDataString(client.EncryptSHA(aes.Key) + "#;#" + aes.IV + "#;#" + key.Id));
+            using (var invoker = new HttpMessageInvoker(finx.Server, false))
+                return invoker.SendAsync(request, System.Threading.CancellationToken.None).Result;
+        }
+
+        private static FinxTestServer WithUser()
+        {
+            var finx = new FinxTestServer();
+            using (var db = finx.Db())
+            {
+                db.Tenant.Add(new Tenant { TenantId = Tenant, Name = "Contoso", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                db.User.Add(new User { UserId = User, TenantId = Tenant, UserName = "CORP\\alice", DisplayName = "Alice", Email = "alice@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                db.UserProfile.Add(new UserProfile { UserProfileId = Guid.NewGuid(), UserId = User, TenantId = Tenant });
+                db.SaveChanges();
+            }
+            return finx;
+        }
+
+        [Fact]
+        public void RepositoryLibraryIsReadFromItsRowAndAnUnknownLibraryIsNotFound()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = Guid.NewGuid();
+                using (var db = finx.Db())
+                {
+                    db.FrLibraries.Add(new FrLibrary { id = library, TeamspaceId = Teamspace, TenantId = Tenant, Name = "Invoices", Description = "Posted invoices", Type = 1, State = 0, Versioning = true, WorkflowType = 0,
+                        CreatedBy = User, CreatedDate = DateTime.UtcNow, ModifiedBy = User, ModifiedDate = DateTime.UtcNow, SSID = Guid.NewGuid(), ChildSSID = Guid.NewGuid() });
+                    db.SaveChanges();
+                }
+                var answer = Call(finx, HttpMethod.Get, "api/v1/fr/library/" + library);
+                Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+                Assert.Contains("\"Name\":\"Invoices\"", answer.Content.ReadAsStringAsync().Result);
+                var unknown = Call(finx, HttpMethod.Get, "api/v1/fr/library/" + Guid.NewGuid());
+                Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
+                Assert.Contains("Library_NOT_FOUND", unknown.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void WorkflowNameTemplateIsSavedAndListedAndAnUnsignedCallIsRefused()
+        {
+            using (var finx = WithUser())
+            {
+                string solutions = "api/v1/wf/library/" + Guid.NewGuid() + "/solutions/";
+                var saved = Call(finx, HttpMethod.Post, solutions + "NameTemplate/save", "{\"Name\":\"Invoice number\",\"Template\":\"INV-{0000}\",\"Type\":2,\"LastValue\":\"0\"}");
+                Assert.Equal("\"Success\"", saved.Content.ReadAsStringAsync().Result);
+                var listed = Call(finx, HttpMethod.Get, solutions + "NameTemplate/2");
+                Assert.Equal(HttpStatusCode.OK, listed.StatusCode);
+                Assert.Contains("\"Name\":\"Invoice number\"", listed.Content.ReadAsStringAsync().Result);
+                Assert.Equal(HttpStatusCode.Unauthorized, finx.Send(HttpMethod.Get, solutions + "NameTemplate/2").StatusCode);
+            }
+        }
+        [Fact(Skip = SKIP)]
+        public void FormProcessRunsItsPluginActionAndTheFormValidatorPluginJudgesTheForm()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = Guid.NewGuid(), solution = Guid.NewGuid(), procDef = Guid.NewGuid();
+                using (var db = finx.Db())
+                {
+                    // The plug-in "Rename" (021's RenameProcessPlugin) and a form process Start -> Rename (action) -> End.
+                    db.Database.ExecuteSqlCommand("INSERT INTO WF_ServerConfiguration (Id, TenantId, Name, MetaData, Status, Type) VALUES (@p0, @p1, 'Rename', @p2, 0, 1)",
+                        Guid.NewGuid().ToString(), Tenant.ToString(), "<Plugin Name=\"Rename\" Assembly=\"MelriTro.Plugins\" Class=\"MelriTro.Plugins.RenameProcessPlugin\" />");
+                    db.ProcDef.Add(new ProcDef { ID = procDef, SolutionId = solution, TenantId = Tenant, Name = "Review", Version = 1, Status = 1, CreatedBy = User, Context = Teamspace, ProcessType = 1, CreationDate = DateTime.UtcNow, LibraryId = library });
+                    db.ActDef.Add(new ActDef { ID = Guid.NewGuid(), ProcDefID = procDef, InternalTag = 1, Name = "Start", Type = 1, BlockID = -1 });
+                    db.ActDef.Add(new ActDef { ID = Guid.NewGuid(), ProcDefID = procDef, InternalTag = 2, Name = "Rename", Type = 10, BlockID = -1, PluginName = "Rename", PluginMode = true, PluginArgs = "" });
+                    db.ActDef.Add(new ActDef { ID = Guid.NewGuid(), ProcDefID = procDef, InternalTag = 3, Name = "End", Type = 2, BlockID = -1 });
+                    db.TransDef.Add(new TransDef { ID = Guid.NewGuid(), ProcDefID = procDef, Name = "t1", FromTag = 1, ToTag = 2, Condition = "" });
+                    db.TransDef.Add(new TransDef { ID = Guid.NewGuid(), ProcDefID = procDef, Name = "t2", FromTag = 2, ToTag = 3, Condition = "" });
+                    db.PerformerDef.Add(new PerformerDef { ID = Guid.NewGuid(), ProcDefID = procDef, Name = "Originator" });
+                    db.SaveChanges();
+                }
+                var launched = Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + Guid.NewGuid() + "\",\"ItemTitle\":\"Form 1\"}");
+                Assert.Equal("true", launched.Content.ReadAsStringAsync().Result);
+                using (var db = finx.Db())
+                    Assert.Equal("RenameProcessExecutor", db.SchedulerJobDetails.Single().ClassName);
+
+                // 001's validator, named by assembly and class, passes a form with its token and refuses one without.
+                string validate = "api/v1/wf/form/" + solution + "/validate";
+                string form = "{\"FormXml\":\"<my:myFields xmlns:my='urn:x'><my:mytoken>{0}</my:mytoken></my:myFields>\",\"AssemblyNames\":[\"ClassLibrary1\"],\"ClassNames\":[\"ClassLibrary1.ValidateFormTest\"]}";
+                Assert.Contains("\"Status\":0", Call(finx, HttpMethod.Post, validate, form.Replace("{0}", "$abcd1234")).Content.ReadAsStringAsync().Result);
+                Assert.Contains("Something terrible happened.", Call(finx, HttpMethod.Post, validate, form.Replace("{0}", "guess")).Content.ReadAsStringAsync().Result);
+            }
+        }
+    }
+}
