@@ -1,7 +1,10 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Web.Http;
@@ -28,6 +31,18 @@ namespace MelriTro.Server.Tests
 
         /// <summary>The temporary folder of FinxDB.sqlite (|DataDirectory| of the FinxDB connection string).</summary>
         public string Folder { get; }
+
+        /// <summary>
+        /// Under the test runner's AppDomain, Mono's System.Web (its HttpRuntime, started by the first HttpContext) installs a
+        /// configuration that doesn't read the test's config file, so that inside a request FinxDB's connection string and the
+        /// appSettings were missing; the server exe reads its own. ConfigurationManager goes back to the client configuration, as in the exe.
+        /// </summary>
+        static FinxTestServer()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(System.Web.HttpRuntime).TypeHandle);
+            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
+        }
 
         public FinxTestServer()
         {

@@ -1,6 +1,4 @@
 using System;
-using System.Configuration;
-using System.Reflection;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -21,18 +19,10 @@ namespace MelriTro.Server.Tests
     {
         private static readonly Guid Tenant = Guid.NewGuid(), Teamspace = Guid.NewGuid(), User = Guid.NewGuid();
 
-        /// <summary>
-        /// A started server with the user alice of Contoso. Under the test runner's AppDomain, Mono's System.Web configuration
-        /// (installed with the first HttpContext) doesn't read the test's config file, so that inside a request FinxDB's
-        /// connection string and the appSettings were missing; the server exe reads its own. ConfigurationManager goes back
-        /// to the client configuration, as in the exe.
-        /// </summary>
+        /// <summary>A started server with the user alice of Contoso.</summary>
         private static FinxTestServer Start()
         {
             var finx = new FinxTestServer();
-            finx.Send(HttpMethod.Get, "api/v1/ug/hostdetails?HostName=node1");
-            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
             using (var db = finx.Db())
             {
                 db.Tenant.Add(new Tenant { TenantId = Tenant, Name = "Contoso", CRMTenantId = "CRM-7", CRMTenantName = "Contoso Ltd", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
