@@ -16,14 +16,6 @@ namespace MelriTro.Server.Tests
     /// </summary>
     public class RepositoryWorkflowJobsTests
     {
-        /// <summary>
-        /// Waits for two things of the host (MelriTro.Server), outside this test: under Mono, once System.Web has made an HttpContext,
-        /// ConfigurationManager answers from machine.config only, so 017's SqlManager finds no FinxDB connection string and the
-        /// controllers that need it (ProcessController, FormController, ...) can't be built; and 001's ClassLibrary1.dll, which the
-        /// validator names, is not deployed beside the server (no project references 001).
-        /// </summary>
-        private const string SKIP = "Needs the host to keep the exe configuration during requests and 001 deployed beside the server";
-
         private static readonly Guid Tenant = Guid.NewGuid(), Teamspace = Guid.NewGuid(), User = Guid.NewGuid();
 
         /// <summary>
@@ -96,7 +88,7 @@ namespace MelriTro.Server.Tests
                 Assert.Equal(HttpStatusCode.Unauthorized, finx.Send(HttpMethod.Get, solutions + "NameTemplate/2").StatusCode);
             }
         }
-        [Fact(Skip = SKIP)]
+        [Fact]
         public void FormProcessRunsItsPluginActionAndTheFormValidatorPluginJudgesTheForm()
         {
             using (var finx = WithUser())
