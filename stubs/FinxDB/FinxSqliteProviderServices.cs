@@ -1,7 +1,7 @@
 // Stand-in for the FinX database (FinxDB, SQL Server): not that database. The SQLite replacement hands EF's work to
 // SQLite's own EF6 provider (System.Data.SQLite.EF6); this wrapper adds to SQLite's provider manifest the three SQL
 // Server store types the FinX model names (xml, rowversion from [Timestamp], datetimeoffset of the log entities) and
-// writes DateTimeOffset values as text, which SQLite's provider can't bind.
+// writes DateTimeOffset values as text, which SQLite's provider can't bind; a Guid key the store generates gets its value in the insert.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -47,7 +47,13 @@ namespace FinxDB.Sqlite
                 Func<IList<DbModificationClause>, ReadOnlyCollection<DbModificationClause>> clauses = set => set.Cast<DbSetClause>()
                     .Select(c => (DbModificationClause)DbExpressionBuilder.SetClause(c.Property, c.Value.Accept(visitor))).ToList().AsReadOnly();
                 if (tree is DbInsertCommandTree insert)
-                    return new DbInsertCommandTree(insert.MetadataWorkspace, insert.DataSpace, insert.Target, clauses(insert.SetClauses), insert.Returning);
+                {
+                    // A Guid key the store generates (SQL Server's column default) gets a new value in the insert, so that it is read back.
+                    var generated = ((EntityType)insert.Target.VariableType.EdmType).Properties
+                        .Where(p => p.IsStoreGeneratedIdentity && p.PrimitiveType.ClrEquivalentType == typeof(Guid))
+                        .Select(p => (DbModificationClause)DbExpressionBuilder.SetClause(insert.Target.Variable.Property(p), DbExpression.FromGuid(Guid.NewGuid())));
+                    return new DbInsertCommandTree(insert.MetadataWorkspace, insert.DataSpace, insert.Target, clauses(insert.SetClauses).Concat(generated).ToList().AsReadOnly(), insert.Returning);
+                }
                 if (tree is DbUpdateCommandTree update)
                     return new DbUpdateCommandTree(update.MetadataWorkspace, update.DataSpace, update.Target, update.Predicate, clauses(update.SetClauses), update.Returning);
                 return tree;

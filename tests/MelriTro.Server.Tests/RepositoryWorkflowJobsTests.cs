@@ -96,9 +96,8 @@ namespace MelriTro.Server.Tests
                 Guid library = Guid.NewGuid(), solution = Guid.NewGuid(), procDef = Guid.NewGuid();
                 using (var db = finx.Db())
                 {
-                    // The plug-in "Rename" (021's RenameProcessPlugin) and a form process Start -> Rename (action) -> End.
-                    db.Database.ExecuteSqlCommand("INSERT INTO WF_ServerConfiguration (Id, TenantId, Name, MetaData, Status, Type) VALUES (@p0, @p1, 'Rename', @p2, 0, 1)",
-                        Guid.NewGuid().ToString(), Tenant.ToString(), "<Plugin Name=\"Rename\" Assembly=\"MelriTro.Plugins\" Class=\"MelriTro.Plugins.RenameProcessPlugin\" />");
+                    // The plug-ins' schema, which a new plug-in's XML is validated against, and a form process Start -> Rename (action) -> End.
+                    db.WFTypeLookups.Add(new WFTypeLookup { Id = Guid.NewGuid(), Name = "Plugin", ValidateSchema = "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='Plugin'><xs:complexType><xs:anyAttribute processContents='skip' /></xs:complexType></xs:element></xs:schema>" });
                     db.ProcDef.Add(new ProcDef { ID = procDef, SolutionId = solution, TenantId = Tenant, Name = "Review", Version = 1, Status = 1, CreatedBy = User, Context = Teamspace, ProcessType = 1, CreationDate = DateTime.UtcNow, LibraryId = library });
                     db.ActDef.Add(new ActDef { ID = Guid.NewGuid(), ProcDefID = procDef, InternalTag = 1, Name = "Start", Type = 1, BlockID = -1 });
                     db.ActDef.Add(new ActDef { ID = Guid.NewGuid(), ProcDefID = procDef, InternalTag = 2, Name = "Rename", Type = 10, BlockID = -1, PluginName = "Rename", PluginMode = true, PluginArgs = "" });
@@ -108,6 +107,9 @@ namespace MelriTro.Server.Tests
                     db.PerformerDef.Add(new PerformerDef { ID = Guid.NewGuid(), ProcDefID = procDef, Name = "Originator" });
                     db.SaveChanges();
                 }
+                // The plug-in "Rename" (021's RenameProcessPlugin), stored under the key the store generates.
+                var plugin = Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"Rename\",\"MetaData\":\"<Plugin Name='Rename' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins.RenameProcessPlugin' />\"}");
+                Assert.Equal(HttpStatusCode.Created, plugin.StatusCode);
                 var launched = Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + Guid.NewGuid() + "\",\"ItemTitle\":\"Form 1\"}");
                 Assert.Equal("true", launched.Content.ReadAsStringAsync().Result);
                 using (var db = finx.Db())
