@@ -89,6 +89,24 @@ namespace MelriTro.Server.Tests
             }
         }
         [Fact]
+        public void MyTasksAreCountedWithTheirDueStates()
+        {
+            using (var finx = WithUser())
+            {
+                using (var db = finx.Db())
+                {
+                    foreach (var (title, due) in new[] { ("Late", -1), ("Soon", 2), ("Later", 24 * 30) })
+                        db.TaskQueryDetails.Add(new UserTaskDetails { Id = Guid.NewGuid(), UserId = User, TenantId = Tenant, TeamspaceId = Teamspace, Title = title, DueDate = DateTime.UtcNow.AddHours(due) });
+                    db.SaveChanges();
+                }
+                // As the 008 client asks for them; the due states rest on DiffSeconds and DiffHours, the count on BigCount.
+                string tasks = Call(finx, HttpMethod.Get, "odata/v1/OdataWF/GetMyAppTasks?$skip=0&$top=10&$count=true&$orderby=DueDate").Content.ReadAsStringAsync().Result;
+                Assert.Contains("\"@odata.count\":3", tasks);
+                Assert.Matches("\"TaskDueStatus\":\"OverDue\".*\"TaskDueStatus\":\"ClosedtoDue\".*\"TaskDueStatus\":\"Normal\"", tasks);
+            }
+        }
+
+        [Fact]
         public void FormProcessRunsItsPluginActionAndTheFormValidatorPluginJudgesTheForm()
         {
             using (var finx = WithUser())
