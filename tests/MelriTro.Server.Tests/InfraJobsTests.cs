@@ -116,6 +116,9 @@ namespace MelriTro.Server.Tests
                 }
                 Assert.Contains("\"TimeZoneValue\":\"(UTC+01:00) Berlin\"", Body(Call(finx, HttpMethod.Get, "api/v1/masterdata/timezones")));
                 Assert.Contains("{\\\"Theme\\\":\\\"Blue\\\"}", Body(Call(finx, HttpMethod.Get, "api/v1/ug/tenant/defaults/rt/2/7/Authorize/Key/CompanyBranding")));
+                // The tenant's branding as the administrator updates it (the global defaults) is what the branding read answers.
+                Assert.Equal(HttpStatusCode.OK, Call(finx, HttpMethod.Post, "api/v1/ug/defaults/rt/sys/7/key/CompanyBranding/update", "{\"KeyValue\":\"{\\\"Theme\\\":\\\"Green\\\"}\"}").StatusCode);
+                Assert.Contains("{\\\"Theme\\\":\\\"Green\\\"}", Body(Call(finx, HttpMethod.Get, "api/v1/ug/tenant/defaults/rt/2/7/Authorize/Key/CompanyBranding")));
                 Assert.Equal(HttpStatusCode.BadRequest, Call(finx, HttpMethod.Get, "api/v1/ug/tenant/defaults/rt/2/7/Authorize/Key/Logo").StatusCode);
                 Assert.Equal("\"Policy: Tax created successfull\"", Body(Call(finx, HttpMethod.Post, "api/ug/UGService", "\"Tax\"")));
 
@@ -163,8 +166,8 @@ namespace MelriTro.Server.Tests
                     Guid logging = Guid.NewGuid(), from = Guid.NewGuid();
                     using (var db = finx.Db())
                     {
-                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = logging, TenantId = Tenant, ResourceType = 29, KeyCategory = 7, Key = "LoggingAuditing", KeyValue = "{}", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
-                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = from, TenantId = Tenant, ResourceType = 29, KeyCategory = 6, Key = "FromAddress", KeyValue = "finx@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = logging, TenantId = Tenant, ResourceType = 2, KeyCategory = 7, Key = "LoggingAuditing", KeyValue = "{}", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = from, TenantId = Tenant, ResourceType = 2, KeyCategory = 6, Key = "FromAddress", KeyValue = "finx@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
                         db.SaveChanges();
                     }
                     // The outgoing mail settings that e-mail (018) reads are cached (015) under this key until the update invalidates them.

@@ -35,7 +35,7 @@ namespace MelriTro.SharedInfra.Enums
         DataITem,
         Infra,
         ApplicationDefaults = 28,
-        APP_GLOBAL = 29,
+        APP_GLOBAL = (int)EnumResource.Global,
         Application = 30,
         Default = 31,
         FinxCore = 32,
