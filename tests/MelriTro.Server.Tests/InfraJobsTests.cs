@@ -1,6 +1,4 @@
 using System;
-using System.Configuration;
-using System.Reflection;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -21,18 +19,10 @@ namespace MelriTro.Server.Tests
     {
         private static readonly Guid Tenant = Guid.NewGuid(), Teamspace = Guid.NewGuid(), User = Guid.NewGuid();
 
-        /// <summary>
-        /// A started server with the user alice of Contoso. Under the test runner's AppDomain, Mono's System.Web configuration
-        /// (installed with the first HttpContext) doesn't read the test's config file, so that inside a request FinxDB's
-        /// connection string and the appSettings were missing; the server exe reads its own. ConfigurationManager goes back
-        /// to the client configuration, as in the exe.
-        /// </summary>
+        /// <summary>A started server with the user alice of Contoso.</summary>
         private static FinxTestServer Start()
         {
             var finx = new FinxTestServer();
-            finx.Send(HttpMethod.Get, "api/v1/ug/hostdetails?HostName=node1");
-            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
             using (var db = finx.Db())
             {
                 db.Tenant.Add(new Tenant { TenantId = Tenant, Name = "Contoso", CRMTenantId = "CRM-7", CRMTenantName = "Contoso Ltd", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
@@ -126,6 +116,9 @@ namespace MelriTro.Server.Tests
                 }
                 Assert.Contains("\"TimeZoneValue\":\"(UTC+01:00) Berlin\"", Body(Call(finx, HttpMethod.Get, "api/v1/masterdata/timezones")));
                 Assert.Contains("{\\\"Theme\\\":\\\"Blue\\\"}", Body(Call(finx, HttpMethod.Get, "api/v1/ug/tenant/defaults/rt/2/7/Authorize/Key/CompanyBranding")));
+                // The tenant's branding as the administrator updates it (the global defaults) is what the branding read answers.
+                Assert.Equal(HttpStatusCode.OK, Call(finx, HttpMethod.Post, "api/v1/ug/defaults/rt/sys/7/key/CompanyBranding/update", "{\"KeyValue\":\"{\\\"Theme\\\":\\\"Green\\\"}\"}").StatusCode);
+                Assert.Contains("{\\\"Theme\\\":\\\"Green\\\"}", Body(Call(finx, HttpMethod.Get, "api/v1/ug/tenant/defaults/rt/2/7/Authorize/Key/CompanyBranding")));
                 Assert.Equal(HttpStatusCode.BadRequest, Call(finx, HttpMethod.Get, "api/v1/ug/tenant/defaults/rt/2/7/Authorize/Key/Logo").StatusCode);
                 Assert.Equal("\"Policy: Tax created successfull\"", Body(Call(finx, HttpMethod.Post, "api/ug/UGService", "\"Tax\"")));
 
@@ -173,8 +166,8 @@ namespace MelriTro.Server.Tests
                     Guid logging = Guid.NewGuid(), from = Guid.NewGuid();
                     using (var db = finx.Db())
                     {
-                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = logging, TenantId = Tenant, ResourceType = 29, KeyCategory = 7, Key = "LoggingAuditing", KeyValue = "{}", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
-                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = from, TenantId = Tenant, ResourceType = 29, KeyCategory = 6, Key = "FromAddress", KeyValue = "finx@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = logging, TenantId = Tenant, ResourceType = 2, KeyCategory = 7, Key = "LoggingAuditing", KeyValue = "{}", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = from, TenantId = Tenant, ResourceType = 2, KeyCategory = 6, Key = "FromAddress", KeyValue = "finx@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
                         db.SaveChanges();
                     }
                     // The outgoing mail settings that e-mail (018) reads are cached (015) under this key until the update invalidates them.

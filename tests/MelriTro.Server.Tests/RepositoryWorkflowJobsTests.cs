@@ -16,14 +16,6 @@ namespace MelriTro.Server.Tests
     /// </summary>
     public class RepositoryWorkflowJobsTests
     {
-        /// <summary>
-        /// Waits for two things of the host (MelriTro.Server), outside this test: under Mono, once System.Web has made an HttpContext,
-        /// ConfigurationManager answers from machine.config only, so 017's SqlManager finds no FinxDB connection string and the
-        /// controllers that need it (ProcessController, FormController, ...) can't be built; and 001's ClassLibrary1.dll, which the
-        /// validator names, is not deployed beside the server (no project references 001).
-        /// </summary>
-        private const string SKIP = "Needs the host to keep the exe configuration during requests and 001 deployed beside the server";
-
         private static readonly Guid Tenant = Guid.NewGuid(), Teamspace = Guid.NewGuid(), User = Guid.NewGuid();
 
         /// <summary>
@@ -96,7 +88,25 @@ namespace MelriTro.Server.Tests
                 Assert.Equal(HttpStatusCode.Unauthorized, finx.Send(HttpMethod.Get, solutions + "NameTemplate/2").StatusCode);
             }
         }
-        [Fact(Skip = SKIP)]
+        [Fact]
+        public void MyTasksAreCountedWithTheirDueStates()
+        {
+            using (var finx = WithUser())
+            {
+                using (var db = finx.Db())
+                {
+                    foreach (var (title, due) in new[] { ("Late", -1), ("Soon", 2), ("Later", 24 * 30) })
+                        db.TaskQueryDetails.Add(new UserTaskDetails { Id = Guid.NewGuid(), UserId = User, TenantId = Tenant, TeamspaceId = Teamspace, Title = title, DueDate = DateTime.UtcNow.AddHours(due) });
+                    db.SaveChanges();
+                }
+                // As the 008 client asks for them; the due states rest on DiffSeconds and DiffHours, the count on BigCount.
+                string tasks = Call(finx, HttpMethod.Get, "odata/v1/OdataWF/GetMyAppTasks?$skip=0&$top=10&$count=true&$orderby=DueDate").Content.ReadAsStringAsync().Result;
+                Assert.Contains("\"@odata.count\":3", tasks);
+                Assert.Matches("\"TaskDueStatus\":\"OverDue\".*\"TaskDueStatus\":\"ClosedtoDue\".*\"TaskDueStatus\":\"Normal\"", tasks);
+            }
+        }
+
+        [Fact]
         public void FormProcessRunsItsPluginActionAndTheFormValidatorPluginJudgesTheForm()
         {
             using (var finx = WithUser())
@@ -104,9 +114,8 @@ namespace MelriTro.Server.Tests
                 Guid library = Guid.NewGuid(), solution = Guid.NewGuid(), procDef = Guid.NewGuid();
                 using (var db = finx.Db())
                 {
-                    // The plug-in "Rename" (021's RenameProcessPlugin) and a form process Start -> Rename (action) -> End.
-                    db.Database.ExecuteSqlCommand("INSERT INTO WF_ServerConfiguration (Id, TenantId, Name, MetaData, Status, Type) VALUES (@p0, @p1, 'Rename', @p2, 0, 1)",
-                        Guid.NewGuid().ToString(), Tenant.ToString(), "<Plugin Name=\"Rename\" Assembly=\"MelriTro.Plugins\" Class=\"MelriTro.Plugins.RenameProcessPlugin\" />");
+                    // The plug-ins' schema, which a new plug-in's XML is validated against, and a form process Start -> Rename (action) -> End.
+                    db.WFTypeLookups.Add(new WFTypeLookup { Id = Guid.NewGuid(), Name = "Plugin", ValidateSchema = "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='Plugin'><xs:complexType><xs:anyAttribute processContents='skip' /></xs:complexType></xs:element></xs:schema>" });
                     db.ProcDef.Add(new ProcDef { ID = procDef, SolutionId = solution, TenantId = Tenant, Name = "Review", Version = 1, Status = 1, CreatedBy = User, Context = Teamspace, ProcessType = 1, CreationDate = DateTime.UtcNow, LibraryId = library });
                     db.ActDef.Add(new ActDef { ID = Guid.NewGuid(), ProcDefID = procDef, InternalTag = 1, Name = "Start", Type = 1, BlockID = -1 });
                     db.ActDef.Add(new ActDef { ID = Guid.NewGuid(), ProcDefID = procDef, InternalTag = 2, Name = "Rename", Type = 10, BlockID = -1, PluginName = "Rename", PluginMode = true, PluginArgs = "" });
@@ -116,6 +125,9 @@ namespace MelriTro.Server.Tests
                     db.PerformerDef.Add(new PerformerDef { ID = Guid.NewGuid(), ProcDefID = procDef, Name = "Originator" });
                     db.SaveChanges();
                 }
+                // The plug-in "Rename" (021's RenameProcessPlugin), stored under the key the store generates.
+                var plugin = Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"Rename\",\"MetaData\":\"<Plugin Name='Rename' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins.RenameProcessPlugin' />\"}");
+                Assert.Equal(HttpStatusCode.Created, plugin.StatusCode);
                 var launched = Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + Guid.NewGuid() + "\",\"ItemTitle\":\"Form 1\"}");
                 Assert.Equal("true", launched.Content.ReadAsStringAsync().Result);
                 using (var db = finx.Db())
