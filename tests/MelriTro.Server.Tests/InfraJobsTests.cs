@@ -167,7 +167,7 @@ namespace MelriTro.Server.Tests
                     using (var db = finx.Db())
                     {
                         db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = logging, TenantId = Tenant, ResourceType = 2, KeyCategory = 7, Key = "LoggingAuditing", KeyValue = "{}", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
-                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = from, TenantId = Tenant, ResourceType = 2, KeyCategory = 6, Key = "FromAddress", KeyValue = "finx@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = from, TenantId = Tenant, ResourceType = 2, Scope = 4, KeyCategory = 6, Key = "FromAddress", KeyValue = "finx@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
                         db.SaveChanges();
                     }
                     // The outgoing mail settings that e-mail (018) reads are cached (015) under this key until the update invalidates them.
@@ -186,6 +186,7 @@ namespace MelriTro.Server.Tests
                     Assert.Contains("minlevel=\"Warn\"", System.IO.File.ReadAllText(nlog));
                     Assert.Equal((byte)DBJobStatus.Completed, RunScheduler(finx, x => x.ClassName == "CacheInvalidationJob").Status);
                     Assert.False(cache.GetValue<string>(mailKey, out _));
+                    Assert.Equal("noreply@corp.example", Container(finx).Resolve<MelriTro.SharedInfra.IServices.IEmailSettingStore>().GetOutgoingEmailSettings(Tenant).Result.Result.fromAddress);
                 }
             }
             finally

@@ -55,7 +55,7 @@ namespace MelriTro.UG.Services
             {
                 logger.LogInformation("OutgoingEmailSettings not found in cache.");
 
-                List<ApplicationDefaults> ap_data = await applicationDefaultDal.Get(x => x.ResourceType == (byte)EnumResourceType.Application & x.TenantId == TenantId &&
+                List<ApplicationDefaults> ap_data = await applicationDefaultDal.Get(x => x.ResourceType == (byte)EnumResourceType.APP_GLOBAL & x.TenantId == TenantId &&
                 x.KeyCategory == (byte)EnumKeyCategory.EmailSettings &&
                 x.Scope == (byte)EnumScope.Global &&
                 (x.Key == "OutgoingMailServerType" || x.Key == "OutgoingMailServerSettings" || x.Key == "FromAddress"))
