@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
@@ -9,6 +10,8 @@ using System.Text;
 using System.Threading;
 using System.Web.Http;
 using MelriTro.DAL;
+using MelriTro.DAL.Entities.UG;
+using Talberen.Core.FinxServiceProxy.Services;
 using Xunit;
 
 // One FinxDB file at a time: the FinX code and EF read FinxDB through the one connection string of the config.
@@ -57,13 +60,35 @@ namespace MelriTro.Server.Tests
         /// <summary>A FinxDbContext on the same FinxDB file, to add or read rows.</summary>
         public FinxDbContext Db() => new FinxDbContext();
 
-        public HttpResponseMessage Send(HttpMethod method, string path, string user = null, HttpContent content = null)
+        public HttpResponseMessage Send(HttpMethod method, string path, string user = null, HttpContent content = null, string h1 = null, string k = null)
         {
             var request = new HttpRequestMessage(method, Address + path) { Content = content };
             if (user != null)
                 request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":secret")));
+            if (h1 != null)
+            {
+                request.Headers.Add("h1", h1);
+                request.Headers.Add("k", k);
+            }
             using (var client = new HttpMessageInvoker(Server, false))
                 return client.SendAsync(request, CancellationToken.None).Result;
+        }
+
+        /// <summary>
+        /// A call of the signed-in user CORP\alice as the 008 client makes it: the Basic sign-in, and the tenant, teamspace and user
+        /// in the h1 header, encrypted by the client's own BaseService with a key that the k header carries under the replacement's public key.
+        /// </summary>
+        public HttpResponseMessage SignedCall(HttpMethod method, string path, Guid tenant, Guid teamspace, Guid user, string json = null)
+        {
+            Identifiers key;
+            using (var db = Db())
+                key = db.Identifiers.First();
+            BaseService.PublicXmlIdentifier = key.PublicXmlIdentifier;
+            var client = new TeamSpaceService(Address);
+            var aes = client.GenerateAESKey();
+            string header = "{\"O\":\"TTAIUITK\",\"H\":{\"a\":\"" + tenant + "\",\"b\":\"" + teamspace + "\",\"c\":\"" + user + "\",\"d\":\"" + DateTime.UtcNow.Ticks + "\"}}";
+            return Send(method, path, "CORP\\alice", json == null ? null : new StringContent(json, Encoding.UTF8, "application/json"),
+                Uri.EscapeDataString(client.EncryptedHeader(aes, header)), Uri.EscapeDataString(client.EncryptSHA(aes.Key) + "#;#" + aes.IV + "#;#" + key.Id));
         }
 
         public void Dispose()

@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
@@ -35,30 +32,7 @@ namespace MelriTro.Server.Tests
 
         private static IUnityContainer Container(FinxTestServer finx) => (IUnityContainer)finx.Server.Configuration.DependencyResolver.GetService(typeof(IUnityContainer));
 
-        /// <summary>
-        /// A signed-in call as the FinX client (008) makes it: Basic sign-in, and the tenant, teamspace and user in
-        /// the h1 header, encrypted with a key that the k header carries under FinxDB's public key.
-        /// </summary>
-        private static HttpResponseMessage Call(FinxTestServer finx, HttpMethod method, string path, string json = null)
-        {
-            var request = new HttpRequestMessage(method, FinxTestServer.Address + path);
-            if (json != null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
-            request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("CORP\\alice:secret")));
-            string header = "{\"O\":\"TTAIUITK\",\"H\":{\"a\":\"" + Tenant + "\",\"b\":\"" + Teamspace + "\",\"c\":\"" + User + "\",\"d\":\"" + DateTime.UtcNow.Ticks + "\"}}";
-            string key = "0123456789abcdef", iv = "fedcba9876543210";
-            using (var db = finx.Db())
-            using (var aes = new AesCryptoServiceProvider { Key = Encoding.ASCII.GetBytes(key), IV = Encoding.ASCII.GetBytes(iv) })
-            using (var rsa = new RSACryptoServiceProvider())
-            {
-                var identifier = db.Identifiers.First();
-                rsa.FromXmlString(identifier.PublicXmlIdentifier);
-                byte[] plain = Encoding.ASCII.GetBytes(header);
-                request.Headers.Add("h1", Uri.EscapeDataString(Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length))));
-                request.Headers.Add("k", Uri.EscapeDataString(Convert.ToBase64String(rsa.Encrypt(Encoding.ASCII.GetBytes(key), false)) + "#;#" + iv + "#;#" + identifier.Id));
-            }
-            using (var client = new HttpMessageInvoker(finx.Server, false))
-                return client.SendAsync(request, CancellationToken.None).Result;
-        }
+        private static HttpResponseMessage Call(FinxTestServer finx, HttpMethod method, string path, string json = null) => finx.SignedCall(method, path, Tenant, Teamspace, User, json);
 
         private static string Body(HttpResponseMessage answer) => answer.Content.ReadAsStringAsync().Result;
 

@@ -2,11 +2,8 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
-using MelriTro.DAL.Entities.UG;
-using Talberen.Core.FinxServiceProxy.Services;
 using Xunit;
 
 namespace MelriTro.Server.Tests
@@ -18,27 +15,7 @@ namespace MelriTro.Server.Tests
     {
         private static readonly Guid Tenant = Guid.NewGuid(), Teamspace = Guid.NewGuid(), User = Guid.NewGuid();
 
-        /// <summary>
-        /// A call of the signed-in user CORP\alice with the FinX header (h1, k) as the 008 client makes it, encrypted with the key pair
-        /// of the replacement's rows.
-        /// </summary>
-        private static HttpResponseMessage Call(FinxTestServer finx, HttpMethod method, string path, string json = null)
-        {
-            Identifiers key;
-            using (var db = finx.Db())
-                key = db.Set<Identifiers>().First();
-            BaseService.PublicXmlIdentifier = key.PublicXmlIdentifier;
-            BaseService.IdentifierId = key.Id.ToString();
-            var client = new TeamSpaceService(FinxTestServer.Address);
-            var aes = client.GenerateAESKey();
-            string header = "{\"O\":\"TTAIUITKRN\",\"H\":{\"_v1\":\"" + Tenant + "\",\"_v2\":\"" + Teamspace + "\",\"_v3\":\"" + User + "\",\"_v4\":\"" + DateTime.UtcNow.Ticks + "\",\"_v5\":\"7\"}}";
-            var request = new HttpRequestMessage(method, FinxTestServer.Address + path) { Content = json == null ? null : new StringContent(json, Encoding.UTF8, "application/json") };
-            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("CORP\\alice:secret")));
-            request.Headers.Add("h1", Uri.EscapeDataString(client.EncryptedHeader(aes, header)));
-            request.Headers.Add("k", Uri.EscapeDataString(client.EncryptSHA(aes.Key) + "#;#" + aes.IV + "#;#" + key.Id));
-            using (var invoker = new HttpMessageInvoker(finx.Server, false))
-                return invoker.SendAsync(request, System.Threading.CancellationToken.None).Result;
-        }
+        private static HttpResponseMessage Call(FinxTestServer finx, HttpMethod method, string path, string json = null) => finx.SignedCall(method, path, Tenant, Teamspace, User, json);
 
         private static FinxTestServer WithUser()
         {

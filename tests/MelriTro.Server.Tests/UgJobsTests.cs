@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Security.Cryptography;
 using System.Text;
 using MelriTro.DAL;
-using MelriTro.DAL.Entities.UG;
 using Xunit;
 
 namespace MelriTro.Server.Tests
@@ -35,33 +33,7 @@ namespace MelriTro.Server.Tests
             return finx;
         }
 
-        /// <summary>
-        /// A call as the signed-in client (008 BaseService) makes it: the tenant, teamspace and user in the h1 header,
-        /// AES-encrypted with a key that goes RSA-encrypted (the identifier's public key) in the k header.
-        /// </summary>
-        private static HttpResponseMessage Call(FinxTestServer finx, HttpMethod method, string path, string json = null)
-        {
-            Identifiers identifier;
-            using (var db = finx.Db()) identifier = db.Identifiers.First();
-            string key = Guid.NewGuid().ToString("N"), iv = Guid.NewGuid().ToString("N").Substring(0, 16);
-            string h1 = "{\"H\":{\"_v1\":\"" + TenantId + "\",\"_v2\":\"" + TeamspaceId + "\",\"_v3\":\"" + UserId + "\",\"_v4\":\"" + DateTime.UtcNow.Ticks + "\",\"_v5\":\"1\"},\"O\":\"TTAIUITKRN\"}";
-            byte[] sealedKey;
-            using (var rsa = new RSACryptoServiceProvider(2048))
-            {
-                rsa.FromXmlString(identifier.PublicXmlIdentifier);
-                sealedKey = rsa.Encrypt(Encoding.ASCII.GetBytes(key), false);
-            }
-            byte[] data = Encoding.ASCII.GetBytes(h1), cipher;
-            using (var aes = new AesCryptoServiceProvider { Key = Encoding.ASCII.GetBytes(key), IV = Encoding.ASCII.GetBytes(iv) })
-                cipher = aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length);
-            var request = new HttpRequestMessage(method, FinxTestServer.Address + path);
-            if (json != null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
-            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("CORP\\alice:secret")));
-            request.Headers.Add("h1", Uri.EscapeDataString(Convert.ToBase64String(cipher)));
-            request.Headers.Add("k", Uri.EscapeDataString(Convert.ToBase64String(sealedKey) + "#;#" + iv + "#;#" + identifier.Id));
-            using (var client = new HttpMessageInvoker(finx.Server, false))
-                return client.SendAsync(request, default(System.Threading.CancellationToken)).Result;
-        }
+        private static HttpResponseMessage Call(FinxTestServer finx, HttpMethod method, string path, string json = null) => finx.SignedCall(method, path, TenantId, TeamspaceId, UserId, json);
 
         [Fact]
         public void SignInThenTheUsersTenantPermissionsAndAnUnsignedCallIsRefused()
