@@ -33,6 +33,7 @@ namespace FinxDB.Sqlite
                 bool rowidKey = keys.Count == 1 && counter(set.ElementType.Properties[keys[0]]);
                 var columns = new List<string>();
                 var filled = new List<string>();
+                var versions = new List<string>();
                 foreach (EdmProperty column in set.ElementType.Properties)
                 {
                     string type = column.TypeUsage.EdmType.Name;
@@ -45,6 +46,8 @@ namespace FinxDB.Sqlite
                     string fill = type == "rowversion" ? "randomblob(8)" : counter(column) ? "NEW.rowid" : null;
                     if (fill != null)
                         filled.Add(Quote(column.Name) + " = " + fill);
+                    if (type == "rowversion")
+                        versions.Add(Quote(column.Name) + " = " + fill);
                     columns.Add(Quote(column.Name) + " " + type + (column.Nullable || fill != null ? "" : " NOT NULL"));
                 }
                 if (!rowidKey)
@@ -53,7 +56,6 @@ namespace FinxDB.Sqlite
                 if (filled.Count > 0)
                     context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction,
                         "CREATE TRIGGER " + Quote(set.Name + "_generated") + " AFTER INSERT ON " + table + " BEGIN UPDATE " + table + " SET " + string.Join(", ", filled) + " WHERE rowid = NEW.rowid; END");
-                var versions = set.ElementType.Properties.Where(p => p.TypeUsage.EdmType.Name == "rowversion").Select(p => Quote(p.Name) + " = randomblob(8)").ToList();
                 if (versions.Count > 0)
                     context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction,
                         "CREATE TRIGGER " + Quote(set.Name + "_rowversion") + " AFTER UPDATE ON " + table + " BEGIN UPDATE " + table + " SET " + string.Join(", ", versions) + " WHERE rowid = NEW.rowid; END");
