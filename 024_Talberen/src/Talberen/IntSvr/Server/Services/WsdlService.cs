@@ -263,8 +263,7 @@ namespace Talberen.IntSvr.Server.Services
                 {
                     logger.LogDebug("sap creds are passed by user");
                     dynamic sapCreds = executionEntity.SAPCreds;
-                    sapCredsData.ConnectionDetail.SAPUserName = sapCreds.SAPUser;
-                    sapCredsData.ConnectionDetail.SAPPassWord = EncryptionHandler_AES_nist.EncryptString(sapCreds.SAPPassword, "<encryption-key-placeholder>");
+                    sapCredsData.ConnectionDetailStr = JsonConvert.SerializeObject(new ConnectionDetail { SAPUserName = sapCreds.SAPUser, SAPPassWord = EncryptionHandler_AES_nist.EncryptString((string)sapCreds.SAPPassword, "<encryption-key-placeholder>") });
                 }
                 else
                 {
