@@ -83,29 +83,37 @@ namespace MelriTro.Server.Tests
             }
         }
 
+        // A form solution: a process Start -> action "Rename" -> End, its form, the deployment profile "Prod" and a name template.
+        private const string Activity = "Duration='0' Owner='-1' Reminder='0' VoteCount='0' LoopType='None' ApprovalType='Unanimous' Team='false' DispositionType='Completed' PlugInArgs='' Sync='true'";
+        private const string Solution = "<SolutionModel><HomeNet><Process Name='Review' Duration='0' LastCount='3' Version='1' AssignmentStyle='Interactive'><Participant Name='Originator' Type='Person'/>"
+            + "<Activity Name='Start' Tag='1' Type='Start' " + Activity + "/><Activity Name='Rename' Tag='2' Type='Action' PlugInName='Rename' " + Activity + "/><Activity Name='End' Tag='3' Type='End' " + Activity + "/>"
+            + "<Transition FromTag='1' ToTag='2' Condition=''/><Transition FromTag='2' ToTag='3' Condition=''/></Process></HomeNet><Form_JSON>{'View':[{'name':'Main','Elements':[]}],'Schema':[{'Form_Data':[]}]}</Form_JSON>"
+            + "<FormSchemaXml>&lt;my:myFields xmlns:my='urn:my'/&gt;</FormSchemaXml><DeploymentProfile>{'Name':'Prod','DeploymentVariants':{}}</DeploymentProfile>"
+            + "<NameTemplate>{'Name':'Review number','Template':'REV-{0000}','LastValue':'0'}</NameTemplate></SolutionModel>";
+
         [Fact]
         public void FormProcessRunsItsPluginActionAndTheFormValidatorPluginJudgesTheForm()
         {
             using (var finx = WithUser())
             {
-                Guid library = Guid.NewGuid(), solution = Guid.NewGuid(), procDef = Guid.NewGuid();
+                Guid library = Guid.NewGuid(), solution = Guid.NewGuid();
+                string solutions = "api/v1/wf/library/" + library + "/solutions/" + solution;
+                Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/fr/solutions", "{\"FileName\":\"Review\",\"Status\":0,\"WorkflowType\":10,\"LibraryID\":\"" + library + "\",\"ExcelSolutionID\":\"" + solution + "\",\"FileContent\":\"" + Solution + "\"}").StatusCode);
+                string deploy = "{\"SolutionName\":\"Review\",\"DeploymentProfile\":\"Prod\",\"WorkflowType\":10,\"LibraryId\":\"" + library + "\",\"SolutionId\":\"" + solution + "\"}";
+                Assert.Equal(HttpStatusCode.OK, Call(finx, HttpMethod.Post, solutions + "/Deploy", deploy).StatusCode);
+                // Deployed, the solution file is in Production; deployed again, it gives the process definition's next version.
+                var deployed = Call(finx, HttpMethod.Post, solutions + "/Deploy", deploy);
+                Assert.Equal(HttpStatusCode.OK, deployed.StatusCode);
+                string procDef = Newtonsoft.Json.Linq.JObject.Parse(deployed.Content.ReadAsStringAsync().Result).Value<string>("PackageResultId");
                 using (var db = finx.Db())
                 {
-                    // The plug-ins' schema, which a new plug-in's XML is validated against, and a form process Start -> Rename (action) -> End.
-                    db.WFTypeLookups.Add(new WFTypeLookup { Id = Guid.NewGuid(), Name = "Plugin", ValidateSchema = "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='Plugin'><xs:complexType><xs:anyAttribute processContents='skip' /></xs:complexType></xs:element></xs:schema>" });
-                    db.ProcDef.Add(new ProcDef { ID = procDef, SolutionId = solution, TenantId = Tenant, Name = "Review", Version = 1, Status = 1, CreatedBy = User, Context = Teamspace, ProcessType = 1, CreationDate = DateTime.UtcNow, LibraryId = library });
-                    db.ActDef.Add(new ActDef { ID = Guid.NewGuid(), ProcDefID = procDef, InternalTag = 1, Name = "Start", Type = 1, BlockID = -1 });
-                    db.ActDef.Add(new ActDef { ID = Guid.NewGuid(), ProcDefID = procDef, InternalTag = 2, Name = "Rename", Type = 10, BlockID = -1, PluginName = "Rename", PluginMode = true, PluginArgs = "" });
-                    db.ActDef.Add(new ActDef { ID = Guid.NewGuid(), ProcDefID = procDef, InternalTag = 3, Name = "End", Type = 2, BlockID = -1 });
-                    db.TransDef.Add(new TransDef { ID = Guid.NewGuid(), ProcDefID = procDef, Name = "t1", FromTag = 1, ToTag = 2, Condition = "" });
-                    db.TransDef.Add(new TransDef { ID = Guid.NewGuid(), ProcDefID = procDef, Name = "t2", FromTag = 2, ToTag = 3, Condition = "" });
-                    db.PerformerDef.Add(new PerformerDef { ID = Guid.NewGuid(), ProcDefID = procDef, Name = "Originator" });
-                    db.SaveChanges();
+                    Assert.Equal((short)1, db.FR_FileInfo_ComposerPkg.Single().Status);
+                    Assert.Equal(2, db.ProcDef.Find(Guid.Parse(procDef)).Version);
                 }
                 // The plug-in "Rename" (021's RenameProcessPlugin), stored under the key the store generates.
                 var plugin = Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"Rename\",\"MetaData\":\"<Plugin Name='Rename' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins.RenameProcessPlugin' />\"}");
                 Assert.Equal(HttpStatusCode.Created, plugin.StatusCode);
-                var launched = Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + Guid.NewGuid() + "\",\"ItemTitle\":\"Form 1\"}");
+                var launched = Call(finx, HttpMethod.Post, solutions + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + Guid.NewGuid() + "\",\"ItemTitle\":\"Form 1\"}");
                 Assert.Equal("true", launched.Content.ReadAsStringAsync().Result);
                 using (var db = finx.Db())
                     Assert.Equal("RenameProcessExecutor", db.SchedulerJobDetails.Single().ClassName);

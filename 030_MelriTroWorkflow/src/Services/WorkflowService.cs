@@ -261,7 +261,7 @@ namespace MelriTro.Workflow.Services
             if (deploymentProfile.DeploymentVariants.ContainsKey("BCC"))
                 ((XmlElement)procNode).SetAttribute("BCC", deploymentProfile.DeploymentVariants["BCC"].GetValue());
 
-            ((XmlElement)procNode).SetAttribute("Status", solFile.Status.ToString());
+            ((XmlElement)procNode).SetAttribute("Status", (solFile.Status == MelriTro.FR.Constant.SolutionStatus.Production ? WFDefinitionState.Released : WFDefinitionState.Draft).ToString());
             ((XmlElement)procNode).SetAttribute("SPDoc", sol.SolutionName);
 
             // This cast throws when the context has no teamspace.
@@ -295,9 +295,8 @@ namespace MelriTro.Workflow.Services
 
         /// <summary>
         /// Publishes scripts, the process definition and the form files for the solution. It
-        /// returns false after writing the errors into publishSolResponse. That parameter is
-        /// reassigned by Publish, so on success the caller's object does not receive the new form
-        /// id.
+        /// returns false after writing the errors into publishSolResponse; on success that object
+        /// receives the new form id.
         /// </summary>
         private async Task<bool> PublishWorkflowSolution(Guid teamSpaceGuid, SolutionFile solFile, XmlDocument theDocument, SolutionModelWithGraph sol, 
             DeploymentProfile deploymentProfile, ServiceResponse<System.Guid> publishSolResponse)
@@ -355,17 +354,17 @@ namespace MelriTro.Workflow.Services
 
                 if (sol.WorkflowType == LibraryType.ExcelSolution)
                 {
-                    publishSolResponse = await processDefService.Publish(finxContext, theWorkflowNode, theWorkflowImageXml, (Guid)solFile.ExcelSolutionID, teamSpaceGuid,
-                                                                         solutionViews, solFile.LibraryID, sol.WorkflowType);
+                    publishSolResponse.Result = (await processDefService.Publish(finxContext, theWorkflowNode, theWorkflowImageXml, (Guid)solFile.ExcelSolutionID, teamSpaceGuid,
+                                                                         solutionViews, solFile.LibraryID, sol.WorkflowType)).Result;
                 }
                 else
                 {
-                    publishSolResponse = await processDefService.Publish(finxContext, theWorkflowNode, theWorkflowImageXml, solFile.SolutionID, teamSpaceGuid,
-                                                                         solutionViews, solFile.LibraryID, sol.WorkflowType);
+                    publishSolResponse.Result = (await processDefService.Publish(finxContext, theWorkflowNode, theWorkflowImageXml, solFile.SolutionID, teamSpaceGuid,
+                                                                         solutionViews, solFile.LibraryID, sol.WorkflowType)).Result;
                 }
                 if (!statusUpdate)
                 {
-                    ServiceResponse<SolutionFile> updatedFileResponse = await composerPackageService.UpdateSolutionFileStatusAsync(solFile, (short)MelriTro.FR.Constant.Status.Production);
+                    ServiceResponse<SolutionFile> updatedFileResponse = await composerPackageService.UpdateSolutionFileStatusAsync(solFile, (short)MelriTro.FR.Constant.SolutionStatus.Production);
                     if (updatedFileResponse.Errors.Count > 0)
                     {
                         #region Logging Step - 11
