@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
 using Xunit;
@@ -123,6 +124,26 @@ namespace MelriTro.Server.Tests
                 string form = "{\"FormXml\":\"<my:myFields xmlns:my='urn:x'><my:mytoken>{0}</my:mytoken></my:myFields>\",\"AssemblyNames\":[\"ClassLibrary1\"],\"ClassNames\":[\"ClassLibrary1.ValidateFormTest\"]}";
                 Assert.Contains("\"Status\":0", Call(finx, HttpMethod.Post, validate, form.Replace("{0}", "$abcd1234")).Content.ReadAsStringAsync().Result);
                 Assert.Contains("Something terrible happened.", Call(finx, HttpMethod.Post, validate, form.Replace("{0}", "guess")).Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        /// <summary>The import (issue 24): a multipart upload to <c>api/v1/wf/import/importfile</c>, read through HttpContext.Current.Request.</summary>
+        private static string Upload(FinxTestServer finx, string fileName)
+        {
+            var form = new MultipartFormDataContent { { new StringContent("uploadFile"), "action" }, { new ByteArrayContent(Encoding.UTF8.GetBytes("<transaction/>")), "file", fileName } };
+            var answer = finx.SignedCall(HttpMethod.Post, "api/v1/wf/import/importfile", Tenant, Teamspace, User, null, form);
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            return answer.Content.ReadAsStringAsync().Result;
+        }
+
+        [Fact]
+        public void UploadedTransactionIsAnsweredAsItsItemAndAnotherExtensionAsNone()
+        {
+            using (var finx = WithUser())
+            {
+                Assert.Equal("{\"name\":\"Vendors.txr\",\"status\":\"OK\",\"items\":[{\"type\":\"wstransaction\",\"name\":\"Vendors.txr\"}]}", Upload(finx, "Vendors.txr"));
+                // Only .txr and .qsq files are items.
+                Assert.Equal("null", Upload(finx, "Vendors.txt"));
             }
         }
     }
