@@ -20,3 +20,12 @@ INSERT INTO "UG_Identifiers" ("Id", "PublicIdentifier", "PrivateIdentifier", "Pu
 -- The schema a plug-in's XML is validated against when it is registered (028 ServerConfigurationService): a root <Plugin>.
 INSERT INTO "WFTypeLookup" ("Id", "Name", "ValidateSchema") VALUES
   ('3f1e9b52-7c4d-4a86-b0d2-5e8f1a6c9d07', 'Plugin', '<xs:schema xmlns:xs="http://www.w3.org/2001/XMLSchema"><xs:element name="Plugin" /></xs:schema>');
+-- ==== UG (issue 30) ====
+-- The mail-template files a new tenant's master templates are read from (027 TenantService: bin\Resources\<FileName>.json).
+INSERT INTO "SystemConfiguration" ("SystemConfigurationId", "ConfigKey", "ConfigValue", "Category") VALUES
+  ('6a0f4a8e-1c52-4b0e-9d4b-0c2b8f3f6a04', 'SupportedMailLanguage', '[{"FileName":"MailTemplates_en","LanguageId":1033}]', 'Mail');
+-- FinxDB's master mail templates of each tenant (the model's MasterTemplate, which no set of the context holds), with the
+-- columns of dbo.EmailTemplateConfiguration that CreateDefaultMasterMailTemplates stores: teamspace creation copies them.
+CREATE TABLE "MasterMailTemplateConfiguration" ("TemplateId" uniqueidentifier NOT NULL PRIMARY KEY, "Name" nvarchar, "CodeName" nvarchar,
+  "Value" nvarchar, "LanguageId" integer NOT NULL, "State" tinyint, "Subject" nvarchar, "Description" nvarchar, "TenantId" uniqueidentifier NOT NULL,
+  "AppType" smallint NOT NULL, "CanDelete" bit NOT NULL);
