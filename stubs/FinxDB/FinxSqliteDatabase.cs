@@ -1,12 +1,11 @@
 // Stand-in for the FinX database (FinxDB, SQL Server): not that database. Makes on SQLite the tables of the FinX model
 // that are missing, as EF's initializer makes them on SQL Server, and on a new file adds the configuration rows of
-// FinxDB.rows.sql. The stored procedures of FinxDB are not made: their calls fail here.
+// FinxDB.rows.sql. FinxDB's stored procedures are FinxDB.procedures.sql's blocks (FinxSqliteCommand).
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.Infrastructure;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using MelriTro.DAL;
@@ -17,7 +16,7 @@ namespace FinxDB.Sqlite
     {
         public void InitializeDatabase(FinxDbContext context)
         {
-            if (!(context.Database.Connection is SQLiteConnection))
+            if (!(context.Database.Connection is FinxSqliteConnection))
             {
                 new CreateDatabaseIfNotExists<FinxDbContext>().InitializeDatabase(context);
                 return;

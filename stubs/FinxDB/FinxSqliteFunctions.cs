@@ -1,7 +1,7 @@
 // Stand-in for the FinX database (FinxDB, SQL Server): not that database. EF's canonical functions that SQLite's EF6
 // provider writes into the SQL by their names, which SQLite doesn't have (SQL Server has them as COUNT_BIG and DATEDIFF):
 // BigCount (OData's $count=true), DiffSeconds and DiffHours (the due states of tasks and processes). System.Data.SQLite
-// binds them to each connection: at its start it registers the SQLiteFunction classes of the loaded assemblies.
+// binds them to each connection: at its start it registers the SQLiteFunction classes of the loaded assemblies. Also NEWID().
 using System;
 using System.Data.SQLite;
 using System.Globalization;
@@ -53,6 +53,16 @@ namespace FinxDB.Sqlite
         public override object Invoke(object[] args)
         {
             return DiffSecondsFunction.Diff(args, TimeSpan.TicksPerHour);
+        }
+    }
+
+    /// <summary>NEWID(): a new Guid, as the replacement stores Guids (text); the procedures of FinxDB.procedures.sql make their keys with it.</summary>
+    [SQLiteFunction(Name = "newid", Arguments = 0, FuncType = FunctionType.Scalar)]
+    public class NewIdFunction : SQLiteFunction
+    {
+        public override object Invoke(object[] args)
+        {
+            return Guid.NewGuid().ToString();
         }
     }
 }

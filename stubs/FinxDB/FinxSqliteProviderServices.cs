@@ -1,7 +1,8 @@
 // Stand-in for the FinX database (FinxDB, SQL Server): not that database. The SQLite replacement hands EF's work to
 // SQLite's own EF6 provider (System.Data.SQLite.EF6); this wrapper adds to SQLite's provider manifest the three SQL
 // Server store types the FinX model names (xml, rowversion from [Timestamp], datetimeoffset of the log entities) and
-// writes DateTimeOffset values as text, which SQLite's provider can't bind; a Guid key the store generates gets its value in the insert.
+// writes DateTimeOffset values as text, which SQLite's provider can't bind; a Guid key the store generates gets its value in the insert;
+// its commands are FinxSqliteCommands.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -30,7 +31,26 @@ namespace FinxDB.Sqlite
 
         protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest providerManifest, DbCommandTree commandTree)
         {
-            return inner.CreateCommandDefinition(((FinxSqliteManifest)providerManifest).Inner, DateTimeOffsetAsText.Rewrite(commandTree));
+            return new CommandDefinition(inner.CreateCommandDefinition(((FinxSqliteManifest)providerManifest).Inner, DateTimeOffsetAsText.Rewrite(commandTree)));
+        }
+
+        /// <summary>SQLite's command of the tree, as a FinxSqliteCommand (which runs on the FinxSqliteConnection).</summary>
+        private class CommandDefinition : DbCommandDefinition
+        {
+            private readonly DbCommandDefinition definition;
+
+            internal CommandDefinition(DbCommandDefinition definition)
+            {
+                this.definition = definition;
+            }
+
+            public override DbCommand CreateCommand()
+            {
+                DbCommand prototype = definition.CreateCommand();
+                var command = new FinxSqliteCommand { CommandText = prototype.CommandText, CommandType = prototype.CommandType };
+                command.Parameters.AddRange(prototype.Parameters.Cast<DbParameter>().ToArray());
+                return command;
+            }
         }
 
         /// <summary>SQLite's provider makes no parameter of a DateTimeOffset: an insert or update writes its text (ISO 8601).</summary>
@@ -62,7 +82,7 @@ namespace FinxDB.Sqlite
 
         protected override string GetDbProviderManifestToken(DbConnection connection)
         {
-            return inner.GetProviderManifestToken(connection);
+            return inner.GetProviderManifestToken(connection is FinxSqliteConnection finx ? finx.Inner : connection);
         }
 
         protected override DbProviderManifest GetDbProviderManifest(string manifestToken)

@@ -69,6 +69,9 @@ namespace MelriTro.Server.Tests
                 Assert.Equal(HttpStatusCode.OK, roi.StatusCode);
                 using (var db = finx.Db())
                     Assert.Equal("CRM-7", db.TransactionRoi.Select(x => x.CRMCustomerId).Single());
+                Assert.Equal(HttpStatusCode.OK, Call(finx, HttpMethod.Post, "api/v1/ug/roi/sync").StatusCode);
+                using (var db = finx.Db())
+                    Assert.True(db.TransactionRoi.Single().IsLogSync);
 
                 Assert.Equal(HttpStatusCode.NotFound, Call(finx, HttpMethod.Get, "api/v1/ug/scheduler/" + Guid.NewGuid() + "/getTransactionPostingJobs").StatusCode);
             }

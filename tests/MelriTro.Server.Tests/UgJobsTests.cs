@@ -68,6 +68,23 @@ namespace MelriTro.Server.Tests
         }
 
         [Fact]
+        public void MyTeamspacesListsTheTeamspaceTheUserReachesAndNotAnother()
+        {
+            using (var finx = Start())
+            {
+                using (var db = finx.Db())
+                {
+                    db.TeamSpace.Add(new TeamSpace { TeamSpaceId = Guid.NewGuid(), TenantId = TenantId, Name = "Payroll", Description = "Payroll", SSID = Guid.NewGuid(), CreatedBy = UserId, ModifiedBy = UserId, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.SaveChanges();
+                }
+                var mine = Call(finx, HttpMethod.Get, "api/v1/ug/Teamspaces/MyTeamspaces");
+                Assert.Equal(HttpStatusCode.OK, mine.StatusCode);
+                Assert.Contains("\"TeamspaceId\":\"" + TeamspaceId + "\",\"Name\":\"Finance\"", Body(mine));
+                Assert.DoesNotContain("Payroll", Body(mine));
+            }
+        }
+
+        [Fact]
         public void UserIsCreatedAndAddedToANewGroupAndAUserWithoutEmailIsRefused()
         {
             using (var finx = Start())
