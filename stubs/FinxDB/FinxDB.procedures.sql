@@ -184,7 +184,7 @@ WHERE m."TenantId" = @TenantId AND m."AppType" = @UserApp;
 -- SSID, made at @serverDateTime: its administrator and the application-pool user (a system account), with profiles; its
 -- four departments and four titles; the administration teamspace (Type 0, on the tenant's SSID, named @TenantAdminAppName)
 -- with the tenant's groups SystemAdministrator (the administrator and the pool user: role TenantAdmin), EnterpriseLicenseAdmin
--- (the administrator: EnterpriseLicenseAdmin), Visitor/Auditor (Visitor/Auditor) and ReportsAdmin (TenantUser); the
+-- (the administrator: EnterpriseLicenseAdmin), Visitor/Auditor (VisitorAuditor) and ReportsAdmin (TenantUser); the
 -- reference-data application (a Type 2 teamspace) with its reference-data library, its system groups (the administrator in
 -- CentralApplicationAdmin) and its five named groups, with their roles as CreateTeamspace gives them; the identity provider's
 -- settings (IdentityConfiguration #Destination, #TenantId, #Issuer; the certificate as SigningKeys SamlCertKey); the links
@@ -227,10 +227,10 @@ INSERT INTO "UserGroup" ("UserId", "GroupId")
 SELECT u."UserId", g."GroupId" FROM "User" u JOIN "Group" g ON g."TenantId" = u."TenantId"
 WHERE u."TenantId" = @TenantId AND (g."Name" = 'SystemAdministrator' OR u."IsSystemAccount" = 0 AND g."Name" IN ('EnterpriseLicenseAdmin', 'CentralApplicationAdmin'));
 WITH m("GroupName", "RoleCode", "Target") AS (VALUES ('SystemAdministrator', 'TenantAdmin', 0), ('EnterpriseLicenseAdmin', 'EnterpriseLicenseAdmin', 0),
-  ('Visitor/Auditor', 'Visitor/Auditor', 0), ('ReportsAdmin', 'TenantUser', 0), ('CentralApplicationAdmin', 'CentralApplicationAdmin', 0),
+  ('Visitor/Auditor', 'VisitorAuditor', 0), ('ReportsAdmin', 'TenantUser', 0), ('CentralApplicationAdmin', 'CentralApplicationAdmin', 0),
   ('SystemPostDesigner', 'SystemPostDesigner', 0), ('QueryDDA', 'QueryDDA', 0), (@DeveloperGrpName, 'TeamSpaceUser', 0), (@ReviewerGrpName, 'TeamSpaceUser', 0),
   (@RunnerGrpName, 'TeamSpaceUser', 0), (@DataReviewerGrpName, 'TeamSpaceUser', 0), (@SolutionAuthorGrpName, 'TeamSpaceUser', 0),
-  ('CentralApplicationAdmin', 'Owner', 1), ('SystemAdministrator', 'Owner', 1), ('Visitor/Auditor', 'Visitor/Auditor', 1), (@DeveloperGrpName, 'Designer', 1),
+  ('CentralApplicationAdmin', 'Owner', 1), ('SystemAdministrator', 'Owner', 1), ('Visitor/Auditor', 'VisitorAuditor', 1), (@DeveloperGrpName, 'Designer', 1),
   (@ReviewerGrpName, 'DesignReviewer', 1), (@RunnerGrpName, 'Viewer', 1), (@DataReviewerGrpName, 'Reviewer', 1), (@SolutionAuthorGrpName, 'Creator', 1)),
 s("SSID", "Target") AS (SELECT "SSID", 0 FROM "UG_TeamSpace" WHERE "TenantId" = @TenantId
   UNION SELECT "SSID", 1 FROM "FrLibrary" WHERE "TenantId" = @TenantId UNION SELECT "ChildSSID", 1 FROM "FrLibrary" WHERE "TenantId" = @TenantId)

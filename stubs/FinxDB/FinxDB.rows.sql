@@ -29,3 +29,7 @@ INSERT INTO "SystemConfiguration" ("SystemConfigurationId", "ConfigKey", "Config
 CREATE TABLE "MasterMailTemplateConfiguration" ("TemplateId" uniqueidentifier NOT NULL PRIMARY KEY, "Name" nvarchar, "CodeName" nvarchar,
   "Value" nvarchar, "LanguageId" integer NOT NULL, "State" tinyint, "Subject" nvarchar, "Description" nvarchar, "TenantId" uniqueidentifier NOT NULL,
   "AppType" smallint NOT NULL, "CanDelete" bit NOT NULL);
+-- The permissions the code checks by name through GetUserPermission that are no single bit of EnumAuthorization: a user
+-- may make a teamspace the default one when he may open it (TeamspaceCreation: AccessTeamspace, 16), and reassign tasks in
+-- bulk when he may manage the teamspace's configuration (CanUseBulkReassignment: ManageTeamspaceConfiguration, 32).
+INSERT INTO "PermissionMask" ("Permissions", "Mask") VALUES ('TeamspaceCreation', 16), ('CanUseBulkReassignment', 32);
