@@ -1,4 +1,4 @@
--- Stand-in for the FinX database (FinxDB, SQL Server): not that database. The configuration rows the FinX server
+-- Stand-in for the FinX database (FinxDB, SQL Server): not that database. The configuration and permission rows the FinX server
 -- reads at start and at sign-in, added by the SQLite replacement to a new file (FinxSqliteDatabase).
 -- The bus's queue endpoints (022 reads them by message type; Mono has no MSMQ, so their hosts don't open here).
 INSERT INTO "SystemConfiguration" ("SystemConfigurationId", "ConfigKey", "ConfigValue", "Category") VALUES
@@ -20,3 +20,27 @@ INSERT INTO "UG_Identifiers" ("Id", "PublicIdentifier", "PrivateIdentifier", "Pu
 -- The schema a plug-in's XML is validated against when it is registered (028 ServerConfigurationService): a root <Plugin>.
 INSERT INTO "WFTypeLookup" ("Id", "Name", "ValidateSchema") VALUES
   ('3f1e9b52-7c4d-4a86-b0d2-5e8f1a6c9d07', 'Plugin', '<xs:schema xmlns:xs="http://www.w3.org/2001/XMLSchema"><xs:element name="Plugin" /></xs:schema>');
+-- The permission bits (014 EnumAuthorization's single bits, one row a bit), which the view UserPermissionMaskDetails
+-- splits a role's mask into (FinxDB.views.sql).
+INSERT INTO "PermissionMask" ("Permissions", "Mask") VALUES
+  ('ManageUserAndGroups', 1), ('ViewUserAndGroups', 2), ('ManageTenant', 4), ('AccessTenant', 8), ('AccessTeamspace', 16),
+  ('ManageTeamspaceConfiguration', 32), ('ViewTeamspaceConfiguration', 64), ('ViewUsageReports', 128), ('ViewLicenseReport', 256),
+  ('ManageLicense', 512), ('Create', 1024), ('Review', 2048), ('View', 4096), ('Abort', 8192), ('Manage', 16384),
+  ('AccessContent', 32768), ('SystemPostDesigner', 65536), ('QueryDDA', 131072);
+-- The roles the code names (014 EnumRoles, with the masks its checks combine; 025 RoleNames.TeamspaceUser is the role a
+-- new group gets on its teamspace), given to groups on an SSID by GroupRoleMap.
+INSERT INTO "RoleMask" ("RoleID", "RoleName", "RoleCodeName", "Description", "Mask") VALUES
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e501', 'TenantAdmin', 'TenantAdmin', 'Tenant administrator', 197631),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e502', 'TenantUser', 'TenantUser', 'Tenant user', 8),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e503', 'TeamSpaceUser', 'TeamSpaceUser', 'Teamspace user', 24),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e504', 'CentralApplicationAdmin', 'CentralApplicationAdmin', 'Application administrator', 197627),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e505', 'EnterpriseLicenseAdmin', 'EnterpriseLicenseAdmin', 'Licence administrator', 795),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e506', 'VisitorAuditor', 'VisitorAuditor', 'Visitor, auditor', 474),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e507', 'Owner', 'Owner', 'Owner', 61440),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e508', 'Designer', 'Designer', 'Designer', 5120),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e509', 'DesignReviewer', 'DesignReviewer', 'Design reviewer', 6144),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e510', 'Creator', 'Creator', 'Creator', 1024),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e511', 'Reviewer', 'Reviewer', 'Reviewer', 2048),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e512', 'Viewer', 'Viewer', 'Viewer', 36864),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e513', 'QueryDDA', 'QueryDDA', 'Query DDA', 131096),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e514', 'SystemPostDesigner', 'SystemPostDesigner', 'System post designer', 65560);

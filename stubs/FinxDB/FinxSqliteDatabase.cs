@@ -1,6 +1,6 @@
 // Stand-in for the FinX database (FinxDB, SQL Server): not that database. Makes on SQLite the tables of the FinX model
-// that are missing, as EF's initializer makes them on SQL Server, and on a new file adds the configuration rows of
-// FinxDB.rows.sql. The stored procedures of FinxDB are not made: their calls fail here.
+// that are missing, as EF's initializer makes them on SQL Server (text compared ignoring case, as FinxDB's collation
+// does), its views from FinxDB.views.sql, and on a new file adds the rows of FinxDB.rows.sql.
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -23,8 +23,9 @@ namespace FinxDB.Sqlite
                 return;
             }
             var container = ((IObjectContextAdapter)context).ObjectContext.MetadataWorkspace.GetItems<EntityContainer>(DataSpace.SSpace).Single();
-            var existing = new HashSet<string>(context.Database.SqlQuery<string>("SELECT name FROM sqlite_master WHERE type = 'table'"), StringComparer.OrdinalIgnoreCase);
-            foreach (EntitySet set in container.EntitySets.Where(s => !existing.Contains(s.Table ?? s.Name)))
+            var existing = new HashSet<string>(context.Database.SqlQuery<string>("SELECT name FROM sqlite_master WHERE type IN ('table', 'view')"), StringComparer.OrdinalIgnoreCase);
+            string views = Resource("FinxDB.views.sql");
+            foreach (EntitySet set in container.EntitySets.Where(s => !existing.Contains(s.Table ?? s.Name) && !views.Contains("CREATE VIEW IF NOT EXISTS " + Quote(s.Table ?? s.Name) + " ")))
             {
                 string table = Quote(set.Table ?? set.Name);
                 var keys = set.ElementType.KeyMembers.Select(k => k.Name).ToList();
@@ -48,7 +49,8 @@ namespace FinxDB.Sqlite
                         filled.Add(Quote(column.Name) + " = " + fill);
                     if (type == "rowversion")
                         versions.Add(Quote(column.Name) + " = " + fill);
-                    columns.Add(Quote(column.Name) + " " + type + (column.Nullable || fill != null ? "" : " NOT NULL"));
+                    columns.Add(Quote(column.Name) + " " + type + (column.Nullable || fill != null ? "" : " NOT NULL")
+                        + (column.PrimitiveType.PrimitiveTypeKind == PrimitiveTypeKind.String ? " COLLATE NOCASE" : ""));
                 }
                 if (!rowidKey)
                     columns.Add("PRIMARY KEY (" + string.Join(", ", keys.Select(Quote)) + ")");
@@ -60,11 +62,15 @@ namespace FinxDB.Sqlite
                     context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction,
                         "CREATE TRIGGER " + Quote(set.Name + "_rowversion") + " AFTER UPDATE ON " + table + " BEGIN UPDATE " + table + " SET " + string.Join(", ", versions) + " WHERE rowid = NEW.rowid; END");
             }
+            context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, views);
             if (existing.Count == 0)
-            {
-                using (var rows = new StreamReader(typeof(FinxSqliteDatabase).Assembly.GetManifestResourceStream("FinxDB.rows.sql")))
-                    context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, rows.ReadToEnd());
-            }
+                context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, Resource("FinxDB.rows.sql"));
+        }
+
+        private static string Resource(string name)
+        {
+            using (var text = new StreamReader(typeof(FinxSqliteDatabase).Assembly.GetManifestResourceStream(name)))
+                return text.ReadToEnd();
         }
 
         private static string Quote(string name)

@@ -92,6 +92,22 @@ namespace MelriTro.Server.Tests
                 Uri.EscapeDataString(client.EncryptedHeader(aes, header)), Uri.EscapeDataString(client.EncryptSHA(aes.Key) + "#;#" + aes.IV + "#;#" + key.Id));
         }
 
+        /// <summary>
+        /// Gives the user a role (a RoleMask row of FinxDB's, by name) on an SSID the product's way: a group of the tenant that
+        /// holds the role there (GroupRoleMap), with the user in it. FinxDB's view UserPermissionMaskDetails then holds the role's bits.
+        /// </summary>
+        public void Grant(Guid tenant, Guid user, Guid ssid, string role)
+        {
+            using (var db = Db())
+            {
+                var group = new Group { GroupId = Guid.NewGuid(), Name = role + " of " + ssid, TenantId = tenant, SSID = ssid, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow,
+                    Users = new[] { db.User.Find(user) } };
+                db.Group.Add(group);
+                db.GroupRoleMap.Add(new GroupRoleMap { GroupID = group.GroupId, RoleID = db.RoleMask.Single(r => r.RoleName == role).RoleID, SSID = ssid });
+                db.SaveChanges();
+            }
+        }
+
         public void Dispose()
         {
             Server.Dispose();

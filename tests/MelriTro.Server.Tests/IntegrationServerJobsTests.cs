@@ -27,10 +27,10 @@ namespace MelriTro.Server.Tests
                     db.User.Add(new User { UserId = User, TenantId = Tenant, UserName = "CORP\\alice", DisplayName = "Alice", Email = "alice@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
                     db.TeamSpace.Add(new TeamSpace { TeamSpaceId = Teamspace, TenantId = Tenant, Name = "Finance", Description = "Finance", SSID = Teamspace, CreatedBy = User, ModifiedBy = User, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
                     db.UserProfile.Add(new UserProfile { UserProfileId = Guid.NewGuid(), UserId = User, TenantId = Tenant });
-                    db.UserPermissionMaskDetails.Add(new UserPermissionMaskDetails { UserId = User, SSID = Guid.Empty, Mask = 1 });
-                    db.UserPermissionMaskDetails.Add(new UserPermissionMaskDetails { UserId = User, SSID = Teamspace, Mask = 16 });
                     db.SaveChanges();
                 }
+                finx.Grant(Tenant, User, Guid.Empty, "CentralApplicationAdmin");
+                finx.Grant(Tenant, User, Teamspace, "TeamSpaceUser");
                 Assert.Equal(HttpStatusCode.Created, Call(finx, "api/v1/ug/sap", "{\"ConnectionName\":\"DEV\",\"ScopeId\":5,\"ScopeRefId\":\"" + Teamspace + "\",\"ServerTypeId\":0,\"SystemId\":\"DEV\",\"Client\":\"100\",\"LogonType\":1,\"LogonOptions\":{\"ApplicationServerHost\":\"sap.corp.example\",\"InstanceNo\":\"00\"}}").StatusCode);
                 string script = Convert.ToBase64String(Encoding.UTF8.GetBytes("<ScriptInfo><BapiName>BAPI_SALESORDER_CREATEFROMDAT2</BapiName><Field><Name>SOLD_TO</Name><IsRequired>true</IsRequired></Field><Field><Name>ORDER_NO</Name><Read>true</Read></Field></ScriptInfo>"));
                 string published = Body(Call(finx, "api/v1/is/Publish", "{\"PublishProperties\":{\"ServiceName\":\"CreateOrder\",\"ConnectionName\":\"DEV\"},\"Scripts\":[{\"ScriptBlob\":\"" + script + "\",\"ScriptProps\":{\"ScriptName\":\"order\",\"ScriptType\":\"SapUpload\"}}]}"));

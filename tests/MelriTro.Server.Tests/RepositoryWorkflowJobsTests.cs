@@ -53,6 +53,24 @@ namespace MelriTro.Server.Tests
         }
 
         [Fact]
+        public void LibrariesAreListedThroughTheirViewWithTheCountOfTheirSolutions()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = Guid.NewGuid();
+                using (var db = finx.Db())
+                {
+                    db.FrLibraries.Add(new FrLibrary { id = library, TeamspaceId = Teamspace, TenantId = Tenant, Name = "Forms", Description = "Form solutions", Type = 1, State = 0, Versioning = true, WorkflowType = 0,
+                        CreatedBy = User, CreatedDate = DateTime.UtcNow, ModifiedBy = User, ModifiedDate = DateTime.UtcNow, SSID = Guid.NewGuid(), ChildSSID = Guid.NewGuid() });
+                    db.SaveChanges();
+                }
+                Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/fr/solutions", "{\"FileName\":\"Review\",\"Status\":0,\"WorkflowType\":10,\"LibraryID\":\"" + library + "\",\"ExcelSolutionID\":\"" + Guid.NewGuid() + "\",\"FileContent\":\"" + Solution + "\"}").StatusCode);
+                string listed = Call(finx, HttpMethod.Get, "odata/v1/LibraryOdata/getlibrariesWithSolutionCount()").Content.ReadAsStringAsync().Result;
+                Assert.Matches("\"Name\":\"Forms\".*\"SolutionsCount\":1", listed);
+            }
+        }
+
+        [Fact]
         public void WorkflowNameTemplateIsSavedAndListedAndAnUnsignedCallIsRefused()
         {
             using (var finx = WithUser())
@@ -73,8 +91,11 @@ namespace MelriTro.Server.Tests
             {
                 using (var db = finx.Db())
                 {
-                    foreach (var (title, due) in new[] { ("Late", -1), ("Soon", 2), ("Later", 24 * 30) })
-                        db.TaskQueryDetails.Add(new UserTaskDetails { Id = Guid.NewGuid(), UserId = User, TenantId = Tenant, TeamspaceId = Teamspace, Title = title, DueDate = DateTime.UtcNow.AddHours(due) });
+                    // Three open assignments of Alice's in a process of the teamspace (FinxDB's view UserTaskDetails lists them).
+                    var process = new WF_Process { ID = Guid.NewGuid(), DefId = Guid.NewGuid(), TenantId = Tenant, TeamspaceId = Teamspace, Name = "Review", CreationDate = DateTime.UtcNow };
+                    db.WFProcess.Add(process);
+                    foreach (int due in new[] { -1, 2, 24 * 30 })
+                        db.WFAssignment.Add(new WF_Assignment { ID = Guid.NewGuid(), ProcessId = process.ID, ActorUserId = User, Actor = "CORP\\alice", AssignedDate = DateTime.UtcNow, DueDate = DateTime.UtcNow.AddHours(due) });
                     db.SaveChanges();
                 }
                 // As the 008 client asks for them; the due states rest on DiffSeconds and DiffHours, the count on BigCount.

@@ -16,7 +16,7 @@ namespace MelriTro.Server.Tests
     {
         private static readonly Guid TenantSsid = Guid.NewGuid(), TeamspaceSsid = Guid.NewGuid(), TenantId = Guid.NewGuid(), UserId = Guid.NewGuid(), TeamspaceId = Guid.NewGuid();
 
-        /// <summary>A tenant, its teamspace and the user CORP\alice, who may manage users (mask 1 on the tenant) and open the teamspace (16).</summary>
+        /// <summary>A tenant, its teamspace and the user CORP\alice, who may manage users (mask 1 on the tenant, as application admin, not the tenant itself) and open the teamspace (16, as its user).</summary>
         private static FinxTestServer Start()
         {
             var finx = new FinxTestServer();
@@ -26,10 +26,10 @@ namespace MelriTro.Server.Tests
                 db.User.Add(new User { UserId = UserId, TenantId = TenantId, UserName = "CORP\\alice", DisplayName = "Alice", FirstName = "Alice", Email = "alice@corp", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
                 db.TeamSpace.Add(new TeamSpace { TeamSpaceId = TeamspaceId, TenantId = TenantId, Name = "Finance", Description = "Finance", SSID = TeamspaceSsid, CreatedBy = UserId, ModifiedBy = UserId, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
                 db.UserProfile.Add(new UserProfile { UserProfileId = Guid.NewGuid(), UserId = UserId, TenantId = TenantId });
-                db.UserPermissionMaskDetails.Add(new UserPermissionMaskDetails { UserId = UserId, SSID = TeamspaceSsid, Mask = 16 });
-                db.UserPermissionMaskDetails.Add(new UserPermissionMaskDetails { UserId = UserId, SSID = TenantSsid, Mask = 1 });
                 db.SaveChanges();
             }
+            finx.Grant(TenantId, UserId, TeamspaceSsid, "TeamSpaceUser");
+            finx.Grant(TenantId, UserId, TenantSsid, "CentralApplicationAdmin");
             return finx;
         }
 
