@@ -104,15 +104,16 @@ WHERE g."Name" = @GroupName AND g."TenantId" = @TenantId AND g."State" = 0
 ORDER BY u."UserName";
 
 -- PROCEDURE GetUserPermission
--- Output @Outputbit: whether the user (by id, else by name in the tenant) holds the named permission on the teamspace or
--- on the tenant (scope -1: any of the permission's rows): AuthorizationRepository.CheckPermission,
+-- Output @Outputbit: whether the user (by id, else by name in the tenant) holds the named permission on the teamspace, or
+-- on the tenant when no teamspace of the tenant has that id (callers pass the empty Guid; scope -1: any of its rows): AuthorizationRepository.CheckPermission,
 -- POST api/v1/ug/users/teamspace/default (TeamspaceCreation), GET api/v1/ug/isBulkReassignmentAccessible.
 SELECT EXISTS (
   SELECT 1 FROM "PermissionMask" m JOIN "UserPermissionMaskDetails" p ON p."Mask" = m."Mask"
   WHERE m."Permissions" = @InputPermission AND (@ScopeInput = -1 OR m."Scope" IS NULL OR m."Scope" = @ScopeInput)
     AND p."UserId" = COALESCE(@UserID, (SELECT "UserId" FROM "User" WHERE "UserName" = @UserName AND "TenantId" = @TenantID))
     AND p."SSID" IN (SELECT "SSID" FROM "UG_TeamSpace" WHERE "TeamSpaceId" = @TeamSpaceID AND "TenantId" = @TenantID
-                     UNION SELECT "SSID" FROM "UG_Tenant" WHERE "TenantId" = @TenantID)) AS "@Outputbit";
+      UNION SELECT "SSID" FROM "UG_Tenant" WHERE "TenantId" = @TenantID
+        AND NOT EXISTS (SELECT 1 FROM "UG_TeamSpace" WHERE "TeamSpaceId" = @TeamSpaceID AND "TenantId" = @TenantID))) AS "@Outputbit";
 
 -- PROCEDURE CreateDefaultMasterMailTemplates
 -- The new tenant's master mail templates from the table-valued @MasterEmailTemplateConfig (dbo.EmailTemplateConfiguration,

@@ -128,6 +128,79 @@ namespace MelriTro.Server.Tests
             }
         }
 
+        [Fact]
+        public void TenantIsMadeByTheFirstWindowsCallAndItsAdministratorSignsInHoldingTheTenantsPermissions()
+        {
+            using (var finx = new FinxTestServer())
+            {
+                var created = finx.Send(HttpMethod.Post, "api/v1/ug/Tenant/", "CORP\\setup", Json("{\"SystemAdminUserName\":\"CORP\\\\alice\",\"SystemAdminDisplayName\":\"Alice\",\"SystemAdminEmail\":\"alice@corp\",\"Language\":\"en\",\"ActivationCode\":\"none\"}"));
+                Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+                Guid tenant = Guid.Parse(Body(created).Trim('"')), admin, adminTeamspace;
+                using (var db = finx.Db())
+                {
+                    admin = db.User.Single(u => u.UserName == "CORP\\alice" && u.TenantId == tenant).UserId;
+                    adminTeamspace = db.TeamSpace.Single(t => t.TenantId == tenant && t.Type == 0).TeamSpaceId;
+                }
+                Assert.Equal(HttpStatusCode.OK, finx.Send(HttpMethod.Post, "api/v1/ug/auth/login", "CORP\\alice", Json("{\"ApplicationName\":\"Studio\"}")).StatusCode);
+                var permissions = Body(finx.SignedCall(HttpMethod.Get, "api/v1/ug/auth/PermissionsForTenant", tenant, adminTeamspace, admin));
+                Assert.Contains("\"ManageTenant\":true", permissions);
+                Assert.Contains("\"ManageLicense\":true", permissions);
+            }
+        }
+
+        [Fact]
+        public void TeamspaceIsMadeWithItsAdministratorWhoThenListsIt()
+        {
+            using (var finx = Start())
+            {
+                var created = Call(finx, HttpMethod.Post, "api/v1/ug/Teamspaces", "{\"Name\":\"Audit\",\"Description\":\"Audit team\",\"LanguageId\":\"en\",\"AdminUsers\":[{\"UserId\":\"" + UserId + "\"}]}");
+                Assert.Contains("\"Name\":\"Audit\"", Body(created));
+                Assert.Contains("\"Name\":\"Audit\"", Body(Call(finx, HttpMethod.Get, "api/v1/ug/Teamspaces/MyTeamspaces")));
+            }
+        }
+
+        [Fact]
+        public void UsersByPermissionAndByRoleAreTheGroupsMemberAndNotAUserOutsideIt()
+        {
+            using (var finx = Start())
+            {
+                Guid carol = Guid.NewGuid();
+                using (var db = finx.Db())
+                {
+                    db.User.Add(new User { UserId = carol, TenantId = TenantId, UserName = "CORP\\carol", DisplayName = "Carol", Email = "carol@corp", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.User.Add(new User { UserId = Guid.NewGuid(), TenantId = TenantId, UserName = "CORP\\dave", DisplayName = "Dave", Email = "dave@corp", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.SaveChanges();
+                }
+                finx.Grant(TenantId, carol, TeamspaceSsid, "Viewer");
+                foreach (string path in new[] { "api/v1/ug/users/View/permissions", "api/v1/ug/roles/getusersbyrolename/Viewer" })
+                {
+                    string users = Body(Call(finx, HttpMethod.Get, path));
+                    Assert.Contains("CORP\\\\carol", users);
+                    Assert.DoesNotContain("dave", users);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheDefaultTeamspaceIsOneTheUserMayOpenAndAnotherIsRefused()
+        {
+            using (var finx = Start())
+            {
+                Guid other = Guid.NewGuid();
+                using (var db = finx.Db())
+                {
+                    db.TeamSpace.Add(new TeamSpace { TeamSpaceId = other, TenantId = TenantId, Name = "Payroll", Description = "Payroll", SSID = Guid.NewGuid(), CreatedBy = UserId, ModifiedBy = UserId, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.SaveChanges();
+                }
+                Assert.Contains("\"DefaultTeamspaceId\":\"" + TeamspaceId + "\"", Body(Call(finx, HttpMethod.Post, "api/v1/ug/users/teamspace/default", "\"" + TeamspaceId + "\"")));
+                var refused = Call(finx, HttpMethod.Post, "api/v1/ug/users/teamspace/default", "\"" + other + "\"");
+                Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+                Assert.Contains("UNAUTHORIZED_ACCESS", Body(refused));
+            }
+        }
+
+        private static StringContent Json(string json) => new StringContent(json, Encoding.UTF8, "application/json");
+
         private static string Body(HttpResponseMessage answer) => answer.Content.ReadAsStringAsync().Result;
     }
 }
