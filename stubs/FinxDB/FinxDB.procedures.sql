@@ -11,3 +11,269 @@ FROM "UG_TeamSpace" t
 JOIN "User" u ON u."UserId" = @UserId AND u."TenantId" = t."TenantId"
 WHERE t."State" = 0
   AND EXISTS (SELECT 1 FROM "UserPermissionMaskDetails" p WHERE p."UserId" = u."UserId" AND p."SSID" = t."SSID" AND p."Mask" = 16);
+
+-- ==== FR (issue 31) ====
+
+-- PROCEDURE CreateLibrary
+-- Makes a library of the teamspace (017 LibraryRepository.SaveLibraryAsync: POST api/v1/fr/library) and answers its
+-- FrLibrary row: active (State 0), with an SSID of its own and a ChildSSID for the solutions it holds. The default roles a
+-- new secured object gets (as 019 SolutionService.CreateSolutionUniquePermission gives them): Owner for the tenant's
+-- SystemAdministrator group, the teamspace's CentralApplicationAdmin group and the creator's groups of the teamspace, and
+-- Visitor/Auditor for the tenant's Visitor/Auditor group, on the library and on its solutions.
+DROP TABLE IF EXISTS temp."FR_NewLibrary";
+CREATE TEMP TABLE "FR_NewLibrary" ("id" TEXT, "SSID" TEXT, "ChildSSID" TEXT);
+INSERT INTO temp."FR_NewLibrary" VALUES (newid(), newid(), newid());
+INSERT INTO "FrLibrary" ("id", "TeamspaceId", "TenantId", "Name", "Description", "Type", "State", "Versioning", "WorkflowType",
+    "CreatedBy", "CreatedDate", "ModifiedBy", "ModifiedDate", "SSID", "ChildSSID")
+  SELECT n."id", @TeamSpaceId, @TenantId, @Name, @Description, @Type, 0, @Versioning, @WorkflowType,
+    @CreatedBy, datetime('now'), @CreatedBy, datetime('now'), n."SSID", n."ChildSSID" FROM temp."FR_NewLibrary" n;
+INSERT OR IGNORE INTO "GroupRoleMap" ("GroupID", "RoleID", "SSID")
+  SELECT g."GroupId", r."RoleID", s."SSID"
+  FROM "Group" g
+  JOIN "RoleMask" r ON r."RoleCodeName" = CASE g."Name" WHEN 'Visitor/Auditor' THEN 'Visitor/Auditor' ELSE 'Owner' END
+  CROSS JOIN (SELECT "SSID" FROM temp."FR_NewLibrary" UNION ALL SELECT "ChildSSID" FROM temp."FR_NewLibrary") s
+  WHERE g."TenantId" = @TenantId AND g."State" = 0
+    AND ((g."Name" IN ('SystemAdministrator', 'Visitor/Auditor') AND g."SSID" IN (SELECT "SSID" FROM "UG_Tenant" WHERE "TenantId" = @TenantId))
+      OR (g."SSID" IN (SELECT "SSID" FROM "UG_TeamSpace" WHERE "TeamSpaceId" = @TeamSpaceId)
+        AND (g."Name" = 'CentralApplicationAdmin' OR g."GroupId" IN (SELECT "GroupId" FROM "UserGroup" WHERE "UserId" = @CreatedBy))));
+SELECT l."id", l."TeamspaceId", l."TenantId", l."Name", l."Description", l."Type", l."State", l."Versioning", l."WorkflowType",
+    l."WorkflowName", l."CreatedBy", l."CreatedDate", l."ModifiedBy", l."ModifiedDate", l."PropPromotionMetadata", l."RowVersion",
+    l."SSID", l."ChildSSID"
+  FROM "FrLibrary" l JOIN temp."FR_NewLibrary" n ON l."id" = n."id";
+
+-- PROCEDURE CheckIfObjectCanBeDeleted
+-- The delete check of libraries (017 LibraryRepository: POST api/v1/fr/library/delete/validate and .../library/delete),
+-- solutions (FileInfoScriptRepository: the reference solutions' delete routes), data items (FileInfoDataFileRepository,
+-- FileInfoScriptRepository) and teamspaces (027 TeamSpaceRepository: POST api/v1/ug/Teamspaces/delete/validate).
+-- @ObjectId: the ids, comma-separated; @ObjectType: 017/025 ItemLevel (1 data item, 2 solution, 3 library, 4 and 5 teamspace).
+-- What still blocks a delete: a data item that a user holds locked; a solution that holds active data items; a library that
+-- holds active solutions, solution packages or data items; a teamspace that holds any of those.
+-- @CannotbeDeleted is read by every caller as "may be deleted" (1: the objects may go, 0: refused); @Logs names what blocks.
+DROP TABLE IF EXISTS temp."FR_DeleteBlock";
+CREATE TEMP TABLE "FR_DeleteBlock" ("Reason" TEXT);
+INSERT INTO temp."FR_DeleteBlock"
+  SELECT 'Data item ' || d."FileName" || ' is locked'
+  FROM "FR_FileInfo_DataFiles" d
+  WHERE @ObjectType = 1 AND d."IsLatest" = 1 AND d."Locked" = 1
+    AND instr(',' || lower(replace(@ObjectId, ' ', '')) || ',', ',' || lower(d."DataFileID") || ',') > 0;
+INSERT INTO temp."FR_DeleteBlock"
+  SELECT 'Solution ' || s."FileName" || ' holds ' || count(*) || ' data item(s)'
+  FROM "FR_FileInfo_ScriptFiles" s JOIN "FR_FileInfo_DataFiles" d ON d."StoreId" = s."ScriptId" AND d."IsLatest" = 1 AND d."State" = 0
+  WHERE @ObjectType = 2 AND s."IsLatest" = 1
+    AND instr(',' || lower(replace(@ObjectId, ' ', '')) || ',', ',' || lower(s."ScriptId") || ',') > 0
+  GROUP BY s."ScriptId", s."FileName";
+INSERT INTO temp."FR_DeleteBlock"
+  SELECT CASE WHEN @ObjectType = 3 THEN 'Library ' || l."Name" ELSE 'Teamspace ' || l."TeamspaceId" || ', library ' || l."Name" END
+      || ' holds ' || c."Items" || ' ' || c."Kind"
+  FROM "FrLibrary" l
+  JOIN (SELECT "StoreId" AS "LibraryId", count(*) AS "Items", 'solution(s)' AS "Kind" FROM "FR_FileInfo_ScriptFiles"
+          WHERE "State" = 0 AND "IsLatest" = 1 GROUP BY "StoreId"
+        UNION ALL SELECT "LibraryId", count(*), 'solution package(s)' FROM "FR_FileInfo_ComposerPkg"
+          WHERE "State" <> 2 AND "IsLatest" = 1 GROUP BY "LibraryId"
+        UNION ALL SELECT "ScriptStoreId", count(*), 'data item(s)' FROM "FR_FileInfo_DataFiles"
+          WHERE "State" = 0 AND "IsLatest" = 1 GROUP BY "ScriptStoreId") c ON c."LibraryId" = l."id"
+  WHERE l."State" = 0 AND instr(',' || lower(replace(@ObjectId, ' ', '')) || ',',
+      ',' || lower(CASE WHEN @ObjectType = 3 THEN l."id" WHEN @ObjectType IN (4, 5) THEN l."TeamspaceId" END) || ',') > 0;
+SELECT CASE WHEN EXISTS (SELECT 1 FROM temp."FR_DeleteBlock") THEN 0 ELSE 1 END AS "@CannotbeDeleted",
+    coalesce((SELECT group_concat("Reason", '; ') FROM temp."FR_DeleteBlock"), '') AS "@Logs";
+
+-- PROCEDURE GetScriptById
+-- A solution (script) of the teamspace with its parts, in five result sets, read in this order by 017
+-- FileInfoScriptRepository (GetScriptById, GetScriptWithInfoOnly, GetScriptByName, GetSolutionWithoutContentByIdAsync):
+-- its header (ScriptFileInfoEnt), its script files with their content (ScriptMetaInfoEntRaw), its data template with content
+-- (DataTemplate...Ent), its supporting documents (SupportingDocumentEnt) and its input files (InputFileEnt).
+-- The latest active version, by @scriptId in the library @StoreId (GET .../library/{libraryId}/solutions/{solutionid},
+-- .../content, .../scripts/{scriptfileid}), or, when @scriptId is NULL, by name: @filename in the library named
+-- @libraryname (GET api/v1/fr/library/solutions/content?solutionname&libraryname; any library when no name is given).
+DROP TABLE IF EXISTS temp."FR_Script";
+CREATE TEMP TABLE "FR_Script" ("ScriptId" TEXT, "Version" INTEGER);
+INSERT INTO temp."FR_Script"
+  SELECT s."ScriptId", s."Version" FROM "FR_FileInfo_ScriptFiles" s
+  WHERE s."TenantId" = @tenantId AND s."TeamspaceId" = @teamspaceId AND s."IsLatest" = 1 AND s."State" = 0
+    AND ((@scriptId IS NOT NULL AND s."ScriptId" = @scriptId AND s."StoreId" = @StoreId)
+      OR (@scriptId IS NULL AND s."FileName" = @filename AND (@libraryname IS NULL OR s."StoreId" IN (SELECT l."id" FROM "FrLibrary" l
+          WHERE l."Name" = @libraryname AND l."TenantId" = @tenantId AND l."TeamspaceId" = @teamspaceId AND l."State" = 0))))
+  LIMIT 1;
+SELECT s."TeamspaceId", s."ScriptId" AS "FileId", s."TenantId", s."StoreId", s."Description", s."Comments", s."FileName" AS "Title",
+    s."DataTemplateStoreId", s."DataTemplateName", s."ScriptType", s."CreatedBy", cu."DisplayName" AS "CreatedByDisplayName", s."CreatedDate",
+    s."ModifiedBy", mu."DisplayName" AS "ModifiedByDisplayName", s."ModifiedDate", s."FileAsAttachment", s."DataReviewProcess",
+    s."DataReviewProcessName", s."PublishAsWebService", s."ReviewerId", s."SystemUsageLevel", s."Autorun", s."SapSystemId" AS "SapSystemID",
+    s."SapConnectionName", s."SapClient", s."SystemPost", s."Runnable", s."RunnerRequired", s."Status", s."Locked", s."Version", s."IsLatest",
+    s."DataTemplateID", s."DataTemplateVersion", s."MultipleScriptType",
+    nullif(trim(coalesce(cu."FirstName", '') || ' ' || coalesce(cu."LastName", '')), '') AS "CreatedByFullName",
+    nullif(trim(coalesce(mu."FirstName", '') || ' ' || coalesce(mu."LastName", '')), '') AS "ModifiedByFullName"
+  FROM temp."FR_Script" k JOIN "FR_FileInfo_ScriptFiles" s ON s."ScriptId" = k."ScriptId" AND s."Version" = k."Version"
+  LEFT JOIN "User" cu ON cu."UserId" = s."CreatedBy" LEFT JOIN "User" mu ON mu."UserId" = s."ModifiedBy";
+SELECT m."Id" AS "FileId", m."Version", 0 AS "State", m."FileName" AS "Title", m."SAPObject", m."ClientData", m."DataSource", m."RecordingMode",
+    m."ScriptId" AS "ParentFileId", m."ScriptOrder", b."FileContent", m."FileID" AS "BlobFileId", m."BlobType"
+  FROM temp."FR_Script" k JOIN "FR_MetaInfo_ScriptFiles" m ON m."ScriptId" = k."ScriptId" AND m."Version" = k."Version"
+  LEFT JOIN "FR_FileBlob_ScriptFiles" b ON b."FileID" = m."FileID"
+  ORDER BY m."ScriptOrder";
+SELECT t."TeamspaceId", t."DataTemplateID" AS "FileId", t."Version" AS "DataTemplateVersion", t."TenantId", t."Version", t."CreatedBy",
+    t."CreatedDate", t."ModifiedBy", t."ModifiedDate", t."IsLatest", t."Locked", t."FileName" AS "Title", t."StoreId", b."FileContent",
+    cu."DisplayName" AS "CreatedByDisplayName", mu."DisplayName" AS "ModifiedByDisplayName",
+    nullif(trim(coalesce(cu."FirstName", '') || ' ' || coalesce(cu."LastName", '')), '') AS "CreatedByFullName",
+    nullif(trim(coalesce(mu."FirstName", '') || ' ' || coalesce(mu."LastName", '')), '') AS "ModifiedByFullName"
+  FROM temp."FR_Script" k JOIN "FR_FileInfo_ScriptFiles" s ON s."ScriptId" = k."ScriptId" AND s."Version" = k."Version"
+  JOIN "FR_FileInfo_DataTemplates" t ON t."DataTemplateID" = s."DataTemplateID" AND t."Version" = s."DataTemplateVersion"
+  LEFT JOIN "FR_FileBlob_DataTemplates" b ON b."FileID" = t."FileID"
+  LEFT JOIN "User" cu ON cu."UserId" = t."CreatedBy" LEFT JOIN "User" mu ON mu."UserId" = t."ModifiedBy";
+SELECT d."TeamspaceId", d."SupportingDocumentID" AS "FileId", d."State", d."TenantId", d."Version", d."CreatedBy", d."CreatedDate",
+    d."ModifiedBy", d."ModifiedDate", d."IsLatest", d."Locked", d."FileName" AS "Title", d."FileName", d."StoreId" AS "StoreRefId"
+  FROM temp."FR_Script" k JOIN "FR_Map_ScriptSupportingDocs" x ON x."ScriptId" = k."ScriptId" AND x."Version" = k."Version"
+  JOIN "FR_FileInfo_SupportingDocuments" d ON d."SupportingDocumentID" = x."SuportingDocumentID";
+SELECT f."TeamspaceId", f."InputFileID" AS "FileId", f."TenantId", f."Version", f."CreatedBy", f."CreatedDate", f."ModifiedBy",
+    f."ModifiedDate", f."IsLatest", f."Locked", f."FileName" AS "Title", f."StoreId" AS "StoreRefId"
+  FROM temp."FR_Script" k JOIN "FR_Map_ScriptInputFiles" x ON x."ScriptId" = k."ScriptId" AND x."Version" = k."Version"
+  JOIN "FR_FileInfo_InputFiles" f ON f."InputFileID" = x."InputFileID";
+
+-- PROCEDURE GetScriptByIdVersion
+-- One version (@version) of a solution (script) by @scriptId in the library @StoreId, in the five result sets of GetScriptById
+-- (017 FileInfoScriptRepository.GetScriptWithInfoOnlyVersion: GET .../solutions/{solutionid}/ver/{version}/scripts/{scriptfileid}).
+DROP TABLE IF EXISTS temp."FR_Script";
+CREATE TEMP TABLE "FR_Script" ("ScriptId" TEXT, "Version" INTEGER);
+INSERT INTO temp."FR_Script"
+  SELECT s."ScriptId", s."Version" FROM "FR_FileInfo_ScriptFiles" s
+  WHERE s."TenantId" = @tenantId AND s."TeamspaceId" = @teamspaceId AND s."StoreId" = @StoreId AND s."ScriptId" = @scriptId
+    AND s."Version" = @version AND s."State" = 0;
+SELECT s."TeamspaceId", s."ScriptId" AS "FileId", s."TenantId", s."StoreId", s."Description", s."Comments", s."FileName" AS "Title",
+    s."DataTemplateStoreId", s."DataTemplateName", s."ScriptType", s."CreatedBy", cu."DisplayName" AS "CreatedByDisplayName", s."CreatedDate",
+    s."ModifiedBy", mu."DisplayName" AS "ModifiedByDisplayName", s."ModifiedDate", s."FileAsAttachment", s."DataReviewProcess",
+    s."DataReviewProcessName", s."PublishAsWebService", s."ReviewerId", s."SystemUsageLevel", s."Autorun", s."SapSystemId" AS "SapSystemID",
+    s."SapConnectionName", s."SapClient", s."SystemPost", s."Runnable", s."RunnerRequired", s."Status", s."Locked", s."Version", s."IsLatest",
+    s."DataTemplateID", s."DataTemplateVersion", s."MultipleScriptType",
+    nullif(trim(coalesce(cu."FirstName", '') || ' ' || coalesce(cu."LastName", '')), '') AS "CreatedByFullName",
+    nullif(trim(coalesce(mu."FirstName", '') || ' ' || coalesce(mu."LastName", '')), '') AS "ModifiedByFullName"
+  FROM temp."FR_Script" k JOIN "FR_FileInfo_ScriptFiles" s ON s."ScriptId" = k."ScriptId" AND s."Version" = k."Version"
+  LEFT JOIN "User" cu ON cu."UserId" = s."CreatedBy" LEFT JOIN "User" mu ON mu."UserId" = s."ModifiedBy";
+SELECT m."Id" AS "FileId", m."Version", 0 AS "State", m."FileName" AS "Title", m."SAPObject", m."ClientData", m."DataSource", m."RecordingMode",
+    m."ScriptId" AS "ParentFileId", m."ScriptOrder", b."FileContent", m."FileID" AS "BlobFileId", m."BlobType"
+  FROM temp."FR_Script" k JOIN "FR_MetaInfo_ScriptFiles" m ON m."ScriptId" = k."ScriptId" AND m."Version" = k."Version"
+  LEFT JOIN "FR_FileBlob_ScriptFiles" b ON b."FileID" = m."FileID"
+  ORDER BY m."ScriptOrder";
+SELECT t."TeamspaceId", t."DataTemplateID" AS "FileId", t."Version" AS "DataTemplateVersion", t."TenantId", t."Version", t."CreatedBy",
+    t."CreatedDate", t."ModifiedBy", t."ModifiedDate", t."IsLatest", t."Locked", t."FileName" AS "Title", t."StoreId", b."FileContent",
+    cu."DisplayName" AS "CreatedByDisplayName", mu."DisplayName" AS "ModifiedByDisplayName",
+    nullif(trim(coalesce(cu."FirstName", '') || ' ' || coalesce(cu."LastName", '')), '') AS "CreatedByFullName",
+    nullif(trim(coalesce(mu."FirstName", '') || ' ' || coalesce(mu."LastName", '')), '') AS "ModifiedByFullName"
+  FROM temp."FR_Script" k JOIN "FR_FileInfo_ScriptFiles" s ON s."ScriptId" = k."ScriptId" AND s."Version" = k."Version"
+  JOIN "FR_FileInfo_DataTemplates" t ON t."DataTemplateID" = s."DataTemplateID" AND t."Version" = s."DataTemplateVersion"
+  LEFT JOIN "FR_FileBlob_DataTemplates" b ON b."FileID" = t."FileID"
+  LEFT JOIN "User" cu ON cu."UserId" = t."CreatedBy" LEFT JOIN "User" mu ON mu."UserId" = t."ModifiedBy";
+SELECT d."TeamspaceId", d."SupportingDocumentID" AS "FileId", d."State", d."TenantId", d."Version", d."CreatedBy", d."CreatedDate",
+    d."ModifiedBy", d."ModifiedDate", d."IsLatest", d."Locked", d."FileName" AS "Title", d."FileName", d."StoreId" AS "StoreRefId"
+  FROM temp."FR_Script" k JOIN "FR_Map_ScriptSupportingDocs" x ON x."ScriptId" = k."ScriptId" AND x."Version" = k."Version"
+  JOIN "FR_FileInfo_SupportingDocuments" d ON d."SupportingDocumentID" = x."SuportingDocumentID";
+SELECT f."TeamspaceId", f."InputFileID" AS "FileId", f."TenantId", f."Version", f."CreatedBy", f."CreatedDate", f."ModifiedBy",
+    f."ModifiedDate", f."IsLatest", f."Locked", f."FileName" AS "Title", f."StoreId" AS "StoreRefId"
+  FROM temp."FR_Script" k JOIN "FR_Map_ScriptInputFiles" x ON x."ScriptId" = k."ScriptId" AND x."Version" = k."Version"
+  JOIN "FR_FileInfo_InputFiles" f ON f."InputFileID" = x."InputFileID";
+
+-- PROCEDURE GetDataTemplateById
+-- The data template of a solution with its content, and the solution's run settings, in two result sets (017
+-- FileInfoScriptRepository.GetDataTemplateById: GET .../library/{libraryId}/solutions/{solutionid}/template/content):
+-- the latest version of template @datatemplateId stored for the solution @StoreId (DataTemplateWithFileEnt), then the
+-- solution's latest version (ScriptFileListItemEnt).
+SELECT t."TeamspaceId", t."DataTemplateID" AS "FileId", t."Version" AS "DataTemplateVersion", t."TenantId", t."Version", t."CreatedBy",
+    t."CreatedDate", t."ModifiedBy", t."ModifiedDate", t."IsLatest", t."Locked", t."FileName" AS "Title", t."StoreId", b."FileContent",
+    cu."DisplayName" AS "CreatedByDisplayName", mu."DisplayName" AS "ModifiedByDisplayName",
+    nullif(trim(coalesce(cu."FirstName", '') || ' ' || coalesce(cu."LastName", '')), '') AS "CreatedByFullName",
+    nullif(trim(coalesce(mu."FirstName", '') || ' ' || coalesce(mu."LastName", '')), '') AS "ModifiedByFullName"
+  FROM "FR_FileInfo_DataTemplates" t
+  LEFT JOIN "FR_FileBlob_DataTemplates" b ON b."FileID" = t."FileID"
+  LEFT JOIN "User" cu ON cu."UserId" = t."CreatedBy" LEFT JOIN "User" mu ON mu."UserId" = t."ModifiedBy"
+  WHERE t."TenantId" = @tenantId AND t."TeamspaceId" = @teamspaceId AND t."StoreId" = @StoreId AND t."DataTemplateID" = @datatemplateId
+    AND t."IsLatest" = 1
+  LIMIT 1;
+SELECT s."Autorun", s."SapSystemId" AS "SapSystemID", s."SapConnectionName", s."SapClient", s."DataReviewProcess", s."SystemPost"
+  FROM "FR_FileInfo_ScriptFiles" s
+  WHERE s."TenantId" = @tenantId AND s."TeamspaceId" = @teamspaceId AND s."ScriptId" = @StoreId AND s."IsLatest" = 1
+  LIMIT 1;
+
+-- PROCEDURE GetDataFileById
+-- A data item with its content and its supporting documents, in two result sets (017 FileInfoDataFileRepository.GetDataFileById:
+-- GET .../solutions/{solutionid}/dataitem/{itemid}/content, GET api/v1/fr/downloadfile/{libraryId}/{fileId} and .../admin, and
+-- the plug-ins that read a data item): the latest version of data item @datafileId of the solution @StoreId (a data item's
+-- StoreId is its solution) that is not marked for deletion (DataFileWithFileEnt), then that version's supporting documents.
+DROP TABLE IF EXISTS temp."FR_DataFile";
+CREATE TEMP TABLE "FR_DataFile" ("DataFileID" TEXT, "Version" INTEGER);
+INSERT INTO temp."FR_DataFile"
+  SELECT d."DataFileID", d."Version" FROM "FR_FileInfo_DataFiles" d
+  WHERE d."TenantId" = @tenantId AND d."TeamspaceId" = @teamspaceId AND d."StoreId" = @StoreId AND d."DataFileID" = @datafileId
+    AND d."IsLatest" = 1 AND d."State" <> 2
+  LIMIT 1;
+SELECT d."TeamspaceId", d."DataFileID" AS "FileId", d."TenantId", d."Version", d."CreatedBy", d."Description", d."CreatedDate",
+    d."ModifiedBy", d."ModifiedDate", d."Autorun", d."AutoRunAfterReview", d."RunReason", d."SapSystemId", d."SapConnectionName",
+    d."SapClient", d."SystemPost", d."AutoRunTime", d."DataReviewProcess", d."ScriptName", d."ErrorRows", d."TotalRows",
+    d."ScriptStoreId", d."ScriptVersion", d."AutoRunStatus", d."AutoRunMessage", d."ReviewerId", d."RunnerId", d."IsLatest",
+    d."Status", d."Locked", d."FileName" AS "Title", d."StoreId", lu."FirstName" AS "LockedByFirstName", lu."LastName" AS "LockedByLastName",
+    d."FileInfo", d."FormXml", d."AttachmentXml", cu."DisplayName" AS "CreatedByDisplayName", mu."DisplayName" AS "ModifiedByDisplayName",
+    b."FileContent"
+  FROM temp."FR_DataFile" k JOIN "FR_FileInfo_DataFiles" d ON d."DataFileID" = k."DataFileID" AND d."Version" = k."Version"
+  LEFT JOIN "FR_FileBlob_DataFiles" b ON b."FileID" = d."FileID"
+  LEFT JOIN "User" cu ON cu."UserId" = d."CreatedBy" LEFT JOIN "User" mu ON mu."UserId" = d."ModifiedBy"
+  LEFT JOIN "User" lu ON lu."UserId" = d."LockedBy";
+SELECT s."TeamspaceId", s."SupportingDocumentID" AS "FileId", s."State", s."TenantId", s."Version", s."CreatedBy", s."CreatedDate",
+    s."ModifiedBy", s."ModifiedDate", s."IsLatest", s."Locked", s."FileName" AS "Title", s."FileName", s."StoreId" AS "StoreRefId"
+  FROM temp."FR_DataFile" k JOIN "FR_Map_DataFileSupportingDocs" x ON x."DataFileID" = k."DataFileID" AND x."Version" = k."Version"
+  JOIN "FR_FileInfo_SupportingDocuments" s ON s."SupportingDocumentID" = x."SuportingDocumentID";
+
+-- PROCEDURE GetDataDictionaryByName
+-- A data dictionary of the teamspace by name, for a user, in two result sets (017 FileInfoDataDictionaryRepository
+-- .GetDataDictionaryByName: GET api/v1/fr/DataDictionary?FileName=): a row (Access) when the user may read it, then the
+-- latest version with its content (DataDictionaryWithFileEnt). The user may read a dictionary he made, or one whose library
+-- he holds @mask on (the caller passes View); with no dictionary of that name the Access row comes, and no dictionary.
+DROP TABLE IF EXISTS temp."FR_Dictionary";
+CREATE TEMP TABLE "FR_Dictionary" ("DataDictionaryFileID" TEXT, "Version" INTEGER, "Allowed" INTEGER);
+INSERT INTO temp."FR_Dictionary"
+  SELECT d."DataDictionaryFileID", d."Version", d."CreatedBy" = @userId OR EXISTS (SELECT 1 FROM "FrLibrary" l
+      JOIN "UserPermissionMaskDetails" p ON p."SSID" = l."SSID" AND p."UserId" = @userId AND (p."Mask" & @mask) = @mask
+      WHERE l."id" = d."StoreId")
+  FROM "FR_FileInfo_DataDictionary" d
+  WHERE d."TenantId" = @tenantId AND d."TeamspaceId" = @teamspaceId AND d."FileName" = @filename AND d."IsLatest" = 1
+  LIMIT 1;
+SELECT 1 AS "Access" WHERE NOT EXISTS (SELECT 1 FROM temp."FR_Dictionary" WHERE "Allowed" = 0);
+SELECT d."TeamspaceId", d."DataDictionaryFileID" AS "FileId", d."TenantId", d."Version", d."CreatedBy", d."CreatedDate", d."ModifiedBy",
+    d."ModifiedDate", d."IsLatest", d."Locked", d."FileName" AS "Title", d."StoreId" AS "StoreRefId", d."DictionaryType", d."SAPClient",
+    d."SAPSystemID", cu."DisplayName" AS "CreatedByDisplayName", mu."DisplayName" AS "ModifiedByDisplayName", b."FileContent"
+  FROM temp."FR_Dictionary" k JOIN "FR_FileInfo_DataDictionary" d ON d."DataDictionaryFileID" = k."DataDictionaryFileID" AND d."Version" = k."Version"
+  LEFT JOIN "FR_FileBlob_DataDictionary" b ON b."FileID" = d."FileID"
+  LEFT JOIN "User" cu ON cu."UserId" = d."CreatedBy" LEFT JOIN "User" mu ON mu."UserId" = d."ModifiedBy";
+
+-- PROCEDURE Proc_FinxSearchSolutionPermissions
+-- The permissions a user (@PrincipalId) holds on a solution (019 SolutionService.GetUserSolutionPermissionPermissionsAsync:
+-- GET .../library/{libraryId}/solutions/{solutionid}/userpermissions): one row of the content bits (014 EnumAuthorization
+-- Create 1024, Review 2048, View 4096, Abort 8192, Manage 16384, AccessContent 32768) he holds on the solution's SSID (its
+-- library's ChildSSID, or its own under unique permissions); no row when he holds none there.
+SELECT max((p."Mask" & 1024) <> 0) AS "Create", max((p."Mask" & 2048) <> 0) AS "Review", max((p."Mask" & 4096) <> 0) AS "View",
+    max((p."Mask" & 8192) <> 0) AS "Abort", max((p."Mask" & 16384) <> 0) AS "Manage", max((p."Mask" & 32768) <> 0) AS "AccessContent"
+  FROM "FR_FileInfo_ScriptFiles" s JOIN "UserPermissionMaskDetails" p ON p."SSID" = s."SSID" AND p."UserId" = @PrincipalId
+  WHERE s."TeamspaceId" = @TeamspaceId AND s."StoreId" = @LibraryId AND s."ScriptId" = @SolutionId AND s."IsLatest" = 1 AND s."State" = 0
+  GROUP BY s."ScriptId";
+
+-- PROCEDURE Proc_FinxGetLibraryPermission
+-- The permissions a library gives (019 SolutionService.GetUserSolutionPermissionPermissionsAsync with
+-- IncludeLibraryPermissions=true; not per user, as its caller says): one row of the content bits of the roles its groups
+-- hold on the library's SSID (GroupRoleMap, RoleMask), as in Proc_FinxSearchSolutionPermissions; no row without any.
+SELECT max((r."Mask" & 1024) <> 0) AS "Create", max((r."Mask" & 2048) <> 0) AS "Review", max((r."Mask" & 4096) <> 0) AS "View",
+    max((r."Mask" & 8192) <> 0) AS "Abort", max((r."Mask" & 16384) <> 0) AS "Manage", max((r."Mask" & 32768) <> 0) AS "AccessContent"
+  FROM "FrLibrary" l JOIN "GroupRoleMap" g ON g."SSID" = l."SSID" JOIN "RoleMask" r ON r."RoleID" = g."RoleID"
+  WHERE l."id" = @LibraryId AND l."TeamspaceId" = @TeamspaceId AND l."State" = 0
+  GROUP BY l."id";
+
+-- PROCEDURE SolutionListwithDataCount
+-- The solutions of the teamspace a user may view, with their number of active data items and whether he marked them as
+-- favourite (017 FileInfoScriptRepository.GetAppSolutionswithDataItemCount: POST api/v1/fr/GetSolutionWithDataCount,
+-- AppSolutionsWithDataItemCount; the count comes as ProcessCount). The latest active solutions of active libraries, on whose
+-- own or library SSID the user holds View (4096). @Filters: the library types to list (025 LibraryType), comma-separated or
+-- as a JSON array; empty lists all.
+SELECT s."FileName" AS "SolutionName", l."id" AS "LibraryId", l."Name" AS "LibraryName", s."ScriptId" AS "SolutionId",
+    (SELECT count(*) FROM "FR_FileInfo_DataFiles" d WHERE d."StoreId" = s."ScriptId" AND d."IsLatest" = 1 AND d."State" = 0) AS "ProcessCount",
+    EXISTS (SELECT 1 FROM "Favorites" f WHERE f."UserId" = @UserId AND f."ObjectId" = s."ScriptId") AS "Favorite", l."Type" AS "LibraryType"
+  FROM "FR_FileInfo_ScriptFiles" s JOIN "FrLibrary" l ON l."id" = s."StoreId" AND l."TeamspaceId" = s."TeamspaceId" AND l."State" = 0
+  WHERE s."TenantId" = @TenantId AND s."TeamspaceId" = @TeamspaceId AND s."IsLatest" = 1 AND s."State" = 0
+    AND EXISTS (SELECT 1 FROM "UserPermissionMaskDetails" p WHERE p."UserId" = @UserId AND p."SSID" IN (s."SSID", l."SSID") AND (p."Mask" & 4096) <> 0)
+    AND (replace(replace(replace(replace(replace(coalesce(@Filters, ''), '[', ''), ']', ''), ' ', ''), char(10), ''), char(13), '') = ''
+      OR instr(',' || replace(replace(replace(replace(replace(@Filters, '[', ''), ']', ''), ' ', ''), char(10), ''), char(13), '') || ',',
+        ',' || l."Type" || ',') > 0)
+  ORDER BY s."FileName";

@@ -153,12 +153,12 @@ namespace MelriTro.FR.Services
         }
 
         /// <summary>
-        /// Active libraries of the given type, as NewLibrary objects.
+        /// Active libraries of the given type, as Library objects (the data dictionary's submit reads them so).
         /// </summary>
         public ServiceResponse<List<object>> GetLibraryByType(FinxContext finxContext, LibraryType type)
         {
             var libraries = libraryRepository.Get(InTeamspace(finxContext)).Where(x => x.Type == (byte)type).ToList();
-            return new ServiceResponse<List<object>> { ResponseStatus = ResponseStatus.Success, Result = FRMap.mapper.Map<List<FrLibrary>, List<NewLibrary>>(libraries).Cast<object>().ToList() };
+            return new ServiceResponse<List<object>> { ResponseStatus = ResponseStatus.Success, Result = FRMap.mapper.Map<List<FrLibrary>, List<Library>>(libraries).Cast<object>().ToList() };
         }
 
         public ServiceResponse<IQueryable<LibrariesWithSolutionsCountModel>> GetlibrariesWithSolutionCount(FinxContext finxContext)
