@@ -167,5 +167,84 @@ namespace MelriTro.Server.Tests
                 Assert.Equal("null", Upload(finx, "Vendors.txt"));
             }
         }
+
+        // The repository's jobs on FinxDB's procedures (issue 31).
+        private static Guid AddLibrary(FinxTestServer finx, string name, byte type)
+        {
+            var library = new FrLibrary { id = Guid.NewGuid(), TeamspaceId = Teamspace, TenantId = Tenant, Name = name, Description = name, Type = type, State = 0, Versioning = true, WorkflowType = 0,
+                CreatedBy = User, CreatedDate = DateTime.UtcNow, ModifiedBy = User, ModifiedDate = DateTime.UtcNow, SSID = Guid.NewGuid(), ChildSSID = Guid.NewGuid() };
+            using (var db = finx.Db())
+            {
+                db.FrLibraries.Add(library);
+                db.SaveChanges();
+            }
+            return library.id;
+        }
+
+        [Fact]
+        public void LibraryIsMadeAndListedToItsCreator()
+        {
+            using (var finx = WithUser())
+            {
+                using (var db = finx.Db())
+                {
+                    db.TeamSpace.Add(new TeamSpace { TeamSpaceId = Teamspace, Name = "Finance", Description = "Finance", CreatedBy = User, ModifiedBy = User, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow, TenantId = Tenant, SSID = Teamspace, LanguageId = 1033 });
+                    db.SaveChanges();
+                }
+                finx.Grant(Tenant, User, Teamspace, "TeamSpaceUser");
+                Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/fr/library", "{\"Name\":\"Vendors\",\"Description\":\"Vendor solutions\",\"Type\":102}").StatusCode);
+                // CreateLibrary gave the creator's teamspace group the Owner role on the library, which lets her view it.
+                Assert.Contains("\"Name\":\"Vendors\"", Call(finx, HttpMethod.Get, "odata/v1/LibraryOdata/getlibraries()").Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void StoredSolutionIsReadBackByIdAndByNameWithItsContent()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = AddLibrary(finx, "Vendors", 102), solution = Guid.NewGuid(), file = Guid.NewGuid();
+                string content = Convert.ToBase64String(Encoding.UTF8.GetBytes("Vendor;Name"));
+                // Stored before the script review's preferences are read, which fails here (FinxDB holds no App defaults).
+                Call(finx, HttpMethod.Post, "api/v1/fr/library/" + library + "/solutions/syncsubmit", "{\"ScriptInfo\":[{\"ScriptType\":\"Solution\",\"Title\":\"Vendor upload\",\"Version\":1,\"FileId\":\"" + solution
+                    + "\",\"StoreRefId\":\"" + library + "\",\"MultipleScriptType\":\"Single\",\"PublishAsWebService\":false,\"ReviewerId\":\"" + User + "\"}],\"ScriptFiles\":[{\"Title\":\"Main\",\"FileId\":\"" + file
+                    + "\",\"Description\":\"Upload\",\"SAPObject\":\"BAPI_VENDOR_CREATE\",\"DataSource\":\"Excel\"}],\"FileContents\":[{\"FileId\":\"" + file + "\",\"FileBlob\":\"" + content + "\"}]}");
+                foreach (string path in new[] { "api/v1/fr/library/" + library + "/solutions/" + solution + "/content", "api/v1/fr/library/solutions/content?solutionname=Vendor%20upload&libraryname=Vendors" })
+                    Assert.Matches("\"Title\":\"Vendor upload\".*\"Title\":\"Main\".*\"ScriptFileBlob\":\\{\"Id\":\"[-0-9a-f]+\",\"FileContent\":\"" + content + "\"", Call(finx, HttpMethod.Get, path).Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void FormDataItemIsStoredAndItsContentReadBack()
+        {
+            using (var finx = WithUser())
+            {
+                // A form item is stored under its form solution (FormExcelId), which the read names.
+                Guid form = Guid.NewGuid();
+                string solution = "api/v1/fr/library/" + Guid.NewGuid() + "/solutions/" + form;
+                Assert.Equal("true", Call(finx, HttpMethod.Post, solution + "/syncsubmit", "{\"FormExcelId\":\"" + form + "\",\"FormXML\":\"<my:myFields xmlns:my='urn:my'><my:Vendor>1000</my:Vendor></my:myFields>\","
+                    + "\"FormDescription\":\"Acme\",\"SolutionName\":\"Vendor upload\",\"isNewDataItem\":true,\"Title\":\"Vendor 1000\",\"SupportingFiles\":[]}").Content.ReadAsStringAsync().Result);
+                Guid item;
+                using (var db = finx.Db())
+                    item = db.FR_FileInfo_DataFiles.Single().DataFileID;
+                Assert.Contains("\"FormXml\":\"<my:myFields xmlns:my='urn:my'><my:Vendor>1000</my:Vendor></my:myFields>\"", Call(finx, HttpMethod.Get, solution + "/dataitem/" + item + "/content").Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void DeleteCheckRefusesALibraryThatHoldsASolutionAndAllowsAnEmptyOne()
+        {
+            using (var finx = WithUser())
+            {
+                Guid full = AddLibrary(finx, "Vendors", 102), empty = AddLibrary(finx, "Empty", 102);
+                using (var db = finx.Db())
+                {
+                    db.FR_FileInfo_ScriptFiles.Add(new FR_FileInfo_ScriptFiles { ScriptId = Guid.NewGuid(), Version = 1, TeamspaceId = Teamspace, TenantId = Tenant, StoreId = full, FileName = "Vendor upload", ScriptType = 102, IsLatest = true, SSID = Guid.NewGuid() });
+                    db.SaveChanges();
+                }
+                Assert.Equal("false", Call(finx, HttpMethod.Post, "api/v1/fr/library/delete/validate", "[\"" + full + "\"]").Content.ReadAsStringAsync().Result);
+                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/fr/library/delete/validate", "[\"" + empty + "\"]").Content.ReadAsStringAsync().Result);
+            }
+        }
     }
 }
