@@ -30,7 +30,7 @@ INSERT INTO "FrLibrary" ("id", "TeamspaceId", "TenantId", "Name", "Description",
 INSERT OR IGNORE INTO "GroupRoleMap" ("GroupID", "RoleID", "SSID")
   SELECT g."GroupId", r."RoleID", s."SSID"
   FROM "Group" g
-  JOIN "RoleMask" r ON replace(r."RoleCodeName", '/', '') = CASE g."Name" WHEN 'Visitor/Auditor' THEN 'VisitorAuditor' ELSE 'Owner' END
+  JOIN "RoleMask" r ON r."RoleCodeName" = CASE g."Name" WHEN 'Visitor/Auditor' THEN 'Visitor/Auditor' ELSE 'Owner' END
   CROSS JOIN (SELECT "SSID" FROM temp."FR_NewLibrary" UNION ALL SELECT "ChildSSID" FROM temp."FR_NewLibrary") s
   WHERE g."TenantId" = @TenantId AND g."State" = 0
     AND ((g."Name" IN ('SystemAdministrator', 'Visitor/Auditor') AND g."SSID" IN (SELECT "SSID" FROM "UG_Tenant" WHERE "TenantId" = @TenantId))

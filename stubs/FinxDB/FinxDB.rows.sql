@@ -28,14 +28,14 @@ INSERT INTO "PermissionMask" ("Permissions", "Mask") VALUES
   ('ManageLicense', 512), ('Create', 1024), ('Review', 2048), ('View', 4096), ('Abort', 8192), ('Manage', 16384),
   ('AccessContent', 32768), ('SystemPostDesigner', 65536), ('QueryDDA', 131072);
 -- The roles the code names (014 EnumRoles, with the masks its checks combine; 025 RoleNames.TeamspaceUser is the role a
--- new group gets on its teamspace), given to groups on an SSID by GroupRoleMap.
+-- new group gets on its teamspace; Visitor/Auditor as 019 SolutionService names it), given to groups on an SSID by GroupRoleMap.
 INSERT INTO "RoleMask" ("RoleID", "RoleName", "RoleCodeName", "Description", "Mask") VALUES
   ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e501', 'TenantAdmin', 'TenantAdmin', 'Tenant administrator', 197631),
   ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e502', 'TenantUser', 'TenantUser', 'Tenant user', 8),
   ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e503', 'TeamSpaceUser', 'TeamSpaceUser', 'Teamspace user', 24),
   ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e504', 'CentralApplicationAdmin', 'CentralApplicationAdmin', 'Application administrator', 197627),
   ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e505', 'EnterpriseLicenseAdmin', 'EnterpriseLicenseAdmin', 'Licence administrator', 795),
-  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e506', 'VisitorAuditor', 'VisitorAuditor', 'Visitor, auditor', 474),
+  ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e506', 'Visitor/Auditor', 'Visitor/Auditor', 'Visitor, auditor', 474),
   ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e507', 'Owner', 'Owner', 'Owner', 61440),
   ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e508', 'Designer', 'Designer', 'Designer', 5120),
   ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e509', 'DesignReviewer', 'DesignReviewer', 'Design reviewer', 6144),
