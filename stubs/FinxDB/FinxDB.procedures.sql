@@ -391,22 +391,23 @@ SELECT "TemplateId", "Name", "CodeName", "Value", "LanguageID", CASE WHEN "IsAct
 FROM temp."MasterEmailTemplateConfig" WHERE NOT "IsDeleted";
 
 -- PROCEDURE CreateTeamspace
--- A new enabled teamspace (Type 2, a team app) of the tenant, made by @UserId: its SSID; its five libraries (transaction 1,
--- query 2, Excel 11, reference data 12, forms 10; each with an SSID and the ChildSSID of its items); its groups (the system
--- groups CentralApplicationAdmin, SystemPostDesigner and QueryDDA, which GetAppAdminsForAppByAppId and the performers look
--- up, and the five named ones); the members of the three ';'-separated user lists (admins, system post designers, query
--- DDA users) in the three system groups; the groups' roles (the system groups' roles of those names, TeamSpaceUser for the
--- named groups on the teamspace; on the libraries Owner for the admins and each named group's library role); its twelve
--- policies (query policies type 2, the others 1; non-production on server type 0); the tenant's master mail templates of
--- application type @UserApp. TeamSpaceRepository.CreateTeamspace, POST api/v1/ug/Teamspaces (the service reads the
--- teamspace back by its trimmed name). @WorkflowPkgPath and @ProficiencyLevel name nothing that FinxDB holds here.
+-- A new enabled teamspace (Type 2, a team app) of the tenant, made by @UserId: its SSID; its five libraries
+-- (transaction 1, query 2, Excel 11, reference data 12, forms 10; versioned, no workflow; each with an SSID and the
+-- ChildSSID of its items); its groups (the system groups CentralApplicationAdmin, SystemPostDesigner and QueryDDA,
+-- which GetAppAdminsForAppByAppId and the performers look up, and the five named ones); the members of the three
+-- ';'-separated user lists (admins, system post designers, query DDA users) in the three system groups; the groups'
+-- roles (the system groups' roles of those names, TeamSpaceUser for the named groups on the teamspace; on the libraries
+-- Owner for the admins and each named group's library role); its thirteen policies (query policies type 2, the others 1;
+-- non-production on server type 0); the tenant's master mail templates of application type @UserApp.
+-- TeamSpaceRepository.CreateTeamspace, POST api/v1/ug/Teamspaces (the service reads the teamspace back by its trimmed
+-- name). @WorkflowPkgPath and @ProficiencyLevel name nothing that FinxDB holds here.
 INSERT INTO "UG_TeamSpace" ("TeamSpaceId", "Name", "Description", "CreatedBy", "CreatedDate", "ModifiedBy", "ModifiedDate", "State", "TenantId", "SSID", "Type", "LanguageId")
 VALUES (newid(), trim(@Teamspacename), COALESCE(@Teamspacedesc, ''), @UserId, datetime('now'), @UserId, datetime('now'), 0, @TenantId, newid(), 2, @LanguageId);
 WITH t AS (SELECT * FROM "UG_TeamSpace" WHERE "TenantId" = @TenantId AND "Name" = trim(@Teamspacename) AND "State" = 0),
 l("Name", "Description", "Type") AS (VALUES (@TransactionLibName, @TransactionLibDesc, 1), (@QueryLibName, @QueryLibDesc, 2),
   (@ExcelLibName, @ExcelLibDesc, 11), (@ReferenceDataLibName, @ReferenceDataLibDesc, 12), (@FormsLibName, @FormsLibDesc, 10))
-INSERT INTO "FrLibrary" ("id", "TeamspaceId", "TenantId", "Name", "Description", "Type", "State", "Versioning", "CreatedBy", "CreatedDate", "ModifiedBy", "ModifiedDate", "SSID", "ChildSSID")
-SELECT newid(), t."TeamSpaceId", t."TenantId", l."Name", l."Description", l."Type", 0, 0, @UserId, datetime('now'), @UserId, datetime('now'), newid(), newid() FROM t, l;
+INSERT INTO "FrLibrary" ("id", "TeamspaceId", "TenantId", "Name", "Description", "Type", "State", "Versioning", "WorkflowType", "CreatedBy", "CreatedDate", "ModifiedBy", "ModifiedDate", "SSID", "ChildSSID")
+SELECT newid(), t."TeamSpaceId", t."TenantId", l."Name", l."Description", l."Type", 0, 1, 0, @UserId, datetime('now'), @UserId, datetime('now'), newid(), newid() FROM t, l;
 WITH t AS (SELECT * FROM "UG_TeamSpace" WHERE "TenantId" = @TenantId AND "Name" = trim(@Teamspacename) AND "State" = 0),
 g("Name", "Description", "IsSystemGroup") AS (VALUES ('CentralApplicationAdmin', 'CentralApplicationAdmin', 1), ('SystemPostDesigner', 'SystemPostDesigner', 1),
   ('QueryDDA', 'QueryDDA', 1), (@DeveloperGrpName, @DeveloperGrpDesc, 0), (@ReviewerGrpName, @ReviewerGrpDesc, 0), (@RunnerGrpName, @RunnerGrpDesc, 0),
@@ -479,8 +480,8 @@ INSERT INTO "Department" ("DepartmentId", "Name", "TenantId")
 SELECT newid(), "column1", @TenantId FROM (VALUES (@Dept_HumanResource), (@Dept_Administration), (@Dept_FinanceAndLegal), (@Dept_BusinessAnalyst)) WHERE "column1" <> '';
 INSERT INTO "Title" ("TitleId", "Name", "TenantId")
 SELECT newid(), "column1", @TenantId FROM (VALUES (@Title_MarketingManager), (@Title_Projectmanager), (@Title_WebDeveloper), (@Title_Assistant)) WHERE "column1" <> '';
-INSERT INTO "FrLibrary" ("id", "TeamspaceId", "TenantId", "Name", "Description", "Type", "State", "Versioning", "CreatedBy", "CreatedDate", "ModifiedBy", "ModifiedDate", "SSID", "ChildSSID")
-SELECT newid(), "TeamSpaceId", "TenantId", @ReferenceDataLibName, @ReferenceDataLibDesc, 12, 0, 0, "CreatedBy", @serverDateTime, "CreatedBy", @serverDateTime, newid(), newid()
+INSERT INTO "FrLibrary" ("id", "TeamspaceId", "TenantId", "Name", "Description", "Type", "State", "Versioning", "WorkflowType", "CreatedBy", "CreatedDate", "ModifiedBy", "ModifiedDate", "SSID", "ChildSSID")
+SELECT newid(), "TeamSpaceId", "TenantId", @ReferenceDataLibName, @ReferenceDataLibDesc, 12, 0, 1, 0, "CreatedBy", @serverDateTime, "CreatedBy", @serverDateTime, newid(), newid()
 FROM "UG_TeamSpace" WHERE "TenantId" = @TenantId AND "Type" = 2;
 WITH g("Name", "Description", "IsSystemGroup", "Type", "Scope") AS (VALUES ('SystemAdministrator', 'SystemAdministrator', 1, 0, 0),
   ('EnterpriseLicenseAdmin', 'EnterpriseLicenseAdmin', 1, 0, 0), ('Visitor/Auditor', 'Visitor/Auditor', 1, 0, 0), ('ReportsAdmin', 'ReportsAdmin', 1, 0, 0),
