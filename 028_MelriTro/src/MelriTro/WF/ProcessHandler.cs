@@ -410,7 +410,7 @@ namespace MelriTro.WF
                                     assignmentId = theAssignment.ID.Value;
                                 }
                             }
-                            theDecision = (decision == Decision.Rejected) ? true : false;
+                            theDecision = (decision == Decision.Approved) ? true : false;
 
                             if (theAssignment != null)
                                 await this.processService.CompleteAssignment(theContext, theProcess, -1, assignmentId, theDecision, theNote, string.Empty);
