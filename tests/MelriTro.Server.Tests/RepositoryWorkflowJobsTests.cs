@@ -12,7 +12,7 @@ namespace MelriTro.Server.Tests
     /// <summary>
     /// The Repository (FR) and Workflow jobs of the started server (issue 16, groups 7 and 8), on rows each test makes.
     /// </summary>
-    public class RepositoryWorkflowJobsTests
+    public partial class RepositoryWorkflowJobsTests
     {
         private static readonly Guid Tenant = Guid.NewGuid(), Teamspace = Guid.NewGuid(), User = Guid.NewGuid();
 
@@ -99,13 +99,9 @@ namespace MelriTro.Server.Tests
             {
                 Guid library = Guid.NewGuid(), solution = Guid.NewGuid();
                 string solutions = "api/v1/wf/library/" + library + "/solutions/" + solution;
-                Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/fr/solutions", "{\"FileName\":\"Review\",\"Status\":0,\"WorkflowType\":10,\"LibraryID\":\"" + library + "\",\"ExcelSolutionID\":\"" + solution + "\",\"FileContent\":\"" + Solution + "\"}").StatusCode);
-                string deploy = "{\"SolutionName\":\"Review\",\"DeploymentProfile\":\"Prod\",\"WorkflowType\":10,\"LibraryId\":\"" + library + "\",\"SolutionId\":\"" + solution + "\"}";
-                Assert.Equal(HttpStatusCode.OK, Call(finx, HttpMethod.Post, solutions + "/Deploy", deploy).StatusCode);
+                Deployed(finx, library, solution, Solution);
                 // Deployed, the solution file is in Production; deployed again, it gives the process definition's next version.
-                var deployed = Call(finx, HttpMethod.Post, solutions + "/Deploy", deploy);
-                Assert.Equal(HttpStatusCode.OK, deployed.StatusCode);
-                string procDef = Newtonsoft.Json.Linq.JObject.Parse(deployed.Content.ReadAsStringAsync().Result).Value<string>("PackageResultId");
+                string procDef = Deployed(finx, library, solution, null);
                 using (var db = finx.Db())
                 {
                     Assert.Equal((short)1, db.FR_FileInfo_ComposerPkg.Single().Status);

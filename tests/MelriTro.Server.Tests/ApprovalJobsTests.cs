@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Xunit;
+
+namespace MelriTro.Server.Tests
+{
+    /// <summary>
+    /// A person's task from launch to completion (issue 32, group 8's approval example): the form solution of the form-process
+    /// test with an Approval activity for the originator in place of its action, deployed and launched on an item.
+    /// </summary>
+    public partial class RepositoryWorkflowJobsTests
+    {
+        private const string Approval = "<Activity Name='Approval' Tag='2' Type='Approval' Participant='Originator' RestrictAssignee='' ";
+
+        /// <summary>The solution file uploaded to the repository (when given) and deployed: the process definition's id.</summary>
+        private static string Deployed(FinxTestServer finx, Guid library, Guid solution, string content)
+        {
+            if (content != null)
+                Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/fr/solutions", "{\"FileName\":\"Review\",\"Status\":0,\"WorkflowType\":10,\"LibraryID\":\"" + library + "\",\"ExcelSolutionID\":\"" + solution + "\",\"FileContent\":\"" + content + "\"}").StatusCode);
+            var deployed = Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/Deploy", "{\"SolutionName\":\"Review\",\"DeploymentProfile\":\"Prod\",\"WorkflowType\":10,\"LibraryId\":\"" + library + "\",\"SolutionId\":\"" + solution + "\"}");
+            Assert.Equal(HttpStatusCode.OK, deployed.StatusCode);
+            return Newtonsoft.Json.Linq.JObject.Parse(deployed.Content.ReadAsStringAsync().Result).Value<string>("PackageResultId");
+        }
+
+        /// <summary>The approval solution deployed in the library and launched on each item: Alice's open tasks (WF_Assignment Status 1), in launch order.</summary>
+        private static OpenTask[] Launched(FinxTestServer finx, Guid library, params Guid[] items)
+        {
+            Guid solution = Guid.NewGuid();
+            string procDef = Deployed(finx, library, solution, Solution.Replace("<Activity Name='Rename' Tag='2' Type='Action' PlugInName='Rename' ", Approval));
+            foreach (Guid item in items)
+                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Invoice " + item + "\"}").Content.ReadAsStringAsync().Result);
+            using (var db = finx.Db())
+                return items.Select(item => db.WFAssignment.Where(a => a.Status == 1).Join(db.WFProcess.Where(p => p.DataFileId == item), a => a.ProcessId, p => p.ID, (a, p) => new OpenTask { Id = a.ID, Process = p.ID, Tag = a.InternalTag }).Single()).ToArray();
+        }
+
+        private class OpenTask
+        {
+            public Guid Id, Process;
+            public int Tag;
+        }
+
+        [Fact]
+        public void ApprovalLaunchedOnAnItemIsListedInTheUsersTasks()
+        {
+            using (var finx = WithUser())
+            {
+                Guid item = Guid.NewGuid();
+                var task = Launched(finx, Guid.NewGuid(), item).Single();
+                string tasks = Call(finx, HttpMethod.Get, "odata/v1/OdataWF/GetMyAppTasks()").Content.ReadAsStringAsync().Result;
+                Assert.Contains("\"AssignmentId\":\"" + task.Id + "\"", tasks);
+                Assert.Contains("\"Title\":\"Invoice " + item + "\"", tasks);
+            }
+        }
+
+        [Fact]
+        public void ApprovingStoresApprovedAndCompletesTheProcessAndRejectingStoresRejected()
+        {
+            using (var finx = WithUser())
+            {
+                var tasks = Launched(finx, Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+                // The 008 client's approve sends Decision 1 (Approved), its reject 0 (Rejected).
+                foreach (var (task, decision) in tasks.Zip(new[] { 1, 0 }, (t, d) => (t, d)))
+                    Assert.Equal("\"True\"", Call(finx, HttpMethod.Post, "api/v1/wf/Task/CompleteTask", "{\"AssignmentId\":\"" + task.Id + "\",\"Decision\":" + decision + "}").Content.ReadAsStringAsync().Result);
+                using (var db = finx.Db())
+                {
+                    Assert.Equal(new[] { 4, 5 }, tasks.Select(t => db.WFAssignment.Find(t.Id).Status));
+                    Assert.All(tasks, t => Assert.Equal(3, db.WFProcess.Find(t.Process).Status));
+                }
+                var unknown = Call(finx, HttpMethod.Post, "api/v1/wf/Task/CompleteTask", "{\"AssignmentId\":\"" + Guid.NewGuid() + "\",\"Decision\":1}");
+                Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
+                Assert.Contains("InvalidAssignment", unknown.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void LockingATaskSetsItsReleaseDate()
+        {
+            using (var finx = WithUser())
+            {
+                var task = Launched(finx, Guid.NewGuid(), Guid.NewGuid()).Single();
+                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/Task/lock", "{\"ProcessId\":\"" + task.Process + "\",\"AssignmentId\":\"" + task.Id + "\",\"InternalTag\":" + task.Tag + ",\"lockForm\":true}").Content.ReadAsStringAsync().Result);
+                using (var db = finx.Db())
+                    Assert.True(db.WFAssignment.Find(task.Id).TaskReleaseDate > DateTime.UtcNow.AddYears(1000));
+            }
+        }
+
+        [Fact]
+        public void TheProcessHistoryOfAnItemListsItsProcess()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = Guid.NewGuid(), item = Guid.NewGuid();
+                var task = Launched(finx, library, item).Single();
+                string history = Call(finx, HttpMethod.Get, "api/v1/wf/process/HistoryByFileId?StoreId=" + library + "&FileId=" + item).Content.ReadAsStringAsync().Result;
+                Assert.Contains("\"Id\":\"" + task.Process + "\"", history);
+                Assert.Contains("\"ActivityName\":\"Approval\"", history);
+            }
+        }
+    }
+}
