@@ -49,7 +49,7 @@ namespace MelriTro.Server.Tests
                 Guid item = Guid.NewGuid();
                 var task = Launched(finx, Guid.NewGuid(), item).Single();
                 string tasks = Call(finx, HttpMethod.Get, "odata/v1/OdataWF/GetMyAppTasks()").Content.ReadAsStringAsync().Result;
-                Assert.Contains("\"AssignmentId\":\"" + task.Id + "\"", tasks);
+                Assert.Contains("\"Id\":\"" + task.Id + "\"", tasks);
                 Assert.Contains("\"Title\":\"Invoice " + item + "\"", tasks);
             }
         }
