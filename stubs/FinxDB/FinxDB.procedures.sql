@@ -71,7 +71,8 @@ ORDER BY v."CreationDate" DESC;
 -- The steps still ahead of a process in its life-cycle view (017 ProcessLifeCycleRepository.GetFutureAssignmentsforViewLifeCycle:
 -- GET api/v1/wf/library/{libraryid}/solutions/{solutionid}/ProcDef/{procdefid}/process/{processid}/ProcessLifeCycleView):
 -- each activity (InternalTag) that the solution's earlier processes completed (ASSIGNMENT_LifeCycle) and this one has not,
--- with its name, its mean time in seconds, and its actor: the open task's when the process has one, else the last one's.
+-- with its name, its mean time in seconds, and its actor: the open task's when the process has one, else the last one's
+-- (the row of MAX(CompletedDate), "Last", which SQLite takes the other columns of the group from).
 SELECT COALESCE(a."ID", l."AssignmentId") AS "ID", l."AssignmentName" AS "Name", l."InternalTag", a."AssignedDate", NULL AS "CompletedDate",
   0 AS "ProcessedAssignment", p."DefId" AS "ProcDefID", p."ID" AS "ProcessId", SUM(l."ProcessTime") / COUNT(*) AS "ProcessTime",
   COALESCE(a."Actor", l."Actor") AS "Actor", COALESCE(a."ActorUserId", l."ActorUserId") AS "ActorUserId", l."SolutionId", MAX(l."CompletedDate") AS "Last"
