@@ -55,5 +55,8 @@ CREATE TABLE "MasterMailTemplateConfiguration" ("TemplateId" uniqueidentifier NO
   "AppType" smallint NOT NULL, "CanDelete" bit NOT NULL);
 -- The permissions the code checks by name through GetUserPermission that are no single bit of EnumAuthorization: a user
 -- may make a teamspace the default one when he may open it (TeamspaceCreation: AccessTeamspace, 16), and reassign tasks in
--- bulk when he may manage the teamspace's configuration (CanUseBulkReassignment: ManageTeamspaceConfiguration, 32).
-INSERT INTO "PermissionMask" ("Permissions", "Mask") VALUES ('TeamspaceCreation', 16), ('CanUseBulkReassignment', 32);
+-- bulk when he may manage the teamspace's configuration (CanUseBulkReassignment: ManageTeamspaceConfiguration, 32); and those
+-- WF checks through CheckPermissionOnParameter: complete or reassign another's task when he may manage the data item
+-- (Manage_Data_File, DataItemManage: Manage, 16384), cancel another's process when he may abort it (Cancel_A_Task: Abort, 8192).
+INSERT INTO "PermissionMask" ("Permissions", "Mask") VALUES ('TeamspaceCreation', 16), ('CanUseBulkReassignment', 32),
+  ('Manage_Data_File', 16384), ('DataItemManage', 16384), ('Cancel_A_Task', 8192);

@@ -51,7 +51,11 @@ namespace FinxDB.Sqlite
 
         public override void Close() => Inner.Close();
 
-        protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => new FinxSqliteTransaction(this, Inner.BeginTransaction(isolationLevel));
+        /// <summary>
+        /// A deferred transaction: it locks the file at its first write, so that another connection may still read in between, as
+        /// the code does inside a transaction through a context of its own (SQL Server locks rows, SQLite the whole file).
+        /// </summary>
+        protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => new FinxSqliteTransaction(this, Inner.BeginTransaction(true));
 
         protected override DbCommand CreateDbCommand() => new FinxSqliteCommand { Connection = this };
 

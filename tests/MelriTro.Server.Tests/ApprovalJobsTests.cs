@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using MelriTro.DAL;
+using MelriTro.DAL.Entities;
 using Xunit;
 
 namespace MelriTro.Server.Tests
@@ -96,6 +98,34 @@ namespace MelriTro.Server.Tests
                 string history = Call(finx, HttpMethod.Get, "api/v1/wf/process/HistoryByFileId?StoreId=" + library + "&FileId=" + item).Content.ReadAsStringAsync().Result;
                 Assert.Contains("\"Id\":\"" + task.Process + "\"", history);
                 Assert.Contains("\"ActivityName\":\"Approval\"", history);
+            }
+        }
+
+        /// <summary>CheckPermissionOnParameter's rule: another user who may manage the item's library (Owner) completes the task, and cancels the process.</summary>
+        [Fact]
+        public void AnotherUserWhoMayManageTheLibraryCompletesTheTaskAndCancelsTheProcess()
+        {
+            using (var finx = WithUser())
+            {
+                Guid bob = Guid.NewGuid(), library = Guid.NewGuid(), ssid = Guid.NewGuid();
+                using (var db = finx.Db())
+                {
+                    db.User.Add(new User { UserId = bob, TenantId = Tenant, UserName = "CORP\\bob", DisplayName = "Bob", Email = "bob@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.UserProfile.Add(new UserProfile { UserProfileId = Guid.NewGuid(), UserId = bob, TenantId = Tenant });
+                    db.FrLibraries.Add(new FrLibrary { id = library, TeamspaceId = Teamspace, TenantId = Tenant, Name = "Invoices", Description = "Invoices", Type = 102, Versioning = true,
+                        CreatedBy = User, CreatedDate = DateTime.UtcNow, ModifiedBy = User, ModifiedDate = DateTime.UtcNow, SSID = ssid, ChildSSID = Guid.NewGuid() });
+                    db.SaveChanges();
+                }
+                finx.Grant(Tenant, bob, ssid, "Owner");
+                var tasks = Launched(finx, library, Guid.NewGuid(), Guid.NewGuid());
+                Assert.Equal("\"True\"", finx.SignedCall(HttpMethod.Post, "api/v1/wf/Task/CompleteTask", Tenant, Teamspace, bob, "{\"AssignmentId\":\"" + tasks[0].Id + "\",\"Decision\":1}", name: "CORP\\bob").Content.ReadAsStringAsync().Result);
+                WF_Process process;
+                using (var db = finx.Db())
+                    process = db.WFProcess.Find(tasks[1].Process);
+                string cancel = "api/v1/wf/library/" + library + "/solutions/" + process.SolutionId_LibraryId + "/dataitem/" + process.DataFileId + "/process/" + process.ID + "/CancelAction";
+                Assert.Equal(HttpStatusCode.OK, finx.SignedCall(HttpMethod.Post, cancel, Tenant, Teamspace, bob, "{\"Action\":\"Cancel\"}", name: "CORP\\bob").StatusCode);
+                using (var db = finx.Db())
+                    Assert.Equal(new[] { 3, 4 }, tasks.Select(t => db.WFProcess.Find(t.Process).Status));
             }
         }
     }

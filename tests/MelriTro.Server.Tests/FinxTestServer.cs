@@ -75,11 +75,11 @@ namespace MelriTro.Server.Tests
         }
 
         /// <summary>
-        /// A call of the signed-in user CORP\alice as the 008 client makes it: the Basic sign-in, and the tenant, teamspace and user
+        /// A call of the signed-in user (CORP\alice unless named) as the 008 client makes it: the Basic sign-in, and the tenant, teamspace and user
         /// in the h1 header, encrypted by the client's own BaseService with a key that the k header carries under the replacement's public key.
         /// The body is the json, or else the content.
         /// </summary>
-        public HttpResponseMessage SignedCall(HttpMethod method, string path, Guid tenant, Guid teamspace, Guid user, string json = null, HttpContent content = null)
+        public HttpResponseMessage SignedCall(HttpMethod method, string path, Guid tenant, Guid teamspace, Guid user, string json = null, HttpContent content = null, string name = "CORP\\alice")
         {
             Identifiers key;
             using (var db = Db())
@@ -88,7 +88,7 @@ namespace MelriTro.Server.Tests
             var client = new TeamSpaceService(Address);
             var aes = client.GenerateAESKey();
             string header = "{\"O\":\"TTAIUITK\",\"H\":{\"a\":\"" + tenant + "\",\"b\":\"" + teamspace + "\",\"c\":\"" + user + "\",\"d\":\"" + DateTime.UtcNow.Ticks + "\"}}";
-            return Send(method, path, "CORP\\alice", json == null ? content : new StringContent(json, Encoding.UTF8, "application/json"),
+            return Send(method, path, name, json == null ? content : new StringContent(json, Encoding.UTF8, "application/json"),
                 Uri.EscapeDataString(client.EncryptedHeader(aes, header)), Uri.EscapeDataString(client.EncryptSHA(aes.Key) + "#;#" + aes.IV + "#;#" + key.Id));
         }
 
