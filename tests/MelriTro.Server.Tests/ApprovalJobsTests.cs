@@ -37,6 +37,30 @@ namespace MelriTro.Server.Tests
                 return items.Select(item => db.WFAssignment.Where(a => a.Status == 1).Join(db.WFProcess.Where(p => p.DataFileId == item), a => a.ProcessId, p => p.ID, (a, p) => new OpenTask { Id = a.ID, Process = p.ID, Tag = a.InternalTag }).Single()).ToArray();
         }
 
+        /// <summary>The approval solution with its Approval activity for the participant 'Checkers' (given), deployed and launched on an item
+        /// with the launch body's further members: the open tasks (WF_Assignment Status 1) by actor.</summary>
+        private static WF_Assignment[] LaunchedFor(FinxTestServer finx, string checkers, string launch = "")
+        {
+            Guid library = Guid.NewGuid(), solution = Guid.NewGuid();
+            string procDef = Deployed(finx, library, solution, Solution.Replace("<Participant Name='Originator' Type='Person'/>", "<Participant Name='Originator' Type='Person'/>" + checkers)
+                .Replace("<Activity Name='Rename' Tag='2' Type='Action' PlugInName='Rename' ", Approval.Replace("'Originator'", "'Checkers'")));
+            Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + Guid.NewGuid() + "\",\"ItemTitle\":\"Invoice\"" + launch + "}").Content.ReadAsStringAsync().Result);
+            using (var db = finx.Db())
+                return db.WFAssignment.Where(a => a.Status == 1).OrderBy(a => a.Actor).ToArray();
+        }
+
+        private static Guid AddBob(FinxTestServer finx)
+        {
+            Guid bob = Guid.NewGuid();
+            using (var db = finx.Db())
+            {
+                db.User.Add(new User { UserId = bob, TenantId = Tenant, UserName = "CORP\\bob", DisplayName = "Bob", Email = "bob@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                db.UserProfile.Add(new UserProfile { UserProfileId = Guid.NewGuid(), UserId = bob, TenantId = Tenant });
+                db.SaveChanges();
+            }
+            return bob;
+        }
+
         private class OpenTask
         {
             public Guid Id, Process;
@@ -107,11 +131,9 @@ namespace MelriTro.Server.Tests
         {
             using (var finx = WithUser())
             {
-                Guid bob = Guid.NewGuid(), library = Guid.NewGuid(), ssid = Guid.NewGuid();
+                Guid bob = AddBob(finx), library = Guid.NewGuid(), ssid = Guid.NewGuid();
                 using (var db = finx.Db())
                 {
-                    db.User.Add(new User { UserId = bob, TenantId = Tenant, UserName = "CORP\\bob", DisplayName = "Bob", Email = "bob@corp.example", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
-                    db.UserProfile.Add(new UserProfile { UserProfileId = Guid.NewGuid(), UserId = bob, TenantId = Tenant });
                     db.FrLibraries.Add(new FrLibrary { id = library, TeamspaceId = Teamspace, TenantId = Tenant, Name = "Invoices", Description = "Invoices", Type = 102, Versioning = true,
                         CreatedBy = User, CreatedDate = DateTime.UtcNow, ModifiedBy = User, ModifiedDate = DateTime.UtcNow, SSID = ssid, ChildSSID = Guid.NewGuid() });
                     db.SaveChanges();
@@ -126,6 +148,47 @@ namespace MelriTro.Server.Tests
                 Assert.Equal(HttpStatusCode.OK, finx.SignedCall(HttpMethod.Post, cancel, Tenant, Teamspace, bob, "{\"Action\":\"Cancel\"}", name: "CORP\\bob").StatusCode);
                 using (var db = finx.Db())
                     Assert.Equal(new[] { 3, 4 }, tasks.Select(t => db.WFProcess.Find(t.Process).Status));
+            }
+        }
+
+        /// <summary>A group participant: the launch carries the members the form's participant control chose (ParticipantsInfo); each gets
+        /// a task, and the other member of the group (GetUserinGroupByNameAndTeamspace) is offered to take it over.</summary>
+        [Fact]
+        public void AGroupParticipantsTaskGoesToTheChosenMembersAndIsReassignableToAnotherMember()
+        {
+            using (var finx = WithUser())
+            {
+                Guid bob = AddBob(finx);
+                using (var db = finx.Db())
+                {
+                    db.Group.Add(new Group { GroupId = Guid.NewGuid(), Name = "Checkers", TenantId = Tenant, SSID = Guid.NewGuid(), CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow,
+                        Users = new[] { db.User.Find(User), db.User.Find(bob) } });
+                    db.SaveChanges();
+                }
+                string chosen = string.Join(",", new[] { (User, "alice"), (bob, "bob") }.Select(u => "{\"ID\":\"" + Guid.NewGuid() + "\",\"PerformerDefName\":\"Checkers\",\"UserId\":\"" + u.Item1
+                    + "\",\"Name\":\"CORP\\\\" + u.Item2 + "\",\"LookupKey\":\"CORP\\\\" + u.Item2 + "\"}"));
+                var tasks = LaunchedFor(finx, "<Participant Name='Checkers' Type='TeamFromRole' Role='{&quot;name&quot;:&quot;Checkers&quot;}'/>", ",\"ParticipantsInfo\":[" + chosen + "]");
+                Assert.Equal(new[] { User, bob }, tasks.Select(t => t.ActorUserId));
+                string reassignees = Call(finx, HttpMethod.Get, "api/v1/wf/Task/GetReassignees/" + tasks[0].ID).Content.ReadAsStringAsync().Result;
+                Assert.Contains("\"UserName\":\"CORP\\\\bob\"", reassignees);
+                Assert.DoesNotContain("alice", reassignees);
+            }
+        }
+
+        /// <summary>An application role participant: the role's user (GetAllUserForRole; the launcher is left out, IncludeSelf not set) gets
+        /// the task, in his task list.</summary>
+        [Fact]
+        public void AnApplicationRoleParticipantsTaskIsInTheRoleUsersTaskList()
+        {
+            using (var finx = WithUser())
+            {
+                Guid bob = AddBob(finx);
+                // The role on the tenant's SSID (the empty Guid of WithUser's tenant row), for Bob and for Alice, who launches.
+                finx.Grant(Tenant, bob, Guid.Empty, "Reviewer");
+                finx.Grant(Tenant, User, Guid.Empty, "Reviewer");
+                var task = LaunchedFor(finx, "<Participant Name='Checkers' Type='ApplicationRole' RoleResolution='Users From Application Role' RoleResolutionArguments='applicationrole=Reviewer'/>").Single();
+                string tasks = finx.SignedCall(HttpMethod.Get, "odata/v1/OdataWF/GetMyAppTasks()", Tenant, Teamspace, bob, name: "CORP\\bob").Content.ReadAsStringAsync().Result;
+                Assert.Contains("\"Id\":\"" + task.ID + "\"", tasks);
             }
         }
     }

@@ -216,7 +216,7 @@ namespace MelriTro.WF
                                 logger.LogInformation("User in swimlane does not exist.  About to store.");
                                 string displayName = thisUser.DisplayName;
                                 string email = thisUser.Email;
-                                WFPerformerModel newPerformer = new WFPerformerModel(theProcess.ID, thePerformerDefModel.Name, key, Guid.Empty, email, displayName, key) { ID = Guid.NewGuid() };
+                                WFPerformerModel newPerformer = new WFPerformerModel(theProcess.ID, thePerformerDefModel.Name, key, thisUser.UserId, email, displayName, key) { ID = Guid.NewGuid() };
                                 performerService.Store(newPerformer);
                                 foundPerformersFromContext = true;
                             }
