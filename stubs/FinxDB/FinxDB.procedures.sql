@@ -1,7 +1,8 @@
 -- Stand-in for the FinX database (FinxDB, SQL Server): not that database. FinxDB's stored procedures that the FinX code calls,
--- in SQLite form, one block a procedure from its line `-- PROCEDURE Name` (FinxSqliteCommand runs the block for the call):
--- `@name` is the caller's parameter of that name (null when the caller doesn't pass it); a SELECT whose columns are all
--- named `@name` writes the caller's output parameters; a table-valued parameter is the temp table named as the parameter.
+-- in SQLite form, one block a procedure from its line `-- PROCEDURE Name` (lines `-- PROCEDURE Name` that follow each other
+-- name one block; FinxSqliteCommand runs the block for the call): `@name` is the caller's parameter of that name (null when
+-- the caller doesn't pass it); a SELECT whose columns are all named `@name` writes the caller's output parameters; a
+-- table-valued parameter is the temp table named as the parameter.
 
 -- PROCEDURE GetTeamspacesOfUser
 -- The user's teamspaces (017 TeamSpaceRepository.GetUsersTeamspace, UG's MyTeamspaces and the 008 client's Get): the enabled
@@ -77,6 +78,7 @@ INSERT INTO temp."FR_DeleteBlock"
 SELECT CASE WHEN EXISTS (SELECT 1 FROM temp."FR_DeleteBlock") THEN 0 ELSE 1 END AS "@CannotbeDeleted",
     coalesce((SELECT group_concat("Reason", '; ') FROM temp."FR_DeleteBlock"), '') AS "@Logs";
 
+-- PROCEDURE GetScriptByIdVersion
 -- PROCEDURE GetScriptById
 -- A solution (script) of the teamspace with its parts, in five result sets, read in this order by 017
 -- FileInfoScriptRepository (GetScriptById, GetScriptWithInfoOnly, GetScriptByName, GetSolutionWithoutContentByIdAsync):
@@ -85,57 +87,18 @@ SELECT CASE WHEN EXISTS (SELECT 1 FROM temp."FR_DeleteBlock") THEN 0 ELSE 1 END 
 -- The latest active version, by @scriptId in the library @StoreId (GET .../library/{libraryId}/solutions/{solutionid},
 -- .../content, .../scripts/{scriptfileid}), or, when @scriptId is NULL, by name: @filename in the library named
 -- @libraryname (GET api/v1/fr/library/solutions/content?solutionname&libraryname; any library when no name is given).
+-- GetScriptByIdVersion passes @version: that version instead of the latest (017 FileInfoScriptRepository.GetScriptWithInfoOnlyVersion:
+-- GET .../solutions/{solutionid}/ver/{version}/content and .../ver/{version}/scripts/{scriptfileid}).
 DROP TABLE IF EXISTS temp."FR_Script";
 CREATE TEMP TABLE "FR_Script" ("ScriptId" TEXT, "Version" INTEGER);
 INSERT INTO temp."FR_Script"
   SELECT s."ScriptId", s."Version" FROM "FR_FileInfo_ScriptFiles" s
-  WHERE s."TenantId" = @tenantId AND s."TeamspaceId" = @teamspaceId AND s."IsLatest" = 1 AND s."State" = 0
+  WHERE s."TenantId" = @tenantId AND s."TeamspaceId" = @teamspaceId AND s."State" = 0
+    AND (CASE WHEN @version IS NULL THEN s."IsLatest" = 1 ELSE s."Version" = @version END)
     AND ((@scriptId IS NOT NULL AND s."ScriptId" = @scriptId AND s."StoreId" = @StoreId)
       OR (@scriptId IS NULL AND s."FileName" = @filename AND (@libraryname IS NULL OR s."StoreId" IN (SELECT l."id" FROM "FrLibrary" l
           WHERE l."Name" = @libraryname AND l."TenantId" = @tenantId AND l."TeamspaceId" = @teamspaceId AND l."State" = 0))))
   LIMIT 1;
-SELECT s."TeamspaceId", s."ScriptId" AS "FileId", s."TenantId", s."StoreId", s."Description", s."Comments", s."FileName" AS "Title",
-    s."DataTemplateStoreId", s."DataTemplateName", s."ScriptType", s."CreatedBy", cu."DisplayName" AS "CreatedByDisplayName", s."CreatedDate",
-    s."ModifiedBy", mu."DisplayName" AS "ModifiedByDisplayName", s."ModifiedDate", s."FileAsAttachment", s."DataReviewProcess",
-    s."DataReviewProcessName", s."PublishAsWebService", s."ReviewerId", s."SystemUsageLevel", s."Autorun", s."SapSystemId" AS "SapSystemID",
-    s."SapConnectionName", s."SapClient", s."SystemPost", s."Runnable", s."RunnerRequired", s."Status", s."Locked", s."Version", s."IsLatest",
-    s."DataTemplateID", s."DataTemplateVersion", s."MultipleScriptType",
-    nullif(trim(coalesce(cu."FirstName", '') || ' ' || coalesce(cu."LastName", '')), '') AS "CreatedByFullName",
-    nullif(trim(coalesce(mu."FirstName", '') || ' ' || coalesce(mu."LastName", '')), '') AS "ModifiedByFullName"
-  FROM temp."FR_Script" k JOIN "FR_FileInfo_ScriptFiles" s ON s."ScriptId" = k."ScriptId" AND s."Version" = k."Version"
-  LEFT JOIN "User" cu ON cu."UserId" = s."CreatedBy" LEFT JOIN "User" mu ON mu."UserId" = s."ModifiedBy";
-SELECT m."Id" AS "FileId", m."Version", 0 AS "State", m."FileName" AS "Title", m."SAPObject", m."ClientData", m."DataSource", m."RecordingMode",
-    m."ScriptId" AS "ParentFileId", m."ScriptOrder", b."FileContent", m."FileID" AS "BlobFileId", m."BlobType"
-  FROM temp."FR_Script" k JOIN "FR_MetaInfo_ScriptFiles" m ON m."ScriptId" = k."ScriptId" AND m."Version" = k."Version"
-  LEFT JOIN "FR_FileBlob_ScriptFiles" b ON b."FileID" = m."FileID"
-  ORDER BY m."ScriptOrder";
-SELECT t."TeamspaceId", t."DataTemplateID" AS "FileId", t."Version" AS "DataTemplateVersion", t."TenantId", t."Version", t."CreatedBy",
-    t."CreatedDate", t."ModifiedBy", t."ModifiedDate", t."IsLatest", t."Locked", t."FileName" AS "Title", t."StoreId", b."FileContent",
-    cu."DisplayName" AS "CreatedByDisplayName", mu."DisplayName" AS "ModifiedByDisplayName",
-    nullif(trim(coalesce(cu."FirstName", '') || ' ' || coalesce(cu."LastName", '')), '') AS "CreatedByFullName",
-    nullif(trim(coalesce(mu."FirstName", '') || ' ' || coalesce(mu."LastName", '')), '') AS "ModifiedByFullName"
-  FROM temp."FR_Script" k JOIN "FR_FileInfo_ScriptFiles" s ON s."ScriptId" = k."ScriptId" AND s."Version" = k."Version"
-  JOIN "FR_FileInfo_DataTemplates" t ON t."DataTemplateID" = s."DataTemplateID" AND t."Version" = s."DataTemplateVersion"
-  LEFT JOIN "FR_FileBlob_DataTemplates" b ON b."FileID" = t."FileID"
-  LEFT JOIN "User" cu ON cu."UserId" = t."CreatedBy" LEFT JOIN "User" mu ON mu."UserId" = t."ModifiedBy";
-SELECT d."TeamspaceId", d."SupportingDocumentID" AS "FileId", d."State", d."TenantId", d."Version", d."CreatedBy", d."CreatedDate",
-    d."ModifiedBy", d."ModifiedDate", d."IsLatest", d."Locked", d."FileName" AS "Title", d."FileName", d."StoreId" AS "StoreRefId"
-  FROM temp."FR_Script" k JOIN "FR_Map_ScriptSupportingDocs" x ON x."ScriptId" = k."ScriptId" AND x."Version" = k."Version"
-  JOIN "FR_FileInfo_SupportingDocuments" d ON d."SupportingDocumentID" = x."SuportingDocumentID";
-SELECT f."TeamspaceId", f."InputFileID" AS "FileId", f."TenantId", f."Version", f."CreatedBy", f."CreatedDate", f."ModifiedBy",
-    f."ModifiedDate", f."IsLatest", f."Locked", f."FileName" AS "Title", f."StoreId" AS "StoreRefId"
-  FROM temp."FR_Script" k JOIN "FR_Map_ScriptInputFiles" x ON x."ScriptId" = k."ScriptId" AND x."Version" = k."Version"
-  JOIN "FR_FileInfo_InputFiles" f ON f."InputFileID" = x."InputFileID";
-
--- PROCEDURE GetScriptByIdVersion
--- One version (@version) of a solution (script) by @scriptId in the library @StoreId, in the five result sets of GetScriptById
--- (017 FileInfoScriptRepository.GetScriptWithInfoOnlyVersion: GET .../solutions/{solutionid}/ver/{version}/scripts/{scriptfileid}).
-DROP TABLE IF EXISTS temp."FR_Script";
-CREATE TEMP TABLE "FR_Script" ("ScriptId" TEXT, "Version" INTEGER);
-INSERT INTO temp."FR_Script"
-  SELECT s."ScriptId", s."Version" FROM "FR_FileInfo_ScriptFiles" s
-  WHERE s."TenantId" = @tenantId AND s."TeamspaceId" = @teamspaceId AND s."StoreId" = @StoreId AND s."ScriptId" = @scriptId
-    AND s."Version" = @version AND s."State" = 0;
 SELECT s."TeamspaceId", s."ScriptId" AS "FileId", s."TenantId", s."StoreId", s."Description", s."Comments", s."FileName" AS "Title",
     s."DataTemplateStoreId", s."DataTemplateName", s."ScriptType", s."CreatedBy", cu."DisplayName" AS "CreatedByDisplayName", s."CreatedDate",
     s."ModifiedBy", mu."DisplayName" AS "ModifiedByDisplayName", s."ModifiedDate", s."FileAsAttachment", s."DataReviewProcess",

@@ -17,7 +17,8 @@ using System.Text.RegularExpressions;
 namespace FinxDB.Sqlite
 {
     /// <summary>
-    /// FinxDB's procedures in SQLite form: FinxDB.procedures.sql, one block a procedure from its line `-- PROCEDURE Name`.
+    /// FinxDB's procedures in SQLite form: FinxDB.procedures.sql, one block a procedure from its line `-- PROCEDURE Name` (lines
+    /// `-- PROCEDURE Name` that follow each other name one block).
     /// A block's `@name` is the caller's parameter of that name (a block parameter the caller doesn't pass is null); a SELECT
     /// whose columns are all named `@name` writes its row into the caller's output parameters; a DataTable value is the temp
     /// table named as its parameter.
@@ -31,9 +32,17 @@ namespace FinxDB.Sqlite
             string text;
             using (var file = new StreamReader(typeof(FinxSqliteProcedures).Assembly.GetManifestResourceStream("FinxDB.procedures.sql")))
                 text = file.ReadToEnd();
-            return Regex.Split(text, @"^-- PROCEDURE\s+", RegexOptions.Multiline).Skip(1)
-                .Select(block => block.Split(new[] { '\n' }, 2))
-                .ToDictionary(block => block[0].Trim(), block => block[1], StringComparer.OrdinalIgnoreCase);
+            var blocks = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var names = new List<string>();
+            foreach (string[] block in Regex.Split(text, @"^-- PROCEDURE\s+", RegexOptions.Multiline).Skip(1).Select(block => block.Split(new[] { '\n' }, 2)))
+            {
+                names.Add(block[0].Trim());
+                if (block.Length == 1 || block[1].Trim().Length == 0)
+                    continue;
+                names.ForEach(name => blocks[name] = block[1]);
+                names.Clear();
+            }
+            return blocks;
         });
 
         /// <summary>The procedure a command calls, or null for any other SQL.</summary>

@@ -205,7 +205,7 @@ namespace MelriTro.Server.Tests
                 Call(finx, HttpMethod.Post, "api/v1/fr/library/" + library + "/solutions/syncsubmit", "{\"ScriptInfo\":[{\"ScriptType\":\"Solution\",\"Title\":\"Vendor upload\",\"Version\":1,\"FileId\":\"" + solution
                     + "\",\"StoreRefId\":\"" + library + "\",\"MultipleScriptType\":\"Single\",\"PublishAsWebService\":false,\"ReviewerId\":\"" + User + "\"}],\"ScriptFiles\":[{\"Title\":\"Main\",\"FileId\":\"" + file
                     + "\",\"Description\":\"Upload\",\"SAPObject\":\"BAPI_VENDOR_CREATE\",\"DataSource\":\"Excel\"}],\"FileContents\":[{\"FileId\":\"" + file + "\",\"FileBlob\":\"" + content + "\"}]}");
-                foreach (string path in new[] { "api/v1/fr/library/" + library + "/solutions/" + solution + "/content", "api/v1/fr/library/solutions/content?solutionname=Vendor%20upload&libraryname=Vendors" })
+                foreach (string path in new[] { "api/v1/fr/library/" + library + "/solutions/" + solution + "/content", "api/v1/fr/library/" + library + "/solutions/" + solution + "/ver/1/content", "api/v1/fr/library/solutions/content?solutionname=Vendor%20upload&libraryname=Vendors" })
                     Assert.Matches("\"Title\":\"Vendor upload\".*\"Title\":\"Main\".*\"ScriptFileBlob\":\\{\"Id\":\"[-0-9a-f]+\",\"FileContent\":\"" + content + "\"", Call(finx, HttpMethod.Get, path).Content.ReadAsStringAsync().Result);
             }
         }
