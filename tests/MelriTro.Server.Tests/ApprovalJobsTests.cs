@@ -131,14 +131,10 @@ namespace MelriTro.Server.Tests
         {
             using (var finx = WithUser())
             {
-                Guid bob = AddBob(finx), library = Guid.NewGuid(), ssid = Guid.NewGuid();
-                using (var db = finx.Db())
-                {
-                    db.FrLibraries.Add(new FrLibrary { id = library, TeamspaceId = Teamspace, TenantId = Tenant, Name = "Invoices", Description = "Invoices", Type = 102, Versioning = true,
-                        CreatedBy = User, CreatedDate = DateTime.UtcNow, ModifiedBy = User, ModifiedDate = DateTime.UtcNow, SSID = ssid, ChildSSID = Guid.NewGuid() });
-                    db.SaveChanges();
-                }
-                finx.Grant(Tenant, bob, ssid, "Owner");
+                Guid bob = AddBob(finx);
+                FrLibrary stored = AddLibrary(finx, "Invoices", 102);
+                Guid library = stored.id;
+                finx.Grant(Tenant, bob, stored.SSID, "Owner");
                 var tasks = Launched(finx, library, Guid.NewGuid(), Guid.NewGuid());
                 Assert.Equal("\"True\"", finx.SignedCall(HttpMethod.Post, "api/v1/wf/Task/CompleteTask", Tenant, Teamspace, bob, "{\"AssignmentId\":\"" + tasks[0].Id + "\",\"Decision\":1}", name: "CORP\\bob").Content.ReadAsStringAsync().Result);
                 WF_Process process;

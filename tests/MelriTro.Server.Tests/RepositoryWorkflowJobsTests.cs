@@ -31,18 +31,25 @@ namespace MelriTro.Server.Tests
             return finx;
         }
 
+        /// <summary>A library of the teamspace, stored as its row.</summary>
+        private static FrLibrary AddLibrary(FinxTestServer finx, string name, byte type)
+        {
+            var library = new FrLibrary { id = Guid.NewGuid(), TeamspaceId = Teamspace, TenantId = Tenant, Name = name, Description = name, Type = type, State = 0, Versioning = true, WorkflowType = 0,
+                CreatedBy = User, CreatedDate = DateTime.UtcNow, ModifiedBy = User, ModifiedDate = DateTime.UtcNow, SSID = Guid.NewGuid(), ChildSSID = Guid.NewGuid() };
+            using (var db = finx.Db())
+            {
+                db.FrLibraries.Add(library);
+                db.SaveChanges();
+            }
+            return library;
+        }
+
         [Fact]
         public void RepositoryLibraryIsReadFromItsRowAndAnUnknownLibraryIsNotFound()
         {
             using (var finx = WithUser())
             {
-                Guid library = Guid.NewGuid();
-                using (var db = finx.Db())
-                {
-                    db.FrLibraries.Add(new FrLibrary { id = library, TeamspaceId = Teamspace, TenantId = Tenant, Name = "Invoices", Description = "Posted invoices", Type = 1, State = 0, Versioning = true, WorkflowType = 0,
-                        CreatedBy = User, CreatedDate = DateTime.UtcNow, ModifiedBy = User, ModifiedDate = DateTime.UtcNow, SSID = Guid.NewGuid(), ChildSSID = Guid.NewGuid() });
-                    db.SaveChanges();
-                }
+                Guid library = AddLibrary(finx, "Invoices", 1).id;
                 var answer = Call(finx, HttpMethod.Get, "api/v1/fr/library/" + library);
                 Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
                 Assert.Contains("\"Name\":\"Invoices\"", answer.Content.ReadAsStringAsync().Result);
@@ -57,13 +64,7 @@ namespace MelriTro.Server.Tests
         {
             using (var finx = WithUser())
             {
-                Guid library = Guid.NewGuid();
-                using (var db = finx.Db())
-                {
-                    db.FrLibraries.Add(new FrLibrary { id = library, TeamspaceId = Teamspace, TenantId = Tenant, Name = "Forms", Description = "Form solutions", Type = 1, State = 0, Versioning = true, WorkflowType = 0,
-                        CreatedBy = User, CreatedDate = DateTime.UtcNow, ModifiedBy = User, ModifiedDate = DateTime.UtcNow, SSID = Guid.NewGuid(), ChildSSID = Guid.NewGuid() });
-                    db.SaveChanges();
-                }
+                Guid library = AddLibrary(finx, "Forms", 1).id;
                 Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/fr/solutions", "{\"FileName\":\"Review\",\"Status\":0,\"WorkflowType\":10,\"LibraryID\":\"" + library + "\",\"ExcelSolutionID\":\"" + Guid.NewGuid() + "\",\"FileContent\":\"" + Solution + "\"}").StatusCode);
                 string listed = Call(finx, HttpMethod.Get, "odata/v1/LibraryOdata/getlibrariesWithSolutionCount()").Content.ReadAsStringAsync().Result;
                 Assert.Matches("\"Name\":\"Forms\".*\"SolutionsCount\":1", listed);
@@ -165,18 +166,6 @@ namespace MelriTro.Server.Tests
         }
 
         // The repository's jobs on FinxDB's procedures (issue 31).
-        private static Guid AddLibrary(FinxTestServer finx, string name, byte type)
-        {
-            var library = new FrLibrary { id = Guid.NewGuid(), TeamspaceId = Teamspace, TenantId = Tenant, Name = name, Description = name, Type = type, State = 0, Versioning = true, WorkflowType = 0,
-                CreatedBy = User, CreatedDate = DateTime.UtcNow, ModifiedBy = User, ModifiedDate = DateTime.UtcNow, SSID = Guid.NewGuid(), ChildSSID = Guid.NewGuid() };
-            using (var db = finx.Db())
-            {
-                db.FrLibraries.Add(library);
-                db.SaveChanges();
-            }
-            return library.id;
-        }
-
         [Fact]
         public void LibraryIsMadeAndListedToItsCreator()
         {
@@ -199,7 +188,7 @@ namespace MelriTro.Server.Tests
         {
             using (var finx = WithUser())
             {
-                Guid library = AddLibrary(finx, "Vendors", 102), solution = Guid.NewGuid(), file = Guid.NewGuid();
+                Guid library = AddLibrary(finx, "Vendors", 102).id, solution = Guid.NewGuid(), file = Guid.NewGuid();
                 string content = Convert.ToBase64String(Encoding.UTF8.GetBytes("Vendor;Name"));
                 // Stored before the script review's preferences are read, which fails here (FinxDB holds no App defaults).
                 Call(finx, HttpMethod.Post, "api/v1/fr/library/" + library + "/solutions/syncsubmit", "{\"ScriptInfo\":[{\"ScriptType\":\"Solution\",\"Title\":\"Vendor upload\",\"Version\":1,\"FileId\":\"" + solution
@@ -232,7 +221,7 @@ namespace MelriTro.Server.Tests
         {
             using (var finx = WithUser())
             {
-                Guid full = AddLibrary(finx, "Vendors", 102), empty = AddLibrary(finx, "Empty", 102);
+                Guid full = AddLibrary(finx, "Vendors", 102).id, empty = AddLibrary(finx, "Empty", 102).id;
                 using (var db = finx.Db())
                 {
                     db.FR_FileInfo_ScriptFiles.Add(new FR_FileInfo_ScriptFiles { ScriptId = Guid.NewGuid(), Version = 1, TeamspaceId = Teamspace, TenantId = Tenant, StoreId = full, FileName = "Vendor upload", ScriptType = 102, IsLatest = true, SSID = Guid.NewGuid() });
