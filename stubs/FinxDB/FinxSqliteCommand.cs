@@ -252,12 +252,14 @@ namespace FinxDB.Sqlite
 
         private static object Output(object value, DbType type)
         {
+            if (value is DBNull)
+                return value;
             switch (type)
             {
-                case DbType.Boolean: return value is DBNull ? value : Convert<bool>(value);
-                case DbType.Int16: return value is DBNull ? value : Convert<short>(value);
-                case DbType.Int32: return value is DBNull ? value : Convert<int>(value);
-                case DbType.Guid: return value is DBNull ? value : Convert<Guid>(value);
+                case DbType.Boolean: return Convert<bool>(value);
+                case DbType.Int16: return Convert<short>(value);
+                case DbType.Int32: return Convert<int>(value);
+                case DbType.Guid: return Convert<Guid>(value);
                 default: return value;
             }
         }
