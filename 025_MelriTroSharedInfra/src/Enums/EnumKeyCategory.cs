@@ -17,7 +17,8 @@ namespace MelriTro.SharedInfra.Enums
 		Custom = 10,
 		OdcTemplate = 11,
 		Shared = 12,
-		AuthorzationField = Authorization,
+		// A teamspace's authorization fields are read with its preferences' category.
+		AuthorzationField = Preferences,
 		EmailSetting = Email,
 		EmailSettings = Email
 	}

@@ -5,13 +5,11 @@ namespace MelriTro.SharedInfra.Enums
     /// </summary>
     public enum EnumResource
     {
-        /// <summary>
-        /// Implicit values from 0.
-        /// </summary>
         App,
         Users,
         Global,
-        Tenant,
-        User
+        // A teamspace's own defaults (ResourceType 0): the same value as App.
+        Tenant = App,
+        User = 4
     }
 }

@@ -61,19 +61,19 @@ namespace MelriTro.SharedInfra.Models.UG
                         {
                             var InternalNameAttribute = Attribute.NamedArguments.Where(x => x.MemberName == "InternalName").SingleOrDefault();
 
-                            if (InternalNameAttribute.MemberInfo != null && InternalNameAttribute.TypedValue!=null && InternalNameAttribute.TypedValue.Value!=null)
+                            if (InternalNameAttribute.TypedValue.ArgumentType != null && InternalNameAttribute.TypedValue!=null && InternalNameAttribute.TypedValue.Value!=null)
                             {
                                 InternalName = InternalNameAttribute.TypedValue.Value.ToString();
                             }
                             var isReadOnlyAttribute = Attribute.NamedArguments.Where(x => x.MemberName == "IsReadOnly").SingleOrDefault();
 
-                            if (isReadOnlyAttribute.MemberInfo != null && (bool)isReadOnlyAttribute.TypedValue.Value==true)
+                            if (isReadOnlyAttribute.TypedValue.ArgumentType != null && (bool)isReadOnlyAttribute.TypedValue.Value==true)
                             {
                                 isReadOnly = true;
                             }
                             var internalTypeAttribute = Attribute.NamedArguments.Where(x => x.MemberName == "FieldType").SingleOrDefault();
 
-                            if (internalTypeAttribute.MemberInfo!=null && internalTypeAttribute.TypedValue != null && internalTypeAttribute.TypedValue.Value != null)
+                            if (internalTypeAttribute.TypedValue.ArgumentType != null && internalTypeAttribute.TypedValue != null && internalTypeAttribute.TypedValue.Value != null)
                             {
                                 internalType = (Type)internalTypeAttribute.TypedValue.Value;
                             }
@@ -94,7 +94,7 @@ namespace MelriTro.SharedInfra.Models.UG
                         var Attribute = item.GetCustomAttributesData().Where(x => x.AttributeType == typeof(FilePropertyAttribute)).SingleOrDefault();
                         var InternalNameAttribute = Attribute.NamedArguments.Where(x => x.MemberName == "InternalName").SingleOrDefault();
 
-                        if (InternalNameAttribute.MemberInfo != null && InternalNameAttribute.TypedValue != null && InternalNameAttribute.TypedValue.Value != null)
+                        if (InternalNameAttribute.TypedValue.ArgumentType != null && InternalNameAttribute.TypedValue != null && InternalNameAttribute.TypedValue.Value != null)
                         {
                             InternalName = InternalNameAttribute.TypedValue.Value.ToString();
                         }
