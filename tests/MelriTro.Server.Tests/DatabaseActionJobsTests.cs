@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Odbc;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using Xunit;
+
+namespace MelriTro.Server.Tests
+{
+    /// <summary>
+    /// The workflow's database actions through ODBC (issue 40, group 8): a PostgreSQL reached through Debian's unixODBC and its
+    /// PostgreSQL driver (.ci/run installs and starts them, with the role and database finx), in a table the test makes.
+    /// </summary>
+    public partial class RepositoryWorkflowJobsTests
+    {
+        private const string Odbc = "Driver={PostgreSQL Unicode};Server=localhost;Port=5432;Database=finx;Uid=finx;Pwd=finx";
+
+        /// <summary>A statement run through ODBC: the first two columns of its rows ("vendor|name"), none for a statement without rows.</summary>
+        private static List<string> Rows(string sql)
+        {
+            var rows = new List<string>();
+            using (var connection = new OdbcConnection(Odbc))
+            using (var command = new OdbcCommand(sql, connection))
+            {
+                connection.Open();
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        rows.Add(reader[0] + "|" + reader[1]);
+            }
+            return rows;
+        }
+
+        /// <summary>The plug-in list is read once a process (WFPluginFactory's static list): the test server stands for a fresh start.</summary>
+        private static void FreshPluginList() => typeof(MelriTro.Plugins.WFPluginFactory).GetField("_plugins", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+
+        [Fact]
+        public void DatabaseActionsWriteTheFormIntoATableThroughOdbc()
+        {
+            string table = "vendors_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Rows("CREATE TABLE " + table + " (vendor int, name varchar(40))");
+            try
+            {
+                using (var finx = WithUser())
+                {
+                    Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/ug/ConnectionDatabase", "{\"ConnectionName\":\"Vendors\",\"ConnectionType\":2,\"ConnectionString\":\"" + Odbc + "\"}").StatusCode);
+                    Guid library = Guid.NewGuid(), form = Guid.NewGuid(), item;
+                    Call(finx, HttpMethod.Post, "api/v1/fr/library/" + library + "/solutions/" + form + "/syncsubmit", "{\"FormExcelId\":\"" + form + "\",\"FormXML\":\"<my:myFields xmlns:my='urn:my'>"
+                        + "<my:Vendor>1000</my:Vendor><my:Name>Acme</my:Name></my:myFields>\",\"FormDescription\":\"Acme\",\"SolutionName\":\"Vendors\",\"isNewDataItem\":true,\"Title\":\"Vendor 1000\",\"SupportingFiles\":[]}");
+                    using (var db = finx.Db())
+                        item = db.FR_FileInfo_DataFiles.Single().DataFileID;
+                    foreach (string plugin in new[] { "DatabaseQueryPlugin", "ExportFormDataToDatabase" })
+                        Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"" + plugin.Replace("Plugin", "") + "\",\"MetaData\":\"<Plugin Name='" + plugin.Replace("Plugin", "")
+                            + "' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins." + plugin + "' />\"}").StatusCode);
+                    // The form solution's process: Start -> DatabaseQuery -> ExportFormDataToDatabase -> End, on the connection Vendors.
+                    string actions = "<Activity Name='Query' Tag='2' Type='Action' PlugInName='DatabaseQuery' " + Activity.Replace("PlugInArgs=''", "PlugInArgs='connectionname=Vendors,query=insert into "
+                        + table + " (vendor) values (?),parameters=@vendor,parametertypes=Int32,values=[/my:myFields/my:Vendor]'") + "/><Activity Name='Export' Tag='4' Type='Action' PlugInName='ExportFormDataToDatabase' "
+                        + Activity.Replace("PlugInArgs=''", "PlugInArgs='connectionname=Vendors,table=" + table + ",&quot;column=vendor=[/my:myFields/my:Vendor],name=[/my:myFields/my:Name]&quot;'") + "/>";
+                    Guid solution = Guid.NewGuid();
+                    string procDef = Deployed(finx, library, solution, Solution.Replace("<Activity Name='Rename' Tag='2' Type='Action' PlugInName='Rename' " + Activity + "/>", actions)
+                        .Replace("<Transition FromTag='2' ToTag='3'", "<Transition FromTag='2' ToTag='4' Condition=''/><Transition FromTag='4' ToTag='3'"));
+                    FreshPluginList();
+                    Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Vendor 1000\"}").Content.ReadAsStringAsync().Result);
+                    // DatabaseQuery wrote the form's vendor, ExportFormDataToDatabase the vendor and its name.
+                    Assert.Equal(new[] { "1000|", "1000|Acme" }, Rows("SELECT vendor, name FROM " + table + " ORDER BY name NULLS FIRST"));
+                }
+            }
+            finally
+            {
+                FreshPluginList();
+                Rows("DROP TABLE " + table);
+            }
+        }
+    }
+}
