@@ -75,7 +75,7 @@ LEFT JOIN "FR_FileInfo_ComposerPkg" s ON s."ExcelSolutionId" = d."SolutionId" AN
 LEFT JOIN "Favorites" f ON f."ObjectId" = d."SolutionId" AND f."UserId" = u."UserId";
 
 -- FR_FileInfo_DataItemDetailsView: the data items (data files) with their authors' names, one row per user who may view
--- them (View, 4096, on their library, the data file's store).
+-- them (View, 4096, on their library, the data file's ScriptStoreId; its StoreId is the solution).
 CREATE VIEW IF NOT EXISTS "DataItemDetailsView" AS
 SELECT DISTINCT df."DataFileID" AS "DataFileID", df."Version" AS "Version", df."TeamspaceId" AS "TeamspaceId", df."State" AS "State", df."TenantId" AS "TenantId",
   df."ScriptName" AS "ScriptName", df."ScriptVersion" AS "ScriptVersion", df."ScriptStoreId" AS "ScriptStoreId", df."ReviewerId" AS "ReviewerId", df."RunnerId" AS "RunnerId",
@@ -87,7 +87,7 @@ SELECT DISTINCT df."DataFileID" AS "DataFileID", df."Version" AS "Version", df."
   df."StoreId" AS "StoreId", df."LockedBy" AS "LockedBy", df."MovedToCompleted" AS "MovedToCompleted", df."CompletedStoreId" AS "CompletedStoreId",
   df."PropPromotionValues" AS "PropPromotionValues", df."RowVersion" AS "RowVersion", c."DisplayName" AS "CreatedByDisplayName", m."DisplayName" AS "ModifiedByDisplayName",
   u."UserId" AS "UserId", df."SupportingDocs" AS "SupportingDocs"
-FROM "FR_FileInfo_DataFiles" df JOIN "FrLibrary" l ON l."id" = df."StoreId"
+FROM "FR_FileInfo_DataFiles" df JOIN "FrLibrary" l ON l."id" = df."ScriptStoreId"
 JOIN "UserPermissionMaskDetails" u ON u."SSID" IN (l."SSID", l."ChildSSID") AND u."Mask" = 4096
 LEFT JOIN "User" c ON c."UserId" = df."CreatedBy" LEFT JOIN "User" m ON m."UserId" = df."ModifiedBy";
 
@@ -127,7 +127,7 @@ SELECT a."ID" AS "Id", a."Actor" AS "Assignee", u."UserName" AS "AssigneeUserNam
   a."ReviewDate" AS "ReviewDate", a."DueDate" AS "DueDate", a."CompletedDate" AS "CompletedDate", a."Status" AS "status", a."Note" AS "Comments",
   a."ProcessId" AS "ProcessId", COALESCE(ad."Type", 0) AS "AssignmentType", ad."Performer" AS "Performer", a."InternalTag" AS "AssignmentTag",
   p."TeamspaceId" AS "TeamspaceId", p."TenantId" AS "TenantId", a."AllowAction" AS "AllowAction", a."TaskReleaseDate" AS "TaskReleaseDate",
-  CASE WHEN COALESCE(ad."LoopType", 0) = 0 THEN 0 ELSE 1 END AS "LoopOwner", ad."Performer" AS "PerformerDefName", a."AutoApproved" AS "AutoApproved",
+  COALESCE(ad."BlockID", 0) AS "LoopOwner", ad."Performer" AS "PerformerDefName", a."AutoApproved" AS "AutoApproved",
   p."Name" AS "ProcessName", a."ActorUserId" AS "UserId", ad."PluginName" AS "PluginName", a."LoopIteration" AS "LoopIteration"
 FROM "WF_Assignment" a JOIN "WF_Process" p ON p."ID" = a."ProcessId"
 LEFT JOIN "WF_ActDef" ad ON ad."ProcDefID" = p."DefId" AND ad."InternalTag" = a."InternalTag" LEFT JOIN "User" u ON u."UserId" = a."ActorUserId";
