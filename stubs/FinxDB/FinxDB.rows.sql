@@ -4,6 +4,7 @@
 INSERT INTO "SystemConfiguration" ("SystemConfigurationId", "ConfigKey", "ConfigValue", "Category") VALUES
   ('6a0f4a8e-1c52-4b0e-9d4b-0c2b8f3f6a01', 'InfraUpdate', 'net.msmq://localhost/private/InfraUpdate', 'Queue'),
   ('6a0f4a8e-1c52-4b0e-9d4b-0c2b8f3f6a02', 'WorkFlowCallback', 'net.msmq://localhost/private/WorkFlowCallback', 'Queue'),
+  ('6a0f4a8e-1c52-4b0e-9d4b-0c2b8f3f6a38', 'WorkFlow', 'net.msmq://localhost/private/WorkFlow', 'Queue'),
   ('6a0f4a8e-1c52-4b0e-9d4b-0c2b8f3f6a03', 'DeleteFinxFR', 'net.msmq://localhost/private/DeleteFinxFR', 'Queue');
 -- The sign-in's settings (014 AuthCommonFunc): lifetimes in minutes, the request's allowed age in ticks (5 minutes).
 INSERT INTO "IdentityConfiguration" ("TenantId", "Key", "Value") VALUES
