@@ -120,14 +120,16 @@ namespace MelriTro.FR.Services
 
         /// <summary>
         /// Replaces the group-role mappings of the library (mode "Library") and of its solutions
-        /// (mode "Solution") with the given ones.
+        /// (mode "Solution") that GetLibraryPermissions reads (all but Viewer on the library, all
+        /// but Owner on its solutions) with the given ones.
         /// </summary>
         public async Task<ServiceResponse<List<PermissionModel>>> UpdateLibraryPermissionAsync(FinxContext finxContext, Guid id, List<PermissionModel> libPermission)
         {
             var library = libraryRepository.Get(InTeamspace(finxContext)).FirstOrDefault(x => x.id == id);
             if (library != null)
             {
-                groupRoleMapRepository.DeleteGroupRoleMappingBySSID(await groupRoleMapRepository.Get(x => x.SSID == library.SSID || x.SSID == library.ChildSSID).ToListAsync());
+                Guid viewer = (await rolesRepository.GetSingle(x => x.RoleCodeName == "Viewer")).RoleID, owner = (await rolesRepository.GetSingle(x => x.RoleCodeName == "Owner")).RoleID;
+                groupRoleMapRepository.DeleteGroupRoleMappingBySSID(await groupRoleMapRepository.Get(x => (x.SSID == library.SSID && x.RoleID != viewer) || (x.SSID == library.ChildSSID && x.RoleID != owner)).ToListAsync());
                 foreach (var item in libPermission.Where(x => x.Group != null))
                 {
                     var role = await rolesRepository.GetSingle(x => x.RoleCodeName == item.RoleCodeName);
