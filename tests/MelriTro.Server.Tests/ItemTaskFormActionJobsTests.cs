@@ -1,0 +1,86 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using MelriTro.DAL.Entities;
+using Xunit;
+
+namespace MelriTro.Server.Tests
+{
+    /// <summary>
+    /// A data item read by id, a process's approval tasks for its manager, the form markup of a deployed solution and the Set Column
+    /// action (issue 38), on the form solution of the form-process test.
+    /// </summary>
+    public partial class RepositoryWorkflowJobsTests
+    {
+        /// <summary>The form solution with a field in its form (the sample data's root then ends its opening tag with '>').</summary>
+        private static readonly string SolutionWithField = Solution.Replace("&lt;my:myFields xmlns:my='urn:my'/&gt;", "&lt;my:myFields xmlns:my='urn:my'&gt;&lt;my:Amount/&gt;&lt;/my:myFields&gt;");
+
+        /// <summary>A form item of the solution, stored in the library: its id.</summary>
+        private static Guid StoredItem(FinxTestServer finx, Guid library, Guid solution, string title)
+        {
+            Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/fr/library/" + library + "/solutions/" + solution + "/syncsubmit", "{\"FormExcelId\":\"" + solution + "\",\"FormXML\":\"<my:myFields xmlns:my='urn:my'/>\","
+                + "\"FormDescription\":\"New\",\"SolutionName\":\"Review\",\"isNewDataItem\":true,\"Title\":\"" + title + "\",\"SupportingFiles\":[]}").Content.ReadAsStringAsync().Result);
+            using (var db = finx.Db())
+                return db.FR_FileInfo_DataFiles.Single(f => f.Title == title).DataFileID;
+        }
+
+        [Fact]
+        public void DataItemIsReadByIdInItsLibrary()
+        {
+            using (var finx = WithUser())
+            {
+                FrLibrary library = AddLibrary(finx, "Vendors", 102);
+                finx.Grant(Tenant, User, library.SSID, "Owner");
+                Guid solution = Guid.NewGuid(), item = StoredItem(finx, library.id, solution, "Vendor 1000");
+                var read = Call(finx, HttpMethod.Get, "api/v1/fr/library/" + library.id + "/solutions/" + solution + "/dataitem/" + item);
+                Assert.Equal(HttpStatusCode.OK, read.StatusCode);
+                Assert.Contains("\"Title\":\"Vendor 1000\"", read.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void ProcesssApprovalTaskIsListedToItsManager()
+        {
+            using (var finx = WithUser())
+            {
+                Guid item = Guid.NewGuid();
+                var task = Launched(finx, Guid.NewGuid(), item).Single();
+                string tasks = Call(finx, HttpMethod.Get, "odata/v1/OdataWF/GetManageAssignmentsByProcessId(processId='" + task.Process + "',dataitemid='" + item + "')").Content.ReadAsStringAsync().Result;
+                Assert.Contains("\"Id\":\"" + task.Id + "\"", tasks);
+            }
+        }
+
+        [Fact]
+        public void DeployedSolutionsFormMarkupHoldsItsSampleData()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = Guid.NewGuid(), solution = Guid.NewGuid();
+                string procDef = Deployed(finx, library, solution, SolutionWithField);
+                Guid package;
+                using (var db = finx.Db())
+                    package = db.FR_FileInfo_ComposerPkg.Single().ComposerPkgID;
+                var markup = Call(finx, HttpMethod.Get, "api/v1/wf/form/" + solution + "/" + package + "/" + procDef + "/markup?viewName=Main");
+                Assert.Equal(HttpStatusCode.OK, markup.StatusCode);
+                Assert.Contains("<my:myFields xmlns:my=\\\"urn:my\\\"><my:Amount></my:Amount></my:myFields>", markup.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void SetColumnActionSetsTheItemsColumn()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = Guid.NewGuid(), solution = Guid.NewGuid();
+                Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"SetColumn\",\"MetaData\":\"<Plugin Name='SetColumn' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins.SetColumn' />\"}").StatusCode);
+                string procDef = Deployed(finx, library, solution, Solution.Replace("<Activity Name='Rename' Tag='2' Type='Action' PlugInName='Rename' " + Activity,
+                    "<Activity Name='Check' Tag='2' Type='Action' PlugInName='SetColumn' " + Activity.Replace("PlugInArgs=''", "PlugInArgs='Description=Checked'")));
+                Guid item = StoredItem(finx, library, solution, "Invoice 1");
+                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Invoice 1\"}").Content.ReadAsStringAsync().Result);
+                using (var db = finx.Db())
+                    Assert.Equal("Checked", db.FR_FileInfo_DataFiles.Single(f => f.DataFileID == item && f.IsLatest).Description);
+            }
+        }
+    }
+}
