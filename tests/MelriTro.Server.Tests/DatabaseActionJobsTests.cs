@@ -4,7 +4,6 @@ using System.Data.Odbc;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using Xunit;
 
 namespace MelriTro.Server.Tests
@@ -32,9 +31,6 @@ namespace MelriTro.Server.Tests
             return rows;
         }
 
-        /// <summary>The plug-in list is read once a process (WFPluginFactory's static list): the test server stands for a fresh start.</summary>
-        private static void FreshPluginList() => typeof(MelriTro.Plugins.WFPluginFactory).GetField("_plugins", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-
         [Fact]
         public void DatabaseActionsWriteTheFormIntoATableThroughOdbc()
         {
@@ -60,7 +56,6 @@ namespace MelriTro.Server.Tests
                     Guid solution = Guid.NewGuid();
                     string procDef = Deployed(finx, library, solution, Solution.Replace("<Activity Name='Rename' Tag='2' Type='Action' PlugInName='Rename' " + Activity + "/>", actions)
                         .Replace("<Transition FromTag='2' ToTag='3'", "<Transition FromTag='2' ToTag='4' Condition=''/><Transition FromTag='4' ToTag='3'"));
-                    FreshPluginList();
                     Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Vendor 1000\"}").Content.ReadAsStringAsync().Result);
                     // DatabaseQuery wrote the form's vendor, ExportFormDataToDatabase the vendor and its name.
                     Assert.Equal(new[] { "1000|", "1000|Acme" }, Rows("SELECT vendor, name FROM " + table + " ORDER BY name NULLS FIRST"));
@@ -68,7 +63,6 @@ namespace MelriTro.Server.Tests
             }
             finally
             {
-                FreshPluginList();
                 Rows("DROP TABLE " + table);
             }
         }
