@@ -31,7 +31,7 @@ namespace MelriTro.Server.Tests
                 }
                 finx.Grant(Tenant, User, Guid.Empty, "CentralApplicationAdmin");
                 finx.Grant(Tenant, User, Teamspace, "TeamSpaceUser");
-                Assert.Equal(HttpStatusCode.Created, Call(finx, "api/v1/ug/sap", "{\"ConnectionName\":\"DEV\",\"ScopeId\":5,\"ScopeRefId\":\"" + Teamspace + "\",\"ServerTypeId\":0,\"SystemId\":\"DEV\",\"Client\":\"100\",\"LogonType\":1,\"LogonOptions\":{\"ApplicationServerHost\":\"sap.corp.example\",\"InstanceNo\":\"00\"}}").StatusCode);
+                Assert.Equal(HttpStatusCode.Created, Call(finx, "api/v1/ug/sap", "{\"ConnectionName\":\"DEV\",\"ScopeId\":1,\"ScopeRefId\":\"" + Teamspace + "\",\"ServerTypeId\":0,\"SystemId\":\"DEV\",\"Client\":\"100\",\"LogonType\":1,\"LogonOptions\":{\"ApplicationServerHost\":\"sap.corp.example\",\"InstanceNo\":\"00\"}}").StatusCode);
                 string script = Convert.ToBase64String(Encoding.UTF8.GetBytes("<ScriptInfo><BapiName>BAPI_SALESORDER_CREATEFROMDAT2</BapiName><Field><Name>SOLD_TO</Name><IsRequired>true</IsRequired></Field><Field><Name>ORDER_NO</Name><Read>true</Read></Field></ScriptInfo>"));
                 string published = Body(Call(finx, "api/v1/is/Publish", "{\"PublishProperties\":{\"ServiceName\":\"CreateOrder\",\"ConnectionName\":\"DEV\"},\"Scripts\":[{\"ScriptBlob\":\"" + script + "\",\"ScriptProps\":{\"ScriptName\":\"order\",\"ScriptType\":\"SapUpload\"}}]}"));
                 string serviceUrl = "/svr/api/v1/is/t/" + Tenant + "/a/" + Teamspace + "?name=CreateOrder";

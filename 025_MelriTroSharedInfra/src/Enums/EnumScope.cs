@@ -12,8 +12,6 @@ namespace MelriTro.SharedInfra.Enums
         Teamspace,
         Library,
         WorkBench,
-        Global,
-        Runner,
-        System
+        System = 6
     }
 }

@@ -57,7 +57,7 @@ namespace MelriTro.UG.Services
 
                 List<ApplicationDefaults> ap_data = await applicationDefaultDal.Get(x => x.ResourceType == (byte)EnumResourceType.APP_GLOBAL & x.TenantId == TenantId &&
                 x.KeyCategory == (byte)EnumKeyCategory.EmailSettings &&
-                x.Scope == (byte)EnumScope.Global &&
+                x.Scope == (byte)EnumScope.Tenant &&
                 (x.Key == "OutgoingMailServerType" || x.Key == "OutgoingMailServerSettings" || x.Key == "FromAddress"))
                     .ToListAsync();
 
@@ -149,7 +149,7 @@ namespace MelriTro.UG.Services
 
                 List<ApplicationDefaults> ap_data = await applicationDefaultDal.Get(x => x.TenantId == TenantId &&
                 x.KeyCategory == (byte)EnumKeyCategory.EmailSettings &&
-                x.Scope == (byte)EnumScope.Global &&
+                x.Scope == (byte)EnumScope.Tenant &&
                 (x.Key == "IncomingMailServerType" || x.Key == "IncomingMailServerSettings" || x.Key == "EmailApprovalAccount"))
                     .ToListAsync();
 

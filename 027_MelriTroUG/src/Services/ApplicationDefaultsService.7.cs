@@ -43,7 +43,7 @@ namespace MelriTro.UG.Services
                 {
                     Category = (EnumKeyCategory)enumCategory,
                     SolutionId = null,
-                    Scope = EnumScope.Global,
+                    Scope = EnumScope.Tenant,
                     categoryDetails = new List<CategoryDetails>()
                     {
                         new CategoryDetails()
@@ -114,7 +114,7 @@ namespace MelriTro.UG.Services
                 this.logger.LogInformation("Cache doesn't contain IncomingEmailSettings");
                 // Only three keys are loaded, all global in resource type, scope and category
                 // EmailSetting for this tenant. Any other email setting is ignored.
-                List<ApplicationDefaults> applicationDefaultsList = await this.applicationDefaultDal.Get(x => x.ResourceType == (byte)EnumResourceType.APP_GLOBAL && x.TenantId == TenantId && x.KeyCategory == (byte) EnumKeyCategory.EmailSetting && x.Scope == (byte)EnumScope.Global && (x.Key == "IncomingMailServerType" || x.Key == "IncomingMailServerSettings" || x.Key == "EmailApprovalAccount")).ToListAsync();
+                List<ApplicationDefaults> applicationDefaultsList = await this.applicationDefaultDal.Get(x => x.ResourceType == (byte)EnumResourceType.APP_GLOBAL && x.TenantId == TenantId && x.KeyCategory == (byte) EnumKeyCategory.EmailSetting && x.Scope == (byte)EnumScope.Tenant && (x.Key == "IncomingMailServerType" || x.Key == "IncomingMailServerSettings" || x.Key == "EmailApprovalAccount")).ToListAsync();
                 // No rows at all means nothing is configured. The failure is not cached, so a
                 // later configuration is picked up on the next call.
                 if (applicationDefaultsList.Count() == 0)

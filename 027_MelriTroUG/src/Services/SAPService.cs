@@ -54,7 +54,7 @@ namespace MelriTro.UG.Services
 
             // A user app, meaning any app that is not the system app, may create a Runner-scoped
             // connection only for its own teamspace. System apps may target any ScopeRefId.
-            if (!teamSpaceService.IsSystemApp(finxContext.TeamspaceId.Value, finxContext.TenantId.Value) && sapServer.ScopeId == EnumScope.Runner && sapServer.ScopeRefId != finxContext.TeamspaceId.Value)
+            if (!teamSpaceService.IsSystemApp(finxContext.TeamspaceId.Value, finxContext.TenantId.Value) && sapServer.ScopeId == EnumScope.Teamspace && sapServer.ScopeRefId != finxContext.TeamspaceId.Value)
             {
                 serviceResponse.AddError("User_App_Trying_To_Make_SAP_With_Different_ScopeRefId", "User_App_Trying_To_Make_SAP_With_Different_ScopeRefId");
                 serviceResponse.ResponseStatus = ResponseStatus.Error;
@@ -187,7 +187,7 @@ namespace MelriTro.UG.Services
             // the tenant) plus this teamspace's Runner connections. Because && binds tighter than
             // ||, the TenantId condition applies only to the Runner branch.
             serviceResponse.Result = await ((ODataQueryOptions)odataQueryOptions).ApplyTo(_sapRepository.GetSAPRunner(x => x.ScopeId == 0 && x.ScopeRefId == finxContext.TenantId
-                                                                         || x.ScopeId == (int)EnumScope.Runner
+                                                                         || x.ScopeId == (int)EnumScope.Teamspace
                                                                          && x.ScopeRefId == teamSpaceId
                                                                          && x.TenantId == finxContext.TenantId, 0, 1, teamSpaceId)
                                                                          .Select(s => new SAPServerConfigurationGetAll
@@ -385,7 +385,7 @@ namespace MelriTro.UG.Services
             string sapIdentifier = sapServer != null ? sapServer.ConnectionName : String.Empty;
             // Runner updates must match both the teamspace and the Runner scope, so a global
             // connection with the same name is not found here.
-            SapServerConfiguration isExist = await _sapRepository.GetSingle(x => x.ConnectionName == sapIdentifier.Trim() && x.TenantId == finxContext.TenantId && x.ScopeRefId == teamSpaceId && x.ScopeId == (int)EnumScope.Runner);
+            SapServerConfiguration isExist = await _sapRepository.GetSingle(x => x.ConnectionName == sapIdentifier.Trim() && x.TenantId == finxContext.TenantId && x.ScopeRefId == teamSpaceId && x.ScopeId == (int)EnumScope.Teamspace);
          
             if (isExist == null)
             {
@@ -505,8 +505,8 @@ namespace MelriTro.UG.Services
             // A name is resolved among the tenant's global connections and this teamspace's Runner
             // connections, and the first match is returned. The tenant check sits only on the
             // Runner branch, since a global ScopeRefId already is the tenant id.
-            SAPProjection isExistWithName = await _sapRepository.GetSAPRunner(x => x.ConnectionName == connectionName.Trim() && (x.ScopeId == (int)EnumScope.Global && x.ScopeRefId == finxContext.TenantId
-                                                                                  || x.ScopeId == (int)EnumScope.Runner 
+            SAPProjection isExistWithName = await _sapRepository.GetSAPRunner(x => x.ConnectionName == connectionName.Trim() && (x.ScopeId == (int)EnumScope.Tenant && x.ScopeRefId == finxContext.TenantId
+                                                                                  || x.ScopeId == (int)EnumScope.Teamspace 
                                                                                   && x.ScopeRefId == teamSpaceId 
                                                                                   && x.TenantId == finxContext.TenantId), 0, 1, teamSpaceId).FirstOrDefaultAsync();
 
@@ -633,7 +633,7 @@ namespace MelriTro.UG.Services
             // The query is returned unmaterialized, so it runs when the caller enumerates it, for
             // example after OData options have been applied. The finxContext values are read at
             // that time.
-            serviceResponse.Result = _sapRepository.Get(x =>x.TenantId == finxContext.TenantId && x.ScopeRefId == finxContext.TenantId && x.ScopeId == (int)EnumScope.Global, 0).Select(s => new SAPServerConfigurationGetAll
+            serviceResponse.Result = _sapRepository.Get(x =>x.TenantId == finxContext.TenantId && x.ScopeRefId == finxContext.TenantId && x.ScopeId == (int)EnumScope.Tenant, 0).Select(s => new SAPServerConfigurationGetAll
             {
                 ConnectionName = s.ConnectionName,
                 ScopeId = (EnumScope)s.ScopeId,
@@ -665,7 +665,7 @@ namespace MelriTro.UG.Services
             // ToList runs the query immediately, and AsQueryable wraps the in-memory result, so
             // later query operators run in memory rather than in the database.
             serviceResponse.Result = _sapRepository.GetSAPRunner(x => x.ScopeId == 0 && x.ScopeRefId == finxContext.TenantId 
-                                                                 || x.ScopeId == Convert.ToInt32(EnumScope.Runner)
+                                                                 || x.ScopeId == Convert.ToInt32(EnumScope.Teamspace)
                                                                  && x.ScopeRefId == finxContext.TeamspaceId  
                                                                  && x.TenantId == finxContext.TenantId, 0, 1, new Guid(finxContext.TeamspaceId.ToString()))
                                                                  .Select(s => new SAPServerConfigurationGetAll
