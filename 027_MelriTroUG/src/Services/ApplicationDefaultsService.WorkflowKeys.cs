@@ -16,7 +16,7 @@ namespace MelriTro.UG.Services
     public partial class ApplicationDefaultsService : IApplicationDefaultsService, IEmailSettingStore
     {
         /// <summary>
-        /// Workflow keys (FinxCore defaults) of the current tenant, with solution and library names.
+        /// Workflow keys (resource type 0, as CreateApplicationDefaultAsync stores them) of the current tenant, with solution and library names.
         /// </summary>
         public ServiceResponse<IQueryable<GetWorkflowDefaults>> GetDefaultsOfWorkflowOdata()
         {
@@ -101,7 +101,7 @@ namespace MelriTro.UG.Services
         private Expression<Func<ApplicationDefaults, bool>> WorkflowKeysOfTenant()
         {
             Guid? tenantId = finxContext.TenantId;
-            return x => x.TenantId == tenantId && x.ResourceType == (byte)EnumResourceType.FinxCore;
+            return x => x.TenantId == tenantId && x.ResourceType == 0;
         }
 
         private static List<GetWorkflowDefaults> ToWorkflowDefaults(List<ApplicationDefaultsForWorkflow> rows)
