@@ -60,3 +60,13 @@ CREATE TABLE "MasterMailTemplateConfiguration" ("TemplateId" uniqueidentifier NO
 -- (Manage_Data_File, DataItemManage: Manage, 16384), cancel another's process when he may abort it (Cancel_A_Task: Abort, 8192).
 INSERT INTO "PermissionMask" ("Permissions", "Mask") VALUES ('TeamspaceCreation', 16), ('CanUseBulkReassignment', 32),
   ('Manage_Data_File', 16384), ('DataItemManage', 16384), ('Cancel_A_Task', 8192);
+-- ==== UG (issue 37) ====
+-- The product's master values of the tenant settings 027 copies to a tenant that has none (GetGlobalApplicationDefaultByKey):
+-- each in the plainest form its readers take (LogsSettings as 025's LogSettings, an empty log folder standing for the server's).
+INSERT INTO "ApplicationMaster" ("Key", "Value") VALUES ('CompanyBranding', '{}'), ('LogsSettings', '{"DestinationPathForLogFiles":""}'),
+  ('AuditSettings', '{}');
+-- The master data's time zones and locales (api/v1/masterdata, OData GetTimeZone/GetLocale): UTC, and the locale of the
+-- English texts the server ships (bin/Resources/en.json), with the formats of .NET's en-US culture.
+INSERT INTO "TimeZone" ("TimeZoneId", "TimeZoneValue", "UtcTimeOffset") VALUES (1, '(UTC) Coordinated Universal Time', 0);
+INSERT INTO "Locales" ("LocaleId", "LocaleValue", "LocaleCode", "ShortDate", "LongDate", "ShortTime", "LongTime", "Number_DecimalSymbol",
+  "ListSeparator", "ThousandSeparator") VALUES (1, 'English (United States)', 'en-US', 'M/d/yyyy', 'dddd, MMMM d, yyyy', 'h:mm tt', 'h:mm:ss tt', '.', ',', ',');
