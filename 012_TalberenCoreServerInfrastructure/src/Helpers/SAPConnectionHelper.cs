@@ -232,7 +232,7 @@ namespace Talberen.Core.ServerInfrastructure.Helpers
             {
                 IntPtr token;
 
-                string decryptedString = Talberen.UtilityFunctions.EncryptionDecryption.EncryptionHandler_AES_nist.DecryptString(executionInfoXMLstring, "<decryption-passphrase>");
+                string decryptedString = Talberen.UtilityFunctions.EncryptionDecryption.EncryptionHandler_AES_nist.DecryptString(executionInfoXMLstring, "EXEC_INFO_ENCRYPTION_KEY_PLACEHOLDER");
                 XDocument executionInfoXML = XDocument.Parse(decryptedString);
 
                 Ssotype ssotype = Ssotype.NonSSO;
