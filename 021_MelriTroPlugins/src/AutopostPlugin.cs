@@ -111,7 +111,7 @@ namespace MelriTro.Plugins
             if (!Convert.ToBoolean(fileInfo.SystemPost))
             {
                 // An empty runnernode argument means the performer comes from the swimlane, while
-                // a named runner node means the most recent actor of this activity.
+                // a named runner node means the most recent actor of that activity.
                 logger.LogDebug("mstrRunner: {0}", mstrRunner);
                 if (String.IsNullOrEmpty(mstrRunner))
                 {
@@ -124,7 +124,7 @@ namespace MelriTro.Plugins
                 else
                 {
                     logger.LogDebug("About to get the performer from Activity");
-                    var user = performerService.GetRecentActorOfActivity(processId, processDefId, nodeName);
+                    var user = performerService.GetRecentActorOfActivity(processId, processDefId, mstrRunner);
                     userId = user.UserId;
                     userName = user.Name;
                 }

@@ -228,7 +228,10 @@ namespace MelriTro.Workflow
         [ExcludeFromCodeCoverage]
         public WFPerformerModel GetRecentActorOfActivity(Guid procId, Guid procDefId, string activityName)
         {
-            return null;
+            // The repository answers the actor's name (null while the activity has none); the process's performer of that name is the model.
+            string actor = performerRepository.GetRecentActorOfActivity(procId, procDefId, activityName);
+            var performer = actor == null ? null : performerRepository.Get(x => x.OriginalProcId == procId && x.Name == actor).FirstOrDefault();
+            return WFMap.mapper.Map<WF_Performer, WFPerformerModel>(performer);
         }
     }
 }

@@ -311,6 +311,18 @@ WHERE l."SolutionId" = @SolutionId AND l."ProcessId" <> p."ID"
   AND NOT EXISTS (SELECT 1 FROM "ASSIGNMENT_LifeCycle" d WHERE d."ProcessId" = p."ID" AND d."InternalTag" = l."InternalTag")
 GROUP BY l."InternalTag";
 
+-- ==== WF (issue 36) ====
+
+-- PROCEDURE ws_GetRecentActorByActivityName
+-- The most recent actor of an activity of a process (017 PerformerRepository.GetRecentActorOfActivity: the runner of 021's
+-- Autopost action, whose argument runnernode names the activity): the actor of the process's latest completed assignment of
+-- the activity of that name in the process definition. An assignment completed in the call that runs the action is stored
+-- completed only after it, so while no completed one is stored, the one still open in the store answers; no row while the
+-- process has no assignment of the activity. @Error_MSG is not read.
+SELECT a."Actor" FROM "WF_Assignment" a JOIN "WF_ActDef" d ON d."ProcDefID" = @ProcDefId AND d."InternalTag" = a."InternalTag"
+WHERE a."ProcessId" = @ProcessId AND d."Name" = @ActivityName
+ORDER BY a."CompletedDate" DESC LIMIT 1;
+
 -- ==== UG (issue 30) ====
 -- The user and group jobs (027 over 017's repositories). Common terms: a teamspace ("app") and its groups share the
 -- teamspace's SSID; the tenant's SSID is also its administration teamspace's (Type 0), whose groups (SystemAdministrator,
