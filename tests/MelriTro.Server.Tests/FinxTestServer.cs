@@ -54,6 +54,8 @@ namespace MelriTro.Server.Tests
             AppDomain.CurrentDomain.SetData("DataDirectory", Folder);
             using (var db = new FinxDbContext())
                 db.Database.Initialize(true);
+            // As at a server's start: 021's WFPluginFactory keeps the registered plug-ins in a static list from its first plug-in action on.
+            typeof(MelriTro.Plugins.WFPluginFactory).GetField("_plugins", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Server = Program.CreateServer(Address);
         }
 
