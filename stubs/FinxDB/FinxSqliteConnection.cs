@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Data.SQLite;
+using System.Threading;
 
 namespace FinxDB.Sqlite
 {
@@ -52,10 +53,20 @@ namespace FinxDB.Sqlite
         public override void Close() => Inner.Close();
 
         /// <summary>
-        /// A deferred transaction: it locks the file at its first write, so that another connection may still read in between, as
-        /// the code does inside a transaction through a context of its own (SQL Server locks rows, SQLite the whole file).
+        /// A transaction locks the file for writing at its start (BEGIN IMMEDIATE), so that transactions at the same time (the
+        /// scheduler's jobs) wait for each other and go on: a deferred one that has read can't wait for the lock at its first write
+        /// (SQLITE_BUSY: the writer's commit waits for its read lock), and both fail after the 30-s timeout (SQL Server locks rows,
+        /// SQLite the whole file). One begun inside the call's own open transaction, where the code reads through a context of its
+        /// own, is deferred: it locks the file at its first write, so that those reads don't wait for the call's own lock.
         /// </summary>
-        protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => new FinxSqliteTransaction(this, Inner.BeginTransaction(true));
+        protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
+        {
+            bool inside = FinxSqliteTransaction.Current.Value?.Open == true;
+            var transaction = new FinxSqliteTransaction(this, Inner.BeginTransaction(inside));
+            if (!inside)
+                FinxSqliteTransaction.Current.Value = transaction;
+            return transaction;
+        }
 
         protected override DbCommand CreateDbCommand() => new FinxSqliteCommand { Connection = this };
 
@@ -70,8 +81,11 @@ namespace FinxDB.Sqlite
     /// <summary>A SQLite transaction that names the FinxSqliteConnection as its connection.</summary>
     public sealed class FinxSqliteTransaction : DbTransaction
     {
+        /// <summary>The call's transaction that holds the file's write lock (AsyncLocal: it flows into the call's awaits and tasks).</summary>
+        internal static readonly AsyncLocal<FinxSqliteTransaction> Current = new AsyncLocal<FinxSqliteTransaction>();
         private readonly FinxSqliteConnection connection;
         internal readonly SQLiteTransaction Inner;
+        internal bool Open = true;
 
         internal FinxSqliteTransaction(FinxSqliteConnection connection, SQLiteTransaction inner)
         {
@@ -83,14 +97,23 @@ namespace FinxDB.Sqlite
 
         public override IsolationLevel IsolationLevel => Inner.IsolationLevel;
 
-        public override void Commit() => Inner.Commit();
+        public override void Commit()
+        {
+            Inner.Commit();
+            Open = false;
+        }
 
-        public override void Rollback() => Inner.Rollback();
+        public override void Rollback()
+        {
+            Inner.Rollback();
+            Open = false;
+        }
 
         protected override void Dispose(bool disposing)
         {
             if (disposing)
                 Inner.Dispose();
+            Open = false;
             base.Dispose(disposing);
         }
     }
