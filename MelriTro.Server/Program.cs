@@ -53,7 +53,8 @@ namespace MelriTro.Server
             var response = context.Response;
             try
             {
-                var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), context.Request.Url);
+                // The path as the client sent it, as IIS hands it on (the listener's Url has unescaped %5C to a slash).
+                var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), new Uri(context.Request.Url, context.Request.RawUrl));
                 if (context.Request.HasEntityBody)
                 {
                     request.Content = new StreamContent(context.Request.InputStream);
