@@ -478,6 +478,7 @@ namespace Talberen.IntSvr.Server.Services
         public async Task<ServiceResponse<string>> GenerateWsdl(PublishRequestEntity publishEntity)
         {
             logger.LogDebug("Entering");
+            ValidatePublishProperties(publishEntity);
             ServiceResponse<string> serviceResponse = new ServiceResponse<string>();
             serviceResponse.Result = string.Empty;
             
@@ -556,6 +557,7 @@ namespace Talberen.IntSvr.Server.Services
         public async Task<ServiceResponse<PublishResponseEntity>> Publish(PublishRequestEntity publishEntity)
         {
             logger.LogDebug("Entering");
+            ValidatePublishProperties(publishEntity);
             ServiceResponse<PublishResponseEntity> serviceResponse = new ServiceResponse<PublishResponseEntity>();
 
             // Publish changes here
