@@ -43,7 +43,8 @@ namespace MelriTro.UG
     /// <summary>Resource type of application defaults rows written by this service.</summary>
     public enum ResourceType { ApplicationDefaults = 0, UserDefaults = 1 }
 
-    public enum ApplicationDefaultCategory { InfraServicesConfiguration, FR }
+    /// <summary>FR is read as a resource type: the teamspace's own defaults (ResourceType 0, EnumResource.Tenant).</summary>
+    public enum ApplicationDefaultCategory { InfraServicesConfiguration, FR = 0 }
 
     public enum AppDefaultType { SystemWide }
 

@@ -1,7 +1,11 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
+using MelriTro.DAL;
 using MelriTro.DAL.Entities;
+using MelriTro.SharedInfra.Scheduler;
+using Unity;
 using Xunit;
 
 namespace MelriTro.Server.Tests
@@ -48,6 +52,42 @@ namespace MelriTro.Server.Tests
                     var job = db.SchedulerJobDetails.Single();
                     Assert.Equal(new object[] { "AutoRunJobExecutor", item, "CORP\\bob", bob }, new object[] { job.ClassName, job.FileId, job.RunnerUserName, job.CreatedBy });
                 }
+            }
+        }
+
+        /// <summary>The scheduled autorun (WF's Autopost job) reads the teamspace's preferences (its own defaults, resource type 0) and hands
+        /// the run to the integration server, whose refusal (No_Connection_Name) ends the job in Error with the job's message; before, it threw there.</summary>
+        [Fact]
+        public void AutopostJobReadsTheTeamspacesPreferencesAndHandsTheRunToTheIntegrationServer()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = Guid.NewGuid(), solution = Guid.NewGuid(), item;
+                using (var db = finx.Db())
+                {
+                    db.TeamSpace.Add(new TeamSpace { TeamSpaceId = Teamspace, TenantId = Tenant, Name = "Finance", Description = "Finance", SSID = Teamspace, CreatedBy = User, ModifiedBy = User, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
+                    db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = Guid.NewGuid(), TenantId = Tenant, TeamspaceId = Teamspace, ResourceType = 0, Scope = 1, KeyCategory = 3, Key = "preference", CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow,
+                        KeyValue = "<PreferenceModel><MoveToRunCompletedDocLibQuery>" + Guid.Empty + "</MoveToRunCompletedDocLibQuery><MoveToRunCompletedDocLib>" + Guid.Empty + "</MoveToRunCompletedDocLib></PreferenceModel>" });
+                    db.FR_FileInfo_ScriptFiles.Add(new FR_FileInfo_ScriptFiles { ScriptId = Guid.NewGuid(), Version = 1, TeamspaceId = Teamspace, TenantId = Tenant, StoreId = library, FileName = "Vendor upload", ScriptType = 102, IsLatest = true, SSID = Guid.NewGuid() });
+                    db.SaveChanges();
+                }
+                Call(finx, HttpMethod.Post, "api/v1/fr/library/" + library + "/solutions/" + solution + "/syncsubmit", "{\"FormExcelId\":\"" + solution + "\",\"FormXML\":\"<my:myFields xmlns:my='urn:my'/>\","
+                    + "\"FormDescription\":\"Acme\",\"SolutionName\":\"Vendor upload\",\"isNewDataItem\":true,\"Title\":\"Vendor 1000\",\"SupportingFiles\":[]}");
+                using (var db = finx.Db())
+                    item = db.FR_FileInfo_DataFiles.Single().DataFileID;
+                Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"Autopost\",\"MetaData\":\"<Plugin Name='Autopost' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins.AutopostPlugin' />\"}");
+                string procDef = Deployed(finx, library, solution, Solution.Replace("Name='Rename' Tag='2' Type='Action' PlugInName='Rename'", "Name='Autopost' Tag='2' Type='Action' PlugInName='Autopost' Participant='Originator'"));
+                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Vendor 1000\"}").Content.ReadAsStringAsync().Result);
+                // The scheduler engine, as its timer runs it each minute, until the job has run.
+                var scheduler = ((IUnityContainer)finx.Server.Configuration.DependencyResolver.GetService(typeof(IUnityContainer))).Resolve<ISchedulerManager>();
+                SchedulerJobDetails job = null;
+                for (int i = 0; i < 60 && (job == null || job.Status <= (byte)DBJobStatus.InProgress); i++, Thread.Sleep(500))
+                {
+                    scheduler.Execute().Wait();
+                    using (var db = finx.Db())
+                        job = db.SchedulerJobDetails.Single();
+                }
+                Assert.Equal(new object[] { (byte)DBJobStatus.Error, "Job_Completed_Successfully" }, new object[] { job.Status, job.Comments });
             }
         }
     }
