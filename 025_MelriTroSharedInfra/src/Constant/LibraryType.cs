@@ -27,10 +27,10 @@ namespace MelriTro.SharedInfra.Constant
         Validations = 110,
         ValidationFolders = 111,
         ScriptFolders = 112,
-        ILC = 113,
+        ILC = DataFile,
         Libraries = 114,
         ProcessCaptureDrafts = 115,
-        RenameProcess = 116,
+        RenameProcess = DataFile,
         SharePoint = 117,
         Task = 118,
         TaskLibrary = 119
