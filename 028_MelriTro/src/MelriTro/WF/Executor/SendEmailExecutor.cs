@@ -117,9 +117,9 @@ namespace MelriTro.WF.Executor
             finxContext.LoggedInUserId = jobModel.CreatedBy;
             JobDetail jobDetails = new JobDetail();
 
-            // Indexing a key that is absent from the JSON throws KeyNotFoundException here,
-            // outside the try below, so the job fails without returning a response. A null value
-            // only skips that setting.
+            // The plug-in writes IncludeAttachments, FormView and Format only with includeitem, and
+            // LinkToDataFile and AttachmentAsDataFile only with includedatafile: an absent or null
+            // value only skips that setting.
             jobAruguments = JsonConvert.DeserializeObject<Dictionary<object, object>>(jobModel.JobData["SendEmailData"].ToString());
 
             //taking the required parameters from jobArguments
@@ -168,23 +168,23 @@ namespace MelriTro.WF.Executor
             {
                 DataFileId = new Guid(jobAruguments["ItemId"].ToString());
             }
-            if (jobAruguments["IncludeAttachments"] != null)
+            if (jobAruguments.ContainsKey("IncludeAttachments") && jobAruguments["IncludeAttachments"] != null)
             {
                 IncludeAttachments = Convert.ToBoolean(jobAruguments["IncludeAttachments"].ToString());
             }
-            if (jobAruguments["FormView"] != null)
+            if (jobAruguments.ContainsKey("FormView") && jobAruguments["FormView"] != null)
             {
                 FormView = jobAruguments["FormView"].ToString();
             }
-            if (jobAruguments["Format"] != null)
+            if (jobAruguments.ContainsKey("Format") && jobAruguments["Format"] != null)
             {
                 Format = jobAruguments["Format"].ToString();
             }
-            if (jobAruguments["LinkToDataFile"] != null)
+            if (jobAruguments.ContainsKey("LinkToDataFile") && jobAruguments["LinkToDataFile"] != null)
             {
                 LinkToDataFile = Convert.ToBoolean(jobAruguments["LinkToDataFile"].ToString());
             }
-            if (jobAruguments["AttachmentAsDataFile"] != null)
+            if (jobAruguments.ContainsKey("AttachmentAsDataFile") && jobAruguments["AttachmentAsDataFile"] != null)
             {
                 AttachmentAsDataFile = Convert.ToBoolean(jobAruguments["AttachmentAsDataFile"].ToString());
             }
