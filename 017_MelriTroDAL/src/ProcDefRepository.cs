@@ -96,7 +96,7 @@ namespace MelriTro.DAL
         public ProcDef GetProcessDefinationByName(Guid TenantId, string teamspaceName, string libraryName, string Name)
         {
             return (from proc in pp.ProcDef.Where(x => x.TenantId == TenantId && x.Name == Name)
-                    join pkg in pp.FR_FileInfo_ComposerPkg.Where(x => x.IsLatest) on proc.SolutionId equals pkg.ComposerPkgID
+                    join pkg in pp.FR_FileInfo_ComposerPkg.Where(x => x.IsLatest) on proc.SolutionId equals pkg.ExcelSolutionId.Value
                     join lib in pp.FrLibraries.Where(x => x.Name == libraryName) on pkg.LibraryId equals lib.id
                     join ts in pp.TeamSpace.Where(x => x.Name == teamspaceName) on pkg.TeamspaceID equals ts.TeamSpaceId
                     orderby proc.Version descending

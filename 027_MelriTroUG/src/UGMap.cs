@@ -57,6 +57,7 @@ namespace MelriTro.UG
                 cfg.CreateMap<User, UpdateUserModel>();
                 cfg.CreateMap<User, UsersForRoleModel>();
                 cfg.CreateMap<UserModel, UsersForRoleModel>();
+                cfg.CreateMap<UsersForPermission, UsersForRoleModel>();
                 cfg.CreateMap<CreateUserModel, User>();
                 cfg.CreateMap<UsersForPermission, UserAuthModel>();
                 cfg.CreateMap<CreatePolicyModel, Policy>();
