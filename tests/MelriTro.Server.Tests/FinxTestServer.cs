@@ -54,6 +54,8 @@ namespace MelriTro.Server.Tests
             AppDomain.CurrentDomain.SetData("DataDirectory", Folder);
             using (var db = new FinxDbContext())
                 db.Database.Initialize(true);
+            // WFPluginFactory keeps the plug-ins it reads at a server's first action in a static list; each test's server starts without it, as a started exe does.
+            typeof(MelriTro.Plugins.WFPluginFactory).GetField("_plugins", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Server = Program.CreateServer(Address);
         }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -28,8 +27,6 @@ namespace MelriTro.Server.Tests
         /// </summary>
         private static Guid LaunchedAction(FinxTestServer finx, Guid library, string plugin, string className, string arguments, string title)
         {
-            // WFPluginFactory keeps the plug-ins it reads at a server's first action in a static list; each test's server starts without it, as a started exe does.
-            typeof(MelriTro.Plugins.WFPluginFactory).GetField("_plugins", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"" + plugin + "\",\"MetaData\":\"<Plugin Name='" + plugin
                 + "' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins." + className + "' />\"}").StatusCode);
             // The solution file, named after the plug-in, uploaded and deployed.
