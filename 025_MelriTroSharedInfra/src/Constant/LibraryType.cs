@@ -27,10 +27,8 @@ namespace MelriTro.SharedInfra.Constant
         Validations = 110,
         ValidationFolders = 111,
         ScriptFolders = 112,
-        ILC = DataFile,
         Libraries = 114,
         ProcessCaptureDrafts = 115,
-        RenameProcess = DataFile,
         SharePoint = 117,
         Task = 118,
         TaskLibrary = 119

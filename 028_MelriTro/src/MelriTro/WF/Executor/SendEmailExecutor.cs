@@ -396,7 +396,7 @@ namespace MelriTro.WF.Executor
                             SharedInfra.Models.MailAttachment mail = new MailAttachment();
                             mail.FileId = DataFileId;
                             mail.StoreId = ScriptId;
-                            mail.LibraryType = LibraryType.ILC;
+                            mail.LibraryType = LibraryType.DataFile;
 
                             em.Attachments = new MelriTro.SharedInfra.Models.MailAttachment[] { mail };
                             em.EmailType = this.BodyFormat;
@@ -421,7 +421,7 @@ namespace MelriTro.WF.Executor
                             SharedInfra.Models.MailAttachment mail = new MailAttachment();
                             mail.FileId = DataFileId;
                             mail.StoreId = ScriptId;
-                            mail.LibraryType = LibraryType.ILC;
+                            mail.LibraryType = LibraryType.DataFile;
 
                             em.Attachments = new MelriTro.SharedInfra.Models.MailAttachment[] { mail };
                             em.EmailType = this.BodyFormat;
