@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
+using MelriTro.Scheduler;
 using MelriTro.SharedInfra.Scheduler;
 using Unity;
 using Xunit;
@@ -83,7 +84,7 @@ namespace MelriTro.Server.Tests
                 SchedulerJobDetails job = null;
                 for (int i = 0; i < 60 && (job == null || job.Status <= (byte)DBJobStatus.InProgress); i++, Thread.Sleep(500))
                 {
-                    scheduler.Execute().Wait();
+                    ((SchedulerManager)scheduler).PickAndExecuteJobs().Wait();
                     using (var db = finx.Db())
                         job = db.SchedulerJobDetails.Single();
                 }

@@ -25,6 +25,9 @@ namespace MelriTro.Server.Tests
     /// Use: <c>using (var finx = new FinxTestServer()) { using (var db = finx.Db()) { db.User.Add(...); db.SaveChanges(); }
     /// var answer = finx.Send(HttpMethod.Post, "api/v1/ug/auth/login", "CORP\\alice", new StringContent("{...}", Encoding.UTF8, "application/json")); }</c>
     /// Send's user goes as a Basic Authorization header (the host's Windows sign-in); null sends none.
+    /// Each server starts the scheduler's minute timer (023 WebTrigger), which outlives its test and then reads the current test's FinxDB
+    /// (|DataDirectory|) through its disposed container, holding the static running flag that Execute checks: a test runs the scheduler's
+    /// pass itself (SchedulerManager.PickAndExecuteJobs).
     /// </summary>
     public sealed class FinxTestServer : IDisposable
     {

@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
+using MelriTro.Scheduler;
 using MelriTro.SharedInfra.Scheduler;
 using Unity;
 using Xunit;
@@ -41,7 +42,7 @@ namespace MelriTro.Server.Tests
         {
             for (int i = 0; ; i++)
             {
-                Container(finx).Resolve<ISchedulerManager>().Execute().Wait();
+                ((SchedulerManager)Container(finx).Resolve<ISchedulerManager>()).PickAndExecuteJobs().Wait();
                 using (var db = finx.Db())
                 {
                     var row = db.SchedulerJobDetails.AsEnumerable().SingleOrDefault(job);

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
+using MelriTro.Scheduler;
 using MelriTro.SharedInfra.Scheduler;
 using Unity;
 using Xunit;
@@ -31,7 +32,7 @@ namespace MelriTro.Server.Tests
                     // The scheduler's pass (what its timer does each minute), until no job is due or running.
                     for (int i = 0; i < 60 && db.SchedulerJobDetails.Any(j => j.Status == (byte)DBJobStatus.Created || j.Status == (byte)DBJobStatus.InProgress); i++)
                     {
-                        scheduler.Execute().Wait();
+                        ((SchedulerManager)scheduler).PickAndExecuteJobs().Wait();
                         Thread.Sleep(500);
                     }
                     Assert.Equal(Enumerable.Repeat((byte?)DBJobStatus.Completed, 8), db.SchedulerJobDetails.Select(j => j.Status).ToList());

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
+using MelriTro.Scheduler;
 using MelriTro.SharedInfra.Scheduler;
 using Unity;
 using Xunit;
@@ -54,7 +55,7 @@ namespace MelriTro.Server.Tests
             var scheduler = ((IUnityContainer)finx.Server.Configuration.DependencyResolver.GetService(typeof(IUnityContainer))).Resolve<ISchedulerManager>();
             for (int i = 0; ; i++)
             {
-                scheduler.Execute().Wait();
+                ((SchedulerManager)scheduler).PickAndExecuteJobs().Wait();
                 using (var db = finx.Db())
                 {
                     byte? status = db.SchedulerJobDetails.Single().Status;
@@ -127,7 +128,7 @@ namespace MelriTro.Server.Tests
                     // The tenant's outgoing mail settings, which 018's EmailService reads (the plug-in's server is the host).
                     foreach (var setting in new[] { ("OutgoingMailServerType", "SMTP"), ("OutgoingMailServerSettings", "{\"Host\":\"127.0.0.1\",\"Port\":\"" + smtp.Port
                         + "\",\"EnableSSL\":\"false\",\"UseDefaultCredentials\":\"false\",\"Username\":\"finx\",\"Password\":\"secret\"}") })
-                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = Guid.NewGuid(), TenantId = Tenant, ResourceType = 2, Scope = 4, KeyCategory = 6,
+                        db.ApplicationDefaults.Add(new ApplicationDefaults { ApplicationDefaultsId = Guid.NewGuid(), TenantId = Tenant, ResourceType = 2, Scope = 0, KeyCategory = 6,
                             Key = setting.Item1, KeyValue = setting.Item2, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow });
                     db.SaveChanges();
                 }
