@@ -445,8 +445,9 @@ FROM temp."MasterEmailTemplateConfig" WHERE NOT "IsDeleted";
 -- Owner for the admins and each named group's library role); its thirteen policies (query policies type 2, the others 1;
 -- non-production on server type 0); the tenant's master mail templates of application type @UserApp; its own defaults, which
 -- 027 reads and updates as rows that exist (ApplicationDefaults of ResourceType 0, Scope 1 Teamspace, KeyCategory 3: preference,
--- ClientFeatureDefaults, systemusage, authorizationfields, devproflevel), each the text FinxSerializer writes for a new object of
--- the type its readers take (PreferenceModel, GetClientFeature, GetSystemUsage, GetAuthorizationField, GetdevProflevel).
+-- ClientFeatureDefaults, systemusage, authorizationfields, devproflevel), each the key's master value (ApplicationMaster: the text
+-- FinxSerializer writes for a new object of the type its readers take: PreferenceModel, GetClientFeature, GetSystemUsage,
+-- GetAuthorizationField, GetdevProflevel).
 -- TeamSpaceRepository.CreateTeamspace, POST api/v1/ug/Teamspaces (the service reads the teamspace back by its trimmed
 -- name). @WorkflowPkgPath and @ProficiencyLevel name nothing that FinxDB holds here.
 INSERT INTO "UG_TeamSpace" ("TeamSpaceId", "Name", "Description", "CreatedBy", "CreatedDate", "ModifiedBy", "ModifiedDate", "State", "TenantId", "SSID", "Type", "LanguageId")
@@ -495,68 +496,8 @@ SELECT newid(), m."Name", m."CodeName", m."Value", m."LanguageId", m."State", m.
 FROM "MasterMailTemplateConfiguration" m JOIN "UG_TeamSpace" t ON t."TenantId" = m."TenantId" AND t."Name" = trim(@Teamspacename) AND t."State" = 0
 WHERE m."TenantId" = @TenantId AND m."AppType" = @UserApp;
 INSERT INTO "ApplicationDefaults" ("ApplicationDefaultsId", "TenantId", "TeamspaceId", "ResourceType", "Scope", "KeyCategory", "Key", "KeyValue", "CreatedDate", "ModifiedDate")
-SELECT newid(), t."TenantId", t."TeamSpaceId", 0, 1, 3, k."column1", k."column2", datetime('now'), datetime('now')
-FROM "UG_TeamSpace" t, (VALUES ('preference', '<?xml version="1.0" encoding="utf-16"?>
-<PreferenceModel xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance">
-  <QueryPreferenceId>0</QueryPreferenceId>
-  <MoveToRunCompletedDocLibQuery>00000000-0000-0000-0000-000000000000</MoveToRunCompletedDocLibQuery>
-  <AllowDesktopScheduling_Excel>false</AllowDesktopScheduling_Excel>
-  <AllowDesktopScheduling_Xml>false</AllowDesktopScheduling_Xml>
-  <AllowDesktopScheduling_Access>false</AllowDesktopScheduling_Access>
-  <AllowDesktopScheduling_Text>false</AllowDesktopScheduling_Text>
-  <AppPool>false</AppPool>
-  <SystemAccount>false</SystemAccount>
-  <Password>false</Password>
-  <SQLAuthenticationType>false</SQLAuthenticationType>
-  <FoundationPreferenceId>0</FoundationPreferenceId>
-  <GenSavetoCENTRAL>false</GenSavetoCENTRAL>
-  <GenEnableItemLevelPermissions>false</GenEnableItemLevelPermissions>
-  <GenAllowSelfApprovalonTRANSACTIONScripts>false</GenAllowSelfApprovalonTRANSACTIONScripts>
-  <GenAllowSelfApprovalonQUERYScripts>false</GenAllowSelfApprovalonQUERYScripts>
-  <GenQueryScriptApproval>false</GenQueryScriptApproval>
-  <GenTransactionWorkflowrequired>false</GenTransactionWorkflowrequired>
-  <GenRunTransactionScriptswitherrors>false</GenRunTransactionScriptswitherrors>
-  <GenRunTransactionScriptreasonrequired>false</GenRunTransactionScriptreasonrequired>
-  <GenAllowRevisionofDataTemplates>false</GenAllowRevisionofDataTemplates>
-  <GenControlVersionofDataTemplates>false</GenControlVersionofDataTemplates>
-  <GenCentralizedDataDictionaryUsage>false</GenCentralizedDataDictionaryUsage>
-  <GenEnableAdaptiveQueryThrottling>false</GenEnableAdaptiveQueryThrottling>
-  <GenAllowUsertoManagestringPaddingofCriteria>false</GenAllowUsertoManagestringPaddingofCriteria>
-  <GenPropertyPromotion>false</GenPropertyPromotion>
-  <GenAutorunSuccessEmail>false</GenAutorunSuccessEmail>
-  <GenAutorunFailureEmail>false</GenAutorunFailureEmail>
-  <GenReferenceDataEmail>false</GenReferenceDataEmail>
-  <GenAllowScheduleWithChangedSettings>false</GenAllowScheduleWithChangedSettings>
-  <GenRestrictGuiFileOnServer>false</GenRestrictGuiFileOnServer>
-  <GenSolutionPackageApproval>false</GenSolutionPackageApproval>
-  <RemoveCentralWorkflows>false</RemoveCentralWorkflows>
-  <RequireRejectionReasonForQueryScript>false</RequireRejectionReasonForQueryScript>
-  <RequireRejectionReasonForTransactionScript>false</RequireRejectionReasonForTransactionScript>
-  <RequireRejectionReasonForTransactionDataFile>false</RequireRejectionReasonForTransactionDataFile>
-  <AllowDesktopScheduling>false</AllowDesktopScheduling>
-  <TransactionPreferenceId>0</TransactionPreferenceId>
-  <ReviewProcess>0</ReviewProcess>
-  <MoveOnErrorWhilePosting>false</MoveOnErrorWhilePosting>
-  <MoveOnErrorOccured>false</MoveOnErrorOccured>
-  <MoveOnJobCancelled>false</MoveOnJobCancelled>
-  <MoveOnServerError>false</MoveOnServerError>
-  <MoveOnCompleted>false</MoveOnCompleted>
-  <MoveToRunCompletedDocLib>00000000-0000-0000-0000-000000000000</MoveToRunCompletedDocLib>
-  <ReviewerCreator>false</ReviewerCreator>
-  <SystemAccountAutorun>false</SystemAccountAutorun>
-  <Autorun>false</Autorun>
-  <ManualRun>false</ManualRun>
-  <RunDeveloperDefined>false</RunDeveloperDefined>
-  <QueryOutputToSqlServer>false</QueryOutputToSqlServer>
-</PreferenceModel>'),
-  ('ClientFeatureDefaults', '<?xml version="1.0" encoding="utf-16"?>
-<root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />'),
-  ('systemusage', '<?xml version="1.0" encoding="utf-16"?>
-<Root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />'),
-  ('authorizationfields', '<?xml version="1.0" encoding="utf-16"?>
-<Root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />'),
-  ('devproflevel', '<?xml version="1.0" encoding="utf-16"?>
-<Root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />')) k
+SELECT newid(), t."TenantId", t."TeamSpaceId", 0, 1, 3, m."Key", m."Value", datetime('now'), datetime('now')
+FROM "UG_TeamSpace" t JOIN "ApplicationMaster" m ON m."Key" IN ('preference', 'ClientFeatureDefaults', 'systemusage', 'authorizationfields', 'devproflevel')
 WHERE t."TenantId" = @TenantId AND t."Name" = trim(@Teamspacename) AND t."State" = 0;
 
 -- PROCEDURE CreateTenant
@@ -635,66 +576,6 @@ SELECT newid(), m."Name", m."CodeName", m."Value", m."LanguageId", m."State", m.
 FROM "MasterMailTemplateConfiguration" m JOIN "UG_TeamSpace" t ON t."TenantId" = m."TenantId" AND t."Type" = CASE m."AppType" WHEN 0 THEN 0 ELSE 2 END
 WHERE m."TenantId" = @TenantId AND m."AppType" IN (0, 1);
 INSERT INTO "ApplicationDefaults" ("ApplicationDefaultsId", "TenantId", "TeamspaceId", "ResourceType", "Scope", "KeyCategory", "Key", "KeyValue", "CreatedDate", "ModifiedDate")
-SELECT newid(), t."TenantId", t."TeamSpaceId", 0, 1, 3, k."column1", k."column2", @serverDateTime, @serverDateTime
-FROM "UG_TeamSpace" t, (VALUES ('preference', '<?xml version="1.0" encoding="utf-16"?>
-<PreferenceModel xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance">
-  <QueryPreferenceId>0</QueryPreferenceId>
-  <MoveToRunCompletedDocLibQuery>00000000-0000-0000-0000-000000000000</MoveToRunCompletedDocLibQuery>
-  <AllowDesktopScheduling_Excel>false</AllowDesktopScheduling_Excel>
-  <AllowDesktopScheduling_Xml>false</AllowDesktopScheduling_Xml>
-  <AllowDesktopScheduling_Access>false</AllowDesktopScheduling_Access>
-  <AllowDesktopScheduling_Text>false</AllowDesktopScheduling_Text>
-  <AppPool>false</AppPool>
-  <SystemAccount>false</SystemAccount>
-  <Password>false</Password>
-  <SQLAuthenticationType>false</SQLAuthenticationType>
-  <FoundationPreferenceId>0</FoundationPreferenceId>
-  <GenSavetoCENTRAL>false</GenSavetoCENTRAL>
-  <GenEnableItemLevelPermissions>false</GenEnableItemLevelPermissions>
-  <GenAllowSelfApprovalonTRANSACTIONScripts>false</GenAllowSelfApprovalonTRANSACTIONScripts>
-  <GenAllowSelfApprovalonQUERYScripts>false</GenAllowSelfApprovalonQUERYScripts>
-  <GenQueryScriptApproval>false</GenQueryScriptApproval>
-  <GenTransactionWorkflowrequired>false</GenTransactionWorkflowrequired>
-  <GenRunTransactionScriptswitherrors>false</GenRunTransactionScriptswitherrors>
-  <GenRunTransactionScriptreasonrequired>false</GenRunTransactionScriptreasonrequired>
-  <GenAllowRevisionofDataTemplates>false</GenAllowRevisionofDataTemplates>
-  <GenControlVersionofDataTemplates>false</GenControlVersionofDataTemplates>
-  <GenCentralizedDataDictionaryUsage>false</GenCentralizedDataDictionaryUsage>
-  <GenEnableAdaptiveQueryThrottling>false</GenEnableAdaptiveQueryThrottling>
-  <GenAllowUsertoManagestringPaddingofCriteria>false</GenAllowUsertoManagestringPaddingofCriteria>
-  <GenPropertyPromotion>false</GenPropertyPromotion>
-  <GenAutorunSuccessEmail>false</GenAutorunSuccessEmail>
-  <GenAutorunFailureEmail>false</GenAutorunFailureEmail>
-  <GenReferenceDataEmail>false</GenReferenceDataEmail>
-  <GenAllowScheduleWithChangedSettings>false</GenAllowScheduleWithChangedSettings>
-  <GenRestrictGuiFileOnServer>false</GenRestrictGuiFileOnServer>
-  <GenSolutionPackageApproval>false</GenSolutionPackageApproval>
-  <RemoveCentralWorkflows>false</RemoveCentralWorkflows>
-  <RequireRejectionReasonForQueryScript>false</RequireRejectionReasonForQueryScript>
-  <RequireRejectionReasonForTransactionScript>false</RequireRejectionReasonForTransactionScript>
-  <RequireRejectionReasonForTransactionDataFile>false</RequireRejectionReasonForTransactionDataFile>
-  <AllowDesktopScheduling>false</AllowDesktopScheduling>
-  <TransactionPreferenceId>0</TransactionPreferenceId>
-  <ReviewProcess>0</ReviewProcess>
-  <MoveOnErrorWhilePosting>false</MoveOnErrorWhilePosting>
-  <MoveOnErrorOccured>false</MoveOnErrorOccured>
-  <MoveOnJobCancelled>false</MoveOnJobCancelled>
-  <MoveOnServerError>false</MoveOnServerError>
-  <MoveOnCompleted>false</MoveOnCompleted>
-  <MoveToRunCompletedDocLib>00000000-0000-0000-0000-000000000000</MoveToRunCompletedDocLib>
-  <ReviewerCreator>false</ReviewerCreator>
-  <SystemAccountAutorun>false</SystemAccountAutorun>
-  <Autorun>false</Autorun>
-  <ManualRun>false</ManualRun>
-  <RunDeveloperDefined>false</RunDeveloperDefined>
-  <QueryOutputToSqlServer>false</QueryOutputToSqlServer>
-</PreferenceModel>'),
-  ('ClientFeatureDefaults', '<?xml version="1.0" encoding="utf-16"?>
-<root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />'),
-  ('systemusage', '<?xml version="1.0" encoding="utf-16"?>
-<Root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />'),
-  ('authorizationfields', '<?xml version="1.0" encoding="utf-16"?>
-<Root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />'),
-  ('devproflevel', '<?xml version="1.0" encoding="utf-16"?>
-<Root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />')) k
+SELECT newid(), t."TenantId", t."TeamSpaceId", 0, 1, 3, m."Key", m."Value", @serverDateTime, @serverDateTime
+FROM "UG_TeamSpace" t JOIN "ApplicationMaster" m ON m."Key" IN ('preference', 'ClientFeatureDefaults', 'systemusage', 'authorizationfields', 'devproflevel')
 WHERE t."TenantId" = @TenantId;

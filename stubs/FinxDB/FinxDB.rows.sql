@@ -71,3 +71,67 @@ INSERT INTO "ApplicationMaster" ("Key", "Value") VALUES ('CompanyBranding', '{}'
 INSERT INTO "TimeZone" ("TimeZoneId", "TimeZoneValue", "UtcTimeOffset") VALUES (1, '(UTC) Coordinated Universal Time', 0);
 INSERT INTO "Locales" ("LocaleId", "LocaleValue", "LocaleCode", "ShortDate", "LongDate", "ShortTime", "LongTime", "Number_DecimalSymbol",
   "ListSeparator", "ThousandSeparator") VALUES (1, 'English (United States)', 'en-US', 'M/d/yyyy', 'dddd, MMMM d, yyyy', 'h:mm tt', 'h:mm:ss tt', '.', ',', ',');
+-- ==== UG (issue 42) ====
+-- The master values of a new teamspace's own defaults, which CreateTeamspace and CreateTenant copy to each teamspace they make:
+-- what FinxSerializer writes for a new, empty object of the type each reader takes.
+INSERT INTO "ApplicationMaster" ("Key", "Value") VALUES ('preference', '<?xml version="1.0" encoding="utf-16"?>
+<PreferenceModel xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance">
+  <QueryPreferenceId>0</QueryPreferenceId>
+  <MoveToRunCompletedDocLibQuery>00000000-0000-0000-0000-000000000000</MoveToRunCompletedDocLibQuery>
+  <AllowDesktopScheduling_Excel>false</AllowDesktopScheduling_Excel>
+  <AllowDesktopScheduling_Xml>false</AllowDesktopScheduling_Xml>
+  <AllowDesktopScheduling_Access>false</AllowDesktopScheduling_Access>
+  <AllowDesktopScheduling_Text>false</AllowDesktopScheduling_Text>
+  <AppPool>false</AppPool>
+  <SystemAccount>false</SystemAccount>
+  <Password>false</Password>
+  <SQLAuthenticationType>false</SQLAuthenticationType>
+  <FoundationPreferenceId>0</FoundationPreferenceId>
+  <GenSavetoCENTRAL>false</GenSavetoCENTRAL>
+  <GenEnableItemLevelPermissions>false</GenEnableItemLevelPermissions>
+  <GenAllowSelfApprovalonTRANSACTIONScripts>false</GenAllowSelfApprovalonTRANSACTIONScripts>
+  <GenAllowSelfApprovalonQUERYScripts>false</GenAllowSelfApprovalonQUERYScripts>
+  <GenQueryScriptApproval>false</GenQueryScriptApproval>
+  <GenTransactionWorkflowrequired>false</GenTransactionWorkflowrequired>
+  <GenRunTransactionScriptswitherrors>false</GenRunTransactionScriptswitherrors>
+  <GenRunTransactionScriptreasonrequired>false</GenRunTransactionScriptreasonrequired>
+  <GenAllowRevisionofDataTemplates>false</GenAllowRevisionofDataTemplates>
+  <GenControlVersionofDataTemplates>false</GenControlVersionofDataTemplates>
+  <GenCentralizedDataDictionaryUsage>false</GenCentralizedDataDictionaryUsage>
+  <GenEnableAdaptiveQueryThrottling>false</GenEnableAdaptiveQueryThrottling>
+  <GenAllowUsertoManagestringPaddingofCriteria>false</GenAllowUsertoManagestringPaddingofCriteria>
+  <GenPropertyPromotion>false</GenPropertyPromotion>
+  <GenAutorunSuccessEmail>false</GenAutorunSuccessEmail>
+  <GenAutorunFailureEmail>false</GenAutorunFailureEmail>
+  <GenReferenceDataEmail>false</GenReferenceDataEmail>
+  <GenAllowScheduleWithChangedSettings>false</GenAllowScheduleWithChangedSettings>
+  <GenRestrictGuiFileOnServer>false</GenRestrictGuiFileOnServer>
+  <GenSolutionPackageApproval>false</GenSolutionPackageApproval>
+  <RemoveCentralWorkflows>false</RemoveCentralWorkflows>
+  <RequireRejectionReasonForQueryScript>false</RequireRejectionReasonForQueryScript>
+  <RequireRejectionReasonForTransactionScript>false</RequireRejectionReasonForTransactionScript>
+  <RequireRejectionReasonForTransactionDataFile>false</RequireRejectionReasonForTransactionDataFile>
+  <AllowDesktopScheduling>false</AllowDesktopScheduling>
+  <TransactionPreferenceId>0</TransactionPreferenceId>
+  <ReviewProcess>0</ReviewProcess>
+  <MoveOnErrorWhilePosting>false</MoveOnErrorWhilePosting>
+  <MoveOnErrorOccured>false</MoveOnErrorOccured>
+  <MoveOnJobCancelled>false</MoveOnJobCancelled>
+  <MoveOnServerError>false</MoveOnServerError>
+  <MoveOnCompleted>false</MoveOnCompleted>
+  <MoveToRunCompletedDocLib>00000000-0000-0000-0000-000000000000</MoveToRunCompletedDocLib>
+  <ReviewerCreator>false</ReviewerCreator>
+  <SystemAccountAutorun>false</SystemAccountAutorun>
+  <Autorun>false</Autorun>
+  <ManualRun>false</ManualRun>
+  <RunDeveloperDefined>false</RunDeveloperDefined>
+  <QueryOutputToSqlServer>false</QueryOutputToSqlServer>
+</PreferenceModel>'),
+  ('ClientFeatureDefaults', '<?xml version="1.0" encoding="utf-16"?>
+<root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />'),
+  ('systemusage', '<?xml version="1.0" encoding="utf-16"?>
+<Root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />'),
+  ('authorizationfields', '<?xml version="1.0" encoding="utf-16"?>
+<Root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />'),
+  ('devproflevel', '<?xml version="1.0" encoding="utf-16"?>
+<Root xmlns:xsd="http://www.w3.org/2001/XMLSchema" xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" />');
