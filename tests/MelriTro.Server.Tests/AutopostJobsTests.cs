@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using System.Threading;
 using MelriTro.DAL;
 using MelriTro.DAL.Entities;
-using MelriTro.Scheduler;
 using MelriTro.SharedInfra.Scheduler;
-using Unity;
 using Xunit;
 
 namespace MelriTro.Server.Tests
@@ -79,15 +76,10 @@ namespace MelriTro.Server.Tests
                 Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"Autopost\",\"MetaData\":\"<Plugin Name='Autopost' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins.AutopostPlugin' />\"}");
                 string procDef = Deployed(finx, library, solution, Solution.Replace("Name='Rename' Tag='2' Type='Action' PlugInName='Rename'", "Name='Autopost' Tag='2' Type='Action' PlugInName='Autopost' Participant='Originator'"));
                 Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Vendor 1000\"}").Content.ReadAsStringAsync().Result);
-                // The scheduler engine, as its timer runs it each minute, until the job has run.
-                var scheduler = ((IUnityContainer)finx.Server.Configuration.DependencyResolver.GetService(typeof(IUnityContainer))).Resolve<ISchedulerManager>();
-                SchedulerJobDetails job = null;
-                for (int i = 0; i < 60 && (job == null || job.Status <= (byte)DBJobStatus.InProgress); i++, Thread.Sleep(500))
-                {
-                    ((SchedulerManager)scheduler).PickAndExecuteJobs().Wait();
-                    using (var db = finx.Db())
-                        job = db.SchedulerJobDetails.Single();
-                }
+                ActionJobRun(finx);
+                SchedulerJobDetails job;
+                using (var db = finx.Db())
+                    job = db.SchedulerJobDetails.Single();
                 Assert.Equal(new object[] { (byte)DBJobStatus.Error, "Job_Completed_Successfully" }, new object[] { job.Status, job.Comments });
             }
         }
