@@ -1,5 +1,7 @@
 using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Query;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
@@ -26,9 +28,11 @@ namespace MelriTro.FR.Controllers
         private readonly IFavoritesService favoritesService = null;
         private readonly ISolutionService SolutionService = null;
         private readonly IDataStoreService DataStoreService = null;
+        private readonly IDataDictionaryService DataDictionaryService = null;
 
-        public LibraryOdataController(FinxContext finxContext, ILibraryService libraryService, ITemplateService TemplateService, IDataStoreService DataStoreService, ISolutionService SolutionService, INewDataItemService NewDataItemService, IFavoritesService favoritesService) : base(finxContext)
+        public LibraryOdataController(FinxContext finxContext, ILibraryService libraryService, ITemplateService TemplateService, IDataStoreService DataStoreService, ISolutionService SolutionService, INewDataItemService NewDataItemService, IFavoritesService favoritesService, IDataDictionaryService DataDictionaryService) : base(finxContext)
         {
+            this.DataDictionaryService = DataDictionaryService;
             this.TemplateService = TemplateService;
             this.finxContext = finxContext;
             this.libraryService = libraryService;
@@ -47,6 +51,17 @@ namespace MelriTro.FR.Controllers
         public IQueryable<GetAppTemplate> GetAppTemplate([FromODataUri] short localeId)
         {
             return TemplateService.GetAppTemplate(localeId).Result;
+        }
+
+        /// <summary>
+        /// Get the teamspace's data dictionaries, with the call's OData options passed to the service.
+        /// </summary>
+        [HttpGet]
+        [FinxAuthorization(EnumAuthorization.DataItems)]
+        public async Task<IHttpActionResult> GetDataDictionaryFiles(ODataQueryOptions<DataDictionaryListItem> odataQueryOptions, [FromODataUri] string StoreID)
+        {
+            ServiceResponse<List<object>> serviceResponse = await DataDictionaryService.GetDataDictionaryFiles(finxContext, odataQueryOptions);
+            return Json(serviceResponse.Result);
         }
 
         /// <summary>

@@ -239,7 +239,7 @@ namespace MelriTro.FR.Services
 
             // FirstOrDefaultAsync yields Guid.Empty when no process definition belongs to the
             // solution.
-            Guid procDefId = await _procDefRepository.GetFormSolutionQuery(f => f.SolutionId == solutionId).Select(f => f.ID).FirstOrDefaultAsync();
+            Guid procDefId = await _procDefRepository.GetFormSolutionQuery(f => f.ScriptSolutionId == solutionId).Select(f => f.ID).FirstOrDefaultAsync();
             
             ServiceResponse<FormFile> manifestDataService = await GetFormFilebyProcDefIDAsync(procDefId, "xsf", "manifest");
 
