@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -9,27 +10,37 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// A form item of a solution with a promoted column, and the OData list of the teamspace's data dictionaries (issue 45).
+    /// A form item of a solution with a promoted column, the XslTransformation action on it, and the OData list of the teamspace's data dictionaries (issue 45).
     /// </summary>
     public partial class RepositoryWorkflowJobsTests
     {
         [Fact]
-        public void FormItemOfASolutionWithAPromotedColumnCarriesTheColumnsValue()
+        public void FormItemOfASolutionWithAPromotedColumnCarriesItsValueWhichTheXslTransformationActionWrites()
         {
             using (var finx = WithUser())
             {
                 FrLibrary vendors = AddLibrary(finx, "Vendors", 102);
                 finx.Grant(Tenant, User, vendors.SSID, "Creator");
                 Guid library = vendors.id, solution = Guid.NewGuid();
+                string xsl = Path.Combine(finx.Folder, "order.xsl"), output = Path.Combine(finx.Folder, "order.xml");
+                File.WriteAllText(xsl, "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:template match='/order'><vendor><xsl:value-of select='line'/></vendor></xsl:template></xsl:stylesheet>");
+                Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"XslTransformation\",\"MetaData\":\"<Plugin Name='XslTransformation' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins.XslTransformationPlugin' />\"}").StatusCode);
                 // The promoted column is stored on the solution's script, which the form solution is deployed under.
                 Call(finx, HttpMethod.Post, "api/v1/fr/library/" + library + "/solutions/syncsubmit", "{\"ScriptInfo\":[{\"ScriptType\":\"Solution\",\"Title\":\"Review\",\"Version\":1,\"FileId\":\"" + solution
                     + "\",\"StoreRefId\":\"" + library + "\",\"MultipleScriptType\":\"Single\",\"PublishAsWebService\":false,\"ReviewerId\":\"" + User + "\"}],\"ScriptFiles\":[],\"FileContents\":[]}");
-                Deployed(finx, library, solution, Solution.Replace("</SolutionModel>", "<SolutionPropertyFields>[{'designId':'" + Guid.NewGuid()
-                    + "','type':0,'status':1,'dataType':0,'name':'Lines','maxLength':'50','sync':true}]</SolutionPropertyFields></SolutionModel>"));
-                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/fr/library/" + library + "/solutions/" + solution + "/syncsubmit", "{\"FormExcelId\":\"" + solution
-                    + "\",\"FormXML\":\"<my:myFields xmlns:my='urn:my'><my:Lines>3</my:Lines></my:myFields>\",\"FormDescription\":\"New\",\"SolutionName\":\"Review\",\"isNewDataItem\":true,\"Title\":\"Invoice 1\",\"SupportingFiles\":[]}").Content.ReadAsStringAsync().Result);
+                string procDef = Deployed(finx, library, solution, Solution.Replace("PlugInName='Rename' " + Activity, "PlugInName='XslTransformation' " + Activity.Replace("PlugInArgs=''", "PlugInArgs='xmlcolumn=Lines,xslsite=" + xsl + ",file=" + output + "'"))
+                    .Replace("</SolutionModel>", "<SolutionPropertyFields>[{'designId':'" + Guid.NewGuid() + "','type':0,'status':1,'dataType':0,'name':'Lines','maxLength':'50','sync':true}]</SolutionPropertyFields></SolutionModel>"));
+                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/fr/library/" + library + "/solutions/" + solution + "/syncsubmit", "{\"FormExcelId\":\"" + solution + "\",\"FormXML\":\"<my:myFields xmlns:my='urn:my'>"
+                    + "<my:Lines>&lt;order&gt;&lt;line&gt;20 bolts&lt;/line&gt;&lt;/order&gt;</my:Lines></my:myFields>\",\"FormDescription\":\"New\",\"SolutionName\":\"Review\",\"isNewDataItem\":true,\"Title\":\"Invoice 1\",\"SupportingFiles\":[]}").Content.ReadAsStringAsync().Result);
+                Guid item;
                 using (var db = finx.Db())
-                    Assert.Matches("^\\{\"Lines[A-Za-z0-9]{5}\":\"3\"\\}$", db.FR_FileInfo_DataFiles.Single(f => f.Title == "Invoice 1").PropPromotionValues);
+                {
+                    FR_FileInfo_DataFiles stored = db.FR_FileInfo_DataFiles.Single(f => f.Title == "Invoice 1");
+                    Assert.Matches("^\\{\"Lines[A-Za-z0-9]{5}\":\"<order><line>20 bolts</line></order>\"\\}$", stored.PropPromotionValues);
+                    item = stored.DataFileID;
+                }
+                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Invoice 1\"}").Content.ReadAsStringAsync().Result);
+                Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-8\"?><vendor>20 bolts</vendor>", File.ReadAllText(output));
             }
         }
 
