@@ -311,6 +311,16 @@ namespace Talberen.Common.SapConnectorApi.AutoLogon
                 retString = retString + "<>Normal";
             }
 
+            SapLogonType logonType = (SapLogonType)int.Parse(dr["LogonType"].ToString());
+            if (logonType == SapLogonType.SapAppServerLogon || (logonType == SapLogonType.SapIniLogon && dr["MsgServerAddress"].ToString().Length == 0))
+            {
+                retString = retString + "<>App";
+            }
+            else
+            {
+                retString = retString + "<>Msg";
+            }
+
             retString = retString + "<>" + dr["SNCMode"].ToString() + "<>" +
                                            dr["SNCPartnerName"].ToString() + "<>" +
                                            dr["SNCLib"].ToString() + "<>" +
@@ -780,7 +790,7 @@ namespace Talberen.Common.SapConnectorApi.AutoLogon
                 pstrFileBuffer = Cipher.Decrypt(pstrFileBuffer, McstrALFKey);
 
                 chrPos1 = pstrFileBuffer.IndexOf('ô', (int)0) + 1;
-                chrPos2 = pstrFileBuffer.IndexOf('ó', (int)0) + 1;
+                chrPos2 = pstrFileBuffer.IndexOf('ó', (int)0);
                 string temp = Decrpyt(pstrFileBuffer.Substring(chrPos1, chrPos2 - chrPos1));
                 if (temp.Length > 0)
                 {
@@ -1095,9 +1105,9 @@ namespace Talberen.Common.SapConnectorApi.AutoLogon
                 if (pstrValue.Length > 17)
                 {
                     dr["EPAuthScheme"] = Convert.ToInt32(pstrValue[18]);
-                    sapConnector.EPAuthScheme = (EPAuthScheme)Convert.ToInt32(pstrValue[18]);
+                    EPAuthScheme epAuth = (EPAuthScheme)Convert.ToInt32(pstrValue[18]);
 
-                    if (sapConnector.EPAuthScheme == EPAuthScheme.Siteminder)
+                    if (epAuth == EPAuthScheme.Siteminder)
                     {
                         var sitemindervalue = pstrValue[19];
                         var startIndex = -1;
