@@ -160,7 +160,7 @@ namespace Talberen.Common.SapConnectorApi.AutoLogon
             catch (Exception ex)
             {
                 TalberenLogger.Instance.LogWarning("Error in Cipher for AesCryptoServiceProvider, Decrypt()", ex);
-                decrypt = ex.Message;
+                decrypt = string.Empty;
             }
             finally
             {
@@ -220,7 +220,7 @@ namespace Talberen.Common.SapConnectorApi.AutoLogon
             catch (Exception ex)
             {
                 TalberenLogger.Instance.LogWarning("Error in Cipher for v8, Decrypt()", ex);
-                decrypt = ex.Message;
+                decrypt = string.Empty;
             }
             finally
             {
@@ -272,7 +272,7 @@ namespace Talberen.Common.SapConnectorApi.AutoLogon
             catch (Exception ex)
             {
                 TalberenLogger.Instance.LogWarning("Error in Cipher for v8, Decrypt DES()", ex);
-                decrypt = ex.Message;
+                decrypt = string.Empty;
             }
             finally
             {
