@@ -467,9 +467,9 @@ namespace Talberen.Common.SapConnectorApi
             {
                 strESig = ex.Message;
             }
-            // Only NOT_AUTHORIZED lowers the result. Any other failure, such as an unknown table
-            // or a failed connection, still leaves iResult at 1.
-            if (strESig.Equals("NOT_AUTHORIZED", StringComparison.InvariantCultureIgnoreCase))
+            // Any failure lowers the result: NOT_AUTHORIZED, an unknown table or a failed
+            // connection.
+            if (!string.IsNullOrEmpty(strESig))
             {
                 iResult = 0;
             }
