@@ -6,6 +6,7 @@ namespace Talberen.Common.SapConnectorApi
     internal class SAPContext
     {
         private R3Connection Connection = null;
+        private bool OwnsConnection = false;
          
         /// <summary>
         /// These constructors leave Connection null, so any RFC method called on such an instance
@@ -19,6 +20,7 @@ namespace Talberen.Common.SapConnectorApi
         public SAPContext(string connectionString)
         {
             this.Connection = new R3Connection(connectionString);
+            this.OwnsConnection = true;
         }
 
         /// <summary>
@@ -59,7 +61,9 @@ namespace Talberen.Common.SapConnectorApi
             rfcfELVITROVER.Execute();
             // The version the system returns is cast to int; the value sent is the version the
             // caller expects.
-            return (int)rfcfELVITROVER.Imports["EXPAPPVER"].ParamValue;
+            int intExpAppVer = (int)rfcfELVITROVER.Imports["EXPAPPVER"].ParamValue;
+            if (this.OwnsConnection) { this.Connection.Close(); }
+            return intExpAppVer;
         }
 
         public void RFC_GET_FUNCTION_INTERFACE(string FUNCNAME, // 1. Name of a function module
@@ -72,6 +76,7 @@ namespace Talberen.Common.SapConnectorApi
             // The result is not read; only success or a thrown error from Execute reaches the
             // caller.
             rfcfGetFuncInterface.Execute();
+            if (this.OwnsConnection) { this.Connection.Close(); }
         }
 
         /// <summary>
@@ -116,6 +121,7 @@ namespace Talberen.Common.SapConnectorApi
             rfcfAuthCheck.Exports["VALUE10"].ParamValue = VALUE10;
 
             rfcfAuthCheck.Execute();
+            if (this.OwnsConnection) { this.Connection.Close(); }
         }
 
     }
