@@ -530,7 +530,7 @@ namespace Talberen.Common.SapConnectorApi
                 errorDescription = sysEXcep.Message;
             }
 
-            if (errorDescription.Equals("NOT_AUTHORIZED", StringComparison.InvariantCultureIgnoreCase))
+            if (!string.IsNullOrEmpty(errorDescription))
             {
                 individualAuth = 0;
             }
