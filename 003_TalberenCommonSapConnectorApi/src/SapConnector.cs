@@ -980,6 +980,8 @@ namespace Talberen.Common.SapConnectorApi
 						{
 							return strIniPath;
 						}
+
+						strIniPath = string.Empty;
 					}
 				}
 				catch (Exception ex)
