@@ -168,10 +168,10 @@ namespace Talberen.Common.SapConnectorApi
                         this.msgServerSystemName = IniValues.SAPSystemName;
                         this.msgServerGroup = IniValues.LogonGroup;
                         this.RouterString = IniValues.SAPRouterString;
-                        // Convert.ToInt16 throws on a non-numeric SNCQOP, and that exception
-                        // replaces the original failure. The later block uses TryParse instead and
-                        // gets 0.
-                        this.SNCQop = Convert.ToInt16(IniValues.SNCQOP);
+                        // A non-numeric SNCQOP yields 0, as in the later block.
+                        short fallbackSncQop;
+                        short.TryParse(IniValues.SNCQOP, out fallbackSncQop);
+                        this.SNCQop = fallbackSncQop;
 
                         if (this.msgServerAddress.Length > 0 && this.msgServerGroup.Length > 0)
                         {
