@@ -150,13 +150,14 @@ namespace Talberen.Common.SapConnectorApi.UtilityFiles
                 }
                 else
                 {
-                    // 0x201 is KEY_QUERY_VALUE combined with KEY_WOW64_64KEY, so a 32-bit process
+                    // 0x101 is KEY_QUERY_VALUE combined with KEY_WOW64_64KEY, so a 32-bit process
                     // reads the 64-bit view of the registry rather than the redirected one.
-                    result = RegOpenKeyEx_DllImport(hKey, pstrSubKey, 0, 0x201, out hkRes);
+                    result = RegOpenKeyEx_DllImport(hKey, pstrSubKey, 0, 0x101, out hkRes);
                 }
                 // The first query passes a length of zero, so it only reports the required size in
                 // bytes into length. The second query uses that size to fill the buffer.
                 result = RegQueryValueEx_DllImport(hkRes, pstrKey, 0, out valueType, value, ref length);
+                value.EnsureCapacity((int)(length / 2) + 1);
                 result = RegQueryValueEx_DllImport(hkRes, pstrKey, 0, out valueType, value, ref length);
             }
             catch (Exception exp)
