@@ -88,7 +88,7 @@ namespace Talberen.Common.SapConnectorApi.UtilityFiles
         {
             OperatingSystem osInfo = Environment.OSVersion;
             // WindowsXP is the fallback for any platform or version not matched below, including
-            // NT major versions above 6 and unlisted minor versions.
+            // unlisted minor versions before NT 6.
             OsName osName = OsName.WindowsXP;
             switch (osInfo.Platform)
             {
@@ -150,7 +150,13 @@ namespace Talberen.Common.SapConnectorApi.UtilityFiles
                                 {
                                     osName = OsName.Windows7;
                                 }
-                                else if (osInfo.Version.Minor == 2)
+                                else if (osInfo.Version.Minor >= 2)
+                                {
+                                    osName = OsName.Windows8;
+                                }
+                                break;
+                            default:
+                                if (osInfo.Version.Major > 6)
                                 {
                                     osName = OsName.Windows8;
                                 }
