@@ -687,7 +687,7 @@ namespace Talberen.Core.ClientData
         {
             ReferenceDataField rowsourcefield = new ReferenceDataField();
             rowsourcefield.FieldDataType = objField.GetValueOfAttribute<string>("FieldDataType");
-            rowsourcefield.FieldDescription = objField.GetValueOfAttribute<string>("Description");
+            rowsourcefield.FieldDescription = objField.Attribute("FieldDescription") != null ? objField.GetValueOfAttribute<string>("FieldDescription") : objField.GetValueOfAttribute<string>("Description");
             rowsourcefield.FieldLength = objField.GetValueOfAttribute<int>("FieldLength");
             rowsourcefield.FieldName = objField.GetValueOfAttribute<string>("FieldName");
             rowsourcefield.FieldType = objField.GetValueOfAttribute<ReferenceDataFieldTypes>("FieldType");
