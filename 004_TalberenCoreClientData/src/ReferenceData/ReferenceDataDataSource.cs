@@ -115,8 +115,8 @@ namespace Talberen.Core.ClientData.ReferenceData
                     rt.Type.Equals(this.Type) &&
                     (
                         (string.IsNullOrEmpty(rt.FileName) && string.IsNullOrEmpty(this.FileName)) ||
-                        Path.GetDirectoryName(rt.FileName).ToUpperInvariant().EndsWith("TEMP") ||
-                        rt.FileName.Equals(this.FileName)
+                        (!string.IsNullOrEmpty(rt.FileName) && (Path.GetDirectoryName(rt.FileName) ?? string.Empty).ToUpperInvariant().EndsWith("TEMP")) ||
+                        string.Equals(rt.FileName, this.FileName)
                      ) &&
                     rt.RowSource.Equals(this.RowSource) &&
                     rt.SheetType.Equals(this.SheetType)
