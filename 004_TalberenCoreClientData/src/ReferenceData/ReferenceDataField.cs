@@ -117,7 +117,7 @@ namespace Talberen.Core.ClientData.ReferenceData
                     this.CalculatedColumn.Equals(referenceDataField.CalculatedColumn) && this.IsReadOnly.Equals(referenceDataField.IsReadOnly) &&
                     this.IsVisible.Equals(referenceDataField.IsVisible) && AreOutputDetailsEqual(this.OutputFieldDetails, referenceDataField.OutputFieldDetails));
             else
-                return true;
+                return false;
         }
 
         /// <summary>
@@ -322,7 +322,7 @@ namespace Talberen.Core.ClientData.ReferenceData
             }
 
             else
-                return true;
+                return false;
         }
 
         /// <summary>
@@ -412,7 +412,9 @@ namespace Talberen.Core.ClientData.ReferenceData
         {
             ReferenceDataFieldList fieldList = obj as ReferenceDataFieldList;
             // The comparison is positional, so the same fields in a different order are unequal.
-            // The cast gives null for any other type, which then throws on fieldList.Items.
+            // The cast gives null for any other type, which is reported as unequal.
+            if (fieldList == null)
+                return false;
             return AreListOfFieldDetailsEqual(this.Items, fieldList.Items);
         }
 
