@@ -124,10 +124,13 @@ namespace Talberen.Core.ClientData.ReferenceData
         public override bool Equals(object obj)
         {
             ReferenceDataHeaderInfo header = obj as ReferenceDataHeaderInfo;
-            // The string properties use instance Equals, so a null value on this instance or a
-            // non-header argument throws.
-            return (this.ScriptCreator.Equals(header.ScriptCreator) && this.DateTimeOfCreation.Equals(header.DateTimeOfCreation)
-                && this.Description.Equals(header.Description) && this.ReasonToCreate.Equals(header.ReasonToCreate) && this.Title.Equals(header.Title));
+            if (object.ReferenceEquals(header, null))
+            {
+                return false;
+            }
+            // The string properties use the static string.Equals, so null values compare without throwing.
+            return (string.Equals(this.ScriptCreator, header.ScriptCreator) && this.DateTimeOfCreation.Equals(header.DateTimeOfCreation)
+                && string.Equals(this.Description, header.Description) && string.Equals(this.ReasonToCreate, header.ReasonToCreate) && string.Equals(this.Title, header.Title));
         }
 
         // override object.GetHashCode
