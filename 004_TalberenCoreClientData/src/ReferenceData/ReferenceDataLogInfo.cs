@@ -86,7 +86,11 @@ namespace Talberen.Core.ClientData.ReferenceData
         public override bool Equals(object obj)
         {
             ReferenceDataLogInfo logInfo = obj as ReferenceDataLogInfo;
-            // A null column, or an argument that is not a ReferenceDataLogInfo, throws here.
+            if (logInfo == null)
+            {
+                return false;
+            }
+            // A null column throws here.
             return (logInfo.LogCol.Equals(LogCol) && logInfo.ValidateLogCol.Equals(ValidateLogCol));
         }
 
