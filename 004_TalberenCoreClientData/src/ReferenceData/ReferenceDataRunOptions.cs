@@ -144,8 +144,12 @@ namespace Talberen.Core.ClientData.ReferenceData
         public override bool Equals(object obj)
         {
             ReferenceDataRunOptions runOptions = obj as ReferenceDataRunOptions;
-            // A null RunReason on either side, or an argument of another type, throws here.
-            return (runOptions.StartRow.Equals(this.StartRow) && runOptions.StartRowLock.Equals(this.StartRowLock) && runOptions.EndRow.Equals(this.EndRow) && runOptions.EndRowLock.Equals(this.EndRowLock) && runOptions.RunReason.Equals(this.RunReason));
+            // A null argument, or an argument of another type, is not equal.
+            if (runOptions == null)
+            {
+                return false;
+            }
+            return (runOptions.StartRow.Equals(this.StartRow) && runOptions.StartRowLock.Equals(this.StartRowLock) && runOptions.EndRow.Equals(this.EndRow) && runOptions.EndRowLock.Equals(this.EndRowLock) && string.Equals(runOptions.RunReason, this.RunReason));
 
         }
 
