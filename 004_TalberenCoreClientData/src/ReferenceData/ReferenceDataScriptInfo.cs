@@ -142,6 +142,10 @@ namespace Talberen.Core.ClientData.ReferenceData
         public override bool Equals(object obj)
         {
             ReferenceDataScriptInfo info = obj as ReferenceDataScriptInfo;
+            if (info == null)
+            {
+                return false;
+            }
             // Type, IsNewFile and ScriptDoc do not take part in equality.
             var areEqual = (this.RunOptions.Equals(info.RunOptions) && this.DataSourceInfo.Equals(info.DataSourceInfo) && this.LogDataField.Equals(info.LogDataField)
                      && this.FieldList.Equals(info.FieldList) && this.header.Equals(info.header));
