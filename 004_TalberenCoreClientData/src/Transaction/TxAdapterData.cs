@@ -46,6 +46,8 @@ namespace Talberen.Core.ClientData.Transaction
         public TxAdapterData Clone()
         {
             TxAdapterData s = new TxAdapterData();
+            s.FirstRun = this.FirstRun;
+            s.CustomLogFilterRunIdentifier = this.CustomLogFilterRunIdentifier;
 
             if (this.Fields != null)
             {
