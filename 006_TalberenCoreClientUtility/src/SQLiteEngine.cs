@@ -267,25 +267,28 @@ namespace Talberen.Core.ClientUtility
         {
             DataTable table = null;
 
-            try
+            lock (PADLOCK)
             {
-                mobjSQLiteConn.Open();
-                table = mobjSQLiteConn.GetSchema("Columns");
+                try
+                {
+                    mobjSQLiteConn.Open();
+                    table = mobjSQLiteConn.GetSchema("Columns");
 
-            }
-            catch (SQLiteException vObjSQLiteExp)
-            {
-                TalberenLogger.Instance.LogError(vObjSQLiteExp.Message, vObjSQLiteExp);
-                throw new Exception(CoreResourceLocator.Current.GetValue(ResourceManagerName.CoreResourceManager, "IDM_SQLiteDBError"));
-            }
-            catch (Exception vObjExp)
-            {
-                TalberenLogger.Instance.LogError(vObjExp.Message, vObjExp);
-                throw;
-            }
-            finally
-            {
-                mobjSQLiteConn.Close();
+                }
+                catch (SQLiteException vObjSQLiteExp)
+                {
+                    TalberenLogger.Instance.LogError(vObjSQLiteExp.Message, vObjSQLiteExp);
+                    throw new Exception(CoreResourceLocator.Current.GetValue(ResourceManagerName.CoreResourceManager, "IDM_SQLiteDBError"));
+                }
+                catch (Exception vObjExp)
+                {
+                    TalberenLogger.Instance.LogError(vObjExp.Message, vObjExp);
+                    throw;
+                }
+                finally
+                {
+                    mobjSQLiteConn.Close();
+                }
             }
             return table;
         }
