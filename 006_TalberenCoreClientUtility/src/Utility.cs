@@ -834,6 +834,7 @@ namespace Talberen.Core.ClientUtility
             // buffer size; the second call uses that size to read the data itself. Removing either
             // call leaves nothing read into the buffer.
             RegQueryValueEx_DllImport(_Open, strKey, 0, out _Type, _Data, ref _Length);
+            _Data.EnsureCapacity((int)(_Length / 2) + 1);
             RegQueryValueEx_DllImport(_Open, strKey, 0, out _Type, _Data, ref _Length);
 
             if (_Data.Length == 0)
@@ -891,9 +892,9 @@ namespace Talberen.Core.ClientUtility
             IntPtr _Open;
             int _Result = 0;
 
-            // Unlike GetKeyValue, this test does not include the 64-bit process check, so a 64-bit
-            // process still asks for the view flag here.
-            if (SystemInfo.OsVersionName == OsName.Windows2000)
+            // Like GetKeyValue, this test includes the 64-bit process check, so a 64-bit
+            // process asks for plain query access here.
+            if (SystemInfo.OsVersionName == OsName.Windows2000 || IntPtr.Size == 8)
             {
                 _Result = RegOpenKeyEx_DllImport(_Key, strSubKey, 0, 0x1, out _Open);
             }
@@ -950,20 +951,23 @@ namespace Talberen.Core.ClientUtility
 
                 if (SystemInfo.OsVersionName == OsName.Windows2000 || IntPtr.Size == 8)
                 {
-                    RegCreateKeyEx_DllImport(_Key, pstrSubKey, 0, null, _Options, 0x2, null, out _Open, out _Dword);
+                    _Result = RegCreateKeyEx_DllImport(_Key, pstrSubKey, 0, null, _Options, 0x2, null, out _Open, out _Dword);
                 }
                 else
                 {
-                    RegCreateKeyEx_DllImport(_Key, pstrSubKey, 0, null, _Options, 0x202, null, out _Open, out _Dword);
+                    _Result = RegCreateKeyEx_DllImport(_Key, pstrSubKey, 0, null, _Options, 0x202, null, out _Open, out _Dword);
                 }
 
-                RegSetValueEx_DllImport(_Open, pstrKey, 0, _REG_SZ, ref _Value, 4);
+                if (_Result == 0)
+                {
+                    _Result = RegSetValueEx_DllImport(_Open, pstrKey, 0, _REG_SZ, ref _Value, 4);
+                }
 
                 // The handle passed here is the predefined root, not the key handle opened above.
                 RegCloseKey_DllImport(_Key);
 
-                // _Result is never assigned after its initial zero, so this branch always returns
-                // true, whatever the create and set calls returned.
+                // _Result holds the return code of the create call, or of the set call once the
+                // key is open, so this branch returns true only when both succeeded.
                 return _Result == 0;
             }
 
@@ -993,7 +997,7 @@ namespace Talberen.Core.ClientUtility
 
             try
             {
-                if (SystemInfo.OsVersionName == OsName.Windows2000)
+                if (SystemInfo.OsVersionName == OsName.Windows2000 || IntPtr.Size == 8)
                 {
                     RegOpenKeyEx_DllImport(_Key, pstrSubKey, 0, 0x1, out _Open);
                 }
@@ -1005,6 +1009,7 @@ namespace Talberen.Core.ClientUtility
                 // The first query runs with a length of zero and only fills in the needed size;
                 // the second call reads the data with that size. Both calls are needed.
                 RegQueryValueEx_DllImport(_Open, pstrKey, 0, out _Type, _Data, ref _Length);
+                _Data.EnsureCapacity((int)(_Length / 2) + 1);
                 RegQueryValueEx_DllImport(_Open, pstrKey, 0, out _Type, _Data, ref _Length);
             }
             catch
