@@ -50,13 +50,21 @@ namespace Talberen.Core.Datasource.Spreadsheet
                         // Find starts after objRangeAfter, and the last argument turns off case
                         // matching. xlPart matches text anywhere in the cell, so the prefix is
                         // checked below.
+                        dynamic objSearchRange = objRange;
                         objRange = objRange.Find(strValue, objRangeAfter, xlFormulas, xlPart, xlByRows, xlNext, false);
+                        string strFirstAddress = objRange != null ? (string)objRange.Address : null;
 
-                        if (objRange != null)
+                        while (objRange != null)
                         {
                             if (((string)objRange.Text).StartsWith(strValue, StringComparison.OrdinalIgnoreCase))
                             {
                                 intRowNumber = (int)objRange.Row;
+                                break;
+                            }
+                            objRange = objSearchRange.FindNext(objRange);
+                            if (objRange != null && (string)objRange.Address == strFirstAddress)
+                            {
+                                objRange = null;
                             }
                         }
                     });
