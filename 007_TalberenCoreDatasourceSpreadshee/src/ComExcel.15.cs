@@ -42,9 +42,9 @@ namespace Talberen.Core.Datasource.Spreadsheet
             // The three COM reads run through the retry helper, so a busy or momentarily
             // unavailable Excel instance does not fail the call on the first attempt.
             ComRetryAction.Action.Execute(() => {
-                objCellAttribute.Add("SHEET", this.mobjWorkbook.ActiveSheet.Name);
-                objCellAttribute.Add("COLUMN", Excel.ConvertNumberToColumnName((int)this.excelApp.ActiveCell.Column));
-                objCellAttribute.Add("ROW", this.excelApp.ActiveCell.Row.ToString());
+                objCellAttribute["SHEET"] = this.mobjWorkbook.ActiveSheet.Name;
+                objCellAttribute["COLUMN"] = Excel.ConvertNumberToColumnName((int)this.excelApp.ActiveCell.Column);
+                objCellAttribute["ROW"] = this.excelApp.ActiveCell.Row.ToString();
             });
             return objCellAttribute;
         }
