@@ -64,7 +64,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                     {
                         // Blocks until the Excel instance accepts calls again, retrying through
                         // ComRetryAction, before any workbook is read.
-                        ComRetryAction.Action.Execute(() => { excelApp.Wait(DateTime.MaxValue.AddDays(-1)); });
+                        ComRetryAction.Action.Execute(() => { excelApp.Wait(DateTime.Now); });
                     }
                     _alreadyOpen = true;
                     // A reused Excel whose workbook was already marked protected aborts the run
@@ -103,6 +103,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 ComRetryAction.Action.Execute(() => intWBCount = excelApp.Workbooks.Count);
                 if (intWBCount > 0)
                 {
+                    mobjWorkbook = null;
                     for (int intFile = 1; intFile <= intWBCount; intFile++)
                     {
                         string workBookName = string.Empty;
@@ -114,6 +115,10 @@ namespace Talberen.Core.Datasource.Spreadsheet
                             ComRetryAction.Action.Execute(() => { mobjWorkbook = excelApp.Workbooks.Item(intFile); });
                             break;
                         }
+                    }
+                    if (mobjWorkbook == null)
+                    {
+                        ComRetryAction.Action.Execute(() => { mobjWorkbook = excelApp.Workbooks.Open(DataSourceName); });
                     }
                 }
                 else
