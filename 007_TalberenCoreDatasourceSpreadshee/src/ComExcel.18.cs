@@ -69,9 +69,16 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 {
                     if (masterDoc.Root.HasElements)
                     {
-                        // Every existing entry is dropped, so afterwards the document holds only
-                        // scriptDetails.
-                        masterDoc.Root.Elements().Remove();
+                        // An existing entry with the same FileType and Name is replaced by
+                        // scriptDetails; all other entries are kept.
+                        XElement existing = masterDoc.Descendants("ScriptInfo")
+                        .FirstOrDefault(scriptInfo => scriptInfo.Element("FileType").Value.Equals(scriptDetails.Element("FileType").Value, StringComparison.OrdinalIgnoreCase)
+                        && scriptInfo.Element("Name").Value.Equals(scriptDetails.Element("Name").Value, StringComparison.OrdinalIgnoreCase));
+                        if (existing != null)
+                        {
+                            existing.ReplaceWith(scriptDetails);
+                            found = true;
+                        }
                     }
                 }
             }
@@ -137,6 +144,13 @@ namespace Talberen.Core.Datasource.Spreadsheet
                     {
 
                     }
+                }
+
+                // Clear chunks left over from a longer earlier master so reading stops after the new ones.
+                while (this.mobjWorkbook.Worksheets[hiddenSheetName].Range["A" + cellRow].Value != null)
+                {
+                    this.mobjWorkbook.Worksheets[hiddenSheetName].Range["A" + cellRow].Clear();
+                    cellRow++;
                 }
             }
             finally
