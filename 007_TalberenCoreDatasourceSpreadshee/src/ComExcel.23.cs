@@ -23,7 +23,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 }
                 int cols = 0;
                 rgn = mobjWorkbook.Worksheets[RowSourceName].UsedRange.Value;
-                cols = mobjWorkbook.Worksheets[RowSourceName].UsedRange.ColumnCount;
+                cols = mobjWorkbook.Worksheets[RowSourceName].UsedRange.Columns.Count;
 
                 // A multi-cell used range gives a 2D object array, but a single cell gives a bare
                 // value, so this cast yields null for it.
