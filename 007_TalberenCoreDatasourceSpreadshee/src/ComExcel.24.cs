@@ -87,9 +87,15 @@ namespace Talberen.Core.Datasource.Spreadsheet
             object[,] objReadValues = null;
             ComRetry.ComRetryAction.Action.Execute(new Action(() =>
             {
-                // A multi-cell range comes back as a two-dimensional array; the cast fails for a
-                // single cell.
-                objReadValues = (object[,])mobjWorkbook.Worksheets[RowSourceName].Range[pstrRange].Value;
+                // A multi-cell range comes back as a two-dimensional array; a single cell is
+                // wrapped as a 1x1 grid.
+                object objValue = mobjWorkbook.Worksheets[RowSourceName].Range[pstrRange].Value;
+                objReadValues = objValue as object[,];
+                if (objReadValues == null)
+                {
+                    objReadValues = (object[,])Array.CreateInstance(typeof(object), new[] { 1, 1 }, new[] { 1, 1 });
+                    objReadValues[1, 1] = objValue;
+                }
             }));
             return objReadValues;
         }
