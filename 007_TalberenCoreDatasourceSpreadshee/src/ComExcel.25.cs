@@ -13,8 +13,14 @@ namespace Talberen.Core.Datasource.Spreadsheet
 			ComRetryAction.Action.Execute(()=> 
 			{ 
 			   // Value2 returns a 2-D array only for multi-cell ranges; a single cell gives a
-			   // scalar, which this cast rejects.
-			   objReadValues = mobjWorkbook.Worksheets[RowSourceName].Range[pstrRange].Value2;
+			   // scalar, which is wrapped into a 1-based 1x1 array.
+			   object objValue = mobjWorkbook.Worksheets[RowSourceName].Range[pstrRange].Value2;
+			   objReadValues = objValue as object[,];
+			   if (objReadValues == null)
+			   {
+				   objReadValues = (object[,])Array.CreateInstance(typeof(object), new[] { 1, 1 }, new[] { 1, 1 });
+				   objReadValues[1, 1] = objValue;
+			   }
 			});
 			return objReadValues;
 		}
@@ -26,7 +32,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
 			{ 
 				var r = mobjWorkbook.Worksheets[RowSourceName].Range[range];
 
-				var found = r.Find(replaceWhat, Type.Missing, Type.Missing, 1, Type.Missing, false, Type.Missing, Type.Missing);
+				var found = r.Find(replaceWhat, Type.Missing, Type.Missing, 2, Type.Missing, false, Type.Missing, Type.Missing);
 				// Replace runs only when Find reports a match.
 				if (found != null)
 				{
