@@ -77,7 +77,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                     {
                         if (((COMException)ex).ErrorCode == -2146827284)
                         {
-                            break;
+                            throw;
                         }
                     }
 
