@@ -113,10 +113,10 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 objFormat.CellFontStyle = (objFormat.CellFontStyle) | (objRange.Font.ThemeFont.Equals(true) ? FontStyle.ThemeFont : 0);
                 objFormat.CellFontStyle = (objFormat.CellFontStyle) | (objRange.Font.TintAndShade.Equals(true) ? FontStyle.TintAndShade : 0);
                 objFormat.CellFontStyle = (objFormat.CellFontStyle) |
-                                          (objRange.Font.Underline.Equals(true)
+                                          (!objRange.Font.Underline.Equals((int)SpreadsheetGear.UnderlineStyle.None)
                                               ? FontStyle.Underline : 0);
 
-                objFormat.InteriorPattern = objRange.Interior.Color;
+                objFormat.InteriorPattern = objRange.Interior.Pattern;
                 objFormat.InteriorPatternColor = objRange.Interior.PatternColor;
                 objFormat.InteriorPatternTintAndShade =
                     objRange.Interior.PatternTintAndShade;  
