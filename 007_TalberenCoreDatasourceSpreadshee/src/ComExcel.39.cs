@@ -31,6 +31,8 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
                     foreach (Process process in excelProcesses)
                     {
+                        try
+                        {
                         dynamic excelObject = GetExcelApplicationInProcess(process);
 
                         if (excelObject != null)
@@ -73,6 +75,12 @@ namespace Talberen.Core.Datasource.Spreadsheet
                                 }
                             }
                         }
+                        }
+                        catch (Exception ex)
+                        {
+                            // A failing instance is skipped so the remaining processes are still scanned.
+                            TalberenLogger.Instance.LogError(ex.Message, ex);
+                        }
                     }
 
                     // Reached only when no writable copy was found; null if no match at all.
@@ -81,8 +89,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
             }
             catch (Exception ex)
             {
-                // Any COM or process failure during the scan ends the whole search with null
-                // rather than trying the remaining processes.
+                // Any failure outside the per-process scan ends the whole search with null.
                 TalberenLogger.Instance.LogError(ex.Message, ex);
                 return null;
             }
