@@ -74,7 +74,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 {
                     ComRetryAction.Action.Execute(() =>
                     {
-                        objRange.Hyperlinks.Add(objRange, " ",Type.Missing, Type.Missing, "'"+ value);
+                        objRange.Hyperlinks.Add(objRange, value, Type.Missing, Type.Missing, "'"+ value);
                         objRange.WrapText = true;
                     });
                 }
