@@ -23,7 +23,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                     if (item != null)
                     {
                         string name = item.Name;
-                        string value = item.Value;
+                        string value = Convert.ToString((object)item.Value);
 
                         TalberenLogger.Instance.LogDebug($"property: {name}");
                         TalberenLogger.Instance.LogDebug($"Property Value :{value}");
