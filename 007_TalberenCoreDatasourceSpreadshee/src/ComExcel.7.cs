@@ -31,7 +31,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
             while (!result)
             {
                 colCount = 0;
-                foreach (string strCol in pstrColumn)
+                foreach (string strCol in pstrColumn ?? new List<string>())
                 {
                     // The window spans 6 rows inclusive. For example, startRow 1 checks rows 1 to
                     // 6, then the row advances to 6, so the next window is 6 to 11 and consecutive
