@@ -57,7 +57,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                         {
                             // Excel returns a 1-based two-dimensional array for a multi-cell
                             // range, so index 1 is the header row given by startRow.
-                            object[,] cellValues = objRange.Value;
+                            object[,] cellValues = objRange.Value as object[,] ?? new object[1, 1];
                             for (int r = cellValues.GetLowerBound(0); r < cellValues.GetUpperBound(0); r++)
                             {
                                 // A value in the first mapped column is enough to skip the row.
@@ -87,7 +87,10 @@ namespace Talberen.Core.Datasource.Spreadsheet
                             }
                         }
                     }
-                    catch { }
+                    catch
+                    {
+                        throw;
+                    }
                 });
 
                 TalberenLogger.Instance.LogDebug("Find value in Row number:" + intRowNumber.ToString());
