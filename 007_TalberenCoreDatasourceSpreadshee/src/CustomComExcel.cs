@@ -237,9 +237,8 @@ namespace Talberen.Core.Datasource.Spreadsheet
                     RowSourceName = sheet;
                     object[,] Dataset = ReadRangeV2(range);
                     bool[,] isvisited = new bool[Dataset.GetUpperBound(0), Dataset.GetUpperBound(1)];
-                    // Adding throws if the sheet already has a block, so this is expected to run
-                    // after the cache was cleared.
-                    storeddatarange.Add(sheet, new DataStored() { Datastored = Dataset, Datavisited = isvisited, startrow = 1, endrow = chunk + 1 });
+                    // Any block the sheet already has is replaced by the new one.
+                    storeddatarange[sheet] = new DataStored() { Datastored = Dataset, Datavisited = isvisited, startrow = 1, endrow = chunk + 1 };
                     breakOutOfDo = true;
                 }
                 catch (System.OutOfMemoryException out_ex)
@@ -358,11 +357,11 @@ namespace Talberen.Core.Datasource.Spreadsheet
                     if (sheet.sheetname.Equals(loop.LineItemSheet))
                     {
                         sheetalreadypresent = true;
-                        // Only the last item of the unsorted list is compared here, unlike the
-                        // sorted choice used when adding a new sheet.
-                        if (GetColumnNumber(sheet.endcol) < GetColumnNumber(columns.LastOrDefault()))
+                        // The rightmost column by number is compared here, as when adding a new
+                        // sheet.
+                        if (GetColumnNumber(sheet.endcol) < GetColumnNumber(columns.OrderBy(x => GetColumnNumber(x)).LastOrDefault()))
                         {
-                            sheet.endcol = columns.LastOrDefault();
+                            sheet.endcol = columns.OrderBy(x => GetColumnNumber(x)).LastOrDefault();
                             break;
                         }
                     }
