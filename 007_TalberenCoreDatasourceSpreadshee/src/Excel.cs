@@ -405,10 +405,11 @@ namespace Talberen.Core.Datasource.Spreadsheet
         public static Color GetColorFromHex(string pstrColor)
         {
             // The string is parsed as hex after removing any '#'. Color.FromArgb(int) takes the
-            // alpha from the top byte, so a six-digit code such as "#99CCFF" parses to alpha 0 and
-            // gives a fully transparent color. An invalid hex string throws FormatException.
-            int hexValue = int.Parse(pstrColor.Replace("#", string.Empty), NumberStyles.HexNumber);
-            return Color.FromArgb(hexValue);
+            // alpha from the top byte, so a code of six digits or fewer, such as "#99CCFF", is made
+            // fully opaque. An invalid hex string throws FormatException.
+            string hexText = pstrColor.Replace("#", string.Empty);
+            int hexValue = int.Parse(hexText, NumberStyles.HexNumber);
+            return hexText.Length <= 6 ? Color.FromArgb(255, Color.FromArgb(hexValue)) : Color.FromArgb(hexValue);
         }
 
         #endregion
