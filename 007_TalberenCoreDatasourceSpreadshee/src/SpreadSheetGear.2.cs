@@ -212,7 +212,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 }
 
                 outputDictionary.Add("SHEET", this.mobjWorkbook.ActiveSheet.Name);
-                outputDictionary.Add("COLUMN", ConvertNumberToColumnName(this.mobjWorkbook.ActiveWorksheet.WindowInfo.ActiveCell.Column));
+                outputDictionary.Add("COLUMN", ConvertNumberToColumnName(this.mobjWorkbook.ActiveWorksheet.WindowInfo.ActiveCell.Column + 1));
                 // The engine numbers rows from zero; adding one gives the row number a user sees,
                 // so engine row 0 is reported as "1".
                 outputDictionary.Add("ROW", (this.mobjWorkbook.ActiveWorksheet.WindowInfo.ActiveCell.Row + 1).ToString());
@@ -306,11 +306,12 @@ namespace Talberen.Core.Datasource.Spreadsheet
             {
                 this.GetWorkbookLock();
                 XDocument masterDocument = this.GetMasterXml();
-                // Only existing child elements are removed, so the master root ends up holding
-                // just the script details passed in.
+                // An existing entry with the same FileType and Name is removed and replaced by the
+                // script details passed in; all other entries are kept.
                 if (masterDocument != null && masterDocument.Root != null && masterDocument.Root.HasElements)
                 {
-                    masterDocument.Root.Elements().Remove();
+                    masterDocument.Root.Elements("ScriptInfo").Where(scriptInfo => scriptInfo.Element("FileType").Value.Equals(scriptDetails.Element("FileType").Value, StringComparison.OrdinalIgnoreCase)
+                        && scriptInfo.Element("Name").Value.Equals(scriptDetails.Element("Name").Value, StringComparison.OrdinalIgnoreCase)).Remove();
                 }
 
                 masterDocument.Root.Add(scriptDetails);
@@ -364,6 +365,13 @@ namespace Talberen.Core.Datasource.Spreadsheet
                     rowindex++;
                     MasterDocCell.WrapText = true;
                     MasterDocCell.RowHeight = 12;
+                }
+
+                // Clear chunks left over from a longer earlier master so reading stops after the new ones.
+                while (this.mobjWorkbook.Worksheets[hiddenSheetName].Range["A" + rowindex].Value != null)
+                {
+                    this.mobjWorkbook.Worksheets[hiddenSheetName].Range["A" + rowindex].Clear();
+                    rowindex++;
                 }
             }
             finally
@@ -524,9 +532,9 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 int split = 32000;
                 int fromPointer = 0;
 
-                // Unlike UpdateMasterXml, this splits the plain XML and encrypts each
-                // 32000-character chunk on its own. Only the first chunk gets the marker comment.
-                string masterDoc = masterDocUpdated.ToString();
+                // Like UpdateMasterXml, this adds the marker comment, encrypts the whole document
+                // once and splits the result into 32000-character chunks.
+                string masterDoc = EncryptionHandler.EncryptString("<!-- MasterDoc -->\n" + masterDocUpdated.ToString());
 
                 // master xml splits
                 while (fromPointer < masterDoc.Length)
@@ -556,20 +564,19 @@ namespace Talberen.Core.Datasource.Spreadsheet
                         throw new DataSourceException(string.Format(CoreResourceLocator.Current.GetValue(ResourceManagerName.CoreResourceManager, "IDM_ReadOnlyFile"), this.mobjWorkbook.Name));
                     }
 
-                    if (i == 0)
-                    {
-                        // encyrpted master doc for protection
-                        masterDocCell.Value = "'" + EncryptionHandler.EncryptString("<!-- MasterDoc -->\n" + masterDocList[i]);
-                    }
-                    else
-                    {
-                        // encyrpted master doc for protection
-                        masterDocCell.Value = "'" + EncryptionHandler.EncryptString(masterDocList[i]);
-                    }
+                    // encyrpted master doc for protection
+                    masterDocCell.Value = masterDocList[i];
 
                     startIndex++;
                     masterDocCell.WrapText = true;
                     masterDocCell.RowHeight = 12;
+                }
+
+                // Clear chunks left over from a longer earlier master so reading stops after the new ones.
+                while (this.mobjWorkbook.Worksheets[hiddenSheetName].Range["A" + startIndex].Value != null)
+                {
+                    this.mobjWorkbook.Worksheets[hiddenSheetName].Range["A" + startIndex].Clear();
+                    startIndex++;
                 }
             }
             finally
