@@ -308,11 +308,11 @@ namespace Talberen.Core.Datasource.Spreadsheet
                         lstrValue = "String(max)";
                         break;
                     case SpreadsheetGear.NumberFormatType.Number:
-                        // Number cells are classed by the value's ToString: a "." means Decimal,
-                        // otherwise int. This relies on the current culture's decimal separator;
-                        // where it is "," a value like 1.5 prints as "1,5" and is reported as int.
-                        // An empty numeric-formatted cell has a null Value and throws here.
-                        string decValue = mobjWorkbook.Worksheets[RowSourceName].Range[rowOffset, colOffset].Value.ToString();
+                        // Number cells are classed by the value's invariant-culture text: a "."
+                        // means Decimal, otherwise int.
+                        // An empty numeric-formatted cell has a null Value, which gives empty text
+                        // and is reported as int.
+                        string decValue = Convert.ToString(mobjWorkbook.Worksheets[RowSourceName].Range[rowOffset, colOffset].Value, System.Globalization.CultureInfo.InvariantCulture);
                         if (decValue.Contains("."))
                             lstrValue = "Decimal";
                         else
@@ -634,8 +634,8 @@ namespace Talberen.Core.Datasource.Spreadsheet
                         {
                             string relationshipID = spreadsheetDocument.WorkbookPart.GetIdOfPart(worksheetPartOriginal);
                             // When the target has no part under the same id, worksheetPart is null
-                            // and the next use throws; the outer catch then silently stops the
-                            // whole restore.
+                            // and the next use throws; the outer catch then logs and rethrows the
+                            // error, which stops the whole restore.
                             WorksheetPart worksheetPart = spreadsheetDocumentOriginal.WorkbookPart.GetPartById(relationshipID) as WorksheetPart;
 
                             foreach (CustomPropertyPart customPropertyPartOriginal in worksheetPartOriginal.CustomPropertyParts)
@@ -728,7 +728,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                         // Every custom XML part is added again rather than matched, so restoring
                         // into a file that already holds them leaves duplicates. Each one is
                         // expected to have a properties part; a missing one throws and ends the
-                        // restore silently.
+                        // restore with the error logged and rethrown.
                         foreach (CustomXmlPart customXmlPart in CustomXmlPartListInFile)
                         {
                             WorkbookPart workbookPartClone = spreadsheetDocumentOriginal.WorkbookPart;
@@ -764,8 +764,10 @@ namespace Talberen.Core.Datasource.Spreadsheet
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                TalberenLogger.Instance.LogError(ex.Message, ex);
+                throw;
             }
         }
 
@@ -954,10 +956,13 @@ namespace Talberen.Core.Datasource.Spreadsheet
                                 columnName = "IV" + this.ObjMSOfficeStructure.ColumnCount.ToString();
                             else
                                 columnName = "XFD" + this.ObjMSOfficeStructure.RowCount.ToString();
+                            string previousFormula = null;
                             try
                             {
                                 //use temporary cell and check for value
+                                string currentFormula = ws.Cells[columnName].Formula;
                                 ws.Cells[columnName].Formula = "=" + formula;
+                                previousFormula = currentFormula;
                                 if (ws.Cells[columnName].ValueType.Equals(SpreadsheetGear.ValueType.Error))
                                 {
                                     isValidFormula = false;
@@ -966,6 +971,13 @@ namespace Talberen.Core.Datasource.Spreadsheet
                             catch
                             {
                                 isValidFormula = false;
+                            }
+                            finally
+                            {
+                                if (previousFormula != null)
+                                {
+                                    ws.Cells[columnName].Formula = previousFormula;
+                                }
                             }
                         }
                         else if (v is SpreadsheetGear.ValueError && ((SpreadsheetGear.ValueError)v).Equals(SpreadsheetGear.ValueError.Name))
