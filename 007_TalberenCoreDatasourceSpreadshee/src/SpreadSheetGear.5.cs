@@ -87,9 +87,9 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 // other value, including a number, adds no flag.
                 sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.ThemeFont.Equals(true) ? FontStyle.ThemeFont : 0);
                 sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.TintAndShade.Equals(true) ? FontStyle.TintAndShade : 0);
-                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.Underline.Equals(true) ? FontStyle.Underline : 0);
+                sformat.CellFontStyle = sformat.CellFontStyle | (rng.Font.Underline != SpreadsheetGear.UnderlineStyle.None ? FontStyle.Underline : 0);
                 //Cell Interior
-                sformat.InteriorPattern = rng.Interior.Color;
+                sformat.InteriorPattern = rng.Interior.Pattern;
                 sformat.InteriorPatternColor = rng.Interior.PatternColor;
                 sformat.InteriorPatternTintAndShade = rng.Interior.PatternTintAndShade;
             }
