@@ -67,7 +67,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 var i = usedRange.Row;   // start from first used row
                 var size = usedRange.Row + (usedRange.RowCount - 1);
                 var j = usedRange.Column; 
-                var size1 = usedRange.Row + (usedRange.ColumnCount - 1);
+                var size1 = usedRange.Column + (usedRange.ColumnCount - 1);
                 var rStart = i;
                 for (i = rStart; i < size; i++) // check cells in all rows
                 {
