@@ -358,11 +358,13 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
         public override bool EvaluateFormulaByCustomNames(string formula, Dictionary<string, string> fields)
         {
-            // The lock is taken outside any try/finally. If Names.Add throws something other than
-            // the duplicate case, the lock is never released.
+            // The finally block below releases the lock, even when Names.Add throws something
+            // other than the duplicate case.
             GetWorkbookLock();
 
             bool success = false;
+            try
+            {
 
             //iterate thru the keys and add them to the named ranges in the spreadsheet
             bool duplicate = false;
@@ -371,8 +373,8 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 try
                 {
                     // Each field maps a name to row 1 of its column on the current sheet. For
-                    // example, key "Qty" with value "C" on sheet "Data" gives "=Data!$C$1".
-                    string uniqueCellName = "=" + RowSourceName + "!$" + fieldPair.Value + "$1";
+                    // example, key "Qty" with value "C" on sheet "Data" gives "='Data'!$C$1".
+                    string uniqueCellName = "='" + RowSourceName.Replace("'", "''") + "'!$" + fieldPair.Value + "$1";
                     this.mobjWorkbook.Names.Add(fieldPair.Key, uniqueCellName);
                 }
                 catch (Exception exc)
@@ -397,7 +399,11 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 success = false;
             }
 
-            ReleaseWorkbookLock();
+            }
+            finally
+            {
+                ReleaseWorkbookLock();
+            }
 
             return success;
 
@@ -567,7 +573,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 blankCells = 0;
                 // Each CheckEmptyRange call takes and releases the workbook lock itself, so this
                 // loop holds no lock between checks.
-                foreach (string column in pstrColumn)
+                foreach (string column in pstrColumn ?? new System.Collections.Generic.List<string>())
                 {
                     int lastRow = row + 5;
                     if (lastRow > ObjMSOfficeStructure.RowCount)
