@@ -454,6 +454,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
 
             TalberenLogger.Instance.LogInformation("CreateHttpClient complete");
 
+            client?.Dispose();
             client = httpClient;
         }
 
