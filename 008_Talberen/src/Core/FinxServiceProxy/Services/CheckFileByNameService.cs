@@ -50,8 +50,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
 
         /// <summary>
         /// A 404 from the server becomes an empty FileExistData instead of an error; other client
-        /// errors are also swallowed and leave the empty default, while non-client exceptions
-        /// propagate.
+        /// errors and non-client exceptions propagate.
         /// </summary>
         private FileExistData GetProperties(string routeurl)
         {
@@ -62,9 +61,13 @@ namespace Talberen.Core.FinxServiceProxy.Services
             }
             catch (FinxClientException exp)
             {
-                if (exp.ResponseMessage.StatusCode == HttpStatusCode.NotFound)
+                if (exp.ResponseMessage?.StatusCode == HttpStatusCode.NotFound)
                 {
                     fileinfo = new FileExistData();
+                }
+                else
+                {
+                    throw;
                 }
             }
 
