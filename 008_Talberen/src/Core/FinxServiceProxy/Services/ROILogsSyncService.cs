@@ -39,9 +39,9 @@ namespace Talberen.Core.FinxServiceProxy.Services
             }
             catch (Exception ex)
             {
-                // Assumes every failure is a FinxClientException carrying a response; any other
-                // exception type makes this cast throw.
-                string content = ((FinxClientException)ex).ResponseMessage.Content.ReadAsStringAsync().Result;
+                // A FinxClientException with a response is logged with its response content; any
+                // other exception is logged with its message.
+                string content = ex is FinxClientException clientEx && clientEx.ResponseMessage != null ? clientEx.ResponseMessage.Content.ReadAsStringAsync().Result : ex.Message;
                 TalberenLogger.Instance.LogError("Exception in posting ROI Logs " + content);
                 return false;
             }
