@@ -95,8 +95,8 @@ namespace Talberen.Core.FinxServiceProxy.Services
         {
             TalberenLogger.Instance.LogInformation("Start GetScriptFiles");
             string routeUrl = TeamspaceFrurl + "libraries/{0}/" + FileType;
-            // SearchText is inserted as it is, without quotes or encoding.
-            string filter = "?$filter = contains(Title," + SearchText + ")";
+            // SearchText is inserted as a quoted string literal, without encoding.
+            string filter = "?$filter=contains(Title,'" + SearchText.Replace("'", "''") + "')";
             string fileUrl = string.Format(routeUrl, storerefid) + filter;
             TalberenLogger.Instance.LogDebug("routeurl : " + routeUrl);
             TalberenLogger.Instance.LogDebug("fileurl : " + fileUrl);
