@@ -39,7 +39,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
 
                 UsersTeamspace response = RequestAs<UsersTeamspace>(RequestType.GET, routeurl, null);
                 // A null response throws here, and the catch below logs it and rethrows.
-                result = response.TeamspaceIdList;
+                result = response.TeamspaceIdList ?? new List<TeamSpaceDetails>();
 
                 if (result != null && result.Count > 0)
                 {
