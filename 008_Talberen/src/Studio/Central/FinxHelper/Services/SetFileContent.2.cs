@@ -183,9 +183,10 @@ namespace Talberen.Studio.Central.FinxHelper.Services
             }
             catch (Exception ex)
             {
-                // Any exception, including a missing field or a duplicate key, ends the method
-                // silently, leaving fileContent with whatever keys were added before the failure.
+                // Any exception, including a missing field or a duplicate key, is passed on to the
+                // caller, leaving fileContent with whatever keys were added before the failure.
                 string statusCode = ex.Message;
+                throw;
             }
         }
     }
