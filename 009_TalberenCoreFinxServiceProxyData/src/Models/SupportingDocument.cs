@@ -72,12 +72,12 @@ namespace Talberen.Core.FinxServiceProxy.Data.Models
             {
                 fileExtension = value;
                 // Both FileDescription and FileName get the extension appended only when the
-                // description has none, so a name that already ends in ".pdf" can become
-                // "x.pdf.pdf".
+                // description has none; FileName is left as is if it already ends in it.
                 if (string.IsNullOrEmpty(Path.GetExtension(FileDescription)) && !string.IsNullOrEmpty(fileExtension))
                 {
                     FileDescription += FileExtension;
-                    FileName += FileExtension;
+                    if (!(FileName ?? string.Empty).EndsWith(fileExtension, StringComparison.Ordinal))
+                        FileName += FileExtension;
                 }
             }
         }
