@@ -191,10 +191,10 @@ namespace Talberen.Core.FinxServiceProxy.Data.SAPDownload
             XElement metaInfoElement = null;
             try
             {
-                // Spaces and the bracket and quote characters all become "_x0020_": "My (Q)"
+                // Spaces, brackets, quotes and the listed symbols all become "_x0020_": "My (Q)"
                 // becomes "My_x0020__x0020_Q_x0020_", prefixed with ShuttleFiles_Multi.
                 string id = System.IO.Path.GetFileNameWithoutExtension(FileName).Replace(" ", "_x0020_");
-                string[] splChars = { "(", "{", ")", "}", "'" };
+                string[] splChars = { "(", "{", ")", "}", "'", "&", ",", "+", "#", "[", "]" };
                 foreach (string chr in splChars)
                 {
                     id = id.Replace(chr, "_x0020_");
