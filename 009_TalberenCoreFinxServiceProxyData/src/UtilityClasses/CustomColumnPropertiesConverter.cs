@@ -56,10 +56,13 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses
                                 value = Convert.ToString(decRes, CultureInfo.InvariantCulture);
                             break;
                         case ColumnDataType.Date:
-                            // The value is converted to UTC before formatting, so the date written
-                            // can differ from the local date by one day.
+                            // A value with a time is converted to UTC before formatting, so the date
+                            // written can differ from the local date by one day. A date-only value
+                            // keeps its date.
                             if (!DateTime.TryParse(value, out DateTime dateRes))
                                 isValuevalid = false;
+                            else if (dateRes.Kind == DateTimeKind.Unspecified && dateRes.TimeOfDay == TimeSpan.Zero)
+                                value = dateRes.ToString("yyyy-MM-dd");
                             else
                                 value = dateRes.ToUniversalTime().ToString("yyyy-MM-dd");
                             break;
