@@ -125,12 +125,11 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses
 
             try
             {
-                // The prefix test ignores case, but Replace is case-sensitive and removes every
-                // occurrence of site, not just the leading one. With a differently cased prefix
-                // nothing is removed.
+                // The prefix test ignores case, and only the leading occurrence of site is
+                // removed.
                 if (!string.IsNullOrEmpty(site) && path1.StartsWith(site, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    strOutput = path1.Replace(site, string.Empty);
+                    strOutput = path1.Substring(site.Length);
                 }
                 else
                 {
@@ -286,7 +285,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses
                             {
                                 // A DBNull cell makes ChangeType throw for value types, so the
                                 // property keeps its default.
-                                propertyInfo.SetValue(obj, Convert.ChangeType(row[prop.Name], propertyInfo.PropertyType), null);
+                                propertyInfo.SetValue(obj, Convert.ChangeType(row[prop.Name], Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType), null);
                             }
                         }
                         catch
