@@ -23,6 +23,8 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses
         /// </summary>
         private static object _lockObject = new object();
         private static ROILogsMappingUtility _logsUtility = null;
+        private static readonly XmlSerializer _transactionDeserializer = new XmlSerializer(typeof(TransactionROILogs), new XmlRootAttribute("TransactionLog"));
+        private static readonly XmlSerializer _queryDeserializer = new XmlSerializer(typeof(QueryROILogs), new XmlRootAttribute("QueryLog"));
 
         #endregion
         #region public properties
@@ -114,7 +116,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses
             var commonTxnLogs = logXml.Descendants("Common").FirstOrDefault();
 
             // The root override lets the same class read an element named TransactionLog.
-            XmlSerializer deserializer = new XmlSerializer(typeof(TransactionROILogs), new XmlRootAttribute("TransactionLog"));
+            XmlSerializer deserializer = _transactionDeserializer;
             TextReader reader = new StringReader(txnLogs.ToString());
             objTransROILogs = (TransactionROILogs)deserializer.Deserialize(reader);
             AddCommonXMLLogValues(objTransROILogs, commonTxnLogs);
@@ -138,7 +140,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses
             var queryLog = logXml.Descendants("QueryLog").FirstOrDefault();
             var commonQueryLog = logXml.Descendants("Common").FirstOrDefault();
 
-            XmlSerializer deserializer = new XmlSerializer(typeof(QueryROILogs), new XmlRootAttribute("QueryLog"));
+            XmlSerializer deserializer = _queryDeserializer;
             TextReader reader = new StringReader(queryLog.ToString());
             objQueryROILogs = (QueryROILogs)deserializer.Deserialize(reader);
             AddCommonXMLLogValues(objQueryROILogs, commonQueryLog);
@@ -230,9 +232,8 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses
             List<ROILogCommon> objROILogs = new List<ROILogCommon>();
             Type source = typeof(TransactionROILogs);
 
-            // The property list is chosen by exact category "QueryLog", but the instance type
-            // below is chosen by exact "TransactionLog". Any other category reads
-            // TransactionROILogs properties onto a QueryROILogs object.
+            // The property list is chosen by exact category "QueryLog", and the instance type
+            // below follows it. Any other category maps as TransactionROILogs.
             if (logCategory.Equals("QueryLog"))
                 source = typeof(QueryROILogs);
 
@@ -243,7 +244,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses
             foreach (DataRow row in dtlogs.Rows.Cast<DataRow>())
             {
                 ROILogCommon objROILog = null;
-                if (logCategory.Equals("TransactionLog"))
+                if (source == typeof(TransactionROILogs))
                     objROILog = new TransactionROILogs();
                 else
                     objROILog = new QueryROILogs();
