@@ -25,7 +25,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
 
             foreach (var doc in documents)
             {
-                // The match is exact and case-sensitive, so every other file type is skipped here,
+                // The match is exact and case-sensitive; script documents fill the revision properties,
                 // and templates keep the order of the input list.
                 if (doc.GetFileType().Equals("Data_Template"))
                 {
@@ -33,6 +33,10 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
                     var docT = doc as TxDataFileDoc;
                     submissionDataModel.Data_Templates.Add(CreateDataTemplate(docT)); //need to add DataTemplate object to the correct place in the data model object
                     TalberenLogger.Instance.LogInformation("call CreateDataTemplate:::: success");
+                }
+                else if (doc is TxScriptDocument)
+                {
+                    submissionDataModel.ReviseDataTemplate = CreateRevisionScriptProp(doc as TxScriptDocument);
                 }
             }
 
@@ -44,8 +48,8 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
        
             //return serialized JSON object as a string
             TalberenLogger.Instance.LogInformation("call CreateJsonForSubmission for RevisionModelConverter:: success");
-            // ReviseDataTemplate is left null, so with default serializer settings it is written
-            // as "ReviseDataTemplate": null.
+            // ReviseDataTemplate stays null when no script document is given, so with default serializer
+            // settings it is then written as "ReviseDataTemplate": null.
             return JsonConvert.SerializeObject(submissionDataModel);
         }
 
