@@ -211,11 +211,12 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
 
                 int startPosition = datatemplate.Version.IndexOf('V');
 
-                int endPosition = datatemplate.Version.IndexOf('.');
+                int endPosition = datatemplate.Version.IndexOf('.', startPosition);
 
-                // Keeps the text between the first 'V' and the first '.', so "V12.3" becomes "12".
-                // A '.' before the 'V', or no '.' at all, gives a negative length and Substring
-                // throws.
+                if (endPosition < 0) endPosition = datatemplate.Version.Length;
+
+                // Keeps the text between the first 'V' and the first '.' after it, so "V12.3"
+                // becomes "12". With no '.' after the 'V', the rest of the text is kept.
                 datatemplate.Version = datatemplate.Version.Substring(startPosition + 1, endPosition - startPosition - 1);
 
             }
@@ -409,10 +410,12 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
 
                 int startPosition = metainfo.Version.IndexOf('V');
 
-                int endPosition = metainfo.Version.IndexOf('.');
+                int endPosition = metainfo.Version.IndexOf('.', startPosition);
 
-                // Same trim as for data templates: "V2.0" gives "2". If the first '.' comes before
-                // the 'V', or there is none, Substring throws ArgumentOutOfRangeException.
+                if (endPosition < 0) endPosition = metainfo.Version.Length;
+
+                // Same trim as for data templates: "V2.0" gives "2". If no '.' follows the 'V',
+                // the rest of the text is kept.
                 metainfo.Version = metainfo.Version.Substring(startPosition + 1, endPosition - startPosition - 1);
 
             }
