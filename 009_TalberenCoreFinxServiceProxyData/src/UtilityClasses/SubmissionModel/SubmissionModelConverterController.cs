@@ -94,8 +94,16 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
             }
 
             {
-                // A null document list skips every converter, so dataModel here is whatever an
-                // earlier call left, and the document checks below would throw on null.
+                // A null document list skips every converter, so no ids are derived for it.
+                if (document == null)
+                {
+                    LibraryId = string.Empty;
+                    SolutionId = string.Empty;
+                    DataFileId = string.Empty;
+                    isRevisedDoc = false;
+                    TalberenLogger.Instance.LogDebug("Completed");
+                    return jsonString;
+                }
                 if (dataModel.ScriptInfo != null)
                 {
                     // Only the first ScriptInfo entry supplies the library id; an empty but
