@@ -186,7 +186,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses
             {              
                     // The library name is upper-cased so that "DataFileDoc" and "DATAFILEDOC" both
                     // match. The loop stops at the first match, and an empty list gives false.
-                    if (fileType.Contains(contentTypes[i].Name.ToUpper()))
+                    if (fileType.Contains(contentTypes[i].Name.ToUpperInvariant()))
                     {
                         isiDocContentType = true;
                         break;
