@@ -19,9 +19,9 @@ namespace Talberen.Core.IntServerHelper.CommonFunctions
             // The first NextValue call only primes the counter and always reads zero, so a one
             // second wait is needed before the second sample means anything.
             System.Threading.Thread.Sleep(1000);
-            // The total is divided by the processor count, so on four cores a raw reading of 80 is
-            // reported as 20.
-            cpuUsage = cpuCounter.NextValue() / Environment.ProcessorCount;
+            // The _Total instance is already an average across all processors, so a raw reading of
+            // 80 is reported as 80.
+            cpuUsage = cpuCounter.NextValue();
 
             return (int)cpuUsage;
         }
