@@ -122,7 +122,8 @@ namespace Talberen.Core.ServerHelper.ResultSender
         /// Sends the converted result to one of three destinations. RunLaterSQL jobs go to the
         /// query log service under "Query". Other jobs whose product is "Query", compared
         /// case-insensitively, post a new file to the script's solution. Every other job updates
-        /// the existing data file in place. Failures are logged and rethrown. Success returns true.
+        /// the existing data file in place. Failures are logged and rethrown, and a failed query
+        /// log upload returns false. Success returns true.
         /// </summary>
         public bool PostResult(ProcEnitities.AutoRunResult postResult, SubmissionDataModel submissionDataModel, JobDetail jobDetail, string baseUrl)
         {
@@ -134,14 +135,15 @@ namespace Talberen.Core.ServerHelper.ResultSender
                 if (jobDetail.JobType.Equals(JobTypeEnum.RunLaterSQL.ToString()))
                 {
                     var logSvc = new ROILogsSyncService();
-                    // Post is not awaited, so an asynchronous failure does not reach this catch
-                    // and true can be returned before the upload finishes.
-                    logSvc.Post(outputFile, "Query").ConfigureAwait(false);
+                    // Post is waited on, and its false result on a failed upload is returned
+                    // instead of true.
+                    if (!logSvc.Post(outputFile, "Query").ConfigureAwait(false).GetAwaiter().GetResult())
+                        return false;
 
                 }
                 else if (jobDetail.ProductType.Equals("Query", System.StringComparison.InvariantCultureIgnoreCase))
                 {
-                    s.Post(outputFile, jobDetail.ScriptInfo.SolutionLibraryId, jobDetail.ScriptInfo.SolutionId, "",false,false).ConfigureAwait(false);
+                    s.Post(outputFile, jobDetail.ScriptInfo.SolutionLibraryId, jobDetail.ScriptInfo.SolutionId, "",false,false).ConfigureAwait(false).GetAwaiter().GetResult();
                 }
                 else
                 {
