@@ -260,8 +260,8 @@ namespace Talberen.Core.ServerInfrastructure.Builder
         {
             // maxNum tracks the highest column used so far and currentVal tracks the next
             // candidate column, both as 1-based numbers.
-            int maxNum = 1;
-            int currentVal = maxNum;
+            int maxNum = 0;
+            int currentVal = maxNum + 1;
             foreach (var item in scriptInfo.FieldList.Items)
             {
                 //MappedValue
@@ -291,7 +291,7 @@ namespace Talberen.Core.ServerInfrastructure.Builder
                     // Unmapped fields never go behind the highest used column. For example, fields
                     // mapped to C and then A leave maxNum at 3, so the next unmapped field goes to
                     // D, column 4.
-                    if (currentVal < maxNum)
+                    if (currentVal <= maxNum)
                     {
                         currentVal = maxNum + 1;
                     }
