@@ -528,9 +528,9 @@ namespace Talberen.Core.ServerInfrastructure
                     {
                         if (soapMessage.Root.Name.LocalName.Equals("QueryData"))
                         {
-                            // This reads SAPUserName, while ModifyExecutionXml reads the user from
-                            // SAPUser.
-                            string sapUser = soapMessage.Root.Element(nameSpace + "SAPCredentials").GetValueOfElement<string>(nameSpace + "SAPUserName");
+                            // This reads SAPUser, the same element ModifyExecutionXml reads the
+                            // user from.
+                            string sapUser = soapMessage.Root.Element(nameSpace + "SAPCredentials").GetValueOfElement<string>(nameSpace + "SAPUser");
                             string sapPassword = soapMessage.Root.Element(nameSpace + "SAPCredentials").GetValueOfElement<string>(nameSpace + "SAPPassword");
 
                             if (!string.IsNullOrEmpty(sapUser) || !string.IsNullOrEmpty(sapPassword))
