@@ -74,12 +74,11 @@ namespace MelriTro.Auth
                         }
                     }
                 }
-                await Next.Invoke(context);
             }
             catch (Exception ex)
             {
-                await Next.Invoke(context);
             }
+            await Next.Invoke(context);
         }
 
     }
