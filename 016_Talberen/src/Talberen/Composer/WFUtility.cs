@@ -223,7 +223,7 @@ namespace Talberen.Composer
 				destination.Insert(0, "http://");
 
 			// Add the services portion
-			if (!source.EndsWith(servicesPortion))
+			if (!source.EndsWith(servicesPortion, StringComparison.OrdinalIgnoreCase))
 			{
 				// Remove the trailing /
 				if (source.EndsWith("/"))
