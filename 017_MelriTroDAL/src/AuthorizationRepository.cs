@@ -37,7 +37,7 @@ namespace MelriTro.DAL
                 // Parameter order in the exec text must match the procedure signature, since
                 // arguments are passed by position and not by name.
                 context.Database.ExecuteSqlCommand("exec GetUserPermission @UserName,@UserID,@TeamSpaceID,@TenantID,@InputPermission,@ScopeInput,@Outputbit OUT",
-                      new SqlParameter("@UserName", UserName), new SqlParameter("@UserID", UserId), new SqlParameter("@TeamSpaceID", TeamspaceId), new SqlParameter("@TenantID", TenantId), new SqlParameter("@InputPermission", permissionToCheck), new SqlParameter("@ScopeInput", scope), outParameter);
+                      new SqlParameter("@UserName", UserName), new SqlParameter("@UserID", (object)UserId ?? DBNull.Value), new SqlParameter("@TeamSpaceID", TeamspaceId), new SqlParameter("@TenantID", (object)TenantId ?? DBNull.Value), new SqlParameter("@InputPermission", permissionToCheck), new SqlParameter("@ScopeInput", scope), outParameter);
             }
 
             // The cast throws if the procedure leaves the output as DBNull, so the procedure has
@@ -63,7 +63,7 @@ namespace MelriTro.DAL
                 // Argument order follows the procedure: permission comes before solutionAuthLevel
                 // and ParamValue, with the output bit last.
                 context.Database.ExecuteSqlCommand("exec CheckPermissionOnParameter @UserName,@UserID,@TeamSpaceID,@TenantID,@InputPermission,@solutionAuthLevel,@ParamValue,@Outputbit OUT",
-                      new SqlParameter("@UserName", UserName), new SqlParameter("@UserID", UserId), new SqlParameter("@TeamSpaceID", TeamspaceId), new SqlParameter("@TenantID", TenantId), new SqlParameter("@InputPermission", permissionToCheck), new SqlParameter("@solutionAuthLevel", solutionAuthLevel), new SqlParameter("@ParamValue", ParamValue), outParameter);
+                      new SqlParameter("@UserName", UserName), new SqlParameter("@UserID", (object)UserId ?? DBNull.Value), new SqlParameter("@TeamSpaceID", TeamspaceId), new SqlParameter("@TenantID", (object)TenantId ?? DBNull.Value), new SqlParameter("@InputPermission", permissionToCheck), new SqlParameter("@solutionAuthLevel", solutionAuthLevel), new SqlParameter("@ParamValue", ParamValue), outParameter);
             }
 
             // The cast throws if the output bit comes back as DBNull.
