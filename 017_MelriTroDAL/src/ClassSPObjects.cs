@@ -45,8 +45,9 @@ namespace MelriTro.DAL
     }
 
     /// <summary>
-    /// EF keys this shape by SolutionId alone. Every row materialized in one context must therefore
-    /// carry a distinct SolutionId, or later rows resolve to the first tracked instance.
+    /// EF keys this shape by SolutionId, ProcessID and UserId together. Every row materialized in one
+    /// context must therefore carry a distinct combination of these, or later rows resolve to the
+    /// first tracked instance.
     /// </summary>
     [Table("AppSolutionsLibraryProcesseswithPermission")]
     public class AppSolutionsLibraryProcesseswithPermission
@@ -58,19 +59,24 @@ namespace MelriTro.DAL
         public string SolutionName { get; set; }
         public Guid LibraryId { get; set; }
         /// <summary>
-        /// SolutionId is the only [Key]. LibraryId, ProcessID and UserId do not take part in row
-        /// identity.
+        /// SolutionId is the first part of a composite [Key] with ProcessID and UserId. LibraryId
+        /// does not take part in row identity.
         /// </summary>
         [Key]
+        [Column(Order = 0)]
         public Guid SolutionId { get; set; }
         public string LibraryName { get; set; }
         public Guid TeamspaceId { get; set; }
         public Guid TenantId { get; set; }
         /// <summary>
         /// The process id and user id make the permission row specific to one process and one user,
-        /// even though neither is part of the key.
+        /// and both are part of the key.
         /// </summary>
+        [Key]
+        [Column(Order = 1)]
         public Guid ProcessID { get; set; }
+        [Key]
+        [Column(Order = 2)]
         public Guid UserId { get; set; }
         /// <summary>
         /// Non-nullable byte, so a missing value in the source fails materialization instead of
