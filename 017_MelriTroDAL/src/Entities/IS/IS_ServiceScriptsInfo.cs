@@ -7,7 +7,7 @@ namespace MelriTro.DAL.Entities.IS
     /// <summary>
     /// Script content for one service, keyed by ServiceId.
     /// </summary>
-    [Table("[IS_ServiceScriptsInfo]")]
+    [Table("IS_ServiceScriptsInfo")]
     public class IS_ServiceScriptsInfo
     {
         [Key]
