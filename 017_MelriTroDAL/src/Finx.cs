@@ -599,8 +599,8 @@ namespace MelriTro.DAL
     }
 
     /// <summary>
-    /// Only AppName is marked Key, so rows sharing an AppName are treated as the same entity
-    /// despite the Column orders on the other fields.
+    /// AppName, RoleName and UserId together form the key, so each role of each user in an
+    /// application is a separate entity.
     /// </summary>
     [Table("UserRoleDetails")]
     public class UserRoleDetails
@@ -609,6 +609,7 @@ namespace MelriTro.DAL
         [Column(Order = 0)]
         public string AppName { get; set; }
 
+        [Key]
         [Column(Order = 1)]
         public string RoleName { get; set; }
 
@@ -621,6 +622,7 @@ namespace MelriTro.DAL
         [Column(Order = 4)]
         public Guid TenantId { get; set; }
 
+        [Key]
         [Column(Order = 5)]
         public Guid UserId { get; set; }
     }
