@@ -224,8 +224,8 @@ namespace MelriTro.DAL
             modelBuilder.Entity<Tenant>().HasMany(e => e.ActivationCodes).WithRequired(e => e.Tenant).WillCascadeOnDelete(false);
             modelBuilder.Entity<User>().HasMany(e => e.SapServerConfiguration).WithRequired(e => e.CreatedByUser).HasForeignKey(e => e.CreatedBy).WillCascadeOnDelete(false);
             modelBuilder.Entity<User>().HasMany(e => e.SapServerConfiguration1).WithRequired(e => e.ModifiedByUser).HasForeignKey(e => e.ModifiedBy).WillCascadeOnDelete(false);
-            modelBuilder.Entity<User>().HasMany(e => e.SapCreds).WithRequired(e => e.User).HasForeignKey(e => e.CreatedBy).WillCascadeOnDelete(false);
-            modelBuilder.Entity<User>().HasMany(e => e.SapCreds_CreatedBy).WithRequired(e => e.CreatedbyUser).HasForeignKey(e => e.UserId).WillCascadeOnDelete(false);
+            modelBuilder.Entity<User>().HasMany(e => e.SapCreds).WithRequired(e => e.User).HasForeignKey(e => e.UserId).WillCascadeOnDelete(false);
+            modelBuilder.Entity<User>().HasMany(e => e.SapCreds_CreatedBy).WithRequired(e => e.CreatedbyUser).HasForeignKey(e => e.CreatedBy).WillCascadeOnDelete(false);
             modelBuilder.Entity<User>().HasMany(e => e.SapCreds_ModifiedBy).WithRequired(e => e.ModifiedByUser).HasForeignKey(e => e.ModifiedBy).WillCascadeOnDelete(false);
             // Many-to-many through the UserGroup table with columns UserId and GroupId. Adding the
             // same pair twice violates the join table key.
