@@ -45,14 +45,13 @@ namespace MelriTro.DAL
 
                 //mean calculation
                 double iMicroMean = checkPLC.ProcessTime;
-                // This halves the distance to the new time instead of keeping a true running mean,
-                // so the latest run always counts for half. For example, 100 and 200 give 150.
-                checkPLC.ProcessTime = (checkPLC.ProcessTime + processLifeCycle.ProcessTime) / 2;
+                // This keeps a running mean over the runs: a new row starts at weightage 0 with
+                // one run, so the route has now run weightage + 1 times and each run counts equally.
+                checkPLC.ProcessTime = checkPLC.ProcessTime + (processLifeCycle.ProcessTime - checkPLC.ProcessTime) / (checkPLC.RouteWeightage + 1);
                 //variance Calclation
                 double n = checkPLC.RouteWeightage + 1;
-                // The old standard deviation is squared here, even though the earlier line carries
-                // the variance. n is two above the updated weightage.
-                double i_tmp = Math.Pow(checkPLC.Variance, 2);
+                // The old variance is used here as stored. n is two above the updated weightage.
+                double i_tmp = checkPLC.Variance;
                 double i_cb = Math.Pow((processLifeCycle.ProcessTime - iMicroMean), 2);
                 // For example, n = 3, variance 4 and a deviation of 10 from the old time give 0.75
                 // * (16 + 100 / 4) = 30.75.
