@@ -26,9 +26,8 @@ namespace MelriTro.DAL
         }
         public IQueryable<ProcessHistoryProjection> GetProcessHistoryByProcessId(Guid TenantId, Guid TeamspaceId, Guid Id)
         {
-            // Only the process id filters here; the tenant and teamspace arguments are not
-            // applied.
-            var processHistory = pp.ProcessView.Where(x => x.Id == Id).Select(pv => new ProcessHistoryProjection
+            // Filters by process id within the given tenant and teamspace.
+            var processHistory = pp.ProcessView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.Id == Id).Select(pv => new ProcessHistoryProjection
             {
                 Id = pv.Id,
                 DataFileId = pv.FileId,
