@@ -127,7 +127,7 @@ namespace MelriTro.DAL
             // Counts waiting or faulted Script and Data processes per solution definition name and
             // app name, limited to the tenant and the given teamspaces. An empty teamspace list
             // gives no rows. Per-row ids come from the first row in each group. With threshold 24,
-            // a process due in 10 hours counts as NotDueSoon and one due in 30 hours as DueSoon. A
+            // a process due in 10 hours counts as DueSoon and one due in 30 hours as NotDueSoon. A
             // difference of exactly 24 hours counts in neither, and a process due now counts in
             // none of the three. Opentoday counts processes created within the last 24 hours.
             var query = pp.WFProcess.Where(x => x.TenantId == tenantId && teamspaces.Contains(x.TeamspaceId) && (x.ProcessDataItemType == (int)ProcessDataItemType.Script || x.ProcessDataItemType == (int)ProcessDataItemType.Data) && (x.Status == (int)WFStatus.WaitOnAssignee || x.Status == (int)WFStatus.Faulted)).Join(
@@ -151,8 +151,8 @@ namespace MelriTro.DAL
                                     SolutionId = g.Select(r => r.processess.SolutionId_LibraryId).FirstOrDefault(),
                                     LibraryId = g.Select(r => r.processess.LibraryId).FirstOrDefault(),
                                     OverDue = g.Sum(r => r.processess.DueDate < DateTime.UtcNow ? 1 : 0),
-                                    NotDueSoon = g.Sum(r => r.processess.DueDate > DateTime.UtcNow && DbFunctions.DiffHours(DateTime.UtcNow, r.processess.DueDate) < threshold ? 1 : 0),
-                                    DueSoon = g.Sum(r => r.processess.DueDate > DateTime.UtcNow && DbFunctions.DiffHours(DateTime.UtcNow, r.processess.DueDate) > threshold ? 1 : 0),
+                                    NotDueSoon = g.Sum(r => r.processess.DueDate > DateTime.UtcNow && DbFunctions.DiffHours(DateTime.UtcNow, r.processess.DueDate) > threshold ? 1 : 0),
+                                    DueSoon = g.Sum(r => r.processess.DueDate > DateTime.UtcNow && DbFunctions.DiffHours(DateTime.UtcNow, r.processess.DueDate) < threshold ? 1 : 0),
                                     Faulted = g.Sum(r => r.processess.Status == (int)WFStatus.Faulted ? 1 : 0),
                                     Opentoday = g.Sum(r => DbFunctions.AddDays(r.processess.CreationDate,1) >= DateTime.UtcNow ? 1 : 0)
                                 }).AsQueryable();
@@ -163,11 +163,11 @@ namespace MelriTro.DAL
 
         /// <summary>
         /// Returns the data file id of any one matching process, or Guid.Empty when none match.
-        /// ArchiveDataBeforeDate is not used in the filter.
+        /// Only processes created before ArchiveDataBeforeDate are considered.
         /// </summary>
         public async Task<Guid> GetDataFileIdToArchive(Guid TenantId, Guid TeamspaceId, Guid SolutionId, DateTime ArchiveDataBeforeDate)
         {
-            var DataFileIdToArchive = await pp.WFProcess.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.SolutionId_LibraryId == SolutionId)
+            var DataFileIdToArchive = await pp.WFProcess.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.SolutionId_LibraryId == SolutionId && x.CreationDate < ArchiveDataBeforeDate)
                 .Select(x => x.DataFileId).Take(1).FirstOrDefaultAsync();
             return DataFileIdToArchive;
         }
