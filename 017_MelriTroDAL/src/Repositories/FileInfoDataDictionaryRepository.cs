@@ -78,11 +78,12 @@ namespace MelriTro.DAL.Repositories
             maskParameter.Value = Mask;
             dbCmd.Parameters.Add(maskParameter);
 
+            DbDataReader reader = null;
             try
             {
                 if (TranAct && pp.Database.Connection.State != System.Data.ConnectionState.Open)
                     pp.Database.Connection.Open();
-                var reader = dbCmd.ExecuteReader();
+                reader = dbCmd.ExecuteReader();
 
                 List<DataDictionaryUserAccessEnt> userAccessEnt = ((IObjectContextAdapter)pp).ObjectContext.Translate<DataDictionaryUserAccessEnt>(reader).ToList();
                 
@@ -117,6 +118,9 @@ namespace MelriTro.DAL.Repositories
             }
             finally
             {
+                if (reader != null)
+                    reader.Dispose();
+                dbCmd.Dispose();
                 if (TranAct && pp.Database.Connection.State != System.Data.ConnectionState.Closed)
                     pp.Database.Connection.Close();
             }
@@ -134,13 +138,14 @@ namespace MelriTro.DAL.Repositories
             IQueryable<FR_FileInfo_DataDictionary> files = pp.Set<FR_FileInfo_DataDictionary>();
             if (condition != null)
             {
-                files = pp.FR_FileInfo_DataDictionary.Where(condition)
+                files = files.Where(condition);
+            }
+            files = files
                   .Where(x =>
                       x.CreatedBy == UserId || (from UPMD in pp.UserPermissionMaskDetails
                                                 join FrLib in pp.FrLibraries on UPMD.SSID equals FrLib.SSID
                                                 where UPMD.UserId == UserId && UPMD.Mask == Mask
                                                 select FrLib).FirstOrDefault() != null);
-            }
             return files;
         }
     }
