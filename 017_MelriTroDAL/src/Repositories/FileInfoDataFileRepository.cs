@@ -145,16 +145,17 @@ namespace MelriTro.DAL.Repositories
         public IQueryable<FR_FileInfo_DataFiles> GetByAccess(Expression<Func<FR_FileInfo_DataFiles, bool>> condition, Guid UserId, long Mask, Guid StoreId)
         {
             IQueryable<FR_FileInfo_DataFiles> queryable = pp.Set<FR_FileInfo_DataFiles>();
-            // When condition is null, the whole set is returned with no access check at all.
+            // When condition is null, only the access check below is applied.
             if (condition != null)
             {
-                queryable = (from FR1 in pp.FR_FileInfo_DataFiles.Where(condition)
-                             where 1 == (from FRLib in pp.FrLibraries
-                                         where FRLib.id == StoreId
-                                         join FR_perms in pp.UserPermissionMaskDetails.Where(FR_Perm => FR_Perm.UserId == UserId && FR_Perm.Mask == Mask) on FRLib.SSID equals FR_perms.SSID
-                                         select 1).FirstOrDefault()
-                             select FR1).AsQueryable();
+                queryable = queryable.Where(condition);
             }
+            queryable = (from FR1 in queryable
+                         where 1 == (from FRLib in pp.FrLibraries
+                                     where FRLib.id == StoreId
+                                     join FR_perms in pp.UserPermissionMaskDetails.Where(FR_Perm => FR_Perm.UserId == UserId && FR_Perm.Mask == Mask) on FRLib.SSID equals FR_perms.SSID
+                                     select 1).FirstOrDefault()
+                         select FR1).AsQueryable();
             return queryable;
         }
 
@@ -193,9 +194,8 @@ namespace MelriTro.DAL.Repositories
         public async Task<object> GetDataItemSupportingDocumentBytes(Guid dataItemId, List<string> supportingFiles,
             Guid? tenantId, Guid? teamspaceId)
         {
-            // All() is also true for a document that is linked to no data file, so unlinked
-            // documents with a matching name are returned too.
-            var supportingFileInfo = pp.FR_FileInfo_SupportingDocuments.Where(x => supportingFiles.Contains(x.FileName) && x.FR_FileInfo_DataFiles.All(z => z.DataFileID == dataItemId)
+            // Only documents linked to the given data item are returned.
+            var supportingFileInfo = pp.FR_FileInfo_SupportingDocuments.Where(x => supportingFiles.Contains(x.FileName) && x.FR_FileInfo_DataFiles.Any(z => z.DataFileID == dataItemId)
             && x.TenantId == tenantId && x.TeamspaceId == teamspaceId && x.IsLatest == true && x.State == (int)DataItemStateEnt.New).Select(b => new SupportingDocumentWithFileEnt
             {
                 FileContent = b.FR_FileBlob_SupportingDocuments.FileContent,
@@ -208,9 +208,9 @@ namespace MelriTro.DAL.Repositories
         public async Task<object> GetSolutionSupportingDocument(string SupportingDocumentname, Guid fileId)
         {
 
-            // Only the latest version in the New state counts; All() also lets through a document
-            // with no data-file links.
-            var supportingFileInfo = pp.FR_FileInfo_SupportingDocuments.Where(x => x.FileName == SupportingDocumentname && x.FR_FileInfo_DataFiles.All(z => z.DataFileID == fileId) && x.IsLatest == true && x.State == (int)DataItemStateEnt.New).Select(b => new SupportingDocumentWithFileEnt
+            // Only the latest version in the New state counts, and the document must be linked
+            // to the given data file.
+            var supportingFileInfo = pp.FR_FileInfo_SupportingDocuments.Where(x => x.FileName == SupportingDocumentname && x.FR_FileInfo_DataFiles.Any(z => z.DataFileID == fileId) && x.IsLatest == true && x.State == (int)DataItemStateEnt.New).Select(b => new SupportingDocumentWithFileEnt
             {
                 FileContent = b.FR_FileBlob_SupportingDocuments.FileContent
 
