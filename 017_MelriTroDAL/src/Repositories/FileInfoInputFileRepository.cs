@@ -93,6 +93,7 @@ namespace MelriTro.DAL.Repositories
                 // and leaves Acesss unchanged.
                 if(ab.Count()==0)
                 {
+                    r.Close();
                     return inputFileEnt;
                 }
                 // Acesss is set to 1 as soon as access is found, even if no file row follows.
