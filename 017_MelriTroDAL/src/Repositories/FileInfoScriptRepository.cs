@@ -280,7 +280,7 @@ namespace MelriTro.DAL.Repositories
                     pp.Database.Connection.Close();
 
 
-                var ScriptFileBlob = scriptInfo.Where(y => y.ScriptOrder == 1).Select(i => new ScriptBlobEnt { FileContent = i.FileContent, Id = i.BlobFileId }).SingleOrDefault();//for job files
+                var ScriptFileBlob = scriptInfo.Where(y => y.ScriptOrder == 1).OrderBy(y => y.BlobType == 1 ? 0 : 1).Select(i => new ScriptBlobEnt { FileContent = i.FileContent, Id = i.BlobFileId }).FirstOrDefault();//for job files
 
                 var ScriptFiles = scriptInfo.Select(i => new ScriptMetaInfoEnt
                 {
@@ -441,7 +441,9 @@ namespace MelriTro.DAL.Repositories
 
             if (condition != null)
             {
-                returnData = pp.FR_FileInfo_ScriptFiles.Where(condition)
+                returnData = returnData.Where(condition);
+            }
+            returnData = returnData
                 .Where(x => 1 == pp.FrLibraries.Where(m => m.id == StoreId)                   //linking Solutions library so that it can be relevant to the library
                                 .Join(pp.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),  //linking user details so that it can be relevant to document access
                                        FrLibrary => FrLibrary.SSID,
@@ -450,7 +452,6 @@ namespace MelriTro.DAL.Repositories
                                 .FirstOrDefault())
                 .Select(FR_FileInfo_ScriptFiles => FR_FileInfo_ScriptFiles)
                                        .AsQueryable();
-            }
             return returnData;
         }
 
@@ -467,13 +468,14 @@ namespace MelriTro.DAL.Repositories
 
             if (condition != null)
             {
-                returnData = pp.FR_FileInfo_ScriptFiles.Where(condition)
+                returnData = returnData.Where(condition);
+            }
+            returnData = returnData
                 .Join(pp.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),
                                        FR_FileInfo_ScriptFiles => FR_FileInfo_ScriptFiles.SSID,
                                        UserPermissionMaskDetails => UserPermissionMaskDetails.SSID,
                                        (FR_FileInfo_ScriptFiles, UserPermissionMaskDetails) => FR_FileInfo_ScriptFiles)
                                        .AsQueryable();
-            }
             return returnData;
         }
 
@@ -584,7 +586,7 @@ namespace MelriTro.DAL.Repositories
 
                 }
 
-                var ScriptFileBlob = scriptInfo.Where(y => y.ScriptOrder == 1).Select(i => new ScriptBlobEnt { FileContent = i.FileContent, Id = i.BlobFileId }).SingleOrDefault();//for job files
+                var ScriptFileBlob = scriptInfo.Where(y => y.ScriptOrder == 1).OrderBy(y => y.BlobType == 1 ? 0 : 1).Select(i => new ScriptBlobEnt { FileContent = i.FileContent, Id = i.BlobFileId }).FirstOrDefault();//for job files
 
                 var ScriptFiles = scriptInfo.Select(i => new ScriptMetaInfoEnt
                 {
@@ -733,7 +735,7 @@ namespace MelriTro.DAL.Repositories
                 if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
                     pp.Database.Connection.Close();
 
-                if (x != null)
+                if (x != null && x.Count > 0)
                 {
                     DataTemplateProjectionEnt = new DataTemplateProjectionEnt();
                     DataTemplateProjectionEnt.DataTemplateFile = x.FirstOrDefault();
