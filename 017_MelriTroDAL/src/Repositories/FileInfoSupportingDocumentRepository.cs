@@ -105,6 +105,7 @@ namespace MelriTro.DAL.Repositories
             command.Parameters.Add(maskIdparam);
 
 
+            System.Data.Common.DbDataReader reader = null;
             try
             {
 
@@ -115,7 +116,7 @@ namespace MelriTro.DAL.Repositories
 
                 // The procedure returns result sets in a fixed order: the access rows first, then
                 // the document row; reading them in another order would map the wrong columns.
-                var reader = command.ExecuteReader();
+                reader = command.ExecuteReader();
                 List<DataTemplateUserAccessEnt> access = ((IObjectContextAdapter)_context).ObjectContext.Translate<DataTemplateUserAccessEnt>(reader).ToList();
                 reader.NextResult();
 
@@ -160,6 +161,8 @@ namespace MelriTro.DAL.Repositories
             }
             finally
             {
+                if (reader != null)
+                    reader.Close();
                 if (commandNeedsOwnTransaction && _context.Database.Connection.State != System.Data.ConnectionState.Closed)
                     _context.Database.Connection.Close();
             }
