@@ -22,9 +22,8 @@ namespace MelriTro.DAL.Repositories.IS
         /// </summary>
         public async Task<bool> CheckServiceName(string wsdlName, Guid teamspaceId, Guid tenandId)
         {
-            // Whether the database applies the case-insensitive compare depends on how EF
-            // translates it; the column collation may decide instead.
-            var wsdlCount = await pp.IS_ServiceData.Where(x => x.ServiceName.Equals(wsdlName, StringComparison.InvariantCultureIgnoreCase) && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId)).CountAsync();
+            // The case-insensitive compare lowers both sides in the database.
+            var wsdlCount = await pp.IS_ServiceData.Where(x => x.ServiceName.ToLower() == wsdlName.ToLower() && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId)).CountAsync();
             if (wsdlCount > 0)
                 return true;
             else
@@ -35,7 +34,7 @@ namespace MelriTro.DAL.Repositories.IS
         {
             // Only the latest version is matched, and it throws if more than one latest row
             // exists.
-            var wsdlDetails = await pp.IS_ServiceData.Include(path => path.ServiceScriptsInfo).Where(x => x.ServiceName.Equals(wsdlName, StringComparison.InvariantCultureIgnoreCase) && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId) && x.IsLatest == true).SingleOrDefaultAsync();
+            var wsdlDetails = await pp.IS_ServiceData.Include(path => path.ServiceScriptsInfo).Where(x => x.ServiceName.ToLower() == wsdlName.ToLower() && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId) && x.IsLatest == true).SingleOrDefaultAsync();
             return wsdlDetails;
         }
 
