@@ -58,6 +58,7 @@ namespace MelriTro.DAL.Repositories.WF
         {
             return pp.DraftView
             .Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.ProcDefId == x.DefinitionId)
+            .AsEnumerable()
             .Select(draft => new DraftView
             {
                 CreatedBy = draft.CreatedBy,
