@@ -69,8 +69,8 @@ namespace MelriTro.EmailService
             ServiceResponse<OutgoingMailConfigurations> mailTypeConfiguration = await mailSettingsStore.GetOutgoingEmailSettings(TenantId);
             if (mailTypeConfiguration == null)
             {
-                // A null response falls back to SMTP, but the EmailSettings and fromAddress reads
-                // further down still use this response.
+                // A null response falls back to SMTP, but no sender is built from it, so the send
+                // below is reported as Failed.
                 mailServerType = "SMTP";
             }
             else
@@ -104,11 +104,11 @@ namespace MelriTro.EmailService
                 default:
                     throw new FinxException("INVALID_MAIL_SERVER_TYPE", "INVALID_MAIL_SERVER_TYPE");
             }
-            Dictionary<string, string> mailServerConfiguration = mailTypeConfiguration.Result.EmailSettings;
+            Dictionary<string, string> mailServerConfiguration = mailTypeConfiguration?.Result.EmailSettings;
             // The factory only builds a sender for SMTP. For EWS, IMAP, MAPI and POP3 it returns
             // null, and the later Send call then throws inside the try block and is reported as
             // Failed.
-            IMailSender mailSender = MailServerConnectionFactory.GetMailSender(mailTypeEnum, mailServerConfiguration);
+            IMailSender mailSender = mailTypeConfiguration == null ? null : MailServerConnectionFactory.GetMailSender(mailTypeEnum, mailServerConfiguration);
             try
             {
                 List<Attachment> attachments = new List<Attachment>();
@@ -142,7 +142,7 @@ namespace MelriTro.EmailService
                 // tenant's configured fromAddress.
                 if (string.IsNullOrEmpty(emailModel.FromAddress))
                 {
-                    await mailSender.Send(emailModel, mailTypeConfiguration.Result.fromAddress, attachments, Mailserver);
+                    await mailSender.Send(emailModel, mailTypeConfiguration?.Result.fromAddress, attachments, Mailserver);
                 }
                 else
                 {
