@@ -82,9 +82,8 @@ namespace MelriTro.FR
                 case "decimal": return typeof(decimal?);
                 case "float": return typeof(double?);
                 case "money": return typeof(decimal?);
-                // This maps to the WebForms Xml control type from System.Web.UI.WebControls, not
-                // an XML data type.
-                case "xml": return typeof(Xml);
+                // XML content is carried as a string.
+                case "xml": return typeof(string);
                 case "date": return typeof(DateTime?);
                 case "datetime": return typeof(DateTime?);
                 case "datetime2": return typeof(DateTime?);
