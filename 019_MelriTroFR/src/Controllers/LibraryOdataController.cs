@@ -169,7 +169,7 @@ namespace MelriTro.FR.Controllers
         [HttpGet]
         [EnableQuery]
         [FinxAuthorization(EnumAuthorization.DataItems)]
-        public IQueryable<ScriptFileInfo> versionhistory([FromODataUri] string libraryId, string solutionid)
+        public IQueryable<ScriptFileInfo> versionhistory([FromODataUri] string libraryId, [FromODataUri] string solutionid)
         {
             return SolutionService.GetVersionhistory(finxContext, new Guid(libraryId), new Guid(solutionid)).Result;
         }
