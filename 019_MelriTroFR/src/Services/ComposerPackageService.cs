@@ -218,7 +218,19 @@ namespace MelriTro.FR.Services
                             Logger.LogDebug("Overriding blob,solution was in draft status");
                             // Draft content is overwritten in place and no new version is made.
                             // Sending null content clears the stored bytes.
-                            ResultFile.FR_FileBlob_SolutionFiles.FileContent = solutionFile.FileContent != null ? Encoding.UTF8.GetBytes(solutionFile.FileContent) : null;
+                            if (ResultFile.FR_FileBlob_SolutionFiles == null)
+                            {
+                                if (solutionFile.FileContent != null)
+                                {
+                                    FR_FileBlob_SolutionFiles draftBlob = FRMap.mapper.Map<SolutionFile, FR_FileBlob_SolutionFiles>(solutionFile);
+                                    draftBlob.FileID = Guid.NewGuid();
+                                    ResultFile.FR_FileBlob_SolutionFiles = draftBlob;
+                                }
+                            }
+                            else
+                            {
+                                ResultFile.FR_FileBlob_SolutionFiles.FileContent = solutionFile.FileContent != null ? Encoding.UTF8.GetBytes(solutionFile.FileContent) : null;
+                            }
                             ResultFile.ModifiedDate = DateTime.UtcNow;
                             ResultFile.ModifiedBy = solutionFile.ModifiedBy;
                             if (SolStatusToProduction)
@@ -284,12 +296,12 @@ namespace MelriTro.FR.Services
                             ResultFile.IsLatest = false; //Making older version as false
                             ResultFile.State = (short)EnumState.New;
                             // In this branch the production status and modifier are set on the
-                            // previous row, not on the newly added version.
+                            // newly added version, not on the previous row.
                             if (SolStatusToProduction)
                             {
-                                ResultFile.ModifiedBy = solutionFile.ModifiedBy;
-                                ResultFile.ModifiedDate = DateTime.UtcNow;
-                                ResultFile.Status = (short)SolutionStatus.Production;
+                                solutionFileResult.ModifiedBy = solutionFile.ModifiedBy;
+                                solutionFileResult.ModifiedDate = DateTime.UtcNow;
+                                solutionFileResult.Status = (short)SolutionStatus.Production;
                                 Logger.LogDebug("Solution Status Updated successfully");
                             }
                             // One save writes the new version and the changes to the old row.
