@@ -235,7 +235,7 @@ namespace MelriTro.FR.Services
                             // after later revisions exist.
                             int recordCount = iFileInfoDataDictionaryRepository.Get(
                                    x => x.TeamspaceId == finxContext.TeamspaceId &&
-                                   (x.FileName == Title || x.FileID == DataDictionaryId)).Count();
+                                   (x.FileName == Title || x.DataDictionaryFileID == DataDictionaryId)).Count();
 
                             if (recordCount != 0)
                             {
