@@ -8,6 +8,7 @@ using MelriTro.SharedInfra.Models;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -39,7 +40,7 @@ namespace MelriTro.FR.Services
 
                     ReturnValue = false,
                     SubCode = ErrorCodes.CustomMessage,
-                    Error = serviceValidationResult.Errors != null
+                    Error = serviceValidationResult.Errors != null && serviceValidationResult.Errors.Any()
                                 ? serviceValidationResult.Errors[0] != null
                                     ? serviceValidationResult.Errors[0].Message
                                     : string.Empty
@@ -59,7 +60,7 @@ namespace MelriTro.FR.Services
 
                         ReturnValue = false,
                         SubCode = ErrorCodes.CustomMessage,
-                        Error = serviceValidationResultForTemplate.Errors != null
+                        Error = serviceValidationResultForTemplate.Errors != null && serviceValidationResultForTemplate.Errors.Any()
                                     ? serviceValidationResultForTemplate.Errors[0] != null
                                         ? serviceValidationResultForTemplate.Errors[0].Message
                                         : string.Empty
@@ -78,7 +79,7 @@ namespace MelriTro.FR.Services
 
                     ReturnValue = false,
                     SubCode = ErrorCodes.CustomMessage,
-                    Error = refDataServiceValidationResult.Errors != null
+                    Error = refDataServiceValidationResult.Errors != null && refDataServiceValidationResult.Errors.Any()
                                 ? refDataServiceValidationResult.Errors[0] != null
                                     ? refDataServiceValidationResult.Errors[0].Message
                                     : string.Empty
@@ -94,7 +95,7 @@ namespace MelriTro.FR.Services
 
                     ReturnValue = false,
                     SubCode = ErrorCodes.CustomMessage,
-                    Error = refLibraryServiceValidationResult.Errors != null
+                    Error = refLibraryServiceValidationResult.Errors != null && refLibraryServiceValidationResult.Errors.Any()
                                 ? refLibraryServiceValidationResult.Errors[0] != null
                                     ? refLibraryServiceValidationResult.Errors[0].Message
                                     : string.Empty
