@@ -98,9 +98,8 @@ namespace MelriTro.FR.Services
                         {
                             if (updateSchemaPost.SolutionType == ReferenceSchemaType.Query)
                             {
-                                // The query script meta info is always created with version 1
-                                // here, not newVersion.
-                                var fRMetaInfoQueryScript = AddScriptMetaInfo(qsqBlobProd, 1, metaInfoFile.FileName,
+                                // The query script meta info is created with newVersion.
+                                var fRMetaInfoQueryScript = AddScriptMetaInfo(qsqBlobProd, newVersion, metaInfoFile.FileName,
                                     metaInfoFile.Description, scriptId, BlobType.Query);
                                 fRMetaInfoScriptFiles.Add(fRMetaInfoQueryScript);
                             }
@@ -118,6 +117,9 @@ namespace MelriTro.FR.Services
                         // Draft path. The blob contents of the existing draft are overwritten, and
                         // no new version is added.
                         scriptFile = draftScript;
+                        var schemaColumn = GetReferenceDataHiddenIdColumnForModel(updateSchemaPost.ReferenceSchema);
+                        if (schemaColumn != null)
+                            updateSchemaPost.ReferenceSchema.Add(schemaColumn);
                         newSchemaPost.ScriptId = scriptFile.ScriptId;
                         newSchemaPost.ReferenceSchema = updateSchemaPost.ReferenceSchema;
                         var scriptProps = GetScriptProps("Query", scriptFile.FileName, "", "Manual", "Blob");
@@ -145,9 +147,6 @@ namespace MelriTro.FR.Services
                         // in the new schema are not carried over. Matching ones are reused from
                         // the list read on line 113.
                         scriptFile.FR_FileInfo_ReferenceSchemaInfo = new List<FR_FileInfo_ReferenceSchemaInfo>();
-                        var schemaColumn = GetReferenceDataHiddenIdColumnForModel(updateSchemaPost.ReferenceSchema);
-                        if (schemaColumn != null)
-                            updateSchemaPost.ReferenceSchema.Add(schemaColumn);
                         foreach (var item in updateSchemaPost.ReferenceSchema)
                         {
                             // Columns are matched by exact FieldName. If the incoming schema
@@ -164,11 +163,10 @@ namespace MelriTro.FR.Services
                                 existingDataStoreColumn.FieldName = item.FieldName;
                                 existingDataStoreColumn.MappedTo = item.MappedTo;
                                 existingDataStoreColumn.CalculatedColumn = item.CalculatedColumn;
-                                // IsVisible and IsReadOnly are nullable in the model. .Value
-                                // throws InvalidOperationException when a column leaves them
-                                // unset.
-                                existingDataStoreColumn.IsVisible = item.IsVisible.Value;
-                                existingDataStoreColumn.IsReadOnly = item.IsReadOnly.Value;
+                                // IsVisible and IsReadOnly are nullable in the model. When a
+                                // column leaves them unset, the stored values are kept.
+                                existingDataStoreColumn.IsVisible = item.IsVisible ?? existingDataStoreColumn.IsVisible;
+                                existingDataStoreColumn.IsReadOnly = item.IsReadOnly ?? existingDataStoreColumn.IsReadOnly;
                                 existingDataStoreColumn.FieldFormula = item.FieldFormula;
                             }
                             else
@@ -348,7 +346,7 @@ namespace MelriTro.FR.Services
                     fRMetaInfoScriptFiles.Add(fR_MetaInfo_queryScript);
 
                 // The library's ChildSSID is stored on the new record. If the library is not
-                // found, no record is added, yet the call still reports Created.
+                // found, no record is added and NotFound is returned.
                 var lib = await libraryRepository.GetSingle(x => x.id == libraryId);
                 if (lib != null)
                 {
@@ -372,6 +370,12 @@ namespace MelriTro.FR.Services
                     }
 
                     iFileInfoScriptRepository.Add(fR_FileInfo_ScriptFiles);
+                }
+                else
+                {
+                    serviceResponse.ResponseStatus = ResponseStatus.NotFound;
+                    serviceResponse.Result = false;
+                    return serviceResponse;
                 }
                 // Blobs and meta info created above are saved here along with the record, within
                 // the same context.
