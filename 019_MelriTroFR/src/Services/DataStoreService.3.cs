@@ -114,7 +114,10 @@ namespace MelriTro.FR.Services
                 return serviceResponse;
 
             }
-            return null;
+            serviceResponse.ResponseStatus = ResponseStatus.BadRequest;
+            serviceResponse.Result = false;
+            Logger.LogDebug("Exiting");
+            return serviceResponse;
         }
         public ServiceResponse<DownloadJsonModel> ImportFieldDetails(DownloadSchemaPost downloadSchema)
         {
@@ -253,7 +256,7 @@ namespace MelriTro.FR.Services
                         fileData.CreatedBy = refData.Select(y => y.CreatedBy).Single();
                         fileData.CreatedDate = refData.Select(y => y.CreatedDate).Single();
                         var version = refData.Select(y => y.Version).Single();
-                        if (!fileData.IsLatest)
+                        if (!refData.Select(y => y.IsLatest).Single())
                         {
                             fileData.Version = 1;
                         }
