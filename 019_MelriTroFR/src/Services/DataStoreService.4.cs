@@ -85,7 +85,7 @@ namespace MelriTro.FR.Services
                 // ToTable(false, ...) keeps duplicate rows and returns only the listed columns, in
                 // the order they are listed. DataView.ToTable throws if a listed name is not a
                 // column of the result.
-                DataTable dataTable = sqlManager.GetDataTable(query, CommandType.Text, connection, null).AsDataView().ToTable(false, inputDataModel.Properties.ToArray());
+                DataTable dataTable = sqlManager.GetDataTable(query, CommandType.Text, connection, null).AsDataView().ToTable(false, referenceDataSchemaColumns.Properties().Select(p => p.Name).ToArray());
 
                 referenceDataModel.SolutionData = dataTable;
             }
