@@ -120,9 +120,9 @@ namespace MelriTro.FR.Services
 
                     if (SolDataSetSchema != null)
                     {
-                        // The delete is keyed on Name, not DatasetId. Every dataset in the same
-                        // tenant and teamspace that shares this name is removed.
-                        await iSolutionDatasetRepository.DeleteAsync(x => x.TenantId == finxContext.TenantId && x.Name == SolDataSetSchema.Name && x.TeamspaceId == finxContext.TeamspaceId);
+                        // The delete is keyed on DatasetId, so only the requested dataset in the
+                        // caller's tenant and teamspace is removed.
+                        await iSolutionDatasetRepository.DeleteAsync(x => x.TenantId == finxContext.TenantId && x.DatasetId == SolDataSetSchema.DatasetId && x.TeamspaceId == finxContext.TeamspaceId);
                     }
 
                 }
@@ -204,12 +204,12 @@ namespace MelriTro.FR.Services
                     solDataset = AddSolutionDatasetInfo(finxContext, newSolDSPost, libraryId);
 
                     //Deletes the fields from dataset datastore schema before updating the schema
-                    await iSolutionDatasetRepository.DeleteFieldsAsync(x => x.TenantId == finxContext.TenantId && x.Name == solDataset.Name && x.TeamspaceId == finxContext.TeamspaceId); ;
+                    await iSolutionDatasetRepository.DeleteFieldsAsync(x => x.TenantId == finxContext.TenantId && x.Name == name && x.LibraryId == libraryId && x.TeamspaceId == finxContext.TeamspaceId); ;
 
                     //This make sure that changes are made to the same object in the dbcontext of UpdateSolutionDataset scope, this will prevent id duplication errors
                     FR_SolutionDataset schema_obj = solutionCollection.SingleOrDefault();
                     schema_obj.Description = solDataset.Description;
-                    schema_obj.ModifiedBy = solDataset.ModifiedBy;
+                    schema_obj.ModifiedBy = finxContext.LoggedInUserId.Value;
                     schema_obj.ModifiedDate = solDataset.ModifiedDate;
                     schema_obj.FR_FileInfo_ReferenceSchemaInfo = solDataset.FR_FileInfo_ReferenceSchemaInfo;
                     //Update the dataset.
