@@ -103,6 +103,8 @@ namespace MelriTro.FR.Services
             OutputReferenceDataModel ReferenceDataResult = new OutputReferenceDataModel();
 
             SqlConnection connection = new SqlConnection(sqlManager.ConnectionString);
+            try
+            {
             connection.Open();
             List<SqlParameter> parameters = new List<SqlParameter>()
             {
@@ -203,6 +205,11 @@ namespace MelriTro.FR.Services
 
             Logger.LogDebug("Exiting");
             return ReferenceDataResult;
+            }
+            finally
+            {
+                connection.Dispose();
+            }
 
         }
         /// <summary>
@@ -361,6 +368,8 @@ namespace MelriTro.FR.Services
                 // All rows go to the database in one stored-procedure call. Nothing is written
                 // until every row has passed validation.
                 SqlConnection connection = new SqlConnection(sqlManager.ConnectionString);
+                try
+                {
                 connection.Open();
                 List<SqlParameter> parameters = new List<SqlParameter>()
                 {
@@ -370,6 +379,11 @@ namespace MelriTro.FR.Services
                 };
 
                 int rowsAffected = sqlManager.InsertDataIntoDataset("InsertDataIntoDataset", CommandType.StoredProcedure, connection, parameters.ToArray());
+                }
+                finally
+                {
+                    connection.Dispose();
+                }
 
 
                 serviceResponse.ResponseStatus = SharedInfra.ResponseStatus.Success;
