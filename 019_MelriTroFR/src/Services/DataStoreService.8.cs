@@ -20,11 +20,11 @@ namespace MelriTro.FR.Services {
                 if (input != null) {
                     bool runAgain = true;
                     while (runAgain) {
-                        // Descends through first children until an object or plain value is
-                        // reached, so only the first element of an array is inspected.
+                        // Descends through first children until an object, a plain value or an
+                        // empty container is reached, so only the first element of an array is inspected.
                         input = input.First ?? input;
                         dynamic j = input.GetType() == typeof(JObject) || input.GetType() == typeof(JValue);
-                        if (j || input == null) {
+                        if (j || input == null || input.First == null) {
                             runAgain = false;
                         }
                     }
