@@ -174,7 +174,7 @@ namespace MelriTro.FR.Services
                                 Formula = formulaFields
                             };
                             var evaluatedData = Evaluate(evaluatedObj);
-                            outputReferenceDataModel.SolutionData = evaluatedData;
+                            outputData.SolutionData = evaluatedData;
                         }
                         JArray data = new JArray();
 
@@ -361,10 +361,12 @@ namespace MelriTro.FR.Services
                     if (outputData.SolutionData != null && outputData.SolutionData.Rows.Count > 0)
                     {
                         ServiceResponse<bool> updateResult = await UpdateDatasetData(libraryId, datasetName, columnsToSet, filterQuery);
+                        serviceResponse = updateResult;
                     }
                     else
                     {
                         ServiceResponse<bool> insertResult = await SaveDatasetData(libraryId, datasetName, jsonArray);
+                        serviceResponse = insertResult;
                     }
                 }
                 else
@@ -414,7 +416,8 @@ namespace MelriTro.FR.Services
                         sqlManager.CreateParameter("@fileName", datasetName, DbType.String)
                     };
                     DataSet dataSet = sqlManager.GetDataSet("GetSolutionDatasetInfoBySolutionName", CommandType.StoredProcedure, connection, parameters.ToArray());
-                    Guid datasetId = new Guid();
+                    var solutionDataset = await iSolutionDatasetRepository.GetSingle(x => x.Name == datasetName.Trim() && x.LibraryId == libraryId);
+                    Guid datasetId = solutionDataset != null ? solutionDataset.DatasetId : new Guid();
                     List<string> properties = new List<string>();
                     JObject jproperties = new JObject();
                     Dictionary<string, string> formulaFields = new Dictionary<string, string>();
