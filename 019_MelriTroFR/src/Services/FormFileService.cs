@@ -242,6 +242,10 @@ namespace MelriTro.FR.Services
             Guid procDefId = await _procDefRepository.GetFormSolutionQuery(f => f.ScriptSolutionId == solutionId).Select(f => f.ID).FirstOrDefaultAsync();
             
             ServiceResponse<FormFile> manifestDataService = await GetFormFilebyProcDefIDAsync(procDefId, "xsf", "manifest");
+            if (manifestDataService.Result == null)
+            {
+                return returnElements;
+            }
 
             string manifestData = System.Text.Encoding.UTF8.GetString(manifestDataService.Result.FileContent);
             
