@@ -130,9 +130,9 @@ namespace MelriTro.FR.Services
                 }
             }
 
-            // The value is assigned after the row is fetched or added; no save is issued in this
-            // method, so persisting it depends on a later save of the same context.
+            // The value is assigned after the row is fetched or added, then saved before auditing.
             ImageDal.ImageValue = imageToUpdate.ImageValue;
+            await iimageRepository.SaveChangesAsync();
 
 
             if (AuditLogger.IsAuditEnabled())
