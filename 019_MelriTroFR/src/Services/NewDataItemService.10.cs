@@ -270,6 +270,7 @@ namespace MelriTro.FR.Services
                     obj.LibraryType = LibraryType.DataFile;
                     await TriggerWF(JsonObj, obj, dataFile, updatedDataFileCount);
                 }
+                await updatedDataFileCount;
 
             }
 
