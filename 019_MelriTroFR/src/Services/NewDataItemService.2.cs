@@ -231,7 +231,7 @@ namespace MelriTro.FR.Services
                 // case the new file is renamed through GetFileName and both files are kept.
                 if (existingFiles.Contains(item.FileName.ToLower()) && (!dontReplaceBindings.Contains(item.Binding)))
                 {
-                    filesToRemove.Add(item.FileName);
+                    filesToRemove.AddRange(formItem.FR_FileInfo_SupportingDocuments.Where(d => string.Equals(d.FileName, item.FileName, StringComparison.OrdinalIgnoreCase)).Select(d => d.FileName));
                 }
                 else if (existingFiles.Contains(item.FileName.ToLower()) && (dontReplaceBindings.Contains(item.Binding)))
                 {
@@ -314,9 +314,9 @@ namespace MelriTro.FR.Services
             }
 
             formItem.AttachmentXml = formXmlDoc.OuterXml;
-            // The collection is set to the new documents only, and these are added as related rows
+            // The new documents are added to the existing collection, and are saved as related rows
             // when the item is saved.
-            formItem.FR_FileInfo_SupportingDocuments = newsupportingDocs;
+            foreach (var newDoc in newsupportingDocs) formItem.FR_FileInfo_SupportingDocuments.Add(newDoc);
             formItem.SupportingDocs = nameString;
 
             formItem.ModifiedBy = finxContext.LoggedInUserId.Value;
@@ -459,7 +459,7 @@ namespace MelriTro.FR.Services
                 // FileDictionary is keyed by the supporting document GUID in the default lowercase
                 // hyphenated form that Guid.ToString produces. A FileId with no entry in the
                 // dictionary makes the indexer throw KeyNotFoundException.
-                var SupportingDocument = AddSupportingFileBlob(FileDictionary[_SupportingDocumentId.ToString().Trim()]);
+                var SupportingDocument = FileDictionary != null ? AddSupportingFileBlob(FileDictionary[_SupportingDocumentId.ToString().Trim()]) : null;
 
                 var SupportingDoc = new FR_FileInfo_SupportingDocuments()
                 {
