@@ -61,8 +61,8 @@ namespace MelriTro.FR.Services
                 // two review-and-post processes. Any other mix is only logged.
                 if (((dataFileMsgModel.ReviewerId == null || dataFileMsgModel.ReviewerId == Guid.Empty)
                         && ((dataFile.DataReviewProcess != null && dataFile.DataReviewProcess.Equals("No Data Review Process", StringComparison.InvariantCultureIgnoreCase))
-                            || !(dataFile.DataReviewProcess.Equals("Review And Post – Separately", StringComparison.InvariantCultureIgnoreCase)
-                                || dataFile.DataReviewProcess.Equals("Review And Post - One Step", StringComparison.InvariantCultureIgnoreCase))))
+                            || (dataFile.DataReviewProcess != null && !(dataFile.DataReviewProcess.Equals("Review And Post – Separately", StringComparison.InvariantCultureIgnoreCase)
+                                || dataFile.DataReviewProcess.Equals("Review And Post - One Step", StringComparison.InvariantCultureIgnoreCase)))))
                     || (dataFileMsgModel.ReviewerId != null && dataFileMsgModel.ReviewerId != Guid.Empty
                         && dataFile.DataReviewProcess != null
                         && (dataFile.DataReviewProcess.Equals("Review And Post – Separately", StringComparison.InvariantCultureIgnoreCase)
@@ -182,9 +182,10 @@ namespace MelriTro.FR.Services
             Logger.LogDebug("Entering");
             ServiceResponse<object> serviceResponse = new ServiceResponse<object>();
 
-            // Unlike the id overload, this lookup goes only by name and data item id. Tenant,
-            // teamspace and library are not part of the query here.
-            object supportingFile = await fileInfoDataFileRepository.GetSolutionSupportingDocument(SupportingDocumentName, DataItemId);
+            // The data item is first scoped to this tenant, teamspace, library and store; the
+            // document itself is then looked up by name and data item id.
+            int isDataItemExist = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.ScriptStoreId == LibraryId && x.StoreId == SolutionId && x.DataFileID == DataItemId).CountAsync();
+            object supportingFile = isDataItemExist > 0 ? await fileInfoDataFileRepository.GetSolutionSupportingDocument(SupportingDocumentName, DataItemId) : null;
             if (supportingFile == null)
             {
                 serviceResponse.ResponseStatus = ResponseStatus.RecordNotFound;
@@ -278,9 +279,8 @@ namespace MelriTro.FR.Services
         public async Task<Guid> CloneFormItem(FinxContext finxContext, Guid dataItemId, Guid composerPackageId, string newTitle)
         {
             Logger.LogDebug("Entering");
-            // This lookup has no IsLatest or State filter, so SingleOrDefaultAsync throws if more
-            // than one row shares this DataFileID.
-            FR_FileInfo_DataFiles existingItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId).SingleOrDefaultAsync();
+            // This lookup takes the latest version and has no State filter.
+            FR_FileInfo_DataFiles existingItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true).SingleOrDefaultAsync();
             Logger.LogDebug("Exiting");
             Guid newItemId = await CreateNewFormItem(finxContext, existingItem.ScriptStoreId, composerPackageId, newTitle, existingItem.FormXml, existingItem.Description, existingItem.ScriptName);
             // Attachments are copied only after the new item exists, because they are attached to
