@@ -189,8 +189,7 @@ namespace MelriTro.FR.Services
                     fileInfoDataFileRepository.Update(result);
 
                     Logger.LogDebug("Invoking await SaveChangesAsync");
-                    // A failed save is only logged at debug level and execution continues, so the
-                    // caller still receives Success and true.
+                    // A failed save is logged at debug level and then rethrown to the caller.
                     try
                     {
                         await fileInfoDataFileRepository.SaveChangesAsync();
@@ -202,6 +201,7 @@ namespace MelriTro.FR.Services
                         if (ex.InnerException != null)
                             Logger.LogDebug(ex.InnerException.Message);
                         Logger.LogDebug(ex.Source);
+                        throw;
                     }
                     
                     Logger.LogDebug("SaveChangesAsync  Completed");
