@@ -32,10 +32,15 @@ namespace MelriTro.FR.Services
             {
 
                 bool markedDeleted = await MarkForDeletion(DataItemIds);
+                if (!markedDeleted)
+                {
+                    response.ResponseStatus = ResponseStatus.NotFound;
+                    return response;
+                }
                 await LogMarkForDeletion(DataItemIds.ToList());
                 // Marking and logging are persisted together here, after both have run.
                 await fileInfoDataFileRepository.SaveChangesAsync();
-                // Success is set even when markedDeleted is false.
+                // Success is set only when markedDeleted is true.
                 response.ResponseStatus = ResponseStatus.Success;
 
 
