@@ -246,7 +246,7 @@ namespace MelriTro.FR.Services
 
             // The save is started but not awaited here; the pending task is handed to TriggerWF,
             // so the workflow call receives it rather than this method waiting before the workflow
-            // message is built. When triggerWF is false, nothing in this method awaits the save.
+            // message is built. This method then awaits the save itself, with or without a workflow.
             Task t = this.fileInfoDataFileRepository.SaveChangesAsync();
 
             if (triggerWF)
@@ -286,6 +286,7 @@ namespace MelriTro.FR.Services
 
                 await TriggerWF(JsonObj, DFRMsgMsg, fileInfoDataFile, t);
             }
+            await t;
 
             // ROI logs are recorded after the file and any workflow trigger; a failure here
             // surfaces after those steps have already been started.
