@@ -59,7 +59,7 @@ namespace MelriTro.FR.Services
                                     // An id is replaced by its field name, and the value is stored
                                     // as a string. If the name is already a key, Add throws.
                                     jsonpropobject.Remove(item.Key);
-                                    jsonpropobject.Add(x.name, item.Value.ToString());
+                                    jsonpropobject.Add(x.name, item.Value?.ToString());
                                 }
                             }
                         } 
