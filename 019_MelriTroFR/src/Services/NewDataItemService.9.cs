@@ -51,9 +51,9 @@ namespace MelriTro.FR.Services
                         // The process names must match exactly apart from case, including the dash
                         // character in each; an unmatched or null process leaves RunnerId
                         // unchanged.
-                        if (ScriptFile.DataReviewProcess.Equals("Review And Post - One Step", StringComparison.InvariantCultureIgnoreCase)) { ScriptFile.RunnerId = ScriptFile.ReviewerId; }
-                        else if (ScriptFile.DataReviewProcess.Equals("Review And Post – Separately", StringComparison.InvariantCultureIgnoreCase)) { ScriptFile.RunnerId = ScriptFile.CreatedBy; }
-                        else if (ScriptFile.DataReviewProcess.Equals("No Data Review Process", StringComparison.InvariantCultureIgnoreCase)) { ScriptFile.RunnerId = ScriptFile.CreatedBy; }
+                        if (string.Equals(ScriptFile.DataReviewProcess, "Review And Post - One Step", StringComparison.InvariantCultureIgnoreCase)) { ScriptFile.RunnerId = ScriptFile.ReviewerId; }
+                        else if (string.Equals(ScriptFile.DataReviewProcess, "Review And Post – Separately", StringComparison.InvariantCultureIgnoreCase)) { ScriptFile.RunnerId = ScriptFile.CreatedBy; }
+                        else if (string.Equals(ScriptFile.DataReviewProcess, "No Data Review Process", StringComparison.InvariantCultureIgnoreCase)) { ScriptFile.RunnerId = ScriptFile.CreatedBy; }
                     }
                     fileInfoDataFileRepository.Update(ScriptFile);
                     await fileInfoDataFileRepository.SaveChangesAsync();
