@@ -119,6 +119,7 @@ namespace MelriTro.FR.Services
                         // SaveChangesAsync that commits both.
                         fileInfo.ExcelSolutionId = scriptFile.ScriptId;
                         await composerPackageRepository.SaveChangesAsync();
+                        solutionFileInfo = FRMap.mapper.Map<FR_FileInfo_ComposerPkg, SolutionFile>(fileInfo);
                        
                     }
                     else if (solutionFile.ExcelSolutionID.HasValue)
@@ -132,6 +133,10 @@ namespace MelriTro.FR.Services
                         result = await UpdateScriptFileMetadata(solutionFile.LibraryID.Value, solutionFile.ExcelSolutionID.Value, fileInfoChanges);
                         fileInfoChanges = null;
                         result = null;
+                    }
+                    else
+                    {
+                        await composerPackageRepository.SaveChangesAsync();
                     }
                     
                     response.ResponseStatus = ResponseStatus.CREATED;
