@@ -29,16 +29,22 @@ namespace MelriTro.FR.Services
             if (library != null && SolutionIDs.Length > 0)
             {
 
-                // The results of marking and auditing are not checked, so OK is returned whatever
-                // they report.
+                // Changes are saved and OK is returned only when marking and auditing both succeed.
                 bool isSpecNameValidationVerified = await MarkForDeletion(SolutionIDs);
 
                 bool isAuditTrailCreated = await LogMarkForDeletion(SolutionIDs.ToList());
 
-                // Both the marks and the audit entries are persisted by this single save.
-                await iFileInfoScriptRepository.SaveChangesAsync();
+                if (isSpecNameValidationVerified && isAuditTrailCreated)
+                {
+                    // Both the marks and the audit entries are persisted by this single save.
+                    await iFileInfoScriptRepository.SaveChangesAsync();
 
-                serviceResponse.ResponseStatus = ResponseStatus.OK;
+                    serviceResponse.ResponseStatus = ResponseStatus.OK;
+                }
+                else
+                {
+                    serviceResponse.ResponseStatus = ResponseStatus.BadRequest;
+                }
             }
             else
             {
