@@ -104,7 +104,7 @@ namespace MelriTro.FR.Services
         {
             Logger.LogDebug("Entering");
             var serviceResponse = new ServiceResponse<object>();
-            var result = ((await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == 0).Select(y => y.ScriptFiles.Where(z => z.FileName == ScriptFile.FileName).Select(b => new ScriptBlob() { Id = b.Id, FileContent = b.FR_FileBlob_ScriptFiles.FileContent })).FirstOrDefaultAsync()) ?? Enumerable.Empty<ScriptBlob>()).ToList();
+            var result = ((await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == 0).Select(y => y.ScriptFiles.Where(z => z.FileName == ScriptFile.FileName).Select(b => new ScriptBlob() { Id = b.Id, FileContent = b.FR_FileBlob_ScriptFiles.FileContent })).FirstOrDefaultAsync()) ?? Enumerable.Empty<ScriptBlob>()).ToList();
             if (result.Count > 0)
             {
                 serviceResponse.ResponseStatus = ResponseStatus.Success;
