@@ -55,9 +55,8 @@ namespace MelriTro.Plugins
             {
                 // Applies only when the file's Autorun flag is set or its review process is the
                 // "No Data Review Process" value, compared without regard to case. A missing
-                // AutoRunTime leaves startDate null, and the later startDate.Value then throws
-                // unless AutoRunAfterReview resets it.
-                startDate = fileInfo.AutoRunTime == null ? fileInfo.AutoRunTime : fileInfo.AutoRunTime.Value.ToUniversalTime();
+                // AutoRunTime keeps startDate at the current time.
+                startDate = fileInfo.AutoRunTime == null ? startDate : fileInfo.AutoRunTime.Value.ToUniversalTime();
             }
 
             // AutoRunAfterReview takes precedence over any AutoRunTime chosen above and schedules
