@@ -148,14 +148,13 @@ namespace MelriTro.Plugins
                     logger.LogDebug("DataFile Name: {0} ", dataFileName);
 
                     string path = string.Empty;
-                    path = theDirectory + '\\';
-                    path = path + newFileName;
+                    path = Path.Combine(theDirectory, newFileName);
 
                     while (System.IO.File.Exists(path))
                     {
 
                         var extension = Path.GetExtension(fileInfo.FileName);
-                        newFileName = newFileName.Substring(0, newFileName.LastIndexOf("."));
+                        newFileName = Path.GetFileNameWithoutExtension(newFileName);
                         string versionNumber = "_" + fileNameCounter.ToString();
                         fileNameCounter = fileNameCounter + 1;
                         newFileName += versionNumber;
@@ -164,8 +163,7 @@ namespace MelriTro.Plugins
                         logger.LogDebug("New SupportingDocument Name: {0} ", newFileName);
 
                         path = string.Empty;
-                        path = theDirectory + '\\';
-                        path = path + newFileName;
+                        path = Path.Combine(theDirectory, newFileName);
 
                     }
                     WriteFileBinary(Path.Combine(theDirectory, newFileName), fileContent);
