@@ -85,7 +85,7 @@ namespace MelriTro.Plugins
             }
 
             //Parse SQL query statements
-            string[] queries = query.Split(new char[] { ';' });
+            string[] queries = SplitStatements(query);
 
             QueryParameterModel[] parameters = null;
             if (sqlParameters != null)
@@ -145,6 +145,27 @@ namespace MelriTro.Plugins
             bool commonOutput = true;
 
             return commonOutput;
+        }
+
+        private static string[] SplitStatements(string sql)
+        {
+            var parts = new List<string>();
+            bool inQuote = false;
+            int start = 0;
+            for (int i = 0; i < sql.Length; i++)
+            {
+                if (sql[i] == '\'')
+                {
+                    inQuote = !inQuote;
+                }
+                else if (sql[i] == ';' && !inQuote)
+                {
+                    parts.Add(sql.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            parts.Add(sql.Substring(start));
+            return parts.ToArray();
         }
 
     }
