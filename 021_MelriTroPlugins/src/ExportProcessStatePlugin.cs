@@ -192,6 +192,10 @@ namespace MelriTro.Plugins
                  
                 var filePropertiesServiceResult = Task.Run(async () => { return await filePropertiesService.Update(fields, finxContext); });
                 bool result = filePropertiesServiceResult.Result;
+                if (!result)
+                {
+                    throw new System.Exception("Plugin_UpdateFields_FieldError");
+                }
                 // This drops the first character of the "column=value" summary string, which is
                 // never empty at this point.
                 updatedFieldValues = updatedFieldValues.Length.Equals(0) ? "nothing" : updatedFieldValues.Substring(1);
