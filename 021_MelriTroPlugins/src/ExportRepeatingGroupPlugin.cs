@@ -125,10 +125,10 @@ namespace MelriTro.Plugins
                     logger.LogInformation("Merge fields is non-null.");
                     merge = stripEscape(merge);
                     splitmerge = merge.Split(splitpattern);
-                    // find the equal sign
-                    int e = merge.IndexOf("=");
                     for (int i = 0; i < splitmerge.Length; i++)
                     {
+                        // find the equal sign
+                        int e = splitmerge[i].IndexOf("=");
                         if (e < 0)
                         {
                             // Put the full xpath to the field, but assign the field name as the key.
