@@ -81,7 +81,7 @@ namespace MelriTro.Plugins
                 int e = merge.IndexOf("=");
                 for (int i = 0; i < splitmerge.Length; i++)
                 {
-                    if (e < 0)
+                    if (splitmerge[i].IndexOf("=") < 0)
                     {
                         // Put the full xpath to the field, but assign the field name as the key.                        
                         if (!mergehash.Contains(getFieldName(splitmerge[i].Trim()))) {
@@ -225,7 +225,7 @@ namespace MelriTro.Plugins
                     {
                         m.Write(",");
                     }
-                    string value2 = SafeToString(vn.InnerText);
+                    string value2 = SafeToString(vn == null ? "" : vn.InnerText);
                     value2 = value2.Replace("\"", "\"\"");
                     m.Write("\"");
                     m.Write(value2);
@@ -255,7 +255,7 @@ namespace MelriTro.Plugins
                     {
                         m.Write(",");
                     }
-                    string value2 = SafeToString(vn.InnerText);
+                    string value2 = SafeToString(vn == null ? "" : vn.InnerText);
                     value2 = value2.Replace("\"", "\"\"");
                     m.Write("\"");
                     m.Write(value2);
