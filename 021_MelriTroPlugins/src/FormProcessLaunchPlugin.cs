@@ -164,9 +164,8 @@ namespace MelriTro.Plugins
                             }
                         }
 
-                        // Reference data is queried once per row. A result list is kept only when
-                        // the call returns non-null, so repeatUserLists is normally index-aligned
-                        // with the rows.
+                        // Reference data is queried once per row. An empty list is kept when the
+                        // call returns null, so repeatUserLists stays index-aligned with the rows.
                         foreach(string query in queryList)
                         {
                             ReferenceSchemaQueryModel queryReferenceSchemaRequest = new ReferenceSchemaQueryModel();
@@ -194,12 +193,20 @@ namespace MelriTro.Plugins
                                 List<object> userResults = JsonConvert.DeserializeObject<List<object>>(queryResult["Value"].ToString());
                                 repeatUserLists.Add(userResults);
                             }
+                            else
+                            {
+                                repeatUserLists.Add(new List<object>());
+                            }
                         }
                         
                     }
                     else
                     {
                         logger.LogInformation("Query is not provided. adding all the rows to the user account.");
+                        string xmldata = FormXml;
+                        doc.LoadXml(xmldata);
+                        manager = LoadXmlNamespace(doc);
+                        xNodeList = doc.SelectNodes(plugin.repeatingGroup, manager);
                         // With no query, every row of the reference list is fetched in a single
                         // call. repeatUserLists then holds one entry, whatever the number of
                         // repeating-section rows.
@@ -279,9 +286,14 @@ namespace MelriTro.Plugins
                             {
                                 ArrayList repeatUser = new ArrayList();
                                 userList = new ArrayList();
-                                // The reference-data result list for row i. It holds the users for
+                                for (int m = 0; m < capUserColumns.Count; m++)
+                                {
+                                    userList.Add(new ArrayList());
+                                }
+                                // The reference-data result list for row i, or the single list
+                                // shared by every row when only one exists. It holds the users for
                                 // the main swimlane column and for each additional user column.
-                                List<object> usr = (List<object>)repeatUserLists[i];
+                                List<object> usr = (List<object>)repeatUserLists[repeatUserLists.Count > i ? i : 0];
                                 foreach (JObject userResult in usr)
                                 {
                                     // The value in the main user column is resolved to a user.
@@ -303,8 +315,8 @@ namespace MelriTro.Plugins
 
 
                                     // Additional swimlane columns are resolved per reference row
-                                    // and collected in userList. userList is reset for each
-                                    // repeating-section row above.
+                                    // and collected in userList, one list per column. userList is
+                                    // reset for each repeating-section row above.
                                     if (capUserColumns != null)
                                     {
 
@@ -319,7 +331,7 @@ namespace MelriTro.Plugins
                                                 try
                                                 {
                                                     logger.LogInformation("About to add the user info.");
-                                                    userList.Add(userModelObject);
+                                                    ((ArrayList)userList[m]).Add(userModelObject);
                                                     logger.LogInformation("Added the user info.");
                                                 }
                                                 catch (Exception e)
@@ -328,7 +340,7 @@ namespace MelriTro.Plugins
                                                     // A null placeholder is added when the add fails.
                                                     // Null entries are skipped when participant strings
                                                     // are built.
-                                                    userList.Add(null);
+                                                    ((ArrayList)userList[m]).Add(null);
                                                 }
                                             }
                                         }
@@ -365,18 +377,18 @@ namespace MelriTro.Plugins
                 }
                 else if (userSite != null && userSite.Length > 0 && userLibrary != null && userLibrary.Length > 0 && userColumn != null && userColumn.Length > 0)
                 {
-                    if (query != null && query.Length > 0)
                     {
                         ArrayList queryList = new ArrayList();
                         // The escaped quote becomes a single quote here, unlike the
                         // repeating-section branch.
-                        query = query.Replace("&quot;", @"'");
+                        if (query != null && query.Length > 0)
+                            query = query.Replace("&quot;", @"'");
 
                         ReferenceSchemaQueryModel queryReferenceSchemaRequest = new ReferenceSchemaQueryModel();
                         queryReferenceSchemaRequest.AppName = userSite;
                         queryReferenceSchemaRequest.LibraryName = userLibrary;
                         queryReferenceSchemaRequest.SolutionName = userSolution;
-                        queryReferenceSchemaRequest.Query = query;
+                        queryReferenceSchemaRequest.Query = string.IsNullOrEmpty(query) ? null : query;
                         var userColumnName = new List<string>();
                         userColumnName.Add(userColumn);
 
@@ -816,17 +828,17 @@ namespace MelriTro.Plugins
 
                                             }
                                             userList = (ArrayList)repeatUsers[currentUsrListIndex];
-                                            // Every additional swimlane gets the same combined
-                                            // list of this row's additional-column users. Each
-                                            // user is appended with a trailing comma. For example,
-                                            // two swimlanes and users x and y give "x,y," for both
-                                            // before trimming.
+                                            // Each additional swimlane gets this row's users from
+                                            // its own user column. Each user is appended with a
+                                            // trailing comma. For example, users x and y in one
+                                            // column give "x,y," for that swimlane before trimming.
                                             for (int j = 0; j < swimLaneLength; j++)
                                             {
-                                                for (int i = 0; i < userList.Count; i++)
+                                                ArrayList laneUsers = (ArrayList)userList[j];
+                                                for (int i = 0; i < laneUsers.Count; i++)
                                                 {
 
-                                                    UserModel user = (UserModel)userList[i];
+                                                    UserModel user = (UserModel)laneUsers[i];
                                                     if (user != null)
                                                     {
                                                         repeatloginNames[j] = repeatloginNames[j] + user.UserName + ",";
