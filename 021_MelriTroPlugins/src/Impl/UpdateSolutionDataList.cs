@@ -198,12 +198,11 @@ namespace MelriTro.Plugins.Impl
             foreach (JToken promotedProp in fileProperties.PromotedProperties)
             {
                 JObject joInner = new JObject();
-                // Each promoted property is matched by prefix against the pair's string form. The
-                // pair prints as "[key, value]", so Substring(1, n) reads the first n characters
-                // of the key. A key shorter than the name makes Substring throw.
+                // Each promoted property is matched by its RuntimeId, the key its value is stored
+                // under.
                 foreach (KeyValuePair<string, JToken> test in fileProperties.PromotedPropertiesValues)
                 {
-                    if (test.ToString().Substring(1, promotedProp["name"].ToString().Length) == promotedProp["name"].ToString())
+                    if (test.Key == promotedProp["RuntimeId"].ToString())
                     {
                         joInner.Add(new JProperty((promotedProp["name"].ToString()), test.Value.ToString()));
                         // The same joInner is added again on every match, so one name can appear
@@ -228,9 +227,9 @@ namespace MelriTro.Plugins.Impl
                     {
                         if (result.ContainsKey(sharePointListColumnsProperty.Name)) //This is looking at a JObject though, not an array.
                         {
-                            // JObject.Add throws if the name is already present, so a column
-                            // matched by two entries in docPropertiesJA fails the step.
-                            theJOResult.Add(new JProperty((sharePointListColumnsProperty.Name).ToString(), (result[sharePointListColumnsProperty.Name]).ToString()));
+                            // A column matched by two entries in docPropertiesJA keeps the value
+                            // from the later entry.
+                            theJOResult[(sharePointListColumnsProperty.Name).ToString()] = (result[sharePointListColumnsProperty.Name]).ToString();
                         }
 
                     }
