@@ -343,7 +343,7 @@ namespace MelriTro.Plugins.PluginHelper
                             // Values whose node carries enc="true" are left out of the output when
                             // ShouldDecrypt is set. The flag only masks the debug log; the value
                             // is not written.
-                            if (ShouldDecrypt && attribute.Attributes["enc"] != null && attribute.Attributes["enc"].Value == "true")
+                            if (ShouldDecrypt && attribute.Attributes != null && attribute.Attributes["enc"] != null && attribute.Attributes["enc"].Value == "true")
                             {
                                
                                 logger.LogDebug("Field \"" + attribute.Name + "\" marked for encryption");
@@ -476,7 +476,7 @@ namespace MelriTro.Plugins.PluginHelper
                     if (returnValue2 != null)
                     {
                         logger.LogDebug($"About to modify the SharePoint column value.");
-                        returnValue2 = ModifySharePointColumnValue(returnValue2);
+                        returnValue2 = EscapeSql(ModifySharePointColumnValue(returnValue2));
                         logger.LogDebug($"Modified the SharePoint column value.");
                     }
                     else
@@ -535,8 +535,7 @@ namespace MelriTro.Plugins.PluginHelper
                 logger.LogDebug("XML: {0}", theXml);
             }
             string returnValue = theArguments;
-            // When theArguments is null, returnValue stays null and the Regex calls later in this
-            // method will throw. Callers therefore need to pass a non-null string.
+            // When theArguments is null, null is returned.
             if (theArguments != null)
             {
                 escapeSql = theEscapeSqlString;
@@ -587,13 +586,13 @@ namespace MelriTro.Plugins.PluginHelper
                   
                     if ((currentUser.UserName != null && currentUser.UserName.Length > 0) && (currentUser.UserName.IndexOf("\\") != -1)) 
                     {
-                        returnValue = returnValue.Replace("[$CurrentUser.UserName]", currentUser.UserName.Substring(currentUser.UserName.IndexOf("\\") + 1));
-                        returnValue = returnValue.Replace("[$CurrentUser.UserDomain]", currentUser.UserName.Substring(0, currentUser.UserName.IndexOf("\\")));
+                        returnValue = returnValue.Replace("[$CurrentUser.UserName]", EscapeSql(currentUser.UserName.Substring(currentUser.UserName.IndexOf("\\") + 1)));
+                        returnValue = returnValue.Replace("[$CurrentUser.UserDomain]", EscapeSql(currentUser.UserName.Substring(0, currentUser.UserName.IndexOf("\\"))));
                    
                     }
                 }
             }
-            else
+            if (returnValue != null)
             {
                 logger.LogInformation($"BRANCH: HTPP context is null.");
                 if (hostName != null && hostName.Length > 0)
@@ -612,6 +611,10 @@ namespace MelriTro.Plugins.PluginHelper
                 {
                     returnValue = returnValue.Replace("[$Site.Url]", hostName + relativeURL);
                 }
+            }
+            else
+            {
+                return null;
             }
             logger.LogDebug("Arguments after SharePoint environment replacement: {0}", returnValue);
             // The $Format pass runs before the generic bracket passes. Its field argument may be
@@ -932,16 +935,15 @@ namespace MelriTro.Plugins.PluginHelper
                             if (fields[i].ToLower().EndsWith("desc"))
                             {
                                 descend = true;
-                                // The cut is made at the first "desc" anywhere in the field. This
-                                // is why the brackets are still present at this point:
-                                // "[Description] desc" cuts inside "[Description]" and then the
-                                // rest is trimmed.
-                                fields[i] = fields[i].Substring(0, fields[i].ToLower().IndexOf("desc"));
+                                // Only the trailing "desc" is cut off. The brackets are still
+                                // present at this point, so "[Description] desc" keeps the whole
+                                // "[Description]" and then the rest is trimmed.
+                                fields[i] = fields[i].Substring(0, fields[i].Length - 4);
                                 fields[i] = fields[i].Trim();
                             }
                             else if (fields[i].ToLower().EndsWith("asc"))
                             {
-                                fields[i] = fields[i].Substring(0, fields[i].ToLower().IndexOf("asc"));
+                                fields[i] = fields[i].Substring(0, fields[i].Length - 3);
                                 fields[i] = fields[i].Trim();
                             }
                             fields[i] = fields[i].Replace("[", "");
@@ -1438,15 +1440,16 @@ namespace MelriTro.Plugins.PluginHelper
         public void ExportDataToList(string ListName, JArray rgData, string keyColumn = "")
         {
             // With no keyColumn, rows are saved. With a keyColumn, rows are upserted on that key.
-            // The task is not awaited, so the method returns before the write finishes and any
-            // failure goes unobserved.
+            // The method waits for the write to finish, so any failure reaches the caller.
             if (string.IsNullOrEmpty(keyColumn))
             {
                 var y = Task.Run(async () => await dataStoreService.SaveDatasetData(LibraryId, ListName, rgData));
+                y.GetAwaiter().GetResult();
             }
             else
             {
                 var y = Task.Run(async () => await dataStoreService.UpsertDatasetData(LibraryId, ListName, rgData, keyColumn));
+                y.GetAwaiter().GetResult();
             }
         }
     }
