@@ -117,29 +117,40 @@ namespace MelriTro.Plugins
                 // Build the string based on how many query keys were specified.
                 // We only build the list of parameters once.
                 string theQueryString = (string)argumentsHash["query"];
-                // A parameter is added only when its placeholder appears in the query. Process id
-                // comes before form value, so the list order is fixed no matter where each
-                // placeholder appears in the text.
-                if (theQueryString.IndexOf("@svprocessid") != -1)
+                // A parameter is added for each placeholder occurrence in the query, in the order
+                // the placeholders appear in the text, so the list matches the positional markers.
+                int searchFrom = 0;
+                while (true)
                 {
-                    QueryParameterModel processidparam = new QueryParameterModel
+                    int processIdAt = theQueryString.IndexOf("@svprocessid", searchFrom, StringComparison.Ordinal);
+                    int formValueAt = theQueryString.IndexOf("@svformvalue", searchFrom, StringComparison.Ordinal);
+                    if (processIdAt == -1 && formValueAt == -1)
                     {
-                        ParameterName = "@svprocessid",
-                        ParameterType = "string",
-                        ParameterValue = this.processId.ToString()
-                    };
-                    theParams.Add(processidparam);
-                }
+                        break;
+                    }
 
-                if (theQueryString.IndexOf("@svformvalue") != -1)
-                {
-                    QueryParameterModel formvalueparam = new QueryParameterModel
+                    if (processIdAt != -1 && (formValueAt == -1 || processIdAt < formValueAt))
                     {
-                        ParameterName = "@svformvalue",
-                        ParameterType = theType,
-                        ParameterValue = theValue
-                    };
-                    theParams.Add(formvalueparam);
+                        QueryParameterModel processidparam = new QueryParameterModel
+                        {
+                            ParameterName = "@svprocessid",
+                            ParameterType = "string",
+                            ParameterValue = this.processId.ToString()
+                        };
+                        theParams.Add(processidparam);
+                        searchFrom = processIdAt + "@svprocessid".Length;
+                    }
+                    else
+                    {
+                        QueryParameterModel formvalueparam = new QueryParameterModel
+                        {
+                            ParameterName = "@svformvalue",
+                            ParameterType = theType,
+                            ParameterValue = theValue
+                        };
+                        theParams.Add(formvalueparam);
+                        searchFrom = formValueAt + "@svformvalue".Length;
+                    }
                 }
                 // Now replace both strings in the query string
                 theQueryString = theQueryString.Replace("@svprocessid", "?");
