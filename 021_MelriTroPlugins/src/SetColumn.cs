@@ -126,6 +126,7 @@ namespace MelriTro.Plugins
                     {
                         this.logger.LogError("Exception thrown: {0}-Stack Trace is {}", ex.Message, ex.StackTrace);
                         logger.LogError("Make certain that the field '{0}' is exported from the InfoPath form.", value);
+                        throw;
                     }
 
                 }
@@ -180,8 +181,8 @@ namespace MelriTro.Plugins
                     }
                 }
 
-                else if (value.Substring(0, 1) == "\"" && value.Substring(value.Length - 1, 1) == "\"" ||
-                    value.Substring(0, 1) == "'" && value.Substring(value.Length - 1, 1) == "'")
+                else if (value.Length >= 2 && (value.Substring(0, 1) == "\"" && value.Substring(value.Length - 1, 1) == "\"" ||
+                    value.Substring(0, 1) == "'" && value.Substring(value.Length - 1, 1) == "'"))
                 {
                     value = value.Substring(1, value.Length - 1);
                     value = value.Substring(0, value.Length - 1);
@@ -206,7 +207,7 @@ namespace MelriTro.Plugins
 
             Task<bool> t = Task.Run<bool>(async () => await filePropertiesService.Update(fields, finxContext));
             bool res = t.Result;
-            return true;
+            return res;
         }
         private string getFieldTitle(string token)
         {
