@@ -109,7 +109,7 @@ namespace MelriTro.Plugins
                     int sv_index = xmlString.IndexOf("/>");    //get <Item ... /> closed braket position
                     if (sv_index != -1)
                     {
-                        xmlString = xmlString.Substring(0, sv_index) + " sv_ProcessId='" + processId.ToString() + xmlString.Substring(sv_index);     //insert finx processid
+                        xmlString = xmlString.Substring(0, sv_index) + " sv_ProcessId='" + processId.ToString() + "'" + xmlString.Substring(sv_index);     //insert finx processid
                     }
                 }
 
