@@ -190,8 +190,8 @@ namespace MelriTro.QMS
             Logger.LogDebug("Opening Host successful for MessageType :" + messageType.ToString());
         }
         /// <summary>
-        /// Failures are logged and swallowed, so callers and PrepareServiceBus still report
-        /// success.
+        /// Failures are logged as errors and swallowed, so callers and PrepareServiceBus still
+        /// report success.
         /// </summary>
         private void OpenHost(MessageType messageType, string host, string endpoint)
         {
@@ -216,7 +216,7 @@ namespace MelriTro.QMS
             }
             catch (Exception Ex)
             {
-                Logger.LogDebug("Error while open host on " + endpoint + " for message type " + messageType.ToString() + " : " + Ex.StackTrace);
+                Logger.LogError("Error while open host on " + endpoint + " for message type " + messageType.ToString() + " : " + Ex.StackTrace);
             }
         }
 
