@@ -141,24 +141,24 @@ namespace MelriTro.Scheduler.CommonFunctions
                     if (expressionSplit[4].Equals("*"))
                     {
                         rrule.Frequency = FrequencyEnum.Monthly;
-                        // Int32.Parse throws on "L", which ToCron writes for a monthly rule
-                        // without BYMONTHDAY.
-                        rrule.ByMonthDay = Int32.Parse(expressionSplit[2]);
+                        // "L", which ToCron writes for a monthly rule without BYMONTHDAY,
+                        // leaves ByMonthDay 0 so the rule saves without BYMONTHDAY again.
+                        rrule.ByMonthDay = expressionSplit[2] == "L" ? 0 : Int32.Parse(expressionSplit[2]);
                     }
                     else
                     {
                         rrule.Frequency = FrequencyEnum.Weekly;
                         ByDayEnum byDayEnum;
                         // Enum.TryParse accepts the numeric cron value, so "1" gives MO and "0"
-                        // gives SU; "7" parses to an undefined value.
-                        Enum.TryParse<ByDayEnum>(expressionSplit[4], out byDayEnum);
+                        // gives SU; "7", which ToCron writes for Sunday, is read as "0".
+                        Enum.TryParse<ByDayEnum>(expressionSplit[4] == "7" ? "0" : expressionSplit[4], out byDayEnum);
                         rrule.ByDay = byDayEnum;
                     }
                     break;
-                // A yearly-shaped expression with one "*" is returned with Frequency Monthly plus
+                // A yearly-shaped expression with one "*" is returned with Frequency Yearly plus
                 // ByMonth set.
                 case 1:
-                    rrule.Frequency = FrequencyEnum.Monthly;
+                    rrule.Frequency = FrequencyEnum.Yearly;
                     rrule.ByMonthDay = Int32.Parse(expressionSplit[2]);
                     rrule.ByMonth = Int32.Parse(expressionSplit[3]);
                     break;
@@ -260,7 +260,7 @@ namespace MelriTro.Scheduler.CommonFunctions
                     cronString += day + " " + month + " *";
                 }
                 else
-                    cronString += "1 1 *";
+                    cronString += "1 " + month + " *";
             }
             // Yearly without BYMONTH returns only minute and hour.
             return cronString;
@@ -294,7 +294,8 @@ namespace MelriTro.Scheduler.CommonFunctions
                     weekDayInInt = 6;
                     break;
                 case "SU":
-                    // Sunday maps to 7 here while ByDayEnum and DayOfWeek use 0.
+                    // Sunday maps to 7 here while ByDayEnum and DayOfWeek use 0; FromCron reads 7
+                    // back as SU.
                     weekDayInInt = 7;
                     break;
             }
