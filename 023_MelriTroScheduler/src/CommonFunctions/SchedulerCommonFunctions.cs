@@ -91,6 +91,10 @@ namespace MelriTro.Scheduler.CommonFunctions
                     }
                     break;
                 case 1:
+                    if (expressionSplit[2] == "L")
+                    {
+                        day = DateTime.DaysInMonth(objDateTime.Year, month);
+                    }
                     objDateTime = new DateTime(objDateTime.Year, month, day, hour, minute, 0);
                     break;
                 // No "*" fields: the date is returned unchanged.
