@@ -118,6 +118,8 @@ namespace MelriTro.Scheduler
             // here we are taking job which immidate need to run or jobs that are recurring .. and then taking maxjobselect no of record;
 
             if (MaxConcurrencyLevel > CoreCount) MaxThreadCount = CoreCount; else MaxThreadCount = MaxConcurrencyLevel;
+            try
+            {
             while (JobIdList != null && JobIdList.Count() > 0)
             {
                 // Set while the loop runs so a call to Execute that comes in meanwhile returns
@@ -176,8 +178,12 @@ namespace MelriTro.Scheduler
                 }
                 JobIdListFiltered = null;
             }
-            // Cleared only once no due jobs are left, so Execute can start a new picking loop.
+            }
+            finally
+            {
+            // Cleared once no due jobs are left or the loop fails, so Execute can start a new picking loop.
             IsSchedulerRunning = false;
+            }
             Logger.LogDebug("Leaving PickAndExecuteJobs");
         }
 
