@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Extensions.Logging;
 using System.Security.Principal;
 using MelriTro.DAL.IRepositories;
 using MelriTro.DAL.Repositories;
@@ -39,7 +40,7 @@ namespace MelriTro.Scheduler
             ISchedulerTrigger schedulerTrigger = container.Resolve<ISchedulerTrigger>();
             schedulerTrigger.Initialise();
 
-            // Any failure from here on is swallowed, so the scheduler runs even if registration or
+            // Any failure from here on is logged and not rethrown, so the scheduler runs even if registration or
             // the subscription fails, and the later handler registrations are then skipped.
             try
             {
@@ -78,8 +79,9 @@ namespace MelriTro.Scheduler
                 container.RegisterType<IServiceBusEventReceiver, RequestCallbackHandler>(MessageType.LocalSAPServiceRequest.ToString());
                 #endregion
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                container.Resolve<ILoggerFactory>().CreateLogger(typeof(SchedulerRegistration).FullName).LogError(ex, "Scheduler service registration or bus subscription failed; message handlers were not registered.");
             }
         }
     }
