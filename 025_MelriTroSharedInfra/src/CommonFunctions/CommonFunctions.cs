@@ -86,7 +86,7 @@ namespace MelriTro.SharedInfra.CommonFunctions
                     dataType = typeof(decimal?);
                     break;
                 case "xml":
-                    dataType = typeof(System.Web.UI.WebControls.Xml);
+                    dataType = typeof(string);
                     break;
                 case "date":
                     dataType = typeof(DateTime?);
@@ -246,8 +246,11 @@ namespace MelriTro.SharedInfra.CommonFunctions
         public static string RandomString(int length)
         {
             const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
-            return new string(Enumerable.Repeat(chars, length)
-              .Select(s => s[random.Next(s.Length)]).ToArray());
+            lock (random)
+            {
+                return new string(Enumerable.Repeat(chars, length)
+                  .Select(s => s[random.Next(s.Length)]).ToArray());
+            }
         }
 
     }
