@@ -739,6 +739,7 @@ namespace MelriTro.SharedInfra
                         for (int i = 0; i < databaseQueryModel.Length; i++)
                         {
                             cmd.Parameters.Clear();
+                            cmd.CommandType = CommandType.Text;
                             if (databaseQueryModel[i].IsStoredProc == true)
                             {
                                 cmd.CommandType = CommandType.StoredProcedure;
@@ -802,6 +803,7 @@ namespace MelriTro.SharedInfra
                         for (int i = 0; i < databaseQueryModel.Length; i++)
                         {
                             cmd.Parameters.Clear();
+                            cmd.CommandType = CommandType.Text;
                             if (databaseQueryModel[i].IsStoredProc == true)
                             {
                                 cmd.CommandType = CommandType.StoredProcedure;
