@@ -196,11 +196,12 @@ namespace MelriTro.SharedInfra.Handshake
 			}
 			catch (CryptographicException)
 			{
-				// This is to Handle "Padding is invalid and cannot be removed."
+				// "Padding is invalid and cannot be removed." is passed on to the caller
+				throw;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				sDecrypted = ex.Message;
+				throw;
 			}
 			finally
 			{
