@@ -128,7 +128,7 @@ namespace MelriTro.SharedInfra.Models.UG
                                         string testProp = Convert.ToString(((JValue)prop["value"]).Value);
                                         if(!String.IsNullOrEmpty(testProp))
                                         {
-                                            ((JValue)prop["value"]).Value = Convert.ToBoolean(Convert.ToInt32(((JValue)prop["value"]).Value));
+                                            ((JValue)prop["value"]).Value = Convert.ToBoolean(Convert.ToInt32(((JValue)prop["value"]).Value)).ToString();
                                         }
                                         
                                     }
@@ -181,7 +181,7 @@ namespace MelriTro.SharedInfra.Models.UG
             }
             set
             {
-                var pro = _fileProperties.Where(x => x.Key == key).FirstOrDefault();
+                var pro = _fileProperties.Where(x => x.Key.ToLower() == key.ToLower()).FirstOrDefault();
 
                 pro.Value = value.Value;
             }
@@ -208,7 +208,7 @@ namespace MelriTro.SharedInfra.Models.UG
                     Type ResolveType = CommonFunctions.CommonFunctions.TypeNameTOSystemType(type);
                     TypeConverter converter = TypeDescriptor.GetConverter(ResolveType);
 
-                    var convertedValue = converter.ConvertFrom(item.Value);
+                    var convertedValue = ResolveType.IsInstanceOfType(item.Value) ? item.Value : converter.ConvertFrom(item.Value);
                     if (PromotedPropertiesValues != null && PromotedPropertiesValues?[item.InternalName] != null)
                     {
                         ((JValue)PromotedPropertiesValues[item.InternalName]).Value = convertedValue;
