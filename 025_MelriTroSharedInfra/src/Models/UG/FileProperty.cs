@@ -30,7 +30,11 @@ namespace MelriTro.SharedInfra.Models.UG
                 {
                     this.IsModified = true;
                     Type propType = Nullable.GetUnderlyingType(this.Type) ?? this.Type;
-                    if (propType == typeof(Guid))
+                    if (value == null && Nullable.GetUnderlyingType(this.Type) != null)
+                    {
+                        _value = null;
+                    }
+                    else if (propType == typeof(Guid))
                     {
                         _value = Guid.Parse(value.ToString());
                     }else
