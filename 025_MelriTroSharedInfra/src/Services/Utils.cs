@@ -300,21 +300,30 @@ namespace MelriTro.SharedInfra.Services
             string lchildName = theElementNode.Attributes["name"].Value;
 
             lResult = thePrefix + ":" + lchildName;
+            Hashtable lVisited = new Hashtable();
+            lVisited[lchildName] = true;
 
             while (true)
             {
                 // Follows only the first element that references the current name. Each pass
-                // climbs one level, and the loop ends when nothing references the name. For
+                // climbs one level, and the loop ends when nothing references the name, the
+                // reference has no named parent element, or a name repeats. For
                 // example, Item referenced inside Order, which nothing references, gives
                 // "/p:Order/p:Item".
                 XmlNode ref_x = theXmlDocument.SelectSingleNode("//xsd:element[@ref='" + thePrefix + ":" + lchildName + "']", theNamespaceManager);
                 if (ref_x != null)
                 {
                     string xpath = GetXPathParent(ref_x);
-                    if (xpath != null)
+                    if (xpath != null && !lVisited.Contains(xpath))
                     {
+                        lVisited[xpath] = true;
                         lchildName = xpath;
                         lResult = thePrefix + ":" + xpath + "/" + lResult;
+                    }
+                    else
+                    {
+                        lResult = "/" + lResult;
+                        break;
                     }
                 }
                 else
@@ -333,7 +342,7 @@ namespace MelriTro.SharedInfra.Services
             {
                 theNode = theNode.ParentNode;
                 // Matches the literal name "xsd:element", so the schema must use the "xsd" prefix.
-                if (theNode.Name == "xsd:element")
+                if (theNode != null && theNode.Name == "xsd:element")
                 {
                     lResult = theNode.Attributes["name"].Value;
                     break;
