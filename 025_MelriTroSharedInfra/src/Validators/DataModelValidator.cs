@@ -52,7 +52,8 @@ namespace MelriTro.SharedInfra.Validators
                 foreach (var propery in properties.propertyDetails)
                 {
                     bool isMin = false, isMax = false, isMinError = false, isMaxError = false;
-                    var pro = patientName.GetType().GetProperty(propery.propertyName).GetValue(patientName, null);
+                    var propInfo = patientName == null ? null : patientName.GetType().GetProperty(propery.propertyName);
+                    var pro = propInfo == null ? null : propInfo.GetValue(patientName, null);
                     if (pro != null)
                     {
                         if (propery.minLength != null)
@@ -107,6 +108,7 @@ namespace MelriTro.SharedInfra.Validators
                             errors.Add(errorModels);
                         }
 
+                    }
                         if (propery.required == true)
                         {
                             if (pro == null)
@@ -122,6 +124,8 @@ namespace MelriTro.SharedInfra.Validators
                             }
 
                         }
+                    if (pro != null)
+                    {
                         if (!string.IsNullOrEmpty(propery.regex))
                         {
 
