@@ -8,7 +8,7 @@ namespace MelriTro.SharedInfra.Validators
         protected override ValidationResult IsValid(object value, ValidationContext validationContext)
         {
             CompleteTaskModel model = (CompleteTaskModel)validationContext.ObjectInstance;
-            if ((model.FileContent != null) && model.FileContent.Length != 0 && model.FileMetaData != null)
+            if ((model.FileContent != null) && model.FileContent.Length != 0 && model.FileMetaData == null)
             {
                 return new ValidationResult("Both File is Required");
             }
