@@ -15,7 +15,7 @@ namespace MelriTro.SharedInfra.Validators
         public override void OnActionExecuting(HttpActionContext actionContext)
         {
             var headers = HttpContext.Current.Request.Headers;
-            if (headers["h1"] == null || headers["h2"] == null)
+            if (System.String.IsNullOrEmpty(headers["h1"]) || headers["h2"] == null)
             {
                 actionContext.Response = actionContext.Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Something is missing :P");
             }
