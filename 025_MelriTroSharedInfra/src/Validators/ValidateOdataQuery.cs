@@ -14,7 +14,7 @@ namespace MelriTro.SharedInfra.Validators
         {
             try
             {
-                var queryOptions = actionContext.ActionArguments.Where(x => x.Value.GetType().BaseType == typeof(ODataQueryOptions)).FirstOrDefault().Value;
+                var queryOptions = actionContext.ActionArguments.Where(x => x.Value != null && x.Value.GetType().BaseType == typeof(ODataQueryOptions)).FirstOrDefault().Value;
                 if (queryOptions != null)
                 {
                     (queryOptions as ODataQueryOptions).Validate(new ODataValidationSettings());
