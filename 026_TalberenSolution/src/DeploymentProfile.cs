@@ -334,8 +334,7 @@ namespace Talberen.Solution
 
                     DeploymentProfileEntry _entry = new DeploymentProfileEntry(DeploymentProfileEntryDisposition.Current, variant.GetDefaultValue());
                     variantsToEntries[variant.GetSignature()] = _entry;
-                    entries.Add(_entry);
-                    variants.Add(variant.GetSignature());
+                    entries[variants.IndexOf(variant.GetSignature())] = _entry;
                     variantsInProfile.Remove(variant.GetSignature());
                 }
                 else
