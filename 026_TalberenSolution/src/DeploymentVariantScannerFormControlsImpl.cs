@@ -93,11 +93,11 @@ namespace Talberen.Solution
                 xmlViewLayoutXsl = SolutionUtility.LoadXmlDocumentFromFile(viewLayoutXslPath);
 
                 // TrimEnd drops a trailing newline, so the last line does not produce an empty
-                // entry. A stray "\r" from CRLF text would stay on the property names.
+                // entry. A stray "\r" from CRLF text is trimmed from each line below.
                 var formControlsArray = _formControlVariants.TrimEnd().Split('\n');
                 foreach (var formControlVariant in formControlsArray)
                 {
-                    string[] controlVariant = formControlVariant.Split('|');
+                    string[] controlVariant = formControlVariant.TrimEnd('\r').Split('|');
                     if (controlVariant.Length < 3)
                         continue;
                     string controlFriendlyName = controlVariant[0];
