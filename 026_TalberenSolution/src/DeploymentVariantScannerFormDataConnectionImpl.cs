@@ -24,9 +24,10 @@ namespace Talberen.Solution
 				// Only the first word is used as the attribute name. "sharepointGuid (or
 				// ListName)" reads sharepointGuid, while the full text is kept for display.
 				string key = theAttribute.Split(' ')[0];
-                // An adapter that lacks the attribute throws a NullReferenceException here, and
-                // that aborts the whole scan.
-                string value = nodeAdo.Attributes[key].Value;
+                // An adapter that lacks the attribute yields no value here, so it is skipped
+                // without stopping the scan.
+                XmlAttribute attribute = nodeAdo.Attributes[key];
+                string value = attribute == null ? null : attribute.Value;
 				if (!String.IsNullOrEmpty(value)) 
 				{ 
 					string name = nodeAdo.Attributes["name"].Value;
