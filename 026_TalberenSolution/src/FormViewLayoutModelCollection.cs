@@ -109,7 +109,7 @@ namespace Talberen.Solution
          for (int index = 0, len = models.Count; index < len; index++)
          {
             IndexerCollectionLayoutPair model = (IndexerCollectionLayoutPair)models[index];
-            if (model.Indexers.GetFormViewIndexers().Equals(theIndexers))
+            if (model.Indexers.GetFormViewIndexers().Equals(theIndexers.GetFormViewIndexers()))
             {
                idsToModels.Remove(model.Layout.Id);
                signaturesToModels.Remove(model.Indexers.GetSignature());
