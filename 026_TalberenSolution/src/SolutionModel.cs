@@ -1323,8 +1323,8 @@ namespace Talberen.Solution
 			foreach (string theFile in Directory.GetFiles(theSource))
 			{
 				string theTargetFile = Path.Combine(theDestination, Path.GetFileName(theFile));
-				// File.Copy here does not overwrite. A leftover temp folder from an earlier Save
-				// that did not finish makes this throw.
+				// File.Copy here does not overwrite. Save clears the temp folder before copying,
+				// so files left by an earlier Save that did not finish are gone.
 				File.Copy(theFile, theTargetFile);
 			}
 
@@ -1364,6 +1364,8 @@ namespace Talberen.Solution
 		public void Save(Guid theDeploymentProfileGuid, string theFilename)
 		{
 			string theTempDir = GetTempDirectory().FullName;
+			Directory.Delete(theTempDir, true);
+			Directory.CreateDirectory(theTempDir);
 
 			string theSolutionXmlPath = Path.Combine(this.solutionDirectory, SOLUTION_FILENAME);
 			string theSolutionXmlData = File.ReadAllText(theSolutionXmlPath);
