@@ -69,7 +69,7 @@ namespace Talberen.Solution
                   Now when user sees the same name in html he will also see the .wsdl at the end and would feel
                   unsure about what is the webservice name.
                  */
-                return strName + ".wsdl";
+                return strName;
             }
         }
 
