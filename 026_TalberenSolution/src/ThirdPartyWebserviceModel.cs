@@ -184,8 +184,11 @@ namespace Talberen.Solution
                 if (blnUpdated)
                 {
                     // The WSDL is overwritten in place under the existing FileName before the name
-                    // and URL change. So if the copy fails, the file may have changed while the
-                    // entry has not.
+                    // and URL change. The source is parsed first, so a file that is not
+                    // well-formed leaves the stored copy as it was.
+                    XmlDocument objNewWSDLDoc = new XmlDocument();
+                    objNewWSDLDoc.XmlResolver = null;
+                    objNewWSDLDoc.Load(strURL);
                     if (SaveWSDL(strURL, objWebservice.FileName))
                     {
                         objWebservice.Name = strName;
@@ -232,6 +235,11 @@ namespace Talberen.Solution
                 {
                     // The credentials are assigned only after the file write succeeds. They are
                     // XmlIgnore, so they do not survive serialization.
+                    // The text is parsed before the stored file is touched, so text that is not
+                    // well-formed leaves the existing file as it was.
+                    XmlDocument objNewWSDLDoc = new XmlDocument();
+                    objNewWSDLDoc.XmlResolver = null;
+                    objNewWSDLDoc.LoadXml(strWSDL);
                     if (SaveWSDLStream(strWSDL, objWebservice.FileName))
                     {
                         objWebservice.Name = strName;
