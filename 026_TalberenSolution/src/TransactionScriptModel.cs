@@ -110,9 +110,12 @@ namespace Talberen.Solution
             bool pass = ValidateScriptName(filePath);
             if (pass)
             {
-                // The file is copied before the collection checks for duplicates. If AddScript
-                // then throws, the copied file stays behind and may have overwritten an existing
-                // script.
+                // Duplicates are rejected before the file is copied, so an existing script is
+                // not overwritten.
+                if (_transactionScripts.IsDuplicateScript(Path.GetFileName(filePath)))
+                {
+                    throw new Exception("Unable to add script. \nError: Duplicate Script name.");
+                }
                 string fileName = this.CopyFile(filePath);
                 // The full destination path is passed, and TransactionScript keeps only its file
                 // name.
