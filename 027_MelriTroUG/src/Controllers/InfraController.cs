@@ -119,6 +119,8 @@ namespace MelriTro.UG.Controllers
 
         [HttpGet]
         [Route("sqlserverdetails")]
+        [ValidateAccountAndUser]
+        [FinxAuthorization(EnumAuthorization.UGController)]
         public async Task<IHttpActionResult> GetSQLServerDetails()
         {
             var sqlserver= infraService.GetSQLServerDetails();
