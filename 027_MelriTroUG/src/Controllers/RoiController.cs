@@ -80,6 +80,8 @@ namespace MelriTro.UG.Controllers
         /// <returns></returns>
         [HttpPost]
         [Route("sync")]
+        [ValidateAccountAndUser]
+        [FinxAuthorization(EnumAuthorization.EndUser)]
         public async System.Threading.Tasks.Task<IHttpActionResult> SyncRoiToServer()
         {
             var result = await roiService.SyncLogsToConnect(Guid.Empty);
