@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -102,6 +103,59 @@ namespace Talberen.Common.SapConnectorApi.Tests
             Assert.Equal(new[] { "Run", "RunWithSAPCreds" }, Names(gen.GenerateOperations(ProductType.Query, Props("EpLogon", "Credentials", "false"))));
             Assert.Equal(new[] { "Run" }, Names(gen.GenerateOperations(ProductType.Query, Props("EpLogon", "SpNego", "false"))));
             Assert.Equal(new[] { "Run", "BulkRun", "RunAsync", "GetRequestStatus" }, Names(gen.GenerateOperations(ProductType.Transaction, Props("WindowsSSO", "None", "true"))));
+        }
+
+        [Fact]
+        public void AlfManager_ConnectionStringFromTableParsesBackOnAFreshManager()
+        {
+            var table = new DataTable();
+            foreach (string col in new[] { "LogonType", "SystemId", "SystemName", "Language", "AppServerAddress", "Client", "UserName", "Password", "SystemNumber",
+                "MsgServerGroup", "MsgServerAddress", "EPUrl", "EPAuthScheme", "EPLogonUsing", "SNCMode", "SNCPartnerName", "SNCLib", "SNCMyName", "SNCQop" })
+                table.Columns.Add(col);
+            DataRow row = table.NewRow();
+            row["LogonType"] = (int)SapLogonType.SapAppServerLogon; row["SystemName"] = "QAS"; row["Language"] = "EN"; row["AppServerAddress"] = "qashost";
+            row["Client"] = "100"; row["UserName"] = "TESTER"; row["Password"] = "secret"; row["SystemNumber"] = "01"; row["EPUrl"] = "";
+            row["EPAuthScheme"] = (int)EPAuthScheme.None; row["SNCMode"] = "True"; row["SNCPartnerName"] = "p:CN=QAS"; row["SNCLib"] = "sapcrypto.dll"; row["SNCMyName"] = ""; row["SNCQop"] = "8";
+            table.Rows.Add(row);
+
+            string saved = new ALFManager().GetConnectionString(table);
+            DataTable parsed = table.Clone();
+            new ALFManager().GetLogonFieldsFromALFString(saved, parsed);
+
+            Assert.Equal("qashost", parsed.Rows[0]["AppServerAddress"]);
+            Assert.Equal("p:CN=QAS", parsed.Rows[0]["SNCPartnerName"]);
+            Assert.Equal("8", parsed.Rows[0]["SNCQop"]);
+        }
+
+        [Fact]
+        public void AlfManager_LoadsLegacyVersion7File()
+        {
+            Environment.SetEnvironmentVariable("WINDIR", TempDir());
+            string file = Path.Combine(TempDir(), "qas7.alf");
+            var conn = new SapConnectorAppServer { AppServerAddress = "qashost", SystemNumber = "01", RouterString = "",
+                SystemName = "QAS", Client = "100", UserName = "TESTER", Password = "secret", Language = "EN" };
+            new ALFManager { SapConnector = conn }.Save(file, 2);
+
+            var loader = new ALFManager();
+            loader.GetLogonFieldsFromALF(file);
+
+            var loaded = Assert.IsType<SapConnectorAppServer>(loader.SapConnector);
+            Assert.Equal("qashost", loaded.AppServerAddress);
+            Assert.Equal("TESTER", loaded.UserName);
+        }
+
+        [Fact]
+        public void TableAuthorization_IsNotReportedWhenTheTrialReadFails()
+        {
+            Environment.SetEnvironmentVariable("WINDIR", TempDir());
+            var conn = new SapConnectorAppServer { AppServerAddress = "localhost", SystemNumber = "00", RouterString = "",
+                Client = "100", UserName = "TESTER", Password = "secret", Language = "EN" };
+            conn.SapConnectionObj = new ERPConnect.R3Connection("ASHOST=localhost SYSNR=00");
+
+            string[] report = new TsSapAuthorization().CheckAuthority(conn);
+
+            Assert.Contains("T100", report[19]);
+            Assert.DoesNotContain(Talberen.Common.SapConnectorApi.Resource.SapConnectorResource.IDM_UserIsAuthorized, string.Concat(report.Skip(19)));
         }
     }
 }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using Talberen.Core.ClientData;
+using Talberen.Core.ClientData.ReferenceData;
+using Talberen.Core.ClientData.Transaction;
 using Talberen.Core.ClientData.Resources;
 using Talberen.Core.ClientUtility;
 using Talberen.Core.FinxServiceProxy.Data.Models;
@@ -63,6 +65,37 @@ namespace Talberen.Core.Client.Tests
                 Assert.Equal(Convert.ToBase64String(new byte[] { 1, 2, 3 }), (string)model["FileContents"][0]["FileBlob"]);
             }
             finally { File.Delete(path); }
+        }
+
+        // 004: a reference field written to the mapper XML is read back with its description.
+        [Fact]
+        public void ReferenceFieldDescriptionSurvivesTheMapperXml()
+        {
+            var data = new RFQAdapterData();
+            data.Fields.Add(new ReferenceDataField { FieldName = "MATNR", FieldDescription = "Material", OutputFieldDetails = new ReferenceDataFieldOutputDetail() });
+
+            List<RFQAdapterWriterData> read = AdapterUtility.XmlToRFQAdapterWriterObject(AdapterUtility.ReferenceAdapterobjtoXML(new List<RFQAdapterData> { data }));
+
+            Assert.Equal("Material", read[0].Fields[0].FieldDescription);
+        }
+
+        // 004: a clone of adapter data keeps its first-run flag and custom log run identifier.
+        [Fact]
+        public void TxAdapterDataCloneKeepsRunSettings()
+        {
+            TxAdapterData copy = new TxAdapterData { FirstRun = true, CustomLogFilterRunIdentifier = "run-7" }.Clone();
+
+            Assert.True(copy.FirstRun);
+            Assert.Equal("run-7", copy.CustomLogFilterRunIdentifier);
+        }
+
+        // 004: reference data compares unequal to null and to a fresh data source, without throwing.
+        [Fact]
+        public void ReferenceDataEqualsAnswersFalseForNullAndFreshSource()
+        {
+            Assert.False(new ReferenceDataField { FieldName = "MATNR" }.Equals(null));
+            var saved = new ReferenceDataDataSource { FileName = "/data/rates.xlsx", Type = "Excel", RowSource = "A1", SheetType = "Sheet" };
+            Assert.False(saved.Equals(new ReferenceDataDataSource { Type = "Excel", RowSource = "A1", SheetType = "Sheet" }));
         }
     }
 }
