@@ -72,7 +72,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
             {
                 return numberFormat.IndexOfAny(new[] { 'h', 's' }) >= 0 ? "DateTime" : "Date";
             }
-            return Convert.ToString(value).Contains(".") ? "Decimal" : "int";
+            return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture).Contains(".") ? "Decimal" : "int";
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
             {
                 try
                 {
-                    string uniqueCellName = "=" + RowSourceName + "!$" + fieldPair.Value + "$1";
+                    string uniqueCellName = "='" + RowSourceName.Replace("'", "''") + "'!$" + fieldPair.Value + "$1";
                     ComRetryAction.Action.Execute(() => { mobjWorkbook.Names.Add(fieldPair.Key, uniqueCellName); });
                 }
                 catch (COMException)
