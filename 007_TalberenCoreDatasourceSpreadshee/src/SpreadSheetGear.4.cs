@@ -675,10 +675,10 @@ namespace Talberen.Core.Datasource.Spreadsheet
                         TalberenLogger.Instance.LogError("Error while clearing range and formats spreadsheet : ", ex);
                     }
                 }
-                // The hyperlink gets an empty address and the value as its display text. The
+                // The hyperlink gets the value as its address and as its display text. The
                 // leading quote makes the value show as text instead of being read as a number or
                 // formula.
-                range.Hyperlinks.Add(range, "", null, null, "'" + value);
+                range.Hyperlinks.Add(range, value, null, null, "'" + value);
                 range.WrapText = true;
             }
             finally
