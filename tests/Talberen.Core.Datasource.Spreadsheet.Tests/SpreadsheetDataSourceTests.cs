@@ -1,4 +1,8 @@
+using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
+using System.Xml.Linq;
 using Talberen.Core.ClientData.DataSource;
 using Talberen.Core.Datasource.Spreadsheet;
 using Xunit;
@@ -47,6 +51,73 @@ namespace Talberen.Core.Datasource.Spreadsheet.Tests
             var excel = ExcelFactory.CreateExcelInstance(new DataSourceConfig(), DataSourceType.ComExcel, null);
             excel.DataSourceName = Path.Combine(Path.GetTempPath(), "missing.xlsx");
             Assert.Throws<DataSourceException>(() => excel.Open());
+        }
+
+        [Fact]
+        public void SixDigitHtmlColourIsOpaque()
+        {
+            Assert.Equal(255, Excel.GetColorFromHex("#99CCFF").A);
+        }
+
+        [Fact]
+        public void SelectedCellInFirstColumnIsReportedAsColumnA()
+        {
+            var excel = OpenSpreadsheet(null);
+            Assert.Equal("A", excel.GetSelectedCellAttributes()["COLUMN"]);
+        }
+
+        [Fact]
+        public void EmptyNumberFormattedCellIsTypedAsInt()
+        {
+            var excel = OpenSpreadsheet(null);
+            excel.FormatRange("A1", new FormatInfo { NumberFormat = "0.00" });
+            Assert.Equal("int", excel.GetRangeFormattingInfo(0, 0));
+        }
+
+        [Fact]
+        public void FractionalNumberIsTypedAsDecimalUnderCommaCulture()
+        {
+            var excel = OpenSpreadsheet(null);
+            excel.Write("A1", new[,] { { 1.5 } }, new FormatInfo { NumberFormat = "0.00" });
+            var culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal("Decimal", excel.GetRangeFormattingInfo(0, 0));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void FindEmptyRowNumberAcceptsNoColumns()
+        {
+            var excel = OpenSpreadsheet(null);
+            Assert.Equal(6, excel.FindEmptyRowNumber(null));
+        }
+
+        [Fact]
+        public void PublishingASecondScriptKeepsTheFirstInTheMaster()
+        {
+            var excel = OpenSpreadsheet(null);
+            Assert.True(excel.PublishTemplate(Script("First", "Sheet1")));
+            Assert.True(excel.PublishTemplate(Script("Second", "Sheet1")));
+            // "First" is still listed, so publishing that name from another sheet is refused.
+            Assert.ThrowsAny<Exception>(() => excel.PublishTemplate(Script("First", "Sheet2")));
+        }
+
+        private static PublishTemplateStructure Script(string name, string sheet)
+        {
+            return new PublishTemplateStructure
+            {
+                ScriptPublishName = name,
+                ScriptName = name,
+                SheetName = sheet,
+                RepositoryID = "repo",
+                ScriptDoc = XDocument.Parse("<Script/>")
+            };
         }
     }
 }
