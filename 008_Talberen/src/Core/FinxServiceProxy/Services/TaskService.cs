@@ -104,9 +104,10 @@ namespace Talberen.Core.FinxServiceProxy.Services
             catch (System.Exception ex)
             {
 
-                // Assumes every failure is a FinxClientException carrying a response; any other
-                // exception type makes this cast throw an InvalidCastException that replaces the
-                // original error.
+                // Only a FinxClientException carrying a response is read here; any other
+                // failure is passed on unchanged.
+                if ((ex as FinxClientException)?.ResponseMessage == null)
+                    throw;
                 var error = ((FinxClientException)ex).ResponseMessage.Content.ReadAsStringAsync().Result;
 
                 TalberenLogger.Instance.LogError("Exception in posting task " + error);
@@ -167,6 +168,8 @@ namespace Talberen.Core.FinxServiceProxy.Services
             catch (System.Exception ex)
             {
 
+                if ((ex as FinxClientException)?.ResponseMessage == null)
+                    throw;
                 var error = ((FinxClientException)ex).ResponseMessage.Content.ReadAsStringAsync().Result;
 
                 TalberenLogger.Instance.LogError("Exception in posting task " + error);
