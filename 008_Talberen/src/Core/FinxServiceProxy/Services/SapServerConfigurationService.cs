@@ -53,6 +53,8 @@ namespace Talberen.Core.FinxServiceProxy.Services
             }
             catch (Exception ex)
             {
+                if ((ex as FinxClientException)?.ResponseMessage == null)
+                    throw;
                 string content = ((FinxClientException)ex).ResponseMessage.Content.ReadAsStringAsync().Result;
                 TalberenLogger.Instance.LogError("Exception in adding server " + content);
                 // The error body is expected to be a JSON array; its first entry supplies the
