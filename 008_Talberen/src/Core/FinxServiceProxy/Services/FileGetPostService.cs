@@ -162,7 +162,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
             catch (System.Exception ex)
             {
                 var clientException = ex as Talberen.Core.FinxServiceProxy.Exception.FinxClientException;
-                if (clientException == null)
+                if (clientException?.ResponseMessage == null)
                 {
                     throw;
                 }
