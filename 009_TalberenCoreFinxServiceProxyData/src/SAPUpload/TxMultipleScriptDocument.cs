@@ -48,8 +48,8 @@ namespace Talberen.Core.FinxServiceProxy.Data.SAPUpload
         public string ScriptType { get => scriptType; set => scriptType = value; }
         private string scriptType;
         /// <summary>
-        /// The root element name is derived from the file name. Spaces and both brackets are each
-        /// replaced with "_x0020_", so "Pay Run(1).xlsx" gives
+        /// The root element name is derived from the file name. Spaces, both brackets and the
+        /// listed symbols are each replaced with "_x0020_", so "Pay Run(1).xlsx" gives
         /// "ShuttleFiles_MultiPay_x0020_Run_x0020_1_x0020_". Other characters that are invalid in
         /// XML names are left as they are, and the XElement constructor throws on them.
         /// </summary>
@@ -67,6 +67,9 @@ namespace Talberen.Core.FinxServiceProxy.Data.SAPUpload
 
                 if (title.Contains(")"))
                     title = title.Replace(")", "_x0020_");
+
+                foreach (string chr in new[] { "{", "}", "'", "&", ",", "+", "#", "[", "]" })
+                    title = title.Replace(chr, "_x0020_");
 
                 var metaInfoObject = "ShuttleFiles_Multi" + title;
 
