@@ -76,13 +76,14 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
             dataFile.Description = txdatafile.FileDescription;
             dataFile.Title = txdatafile.Title;
             dataFile.FileName = txdatafile.FileName;
-            // Keeps only the major number between "V" and the first ".". For example, "V3.0" gives
-            // "3". A version containing "V" must also have a "." after it. Values without "V" are
+            // Keeps only the major number between "V" and the first "." after it. For example,
+            // "V3.0" gives "3"; with no "." after the "V", the rest is kept. Values without "V" are
             // passed through unchanged.
             if (txdatafile.Version.IndexOf('V') > -1)
             {
                 int index1 = txdatafile.Version.IndexOf('V');
-                int index2 = txdatafile.Version.IndexOf('.');
+                int index2 = txdatafile.Version.IndexOf('.', index1);
+                if (index2 < 0) index2 = txdatafile.Version.Length;
                 dataFile.Version = txdatafile.Version.Substring(index1 + 1, index2 - index1 - 1);
             }
             else
@@ -107,7 +108,8 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
             if (txdatafile.ScriptVersion.IndexOf('V') > -1)
             {
                 int index1 = txdatafile.ScriptVersion.IndexOf('V');
-                int index2 = txdatafile.ScriptVersion.IndexOf('.');
+                int index2 = txdatafile.ScriptVersion.IndexOf('.', index1);
+                if (index2 < 0) index2 = txdatafile.ScriptVersion.Length;
                 dataFile.ScriptVersion = txdatafile.ScriptVersion.Substring(index1 + 1, index2 - index1 - 1);
             }
             else
@@ -150,11 +152,12 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
             dataFile.Description = rfqdatafile.FileDescription;
             dataFile.Title = rfqdatafile.Title;
             dataFile.FileName = rfqdatafile.FileName;
-            // For example, "V2.0" gives "2". A "." must follow the "V".
+            // For example, "V2.0" gives "2"; with no "." after the "V", the rest is kept.
             if (rfqdatafile.Version.IndexOf('V') > -1)
             {
                 int index1 = rfqdatafile.Version.IndexOf('V');
-                int index2 = rfqdatafile.Version.IndexOf('.');
+                int index2 = rfqdatafile.Version.IndexOf('.', index1);
+                if (index2 < 0) index2 = rfqdatafile.Version.Length;
                 dataFile.Version = rfqdatafile.Version.Substring(index1 + 1, index2 - index1 - 1);
             }
             else
@@ -175,7 +178,8 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
             if (rfqdatafile.ScriptVersion.IndexOf('V') > -1)
             {
                 int index1 = rfqdatafile.ScriptVersion.IndexOf('V');
-                int index2 = rfqdatafile.ScriptVersion.IndexOf('.');
+                int index2 = rfqdatafile.ScriptVersion.IndexOf('.', index1);
+                if (index2 < 0) index2 = rfqdatafile.ScriptVersion.Length;
                 dataFile.ScriptVersion = rfqdatafile.ScriptVersion.Substring(index1 + 1, index2 - index1 - 1);
             }
             else
