@@ -39,7 +39,7 @@ namespace MelriTro.Auth
         {
             // Authtype web, jwt compliant
             string authType = ConfigurationManager.AppSettings["AuthType"];
-            if (string.IsNullOrEmpty(authType) || string.Equals(authType.ToUpper(), "WINDOWS"))
+            if (string.IsNullOrEmpty(authType) || string.Equals(authType.ToUpperInvariant(), "WINDOWS"))
             {
                 base.OnAuthorization(actionContext);
                 if (actionContext.RequestContext.Principal.Identity != null && !string.IsNullOrEmpty(actionContext.RequestContext.Principal.Identity.Name))
