@@ -687,7 +687,7 @@ namespace Talberen.Composer
                 objServiceUrl.Insert(0, "http://");
             }
 
-            if (!url.EndsWith(theWSURL))
+            if (!url.EndsWith(theWSURL, StringComparison.OrdinalIgnoreCase))
             {
                 if (url.EndsWith("/")) objServiceUrl.Remove(objServiceUrl.Length - 1, 1);
 
