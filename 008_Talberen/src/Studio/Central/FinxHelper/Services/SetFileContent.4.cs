@@ -13,7 +13,7 @@ namespace Talberen.Studio.Central.FinxHelper.Services
     {
         /// <summary>
         /// Fills fileContent from Data; duplicate keys in fileContent or a script entry make Add
-        /// throw, which the catch absorbs, leaving fileContent partly filled.
+        /// throw, which the catch passes on, leaving fileContent partly filled.
         /// </summary>
         public void SetSingleFileContents(Dictionary<string, object> fileContent, string filePath, string fileGuid)
         {
@@ -87,6 +87,7 @@ namespace Talberen.Studio.Central.FinxHelper.Services
             catch (Exception ex)
             {
                 string excpMsg = ex.Message;
+                throw;
             }
         }
     }
