@@ -11,7 +11,7 @@ using System.IO;
             // Method to set file content in the given dictionary    
             public void SettemplateFileContents(Dictionary<string, dynamic> fileContent, string libName, string fileGuid)
             {
-                // Any failure, such as bad base64, a missing key or a duplicate key, is swallowed,
+                // Any failure, such as bad base64, a missing key or a duplicate key, is passed on,
                 // and fileContent keeps whatever entries were already added.
                 try
                 {
@@ -53,6 +53,7 @@ using System.IO;
                 {
                     // Handle exception: read the error message
                     string errorMessage = ex.Message;
+                    throw;
                 }
             }
         }
