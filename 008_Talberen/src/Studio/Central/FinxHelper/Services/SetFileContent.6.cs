@@ -7,8 +7,8 @@ namespace Talberen.Studio.Central.FinxHelper.Services
     {
         public void SetDDFileContent(Dictionary<string, object> fileContent)
         {
-            // Any failure, such as a key already in the map or a null value, stops the filling,
-            // and entries added before it stay in the map.
+            // Any failure, such as a key already in the map or a null value, stops the filling and
+            // is passed on, and entries added before it stay in the map.
             try
             {
                  fileContent.Add(key: "SAPClient", value: Data["SAPClient"].ToString());
@@ -21,6 +21,7 @@ namespace Talberen.Studio.Central.FinxHelper.Services
 
             } catch(Exception ex) {
                 var error=ex.Message;
+                throw;
             }
             
 
