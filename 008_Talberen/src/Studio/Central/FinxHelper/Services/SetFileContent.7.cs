@@ -70,9 +70,10 @@ namespace Talberen.Studio.Central.FinxHelper.Services
             }
             catch (Exception ex)
             {
-                // Failures are swallowed, and any entries added before the failure stay in
+                // Failures are passed on, and any entries added before the failure stay in
                 // fileContent.
                 var errormsg = ex.Message;
+                throw;
             }
         }
 
