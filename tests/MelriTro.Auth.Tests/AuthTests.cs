@@ -128,6 +128,23 @@ namespace MelriTro.Auth.Tests
         }
 
         [Fact]
+        public void WindowsMiddlewareRunsTheRestOfThePipelineOnceWhenItThrows()
+        {
+            NewHttpContext();
+            var failing = new Failing();
+            var thrown = Assert.Throws<AggregateException>(() => new WindowsAuthenticationMiddleware(failing).Invoke(new OwinContext()).Wait());
+            Assert.IsType<InvalidOperationException>(thrown.InnerException);
+            Assert.Equal(1, failing.Calls);
+        }
+
+        private class Failing : OwinMiddleware
+        {
+            public int Calls;
+            public Failing() : base(null) { }
+            public override Task Invoke(IOwinContext context) { Calls++; throw new InvalidOperationException("downstream"); }
+        }
+
+        [Fact]
         public void WindowsAuthorizationRefusesAnonymousUser()
         {
             NewHttpContext();

@@ -65,5 +65,13 @@ namespace Talberen.Composer.Tests
             Assert.Equal("http://sp.local/sites/a/_vti_bin/WFServices.asmx", deployer.ServicesUrl(null, "sp.local/sites/a/"));
             Assert.StartsWith("https://app.local/WFWebService/WFServices.asmx?SPHostUrl=", deployer.ServicesUrl("https://app.local", "http://sp.local"));
         }
+
+        [Fact]
+        public void ServicesUrlThatAlreadyEndsInTheServicePageKeepsItOnce()
+        {
+            string url = "http://sp.local/sites/a/_vti_bin/WFServices.asmx";
+            Assert.Equal("http://sp.local/sites/a/_vti_bin/wfservices.asmx", WFUtility.ServicesUrl(url));
+            Assert.Equal("http://sp.local/sites/a/_vti_bin/wfservices.asmx", new SolutionDeployer().ServicesUrl(null, url));
+        }
     }
 }

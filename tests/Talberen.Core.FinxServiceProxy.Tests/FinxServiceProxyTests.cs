@@ -86,5 +86,47 @@ namespace Talberen.Core.FinxServiceProxy.Tests
             Assert.Equal("1.0", fileContent["_UIVersionString"]);
             Assert.Equal("QQ==", fileContent["FILE"]);
         }
+
+        [Fact]
+        public void TeamspaceAnswerWithoutListGivesNoTeamspaces()
+        {
+            var (url, seen) = Serve(200, "{\"UserId\":\"u1\",\"TeamspaceId\":\"t1\"}");
+            Assert.Empty(new TeamSpaceService(url).Get(null, "Studio"));
+        }
+
+        [Fact]
+        public void FileCheckRefusedByServerIsReportedNotTakenAsMissing()
+        {
+            var (url, seen) = Serve(401, "{}");
+            BaseService.FinxBaseUrl = url;
+            Assert.Throws<ClientException>(() => new CheckFileByNameService("datafiles").GetbyId(new[] { "lib", "data.xlsx", "sol" }));
+        }
+
+        [Fact]
+        public void RoiLogPostToUnreachableServerReturnsFalse()
+        {
+            var tcp = new TcpListener(IPAddress.Loopback, 0);
+            tcp.Start();
+            int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
+            tcp.Stop();
+            BaseService.FinxBaseUrl = $"http://127.0.0.1:{port}";
+            BaseService.ExpiryTicks = DateTime.UtcNow.AddHours(1).Ticks;
+            Assert.False(new ROILogsSyncService().Post("[]", "TransactionLog").Result);
+        }
+
+        [Fact]
+        public void ScriptContentWithBadBlobIsReported()
+        {
+            var content = new SetFileContent();
+            content.GetObjects("{\"ScriptFileBlob\":{\"FileContent\":\"not base64!\"}}");
+            Assert.Throws<FormatException>(() => content.SetFileContents(new Dictionary<string, object>(), "lib", "g1", "scripts", null, new Dictionary<string, string>()));
+        }
+
+        [Fact]
+        public void MultipleScriptMetaInfoTakesAFileNameWithAmpersandAndComma()
+        {
+            var doc = new Talberen.Core.FinxServiceProxy.Data.SAPDownload.SapDownloadMultipleScriptDoc { FileName = "Q&A, v2.Qsq" };
+            Assert.Equal("ShuttleFiles_MultiQ_x0020_A_x0020__x0020_v2", doc.GetMetaInfo().Name.LocalName);
+        }
     }
 }

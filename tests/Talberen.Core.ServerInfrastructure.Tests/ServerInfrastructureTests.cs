@@ -20,6 +20,7 @@ public class ServerInfrastructureTests
     {
         public override event EventHandler<XDocument> AutoPostProgress { add { } remove { } }
         public string Activate(XDocument serverParams) { SetActiveLicense(serverParams); return ActiveLicense; }
+        public void Validate(XDocument soapMessage) => ValidateSoapMessageForExecutionAndLov(soapMessage);
         public override void StopAutoRun() { }
         public override void Dispose() { }
         public override XDocument QueryListofValues(QueryLOVParams p) => throw new NotSupportedException();
@@ -93,5 +94,25 @@ public class ServerInfrastructureTests
         var field = JsonConverter.DeserializeObject<List<ReferenceDataModel>>(json)[0];
         Assert.Equal("MARA_MATNR", field.FieldName);
         Assert.Equal("A", field.MappedTo);
+    }
+
+    [Fact]
+    public void Unmapped_log_columns_go_after_the_highest_mapped_column()
+    {
+        XElement Field(string name, string column) => new XElement("FieldDetail", new XElement("TableDisplayName", "MARA"),
+            new XElement("FieldName", name), new XElement("FieldSize", "18"), new XElement("MappedToColumn", column));
+        var script = new XDocument(new XElement("Script", new XElement("FieldList", Field("MATNR", "C"), Field("MTART", "B"))));
+        var info = new ReferenceDataScriptBuilder().Build<Talberen.Core.ClientData.ReferenceData.ReferenceDataScriptInfo>(ReferenceDataCreationMode.Query,
+            ReferenceDataBuildMode.ScriptInfo, script, new XDocument(new XElement("ScriptProps")), string.Empty);
+        Assert.Equal(new[] { "C", "B", "D", "E" }, info.FieldList.Items.Select(f => f.OutputFieldDetails.MappedToColumn));
+    }
+
+    [Fact]
+    public void QueryData_with_a_SAP_user_is_refused_under_X509()
+    {
+        XNamespace ns = "http://tempuri.org/";
+        var soap = new XDocument(new XElement(ns + "QueryData", new XElement(ns + "SAPCredentials", new XElement(ns + "SAPUser", "BOB"), new XElement(ns + "SAPPassword", ""))));
+        var refused = Assert.Throws<ServerProcessorException>(() => new Processor { SSoType = Ssotype.X509 }.Validate(soap));
+        Assert.Equal(2082, refused.ErrorCode);
     }
 }
