@@ -20,8 +20,9 @@ namespace MelriTro.Foundations.Tests
         private class SettingStore : IEmailSettingStore
         {
             public int Port;
+            public bool None;
             public Task<ServiceResponse<IncomingMailConfigurations>> GetIncomingEmailSettings(Guid TenantId) => throw new NotSupportedException();
-            public Task<ServiceResponse<OutgoingMailConfigurations>> GetOutgoingEmailSettings(Guid TenantId) =>
+            public Task<ServiceResponse<OutgoingMailConfigurations>> GetOutgoingEmailSettings(Guid TenantId) => None ? Task.FromResult<ServiceResponse<OutgoingMailConfigurations>>(null) :
                 Task.FromResult(new ServiceResponse<OutgoingMailConfigurations>
                 {
                     Result = new OutgoingMailConfigurations
@@ -100,6 +101,15 @@ namespace MelriTro.Foundations.Tests
         public async Task SendEmail_RejectedRecipient_ReportsFailed()
         {
             var (response, _) = await Send("550 no such user");
+            Assert.Equal(ResponseStatus.Failed, response.ResponseStatus);
+            Assert.False(response.Result);
+        }
+
+        [Fact]
+        public async Task SendEmail_NoOutgoingSettings_ReportsFailed()
+        {
+            var service = new MelriTro.EmailService.EmailService(new LoggerFactory().CreateLogger<MelriTro.EmailService.EmailService>(), null, null, null, null, null, null, new SettingStore { None = true });
+            var response = await service.SendEmail(new EmailModel { Subject = "Approval needed", Body = "Please approve.", ToAddresses = new[] { "user@example.test" } }, Guid.NewGuid(), Guid.NewGuid());
             Assert.Equal(ResponseStatus.Failed, response.ResponseStatus);
             Assert.False(response.Result);
         }

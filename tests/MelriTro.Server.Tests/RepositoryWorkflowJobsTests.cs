@@ -231,5 +231,24 @@ namespace MelriTro.Server.Tests
                 Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/fr/library/delete/validate", "[\"" + empty + "\"]").Content.ReadAsStringAsync().Result);
             }
         }
+
+        // Issue 48: the life cycle of a route run three times (100, 200 and 300 seconds) holds their mean and a spread within theirs.
+        [Fact]
+        public void ARouteRunThreeTimesHoldsTheMeanOfItsRuns()
+        {
+            using (var finx = new FinxTestServer())
+            {
+                Guid def = Guid.NewGuid();
+                foreach (double seconds in new[] { 100d, 200d, 300d })
+                    using (var db = finx.Db())
+                        new ProcessLifeCycleRepository(db).AddUpdateprocessLifeCycle(new ProcessLifeCycle { DefId = def, ProcessId = Guid.NewGuid(), ProcessName = "Review", ProcessTime = seconds, CreationDate = DateTime.UtcNow, CompletionDate = DateTime.UtcNow });
+                using (var db = finx.Db())
+                {
+                    var route = db.ProcessLifeCycle.Single(x => x.DefId == def);
+                    Assert.Equal(200, route.ProcessTime, 6);
+                    Assert.InRange(route.StandardDeviation, 0, 100);
+                }
+            }
+        }
     }
 }
