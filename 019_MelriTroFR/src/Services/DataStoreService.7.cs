@@ -178,7 +178,7 @@ namespace MelriTro.FR.Services
                 Logger.LogInformation("Query to fetch Reference data : Query: " + finalQuery);
                 // ToTable keeps only the Properties columns, in that order. It throws if a name is
                 // missing from the query result.
-                var table = sqlManager.GetDataTable(finalQuery, CommandType.Text, connection).AsDataView().ToTable(false, inputDataModel.Properties.ToArray());
+                var table = sqlManager.GetDataTable(finalQuery, CommandType.Text, connection).AsDataView().ToTable(false, schemaColumns.Properties().Select(p => p.Name).ToArray());
 
                 if (containsFormulaColumns)
                 {
