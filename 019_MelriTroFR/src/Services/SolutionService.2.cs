@@ -174,8 +174,10 @@ namespace MelriTro.FR.Services
                         if (Status == 0)
                         {
                             Logger.LogError("Overriding blob,solution was in draft status");
-                            // This assumes the blob navigation is loaded and not null. If
+                            // A draft with no blob row gets a new one. If
                             // FileContent is null, Encoding.GetBytes throws ArgumentNullException.
+                            if (ResultFile.FR_FileBlob_SolutionFiles == null)
+                                ResultFile.FR_FileBlob_SolutionFiles = new FR_FileBlob_SolutionFiles { FileID = Guid.NewGuid() };
                             ResultFile.FR_FileBlob_SolutionFiles.FileContent = global::System.Text.Encoding.UTF8.GetBytes(solutionFile.FileContent);
                             ResultFile.ModifiedDate = DateTime.UtcNow;
                             // Draft edits still raise Version. For example, a draft at version 3
