@@ -55,6 +55,15 @@ namespace MelriTro.FR.Tests
         }
 
         [Fact]
+        public void FieldNamesOfAnEmptyArrayAreNoneAndTheCallEnds()
+        {
+            var names = Task.Run(() => DataStoreService.GetFieldNames("{\"Rate\":1.5,\"Rows\":[]}"));
+
+            Assert.True(names.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(new[] { "Rate" }, names.Result);
+        }
+
+        [Fact]
         public void ExcelColumnListRunsFromAToXfd()
         {
             var service = new DataStoreService(null, null, new FinxContext(), NullLogger<DataStoreService>.Instance, null, null, null, null, null, null, null, null, null, null);
