@@ -95,7 +95,7 @@ namespace Talberen.ralneDor.ALFManagement
             catch (Exception exp)
             {
                 Logger.Error("Error occured: ", exp);
-                outputString = exp.Message;
+                outputString = string.Empty;
             }
             finally
             {
@@ -137,7 +137,7 @@ namespace Talberen.ralneDor.ALFManagement
             catch (Exception exp)
             {
                 Logger.Error("Error occured: ", exp);
-                outputString = exp.Message;
+                outputString = string.Empty;
             }
             finally
             {
