@@ -342,10 +342,10 @@ namespace MelriTro.FR.Services
             Logger.LogDebug("Entering");
             var serviceResponse = new ServiceResponse<object>();
            
-            // The script must be the latest version in state 0 for this tenant. LibraryId is not
-            // used in the filter. When no script matches, FirstOrDefaultAsync returns null, and
+            // The script must be the latest version in state 0 for this tenant, teamspace and
+            // library. When no script matches, FirstOrDefaultAsync returns null, and
             // the ?? fallback turns that into an empty list, giving NOT_FOUND.
-            var result = ((await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == 0).Select(y => y.ScriptFiles.Select(b => new ScriptBlob { Id = b.Id, FileContent = b.FR_FileBlob_ScriptFiles.FileContent }).Where(z => z.Id == ScriptFileId)).FirstOrDefaultAsync()) ?? Enumerable.Empty<ScriptBlob>()).ToList();
+            var result = ((await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == 0).Select(y => y.ScriptFiles.Select(b => new ScriptBlob { Id = b.Id, FileContent = b.FR_FileBlob_ScriptFiles.FileContent }).Where(z => z.Id == ScriptFileId)).FirstOrDefaultAsync()) ?? Enumerable.Empty<ScriptBlob>()).ToList();
             if (result.Count > 0)
             {
                 serviceResponse.ResponseStatus = ResponseStatus.RETRIEVED;
