@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -80,6 +81,49 @@ namespace MelriTro.Server.Tests
                 Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Invoice 1\"}").Content.ReadAsStringAsync().Result);
                 using (var db = finx.Db())
                     Assert.Equal("Checked", db.FR_FileInfo_DataFiles.Single(f => f.DataFileID == item && f.IsLatest).Description);
+            }
+        }
+
+        [Fact]
+        public void FormItemIsStoredWithTheSupportingFileItNames()
+        {
+            using (var finx = WithUser())
+            {
+                // The submit names the file; its content is not part of it.
+                Guid solution = Guid.NewGuid(), file = Guid.NewGuid();
+                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/fr/library/" + Guid.NewGuid() + "/solutions/" + solution + "/syncsubmit", "{\"FormExcelId\":\"" + solution + "\",\"FormXML\":\"<my:myFields xmlns:my='urn:my'/>\","
+                    + "\"FormDescription\":\"New\",\"SolutionName\":\"Review\",\"isNewDataItem\":true,\"Title\":\"Invoice 1\",\"SupportingFiles\":[{\"Title\":\"terms.pdf\",\"FileId\":\"" + file + "\"}]}").Content.ReadAsStringAsync().Result);
+                using (var db = finx.Db())
+                    Assert.Equal("Invoice 1", db.FR_FileInfo_SupportingDocuments.Single(d => d.SupportingDocumentID == file).FR_FileInfo_DataFiles.Single().Title);
+            }
+        }
+
+        [Fact]
+        public void AttachmentAddedByTheAddAttachmentActionReplacesItsNamesakeAndKeepsTheItemsOtherFiles()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = Guid.NewGuid(), solution = Guid.NewGuid();
+                string terms = Path.Combine(finx.Folder, "Terms.pdf");
+                File.WriteAllText(terms, "terms");
+                Assert.Equal(HttpStatusCode.Created, Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"AddAttachment\",\"MetaData\":\"<Plugin Name='AddAttachment' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins.AddAttachmentPlugin' />\"}").StatusCode);
+                string procDef = Deployed(finx, library, solution, Solution.Replace("<Activity Name='Rename' Tag='2' Type='Action' PlugInName='Rename' " + Activity,
+                    "<Activity Name='Attach' Tag='2' Type='Action' PlugInName='AddAttachment' " + Activity.Replace("PlugInArgs=''", "PlugInArgs='file=" + terms + ",controlbinding=my:Files'")));
+                Guid item = StoredItem(finx, library, solution, "Invoice 1");
+                // The item holds terms.pdf (Terms.pdf but for its case) and notes.pdf; the action adds Terms.pdf.
+                using (var db = finx.Db())
+                {
+                    var stored = db.FR_FileInfo_DataFiles.Single(f => f.DataFileID == item);
+                    stored.AttachmentXml = "<Attachments><Attachment Name='terms.pdf' Binding='my:Files'/><Attachment Name='notes.pdf' Binding='my:Files'/></Attachments>";
+                    foreach (string name in new[] { "terms.pdf", "notes.pdf" })
+                        stored.FR_FileInfo_SupportingDocuments.Add(new FR_FileInfo_SupportingDocuments { SupportingDocumentID = Guid.NewGuid(), FileName = name, TenantId = Tenant, TeamspaceId = Teamspace, StoreId = library,
+                            IsLatest = true, Version = 1, CreatedBy = User, CreatedDate = DateTime.UtcNow, ModifiedBy = User, ModifiedDate = DateTime.UtcNow,
+                            FR_FileBlob_SupportingDocuments = new FR_FileBlob_SupportingDocuments { FileID = Guid.NewGuid(), FileContent = new byte[1] } });
+                    db.SaveChanges();
+                }
+                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Invoice 1\"}").Content.ReadAsStringAsync().Result);
+                using (var db = finx.Db())
+                    Assert.Equal(new[] { "notes.pdf", "Terms.pdf" }, db.FR_FileInfo_DataFiles.Single(f => f.DataFileID == item).FR_FileInfo_SupportingDocuments.Select(d => d.FileName).OrderBy(n => n, StringComparer.OrdinalIgnoreCase));
             }
         }
     }

@@ -250,5 +250,23 @@ namespace MelriTro.Server.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ScriptFileIsReadOnlyInItsOwnTeamspace()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = AddLibrary(finx, "Vendors", 102).id, solution = Guid.NewGuid(), file = Guid.NewGuid();
+                string content = Convert.ToBase64String(Encoding.UTF8.GetBytes("Vendor;Name")), solutions = "api/v1/fr/library/" + library + "/solutions/" + solution;
+                Call(finx, HttpMethod.Post, "api/v1/fr/library/" + library + "/solutions/syncsubmit", "{\"ScriptInfo\":[{\"ScriptType\":\"Solution\",\"Title\":\"Vendor upload\",\"Version\":1,\"FileId\":\"" + solution
+                    + "\",\"StoreRefId\":\"" + library + "\",\"MultipleScriptType\":\"Single\",\"PublishAsWebService\":false,\"ReviewerId\":\"" + User + "\"}],\"ScriptFiles\":[{\"Title\":\"Main\",\"FileId\":\"" + file
+                    + "\",\"Description\":\"Upload\",\"SAPObject\":\"BAPI_VENDOR_CREATE\",\"DataSource\":\"Excel\"}],\"FileContents\":[{\"FileId\":\"" + file + "\",\"FileBlob\":\"" + content + "\"}]}");
+                Assert.Contains(content, Call(finx, HttpMethod.Post, solutions + "/scripts/download", "{\"FileName\":\"Main\"}").Content.ReadAsStringAsync().Result);
+                Assert.Contains(content, Call(finx, HttpMethod.Get, solutions + "/scripts/" + file + "/content").Content.ReadAsStringAsync().Result);
+                // The same tenant's user, signed in to another teamspace, by name and by id.
+                Assert.DoesNotContain(content, finx.SignedCall(HttpMethod.Post, solutions + "/scripts/download", Tenant, Guid.NewGuid(), User, "{\"FileName\":\"Main\"}").Content.ReadAsStringAsync().Result);
+                Assert.DoesNotContain(content, finx.SignedCall(HttpMethod.Get, solutions + "/scripts/" + file + "/content", Tenant, Guid.NewGuid(), User).Content.ReadAsStringAsync().Result);
+            }
+        }
     }
 }
