@@ -60,6 +60,12 @@ namespace Talberen.Solution
             bool validFile = this.ValidateScriptName(filePath);
             if (validFile)
             {
+                // Duplicates are rejected before the file is copied, so an existing script is
+                // not overwritten.
+                if (_queryScripts.IsDuplicateScript(Path.GetFileName(filePath)))
+                {
+                    throw new Exception("Unable to add script. \nError: Duplicate Script name.");
+                }
                 string copiedFilePath = this.CopyFile(filePath);
                 ITalberenScript script = _queryScripts.AddScript(copiedFilePath);
                 IsModelDirty = true;
