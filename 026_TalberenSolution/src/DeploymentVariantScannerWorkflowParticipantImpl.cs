@@ -30,11 +30,11 @@ namespace Talberen.Solution
             XmlDocument myWorkflowDocument = new XmlDocument();
             myWorkflowDocument.Load(theSolutionModel.GetWorkflowPath().FullName);
 
-            // Only trailing whitespace is trimmed, so a "\r" left inside a line stays part of its
-            // last field.
+            // Only trailing whitespace is trimmed here; a "\r" from CRLF text is trimmed from each
+            // line below.
             foreach (string strItemType in _participantResolverVariants.TrimEnd(null).Split('\n'))
             {
-                string[] strType = strItemType.Split('|');
+                string[] strType = strItemType.TrimEnd('\r').Split('|');
                 string strTypename = strType[0];
                 string[] VariableNames = strType[strType.Length - 1].Split(',');
  
