@@ -106,7 +106,7 @@ namespace Talberen.Solution
             var pluginVariantArray = _pluginVariants.TrimEnd().Split('\n');
             foreach(var pluginVariant in pluginVariantArray)
             { 
-                string[] pluginNameWithVariants = pluginVariant.Split('|');
+                string[] pluginNameWithVariants = pluginVariant.TrimEnd('\r').Split('|');
                 string pluginName = pluginNameWithVariants[0];
                 string[] sites = pluginNameWithVariants[pluginNameWithVariants.Length-1].Split(',');
 
