@@ -101,6 +101,18 @@ namespace MelriTro.Server.Tests
         }
 
         [Fact]
+        public void ApprovingWithTheFileAndItsMetadataCompletesTheTask()
+        {
+            using (var finx = WithUser())
+            {
+                var task = Launched(finx, Guid.NewGuid(), Guid.NewGuid()).Single();
+                Assert.Equal("\"True\"", Call(finx, HttpMethod.Post, "api/v1/wf/Task/CompleteTask", "{\"AssignmentId\":\"" + task.Id + "\",\"Decision\":1,\"FileContent\":\"SW52b2ljZQ==\",\"FileMetaData\":{\"Properties\":{\"Title\":\"Invoice\"}}}").Content.ReadAsStringAsync().Result);
+                using (var db = finx.Db())
+                    Assert.Equal(4, db.WFAssignment.Find(task.Id).Status);
+            }
+        }
+
+        [Fact]
         public void LockingATaskSetsItsReleaseDate()
         {
             using (var finx = WithUser())

@@ -98,4 +98,51 @@ public class SolutionModelTests
         Assert.True(File.Exists(Path.Combine(expanded, "manifest.xsf")));
         Directory.Delete(dir, true); Directory.Delete(expanded, true); File.Delete(xsn);
     }
+
+    [Fact]
+    public void AddingAScriptOfAnExistingNameKeepsTheStoredScript()
+    {
+        string dir = TempDir(), other = TempDir();
+        SolutionModel model = NewSolution(dir);
+        Directory.CreateDirectory(other);
+        Directory.CreateDirectory(Path.Combine(dir, "transaction"));
+        File.WriteAllText(Path.Combine(dir, "Vendors.txr"), "first");
+        File.WriteAllText(Path.Combine(other, "Vendors.txr"), "second");
+        model.TransactionScripts.AddScript(Path.Combine(dir, "Vendors.txr"));
+
+        Assert.ThrowsAny<Exception>(() => model.TransactionScripts.AddScript(Path.Combine(other, "Vendors.txr")));
+
+        Assert.Equal("first", File.ReadAllText(Path.Combine(dir, "transaction", "Vendors.txr")));
+        Directory.Delete(dir, true); Directory.Delete(other, true);
+    }
+
+    [Fact]
+    public void SaveAfterASaveThatStoppedStillPacks()
+    {
+        string dir = TempDir(), cab = TempDir() + ".wssln";
+        SolutionModel model = NewSolution(dir);
+        // What a Save that stopped after copying leaves in the temp folder.
+        Directory.CreateDirectory(Path.Combine(dir, "temp"));
+        File.WriteAllText(Path.Combine(dir, "temp", "solution.xml"), "<SolutionModel />");
+
+        model.Save(model.GetDeploymentProfiles().Single().Id, cab);
+
+        Assert.True(File.Exists(cab));
+        Directory.Delete(dir, true); File.Delete(cab);
+    }
+
+    [Fact]
+    public void AVariantBackInTheSolutionHasOneProfileEntry()
+    {
+        string dir = TempDir();
+        SolutionModel model = NewSolution(dir);
+        var production = (DeploymentProfile)model.GetDeploymentProfiles().Single();
+        model.LoadDeploymentProfile(production.Id, model.GetDeploymentVariants());
+        model.LoadDeploymentProfile(production.Id, new IDeploymentVariant[0]);
+
+        model.LoadDeploymentProfile(production.Id, model.GetDeploymentVariants());
+
+        Assert.Equal(DeploymentProfileEntryDisposition.Current, production.GetEntries().Single().GetDisposition());
+        Directory.Delete(dir, true);
+    }
 }
