@@ -671,7 +671,7 @@ namespace MelriTro.SharedInfra.Services
                 // The first NextValue of a new counter only sets a baseline. The second sample one
                 // second later gives the reading, so this call blocks the caller for about a
                 // second.
-                f = counter.NextValue() / Environment.ProcessorCount;
+                f = counter.NextValue();
 
 
                 // The value is truncated to a whole number. Any failure, such as a missing counter
