@@ -71,7 +71,7 @@ namespace MelriTro.UG.Controllers
         {
             _logger.LogDebug("Entering");
             var WindowsAuthType = WebConfigurationManager.AppSettings["AuthType"];
-            if (string.IsNullOrEmpty(WindowsAuthType) || WindowsAuthType.ToUpper() == "WINDOWS")
+            if (string.IsNullOrEmpty(WindowsAuthType) || WindowsAuthType.ToUpperInvariant() == "WINDOWS")
             {
                 TenantParamModel.LoggedinUser = HttpContext.Current.User.Identity.Name.ToString();
             }
