@@ -32,7 +32,7 @@ namespace MelriTro.UG.Services
             var AuthType = ConfigurationManager.AppSettings["AuthType"];
             // A missing or empty AuthType setting defaults to Windows; the comparison ignores
             // case, so "windows" also matches.
-            if (string.IsNullOrEmpty(AuthType) || AuthType.ToUpper() == "WINDOWS")
+            if (string.IsNullOrEmpty(AuthType) || AuthType.ToUpperInvariant() == "WINDOWS")
             {
                 hostDetailModel.AuthType = (short)enumAuthMode.WINDOWS;
             }
