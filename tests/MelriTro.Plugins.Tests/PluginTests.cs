@@ -88,6 +88,18 @@ namespace MelriTro.Plugins.Tests
         }
 
         [Fact]
+        public void MappedColumnWithoutANodeIsExportedEmptyBesideMixedMergeFields()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "plug-" + Guid.NewGuid() + ".csv");
+            var xml = "<my:Form xmlns:my='urn:f'><my:Vendor>Acme</my:Vendor><my:Line><my:Item>Bolt</my:Item></my:Line><my:Line><my:Item>Nut</my:Item></my:Line></my:Form>";
+
+            Assert.True(Run("ExportRepeatingGroupToFilePlugin", "filepath=" + file + ",repeatingelement=//my:Line,\"columnmap=Item=my:Item,Price=my:Price\",\"merge=/my:Form/my:Vendor,Supplier=/my:Form/my:Vendor\"", data: FormXml(xml)));
+
+            Assert.Equal(new[] { "\"Bolt\",\"\",\"Acme\",\"Acme\"", "\"Nut\",\"\",\"Acme\",\"Acme\"" }, File.ReadAllLines(file).Skip(1));
+            File.Delete(file);
+        }
+
+        [Fact]
         public void DataFileIsCopiedUnderTheGivenName()
         {
             var dir = Path.Combine(Path.GetTempPath(), "plug-" + Guid.NewGuid());
@@ -99,6 +111,24 @@ namespace MelriTro.Plugins.Tests
             Assert.True(Run("CopyDocumentPlugin", "directory=" + dir + ",includeitem=DataFile,datafilename=Copy", data: data));
 
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(dir, "Copy.xlsx")));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void SupportingFileWithoutExtensionIsCopiedBesideAnExistingOneUnderANewName()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "plug-" + Guid.NewGuid());
+            Directory.CreateDirectory(dir);
+            File.WriteAllBytes(Path.Combine(dir, "Notes"), new byte[] { 9 });
+            var data = Fake<INewDataItemService>.Of((m, a) =>
+                m == "GetDataFileByIdAsync" ? new ServiceResponse<object> { Result = new DataFileProjectionEnt
+                { DataFile = new[] { new DataFileWithFileEnt { Title = "Report.xlsx", FileContent = new byte[] { 1 } } }, SupportingFiles = new SupportingDocumentEnt[0] } }
+                : m == "GetDataFileSupportingDoc" ? new ServiceResponse<object> { Result = new List<SupportingDocumentWithFileEnt> { new SupportingDocumentWithFileEnt { FileName = "Notes", FileContent = new byte[] { 2 } } } } : null);
+
+            Assert.True(Run("CopyDocumentPlugin", "directory=" + dir + ",includeitem=SupportingDocument", data: data));
+
+            Assert.Equal(new byte[] { 9 }, File.ReadAllBytes(Path.Combine(dir, "Notes")));
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(dir, "Notes_1")));
             Directory.Delete(dir, true);
         }
 

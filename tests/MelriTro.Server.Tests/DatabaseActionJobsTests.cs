@@ -66,5 +66,45 @@ namespace MelriTro.Server.Tests
                 Rows("DROP TABLE " + table);
             }
         }
+
+        /// <summary>One action of the plug-in, its arguments naming the table TABLE, on a form item of vendor 1000 named <paramref name="name"/>: the table's rows.</summary>
+        private static List<string> ActionRows(string plugin, string arguments, string name)
+        {
+            string table = "vendors_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Rows("CREATE TABLE " + table + " (vendor int, name varchar(40))");
+            try
+            {
+                using (var finx = WithUser())
+                {
+                    Call(finx, HttpMethod.Post, "api/v1/ug/ConnectionDatabase", "{\"ConnectionName\":\"Vendors\",\"ConnectionType\":2,\"ConnectionString\":\"" + Odbc + "\"}");
+                    Guid library = Guid.NewGuid(), form = Guid.NewGuid(), solution = Guid.NewGuid(), item;
+                    Call(finx, HttpMethod.Post, "api/v1/fr/library/" + library + "/solutions/" + form + "/syncsubmit", "{\"FormExcelId\":\"" + form + "\",\"FormXML\":\"<my:myFields xmlns:my='urn:my'>"
+                        + "<my:Vendor>1000</my:Vendor><my:Name>" + name + "</my:Name></my:myFields>\",\"FormDescription\":\"Acme\",\"SolutionName\":\"Vendors\",\"isNewDataItem\":true,\"Title\":\"Vendor 1000\",\"SupportingFiles\":[]}");
+                    using (var db = finx.Db())
+                        item = db.FR_FileInfo_DataFiles.Single().DataFileID;
+                    Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"Db\",\"MetaData\":\"<Plugin Name='Db' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins." + plugin + "' />\"}");
+                    string procDef = Deployed(finx, library, solution, Solution.Replace("PlugInName='Rename' " + Activity, "PlugInName='Db' " + Activity.Replace("PlugInArgs=''", "PlugInArgs='" + arguments.Replace("TABLE", table) + "'")));
+                    Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Vendor 1000\"}");
+                    return Rows("SELECT vendor, name FROM " + table);
+                }
+            }
+            finally
+            {
+                Rows("DROP TABLE " + table);
+            }
+        }
+
+        [Fact]
+        public void DatabaseQueryRunsAStatementWhoseFormValueHoldsASemicolon()
+        {
+            Assert.Equal(new[] { "|Acme; Ltd" }, ActionRows("DatabaseQueryPlugin", "connectionname=Vendors,query=insert into TABLE (name) values (&apos;[/my:myFields/my:Name]&apos;)", "Acme; Ltd"));
+        }
+
+        [Fact]
+        public void ProcessFormDataBindsItsValuesInTheOrderOfTheirPlaceholders()
+        {
+            Assert.Matches("^1000\\|[0-9a-f]{8}-[0-9a-f]{4}-", Assert.Single(ActionRows("ProcessFormData",
+                "xpath=/my:myFields/my:Vendor,type=long,connectionname=Vendors,&quot;query=insert into TABLE (vendor, name) values (@svformvalue, @svprocessid)&quot;", "Acme")));
+        }
     }
 }

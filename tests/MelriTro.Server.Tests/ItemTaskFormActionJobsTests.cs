@@ -126,5 +126,21 @@ namespace MelriTro.Server.Tests
                     Assert.Equal(new[] { "notes.pdf", "Terms.pdf" }, db.FR_FileInfo_DataFiles.Single(f => f.DataFileID == item).FR_FileInfo_SupportingDocuments.Select(d => d.FileName).OrderBy(n => n, StringComparer.OrdinalIgnoreCase));
             }
         }
+
+        [Fact]
+        public void SetColumnActionWithAnEmptyValueEmptiesTheItemsColumn()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = Guid.NewGuid(), solution = Guid.NewGuid();
+                Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"SetColumn\",\"MetaData\":\"<Plugin Name='SetColumn' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins.SetColumn' />\"}");
+                string procDef = Deployed(finx, library, solution, Solution.Replace("<Activity Name='Rename' Tag='2' Type='Action' PlugInName='Rename' " + Activity,
+                    "<Activity Name='Check' Tag='2' Type='Action' PlugInName='SetColumn' " + Activity.Replace("PlugInArgs=''", "PlugInArgs='Description='")));
+                Guid item = StoredItem(finx, library, solution, "Invoice 1");
+                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Invoice 1\"}").Content.ReadAsStringAsync().Result);
+                using (var db = finx.Db())
+                    Assert.Equal("", db.FR_FileInfo_DataFiles.Single(f => f.DataFileID == item && f.IsLatest).Description);
+            }
+        }
     }
 }
