@@ -72,7 +72,7 @@ namespace MelriTro.Scheduler.Tests
         [InlineData("FREQ=Monthly;WKST=SU;", "30 9 L * *", "FREQ=Monthly;WKST=SU;")]
         [InlineData("FREQ=Yearly;WKST=SU;BYMONTHDAY=15;BYMONTH=3;", "30 9 15 3 *", "FREQ=Yearly;WKST=SU;BYMONTHDAY=15;BYMONTH=3;")]
         [InlineData("FREQ=Yearly;WKST=SU;BYMONTH=3;", "30 9 1 3 *", "FREQ=Yearly;WKST=SU;BYMONTHDAY=1;BYMONTH=3;")]
-        [InlineData("FREQ=Weekly;WKST=SU;BYDAY=SU;", "30 9 * * 0", "FREQ=Weekly;WKST=SU;BYDAY=SU;")]
+        [InlineData("FREQ=Weekly;WKST=SU;BYDAY=SU;", "30 9 * * 7", "FREQ=Weekly;WKST=SU;BYDAY=SU;")]
         public void SavedRepeatRuleIsReadBackFromItsCron(string rule, string cron, string readBack)
         {
             Assert.Equal(cron, RecurrenceRule.ToCron(rule, new DateTime(2030, 1, 7, 9, 30, 0)));
