@@ -53,7 +53,7 @@ namespace MelriTro.UG.Controllers
         {
             ServiceResponse<string> response = new ServiceResponse<string>();
             _logger.LogDebug("Entering");
-            response.Result = WebConfigurationManager.AppSettings["AuthType"].ToString();
+            response.Result = WebConfigurationManager.AppSettings["AuthType"] ?? "Windows";
             response.ResponseStatus = ResponseStatus.Success;
             _logger.LogDebug("Exiting");
             return GetResponse(response);
