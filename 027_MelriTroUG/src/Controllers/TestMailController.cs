@@ -8,6 +8,7 @@ using MelriTro.SharedInfra.IServices;
 namespace MelriTro.UG.Controllers
 {
     [RoutePrefix("api/v2/ug")]
+    [Authorize]
     public class TestMailController : FinxApiController
     {
         #region Private Variables
