@@ -42,11 +42,10 @@ namespace MelriTro.UG.Executor
             jobResponse.JobId = jobModel.JobId;
             DateTime InitialStartDate = Convert.ToDateTime(jobAruguments["InitialStartDate"]);
             EnumResourceType resource = EnumResourceType.None;
-            DateTime thresholdDate = DateTime.UtcNow.AddDays(-30);
-            // Scheduled rows, plus in-progress rows marked 30 or more days ago, are eligible.
+            // Scheduled rows, plus in-progress rows, are eligible.
             // Sorting by status descending, then object type descending, sets which row goes
             // first, so changing either enum's numbering changes the order.
-            DeletedMarkedObjects ToBeDeleted = deletedMarkedObjectsRepository.Get(x => x.DeleteStatus == (int)DeleteStatus.Scheduled || (x.DeleteStatus == (int)DeleteStatus.InProgress && x.MarkedDate <= thresholdDate)).OrderByDescending(y => y.DeleteStatus).ThenByDescending(y => y.ObjectType).FirstOrDefault();
+            DeletedMarkedObjects ToBeDeleted = deletedMarkedObjectsRepository.Get(x => x.DeleteStatus == (int)DeleteStatus.Scheduled || x.DeleteStatus == (int)DeleteStatus.InProgress).OrderByDescending(y => y.DeleteStatus).ThenByDescending(y => y.ObjectType).FirstOrDefault();
             if (ToBeDeleted != null)
             {
                 // Object types outside these four leave the resource as None, which then shows up
@@ -136,8 +135,9 @@ namespace MelriTro.UG.Executor
                     StepVal = Convert.ToInt32(Step.Value);
                     continueFlag = Convert.ToInt32(Continue.Value);
                     string deletedLogs = logs.Value.ToString();
-                    // A value of 1 means more chunks remain; any other value is treated as done
-                    // and removes the marker row.
+                    string deletedError = Convert.ToString(error.Value);
+                    // A value of 1 means more chunks remain; any other value without error text
+                    // is treated as done and removes the marker row.
                     if (continueFlag == 1)
                     {
                         ToBeDeleted.DeleteStatus = Convert.ToInt32(DeleteStatus.InProgress);
@@ -145,6 +145,15 @@ namespace MelriTro.UG.Executor
                         jobResponse.status = SharedInfra.Scheduler.JobStatus.Completed;
                         jobResponse.RescheduleTime = InitialStartDate;
                         ToBeDeleted.Logs = ToBeDeleted.Logs + deletedLogs;
+                    }
+                    else if (!string.IsNullOrEmpty(deletedError))
+                    {
+                        // The marker row is kept with the error text so the deletion is taken up again.
+                        ToBeDeleted.DeleteStatus = Convert.ToInt32(DeleteStatus.InProgress);
+                        ToBeDeleted.Step = StepVal;
+                        jobResponse.RescheduleTime = InitialStartDate;
+                        ToBeDeleted.Logs = ToBeDeleted.Logs + deletedLogs;
+                        ToBeDeleted.Error = deletedError;
                     }
                     else
                     {
