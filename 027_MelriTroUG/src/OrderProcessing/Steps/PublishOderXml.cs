@@ -160,9 +160,10 @@ namespace MelriTro.UG.OrderProcessing.Steps
             }
             catch (Exception exp)
             {
-                // Any failure while building is only logged at debug level, and the step still
-                // returns true.
-                log.LogDebug($"Error publishing repsonse xml from CONNECT to rabbitMQ Queue.", exp);
+                // Any failure while building is logged as an error, and the step
+                // returns false.
+                log.LogError(exp, $"Error publishing repsonse xml from CONNECT to rabbitMQ Queue.");
+                return false;
 
             }
             log.LogDebug("Exiting step PublishOrderXml");
