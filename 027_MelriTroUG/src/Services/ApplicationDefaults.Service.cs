@@ -65,10 +65,10 @@ namespace MelriTro.UG.Services
                 }
                 else
                 {
-                    // Processing continues after this error. The error stops the create loop at
-                    // its first item, and updates still run.
+                    // Processing stops at this error, so no part of the batch is saved.
                     response.ResponseStatus = SharedInfra.ResponseStatus.ValidationError;
                     response.AddError("Plugin_Name_NotFound ", "Plugin_Name_NotFound ");
+                    return response;
                 }
                 logger.LogDebug(EnumExtensions.GetDescription(EnumLoggingMessage.Exitinglog));
             }
@@ -98,9 +98,8 @@ namespace MelriTro.UG.Services
                             solutionId = null;
                             break;
                         case EnumScope.Library:
-                            // This tests the context's teamspace, but the stored teamspace comes
-                            // from the item.
-                            if (finxContext.TeamspaceId == null || item.SolutionId == null)
+                            // This tests the item's teamspace, which is the one stored.
+                            if (item.TeamspaceId == null || item.SolutionId == null)
                             {
                                 response.ResponseStatus = SharedInfra.ResponseStatus.ValidationError;
                                 response.AddError("Teamspace_Library_Not_Present", "TeamSpace or Library not available");
@@ -111,7 +110,7 @@ namespace MelriTro.UG.Services
                             solutionId = item.SolutionId;
                             break;
                     }
-                    // Any error already on the response, including one from the delete step,
+                    // Any error already on the response
                     // returns here before SaveChangesAsync, so none of the batch is saved.
                     if (response.Errors.Count() > 0)
                     {
