@@ -64,11 +64,9 @@ namespace MelriTro.UG.Services
                         Appdefaults.UserId = finxContext.LoggedInUserId;
                         Appdefaults.CreatedDate = dateTimeOfOperation;
                         Appdefaults.ModifiedDate = dateTimeOfOperation;
-                        // This overwrites the teamSpaceId assigned a few lines above with the
-                        // context's teamspace, so the copied rows belong to
-                        // finxContext.TeamspaceId rather than to the requested teamspace when the
-                        // two differ.
-                        Appdefaults.TeamspaceId = finxContext.TeamspaceId.Value;
+                        // The copied rows belong to the requested teamspace, matching the query
+                        // that reads the user rows above.
+                        Appdefaults.TeamspaceId = teamSpaceId;
                         Appdefaults.SolutionId = x.SolutionId;
                         Appdefaults.Key = x.Key;
                         Appdefaults.KeyCategory = enumKeyCategory;
@@ -120,8 +118,14 @@ namespace MelriTro.UG.Services
             {
                 FinxSerializer ser = new FinxSerializer();
                 // Ok only means the category had at least one row. If no row has the key name
-                // "preference", DefaultPreference is null and reading KeyValue throws.
+                // "preference", DefaultPreference is null and NotFound is returned.
                 var DefaultPreference = applicationDefault.Result.Where(x => x.KeyName == "preference").FirstOrDefault();
+                if (DefaultPreference == null)
+                {
+                    response.AddError("Preference_NotFound", "Unable to find Preference");
+                    logger.LogDebug("Exiting");
+                    return response;
+                }
                 var preferenceModel = ser.FinxDeserialize<PreferenceModel>(DefaultPreference.KeyValue);
                 response.ResponseStatus = ResponseStatus.Ok;
                 response.Result = preferenceModel;
