@@ -72,9 +72,8 @@ namespace MelriTro.UG.Services
                         }
                         break;
                     case EnumScope.Library:
-                        // This checks the ambient context's team space, not the input's, yet the
-                        // row stores input.TeamspaceId, which may therefore be null.
-                        if (finxContext.TeamspaceId == null || input.SolutionId == null)
+                        // This checks the input's team space and library, which the row stores.
+                        if (input.TeamspaceId == null || input.SolutionId == null)
                         {
                             response.ResponseStatus = ResponseStatus.BadRequest;
                             response.AddError("Teamspace_Library_Not_Present", "TeamSpace or Library not available");
