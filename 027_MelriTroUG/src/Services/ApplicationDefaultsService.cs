@@ -148,7 +148,7 @@ namespace MelriTro.UG.Services
             if (serviceResponse.Errors.Count() > 0) return serviceResponse;
             List<ApplicationDefaults> response = new List<ApplicationDefaults>();
 
-            response = applicationDefaultDal.Get(x => x.ResourceType == (byte)ResourceType.ApplicationDefaults && x.Scope == (byte)ResourceScope.Team && x.TenantId == finxContext.TenantId.Value && x.TeamspaceId == finxContext.TeamspaceId.Value).ToList();
+            response = applicationDefaultDal.Get(x => x.ResourceType == (byte)ResourceType.ApplicationDefaults && x.Scope == (byte)ResourceScope.Team && x.TenantId == finxContext.TenantId.Value && x.TeamspaceId == finxContext.TeamspaceId.Value && x.SolutionId == SolutionId).ToList();
             if (response.Count == 0)
             {
                 serviceResponse.ResponseStatus = ResponseStatus.BAD_REQUEST;
