@@ -37,9 +37,9 @@ namespace MelriTro.UG.Services
             if (key.Equals("CompanyBranding", StringComparison.InvariantCultureIgnoreCase))
             {
                 var tenantDefaults = await applicationDefaultsService.GetGlobalApplicationDefaultByKey(enumResourceType, enumCategory, tenantId, key);
-                // Any non-null service response is returned as found, even if its Result is null.
+                // Only a service response that carries a Result is returned as found.
                 // The response status is left at its default on this path.
-                if (tenantDefaults != null)
+                if (tenantDefaults != null && tenantDefaults.Result != null)
                 {
                     response.Result = tenantDefaults.Result;
                     logger.LogInformation(EnumLoggingMessage.GetValueofApplicationDefaultstarted.GetDescription(), tenantDefaults.Result);
