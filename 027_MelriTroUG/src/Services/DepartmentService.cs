@@ -133,8 +133,8 @@ namespace MelriTro.UG.Services
                 return serviceResponse;
             }
             // If only one row came back, it may be a different department that has the name rather
-            // than departmentId. In that case it is the row that gets renamed.
-            var dept = deptlist.FirstOrDefault();
+            // than departmentId. In that case no row matches and not found is reported.
+            var dept = deptlist.FirstOrDefault(x => x.DepartmentId == departmentId);
 
             
             string oldValues = string.Empty;
