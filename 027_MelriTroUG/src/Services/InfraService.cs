@@ -573,7 +573,7 @@ namespace MelriTro.UG.Services
         }
         /// <summary>
         /// Deletes a service only when it is Enabled. A missing service or a disabled one gives a
-        /// Failed response. The delete is not followed by a SaveChanges call in this method.
+        /// Failed response. The delete is saved before success is reported.
         /// </summary>
         public async Task<ServiceResponse<bool>> UnRegisterService(Guid serviceId)
         {
@@ -588,6 +588,7 @@ namespace MelriTro.UG.Services
                 if (service.State == (int)EnumInfraState.Enabled)
                 {
                     infraServiceRepository.Delete(service);
+                    await infraServiceRepository.SaveChangesAsync();
                 }
                 else
                 {
