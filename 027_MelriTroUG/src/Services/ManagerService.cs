@@ -68,8 +68,8 @@ namespace MelriTro.UG.Services
                     ManagerId = x.ManagerId,
                     CreatedDate = x.CreatedDate,
                     ModifiedDate = x.ModifiedDate,
-                    CreatedBy = (Guid)x.CreatedBy,
-                    ModifiedBy = (Guid)x.ModifiedBy,
+                    CreatedBy = x.CreatedBy ?? Guid.Empty,
+                    ModifiedBy = x.ModifiedBy ?? Guid.Empty,
                     CreatedByDisplayName = (x.CreatedBy != null) ? x.CreatedByUser.DisplayName : null,
                     ModifiedByDisplayName = (x.ModifiedBy != null) ? x.ModifiedByUser.DisplayName : null
                 }).AsQueryable()).AsQueryable();
