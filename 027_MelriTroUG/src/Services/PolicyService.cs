@@ -678,7 +678,7 @@ namespace MelriTro.UG.Services
 
             var policy = policyRepository.GetPolicyWithSchedule(x => x.PolicyId == policyId && x.TeamspaceId == teamspaceId && x.TenantId == tenantId).SingleOrDefault();
             var policyModel = UGMap.mapper.Map<Policy, GetPolicyModel>(policy);
-            if (AuditLogger.IsAuditEnabled())
+            if (policy != null && AuditLogger.IsAuditEnabled())
             {
                 oldValues = UpdatePolicy_ModelValues(policyModel);
             }
@@ -757,7 +757,7 @@ namespace MelriTro.UG.Services
             var serviceResponse = new ServiceResponse<bool>();
             serviceResponse.Result = false;
 
-            Expression<Func<Policy, bool>> predicate = x => names.Contains(x.ConnectionName);
+            Expression<Func<Policy, bool>> predicate = x => names.Contains(x.ConnectionName) && x.TenantId == this.finxContext.TenantId.Value;
             var policiesInDb = policyRepository.GetPolicyWithSchedule(predicate);
             List<GetPolicyModel> policiesToDelete = new List<GetPolicyModel>();
 
@@ -807,7 +807,7 @@ namespace MelriTro.UG.Services
             var loggedInUserId = this.finxContext.LoggedInUserId.Value;
             var policy = policyRepository.GetPolicyWithSchedule(x => x.PolicyId == policyId && x.TeamspaceId == teamspaceId && x.TenantId == tenantId).SingleOrDefault();
             var existingPolicyModel = UGMap.mapper.Map<Policy, GetPolicyModel>(policy);
-            if (AuditLogger.IsAuditEnabled())
+            if (policy != null && AuditLogger.IsAuditEnabled())
             {
                 oldValues = UpdatePolicy_ModelValues(existingPolicyModel);
             }
