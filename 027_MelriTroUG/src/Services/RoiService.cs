@@ -263,7 +263,7 @@ namespace MelriTro.UG.Services
                     item.IsLogSync = true;
                 }
 
-                transactionRoiRepository.SaveChangesAsync();
+                transactionRoiRepository.SaveChangesAsync().GetAwaiter().GetResult();
             }
 
             if (queryLogs != null && queryLogs.Count() > 0)
@@ -282,7 +282,7 @@ namespace MelriTro.UG.Services
                     item.IsLogSync = true;
                 }
 
-                queryRoiRepository.SaveChangesAsync();
+                queryRoiRepository.SaveChangesAsync().GetAwaiter().GetResult();
             }
         }
 
