@@ -118,7 +118,7 @@ namespace MelriTro.UG.Services
                 sapServer.LogonOptions.MessageServerPort = null;
                 sapServer.LogonOptions.LogonGroup = null;
             }
-            else
+            else if (sapServer.LogonOptions != null)
             {
                 sapServer.LogonOptions.ApplicationServerHost = null;
                 sapServer.LogonOptions.InstanceNo = null;
@@ -260,11 +260,11 @@ namespace MelriTro.UG.Services
                 return serviceResponse;
             }
 
-            // The "old" audit value is built from the incoming request, not from the stored row,
-            // so it records what was sent rather than what was overwritten.
+            // The "old" audit value is built from the stored row before it is changed,
+            // so it records what is overwritten.
             if(AuditLogger.IsAuditEnabled())
             {
-                oldValues = GetSAPServerValues(sapServer);
+                oldValues = GetSAPServerValues(isExist);
             }
 
             isExist.ServerTypeId = (int)sapServer.ServerTypeId;
@@ -288,7 +288,7 @@ namespace MelriTro.UG.Services
                 sapServer.LogonOptions.MessageServerPort = null;
                 sapServer.LogonOptions.LogonGroup = null;
             }
-            else
+            else if (sapServer.LogonOptions != null)
             {
                 sapServer.LogonOptions.ApplicationServerHost = null;
                 sapServer.LogonOptions.InstanceNo = null;
@@ -416,7 +416,7 @@ namespace MelriTro.UG.Services
 
             if (AuditLogger.IsAuditEnabled())
             {
-                oldValues = GetSAPServerValues(sapServer);
+                oldValues = GetSAPServerValues(isExist);
             }
 
             isExist.ServerTypeId = (int)sapServer.ServerTypeId;
