@@ -195,8 +195,8 @@ namespace MelriTro.UG.Services
             }
 
             Guid[] AdminUsersArray = baseteamSpace_Model.AdminUsers.Select(z => z.UserId).ToArray();
-            Guid[] SystemPostDesignerUsersArray = baseteamSpace_Model.SystemPostDesignerUsers.Select(z => z.UserId).ToArray();
-            Guid[] QueryDDAUsersArray = baseteamSpace_Model.QueryDDAUsers.Select(z => z.UserId).ToArray();
+            Guid[] SystemPostDesignerUsersArray = baseteamSpace_Model.SystemPostDesignerUsers == null ? new Guid[0] : baseteamSpace_Model.SystemPostDesignerUsers.Select(z => z.UserId).ToArray();
+            Guid[] QueryDDAUsersArray = baseteamSpace_Model.QueryDDAUsers == null ? new Guid[0] : baseteamSpace_Model.QueryDDAUsers.Select(z => z.UserId).ToArray();
             var UsersInDB = await userRepository.Get(x => x.TenantId == finxContext.TenantId && x.State == (int)UserState.Active && (AdminUsersArray.Contains(x.UserId)|| SystemPostDesignerUsersArray.Contains(x.UserId)|| QueryDDAUsersArray.Contains(x.UserId))).ToListAsync();
             
             string[] groupName = { EnumDefaultAppGroups.CentralApplicationAdmin.ToString(), EnumDefaultAppGroups.SystemPostDesigner.ToString(), EnumDefaultAppGroups.QueryDDA.ToString() };
@@ -206,10 +206,10 @@ namespace MelriTro.UG.Services
             AdminGroup.Users = UsersInDB.Where(x => baseteamSpace_Model.AdminUsers.Select(z => z.UserId).Contains(x.UserId)).ToList();
 
             var SystemPostDesignerGroup = AdminGroupAlongWithUser.Where(x => x.Name == EnumDefaultAppGroups.SystemPostDesigner.ToString() && x.IsSystemGroup == true).SingleOrDefault();
-            SystemPostDesignerGroup.Users = UsersInDB.Where(x => baseteamSpace_Model.SystemPostDesignerUsers.Select(z => z.UserId).Contains(x.UserId)).ToList();
+            SystemPostDesignerGroup.Users = UsersInDB.Where(x => SystemPostDesignerUsersArray.Contains(x.UserId)).ToList();
 
             var QueryDDAGroup = AdminGroupAlongWithUser.Where(x => x.Name == EnumDefaultAppGroups.QueryDDA.ToString()).SingleOrDefault();
-            QueryDDAGroup.Users = UsersInDB.Where(x => baseteamSpace_Model.QueryDDAUsers.Select(z => z.UserId).Contains(x.UserId)).ToList();
+            QueryDDAGroup.Users = UsersInDB.Where(x => QueryDDAUsersArray.Contains(x.UserId)).ToList();
 
             groupService.UpdateGroupsWithGroupDetails(new Group[] { AdminGroup, SystemPostDesignerGroup, QueryDDAGroup });
             await _teamSpaceDal.SaveChangesAsync();
@@ -308,7 +308,7 @@ namespace MelriTro.UG.Services
             ServiceResponse<List<String>> response = new ServiceResponse<List<string>>();
             try
             {
-                response.Result = await _teamSpaceDal.Get(t => t.Type != (int)EnumTeamSpace.AdminTeamSpace).Select(t => t.Name).ToListAsync();
+                response.Result = await _teamSpaceDal.Get(t => t.Type != (int)EnumTeamSpace.AdminTeamSpace && t.TenantId == finxContext.TenantId && t.State == (int)EnumAppState.Enabled).Select(t => t.Name).ToListAsync();
                 response.ResponseStatus = SharedInfra.ResponseStatus.Success;
             }
             catch (FinxException ex)
