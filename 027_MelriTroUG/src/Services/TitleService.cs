@@ -112,6 +112,15 @@ namespace MelriTro.UG.Services
             MelriTro.DAL.Title titleobj = await titleDal.GetSingle(x => x.TitleId == titleid && x.TenantId == finxContext.TenantId);
             if (titleobj!=null)
             {
+                string newName = title.Name.Trim();
+                if (await titleDal.Get(x => x.TenantId == finxContext.TenantId && x.TitleId != titleid && x.Name == newName).AnyAsync())
+                {
+                    Logger.LogDebug("Title name {0} already exists", title.Name);
+                    response.ResponseStatus = ResponseStatus.Duplicate;
+                    response.AddError("Title_Name_Duplicate", $"Job Title Name {title.Name} already exists");
+                    Logger.LogDebug("Exiting");
+                    return response;
+                }
                 // Old values are captured before the name changes, so the audit entry holds both
                 // the old and the new name.
                 string oldValues = string.Empty;
