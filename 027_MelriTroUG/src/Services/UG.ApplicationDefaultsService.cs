@@ -95,7 +95,10 @@ namespace MelriTro.UG.Services
 
 
             serviceResponse.Result = getRunPreference;
-            serviceResponse.ResponseStatus = ResponseStatus.Ok;
+            if (Preference != null && clientFeature != null)
+            {
+                serviceResponse.ResponseStatus = ResponseStatus.Ok;
+            }
             logger.LogDebug("Exiting");
             return serviceResponse;
         }
@@ -195,7 +198,10 @@ namespace MelriTro.UG.Services
                 serviceResponse.ResponseStatus = ResponseStatus.BadRequest;
             }
             serviceResponse.Result = getDesignPreference;
-            serviceResponse.ResponseStatus = ResponseStatus.Ok;
+            if (Preference != null)
+            {
+                serviceResponse.ResponseStatus = ResponseStatus.Ok;
+            }
             logger.LogDebug("Exiting");
             return serviceResponse;
         }
@@ -236,7 +242,7 @@ namespace MelriTro.UG.Services
 
             // The old snapshot is taken before the null check and before any changes are made. The
             // true flag selects the design-preference form of the audit values.
-            if (AuditLogger.IsAuditEnabled())
+            if (AuditLogger.IsAuditEnabled() && Preference != null)
             {
                 oldValues = GetAuditApplicationDefaultValues(Preference, true);
             }
@@ -244,6 +250,8 @@ namespace MelriTro.UG.Services
             {
                 serviceResponse.AddError("Preferences_NOT_FOUND", "Preferences are not avaiable");
                 serviceResponse.ResponseStatus = ResponseStatus.BadRequest;
+                logger.LogDebug("Exiting");
+                return serviceResponse;
             }
             else
             {
@@ -344,7 +352,7 @@ namespace MelriTro.UG.Services
             }
 
             // The key is compared ignoring case here, while the switch above matches it exactly.
-            if (key.Equals("LogsSettings", StringComparison.InvariantCultureIgnoreCase))
+            if (key.Equals("LogsSettings", StringComparison.InvariantCultureIgnoreCase) && serviceResponse.Result != null)
             {
                 // The result is expected to hold LogsSettings JSON, whether it came from the
                 // tenant row or from the master copy.
