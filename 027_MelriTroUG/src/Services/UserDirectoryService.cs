@@ -484,6 +484,7 @@ namespace MelriTro.UG.Services
                 {
                     // foundEntry keeps the last entry visited. Without an email filter, the loop
                     // runs to the end, so the last result is the one returned.
+                    if (foundEntry != null) foundEntry.Dispose();
                     foundEntry = resEnt.GetDirectoryEntry();
                     if(emailFilter != null)
                     {
@@ -515,6 +516,7 @@ namespace MelriTro.UG.Services
                     u.Designation = foundEntry.Properties["title"].Value != null ? foundEntry.Properties["title"].Value.ToString() : string.Empty;
                     u.Department = foundEntry.Properties["department"].Value != null ? foundEntry.Properties["department"].Value.ToString() : string.Empty;
                 }
+                if (foundEntry != null) foundEntry.Dispose();
             }
             // The domain comparison ignores case. When nothing was found, path is still empty, so
             // any userDomain also yields null here.
@@ -528,6 +530,9 @@ namespace MelriTro.UG.Services
                 logger.LogDebug("No User present matching details");
                 u = null;
             }
+            if (resFilter != null) resFilter.Dispose();
+            search.Dispose();
+            entry.Dispose();
             logger.LogDebug("Exiting");
             return u;
         }
@@ -571,6 +576,7 @@ namespace MelriTro.UG.Services
                     u.FirstName = foundEntry.Properties["givenName"].Value != null ? foundEntry.Properties["givenName"].Value.ToString() : string.Empty;
                     u.LastName = foundEntry.Properties["sn"].Value != null ? foundEntry.Properties["sn"].Value.ToString() : string.Empty;
                     u.DisplayName = foundEntry.Properties["displayName"].Value != null ? foundEntry.Properties["displayName"].Value.ToString() : string.Empty;
+                    foundEntry.Dispose();
                     // A second, case-insensitive substring filter drops entries matched only by
                     // given name, surname or anr. For "smi", a user with surname Smith but account
                     // "jdoe" is not listed. This uses the unescaped userName.
@@ -580,6 +586,9 @@ namespace MelriTro.UG.Services
                     }
                 }
             }
+            if (resFilter != null) resFilter.Dispose();
+            search.Dispose();
+            entry.Dispose();
             logger.LogDebug("Exiting");
             return userList;
         }
