@@ -61,7 +61,7 @@ namespace MelriTro.UG.Services
 
             // A null TimezoneId maps to 0 so callers always get a numeric id. The Timezone text is
             // left as the mapper set it.
-            if (userProfileExtended.TimezoneId != null)
+            if (userProfileExtended?.TimezoneId != null)
             {
                 var timeZoneInfo = await this.timeZoneRepository.Get(x => x.TimeZoneId == userProfileExtended.TimezoneId).FirstOrDefaultAsync();
 
@@ -77,7 +77,7 @@ namespace MelriTro.UG.Services
 
             // Locale follows the same pattern as time zone: null maps to id 0, and a missing
             // locale row makes the lookup result null.
-            if (userProfileExtended.LocaleId != null)
+            if (userProfileExtended?.LocaleId != null)
             {
                 var localeInfo = await this.localeRepository.Get(x => x.LocaleId == userProfileExtended.LocaleId).FirstOrDefaultAsync();
 
@@ -98,7 +98,10 @@ namespace MelriTro.UG.Services
             }
 
             // The language is copied as stored, with no lookup or default.
-            userModel.LanguageId = userProfileExtended.LanguageId;
+            if (userProfileExtended != null)
+            {
+                userModel.LanguageId = userProfileExtended.LanguageId;
+            }
 
             serviceResponse.Result = userModel;
             serviceResponse.ResponseStatus = ResponseStatus.SUCCESS;
@@ -134,8 +137,8 @@ namespace MelriTro.UG.Services
                     ManagerId = x.ManagerId,
                     CreatedDate = x.CreatedDate,
                     ModifiedDate = x.ModifiedDate,
-                    CreatedBy = (Guid)x.CreatedBy,  
-                    ModifiedBy = (Guid)x.ModifiedBy,
+                    CreatedBy = x.CreatedBy != null ? (Guid)x.CreatedBy : Guid.Empty,  
+                    ModifiedBy = x.ModifiedBy != null ? (Guid)x.ModifiedBy : Guid.Empty,
                     CreatedByDisplayName = x.CreatedBy != null  ? x.CreatedByUser.DisplayName : null,
                     ModifiedByDisplayName = x.ModifiedBy != null ?  x.ModifiedByUser.DisplayName : null
                 });
@@ -158,8 +161,8 @@ namespace MelriTro.UG.Services
             var serviceResponse = new ServiceResponse<IQueryable<OdataUserModel>>();
             // Returns an unexecuted query so OData can append filters, paging and ordering that
             // are translated to SQL. It keeps only active, non-system accounts in the current
-            // tenant. The casts on CreatedBy, ModifiedBy and DeveloperProficiency assume those
-            // columns are populated whenever the query is enumerated.
+            // tenant. Null CreatedBy, ModifiedBy and DeveloperProficiency values map to an empty
+            // Guid and 0 when the query is enumerated.
             serviceResponse.Result = this.userRepository.Get(x => x.State == (short)ActiveState.Active && x.IsSystemAccount == false && x.TenantId == this.finxContext.TenantId).Select(x => new OdataUserModel
             {
                 UserId = x.UserId,
@@ -178,9 +181,9 @@ namespace MelriTro.UG.Services
                 ManagerId = x.ManagerId,
                 CreatedDate = x.CreatedDate,
                 ModifiedDate = x.ModifiedDate,
-                CreatedBy = (Guid)x.CreatedBy,
-                ModifiedBy = (Guid)x.ModifiedBy,
-                DeveloperProficiency = (byte)x.DeveloperProficiency
+                CreatedBy = x.CreatedBy != null ? (Guid)x.CreatedBy : Guid.Empty,
+                ModifiedBy = x.ModifiedBy != null ? (Guid)x.ModifiedBy : Guid.Empty,
+                DeveloperProficiency = x.DeveloperProficiency != null ? (byte)x.DeveloperProficiency : (byte)0
             }).AsQueryable();
             serviceResponse.ResponseStatus = ResponseStatus.SUCCESS;
             this.logger.LogDebug("Exiting");
