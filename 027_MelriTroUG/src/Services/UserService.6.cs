@@ -58,6 +58,7 @@ namespace MelriTro.UG.Services
                 // are discarded and the last one in search order wins.
                 foreach (SearchResult sr in src)
                 {
+                    deResult?.Dispose();
                     deResult = sr.GetDirectoryEntry();
                 }
 
@@ -86,8 +87,12 @@ namespace MelriTro.UG.Services
                     user.DisplayName = deResult.Properties["displayName"].Value != null ? deResult.Properties["displayName"].Value.ToString() : string.Empty;
                     user.Designation = deResult.Properties["title"].Value != null ? deResult.Properties["title"].Value.ToString() : string.Empty;
                     user.Department = deResult.Properties["department"].Value != null ? deResult.Properties["department"].Value.ToString() : string.Empty;
+                    deResult.Dispose();
                 }
+                src.Dispose();
             }
+            ds.Dispose();
+            de.Dispose();
             // Runs even when no entry was found: domainValue is then empty, so any non-empty
             // userDomain gives null, which it already was. The comparison ignores case.
             if (!string.IsNullOrEmpty(userDomain) && !domainValue.Equals(userDomain, StringComparison.InvariantCultureIgnoreCase))
@@ -144,7 +149,7 @@ namespace MelriTro.UG.Services
             {
                 List<User> users = input.Users.ToList();
                 
-                return string.Join(",", input);
+                return string.Join(",", users.Select(u => u.UserName));
             }
             else
             {
@@ -165,7 +170,7 @@ namespace MelriTro.UG.Services
             var userList = new List<UserModelLdap>();
             // The escaped value goes before the trailing "*", so wildcards the user typed match
             // literally and only the added prefix wildcard remains.
-            String strFilter = String.Format("(&(objectCategory=person)(objectClass=user)(anr={0}* || email={0}* || givenName={0}* || sn={0}*))", EscapeLdapFilterValue(userName));
+            String strFilter = String.Format("(&(objectCategory=person)(objectClass=user)(|(anr={0}*)(mail={0}*)(givenName={0}*)(sn={0}*)))", EscapeLdapFilterValue(userName));
             de = new DirectoryEntry("LDAP://" + serverName + "/DC=" + domain + "," + orgUnit, username, password, AuthenticationTypes.Secure);
             ds = new DirectorySearcher(de);
             ds.Filter = strFilter;
@@ -187,8 +192,12 @@ namespace MelriTro.UG.Services
                     // search text. A null userName throws here.
                     if (user.UserName.ToUpper().Contains(userName.ToUpper()) || user.Email.ToUpper().Contains(userName.ToUpper()))
                         userList.Add(user);
+                    deResult.Dispose();
                 }
+                src.Dispose();
             }
+            ds.Dispose();
+            de.Dispose();
             logger.LogDebug($"Exiting", null);
             return userList;
         }
