@@ -36,6 +36,13 @@ namespace MelriTro.UG.Services
                         && x.State == (int)DisplayState.Visible
                         && x.id == libraryId)
                         .FirstOrDefaultAsync();
+            if (solutionObject == null)
+            {
+                logger.LogDebug("Library doesn't exist in the system.");
+                response.ResponseStatus = ResponseStatus.ErrorValidating;
+                response.AddError("Library_NotFound", string.Format("Library {0} doesn't exist in the system.", libraryId));
+                return response;
+            }
             // The repository lookup takes a list of SSIDs, so the one library's SSID is wrapped in
             // a single-item list.
             List<Guid> ids = new List<Guid>();
