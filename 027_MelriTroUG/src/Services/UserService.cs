@@ -307,8 +307,7 @@ namespace MelriTro.UG.Services
 
             ServiceResponse<UserModel> serviceResponse = new ServiceResponse<UserModel>();
 
-            // The profile is loaded alongside the user, but its result is not checked for null
-            // before use further down.
+            // The profile is loaded alongside the user. A missing profile is created below.
             User user_Dal = await userRepository.GetGroupsByUser(x => x.TenantId == finxContext.TenantId.Value && x.UserId == userId && x.State == 0);
             var userProfile_Dal = await userProfileRepository.GetSingle(x => x.TenantId == finxContext.TenantId.Value && x.UserId == userId);
             if (user_Dal == null)
@@ -317,6 +316,14 @@ namespace MelriTro.UG.Services
                 serviceResponse.ResponseStatus = ResponseStatus.NOTFOUND_404;
                 serviceResponse.AddError("User_NotFound", string.Format($"Username doesn't exists"));
                 return serviceResponse;
+            }
+            if (userProfile_Dal == null)
+            {
+                userProfile_Dal = new UserProfile();
+                userProfile_Dal.UserProfileId = Guid.NewGuid();
+                userProfile_Dal.TenantId = (Guid)finxContext.TenantId;
+                userProfile_Dal.UserId = user_Dal.UserId;
+                userProfile_Dal = userProfileRepository.Add(userProfile_Dal);
             }
 
             string oldValues = string.Empty;
