@@ -195,9 +195,11 @@ namespace MelriTro.UG
                 cfg.CreateMap<SapServerConfiguration, SAPServerConfigurationGet>()
                     .ForMember(dest => dest.LogonOptions, opt => opt.MapFrom(src => src.LogonOptions != null ? Newtonsoft.Json.JsonConvert.DeserializeObject<LogonOptions>(src.LogonOptions) : null))
                     .ForMember(dest => dest.AuthOptions, opt => opt.MapFrom(src => src.AuthOptions != null ? Newtonsoft.Json.JsonConvert.DeserializeObject<AuthOptions>(src.AuthOptions) : null));
-                // There is no JSON conversion on this mapping. Any LogonOptions or AuthOptions
-                // member on the target is filled by AutoMapper's usual name matching.
-                cfg.CreateMap<SapServerConfiguration, SAPServerConfigurationGetAll>();
+                // LogonOptions and AuthOptions are parsed from their JSON text the same way as for
+                // the single-item model, with a null column mapping to a null object.
+                cfg.CreateMap<SapServerConfiguration, SAPServerConfigurationGetAll>()
+                    .ForMember(dest => dest.LogonOptions, opt => opt.MapFrom(src => src.LogonOptions != null ? Newtonsoft.Json.JsonConvert.DeserializeObject<LogonOptions>(src.LogonOptions) : null))
+                    .ForMember(dest => dest.AuthOptions, opt => opt.MapFrom(src => src.AuthOptions != null ? Newtonsoft.Json.JsonConvert.DeserializeObject<AuthOptions>(src.AuthOptions) : null));
                 // This uses the same null-guarded JSON handling as the SapServerConfiguration
                 // mapping, so projection reads and full-entity reads give the same shape.
                 cfg.CreateMap<MelriTro.DAL.Projections.SAPProjection, SAPServerConfigurationGet>()
