@@ -71,8 +71,8 @@ namespace MelriTro.WF.Controllers
             var baseUrl = System.Web.HttpContext.Current.Request.QueryString["bUrl"];
             var selectedTeamspace = System.Web.HttpContext.Current.Request.QueryString["selectedTeamspaceId"];
             var selectedUserId = System.Web.HttpContext.Current.Request.QueryString["selectedUserId"];
-            finxContext.TeamspaceId = string.IsNullOrWhiteSpace(selectedTeamspace) ? finxContext.TeamspaceId : new Guid(selectedTeamspace);
-            finxContext.LoggedInUserId = string.IsNullOrWhiteSpace(selectedUserId) ? finxContext.LoggedInUserId : new Guid(selectedUserId);
+            finxContext.TeamspaceId = string.IsNullOrWhiteSpace(selectedTeamspace) || new Guid(selectedTeamspace) != finxContext.TeamspaceId ? finxContext.TeamspaceId : new Guid(selectedTeamspace);
+            finxContext.LoggedInUserId = string.IsNullOrWhiteSpace(selectedUserId) || new Guid(selectedUserId) != finxContext.LoggedInUserId ? finxContext.LoggedInUserId : new Guid(selectedUserId);
             logger.LogInformation($"Calling get markup with view:{viewName} and item:{itemId}");
             var response = await this.formRenderingService.GetFormMarkup(ComposerPkgID, procDefId, processId, assignmentId, itemId, viewName, baseUrl);
             logger.LogDebug("Exiting GetFormMarkup");
@@ -181,8 +181,8 @@ namespace MelriTro.WF.Controllers
                 receivedAssignmentId = new Guid(assignmentId);
             }
             Guid dataItemId = string.IsNullOrWhiteSpace(itemId) ? Guid.Empty : new Guid(itemId);
-            finxContext.TeamspaceId = string.IsNullOrWhiteSpace(selectedTeamspace) ? finxContext.TeamspaceId : new Guid(selectedTeamspace);
-            finxContext.LoggedInUserId = string.IsNullOrWhiteSpace(selectedUserId) ? finxContext.LoggedInUserId : new Guid(selectedUserId);
+            finxContext.TeamspaceId = string.IsNullOrWhiteSpace(selectedTeamspace) || new Guid(selectedTeamspace) != finxContext.TeamspaceId ? finxContext.TeamspaceId : new Guid(selectedTeamspace);
+            finxContext.LoggedInUserId = string.IsNullOrWhiteSpace(selectedUserId) || new Guid(selectedUserId) != finxContext.LoggedInUserId ? finxContext.LoggedInUserId : new Guid(selectedUserId);
             byte assignmentType = 0;
             byte.TryParse(assignmentTypeString, out assignmentType);
             bool isReadonly = false;
@@ -223,7 +223,7 @@ namespace MelriTro.WF.Controllers
         [HttpPost]
         [Route("{solutionId}/{procDefId}/{dataItemId}/attachments")]
         [ValidateAccountAndUser]
-        [FinxSolutionAuthorization(SolutionAuthLevel.Runtime, "solutionId", EnumAuthorization.Read, true, "dataItemId", "RouteParameter", true)]
+        [FinxSolutionAuthorization(SolutionAuthLevel.Runtime, "solutionId", EnumAuthorization.Write, true, "dataItemId", "RouteParameter", true)]
         public async Task<IHttpActionResult> HandleAttachments(Guid procDefId, Guid dataItemId)
         {
             logger.LogDebug("Entering HandleAttachments");
