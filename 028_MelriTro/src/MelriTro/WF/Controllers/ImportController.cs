@@ -67,11 +67,11 @@ namespace MelriTro.WF.Controllers
 
                 // Use application space for import directory (in which to extract the file)
                 string importPath = null;
-                string importDirectory = (string)context.Application["importDirectory"];
+                string importDirectory = (string)context.Application["importDirectory_" + context.User.Identity.Name];
                 if (importDirectory == null)
                 {
                     importDirectory = GetTemporaryDirectory();
-                    context.Application["importDirectory"] = importDirectory;
+                    context.Application["importDirectory_" + context.User.Identity.Name] = importDirectory;
                 }
                 if (url != null)
                 {
@@ -125,7 +125,7 @@ namespace MelriTro.WF.Controllers
                             {
                                 ImportItem item = new ImportItem { type = itemType, name = itemID.Substring(prefix.Length), url = url };
                                 // add item file content
-                                string txrPath = Path.Combine((string)context.Application["importDirectory"], Path.GetFileName(item.name));
+                                string txrPath = Path.Combine((string)context.Application["importDirectory_" + context.User.Identity.Name], Path.GetFileName(item.name));
                                 item.content = Convert.ToBase64String(File.ReadAllBytes(txrPath));
                                 itemList.Add(item);
                             }
