@@ -46,6 +46,7 @@ namespace MelriTro.WF.Controllers
         }
 
 
+        [Authorize]
         [Route("{id:int}")]
         public IHttpActionResult Get(int id)
         {
@@ -53,6 +54,7 @@ namespace MelriTro.WF.Controllers
             return Ok(result);
         }
 
+        [Authorize]
         [Route("")]
         public async Task<IHttpActionResult> Post([FromBody]string value)
         {
@@ -62,6 +64,7 @@ namespace MelriTro.WF.Controllers
 
 
         [HttpPost]
+        [Authorize]
         [Route("Assignment/{assignmentid}/{approver}/{note}")]
         public IHttpActionResult PostAssignment([FromUri] Guid assignmentid, [FromUri] bool approver, [FromUri]string note)
         {
