@@ -218,8 +218,7 @@ namespace MelriTro.WF.Executor
                 }
             }
 
-            // The job returns null rather than a JobResponse.
-            return null;
+            return Task.FromResult(new JobResponse { JobId = jobModel.JobId, status = JobStatus.Completed, JobData = jobModel.JobData, JobMessage = "Job_Completed" });
         }
 
         /// <summary>
