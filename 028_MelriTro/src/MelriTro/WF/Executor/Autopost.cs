@@ -188,8 +188,8 @@ namespace MelriTro.WF.Executor
 
                     logger.LogDebug("SystemPost is: {0}", systemPost);
 
-                    // If the workflow process is no longer running, jobDetails stays the empty
-                    // JobDetail created above and is still passed to AddTask.
+                    // If the workflow process is no longer running, the job ends with an error
+                    // and nothing is passed to AddTask.
                     if (this.processHandler.IsProcessRunning(this.pluginCommon.listId, this.pluginCommon.ItemId))
                     {
 
@@ -315,6 +315,11 @@ namespace MelriTro.WF.Executor
                             SolutionType = jobModel.SolutionType,
                             Validate = validate
                         };
+                    }
+                    else
+                    {
+                        logger.LogWarning("Workflow process is not running.");
+                        return new JobResponse { JobId = jobModel.JobId, status = JobStatus.Error, JobData = jobModel.JobData, JobMessage = "Job_Error" };
                     }
                 }
                 else
