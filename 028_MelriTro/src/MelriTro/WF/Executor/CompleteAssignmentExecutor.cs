@@ -75,8 +75,18 @@ namespace MelriTro.WF.Executor
             this.finxContext.TeamspaceId = jobModel.TeamspaceId;
             this.finxContext.LoggedInUserId = jobModel.CreatedBy;
             WFContext theContext = this.wfContextHelper.GetOpenContext(this.finxContext);
-            // Each nullable id on the job is cast to Guid, so a missing teamspace, tenant, file,
-            // file store or assignment id throws here, before the null check further down.
+            if ((jobModel.AssignmentId == null) || (jobModel.AssignmentId == Guid.Empty))
+            {
+                return new JobResponse()
+                {
+                    JobId = jobModel.JobId,
+                    status = (JobStatus)1,
+                    JobData = (Dictionary<object, object>)jobModel.JobData,
+                    JobMessage = "Job_Completed_Successfully"
+                };
+            }
+            // Each nullable id on the job is cast to Guid, so a missing teamspace, tenant, file
+            // or file store id throws here.
             IWFVariables theVariables = new VariablesFRImpl((Guid)jobModel.TeamspaceId, (Guid)jobModel.TenantId, (Guid)jobModel.FileId, (Guid)jobModel.FileStoreId,
                 theContext, this.filePropertiesService, libraryType, this.finxContext, this.userService, new Logger<VariablesFRImpl>(this.loggerFactory));
             WFProcessModel theProcess = await this.processService.GetProcessByAssignmentId((Guid)jobModel.AssignmentId);
