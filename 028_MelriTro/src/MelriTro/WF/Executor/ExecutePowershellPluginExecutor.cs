@@ -130,10 +130,11 @@ namespace MelriTro.WF.Executor
         /// </returns>
         private string PowerShellExecute(string Cmd)
         {
+            Runspace runSpace = null;
             try
             {
                 //Create the runspace for the powershell to use
-                Runspace runSpace = RunspaceFactory.CreateRunspace();
+                runSpace = RunspaceFactory.CreateRunspace();
 
                 //Open the runspace for querying
                 runSpace.Open();
@@ -166,7 +167,12 @@ namespace MelriTro.WF.Executor
             }
             catch (Exception ex)
             {
-                return ex.Message;
+                logger.LogError("Error Occured: {0}", ex);
+                throw;
+            }
+            finally
+            {
+                runSpace?.Dispose();
             }
         }
         #region IJob Implementation
