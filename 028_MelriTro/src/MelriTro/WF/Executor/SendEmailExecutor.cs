@@ -256,7 +256,7 @@ namespace MelriTro.WF.Executor
 
                         // An explicit "HTML" MailFormat forces HTML even when the body tags were
                         // not found; any other value keeps the detected format. A missing
-                        // MailFormat key throws and is swallowed by the catch below.
+                        // MailFormat key throws and is logged by the catch below.
                         if (jobAruguments["MailFormat"].ToString() == "HTML")
                         {
                             BodyFormat = SharedInfra.Enums.EmailType.HTML;
@@ -407,6 +407,7 @@ namespace MelriTro.WF.Executor
                             }
                             catch (Exception exc)
                             {
+                                logger.LogError("Error Occured: {0}", exc);
                             }
                         }
                         else
@@ -435,7 +436,7 @@ namespace MelriTro.WF.Executor
                                 #region "Bypass From Address"
                                 // If sending through the named server throws, the default mail
                                 // server is tried once. An exception from this retry reaches the
-                                // outer catch and is dropped, leaving success false.
+                                // outer catch, which logs it, leaving success false.
                                 success = finxEmailWrapper.SendEMail(em, (Guid)this.finxContext.TeamspaceId, (Guid)finxContext.TenantId);
                                 #endregion
                             }
@@ -462,6 +463,7 @@ namespace MelriTro.WF.Executor
                     }
                     catch (Exception ex)
                     {
+                        logger.LogError("Error Occured: {0}", ex);
                     }
                     // Disposing the packager results runs even when sending failed, because the
                     // inner catch swallows every error.
