@@ -98,10 +98,10 @@ namespace MelriTro.WF.Executor
                     logger.LogDebug("Process Status: {0}", theProcess.Status);
                     logger.LogDebug("ProcessId: {0}", theProcess.ID);
                 }
-                // The plugin runs when the process is Suspended or Terminated, or when the
+                // The plugin runs when the process is neither Suspended nor Terminated, or when the
                 // activity definition was found and its plugin mode is not synchronous. In every
                 // other case the job is rescheduled rather than run.
-                if (!((theProcess.Status != WFProcessState.Suspended) && (theProcess.Status != WFProcessState.Terminated)) || ((actdef != null) && (!pluginCommon.pluginSync)))
+                if (((theProcess.Status != WFProcessState.Suspended) && (theProcess.Status != WFProcessState.Terminated)) || ((actdef != null) && (!pluginCommon.pluginSync)))
                 {
                     logger.LogInformation("About to call ExecutePlugin: SetFormData");
                     ExecutePlugin("Set Form Data", jobAruguments);
