@@ -134,13 +134,13 @@ namespace MelriTro.WF.Executor
                         {
                             logger.LogInformation("BRANCH: Running child count is not 0.");
                             logger.LogInformation("About to reschedule.");
-                            // The interval is read first as a TimeSpan ("00:05:00" is five
-                            // minutes), then as a whole number of minutes ("5" becomes 00:05:00).
-                            // If both fail it stays zero and falls through to the default.
+                            // A whole number is read as minutes ("5" becomes 00:05:00), anything
+                            // else as a TimeSpan ("00:05:00" is five minutes). If both fail it
+                            // stays zero and falls through to the default.
                             TimeSpan theTimeSpan = TimeSpan.Zero;
                             if (!String.IsNullOrEmpty(interval))
                             {
-                                try { theTimeSpan = TimeSpan.Parse(interval); }
+                                try { theTimeSpan = int.TryParse(interval, out int parsedMinutes) ? new TimeSpan(0, parsedMinutes, 0) : TimeSpan.Parse(interval); }
                                 catch (Exception e)
                                 {
                                     logger.LogWarning("Exception thrown while parsing interval parameter to TimeSpan : {0} - Stack Trace {1} ", e.Message, e.StackTrace);
