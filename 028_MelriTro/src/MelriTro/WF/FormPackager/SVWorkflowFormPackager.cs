@@ -35,6 +35,7 @@ namespace MelriTro.WF.FormPackager
 			// Rewrites the part headers in the .mht on disk before the result is pointed at the
 			// new name.
 			HackImagesContentType(strMhtFile);
+			File.Move(strMhtFile, strTargetFile);
 			theFormPackagerResults.MainFile = strTargetFile;
 			return theFormPackagerResults;
 		}
@@ -667,7 +668,7 @@ namespace MelriTro.WF.FormPackager
 				strMarkup = strMarkup.Replace("content=\"text/html\"", "content=\"text/html;charset=utf-8\"");
 			}
 
-			return InternalCreateMhtFromHTML((string)null, strMarkup, (string)null, attachedFiles, (ArrayList)null);
+			return InternalCreateMhtFromHTML((string)null, strMarkup, (string)null, attachedFiles, new ArrayList());
 		}
 
 		/// <summary>
