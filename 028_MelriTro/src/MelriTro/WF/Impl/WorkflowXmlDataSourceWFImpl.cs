@@ -137,6 +137,10 @@ namespace MelriTro.WF.Impl
                             {
                                 foreach(var cprc in childProc)
                                 {
+                                    if (cprc.svDt == null)
+                                    {
+                                        cprc.svDt = svDt;
+                                    }
                                     if (cprc.WFProcDefModel == null)
                                     {
                                         cprc.WFProcDefModel=await (_procDefService.GetProcDef(cprc.DefId));
