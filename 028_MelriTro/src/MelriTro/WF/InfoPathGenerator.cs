@@ -318,6 +318,11 @@ namespace MelriTro.WF
 					// file below.
 					process.WaitForExit();
 
+					if (!File.Exists(Path.Combine(makeCABDir, Path.GetFileName(config.XsnFileName))))
+					{
+						return retVal;
+					}
+
 					try
 					{
 						if (File.Exists(config.XsnFileName))
@@ -333,8 +338,7 @@ namespace MelriTro.WF
 					}
 
 					string xsn = Path.Combine(makeCABDir, Path.GetFileName(config.XsnFileName));
-					// If no cabinet was produced, the old file has already been deleted and
-					// nothing replaces it, yet the method still returns true.
+					// The cabinet was confirmed to exist before the old file was deleted.
 					if (File.Exists(xsn))
 					{
 						File.Move(xsn, config.XsnFileName);
@@ -342,8 +346,8 @@ namespace MelriTro.WF
 				}
 				else
 				{
-					// Points cleanup back at the temp directory so the finally block does not
-					// delete the caller's forms directory.
+					// Points xsnCacheDir back at the temp directory; the finally block removes
+					// only the temp directories, never the caller's forms directory.
 					xsnCacheDir = expansionDirectory;
 				}
 				retVal = true;
@@ -355,8 +359,8 @@ namespace MelriTro.WF
 			{
 				if (Directory.Exists(makeCABDir))
 					Directory.Delete(makeCABDir, true);
-				if (Directory.Exists(xsnCacheDir))
-					Directory.Delete(xsnCacheDir, true);
+				if (Directory.Exists(expansionDirectory))
+					Directory.Delete(expansionDirectory, true);
 			}
 			return retVal;
 		}
