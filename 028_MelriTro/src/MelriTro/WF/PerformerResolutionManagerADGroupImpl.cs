@@ -61,6 +61,7 @@ namespace MelriTro.WF
             this.userService = userService;
             this.groupService = groupService;
             this.logger = new Logger<PerformerResolutionManagerADGroupImpl>(loggerFactory);
+            this.loggerFactory = loggerFactory;
             this.performerService = performerService;
             this.globalConfigurationFactory = globalConfigurationFactory;
             this.finxContext = finxContext;
