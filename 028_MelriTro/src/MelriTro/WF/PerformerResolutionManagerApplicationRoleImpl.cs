@@ -210,7 +210,7 @@ namespace MelriTro.WF
 
                             }
                             IEnumerable<WFPerformerModel> theUsersForPerformer =
-                                performerService.QueryByPerformerNameAndKey(thePerformerDefModel.RoleID, key, theProcess.ID);
+                                performerService.QueryByPerformerNameAndKey(thePerformerDefModel.Name, key, theProcess.ID);
                             if (theUsersForPerformer == null || theUsersForPerformer.Count() == 0)
                             {
                                 logger.LogInformation("User in swimlane does not exist.  About to store.");
@@ -251,7 +251,7 @@ namespace MelriTro.WF
                 {
                     theActivityDef =
                     procDefModel.WFActivityDef.Where(
-                        x => x.ProcDefID == theProcess.ID && x.InternalTag == theAssignment.InternalTag).FirstOrDefault();
+                        x => x.ProcDefID == procDefModel.ID && x.InternalTag == theAssignment.InternalTag).FirstOrDefault();
                 }
                 if (theActivityDef != null)
                 {
