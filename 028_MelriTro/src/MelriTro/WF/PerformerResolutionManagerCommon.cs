@@ -73,7 +73,7 @@ namespace MelriTro.WF
                     // list. Both shapes are handled here.
                     returnUser = (UserModel)result.Result;
                 }
-                else if (result.Result.Count > 0)
+                else if (result.Result != null && result.Result.Count > 0)
                 {
                     // When the tenant query matches several users, only the first is used.
                     returnUser = result.Result[0] as UserModel ;
@@ -119,24 +119,26 @@ namespace MelriTro.WF
             // unchanged.
             if(finxContext.TeamspaceId != null && finxContext.TeamspaceId!=Guid.Empty)
             {
-                this.userId = finxContext.LoggedInUserId.Value;
+                this.userId = finxContext.LoggedInUserId ?? Guid.Empty;
                 this.teamSpaceId = finxContext.TeamspaceId.Value;
-                if (!(finxContext.LoggedInUserId is Guid))
+                if (finxContext.LoggedInUserId is Guid)
                 {
-                    var response = UserService.GetById(userId);
+                    var response = Task.Run(async () => await UserService.GetById(userId));
                     if (response.Result.Errors.Count > 0)
                     {
                         // On a lookup error, the arguments are returned without any substitution.
                         return theReturn;
                     }
                     user = response.Result.Result;
-                    var responseTeamspace = teamSpaceService.GetById(teamSpaceId);
+                    // No teamspace service is given to this class, so [$Site.Url] stays in the
+                    // text unless one is.
+                    var responseTeamspace = teamSpaceService?.GetById(teamSpaceId);
                     if (response.Result.Errors.Count > 0)
                     {
                         return theReturn;
                     }
-                    teamspace = responseTeamspace.Result.Result;
-                    theReturn = theReturn.Replace("[$CurrentUser.LoginName]",user.UserName);
+                    teamspace = responseTeamspace?.Result.Result;
+                    theReturn = theReturn.Replace("[$CurrentUser.LoginName]", user.UserName);
                     theReturn = theReturn.Replace("[$CurrentUser.Email]", user.Email);
                     // The first and last names are joined with no separator, so "Ann" and "Lee"
                     // give "AnnLee".
@@ -150,7 +152,8 @@ namespace MelriTro.WF
                         theReturn = theReturn.Replace("[$CurrentUser.UserDomain]", user.UserName.Substring(0, (user.UserName.IndexOf("\\"))));
                     }
                     // The [$Site.Url] token is replaced with the teamspace name.
-                    theReturn = theReturn.Replace("[$Site.Url]", teamspace.Name);
+                    if (teamspace != null)
+                        theReturn = theReturn.Replace("[$Site.Url]", teamspace.Name);
                 }
             }
             return theReturn;
