@@ -124,8 +124,7 @@ namespace MelriTro.WF
 			UserModel theUser = null;
 			if (theLoginName.IndexOf("=") != -1) {
 				// This is a distinguished name and we must get the CN and get the SAM
-				int theIndex = theLoginName.IndexOf(",");
-				String theCN = theLoginName.Substring(0, theIndex);
+				String theCN = GetFirstRdnFilter(theLoginName);
 				String[] theResults = DoLdapQuery(theCN, userNameAttribute);
 				if (theResults != null && theResults.Length > 0) {
 					if (userDomain != null && userDomain.Length > 0) {
@@ -211,6 +210,18 @@ namespace MelriTro.WF
 				}
 			}
 			return theResults;
+		}
+
+		private static string GetFirstRdnFilter(string theDn) {
+			int theEquals = theDn.IndexOf("=");
+			StringBuilder theValue = new StringBuilder();
+			for (int i = theEquals + 1; i < theDn.Length && theDn[i] != ','; i++) {
+				if (theDn[i] == '\\' && i + 1 < theDn.Length) {
+					i++;
+				}
+				theValue.Append(theDn[i]);
+			}
+			return "(" + theDn.Substring(0, theEquals) + "=" + EscapeLdapFilterValue(theValue.ToString()) + ")";
 		}
 
 		private static string EscapeLdapFilterValue(string theValue) {
@@ -340,8 +351,8 @@ namespace MelriTro.WF
 					}
 				}
 				if (userModels.Count > 0) {
-					string theId = thePerformer.UserID;
-					theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" name=\\\"Performer_" + theId.ToString() + "_" + theProcDef.ToString() + "\\\" value=\\\"" + thePerformer.Name + "\\\">\";");
+					string theId = thePerformer.ID.ToString();
+					theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" name=\\\"Performer_" + theId.ToString() + "_" + theProcDef.ID.ToString() + "\\\" value=\\\"" + thePerformer.Name + "\\\">\";");
 					theStringWriter.WriteLine("var users = new Array();");
 					for (int i = 0; i < userModels.Count; i++) {
 						UserModel UserModel = userModels[i];
@@ -374,9 +385,9 @@ namespace MelriTro.WF
 						theStringWriter.WriteLine(@"
 								html += ""</td>"";
 								html += ""</tr>"";");
-						theStringWriter.Close();
-						theMarkup = theStringWriter.ToString();
 					}
+					theStringWriter.Close();
+					theMarkup = theStringWriter.ToString();
 				} else if (allowSelect) {
 					PerformerResolutionManagerSelectFromRoleImpl selectFrom = null;
 					selectFrom = new PerformerResolutionManagerSelectFromRoleImpl(null,
