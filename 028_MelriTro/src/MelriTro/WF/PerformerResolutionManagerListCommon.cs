@@ -98,6 +98,7 @@ namespace MelriTro.WF
             else {
                 logger.LogInformation("The theUser returned null.");
                 logger.LogDebug("The unknown user is '{0}'.", theLoginName);
+                return new List<UserModel>();
             }
 
             logger.LogDebug("Exiting");
@@ -122,6 +123,7 @@ namespace MelriTro.WF
             else
             {
                 logger.LogInformation("The theUser returned null.");
+                return new List<UserModel>();
             }
 
             logger.LogDebug("Exiting");
@@ -791,7 +793,7 @@ namespace MelriTro.WF
                                 {
                                     logger.LogInformation("BRANCH: Actor Infos is null.");
 
-                                    actors.Write("\"&nbsp;\";");
+                                    actors.Write("&nbsp;");
                                 }
 
                                 // Selected actors are joined with ", ". Each one shows the user
@@ -809,7 +811,7 @@ namespace MelriTro.WF
 
                                 // Reassign and add-to-team controls are offered only on a running
                                 // process, and only in the swimlane the control belongs to.
-                                if (theContext.ProcessModel.Status == WFProcessState.Running)
+                                if (theContext.ProcessModel != null && theContext.ProcessModel.Status == WFProcessState.Running)
                                 {
                                     logger.LogInformation("BRANCH: Process is running.");
 
@@ -826,7 +828,7 @@ namespace MelriTro.WF
 
                                             #region Check Current Action if Reasign is allowed 
 
-                                            if (isCurrentActionAllow(theContext.AssignmentModel.AllowAction, WFAllowAction.Reassign))
+                                            if (!isCurrentActionAllow(theContext.AssignmentModel.AllowAction, WFAllowAction.Reassign))
                                             {
                                                 readOnly = true;
                                                 sDisabled = "Disabled";
@@ -887,6 +889,10 @@ namespace MelriTro.WF
 
                                         sw.WriteLine("\"&nbsp;\";");
                                     }
+                                }
+                                else
+                                {
+                                    sw.WriteLine("\"&nbsp;\";");
                                 }
                                 break;
                             case 3:
