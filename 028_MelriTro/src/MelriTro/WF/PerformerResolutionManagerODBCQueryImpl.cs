@@ -72,11 +72,11 @@ namespace MelriTro.WF
                                 {
                                     //each may also contain spaces and brackets to be omitted
                                     string inputField = inputArgs[i].Trim(' ', '[', ']');
-                                    FileProperty theFoundProp = theFileProps[inputField];
-                                    Type theCheckType = theFoundProp.Type;
+                                    FileProperty theFoundProp = theFileProps?[inputField];
+                                    Type theCheckType = theFoundProp?.Type;
                                     try
                                     {
-                                        object theFoundObject = theFileProps[inputField];
+                                        object theFoundObject = theFileProps?[inputField];
                                         if (theFoundObject == null || (theFoundObject.GetType() == typeof(string) && ((string)theFoundObject).Length == 0))
                                         {
                                             //no filter to perform
