@@ -60,6 +60,7 @@ namespace MelriTro.WF
 			this.groupService = groupService;
 			this.finxContext = finxContext;
 			this.newDataItemService = newDataItemService;
+			this.configurationFactoryDefaultImpl = configurationFactoryDefaultImpl;
 			this.logger = new Microsoft.Extensions.Logging.Logger<PerformerResolutionManagerQueryCommon>(logFactory);
 			this.logFactory = logFactory;
 			logger.LogDebug("Entering PerformerResolutionManagerSelectRandomImpl");
@@ -249,7 +250,7 @@ namespace MelriTro.WF
 				logger.LogDebug("The unknown user is '{0}'.", theLoginName);
 			}
 			logger.LogDebug("Exiting");
-			return UserList.Result.Cast<UserModel>().ToList();
+			return UserList == null ? new List<UserModel>() : UserList.Result.Cast<UserModel>().ToList();
 		}
 
 		public virtual List<UserModel> GetPool(PerformerResolutionManagerGetPoolContext theContext)
@@ -259,7 +260,7 @@ namespace MelriTro.WF
 
 			if (PoolQuery != null && PoolQuery.Length > 0)
 			{
-				string theQuery = this.ProcessQueryArgumentSubstitutions(PoolQuery, theContext.ReferenceId, theContext.FormXml, theContext.TeamspaceId, theContext.TenantId, theContext.Process.ProcessDataItemType);
+				string theQuery = this.ProcessQueryArgumentSubstitutions(PoolQuery, theContext.ReferenceId, theContext.FormXml, theContext.TeamspaceId, theContext.TenantId, theContext.Process != null ? theContext.Process.ProcessDataItemType : Constant.ProcessDataItemType.TaskLibrary);
 
 				theReturnMe = this.DoFilteredQuery(theContext.TeamspaceId, theContext.CurrentUserName, theContext.ReferenceId, theQuery, PoolArguments, null, theContext.IncludeSelf, theContext.DocumentLibraryId, theContext.DocumentId, theContext.TenantId,ProcessDataItemType.All);
 				// Filter current process' actors from list
