@@ -93,7 +93,7 @@ namespace MelriTro.WF
 				WFActivityDefModel theActivityDef = PoolContext.ActivityDefModel;
 				if (theActivityDef == null)
 				{
-					theActivityDef = procDefModel.WFActivityDef.Where(x => x.ProcDefID == theProcess.ID
+					theActivityDef = procDefModel.WFActivityDef.Where(x => x.ProcDefID == procDefModel.ID
 																		 && x.InternalTag == theAssignment.InternalTag)
 																		.FirstOrDefault();
 				}
@@ -126,7 +126,7 @@ namespace MelriTro.WF
 							{
 								var assignActor = theProcess.WFAssignment
 															.Where(x => x.ProcessId == theProcess.ID &&
-																	   x.InternalTag == theAssignment.InternalTag
+																	   x.InternalTag == theActivityDef.InternalTag
 																	   && (x.Status == WFAssignmentState.Assigned
 																		  || x.Status == WFAssignmentState.Delegated))
 															.Select(x => x.Actor);
