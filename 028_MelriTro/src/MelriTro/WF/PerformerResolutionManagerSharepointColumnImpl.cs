@@ -66,9 +66,9 @@ namespace MelriTro.WF
                 string fieldVar = column;
                 if (column.StartsWith("@["))
                 {
-                    column = column.Substring(1, column.Length - 1);
+                    string theColumn = column.Substring(1, column.Length - 1);
                     if (theFormXml != null)
-                        fieldVar = thePlugin.ProcessArgumentSubstitutions(column, theFormXml);
+                        fieldVar = thePlugin.ProcessArgumentSubstitutions(theColumn, theFormXml);
                 }
 
                 #region load the document's properties to read the swimlane column
