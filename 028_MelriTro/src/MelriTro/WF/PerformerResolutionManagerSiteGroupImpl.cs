@@ -62,6 +62,12 @@ namespace MelriTro.WF
             }
         }
 
+        private static string EscapeForScript(string value)
+        {
+            string encoded = System.Net.WebUtility.HtmlEncode(value ?? string.Empty);
+            return encoded.Replace("\\", "\\\\").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029");
+        }
+
         /// <summary>
         /// Render the markup to be displayed in the browser for the specified swimlane.
         /// </summary>
@@ -82,11 +88,11 @@ namespace MelriTro.WF
                 if (thePerformerDef.Type == WFPerformerType.Person)
                 {
                     logger.LogInformation("The type is person.");
-                    string thePersonUserName = thePerformerDef.Name;
+                    string thePersonUserName = thePerformerDef.UserID;
                     if (thePersonUserName != null && thePersonUserName.Length > 0)
                     {
                         logger.LogDebug("Person: {0}", thePersonUserName);
-                        theUsers = ProcessForPersonType(thePerformerDef.Name, theContext.TenantId);
+                        theUsers = ProcessForPersonType(thePersonUserName, theContext.TenantId);
                     }
                 }
                 else
@@ -174,20 +180,20 @@ namespace MelriTro.WF
                         theStringWriter.WriteLine("var user = new Object();");
                         string theLoginNameHash = GetLoginNameHash(user.UserName);
                         theStringWriter.WriteLine("user.id = \"" + theLoginNameHash + "\";");
-                        theStringWriter.WriteLine("user.name = \"" + user.DisplayName + "\";");
+                        theStringWriter.WriteLine("user.name = \"" + EscapeForScript(user.DisplayName) + "\";");
                         theStringWriter.WriteLine("users.push(user);");
 
                         string theKey = "RecipientFullName_" + theLoginNameHash + "_" + theUniqueIdentifier + "_" + theProcessDef.ID.ToString();
                         if (!theHashtable.Contains(theKey))
                         {
                             theHashtable.Add(theKey, null);
-                            theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" id=\\\"" + theKey + "\\\" name=\\\"" + theKey + "\\\" value=\\\"" + user.DisplayName + "\\\">\";");
+                            theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" id=\\\"" + theKey + "\\\" name=\\\"" + theKey + "\\\" value=\\\"" + EscapeForScript(user.DisplayName) + "\\\">\";");
 
                             theKey = "RecipientLoginName_" + theLoginNameHash + "_" + theUniqueIdentifier + "_" + theProcessDef.ID.ToString();
-                            theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" id=\\\"" + theKey + "\\\" name=\\\"" + theKey + "\\\" value=\\\"" + user.UserName + "\\\">\";");
+                            theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" id=\\\"" + theKey + "\\\" name=\\\"" + theKey + "\\\" value=\\\"" + EscapeForScript(user.UserName) + "\\\">\";");
 
                             theKey = "RecipientEmail_" + theLoginNameHash + "_" + theUniqueIdentifier + "_" + theProcessDef.ID.ToString();
-                            theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" id=\\\"" + theKey + "\\\" name=\\\"" + theKey + "\\\" value=\\\"" + user.Email + "\\\">\";");
+                            theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" id=\\\"" + theKey + "\\\" name=\\\"" + theKey + "\\\" value=\\\"" + EscapeForScript(user.Email) + "\\\">\";");
                         }
 
                         if (!isDisplay)
