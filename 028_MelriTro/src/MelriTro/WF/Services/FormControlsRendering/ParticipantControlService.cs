@@ -769,7 +769,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
                                     {
                                         _logger.LogInformation("The swimlane behavior is not Nothing.  Processing swimlane.");
 
-                                        if (theSwimlaneBehavior == 1)
+                                        if (theSwimlaneBehavior == 1 && wFProcessModel != null)
                                         {
                                             _logger.LogInformation("The swimlane behavior is set to replace participants.  About to disable existing participants.");
 
