@@ -44,7 +44,7 @@ namespace MelriTro.WF.Services
             {
                 var sds = fdList[i];
                 replacementValues["binding"] = fdList[i].nodeName;
-                if (sds.type == "rowbindings") replacementValues["maxoccurs"] = "maxOccurs=\"unbounded\"";
+                replacementValues["maxoccurs"] = sds.type == "rowbindings" ? "maxOccurs=\"unbounded\"" : "";
                 theXsdElements.Append(Utils.ReplaceKeys(Resource.MySchema_Element, replacementValues));
             }
             return theXsdElements;
@@ -271,7 +271,7 @@ namespace MelriTro.WF.Services
                     {
                         var name = node.Attributes["name"].Value;
                         XmlNode n1 = node.SelectSingleNode("xsf:mainpane/@transform", theXmlNamespaceManager);
-                        string viewPath = Path.Combine(tmpDir, n1.Value);
+                        string viewPath = CombineInsideFolder(tmpDir, n1.Value);
                         var cssFile = viewPath.Substring(0, viewPath.LastIndexOf(".")) + ".css";
                         var displayName = node.Attributes["caption"].Value;
                         viewFiles.AddView(new FormView(viewPath, name, cssFile, displayName));
@@ -294,6 +294,7 @@ namespace MelriTro.WF.Services
                     if (theNodeList.Count > 0)
                     {
                         GetCalculatedJavaScript(theNodeList, theRepeatingSections, theCalculatedJavascript);
+                        theCalculatedJavascript = this.calculatedJavascript;
                     }
                 }
 
@@ -303,7 +304,10 @@ namespace MelriTro.WF.Services
                 if (theNodeList != null)
                 {
                     if (theNodeList.Count > 0)
+                    {
                         CreateJSActions(theNodeList, theDocument, theXmlNamespaceManager, theActionJavascript);
+                        theActionJavascript = this.actionJavascript;
+                    }
                 }
 
                 theNodeList = theDocument.SelectNodes("//xsf:customValidation/xsf:errorCondition/@expression", theXmlNamespaceManager);
@@ -322,6 +326,7 @@ namespace MelriTro.WF.Services
                 if (theNodeList != null)
                 {
                     CreateCustomValidationActions(theNodeList, theXmlNamespaceManager, theCustomValidationsJavascript);
+                    theCustomValidationsJavascript = this.customValidationsJavascript;
                 }
 
 
@@ -631,12 +636,12 @@ namespace MelriTro.WF.Services
                 for (int j = 0; j < theRepeatingSections.Count; j++)
                 {
                     string theSection = theRepeatingSections[j];
-                    if (this.target.IndexOf(theSection) == 0 && theSection.Length > theParentRepeatingSection.Length)
+                    if (target.IndexOf(theSection) == 0 && theSection.Length > theParentRepeatingSection.Length)
                     {
                         theParentRepeatingSection = theRepeatingSections[j];
                     }
                 }
-                stringWriter.Write("\t{repeating:\"" + theParentRepeatingSection + "\", " + "xpath:\"" + this.target + "\", " + "f:\"" + processedFormulaField + "\", refresh:\"" + theRefreshAttr + "\"}");
+                stringWriter.Write("\t{repeating:\"" + theParentRepeatingSection + "\", " + "xpath:\"" + target + "\", " + "f:\"" + processedFormulaField + "\", refresh:\"" + theRefreshAttr + "\"}");
                 if (i < theNodeList.Count - 1)
                 {
                     stringWriter.WriteLine(",");
@@ -649,7 +654,7 @@ namespace MelriTro.WF.Services
 
             stringWriter.WriteLine("];");
             stringWriter.Close();
-            theCalculatedJavascript = stringWriter.ToString();
+            this.calculatedJavascript = stringWriter.ToString();
         }
 
         /// <summary>
@@ -771,7 +776,7 @@ namespace MelriTro.WF.Services
             theStringWriter.WriteLine("");
             theStringWriter.WriteLine("];");
             theStringWriter.Close();
-            theActionJavascript = theStringWriter.ToString();
+            this.actionJavascript = theStringWriter.ToString();
         }
 
         /// <summary>
@@ -823,7 +828,7 @@ namespace MelriTro.WF.Services
             }
             theStringWriter.WriteLine("];");
             theStringWriter.Close();
-            theCustomValidationsJavascript = theStringWriter.ToString();
+            this.customValidationsJavascript = theStringWriter.ToString();
         }
 
         /// <summary>
