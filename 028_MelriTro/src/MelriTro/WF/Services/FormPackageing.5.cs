@@ -117,9 +117,8 @@ namespace MelriTro.WF.Services
                     int nSize;
 
                     // WindowHeight and WindowWidth are read without a presence check. The indexer
-                    // returns null for a key the control lacks, so both params must be present on
-                    // every control.
-                    string buf = parameterTable["WindowHeight"].ToString();
+                    // returns null for a key the control lacks, which converts to an empty string.
+                    string buf = Convert.ToString(parameterTable["WindowHeight"]);
                     // An unparsable value or zero keeps the default, so an empty WindowHeight
                     // gives a height of 480.
                     if (int.TryParse(buf.Trim(), out nSize) && nSize != 0)
@@ -127,7 +126,7 @@ namespace MelriTro.WF.Services
                         height = nSize.ToString();
                     }
 
-                    buf = parameterTable["WindowWidth"].ToString();
+                    buf = Convert.ToString(parameterTable["WindowWidth"]);
                     if (int.TryParse(buf.Trim(), out nSize) && nSize != 0)
                     {
                         width = nSize.ToString();
@@ -393,8 +392,8 @@ namespace MelriTro.WF.Services
                 // The plugin entry needs both assembly and class.
                 if ((!string.IsNullOrEmpty(assembly)) && (!string.IsNullOrEmpty(aClass)))
                 {
-                    // firstOne is not set after this entry, so a following control's first rule
-                    // gets no separating comma.
+                    // firstOne is set after this entry, so a following control's first rule
+                    // gets a separating comma.
                     if (firstOne)
                     {
                         sw.Write(",");
@@ -402,6 +401,7 @@ namespace MelriTro.WF.Services
                     
                     sw.WriteLine("");
                     sw.Write("\t{ type: 'plugin', assembly: '" + Utils.ScriptEncode(assembly) + "', classname: '" + Utils.ScriptEncode(aClass) + "' }");
+                    firstOne = true;
                 }
                            
             }
@@ -502,13 +502,13 @@ namespace MelriTro.WF.Services
                     string height = "480";
                     int nSize;
 
-                    string buf = parameterTable["WindowHeight"].ToString();
+                    string buf = Convert.ToString(parameterTable["WindowHeight"]);
                     if (int.TryParse(buf.Trim(), out nSize) && nSize != 0)
                     {
                         height = nSize.ToString();
                     }
 
-                    buf = parameterTable["WindowWidth"].ToString();
+                    buf = Convert.ToString(parameterTable["WindowWidth"]);
                     if (int.TryParse(buf.Trim(), out nSize) && nSize != 0)
                     {
                         width = nSize.ToString();
