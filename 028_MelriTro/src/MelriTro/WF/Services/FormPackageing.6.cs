@@ -620,6 +620,8 @@ namespace MelriTro.WF.Services
                         XmlAttribute attr = theXmlDocument.CreateAttribute("type");
                         attr.Value = "button";
                         buttonTag.Attributes.Append(attr);
+
+                        node.ParentNode.ReplaceChild(buttonTag, node);
                     }
                     else
                     {
