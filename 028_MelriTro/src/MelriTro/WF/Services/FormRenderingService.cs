@@ -474,7 +474,7 @@ namespace  MelriTro.WF.Services
             try
             {
                 updateResult.Result = new FormItemResponseModel();
-                bool isTaskLocked = _assignmentService.isCurrentTaskLocked(new Guid(formUpdateModel.ProcessId), new Guid(formUpdateModel.AssignmentId), formUpdateModel.InternalTag);
+                bool isTaskLocked = !string.IsNullOrWhiteSpace(formUpdateModel.ProcessId) && !string.IsNullOrWhiteSpace(formUpdateModel.AssignmentId) && _assignmentService.isCurrentTaskLocked(new Guid(formUpdateModel.ProcessId), new Guid(formUpdateModel.AssignmentId), formUpdateModel.InternalTag);
                 if (isTaskLocked) {
                   var taskLockedByUser = _assignmentService.FetchLockingUser(new Guid(formUpdateModel.ProcessId),formUpdateModel.InternalTag); 
                   throw new WorkflowException("Task is locked by " + taskLockedByUser, "Task is locked by " + taskLockedByUser);
@@ -560,6 +560,8 @@ namespace  MelriTro.WF.Services
             catch (WorkflowException workflowEx)
             {
                 _logger.LogError(workflowEx, "Received error in DeleteDraftWithData");
+                updateResult.ResponseStatus = ResponseStatus.Error;
+                updateResult.Errors = workflowEx.Errors;
             }
 
             _logger.LogDebug("Exiting");
