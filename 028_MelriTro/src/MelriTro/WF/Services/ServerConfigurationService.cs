@@ -204,7 +204,7 @@ namespace MelriTro.WF.Services
             // For an update the old XML is passed in; the call returns true only when the name
             // attribute had to be rewritten and the resulting XML is identical to the stored XML,
             // which the caller rejects as a name change.
-            bool nameChanged = UpdateNameWithXML(configurationModel, metadata);
+            bool nameChanged = UpdateNameWithXML(configurationModel, metadata) || !serverConfig.Name.Equals(configurationModel.Name);
 
             if (nameChanged)
             {
