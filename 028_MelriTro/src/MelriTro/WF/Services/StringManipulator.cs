@@ -293,7 +293,7 @@ namespace MelriTro.WF.Services
         {
             if (position >= 0)
             {
-                result = stringBuilder.ToString(0, position+1);
+                result = stringBuilder.ToString(0, Math.Min(position+1, stringBuilder.Length));
             }
             return this;
         }
