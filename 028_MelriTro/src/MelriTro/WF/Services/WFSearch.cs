@@ -24,7 +24,7 @@ namespace MelriTro.WF.Services
 
         private int[] BuildBadCharacterShift(string pattern)
         {
-            int[] badCharacterShift = new int[256];
+            int[] badCharacterShift = new int[char.MaxValue + 1];
             for (int i = 0; i < badCharacterShift.Length; i++)
                 badCharacterShift[i] = pattern.Length;
             for (int i = 0; i < pattern.Length - 1; i++)
@@ -116,7 +116,7 @@ namespace MelriTro.WF.Services
                 {
                     badCharValue = m_badCharacterShift[(int)theStringBuilder[currentCharacterIndex + startingIndex]];
                 }
-                startingIndex += Math.Max(m_goodSuffixShift[currentCharacterIndex], badCharValue - len + 1 + currentCharacterIndex);
+                startingIndex += caseInsensitive ? 1 : Math.Max(m_goodSuffixShift[currentCharacterIndex], badCharValue - len + 1 + currentCharacterIndex);
             }
             return result;
         }
