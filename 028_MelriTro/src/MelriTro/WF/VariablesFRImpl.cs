@@ -28,8 +28,8 @@ namespace MelriTro.WF
         private WFContext context;
         private LibraryType LibraryType;
         /// <summary>
-        /// Nothing in this class ever assigns referenceId, so it stays null and the string
-        /// overloads guarded by it always return an empty result.
+        /// Set from the document id in the constructor, so the string overloads guarded by it
+        /// resolve against the same fixed document.
         /// </summary>
         private string referenceId = null;
         private readonly FinxContext finxContext = null;
@@ -59,6 +59,7 @@ namespace MelriTro.WF
             this.TeamspaceId = TeamspaceId;
             this.TenantId = TenantId;
             DocumentId = documentId;
+            referenceId = documentId.ToString();
             DocumentLibraryId = libraryGuid;
             context = theContext;
             this.finxContext = finxContext;
@@ -289,8 +290,7 @@ namespace MelriTro.WF
 
             Object[] rtn = new Object[0];
 
-            // Because referenceId is never set, this guard is always false and the method always
-            // returns an empty array.
+            // referenceId is set in the constructor, so this guard passes for every instance.
             if ((referenceId != null) && (referenceId.Length > 0))
             {
                 try
@@ -384,8 +384,7 @@ namespace MelriTro.WF
                 logger.LogDebug("Variable Name: {0}", theVarName);
             }
             object val = null;
-            // Gated on referenceId in the same way as getVariables, so this overload always
-            // returns null.
+            // Gated on referenceId in the same way as getVariables.
             if ((referenceId != null) && (referenceId.Length > 0))
             {
                 try
