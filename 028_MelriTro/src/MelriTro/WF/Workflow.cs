@@ -1177,7 +1177,7 @@ namespace MelriTro.WF
                         }
                     }
 
-                    nameAttr.Value = Convert.ToString(theElement.IsNillable).ToLower();
+                    nameAttr.Value = Convert.ToString(blnIsNillableValue).ToLower();
                     element.Attributes.Append(nameAttr);
                 }
             }
@@ -1205,7 +1205,7 @@ namespace MelriTro.WF
                     XmlNode enumStringChild = doc.CreateElement("xsd", "restriction", "http://www.w3.org/2001/XMLSchema");
                     element.AppendChild(enumStringChild);
 
-                    XmlAttribute enumStringChildAttr = doc.CreateAttribute("xsd:base");
+                    XmlAttribute enumStringChildAttr = doc.CreateAttribute("base");
                     enumStringChildAttr.Value = theElement.EnumRestrictionType;
                     enumStringChild.Attributes.Append(enumStringChildAttr);
 
@@ -1216,7 +1216,7 @@ namespace MelriTro.WF
                         XmlNode enumChild = doc.CreateElement("xsd", "enumeration", "http://www.w3.org/2001/XMLSchema");
                         enumStringChild.AppendChild(enumChild);
 
-                        XmlAttribute childAttr = doc.CreateAttribute("xsd:value");
+                        XmlAttribute childAttr = doc.CreateAttribute("value");
                         childAttr.Value = possibleValue;
                         enumChild.Attributes.Append(childAttr);
                     }
