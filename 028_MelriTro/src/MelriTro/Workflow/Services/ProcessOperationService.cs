@@ -768,8 +768,9 @@ namespace MelriTro.Workflow.Services
             SelectCaluse = SelectCaluse.Replace(alasName + ".[HasExternalFile]", "CASE WHEN(" + alasName + ".[ExternalFileName] IS NOT NULL) THEN cast(1 as bit) ELSE cast(0 as bit) END");
             // Joins the promoted JSON values of each row as the [Prop] source, using the typed
             // column list built by the caller. The alias is matched in upper case ("AS") and
-            // rewritten in lower case, so this replacement does not match a second time.
-            var query = SelectCaluse.Replace("[" + DataFileViewName + "] AS " + alasName, "[" + DataFileViewName + "] as " + alasName + " OUTER APPLY OPENJSON(PropPromotionValues) WITH(" + withclause + ") as [Prop]");
+            // rewritten in lower case, so this replacement does not match a second time. With an
+            // empty column list no join is added.
+            var query = string.IsNullOrWhiteSpace(withclause) ? SelectCaluse : SelectCaluse.Replace("[" + DataFileViewName + "] AS " + alasName, "[" + DataFileViewName + "] as " + alasName + " OUTER APPLY OPENJSON(PropPromotionValues) WITH(" + withclause + ") as [Prop]");
             if (properties != null && properties.Count() > 0)
             {
                 foreach (JToken token in properties)
