@@ -216,9 +216,10 @@ namespace MelriTro.Workflow.Services
             try
             {
                 ServiceResponse<string> response = await processHandler.ReAssignment(theActivityId, ActorId, theNote);
-                // Only the result text is copied from the handler's response. ResponseStatus keeps
-                // its default value, even if the handler reported a problem.
+                // The result text, status and errors are copied from the handler's response.
                 result.Result = response.Result;
+                result.ResponseStatus = response.ResponseStatus;
+                result.Errors = response.Errors;
             }
             catch (WorkflowException exc)
             {
@@ -366,13 +367,12 @@ namespace MelriTro.Workflow.Services
                             // Brackets the column name and doubles any "]" inside it, as SQL
                             // Server identifier quoting requires.
                             string columnName = "[" + ((JValue)property["RuntimeId"]).Value.ToString().Replace("]", "]]") + "]";
-                            // The precision of a decimal column comes from the length of the
-                            // sample value, with scale fixed at 2. For example, a value of "12345"
-                            // (length 5) gives (4,2). A value one character long keeps the default
-                            // decimal type.
+                            // A decimal column uses the maximum SQL Server precision, with scale
+                            // fixed at 2, so row values of any length fit. A value one character
+                            // long keeps the default decimal type.
                             if (String.Equals(datatypename, "decimal", StringComparison.InvariantCultureIgnoreCase) && valueLength > 1)
                             {
-                                forTableCreate = forTableCreate + " " + columnName + " " + CommonFunctions.SystemTypeToDbType(datatypename) + "(" + (valueLength - 1) + ",2)" + ",";
+                                forTableCreate = forTableCreate + " " + columnName + " " + CommonFunctions.SystemTypeToDbType(datatypename) + "(38,2)" + ",";
                             }
                             else
                                 forTableCreate = forTableCreate + " " + columnName + " " + CommonFunctions.SystemTypeToDbType(datatypename) + ",";
@@ -531,9 +531,9 @@ namespace MelriTro.Workflow.Services
 
             string withqueryOpts = applyqueryOpts;
             // Joins each row's PropPromotionValues JSON as columns of [Prop]. The WITH list comes
-            // from the promoted-field definitions. If withclause is empty, the WITH () is empty
-            // and the query will not run, so callers need at least one displayed promoted field.
-            string changedQry = withqueryOpts.Replace("[" + DataFileViewName + "] AS " + tableName, "[" + DataFileViewName + "] as " + tableName + " OUTER APPLY OPENJSON(PropPromotionValues) WITH(" + withclause + ") as [Prop]");
+            // from the promoted-field definitions. If withclause is empty, no join is added and
+            // the query is left as it is.
+            string changedQry = string.IsNullOrWhiteSpace(withclause) ? withqueryOpts : withqueryOpts.Replace("[" + DataFileViewName + "] AS " + tableName, "[" + DataFileViewName + "] as " + tableName + " OUTER APPLY OPENJSON(PropPromotionValues) WITH(" + withclause + ") as [Prop]");
 
             //Manipulate query
             if (properties != null && properties.Children().Count() > 0)
