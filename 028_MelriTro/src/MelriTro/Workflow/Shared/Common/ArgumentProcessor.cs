@@ -42,12 +42,11 @@ namespace MelriTro.Workflow.Shared.Common
                 _logger.LogInformation("Context is non-null.");
                 if (currentUser != null)
                 {
-                    // When currentUser is non-null, UserName, Email and DisplayName must be
-                    // non-null whenever escapeSql is true, or Replace throws and the whole
-                    // substitution fails.
-                    retVal = retVal.Replace("[$CurrentUser.LoginName]", (escapeSql == true)? currentUser.UserName.Replace("'", "''") : currentUser.UserName);
-                    retVal = retVal.Replace("[$CurrentUser.Email]", (escapeSql == true) ? currentUser.Email.Replace("'", "''") : currentUser.Email);
-                    retVal = retVal.Replace("[$CurrentUser.Name]", (escapeSql == true) ? currentUser.DisplayName.Replace("'", "''") : currentUser.DisplayName);
+                    // When UserName, Email or DisplayName is null, its token is replaced with an
+                    // empty string.
+                    retVal = retVal.Replace("[$CurrentUser.LoginName]", (escapeSql == true)? currentUser.UserName?.Replace("'", "''") : currentUser.UserName);
+                    retVal = retVal.Replace("[$CurrentUser.Email]", (escapeSql == true) ? currentUser.Email?.Replace("'", "''") : currentUser.Email);
+                    retVal = retVal.Replace("[$CurrentUser.Name]", (escapeSql == true) ? currentUser.DisplayName?.Replace("'", "''") : currentUser.DisplayName);
 
                     if ((currentUser.UserName != null) && (currentUser.UserName.Length > 0))
                     {
