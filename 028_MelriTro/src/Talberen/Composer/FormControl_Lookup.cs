@@ -73,7 +73,7 @@ namespace Talberen.Composer {
 			replacements["AllowMultiple"] = getVariantValue(binding, "AllowMultiple", (allowmultiple ? "-1" : "0")); // int
 			replacements["Append"] = getVariantValue(binding, "Append", (append ? "-1" : "0")); // int
 			replacements["RawWhere"] = getVariantValue(binding, "RawWhere", rawwhere); // string
-			replacements["AutorunLockouts"] = getVariantValue(binding, "", autorunlockouts); // string
+			replacements["AutorunLockouts"] = getVariantValue(binding, "AutorunLockouts", autorunlockouts); // string
 			replacements["WindowTitle"] = getVariantValue(binding, "WindowTitle", windowtitle); // string
 			replacements["TableTitle"] = getVariantValue(binding, "TableTitle", tabletitle); // string
 			replacements["WindowWidth"] = getVariantValue(binding, "WindowWidth", windowwidth); // string
