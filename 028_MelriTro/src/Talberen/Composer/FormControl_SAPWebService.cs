@@ -4,7 +4,7 @@ namespace Talberen.Composer
 {
     /// <summary>
     /// Service control whose markup comes from the ctlSAPService template. Unlike the other
-    /// controls it never consults deployment variants, and only the array value is escaped.
+    /// controls it never consults deployment variants.
     /// </summary>
     class FormControl_SAPWebService : FormCustomControl
     {
@@ -27,19 +27,19 @@ namespace Talberen.Composer
         public override string processCustomControl()
         {
             Hashtable lTable = new Hashtable();
-            lTable["binding"] = binding;
-            lTable["WebServiceName"] = webServiceName;
+            lTable["binding"] = Utils.XmlEscape(binding);
+            lTable["WebServiceName"] = Utils.XmlEscape(webServiceName);
             // The comma list is serialized to XML, then escaped so that it can sit inside the
             // template markup as text.
             lTable["WebServiceNameArray"] = Utils.XmlEscape(formatArray(webServiceNameArray));
-            lTable["ButtonLabel"] = buttonLabel;
+            lTable["ButtonLabel"] = Utils.XmlEscape(buttonLabel);
             // Booleans appear here as "True" or "False", not as the "-1"/"0" used by the other
             // controls.
             lTable["RunWhenButtonPressed"] = (runWhenButtonPressed) ? "True" : "False";
             lTable["RunWhenFormLoads"] = (runWhenFormLoads) ? "True" : "False";
             lTable["RunWhenFieldChanges"] = (runWhenFieldChanges) ? "True" : "False";
-            lTable["AutoRunField"] = autoRunField;
-            lTable["Ordinal"] = ordinal;
+            lTable["AutoRunField"] = Utils.XmlEscape(autoRunField);
+            lTable["Ordinal"] = Utils.XmlEscape(ordinal);
 
             return Utils.ReplaceKeys(MelriTro.WF.Properties.Resource.ctlSAPService, lTable);
         }
