@@ -260,6 +260,8 @@ namespace ZenteVex.SVCore
         private static string strSVTraceDirectory = string.Empty;
         private static Hashtable loggers;
         private static DateTime lastUpdate;
+        private static readonly object loggersLock = new object();
+        private static readonly object stackLock = new object();
 
         const string IMPERSONATEDPROPERTY = "impersonated";
 
@@ -346,40 +348,43 @@ namespace ZenteVex.SVCore
             // that Consume uses to discard stale traces.
             lastUpdate = System.DateTime.Now;
 
-            if (loggers == null)
+            lock (loggersLock)
             {
-                loggers = new Hashtable();
-            }
-
-            if (loggers.ContainsKey(theType))
-            {
-                return (SVLogger)loggers[theType];
-            }
-
-            // The settings are read once, on the first logger that is created. A missing or
-            // non-numeric SVTraceLevel leaves the level at -1 or 0, and with either value tracing
-            // is off.
-            if (theLevel < 0)
-            {
-                try
+                if (loggers == null)
                 {
-                    theLevel = Convert.ToInt32(ConfigurationManager.AppSettings["SVTraceLevel"]);
-                    strSVTraceDirectory = ConfigurationManager.AppSettings["SVTracePath"];
+                    loggers = new Hashtable();
                 }
-                catch
-                {
-                }
-            }
-            if (string.IsNullOrEmpty(strSVTraceDirectory))
-            {
-                strSVTraceDirectory = string.Empty;
-            }
 
-            SVLogger result = new SVLogger(theType, theLevel);
-            // Loggers are cached per type name, so later calls with the same name return the same
-            // instance and its first computed level.
-            loggers.Add(theType, result);
-            return result;
+                if (loggers.ContainsKey(theType))
+                {
+                    return (SVLogger)loggers[theType];
+                }
+
+                // The settings are read once, on the first logger that is created. A missing or
+                // non-numeric SVTraceLevel leaves the level at -1 or 0, and with either value tracing
+                // is off.
+                if (theLevel < 0)
+                {
+                    try
+                    {
+                        theLevel = Convert.ToInt32(ConfigurationManager.AppSettings["SVTraceLevel"]);
+                        strSVTraceDirectory = ConfigurationManager.AppSettings["SVTracePath"];
+                    }
+                    catch
+                    {
+                    }
+                }
+                if (string.IsNullOrEmpty(strSVTraceDirectory))
+                {
+                    strSVTraceDirectory = string.Empty;
+                }
+
+                SVLogger result = new SVLogger(theType, theLevel);
+                // Loggers are cached per type name, so later calls with the same name return the same
+                // instance and its first computed level.
+                loggers.Add(theType, result);
+                return result;
+            }
         }
 
         private static void ResetStack()
@@ -397,7 +402,7 @@ namespace ZenteVex.SVCore
             }
             else if (message.Equals("Entering"))
             {
-                lock (stack)
+                lock (stackLock)
                 {
                     // The trace is capped at 100 nested entries. Deeper chains start again from an
                     // empty stack instead of growing without limit.
@@ -435,7 +440,7 @@ namespace ZenteVex.SVCore
             }
             else if (message.Equals("Exiting"))
             {
-                lock (stack)
+                lock (stackLock)
                 {
                     // An Exiting with no saved block leaves the current block as it is. This
                     // happens after a reset or a Dump.
@@ -447,7 +452,7 @@ namespace ZenteVex.SVCore
             }
             else
             {
-                lock (stack)
+                lock (stackLock)
                 {
                     // A block over 1 MiB (1048576 chars) resets the whole trace before the next
                     // line is added.
@@ -480,29 +485,32 @@ namespace ZenteVex.SVCore
             string theThreadID = Thread.CurrentThread.ManagedThreadId.ToString();
             int theDepth = 0;
             StringBuilder theCode = new StringBuilder();
-            // Stack.ToArray returns the top first, so walking from the end visits the outermost
-            // call first and gives it the smallest indent.
-            StringBuilder[] theContents = stack.ToArray();
-            for (int i = theContents.Length - 1; i >= 0; i--)
+            lock (stackLock)
             {
-                StringBuilder theBlock = theContents[i];
-                if (theBlock.Length > 0)
+                // Stack.ToArray returns the top first, so walking from the end visits the outermost
+                // call first and gives it the smallest indent.
+                StringBuilder[] theContents = stack.ToArray();
+                for (int i = theContents.Length - 1; i >= 0; i--)
                 {
-                    string theIndentedBlock = IndentedBlock(theThreadID, theDepth, theBlock.ToString());
-                    // Blocks with no lines from the current thread add nothing, and they also do
-                    // not deepen the indent.
-                    if (theIndentedBlock.Length > 0)
+                    StringBuilder theBlock = theContents[i];
+                    if (theBlock.Length > 0)
                     {
-                        theCode.Append(theIndentedBlock);
-                        theDepth++;
+                        string theIndentedBlock = IndentedBlock(theThreadID, theDepth, theBlock.ToString());
+                        // Blocks with no lines from the current thread add nothing, and they also do
+                        // not deepen the indent.
+                        if (theIndentedBlock.Length > 0)
+                        {
+                            theCode.Append(theIndentedBlock);
+                            theDepth++;
+                        }
                     }
                 }
-            }
-            if (block.Length > 0)
-            {
-                // The open block is appended last, one level deeper than the last saved block that
-                // produced output.
-                theCode.Append(IndentedBlock(theThreadID, theDepth, block.ToString()));
+                if (block.Length > 0)
+                {
+                    // The open block is appended last, one level deeper than the last saved block that
+                    // produced output.
+                    theCode.Append(IndentedBlock(theThreadID, theDepth, block.ToString()));
+                }
             }
             return theCode.ToString();
         }
@@ -542,26 +550,29 @@ namespace ZenteVex.SVCore
         {
             // With an empty stack nothing is written and nothing is reset, so the current block is
             // kept.
-            if (stack.Count > 0)
+            lock (stackLock)
             {
-                try
+                if (stack.Count > 0)
                 {
-                    if (!string.IsNullOrEmpty(strSVTraceDirectory))
+                    try
                     {
-                        string strLogFilename = "svstack.Log";
+                        if (!string.IsNullOrEmpty(strSVTraceDirectory))
+                        {
+                            string strLogFilename = "svstack.Log";
 
-                        strLogFilename = System.IO.Path.Combine(strSVTraceDirectory, strLogFilename);
+                            strLogFilename = System.IO.Path.Combine(strSVTraceDirectory, strLogFilename);
 
-                        // Each dump overwrites svstack.Log, so only the trace of the latest error
-                        // is kept. Failures to write are swallowed so that logging never throws,
-                        // and the trace is reset either way.
-                        System.IO.File.WriteAllText(strLogFilename, Trace());
+                            // Each dump overwrites svstack.Log, so only the trace of the latest error
+                            // is kept. Failures to write are swallowed so that logging never throws,
+                            // and the trace is reset either way.
+                            System.IO.File.WriteAllText(strLogFilename, Trace());
+                        }
                     }
+                    catch
+                    {
+                    }
+                    ResetStack();
                 }
-                catch
-                {
-                }
-                ResetStack();
             }
         }
     }
@@ -573,14 +584,15 @@ namespace ZenteVex.SVCore
         public static string HidePasswordSQLConnection(string connectionString)
         {
             int passwordStartIndex = connectionString.IndexOf("Password", StringComparison.OrdinalIgnoreCase);
-            int passwordEndIndex = connectionString.IndexOf("database", StringComparison.OrdinalIgnoreCase);
+            int passwordEndIndex = passwordStartIndex > -1 ? connectionString.IndexOf(';', passwordStartIndex) : -1;
+            passwordEndIndex = passwordEndIndex > -1 ? passwordEndIndex + 1 : connectionString.Length + 1;
 
             if (passwordStartIndex > -1 && passwordEndIndex > -1)
             {
                 StringBuilder tempBuilder = new StringBuilder(connectionString);
 
                 // Masking starts 9 chars after "Password", which skips "Password=", and stops
-                // before the char in front of "database". Both words must be present.
+                // at the ";" that ends the password, or at the end of the string.
                 for (int i = passwordStartIndex + 9; i < passwordEndIndex - 1; i++)
                 {
                     tempBuilder[i] = '*';
@@ -687,7 +699,7 @@ namespace ZenteVex.SVCore
                 string name = theCommand.Parameters[i].ParameterName;
                 // Parameter names are replaced in order by plain text substitution, so a name that
                 // is a prefix of a later one, such as @a and @ab, also changes the longer name.
-                string value = theCommand.Parameters[i].Value.ToString();
+                string value = Convert.ToString(theCommand.Parameters[i].Value);
                 s = s.Replace(name, value);
             }
             return s;
