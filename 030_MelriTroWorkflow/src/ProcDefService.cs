@@ -981,8 +981,8 @@ namespace MelriTro.Workflow
                 includes.Add(x => x.WFTransDef);
             }
 
-            // Only name and status filter this lookup. Tenant and teamspace are not applied.
-            DAL.ProcDef procdef = await procDefRepository.Get(x => x.Name == processname && x.Status == 1, includes).FirstOrDefaultAsync();
+            // Name, status and the current tenant filter this lookup. Teamspace is not applied.
+            DAL.ProcDef procdef = await procDefRepository.Get(x => x.Name == processname && x.Status == 1 && x.TenantId == finxContext.TenantId, includes).FirstOrDefaultAsync();
             WFProcDefModel defObj = WFMap.mapper.Map<MelriTro.DAL.ProcDef, WFProcDefModel>(procdef);
 
             if (procdef != null)
@@ -1293,8 +1293,8 @@ namespace MelriTro.Workflow
         {
             Logger.LogDebug("Entering");
             // Definitions for the solution in any state are grouped by version. The first row of
-            // the first group the database returns is taken, and null when there is none.
-            var proDef = await procDefRepository.Get(x => x.TenantId == finxContext.TenantId && x.SolutionId == excelSolutionId).GroupBy(x => x.Version).Select(g => g.OrderByDescending(c => c.Version).First()).FirstOrDefaultAsync();
+            // the highest version group is taken, and null when there is none.
+            var proDef = await procDefRepository.Get(x => x.TenantId == finxContext.TenantId && x.SolutionId == excelSolutionId).GroupBy(x => x.Version).OrderByDescending(g => g.Key).Select(g => g.OrderByDescending(c => c.Version).First()).FirstOrDefaultAsync();
             Logger.LogDebug("Exiting");
             return proDef;
         }
