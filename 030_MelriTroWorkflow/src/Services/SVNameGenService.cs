@@ -403,7 +403,9 @@ namespace MelriTro.Workflow.Services
                 {
                     Logger.LogDebug("BRANCH: Year.");
 
-                    if (currDesc._curValue != year)
+                    String yearPart = year.Length > currDesc._length ? year.Substring(year.Length - currDesc._length) : year;
+
+                    if (currDesc._curValue != yearPart)
                     {
                         Logger.LogDebug("BRANCH: Value != year.");
 
@@ -415,7 +417,7 @@ namespace MelriTro.Workflow.Services
 
                     // Date pieces always take today's value, whatever was stored. The stored text
                     // is only used for the comparison above.
-                    currDesc._curValue = year;
+                    currDesc._curValue = yearPart;
                 }
 
                 if (currDesc._type == tDescType.Month)
