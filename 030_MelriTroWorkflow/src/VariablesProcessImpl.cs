@@ -429,7 +429,7 @@ namespace MelriTro.Workflow
             // Get all assignments for this activity.
             IEnumerable<WF_Assignment> list = processEntity.WFAssignment
                 .Where(x => x.InternalTag == internalTag).ToList();
-            if (list == null)
+            if (list == null || !list.Any())
                 return retVal;                  // No assignments for this activity, return false!
 
             foreach (WF_Assignment assignEntity in list)
@@ -511,7 +511,7 @@ namespace MelriTro.Workflow
             // Get all assignments for this activity.
             IEnumerable<WF_Assignment> list = processEntity.WFAssignment
                 .Where(x => x.InternalTag == internalTag).ToList();
-            if (list == null)
+            if (list == null || !list.Any())
             {
                 this.logger.LogDebug($"Assignment List is NULL");
                 return false;
@@ -543,7 +543,7 @@ namespace MelriTro.Workflow
             // Get all assignments for this activity.
             IEnumerable<WF_Assignment> list = processEntity.WFAssignment
                 .Where(x => x.InternalTag == internalTag).ToList();
-            if (list == null)
+            if (list == null || !list.Any())
                 return false;                   // No assignments for this activity, return false!
 
             bool retVal = ProcessApproval(internalTag, list);
