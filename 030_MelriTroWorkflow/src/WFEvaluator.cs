@@ -367,7 +367,7 @@ namespace MelriTro.Workflow
                     }
                 case WFExpressionType.LiteralString:
                     string val1 = ((WFLiteralString)exp).Val;
-                    if (val1.Substring(0, 1) == "@")
+                    if (!string.IsNullOrEmpty(val1) && val1.Substring(0, 1) == "@")
                         parms.Add(val1);
                     break;
                 default:
