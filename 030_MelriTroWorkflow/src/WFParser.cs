@@ -252,7 +252,7 @@ namespace MelriTro.Workflow
             switch (_token.Type)
             {
                 case TokenType.NUMBER:
-                    l = double.Parse(_token.TokenString);
+                    l = double.Parse(_token.TokenString, System.Globalization.CultureInfo.InvariantCulture);
 
                     // In "db" mode a number directly before ")" carries that parenthesis into its
                     // literal text, so "(5)" yields the string "5)" rather than the double 5. The
@@ -284,7 +284,7 @@ namespace MelriTro.Workflow
                     {
                         // In "db" mode the value is re-wrapped in single quotes whichever quote it
                         // was written with, so the emitted literal is ready for a query.
-                        strValue = "'" + strValue + "'";
+                        strValue = "'" + strValue.Replace("'", "''") + "'";
 
                         if (_nextToken.Type == TokenType.RPAREN)
                             strValue += _nextToken.TokenString;
