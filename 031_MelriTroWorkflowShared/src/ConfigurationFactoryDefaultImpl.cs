@@ -49,7 +49,7 @@ namespace MelriTro.Workflow.Shared {
 							  factoryConfiguration.IsValid() == false) {
 					logger.LogInformation("Return was null or invalid.");
 
-                    var globalConfiguration = globalConfigurationFactory.GetGlobalConfiguration(theConfigurationContext.TenantId);
+                    var globalConfiguration = globalConfigurationFactory.GetGlobalConfiguration(theConfigurationContext != null ? theConfigurationContext.TenantId : default);
 
 					// Only the "table" cache type, which is also the default when the key is
 					// unset, builds an entry. Any other value returns the null or expired entry
