@@ -137,8 +137,10 @@ namespace MelriTro.Workflow.Shared {
 
 			string result = null;
 			// A stored null counts as a miss, so a null result is worked out again on every call.
-			if (cache.ContainsKey(globalCacheKey)) {
-				result = cache[globalCacheKey];
+			lock (cache) {
+				if (cache.ContainsKey(globalCacheKey)) {
+					result = cache[globalCacheKey];
+				}
 			}
 
 			if (result == null) {
@@ -194,13 +196,15 @@ namespace MelriTro.Workflow.Shared {
 				result = GetValue(theKey, theDefault);
 			}
 
-			if (!cache.ContainsKey(globalCacheKey)) {
-				if (logger.IsEnabled(LogLevel.Information)) {
-					logger.LogInformation("Adding to the cache.");
+			lock (cache) {
+				if (!cache.ContainsKey(globalCacheKey)) {
+					if (logger.IsEnabled(LogLevel.Information)) {
+						logger.LogInformation("Adding to the cache.");
+					}
+					// The entry stays until this instance expires, so later changes to the global
+					// configuration are not seen here before then.
+					cache[globalCacheKey] = result;
 				}
-				// The entry stays until this instance expires, so later changes to the global
-				// configuration are not seen here before then.
-				cache[globalCacheKey] = result;
 			}
 
 			if (logger.IsEnabled(LogLevel.Debug)) {
