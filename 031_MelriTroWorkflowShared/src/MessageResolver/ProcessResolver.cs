@@ -189,7 +189,10 @@ namespace MelriTro.Workflow.Shared.MessageResolver
 
             // v2 variables
             functionExpr = @".?\[([^\]]+)\]";
-            retMerged = Regex.Replace(retMerged, functionExpr, match => ReplaceSharePointColumnValues(match, proc));
+            if (topLevel)
+            {
+                retMerged = Regex.Replace(retMerged, functionExpr, match => ReplaceSharePointColumnValues(match, proc));
+            }
 
             return retMerged;
         }
@@ -225,7 +228,7 @@ namespace MelriTro.Workflow.Shared.MessageResolver
 
                 try
                 {
-                    item = metadata[propertyName];
+                    item = metadata[propertyName].Value;
                 }
                 catch
                 {
