@@ -102,20 +102,11 @@ namespace MelriTro.Workflow.Shared.Models
 
 		public override int GetHashCode()
 		{
-			// Mixes type, selected, login, email and name. The strings are hashed as they are,
-			// with their case unchanged.
-			int result = this.type.GetHashCode() ^ this.selected.GetHashCode();
+			// Only the login name is hashed, in lower case, to match Equals.
+			int result = 0;
 			if (this.UserLoginName != null)
             {
-				result = result ^ this.UserLoginName.GetHashCode();
-            }
-			if (this.UserEmail != null)
-            {
-				result = result ^ this.UserEmail.GetHashCode();
-            }
-			if (this.UserName != null)
-            {
-				result = result ^ this.UserName.GetHashCode();
+				result = this.UserLoginName.ToLower().GetHashCode();
             }
 
 			return result;
