@@ -177,7 +177,7 @@ namespace MelriTro.Workflow.Shared
 					// The current culture is tried first, then invariant; "1.5" under a
 					// comma-decimal culture fails the first and parses on the retry.
 					try {
-						result = Convert.ToDecimal(theValue);
+						result = decimal.Parse(theValue, NumberStyles.Float, CultureInfo.CurrentCulture);
 					} catch (Exception) {
 						result = Convert.ToDecimal(theValue, CultureInfo.InvariantCulture);
 					}
@@ -185,7 +185,7 @@ namespace MelriTro.Workflow.Shared
 				case "system.double":
 				case "double":
 					try {
-						result = Convert.ToDouble(theValue);
+						result = double.Parse(theValue, NumberStyles.Float, CultureInfo.CurrentCulture);
 					} catch (Exception) {
 						result = Convert.ToDouble(theValue, CultureInfo.InvariantCulture);
 					}
