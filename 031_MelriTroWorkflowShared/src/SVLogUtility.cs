@@ -7,16 +7,22 @@ namespace MelriTro.Workflow.Shared
 	{
 		public static string HidePasswordSQLConnection(string connectionString)
 		{
-			// Assumes "Password=" precedes "database"; the first nine characters after the match
-			// cover "Password=". If database comes first the loop does nothing.
+			// The first nine characters after the match cover "Password=". If database comes
+			// first or is missing, the value is masked up to the next ';' or the end of the string.
 			int passwordIndex = connectionString.IndexOf("Password", StringComparison.OrdinalIgnoreCase);
 			int databaseIndex = connectionString.IndexOf("database", StringComparison.OrdinalIgnoreCase);
-			if ((passwordIndex > -1) && (databaseIndex > -1))
+			int maskEnd = databaseIndex - 1;
+			if (databaseIndex < passwordIndex)
+			{
+				int separatorIndex = connectionString.IndexOf(';', passwordIndex);
+				maskEnd = separatorIndex > -1 ? separatorIndex : connectionString.Length;
+			}
+			if (passwordIndex > -1)
 			{
 				StringBuilder result = new StringBuilder(connectionString);
 				// Stops one before "database" to keep the separator, e.g.
 				// "Password=abc;database=x" masks "abc".
-				for (int charIndex = passwordIndex + 9; charIndex < databaseIndex - 1; charIndex++)
+				for (int charIndex = passwordIndex + 9; charIndex < maskEnd; charIndex++)
 				{
 					result[charIndex] = '*';
 				}
