@@ -132,7 +132,9 @@ namespace MelriTro.Workflow.Shared.SapPosting
         public Type GetObjectType(string theFieldName)
         {
             string[] parts = theFieldName.Split('.');
-            object currentObject = obj;
+            // The walk follows the declared field types, so a middle object that is still null
+            // does not stop it.
+            Type currentType = obj.GetType();
             Type retVal = null;
 
             for (int i = 0, n = parts.Length; i < n; i++)
@@ -141,14 +143,10 @@ namespace MelriTro.Workflow.Shared.SapPosting
                 {
                     parts[i] = parts[i].Replace("-", "");
 
-                    FieldInfo fieldInfo = currentObject.GetType().GetField(parts[i]);
+                    FieldInfo fieldInfo = currentType.GetField(parts[i]);
                     if (fieldInfo != null)
                     {
-                        currentObject = fieldInfo.GetValue(currentObject);
-                        // The walk stops after the first middle segment that resolves, so for
-                        // "A.B.C" the last segment is never reached and the result is null; one-
-                        // and two-segment paths such as "C" or "A.C" behave as expected.
-                        break;
+                        currentType = fieldInfo.FieldType;
                     }
 
                 }
@@ -156,7 +154,7 @@ namespace MelriTro.Workflow.Shared.SapPosting
                 {
                     parts[i] = parts[i].Replace("-", "");
 
-                    FieldInfo fieldInfo = currentObject.GetType().GetField(parts[i]);
+                    FieldInfo fieldInfo = currentType.GetField(parts[i]);
                     if (fieldInfo != null)
                     {
                         retVal = fieldInfo.FieldType;
@@ -181,8 +179,9 @@ namespace MelriTro.Workflow.Shared.SapPosting
             {
                 if (i < parts.Length - 1)
                 {
-                    // Middle segments are looked up without removing hyphens, unlike the last
+                    // Middle segments are looked up with hyphens removed, like the last
                     // segment.
+                    parts[i] = parts[i].Replace("-", "");
                     FieldInfo fieldInfo = currentObject.GetType().GetField(parts[i]);
                     if (fieldInfo != null)
                     {
@@ -208,9 +207,8 @@ namespace MelriTro.Workflow.Shared.SapPosting
                             if (!fieldInfo.FieldType.IsArray)
                             {
                                 Type actualFieldType = fieldInfo.FieldType;
-                                // A matching "<name>Specified" field is set to true even when the
-                                // value then becomes null, so the field is marked as specified
-                                // either way.
+                                // A matching "<name>Specified" field is set to true, and back to
+                                // false when a blank value is treated as absent.
                                 bool specifiedFieldSet = SetSpecifiedFieldFlag(fieldInfo.Name, currentObject);
                                 if (specifiedFieldSet)
                                 {
@@ -219,6 +217,7 @@ namespace MelriTro.Workflow.Shared.SapPosting
                                     if (theValue.ToString().Trim().Length == 0)
                                     {
                                         theValue = null;
+                                        currentObject.GetType().GetField(fieldInfo.Name + "Specified").SetValue(currentObject, false);
                                     }
                                 }
 
