@@ -126,10 +126,10 @@ namespace MelriTro.Workflow.Shared.SapPosting
                     if (TestFullScopeField.Contains("."))
                     {
                         // "Items.Amount" keeps "Items"; a path with no dot is compared as a whole.
-                        // EndsWith also matches any name that merely ends with the field name.
+                        // Only a whole path segment equal to the field name matches.
                         TestFullScopeField = fullScopeField.Substring(0, fullScopeField.LastIndexOf("."));
                     }
-                    if (TestFullScopeField.EndsWith(fieldOfTypeArray))
+                    if (TestFullScopeField == fieldOfTypeArray || TestFullScopeField.EndsWith("." + fieldOfTypeArray))
                     {
                         specificFullScopeFieldNames.Add(fullScopeField);
                     }
@@ -227,7 +227,7 @@ namespace MelriTro.Workflow.Shared.SapPosting
                     {
                         TestFullScopeField = fullScopeField.Substring(0, fullScopeField.LastIndexOf("."));
                     }
-                    if (TestFullScopeField.EndsWith(fieldOfTypeStruct))
+                    if (TestFullScopeField == fieldOfTypeStruct || TestFullScopeField.EndsWith("." + fieldOfTypeStruct))
                     {
                         specificFullScopeFieldNames.Add(fullScopeField);
                     }
@@ -330,9 +330,8 @@ namespace MelriTro.Workflow.Shared.SapPosting
                                     }
                                     else
                                     {
-                                        // Raw strings are stored, so this only works for string
-                                        // element arrays.
-                                        myArray.SetValue(loopFieldNodes[p].InnerText, p);
+                                        // Values are converted to the array's element type.
+                                        myArray.SetValue(SVCoreUtility.ConvertObject(loopFieldNodes[p].InnerText, t.GetElementType().Name), p);
                                     }
                                 }
                                 reflectionWrapper.SetObjectValue(wmd.WebServiceField, myArray);
