@@ -246,9 +246,9 @@ namespace MelriTro.Workflow.Shared.SapPosting
 							// A field name without a "." makes LastIndexOf return -1 and Substring
 							// throw, so non-basic table fields must be dotted paths.
 							string strParentChainField = f.Substring(0, f.LastIndexOf("."));
-							// EndsWith matches by suffix, so a table named "ITEM" also claims
-							// fields under "LINEITEM".
-							if (strParentChainField.EndsWith(simpleTableName))
+							// The table name must match the last whole segment of the parent
+							// chain, so a table named "ITEM" does not claim fields under "LINEITEM".
+							if (strParentChainField == simpleTableName || strParentChainField.EndsWith("." + simpleTableName))
 							{
 								tableFieldNames.Add(f);
 							}
@@ -556,7 +556,7 @@ namespace MelriTro.Workflow.Shared.SapPosting
 							foreach (string f in fields)
 							{
 								string strParentChainField = f.Substring(0, f.LastIndexOf("."));
-								if (strParentChainField.EndsWith(simpleStructName))
+								if (strParentChainField == simpleStructName || strParentChainField.EndsWith("." + simpleStructName))
 								{
 									structFieldNames.Add(f);
 								}
@@ -613,12 +613,12 @@ namespace MelriTro.Workflow.Shared.SapPosting
 												if (counter > 1 && currentNode.NextSibling != null && currentNode.Name == currentNode.NextSibling.Name)
 												{
 													//remove the static value
-													for (int i = 1; i < counter; i++)
+													while (currentNode.NextSibling != null && currentNode.Name == currentNode.NextSibling.Name)
 													{
 
-														// Index 1 is removed each pass because the child
-														// list shifts after every removal.
-														currentNode.ParentNode.RemoveChild(listField[1]);
+														// The next sibling is removed each pass until no
+														// repeat of this field follows the node.
+														currentNode.ParentNode.RemoveChild(currentNode.NextSibling);
 													}
 
 													currentNode.InnerText = string.Empty;
