@@ -99,7 +99,11 @@ namespace Talberen.WSDLParsingEngine
                     XmlDocument xdoc = new XmlDocument();
                     xdoc.LoadXml(data);
                     XmlNode newNode = theXmlDocument.ImportNode(xdoc.DocumentElement, true);
-                    parent.ParentNode.ReplaceChild(newNode, parent);
+                    foreach (XmlNode n in newNode.ChildNodes)
+                    {
+                        parent.InsertBefore(n.Clone(), node);
+                    }
+                    parent.RemoveChild(node);
                 }
             }
         }
@@ -288,7 +292,11 @@ namespace Talberen.WSDLParsingEngine
         {
             bool blnReturn = false;
             //Need to parse to know existance of special WSDL.
-            ParseWSDL(GetWSDLOperations()[0]);
+            List<string> lstOperations = GetWSDLOperations();
+            if (lstOperations.Count > 0)
+            {
+                ParseWSDL(lstOperations[0]);
+            }
             if (objReplaceTypes.Count > 0)
             {
                 blnReturn = true;
@@ -396,7 +404,7 @@ namespace Talberen.WSDLParsingEngine
                             string curPartName = objParNode.Attributes["name"].Value;
                             objReturn.Add(new InfopathElementDetails(strId, curPartNodeType, curPartName, string.Empty, true, false, InfopathElementScope.InputSOAPHeader, pobjWSDLOperation.OperationName, false, strMinOccurs, strMaxOccurs, null, false, true, false, curPartNodeType, intFieldLength));
                             ////Read all message parts for the message
-                            objReturn.AddRange(ProcessPartElements(pobjWSDL, lstSoapHeader, pobjManager, pobjWSDLOperation.OperationName, InfopathElementScope.InputSOAPHeader, strId));
+                            objReturn.AddRange(ProcessPartElements(pobjWSDL, new List<XmlNode> { objParNode }, pobjManager, pobjWSDLOperation.OperationName, InfopathElementScope.InputSOAPHeader, strId));
                         }
                     }
                 }
@@ -438,7 +446,7 @@ namespace Talberen.WSDLParsingEngine
                         string curPartName = objParNode.Attributes["name"].Value;
                         objReturn.Add(new InfopathElementDetails(strId, curPartNodeType, curPartName, string.Empty, true, false, InfopathElementScope.OutputSOAPHeader, pobjWSDLOperation.OperationName, false, strMinOccurs, strMaxOccurs, null, false, true, false, curPartNodeType, intFieldLength));
                         ////Read all message parts for the message
-                        objReturn.AddRange(ProcessPartElements(pobjWSDL, lstSoapOutHeader, pobjManager, pobjWSDLOperation.OperationName, InfopathElementScope.OutputSOAPHeader, strId));
+                        objReturn.AddRange(ProcessPartElements(pobjWSDL, new List<XmlNode> { objParNode }, pobjManager, pobjWSDLOperation.OperationName, InfopathElementScope.OutputSOAPHeader, strId));
                     }
                 }
             }
@@ -735,7 +743,14 @@ namespace Talberen.WSDLParsingEngine
                 if (!(objElementTypeNode != null && objTypeElements != null) || objTypeElements.Count == 0)
                 {
                     objElementTypeNode = pobjWSDL.SelectSingleNode("//" + strElementPrefix + "complexType[@name='" + pstrTypeName + "']", pobjManager);
-                    objTypeElements = objElementTypeNode.SelectNodes(".//" + strElementPrefix + "element", pobjManager);
+                    if (objElementTypeNode != null)
+                    {
+                        objTypeElements = objElementTypeNode.SelectNodes(".//" + strElementPrefix + "element", pobjManager);
+                    }
+                }
+                if (objTypeElements == null)
+                {
+                    continue;
                 }
 
                 foreach (XmlNode objTypeElement in objTypeElements)
@@ -1154,9 +1169,10 @@ namespace Talberen.WSDLParsingEngine
                         strReturn = ta.Name;
                         break;
                     }
-                    else
+                    else if (ta.Name.Equals("xmlns"))
                     {
                         //WSDL can as well be a default namespace.
+                        strReturn = "wsdl";
                     }
                 }
             }
