@@ -12,6 +12,7 @@ using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.IS;
 using Newtonsoft.Json;
 using System.Configuration;
+using System.Globalization;
 using Talberen.IntSvr.Business.Common;
 using ErrorCodes = Talberen.IntSvr.Business.Common.ErrorCodes;
 using EncryptionDecryption = Talberen.UtilityFunctions.EncryptionDecryption;
@@ -326,7 +327,7 @@ namespace Talberen.IntSvr.Business.DataPreparator
                     // Times are rewritten in the universal sortable "u" format, for example
                     // 2024-01-05 13:00:00Z; a value that DateTime.Parse cannot read throws
                     // FormatException.
-                    xtime.Value = DateTime.Parse(xtime.Value).ToString("u");
+                    xtime.Value = DateTime.Parse(xtime.Value, null, DateTimeStyles.AdjustToUniversal).ToString("u");
                 }
             }
             else
