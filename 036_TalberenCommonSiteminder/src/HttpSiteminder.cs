@@ -178,9 +178,9 @@ namespace Talberen.Common.Siteminder
                 req = (HttpWebRequest)WebRequest.Create(destination);
                 req.CookieContainer = cookies;
                 req.ContentType = FORM_CONTENT_TYPE;
-                // The body is strParams + strLoginParams, so the login fields are sent a second
+                // The body is strParams, "&" and strLoginParams, so the login fields are sent a second
                 // time, now after the session cookies and hidden fields.
-                req.ContentLength = strParams.Length + strLoginParams.Length;
+                req.ContentLength = strParams.Length + 1 + strLoginParams.Length;
                 // The same user name and password are also offered as network credentials, in case
                 // the destination challenges with HTTP authentication instead of reading the form.
                 req.Credentials = new NetworkCredential(pstrUsername, pstrPassword);
@@ -189,7 +189,7 @@ namespace Talberen.Common.Siteminder
                 req.UserAgent = "Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 6.1; WOW64; Trident/4.0; SLCC2; .NET CLR 2.0.50727; .NET CLR 3.5.30729; .NET CLR 3.0.30729; Media Center PC 6.0; .NET4.0C; .NET4.0E; MS-RTC LM 8; InfoPath.2)";
 
                 sr = new StreamWriter(req.GetRequestStream());
-                sr.Write(strParams + strLoginParams);
+                sr.Write(strParams + "&" + strLoginParams);
                 sr.Flush();
                 sr.Close();
 
@@ -298,7 +298,7 @@ namespace Talberen.Common.Siteminder
                         strLongUrl = strLongUrl.Trim();
                         //If not direct URL, make a direct URL
                         if (!strLongUrl.StartsWith("http", StringComparison.InvariantCultureIgnoreCase))
-                        { strLongUrl = pstrUrl.TrimEnd('/') + "/" + strLongUrl.TrimStart('/'); }
+                        { strLongUrl = new Uri(new Uri(pstrUrl), strLongUrl).ToString(); }
                     }
 
                     strbExecutionStatus.AppendLine("Print Headers: Count=" + webResponse.Headers.Count);
@@ -308,6 +308,7 @@ namespace Talberen.Common.Siteminder
                 else { strbExecutionStatus.AppendLine("Headers are NULL >>" + strLongUrl); }
 
                 strbExecutionStatus.AppendLine("New URL: " + strLongUrl);
+                webResponse.Close();
             }
 
             return strLongUrl;
@@ -345,13 +346,14 @@ namespace Talberen.Common.Siteminder
                     string strName = "";
                     string strValue = "";
 
-                    // The name must appear as "name=" followed by a space later in the tag; with
-                    // no space after it, strSpace is -1 and the Substring for the name throws.
+                    // The name runs from "name=" to the next space later in the tag, or to the
+                    // closing ">" when no space follows it.
                     int strPos = strTag.IndexOf("name=");
                     if (strPos != -1)
                     {
                         strPos = strPos + 5;
                         int strSpace = strTag.IndexOf(" ", strPos);
+                        if (strSpace == -1) { strSpace = strTag.Length - 1; }
 
                         //Locate the value attribute
                         int valPos = strTag.IndexOf("value=");
