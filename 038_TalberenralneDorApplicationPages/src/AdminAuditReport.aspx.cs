@@ -251,9 +251,9 @@ namespace Talberen.ralneDor.ApplicationPages
                     Response.AddHeader("content-disposition", "attachment;filename=Exported Admin Log" + DateTime.Now.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture) + ".txt");
                     Response.Charset = string.Empty;
                     Response.Cache.SetCacheability(HttpCacheability.Private);
-                    // Content-Length is the character count, not the encoded byte count, so it
-                    // matches only when every character encodes to one byte.
-                    Response.AppendHeader("Content-Length", sbBuilder.Length.ToString());
+                    // Content-Length is the encoded byte count of the text in the response
+                    // encoding.
+                    Response.AppendHeader("Content-Length", Response.ContentEncoding.GetByteCount(sbBuilder.ToString()).ToString());
                     Response.ContentType = "application/vnd.text";
                     System.IO.StringWriter stringWrite = new System.IO.StringWriter();
                     HtmlTextWriter htmlWrite = new HtmlTextWriter(stringWrite);
@@ -330,10 +330,13 @@ namespace Talberen.ralneDor.ApplicationPages
                 // DataTable column exactly.
                 this.dvAuditLog.Sort = e.SortExpression + " " + newDirection;
 
-                SPResources.GetLocalizedTable(this.dvAuditLog.Table);
+                ReplaceDocumentLibraryNameWithContentType(this.dvAuditLog.Table);
+                DataView dv = new DataView();
+                dv.Table = SPResources.GetLocalizedTable(this.dvAuditLog.Table);
+                dv.Sort = this.dvAuditLog.Sort;
 
                 // rebind the gridview
-                this.spGridViewAuditLog.DataSource = this.dvAuditLog;
+                this.spGridViewAuditLog.DataSource = dv;
                 this.spGridViewAuditLog.DataBind();
             }
             catch (Exception ex)
@@ -365,6 +368,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 // The page index is set before DataBind so the grid shows the requested page of
                 // the sorted data. The page size is 20, as set in OnLoad.
                 this.spGridViewAuditLog.PageIndex = e.NewPageIndex;
+                ReplaceDocumentLibraryNameWithContentType(this.dvAuditLog.Table);
                 DataView dv = new DataView();
                 dv.Table = SPResources.GetLocalizedTable(this.dvAuditLog.Table);
                 dv.Sort = this.dvAuditLog.Sort;
