@@ -309,6 +309,12 @@ namespace Talberen.ralneDor.ApplicationPages
             {
                 Logger.Debug("Restore CENTRAL workflows started.");
 
+                if (!new Roles().CheckralneDorSiteAdmin(base.Web))
+                {
+                    Logger.Debug("User is not Site admin. Restore CENTRAL workflows exited.");
+                    return;
+                }
+
                 if (lnkRestoreCentralWorkflows.Text.Equals(SPResources.GetLocalizedString<string>(Resources.Talberen_Settings.ResourceManager.BaseName, () => Resources.Talberen_Settings.Administration_IDC_RestoreWF), StringComparison.InvariantCultureIgnoreCase))
                 {
                     Logger.Debug("CENTRAL workflows Restore started.");
