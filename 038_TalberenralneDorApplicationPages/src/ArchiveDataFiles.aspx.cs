@@ -137,7 +137,7 @@ namespace Talberen.ralneDor.ApplicationPages
             foreach (SPListItem objSPItem in objSPItems)
             {
                 dr = dtblDataFiles.NewRow();
-                dr["Title"] = objSPItem["Title"].ToString();
+                dr["Title"] = Convert.ToString(objSPItem["Title"]);
                 dr["Name"] = objSPItem["Name"].ToString();
                 string strAuthor = objSPItem["Author"].ToString();
                 // Author comes back as "id;#display name"; only the part after ";#" is shown, e.g.
