@@ -111,8 +111,8 @@ namespace Talberen.ralneDor.ApplicationPages
                 else
                     btnExportToExcel.Visible = false;
 
-                // Columns are rebuilt on each view. Each SortExpression equals its DataField, so a
-                // header click sorts the DataView by that table column.
+                // Columns are rebuilt on each view. Each SortExpression names a table column, so a
+                // header click sorts the DataView by it. Date sorts by the DateSort column.
                 spGridViewLog.Columns.Clear();
                 SPBoundField spCol = new SPBoundField {                    
                     HeaderText = SPResources.GetLocalizedString(Resources.Talberen_Reports.ResourceManager.BaseName, () => Resources.Talberen_Reports.IDG_UserID),
@@ -124,7 +124,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 spCol = new SPBoundField { HeaderText = SPResources.GetLocalizedString(Resources.Talberen_Reports.ResourceManager.BaseName, () => Resources.Talberen_Reports.AuditLogViewer_IDG_User), DataField = "User", SortExpression = "User" };
                 spGridViewLog.Columns.Add(spCol);
 
-                spCol = new SPBoundField { HeaderText = SPResources.GetLocalizedString(Resources.Talberen_Reports.ResourceManager.BaseName, () => Resources.Talberen_Reports.AuditLogViewer_IDG_Date), DataField = "Date", SortExpression = "Date" };
+                spCol = new SPBoundField { HeaderText = SPResources.GetLocalizedString(Resources.Talberen_Reports.ResourceManager.BaseName, () => Resources.Talberen_Reports.AuditLogViewer_IDG_Date), DataField = "Date", SortExpression = "DateSort" };
                 spGridViewLog.Columns.Add(spCol);
 
                 spCol = new SPBoundField { HeaderText = SPResources.GetLocalizedString(Resources.Talberen_Reports.ResourceManager.BaseName, () => Resources.Talberen_Reports.AuditLogViewer_IDG_Time), DataField = "Time", SortExpression = "Time" };
@@ -238,6 +238,7 @@ namespace Talberen.ralneDor.ApplicationPages
                     dtblAuditLogEntries.Columns[columnEventSource].ColumnName = columnEventSourceDisplayName;
                     dtblAuditLogEntries.Columns[columnEventData].ColumnName = columnEventDataDisplayName;
 
+                    dtblAuditLogEntries.Columns.Remove("DateSort");
                     StringBuilder sbLog = CommonFunctions.GetDelimitedData(dtblAuditLogEntries, ",");
                     // Each Insert goes to position 0, so the summary lines end up in the reverse
                     // of the order written here. The file starts with site name, then site URL,
@@ -458,9 +459,9 @@ namespace Talberen.ralneDor.ApplicationPages
                         
                         SPAuditEntryCollection objAuditEntries = site.Audit.GetEntries(qry);
 
-                        // Every value is stored as text, so sorting on Date and Time compares
-                        // strings, not dates. Column order here sets the order of the exported
-                        // file.
+                        // Shown values are stored as text. DateSort holds the date as a DateTime
+                        // for sorting and is removed before export. Column order here sets the
+                        // order of the exported file.
                         dtbl.Columns.Add("UserID", typeof(string));
                         dtbl.Columns.Add("User", typeof(string));
                         dtbl.Columns.Add("Date", typeof(string));
@@ -472,6 +473,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         dtbl.Columns.Add("ItemType", typeof(string));
                         dtbl.Columns.Add("EventSource", typeof(string));
                         dtbl.Columns.Add("EventData", typeof(string));
+                        dtbl.Columns.Add("DateSort", typeof(DateTime));
                         foreach (SPAuditEntry entry in objAuditEntries)
                         {
                             // The leading slash is cut from the web's server-relative URL so it
@@ -496,6 +498,7 @@ namespace Talberen.ralneDor.ApplicationPages
                                 // Occurred is in UTC and is converted to the current user's time
                                 // before being split into date and time text.
                                 row["Date"] = SPCommonFunctions.GetUserDateTimeFromUTC(entry.Occurred).ToShortDateString();
+                                row["DateSort"] = SPCommonFunctions.GetUserDateTimeFromUTC(entry.Occurred);
                                 row["Time"] = SPCommonFunctions.GetUserDateTimeFromUTC(entry.Occurred).ToShortTimeString();
                                 row["Location"] = docLocation;
                                 row["Event"] = entry.Event;
