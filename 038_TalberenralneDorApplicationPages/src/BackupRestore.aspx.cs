@@ -154,8 +154,13 @@ namespace Talberen.ralneDor.ApplicationPages
                 schedulePanel.Controls.Clear();
                 // Loaded again on every request so the dynamically added schedule control exists
                 // before postback data and events are processed. At Init the list's posted value
-                // is not loaded yet, so this uses the selection as it stands at this point.
-                scheduleControl = (SPScheduleControl)LoadControl("ScheduleControls/" + scheduleTypeList.SelectedItem.Value + "Control.ascx");
+                // is not loaded yet, so the posted choice is read from the form when it matches an
+                // item, and the current selection is used otherwise.
+                ListItem postedType = scheduleTypeList.Items.FindByValue(Request.Form[scheduleTypeList.UniqueID]);
+                scheduleControl = (SPScheduleControl)LoadControl("ScheduleControls/" + (postedType != null ? postedType.Value : scheduleTypeList.SelectedItem.Value) + "Control.ascx");
+                // View state is off because the control may be of a different type from the one on
+                // the previous request.
+                scheduleControl.EnableViewState = false;
                 schedulePanel.Controls.Add(scheduleControl);
             }
             catch (SecurityException ex)
@@ -205,8 +210,8 @@ namespace Talberen.ralneDor.ApplicationPages
                 pageTitleInArea = ralneDor.Localization.SPResources.GetLocalizedString(Resources.Talberen_Settings.ResourceManager.BaseName, () => Resources.Talberen_Settings.BackupRestore_IDPT_InArea);
                 pageDescription = ralneDor.Localization.SPResources.GetLocalizedString(Resources.Talberen_Settings.ResourceManager.BaseName, () => Resources.Talberen_Settings.BackupRestore_IDPD);
 
-                // Auto postback makes a change of schedule type reach OnLoad, which loads the
-                // control that matches the new type.
+                // Auto postback makes a change of schedule type reach the server, where OnInit
+                // loads the control that matches the new type.
                 scheduleTypeList.SelectedIndexChanged += ScheduleTypeList_SelectedIndexChanged;
                 scheduleTypeList.AutoPostBack = true;
 
@@ -220,16 +225,20 @@ namespace Talberen.ralneDor.ApplicationPages
                     fileSection.Title = ralneDor.Localization.SPResources.GetLocalizedString(Resources.Talberen_Settings.ResourceManager.BaseName, () => Resources.Talberen_Settings.BackupRestore_IDC_BackupLocation);
                 }
 
-                // Replaces the control loaded in OnInit. By now SelectedValue holds the posted
-                // choice, so the panel shows the control for the type the user picked. The control
+                // Loaded here only when OnInit did not load it, so the control that received the
+                // posted data is kept. SelectedValue holds the posted choice, so the panel shows the
+                // control for the type the user picked. The control
                 // path is the item value plus "Control.ascx", e.g. "SPOneTimeSchedule" becomes
                 // "ScheduleControls/SPOneTimeScheduleControl.ascx".
-                scheduleControl = (SPScheduleControl)LoadControl("ScheduleControls/" + scheduleTypeList.SelectedValue + "Control.ascx");
-                // View state is off because the control may be of a different type from the one on
-                // the previous request.
-                scheduleControl.EnableViewState = false;
-                schedulePanel.Controls.Clear();
-                schedulePanel.Controls.Add(scheduleControl);
+                if (scheduleControl == null)
+                {
+                    scheduleControl = (SPScheduleControl)LoadControl("ScheduleControls/" + scheduleTypeList.SelectedValue + "Control.ascx");
+                    // View state is off because the control may be of a different type from the one on
+                    // the previous request.
+                    scheduleControl.EnableViewState = false;
+                    schedulePanel.Controls.Clear();
+                    schedulePanel.Controls.Add(scheduleControl);
+                }
 
             }
             catch (SecurityException ex)
