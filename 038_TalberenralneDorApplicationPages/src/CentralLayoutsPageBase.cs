@@ -11,6 +11,7 @@ namespace Talberen.ralneDor.ApplicationPages
     {
         protected override void OnPreInit(EventArgs e)
         {
+            base.OnPreInit(e);
             string strMasterpageName = string.Empty;
 
             // The second assignment always replaces the first, so the master page path is always
