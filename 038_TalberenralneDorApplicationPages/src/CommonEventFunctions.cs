@@ -101,9 +101,9 @@ namespace Talberen.ralneDor.ApplicationPages
                     SPListItem itemTasks = properties.ListItem;
                     SPGroup associatedOwnerGroup = properties.ListItem.Web.AssociatedOwnerGroup;
                     SPUser currentSPUser = properties.ListItem.Web.CurrentUser;
-                    string taskStatus = itemTasks["Status"].ToString();
-                    int position = itemTasks["AssignedTo"].ToString().IndexOf('#');
-                    string createdBy = itemTasks["AssignedTo"].ToString().Remove(0, position + 1);
+                    string taskStatus = Convert.ToString(itemTasks["Status"]);
+                    int position = Convert.ToString(itemTasks["AssignedTo"]).IndexOf('#');
+                    string createdBy = Convert.ToString(itemTasks["AssignedTo"]).Remove(0, position + 1);
                     string spCurrentUserLoginName = currentSPUser.LoginName;
                     string spCurrentUserName = currentSPUser.Name;
                     bool blnAllowItemDeleting = false;
@@ -158,7 +158,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 if (properties.ListTitle.Equals("Tasks", StringComparison.InvariantCultureIgnoreCase))
                 {
                     #region Task List Event Handler
-                    string taskStatus = itemTasks["Status"].ToString();
+                    string taskStatus = Convert.ToString(itemTasks["Status"]);
                     Talberen.ralneDor.Logging.Logger.Debug("taskStatus: " + taskStatus);
                     if (!taskStatus.Equals("Completed", StringComparison.InvariantCultureIgnoreCase))
                     {
