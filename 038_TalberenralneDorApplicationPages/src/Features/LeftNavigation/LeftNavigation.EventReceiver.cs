@@ -81,13 +81,13 @@ namespace Talberen.ralneDor.ApplicationPages.Features.LeftNavigation
                 Logger.Debug("LeftNavigationFeatureReceiver FeatureDeactivating invoked");
                 SPWeb spWeb = (SPWeb)properties.Feature.Parent;
                 SPNavigationNodeCollection nodes = spWeb.Navigation.QuickLaunch;
-                // The count is read once before deleting, so after a deletion later indexes shift
-                // and the loop can run past the end or skip a node.
+                // The count is read once before deleting; walking backwards keeps the indexes
+                // still to be visited valid after a deletion.
                 int rowCount = nodes.Count;
                 string strResourceKey = Talberen.ralneDor.Localization.SPResources.GetLocalizedString<string>(spWeb,
                     Localization.Resources.Talberen_Settings.ResourceManager.BaseName,
                     () => Localization.Resources.Talberen_Settings.Administration_IDPT);
-                for (int count = 0; count < rowCount; count++)
+                for (int count = rowCount - 1; count >= 0; count--)
                 {
                     if (nodes[count].Title.Equals(strResourceKey, StringComparison.InvariantCultureIgnoreCase))
                     {
