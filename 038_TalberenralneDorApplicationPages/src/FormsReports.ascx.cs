@@ -75,9 +75,14 @@ namespace Talberen.ralneDor.ApplicationPages
                             }
                         }
                     }
+                    catch (System.Threading.ThreadAbortException)
+                    {
+                        throw;
+                    }
                     catch (Exception except)
                     {
                         Logger.Error("Error in Page Load.", except);
+                        Server.Transfer(CommonFunctions.GetExceptionURL(except.Message));
                     }
                     finally
                     {
