@@ -128,7 +128,7 @@ namespace Talberen.ralneDor.ApplicationPages
             lblTimeOfOccurance.Text = Convert.ToDateTime(dtbQsLog.Rows[0]["DownloadDate"]).ToLongTimeString();
 
 
-            ltrlErrorMessage.Text = dtbQsLog.Rows[0]["ErrorMessage"].ToString();
+            ltrlErrorMessage.Text = System.Web.HttpUtility.HtmlEncode(dtbQsLog.Rows[0]["ErrorMessage"].ToString());
 
             lblTablesUsed.Text = dtbQsLog.Rows[0]["TablesUsed"].ToString();
             lblOutputFieldsValue.Text = dtbQsLog.Rows[0]["OutputFields"].ToString();
