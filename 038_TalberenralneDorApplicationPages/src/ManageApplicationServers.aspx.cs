@@ -312,7 +312,10 @@ namespace Talberen.ralneDor.ApplicationPages
                     // throws.
                     ddlSncQop.SelectedValue = dr["SNCQop"].ToString();
                     txtEPPortalUrl.Text = dr["EPUrl"].ToString();
-                    ddlEpLogonUsing.SelectedValue = dr["EPLogonUsing"].ToString();
+                    if (ddlEpLogonUsing.Items.FindByValue(dr["EPLogonUsing"].ToString()) != null)
+                    {
+                        ddlEpLogonUsing.SelectedValue = dr["EPLogonUsing"].ToString();
+                    }
                     #endregion
                 }
                 else
