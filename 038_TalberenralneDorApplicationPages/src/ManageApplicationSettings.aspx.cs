@@ -72,7 +72,10 @@ namespace Talberen.ralneDor.ApplicationPages
                         }
                         var listId = myWeb.ID.ToString().ToUpper();
                         Logger.Debug("Page load started.");
-                        BindGridToPreferences();
+                        if (!IsPostBack)
+                        {
+                            BindGridToPreferences();
+                        }
                         Logger.Debug("Page load ended.");
 
                         pageTitle = SPResources.GetLocalizedString<string>(LocalizationResources.Talberen_Settings.ResourceManager.BaseName, () => LocalizationResources.Talberen_Settings.ManageApplicationSettings_IDPT);
