@@ -350,11 +350,11 @@ namespace Talberen.ralneDor.ApplicationPages
                         Label lblDataType = (Label)row.Cells[Convert.ToInt32(ClientFeatureGridViewColumns.DataType)].FindControl("lblDataType");
 
                         strDataType = lblDataType.Text.Trim().ToUpper();
+                        strFeatureDefaultValue = txtFeatureDefaultValue.Text;
                         if (strDataType.Equals("SYSTEM.BOOLEAN"))
                         {
-                            // Each row's value depends on its data type. Any other type keeps the
-                            // value from the previous row, because the variable is declared
-                            // outside the loop.
+                            // Each row's value depends on its data type. Any other type takes the
+                            // value from the text box.
                             strFeatureDefaultValue = ddlFeatureDefaultValue.SelectedValue;
                         }
                         if (strDataType.Equals("SYSTEM.STRING"))
@@ -363,7 +363,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         }
 
                         // The feature ID label must hold an integer. If this throws, the catch
-                        // stops this grid's remaining rows, and the user sees no message for it.
+                        // stops this grid's remaining rows, and the user sees an error message.
                         intClientFeatureId = Convert.ToInt32(lblClientFeatureId.Text);
                         string strUser = this.Web.CurrentUser.LoginName;
                         string strDate = SPCommonFunctions.GetISO8601FormattedString(DateTime.Now.ToUniversalTime());
@@ -380,6 +380,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 catch (Exception ex)
                 {
                     Logger.Error("Error occured: ", ex);
+                    strUpdateStatus = SPResources.GetLocalizedString<string>(Talberen_Products.ResourceManager.BaseName, () => Talberen_Products.ManageClientFeatures_IDM_ErrorWhileUpdating);
                 }
             }
             else
