@@ -103,7 +103,7 @@ namespace Talberen.ralneDor.ApplicationPages
                                 txtOU.Text = Convert.ToString(dtLDAPConnDetails.Rows[0]["TARGETOU"]);
 
                                 //Set the Value Attributes of Password Text Box
-                                this.txtPassword.Attributes.Add("value", Convert.ToString(dtLDAPConnDetails.Rows[0]["PASSWORD"]));
+                                this.txtPassword.Attributes.Add("value", string.Empty);
                                 txtDomainName.Text = Convert.ToString(dtLDAPConnDetails.Rows[0]["DOMAINNAME"]);
 
                                 btnDelete.Visible = true;
@@ -147,6 +147,17 @@ namespace Talberen.ralneDor.ApplicationPages
         }
 
         /// <summary>
+        /// Returns the entered password, or the saved one when none was entered.
+        /// </summary>
+        private string GetLDAPPassword()
+        {
+            if (!string.IsNullOrEmpty(txtPassword.Text))
+                return txtPassword.Text;
+            DataTable dtStored = new LDAPConnections().GetLDAPConnection();
+            return (dtStored.Rows.Count > 0) ? Convert.ToString(dtStored.Rows[0]["PASSWORD"]) : txtPassword.Text;
+        }
+
+        /// <summary>
         /// Event Handler when the Save Button is clicked
         /// </summary>
         /// <param name="sender"></param>
@@ -165,7 +176,8 @@ namespace Talberen.ralneDor.ApplicationPages
                 bool bLDAPSettingCheck = false;
 
                 //Test the connection with the entered values
-                bLDAPSettingCheck = objLDAPConn.TestLDAPConnection(txtLDAPName.Text, txtUserName.Text, txtPassword.Text, txtDomainName.Text, txtOU.Text);
+                string strPassword = GetLDAPPassword();
+                bLDAPSettingCheck = objLDAPConn.TestLDAPConnection(txtLDAPName.Text, txtUserName.Text, strPassword, txtDomainName.Text, txtOU.Text);
 
                 //Test the Connection Check
                 if (bLDAPSettingCheck == true)
@@ -189,14 +201,14 @@ namespace Talberen.ralneDor.ApplicationPages
                         Logger.Debug("LDAP connection exists and hence is updated.");
 
                         //Update the Entry
-                        objLDAP.UpdateLDAPConnection(txtLDAPName.Text, txtUserName.Text, txtPassword.Text, txtDomainName.Text, txtOU.Text, strCreatedByLogin, CreatedOn);
+                        objLDAP.UpdateLDAPConnection(txtLDAPName.Text, txtUserName.Text, strPassword, txtDomainName.Text, txtOU.Text, strCreatedByLogin, CreatedOn);
                     }
                     else
                     {
                         Logger.Debug("New LDAP connection saved.");
 
                         //Add entry in Database
-                        objLDAP.AddLDAPConnection(txtLDAPName.Text, txtUserName.Text, txtPassword.Text, txtDomainName.Text, txtOU.Text, strCreatedByLogin, CreatedOn);
+                        objLDAP.AddLDAPConnection(txtLDAPName.Text, txtUserName.Text, strPassword, txtDomainName.Text, txtOU.Text, strCreatedByLogin, CreatedOn);
                     }
 
                     //Print the Sucess message
@@ -314,7 +326,7 @@ namespace Talberen.ralneDor.ApplicationPages
 
             LDAPConnect objLDAPConn = new LDAPConnect();
 
-            bLDAPSettingCheck = objLDAPConn.TestLDAPConnection(txtLDAPName.Text, txtUserName.Text, txtPassword.Text, txtDomainName.Text, txtOU.Text);
+            bLDAPSettingCheck = objLDAPConn.TestLDAPConnection(txtLDAPName.Text, txtUserName.Text, GetLDAPPassword(), txtDomainName.Text, txtOU.Text);
 
             //Test the Connection Check
 
