@@ -271,9 +271,9 @@ namespace Talberen.ralneDor.ApplicationPages
                 DataRow[] rowsUpdate = null;
                 if (dtemail != null && dt != null)
                 {
-                    // One audit entry is written for each row returned after the reset. The user
-                    // and product for that entry are taken from the same position in the snapshot.
-                    for (int i = 0; i < dt.Rows.Count; i++)
+                    // One audit entry is written for each row in the snapshot taken before the
+                    // reset. The user and product for that entry are taken from that snapshot row.
+                    for (int i = 0; i < dtemail.Rows.Count; i++)
                     {
                         string UserName = dtemail.Rows[i]["USERNAME"].ToString();
                         string ProductName = dtemail.Rows[i]["NAME"].ToString();
@@ -410,6 +410,10 @@ namespace Talberen.ralneDor.ApplicationPages
                     Response.End();
                     Logger.Debug("Export log completed.");
                 }
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
