@@ -247,8 +247,8 @@ namespace Talberen.ralneDor.ApplicationPages
                             strPassword = EncryptionHandler.DecryptString(strPassword);
                         }
                         txtUserName.Text = strSAPUserName;
-                        txtPassword.Text = strPassword;
-                        txtPassword.Attributes.Add("value", strPassword);
+                        txtPassword.Text = string.Empty;
+                        txtPassword.Attributes.Add("value", string.Empty);
                         txtLanguage.Text = strLanguage;
                         ddlSAPServer.SelectedValue = iSapServerConfigId.ToString();
                     }
