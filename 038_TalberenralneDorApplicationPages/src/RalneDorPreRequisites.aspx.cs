@@ -44,9 +44,9 @@ namespace Talberen.ralneDor.ApplicationPages
                 SiteCreation siteCreationManager = null;
                 Logger.Debug("Page load started.");
 
-                using (SPWeb site = Web)
+                SPWeb site = Web;
                 {
-                    using (SPSite sitecoll = Site)
+                    SPSite sitecoll = Site;
                     {
                         SiteConfiguration siteConfiguration = null;
                         try
