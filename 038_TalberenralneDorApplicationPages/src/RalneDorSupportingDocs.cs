@@ -116,7 +116,10 @@ namespace Talberen.ralneDor.ApplicationPages
                                 diskFilePath = System.Web.HttpUtility.UrlDecode(diskFilePath);
                             }
                         }
-                        diskFilePath = CommonFunctions.GetQueryString(this.Request.RawUrl, "FileURL=");
+                        if (string.IsNullOrEmpty(diskFilePath))
+                        {
+                            diskFilePath = CommonFunctions.GetQueryString(this.Request.RawUrl, "FileURL=");
+                        }
                         Logger.Debug("strUrl : " + diskFilePath);
                         SPListItem li = oSPWeb.GetListItem(diskFilePath);
 
