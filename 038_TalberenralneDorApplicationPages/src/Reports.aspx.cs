@@ -373,7 +373,10 @@ namespace Talberen.ralneDor.ApplicationPages
 
             dtblSortList = table.Copy();
 
-            dtblSortList.DefaultView.Sort = dtblSortList.Columns[0].ColumnName + " asc";
+            if (dtblSortList.Columns.Count > 0)
+            {
+                dtblSortList.DefaultView.Sort = dtblSortList.Columns[0].ColumnName + " asc";
+            }
 
             return dtblSortList;
         }
