@@ -404,11 +404,11 @@ namespace Talberen.ralneDor.ApplicationPages
         /// <summary>
         /// Variable to store month
         /// </summary>
-        private static int mintSelectedMonth = 0;
+        private int mintSelectedMonth = 0;
         /// <summary>
         /// Days Selected Months array
         /// </summary>
-        private static long[] malngDaysSelectedInMonths = new long[13];
+        private long[] malngDaysSelectedInMonths = new long[13];
         /// <summary>
         /// Variable to store days in each month
         /// </summary>
@@ -426,6 +426,17 @@ namespace Talberen.ralneDor.ApplicationPages
         protected override void OnLoad(EventArgs e)
         {
             Logger.Debug("Page load started.");
+            if (IsPostBack)
+            {
+                if (ViewState["SelectedMonth"] != null)
+                {
+                    mintSelectedMonth = (int)ViewState["SelectedMonth"];
+                }
+                if (ViewState["DaysSelectedInMonths"] != null)
+                {
+                    malngDaysSelectedInMonths = (long[])ViewState["DaysSelectedInMonths"];
+                }
+            }
             Roles objRalnedorRole = null;
             using (SPSite site = new SPSite(SPContext.Current.Web.Url))
             {
@@ -502,7 +513,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         {
                             try
                             {
-                                //Clear Staic variables
+                                //Clear month selection variables
                                 ClearStaticVariables();
 
                                 //Initialize Days
@@ -607,6 +618,17 @@ namespace Talberen.ralneDor.ApplicationPages
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Keeps the month selections of this page between postbacks
+        /// </summary>
+        /// <param name="e">Event argument</param>
+        protected override void OnPreRender(EventArgs e)
+        {
+            ViewState["SelectedMonth"] = mintSelectedMonth;
+            ViewState["DaysSelectedInMonths"] = malngDaysSelectedInMonths;
+            base.OnPreRender(e);
         }
 
         /// <summary>
@@ -1971,7 +1993,7 @@ namespace Talberen.ralneDor.ApplicationPages
         }
 
         /// <summary>
-        /// Function to clear static variables
+        /// Function to clear month selection variables
         /// </summary>
         private void ClearStaticVariables()
         {
