@@ -110,19 +110,32 @@ namespace  Talberen.ralneDor.ApplicationPages
  
         private string mcstrHours = SPResources.GetLocalizedString<string>(Resources.Talberen_Products.ResourceManager.BaseName, () => Resources.Talberen_Products.ServerPolicy_IDS_Hours);
         private string mcstrMinutes = SPResources.GetLocalizedString<string>(Resources.Talberen_Products.ResourceManager.BaseName, () => Resources.Talberen_Products.ServerPolicy_IDS_Minutes);
-        private static int mintSelectedMonth = 0;
+        private int mintSelectedMonth = 0;
         /// <summary>
         /// Thirteen slots, one per entry of lstMonth; mintSelectedMonth indexes it. Each slot is a
         /// bit mask of the chosen days. Slot 0 is special: Save_MonthlyAccess writes only slot 0
         /// when it is set, and DisableExtraDays treats index 0 like a 31-day month.
         /// </summary>
-        private static long[] malngDaysSelectedInMonths = new long[13];
+        private long[] malngDaysSelectedInMonths = new long[13];
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            ViewState["DaysInMonths"] = malngDaysSelectedInMonths;
+            ViewState["SelectedMonth"] = mintSelectedMonth;
+            base.OnPreRender(e);
+        }
 
         #region Page Load
 
         protected override void OnLoad(EventArgs e)
         {
             Logger.Debug("Page load started.");
+
+            if (IsPostBack && ViewState["DaysInMonths"] != null)
+            {
+                malngDaysSelectedInMonths = (long[])ViewState["DaysInMonths"];
+                mintSelectedMonth = (int)ViewState["SelectedMonth"];
+            }
 
 			Roles objRoles = null;
 
@@ -187,7 +200,7 @@ namespace  Talberen.ralneDor.ApplicationPages
                         {
                             try
                             {
-                                // Clears the shared month masks before a fresh page fills them
+                                // Clears the month masks before a fresh page fills them
                                 // from the database.
                                 ClearStaticVariables();
                                 // Must run before PopulateDataByPolicy, which reads masks back
@@ -595,6 +608,10 @@ namespace  Talberen.ralneDor.ApplicationPages
                         }
 
 
+                    }
+                    catch (System.Threading.ThreadAbortException)
+                    {
+                        throw;
                     }
                     catch (Exception theEx)
                     {
