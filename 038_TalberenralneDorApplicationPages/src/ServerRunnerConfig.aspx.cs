@@ -445,6 +445,10 @@ namespace Talberen.ralneDor.ApplicationPages
 
                     lo.End(strProposedRedirect, SPRedirectFlags.Default, Context, string.Empty);
                 }
+                catch (System.Threading.ThreadAbortException)
+                {
+                    throw;
+                }
                 catch (Exception ex)
                 {
                     Logger.Error("Error occured: ", ex);
@@ -585,7 +589,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 query += Convert.ToInt32(systemPost);
 
                 string userId = string.Empty;
-                if (chkSystemPost.Enabled && chkSystemPost.Checked)
+                if (systemPost)
                 {
                     shuttleUsers = new ShuttleUsers();
 
