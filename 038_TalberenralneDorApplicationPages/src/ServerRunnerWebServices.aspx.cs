@@ -382,7 +382,7 @@ namespace Talberen.ralneDor.ApplicationPages
                             this.dgvQSPublishedWebServices.Visible = false;
                             this.lblQuery.Visible = false;
                             objTxPublishedServiceData = objCentralServerRunnerCofig.GetTXPublishedWebServices(strTXServerURL, Web.Url, strCurrentUser,strServiceName);
-                            if (objTxPublishedServiceData.Length == 0)
+                            if (objTxPublishedServiceData == null || objTxPublishedServiceData.Length == 0)
                                 this.lbltxShuttle.Visible = false;
                             this.dgvPublishedWebServices.DataSource = objTxPublishedServiceData;
                             this.dgvPublishedWebServices.DataBind();
@@ -393,7 +393,7 @@ namespace Talberen.ralneDor.ApplicationPages
                             this.dgvQSPublishedWebServices.Visible = true;
                             this.lblQuery.Visible = true;
                             objQsPublishedServiceData = objCentralServerRunnerCofig.GetQsPublishedWebServices(strQSServerURL, Web.Url, strCurrentUser, strServiceName); ;
-                            if (objQsPublishedServiceData.Length == 0)
+                            if (objQsPublishedServiceData == null || objQsPublishedServiceData.Length == 0)
                                 this.lblQuery.Visible = false;
                             this.dgvQSPublishedWebServices.DataSource = objQsPublishedServiceData;
                             this.dgvQSPublishedWebServices.DataBind();
