@@ -90,6 +90,10 @@ namespace Talberen.ralneDor.ApplicationPages
                         string pstrMsg = SPResources.GetLocalizedString<string>(Resources.Talberen_Products.ResourceManager.BaseName, () => Resources.Talberen_Products.sqlSHUTTLEConfig_IDM_CofirmDeleteConfiguration);
                         btnDelete.Attributes.Add("onclick", "javascript:return confirm('" + pstrMsg + "')");
                     }
+                    catch (System.Threading.ThreadAbortException)
+                    {
+                        throw;
+                    }
                     catch (Exception ex)
                     {
                         Logger.Error("Error occured: ", ex);
@@ -150,6 +154,11 @@ namespace Talberen.ralneDor.ApplicationPages
                         lblSQLShuttleIPAddress.Text = txtSQLShuttleIPAddress.Text.Trim();
                         txtSQLSHUTTLEPortAddress.Visible = false;
                         lblSQLSHUTTLEPortAddress.Text = txtSQLSHUTTLEPortAddress.Text.Trim();
+                    }
+                    else
+                    {
+                        lblMsg.Text = SPResources.GetLocalizedString<string>(Resources.Talberen_Products.ResourceManager.BaseName, () => Resources.Talberen_Products.sqlSHUTTLEConfig_IDM_ConnectionTestFailed);
+                        lblMsg.CssClass = "ms-error";
                     }
 
                 }
