@@ -153,7 +153,7 @@ namespace Talberen.ralneDor.ApplicationPages
         /// </summary>
         protected void BindSupportingDocsGrid(string pstrFileUrl)
         {
-            using (SPWeb site = Web)
+            SPWeb site = Web;
             {
                 try
                 {
