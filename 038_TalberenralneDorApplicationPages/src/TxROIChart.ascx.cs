@@ -54,6 +54,12 @@ namespace Talberen.ralneDor.ApplicationPages
                 int daysReducedFromCurrentDateTime = Convert.ToInt32(lastDays);
                 int topNoOfRecords = Convert.ToInt32(topNumber);
 
+                BusinessAccessLayer.Roles objRoles = new BusinessAccessLayer.Roles();
+                if (!objRoles.CheckralneDorSiteAdmin(SPContext.Current.Web))
+                {
+                    return string.Empty;
+                }
+
                 TX_Log objTx = new TX_Log();
                 var dtRoiData = objTx.GetROITable(daysReducedFromCurrentDateTime, xAxisValue, yAxisValue, sapServer, topNoOfRecords);
 
@@ -130,6 +136,10 @@ namespace Talberen.ralneDor.ApplicationPages
                         FillTopNumberDropDown();
                         BindSAPSystem();
 
+                    }
+                    catch (System.Threading.ThreadAbortException)
+                    {
+                        throw;
                     }
                     catch (Exception ex)
                     {
