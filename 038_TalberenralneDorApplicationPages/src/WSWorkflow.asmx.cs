@@ -68,7 +68,7 @@ namespace Talberen.ralneDor.ApplicationPages
                     htData["ralneDorWorkflowOutcome"] = "Rejected";
                 }
                 Logger.Debug("Task status:" + htData["Status"].ToString());
-                htData["ralneDorComments"] = item.File.Properties["Comments"].ToString() + " ; " + pstrComments;
+                htData["ralneDorComments"] = Convert.ToString(item.File.Properties["Comments"]) + " ; " + pstrComments;
                 blnTaskAltered = SPWorkflowTask.AlterTask(li, htData, true);
                 web.AllowUnsafeUpdates = false;
                 Logger.Debug("Exiting...");
@@ -137,7 +137,7 @@ namespace Talberen.ralneDor.ApplicationPages
                     htData["ralneDorWorkflowOutcome"] = "Rejected";
                 }
                 Logger.Debug("Task status:" + htData["Status"].ToString());
-                htData["ralneDorComments"] = item.File.Properties["Comments"].ToString() + " ; " + pstrComments;
+                htData["ralneDorComments"] = Convert.ToString(item.File.Properties["Comments"]) + " ; " + pstrComments;
                 blnTaskAltered = SPWorkflowTask.AlterTask(li, htData, true);
                 web.AllowUnsafeUpdates = false;
                 Logger.Debug("Exiting...");
@@ -211,7 +211,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 htData["Status"] = "In Progress";
                 htData["ralneDorWorkflowOutcome"] = "Approved";
                 htData["PercentComplete"] = 0.5;
-                htData["ralneDorComments"] = item.File.Properties["Comments"].ToString() + " ; " + pstrComments;
+                htData["ralneDorComments"] = Convert.ToString(item.File.Properties["Comments"]) + " ; " + pstrComments;
                 blnTaskAltered = SPWorkflowTask.AlterTask(li, htData, true);
                 Logger.Debug("Task status:" + htData["Status"].ToString());
                 web.AllowUnsafeUpdates = false;
@@ -271,7 +271,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 htData["ralneDorWorkflowOutcome"] = "Completed";
                 htData["PercentComplete"] = 1;
 
-                htData["ralneDorComments"] = item.File.Properties["Comments"].ToString() + " ; " + pstrComments;
+                htData["ralneDorComments"] = Convert.ToString(item.File.Properties["Comments"]) + " ; " + pstrComments;
                 blnTaskAltered = SPWorkflowTask.AlterTask(li, htData, true);
                 Logger.Debug("Task status:" + htData["Status"].ToString());
                 web.AllowUnsafeUpdates = false;
@@ -331,7 +331,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 Hashtable htData = new Hashtable();
                 htData["Status"] = "Reassigned";
                 htData["AssignedTo"] = id;
-                htData["ralneDorComments"] = item.File.Properties["Comments"].ToString() + " ; " + pstrComments;
+                htData["ralneDorComments"] = Convert.ToString(item.File.Properties["Comments"]) + " ; " + pstrComments;
                 Logger.Debug("Task status:" + htData["Status"].ToString());
                 blnTaskAltered = SPWorkflowTask.AlterTask(li, htData, true);
                 web.AllowUnsafeUpdates = false;
@@ -375,6 +375,17 @@ namespace Talberen.ralneDor.ApplicationPages
             SPWeb web = null;
             try
             {
+                // The caller must be able to open the file. Edit rights are not asked for: while a
+                // CENTRAL workflow runs, the item grants its author and reviewer Reader only, and
+                // the update below runs elevated for that reason.
+                using (SPSite userSite = new SPSite(pstrSiteURL))
+                using (SPWeb userWeb = userSite.OpenWeb(SPCommonFunctions.GetSiteNameFromSiteURL(pstrSiteURL)))
+                {
+                    if (!userWeb.GetListItem(strFileURL).DoesUserHavePermissions(SPBasePermissions.ViewListItems))
+                    {
+                        throw new UnauthorizedAccessException();
+                    }
+                }
                 SPSecurity.RunWithElevatedPrivileges(delegate()
                     {
                         blnTaskAltered = false;
