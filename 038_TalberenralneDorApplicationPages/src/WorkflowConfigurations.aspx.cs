@@ -451,6 +451,10 @@ namespace Talberen.ralneDor.ApplicationPages
                             btnUrlDelete.Attributes.Add("onclick", "javascript:return confirm('" + message_delete + "')");
                         }
                     }
+                    catch (System.Threading.ThreadAbortException)
+                    {
+                        throw;
+                    }
                     catch (Exception ex)
                     {
                         Logger.Error("Error occured: ", ex);
