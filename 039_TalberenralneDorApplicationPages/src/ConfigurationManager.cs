@@ -123,10 +123,12 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 if (drConfigDetails["Key"].ToString().Equals("TxRunCompletedDocLib") || drConfigDetails["Key"].ToString().Equals("QsDataDocLib"))
                 {
                     string strDocUrl = drConfigDetails["Value"].ToString();
-                    // The result is dereferenced without a null check, so a stored URL whose
-                    // library no longer exists fails the whole call.
+                    // A stored library ID whose library no longer exists is left as it is.
                     Microsoft.SharePoint.SPList targetEntityDocLibrary = SPCommonFunctions.GetDocumentLibraryIfExist(pstrSiteurl, strDocUrl);
-                    drConfigDetails["Value"] = targetEntityDocLibrary.Title;
+                    if (targetEntityDocLibrary != null)
+                    {
+                        drConfigDetails["Value"] = targetEntityDocLibrary.Title;
+                    }
                 }
 
             }
