@@ -281,10 +281,10 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             {
                 objSPListItem = objSPListItemCollection[i];
                 strItemRelativeURL = objSPListItem.Url;
-                // The tick count is inserted before the extension so that files with the same name
+                // A unique suffix is inserted before the extension so that files with the same name
                 // in different folders or libraries do not overwrite each other in Temp. For
-                // example, "a.xml" becomes "a638…123.xml".
-                strItemNameLocal = Path.Combine(strTempFolderPath, Path.GetFileNameWithoutExtension(strItemRelativeURL) + DateTime.Now.Ticks.ToString() + Path.GetExtension(strItemRelativeURL));
+                // example, "a.xml" becomes "a<suffix>.xml".
+                strItemNameLocal = Path.Combine(strTempFolderPath, Path.GetFileNameWithoutExtension(strItemRelativeURL) + Guid.NewGuid().ToString("N") + Path.GetExtension(strItemRelativeURL));
                 Logger.Debug("Item Relative url " + strItemRelativeURL + "item name local" + strItemNameLocal);
                 // The entry name is the Base64 of the relative URL, so restore can find the entry
                 // again from the "Url" column. Hashtable.Add throws if the same URL is added
@@ -644,6 +644,8 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                         {
                             CommonFunctions.CopyStream(tempStream, fileToUpload, false);
                         }
+                        // Both writes leave the buffer at its end; it is uploaded from the start.
+                        fileToUpload.Position = 0;
 
                         // The folder is everything before the last "/". For example, "<web>/Data
                         // Files/Sub/a.xml" gives "<web>/Data Files/Sub".
@@ -672,20 +674,22 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                         {
                             objSPUserModifiedBy = objSPUserCreatedBy;
                         }
-                        if (objSPUserCreatedBy != null)
+                        if (objSPUserCreatedBy != null && !spFile.Exists)
                         {
                             Logger.Debug("User Created is not null.");
-                            // With a known creator, the original author and editor are set but
-                            // both timestamps are set to now. This overload has no overwrite flag.
+                            // With a known creator, a new file gets the original author and editor
+                            // but both timestamps are set to now. This overload has no overwrite
+                            // flag, so an existing file (overwrite allowed) is uploaded below.
                             spFile = objFolderURLPicked.Files.Add(strFileUrl, fileToUpload, objSPUserCreatedBy, objSPUserModifiedBy, DateTime.Now, DateTime.Now);
                         }
                         else
                         {
-                            // Without a resolvable creator, the file is uploaded with overwrite as
-                            // the running account, and the log records which user stood in for the
-                            // missing one.
+                            // Otherwise the file is uploaded with overwrite as the running account,
+                            // and without a resolvable creator the log records which user stood in
+                            // for the missing one.
                             spFile = objFolderURLPicked.Files.Add(strFileUrl, fileToUpload, true);
-                            objBackupRestoreConfiguration.StringBuilderLog.AppendLine(string.Format(SPResources.GetLocalizedString<string>(Talberen_Settings.ResourceManager.BaseName, () => (Talberen_Settings.BackupRestoreLog_IDM_CreateByNotFound), puintLcid), SPCommonFunctions.GetLoggedInUser(strTempSiteUrl), strDocCreatedBy));
+                            if (objSPUserCreatedBy == null)
+                                objBackupRestoreConfiguration.StringBuilderLog.AppendLine(string.Format(SPResources.GetLocalizedString<string>(Talberen_Settings.ResourceManager.BaseName, () => (Talberen_Settings.BackupRestoreLog_IDM_CreateByNotFound), puintLcid), SPCommonFunctions.GetLoggedInUser(strTempSiteUrl), strDocCreatedBy));
                         }
                         Logger.Debug("File Uploaded successfully.");
                         // A failed checkout is ignored, because the file may already be checked
