@@ -166,6 +166,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                         // The name is reset on each pass so an error message never carries the
                         // previous policy's name.
                         strPolicyname = string.Empty;
+                        XPathNavigator objPolicyNavigator = objXPathNavigator.Clone();
                         try
                         {
                             if (objXPathNavigator.NodeType == XPathNodeType.Element)
@@ -221,6 +222,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                         {
                             Logger.Error("Error occured: ", objEx);
                             objBackupRestoreConfiguration.StringBuilderLog.AppendLine(String.Format(SPResources.GetLocalizedString<string>(Resources.Talberen_Settings.ResourceManager.BaseName, () => Resources.Talberen_Settings.BackupRestoreLog_IDM_ErrorWhileRestoringPolicy, uintLCID), strPolicyname, string.Empty, objEx.Message));
+                            objXPathNavigator.MoveTo(objPolicyNavigator);
                         }
                     } while (objXPathNavigator.MoveToNext());
                     objBackupRestoreConfiguration.StringBuilderLog.AppendLine(String.Format(SPResources.GetLocalizedString<string>(Resources.Talberen_Settings.ResourceManager.BaseName, () => Resources.Talberen_Settings.BackupRestoreLog_IDM_RestoreCompleted, uintLCID), this.Operation));
