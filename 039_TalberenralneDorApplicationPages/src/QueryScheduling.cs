@@ -840,7 +840,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                         // Store the query data file url in case of sql and sp
                         if (pstrDestinationType == "SQL" || pstrDestinationType == "SharePoint List")
                         {
-                            if (pdtblLogDetails.Columns.Contains("QueryFileName"))
+                            if (pdtblLogDetails.Columns.Contains("OutputFileName"))
                             {
                                 pstrQueryDataFileUrl = dr["OutputFileName"].ToString();
                             }
