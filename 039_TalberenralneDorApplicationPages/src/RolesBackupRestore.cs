@@ -337,7 +337,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                                     // An indexer lookup throws if the group is missing. The catch
                                     // below then skips the assignment but still tries to add
                                     // members.
-                                    group = web.Groups[pstrGroupName];
+                                    group = web.SiteGroups[pstrGroupName];
                                     roleAssignment = new SPRoleAssignment(group);
                                     roleDefinition = web.RoleDefinitions[pstrRoleDefinition];
                                     roleAssignment.RoleDefinitionBindings.Add(roleDefinition);
@@ -352,7 +352,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                                     // unsafe-updates flag, so it has to be set and reset on its
                                     // own.
                                     site.RootWeb.AllowUnsafeUpdates = true;
-                                    group = site.RootWeb.Groups[pstrGroupName];
+                                    group = site.RootWeb.SiteGroups[pstrGroupName];
                                     roleAssignment = new SPRoleAssignment(group);
                                     roleDefinition = site.RootWeb.RoleDefinitions[pstrRoleDefinition];
                                     roleAssignment.RoleDefinitionBindings.Add(roleDefinition);
@@ -362,12 +362,13 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                                     site.RootWeb.AllowUnsafeUpdates = false;
                                 }
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
                                 // Any failure in the assignment, not only a missing group, lands
-                                // here. It is logged only at debug level, and member restore
+                                // here. It is written to the restore log, and member restore
                                 // continues.
-                                Logger.Debug("Assuming group does not exist.");
+                                Logger.Error("Error occured: ", ex);
+                                objBackupRestoreConfiguration.StringBuilderLog.AppendLine(string.Format(SPResources.GetLocalizedString<string>(Talberen_Settings.ResourceManager.BaseName, () => Talberen_Settings.BackupRestoreLog_IDM_ErrorWhileRestoringRole, puintLcid), pstrGroupName, pstrRoleDefinition, ex.Message));
                                 web.AllowUnsafeUpdates = true;
                                 web.Update();
                             }
@@ -383,7 +384,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                                         // The group is fetched again for each member so that a
                                         // missing group fails only that row, inside the per-row
                                         // catch.
-                                        var group = web.Groups[pstrGroupName];                                        
+                                        var group = web.SiteGroups[pstrGroupName];                                        
                                         // EnsureUser can return null for an account that cannot be
                                         // resolved. That member is skipped without a log entry.
                                         var user = SPCommonFunctions.EnsureUser(dr[UserName].ToString(), pstrSiteUrl);
