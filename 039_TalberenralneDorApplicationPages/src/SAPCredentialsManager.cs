@@ -453,8 +453,8 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             // value throws FormatException.
             dtrWork["SNCMode"] = Convert.ToBoolean(dtrSAPServer["SNCMode"].ToString());
             dtrWork["SNCPartnerName"] = dtrSAPServer["SNCPartnerName"].ToString();
-            // SNCLib is filled from the partner name column, not from a separate library column.
-            dtrWork["SNCLib"] = dtrSAPServer["SNCPartnerName"].ToString();
+            // SNCLib is filled from its own library column.
+            dtrWork["SNCLib"] = dtrSAPServer["SNCLib"].ToString();
             dtrWork["SNCMyName"] = dtrSAPServer["SNCMyName"].ToString();
             dtrWork["SNCQop"] = dtrSAPServer["SNCQop"].ToString();
             dtrWork["EPLogonUsing"] = dtrSAPServer["EPLogonUsing"].ToString();
