@@ -255,9 +255,10 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 string documentLibURL = CommonFunctions.CombineUrl(pstrSiteURL, "RunCompletedDataFiles");
 
                 list = SPCommonFunctions.GetListByURL(pstrSiteURL, documentLibURL);
-                // This line dereferences the list with no null check, so a missing default library
-                // throws here instead of returning an empty URL.
-                pstrDocLibID = list.ID.ToString();
+                // The ID is written back only when the default library was found, so a missing
+                // default library leads to an empty URL.
+                if (list != null)
+                    pstrDocLibID = list.ID.ToString();
             }
             // The result is the site URL joined with the library's root folder URL, or an empty
             // string when no library was found.
