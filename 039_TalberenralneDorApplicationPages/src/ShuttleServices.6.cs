@@ -110,7 +110,8 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                                 blnIsApplicable = true;
                             }
                         }
-                        else if (objCurTime.Subtract(objFromTime) >= xTimeSpan && objToTime.Subtract(objCurTime) >= xTimeSpan)
+                        else if ((objFromTime < objToTime && objCurTime.Subtract(objFromTime) >= xTimeSpan && objToTime.Subtract(objCurTime) >= xTimeSpan)
+                            || (objFromTime > objToTime && (objCurTime.Subtract(objFromTime) >= xTimeSpan || objToTime.Subtract(objCurTime) >= xTimeSpan)))
                         {
                             blnIsApplicable = true;
                         }
@@ -229,7 +230,8 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                                 blnIsApplicable = true;
                             }
                         }
-                        else if (objCurTime.Subtract(objFromTime) >= xTimeSpan && objToTime.Subtract(objCurTime) >= xTimeSpan)
+                        else if ((objFromTime < objToTime && objCurTime.Subtract(objFromTime) >= xTimeSpan && objToTime.Subtract(objCurTime) >= xTimeSpan)
+                            || (objFromTime > objToTime && (objCurTime.Subtract(objFromTime) >= xTimeSpan || objToTime.Subtract(objCurTime) >= xTimeSpan)))
                         {
                             blnIsApplicable = true;
                         }
