@@ -54,6 +54,12 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
             // FindOne takes only the first group matching the cn anywhere under the target OU.
             SearchResult objRESME = objSearchME.FindOne();
+            if (objRESME == null)
+            {
+                Logger.Debug("Group not found: " + strGroupName);
+                Logger.Debug("Exiting...");
+                return;
+            }
             DirectoryEntry objEntryME = objRESME.GetDirectoryEntry();
             // The ADSI "Members" call returns the group's direct members as COM objects. Each one
             // is wrapped in a DirectoryEntry below.
@@ -187,6 +193,12 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             objSearchME.SearchScope = SearchScope.Subtree;
 
             SearchResult objRESME = objSearchME.FindOne();
+            if (objRESME == null)
+            {
+                Logger.Debug("Group not found: " + strGroupName);
+                Logger.Debug("Exiting...");
+                return;
+            }
             DirectoryEntry objEntryME = objRESME.GetDirectoryEntry();
             object members = objEntryME.Invoke("Members");
             IEnumerable collection = (IEnumerable)members;
