@@ -471,6 +471,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             for (; intStart >= 0; intStart--)
             {
                 DataRow dRow = pdtblPolicies.Rows[Convert.ToInt32(pobjDaysAllowed[intStart])];
+                blnIsTranactionRestricted = blnCheckDisAllowed;
                 intTransactionPerJob = Convert.ToInt32(dRow["TRANSACTIONPERJOB"]);
                 if (blnCheckDisAllowed)
                 {
@@ -721,11 +722,11 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     pstrSapTablesUsedinQuery = pstrSapTablesUsedinQuery.ToUpper().Trim();
                     string[] arrTablesAllowed = pstrTablesListedInPolicy.Split(new Char[] { ';' });
                     string[] arrTablesUsed = pstrSapTablesUsedinQuery.Split(new Char[] { ',' });
-                    // The flag is recomputed from scratch for each policy, so in allow mode the
-                    // value kept is the one from the policy examined last that was not skipped by
-                    // a break.
-                    blnIsTableRestricted = CheckTableAllowed(arrTablesUsed, arrTablesAllowed, ref pstrTableListed);
-                    if (blnIsTableRestricted == !blnCheckDisAllowed)
+                    // The result is computed for each policy. In allow mode, once any policy
+                    // allows all used tables, the flag stays set.
+                    bool blnIsAllowedByPolicy = CheckTableAllowed(arrTablesUsed, arrTablesAllowed, ref pstrTableListed);
+                    blnIsTableRestricted = blnIsAllowedByPolicy || (!blnCheckDisAllowed && blnIsTableRestricted);
+                    if (blnIsAllowedByPolicy == !blnCheckDisAllowed)
                     {
                         // In disallow mode the first policy that gives the match result stops the
                         // loop, so its outcome is final.
