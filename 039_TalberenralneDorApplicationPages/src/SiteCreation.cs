@@ -431,9 +431,9 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                       }
                       else
                       {
-                          // The SPSite returned by objWeb.Site belongs to objWeb and is disposed
-                          // here by the using block while objWeb still holds it.
-                          using (SPSite rootSiteContext = objWeb.Site)
+                          // The SPSite returned by objWeb.Site belongs to objWeb and is left for
+                          // objWeb to release.
+                          SPSite rootSiteContext = objWeb.Site;
                           {
                               Logger.Debug("Site is not with unique role definitions..so creating role definitions on site collection");
                               RoleDefinition.CreateRoleDefinitions(rootSiteContext.RootWeb.Url);
@@ -451,7 +451,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                       }
                       else
                       {
-                          using (SPSite rootSiteContext = objWeb.Site)
+                          SPSite rootSiteContext = objWeb.Site;
                           {
                               Logger.Debug("Site has inherited role assignments..So creating groups on site collection");
                               RALNEDORSPGroups.CreateSPGroups(rootSiteContext.RootWeb.Url);
