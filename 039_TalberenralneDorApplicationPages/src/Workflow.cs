@@ -260,7 +260,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                                     drTasks["ows_Priority"] = string.Empty;
                                     drTasks["ows_Status"] = dr["AssignmentStatus"];
                                     drTasks["ows_UniqueId"] = dr["AssignmentId"];
-                                    drTasks["ows_WorkflowLink"] = CommonFunctions.CombineUrl(pstrSiteURL, dr["TaskItemTitle"].ToString());
+                                    drTasks["ows_WorkflowLink"] = dr["ItemCompletionUrl"].ToString();
                                     pdtbl.Rows.Add(drTasks);
                                 }
                             }
