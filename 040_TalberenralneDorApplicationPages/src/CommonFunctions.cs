@@ -430,13 +430,13 @@ namespace Talberen.ralneDor.ApplicationPages.Common
 
             // This truncates toward zero. Days are included because TotalHours is used.
             int inputHours = (int)input.TotalHours;
-            // More than 45 minutes on the input adds an hour. The minutes are then dropped by the
-            // check below.
-            if (input.Minutes > 45)
+            // More than 45 minutes after seconds rounding adds an hour. The minutes are then
+            // dropped by the check below.
+            if (finalMinutes > 45)
                 inputHours++;
 
             // More than 45 minutes after seconds rounding drops the minutes. For 1:45:40, rounding
-            // gives 46 minutes, the hour stays 1 (input minutes are 45), and the result is 1:00.
+            // gives 46 minutes, the hour goes to 2, and the result is 2:00.
             // For 1:50:00, the hour goes to 2 and the result is 2:00.
             int totalMinutes = finalMinutes > 45 ? inputHours * 60 : inputHours * 60 + finalMinutes;
 
