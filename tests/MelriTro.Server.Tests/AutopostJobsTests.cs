@@ -73,8 +73,9 @@ namespace MelriTro.Server.Tests
                     + "\"FormDescription\":\"Acme\",\"SolutionName\":\"Vendor upload\",\"isNewDataItem\":true,\"Title\":\"Vendor 1000\",\"SupportingFiles\":[]}");
                 using (var db = finx.Db())
                     item = db.FR_FileInfo_DataFiles.Single().DataFileID;
-                Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"Autopost\",\"MetaData\":\"<Plugin Name='Autopost' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins.AutopostPlugin' />\"}");
-                string procDef = Deployed(finx, library, solution, Solution.Replace("Name='Rename' Tag='2' Type='Action' PlugInName='Rename'", "Name='Autopost' Tag='2' Type='Action' PlugInName='Autopost' Participant='Originator'"));
+                // The action deferred (its plug-in allows async, the activity isn't Sync), so the process still waits for the job when it runs.
+                Call(finx, HttpMethod.Post, "api/v1/wf/Plugins", "{\"Name\":\"Autopost\",\"MetaData\":\"<Plugin Name='Autopost' Assembly='MelriTro.Plugins' Class='MelriTro.Plugins.AutopostPlugin' ASyncAllowed='true' />\"}");
+                string procDef = Deployed(finx, library, solution, Solution.Replace("Name='Rename' Tag='2' Type='Action' PlugInName='Rename' " + Activity, "Name='Autopost' Tag='2' Type='Action' PlugInName='Autopost' Participant='Originator' " + Activity.Replace("Sync='true'", "Sync='false'")));
                 Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + item + "\",\"ItemTitle\":\"Vendor 1000\"}").Content.ReadAsStringAsync().Result);
                 ActionJobRun(finx);
                 SchedulerJobDetails job;
