@@ -392,7 +392,7 @@ namespace MelriTro.WF.Services
                             if (schemaDoc == null)
                             {
                                 schemaDoc = new XmlDocument();
-                                schemaDoc.Load(Path.Combine(tmpDir, sampleDataFile));
+                                schemaDoc.Load(CombineInsideFolder(tmpDir, sampleDataFile));
                                 nsmgr = Utils.LoadXmlNamespace(schemaDoc);
                             }
 
@@ -648,7 +648,7 @@ namespace MelriTro.WF.Services
                 if (manifestNode == null)
                 {
                     // Could this be a first-pass for _GETGROUP_?
-                    string sampleDataFileContents = Utils.ReadFile(Path.Combine(tmpDir, sampleDataFile));
+                    string sampleDataFileContents = Utils.ReadFile(CombineInsideFolder(tmpDir, sampleDataFile));
                     XmlDocument sampleDataDoc = new XmlDocument();
                     sampleDataDoc.LoadXml(sampleDataFileContents);
                     XmlNamespaceManager sampleDataMgr = Utils.LoadXmlNamespace(sampleDataDoc);
@@ -1107,7 +1107,7 @@ namespace MelriTro.WF.Services
         /// </summary>
         private void ProcessSampleFile(string theSampleDataFile)
         {
-            string sampleDataFileContent = Utils.ReadFile(Path.Combine(tmpDir, this.sampleDataFile));
+            string sampleDataFileContent = Utils.ReadFile(CombineInsideFolder(tmpDir, this.sampleDataFile));
             int insertPos = sampleDataFileContent.IndexOf(">");
             if (insertPos != -1)
             {
