@@ -899,7 +899,7 @@ namespace MelriTro.WF
 
                                 logger.LogInformation("BRANCH: Display is 3.");
 
-                                if (theContext.ProcessModel.Status == WFProcessState.Running)
+                                if (theContext.ProcessModel != null && theContext.ProcessModel.Status == WFProcessState.Running)
                                 {
                                     logger.LogInformation("BRANCH: Process is running.");
 
@@ -956,6 +956,10 @@ namespace MelriTro.WF
 
                                         sw.WriteLine("\"&nbsp;\";");
                                     }
+                                }
+                                else
+                                {
+                                    sw.WriteLine("\"&nbsp;\";");
                                 }
                                 break;
                         }
