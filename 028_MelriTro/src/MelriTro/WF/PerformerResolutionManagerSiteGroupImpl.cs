@@ -583,7 +583,7 @@ namespace MelriTro.WF
                             logger.LogDebug("Swimlane: {0}", thePerformerDef.Name);
                             logger.LogDebug("Process ID: {0}", theProcess.ID);
                             logger.LogDebug("Key: {0}", theUsername);
-                            IEnumerable<WFPerformerModel> performersEnumerable = performerService.QueryByPerformerNameAndKey(thePerformerDef.RoleID, theUsername, theProcess.ID);
+                            IEnumerable<WFPerformerModel> performersEnumerable = performerService.QueryByPerformerNameAndKey(thePerformerDef.Name, theUsername, theProcess.ID);
 
                             if (performersEnumerable == null || performersEnumerable.Count() == 0)
                             {
