@@ -591,13 +591,12 @@ namespace MelriTro.Workflow.Services
                         int dataType = int.Parse(((JValue)token["dataType"]).Value.ToString());
                         string tempType = ((MelriTro.SharedInfra.Enums.ComposerDataType)dataType).ToString();
                         assignmentProperties.Add(((JValue)token["RuntimeId"]).Value.ToString(), MelriTro.SharedInfra.CommonFunctions.CommonFunctions.TypeNameTOSystemType(tempType));
-                        // The precision of a decimal comes from the text length of the sample
-                        // value, minus one, with scale 2. For example, "12345" gives (4,2). Values
-                        // of length 1 fall back to the plain type.
+                        // A decimal uses the maximum SQL Server precision, with scale 2, so row
+                        // values of any length fit. Values of length 1 fall back to the plain type.
                         var size = ((JValue)token["value"]).Value.ToString().Length;
                         if (string.Equals(tempType, "decimal", StringComparison.InvariantCultureIgnoreCase) && size > 1)
                         {
-                            withclause = withclause + " " + QuoteIdentifier(((JValue)token["RuntimeId"]).Value.ToString()) + " " + CommonFunctions.SystemTypeToDbType(tempType) + "(" + (size - 1) + ",2),";
+                            withclause = withclause + " " + QuoteIdentifier(((JValue)token["RuntimeId"]).Value.ToString()) + " " + CommonFunctions.SystemTypeToDbType(tempType) + "(38,2),";
                         }
                         else
                             withclause = withclause + " " + QuoteIdentifier(((JValue)token["RuntimeId"]).Value.ToString()) + " " + CommonFunctions.SystemTypeToDbType(tempType) + ",";
