@@ -136,9 +136,9 @@ namespace MelriTro.WF
 
                                     try
                                     {
-                                        object fieldOrVariableValue = theFileProperties[argument];
-                                        var fieldOrVariable = theFileProperties[argument];
-                                        var fieldOrVariableType = fieldOrVariable.Type;
+                                        object fieldOrVariableValue = theFileProperties?[argument];
+                                        var fieldOrVariable = theFileProperties?[argument];
+                                        var fieldOrVariableType = fieldOrVariable?.Type;
 
                                         if (fieldOrVariableValue == null ||
                                             (fieldOrVariableValue.GetType() == typeof(string) && ((string)fieldOrVariableValue).Length == 0))
