@@ -37,7 +37,7 @@ namespace MelriTro.Workflow.Shared {
 			if (theConfigurationContext != null) {
 				globalConfiguration = this.globalConfigurationFactory.GetGlobalConfiguration(theConfigurationContext.TenantId);
 			} else {
-				globalConfiguration = this.globalConfigurationFactory.GetGlobalConfiguration(theConfigurationContext.TenantId);
+				globalConfiguration = this.globalConfigurationFactory.GetGlobalConfiguration(default);
 			}
 
 			// GetTtl reads the globalConfiguration field, not its argument, so the field must be
@@ -262,7 +262,7 @@ namespace MelriTro.Workflow.Shared {
 				if (configurationContext != null) {
 					globalConfiguration = globalConfigurationFactory.GetGlobalConfiguration(configurationContext.TenantId);
 				} else {
-					globalConfiguration = globalConfigurationFactory.GetGlobalConfiguration(configurationContext.TenantId);
+					globalConfiguration = globalConfigurationFactory.GetGlobalConfiguration(default);
 				}
 			}
 		}
