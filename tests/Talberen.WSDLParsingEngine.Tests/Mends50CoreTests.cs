@@ -1,0 +1,44 @@
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Talberen.WSDLParsingEngine;
+using Xunit;
+
+/// <summary>
+/// Issue 50's mends of the WSDL parser (032).
+/// </summary>
+public class Mends50CoreTests
+{
+    [Fact]
+    public void AWsdlInTheDefaultNamespaceGivesItsFields()
+    {
+        const string wsdl = @"<definitions xmlns='http://schemas.xmlsoap.org/wsdl/' xmlns:soap='http://schemas.xmlsoap.org/wsdl/soap/'
+    xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:tns='urn:quotes' targetNamespace='urn:quotes'>
+  <types>
+    <xsd:schema targetNamespace='urn:quotes' elementFormDefault='qualified'>
+      <xsd:element name='GetQuote'><xsd:complexType><xsd:sequence><xsd:element name='Symbol' type='xsd:string' /></xsd:sequence></xsd:complexType></xsd:element>
+      <xsd:element name='GetQuoteResponse'><xsd:complexType><xsd:sequence><xsd:element name='Price' type='xsd:decimal' /></xsd:sequence></xsd:complexType></xsd:element>
+    </xsd:schema>
+  </types>
+  <message name='GetQuoteIn'><part name='parameters' element='tns:GetQuote' /></message>
+  <message name='GetQuoteOut'><part name='parameters' element='tns:GetQuoteResponse' /></message>
+  <portType name='QuotesPort'>
+    <operation name='GetQuote'><input message='tns:GetQuoteIn' /><output message='tns:GetQuoteOut' /></operation>
+  </portType>
+  <binding name='QuotesSoap' type='tns:QuotesPort'>
+    <soap:binding transport='http://schemas.xmlsoap.org/soap/http' style='document' />
+    <operation name='GetQuote'><soap:operation soapAction='urn:quotes/GetQuote' />
+      <input><soap:body use='literal' /></input><output><soap:body use='literal' /></output></operation>
+  </binding>
+</definitions>";
+        string path = Path.GetTempFileName();
+        File.WriteAllText(path, wsdl);
+        var doc = new XmlDocument();
+        doc.Load(path);
+        var parser = new WSDLParser(doc, false);
+
+        Assert.Equal(new[] { "GetQuote" }, parser.GetWSDLOperations());
+        Assert.Equal(new[] { "Symbol Input", "Price Output" }, parser.ParseWSDL("GetQuote").Select(f => $"{f.ElementName} {f.ElementScope}"));
+        File.Delete(path);
+    }
+}
