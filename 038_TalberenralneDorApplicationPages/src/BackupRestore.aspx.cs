@@ -241,6 +241,10 @@ namespace Talberen.ralneDor.ApplicationPages
                 }
 
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (SecurityException ex)
             {
                 Logger.Error("Error occured: ", ex);
