@@ -251,6 +251,10 @@ namespace Talberen.ralneDor.ApplicationPages
                             Logger.Debug("Page load ended.");
                         }
                     }
+                    catch (System.Threading.ThreadAbortException)
+                    {
+                        throw;
+                    }
                     catch (Exception ex)
                     {
                         // The exception message is passed into the error page URL for display.
