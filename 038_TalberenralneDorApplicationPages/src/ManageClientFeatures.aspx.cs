@@ -103,6 +103,10 @@ namespace Talberen.ralneDor.ApplicationPages
                             _SiteConfiguration = null;
                         }
                     }
+                    catch (System.Threading.ThreadAbortException)
+                    {
+                        throw;
+                    }
                     catch (Exception ex)
                     {
                         Logger.Error("Error in Page Load.", ex);
