@@ -131,6 +131,10 @@ namespace Talberen.ralneDor.ApplicationPages
 
                     }
 
+                    catch (System.Threading.ThreadAbortException)
+                    {
+                        throw;
+                    }
                     catch (Exception ex)
                     {
                         Logger.Error("Error occured: ", ex);
