@@ -85,6 +85,10 @@ namespace Talberen.ralneDor.ApplicationPages
 
                         Logger.Debug("Page load ended.");
                     }
+                    catch (System.Threading.ThreadAbortException)
+                    {
+                        throw;
+                    }
                     catch (Exception ex)
                     {
                         Logger.Error("Error in Page Load.", ex);
