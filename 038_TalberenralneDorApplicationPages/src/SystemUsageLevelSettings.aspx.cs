@@ -141,6 +141,10 @@ namespace Talberen.ralneDor.ApplicationPages
                         }
                     }
                 }
+                catch (System.Threading.ThreadAbortException)
+                {
+                    throw;
+                }
                 catch (Exception ex)
                 {
                     Logger.Error("Error occured: ", ex);
