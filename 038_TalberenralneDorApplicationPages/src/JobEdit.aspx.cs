@@ -133,8 +133,14 @@ namespace Talberen.ralneDor.ApplicationPages
             {
                 base.OnInit(e);
                 this.schedulePanel.Controls.Clear();
-                this.scheduleControl = (SPScheduleControl)this.LoadControl("ScheduleControls/" + scheduleTypeList.SelectedItem.Value + "Control.ascx");
+                // At Init the list's posted value is not loaded yet, so the posted choice is read
+                // from the form when it matches an item, and the current selection is used otherwise.
+                ListItem postedType = scheduleTypeList.Items.FindByValue(Request.Form[scheduleTypeList.UniqueID]);
+                this.scheduleControl = (SPScheduleControl)this.LoadControl("ScheduleControls/" + (postedType != null ? postedType.Value : scheduleTypeList.SelectedItem.Value) + "Control.ascx");
                 scheduleControl.IsEditMode = true;
+                // View state is off because the control may be of a different type from the one on
+                // the previous request.
+                scheduleControl.EnableViewState = false;
 
                 this.schedulePanel.Controls.Add(this.scheduleControl);
             }
@@ -202,9 +208,10 @@ namespace Talberen.ralneDor.ApplicationPages
                     {
                         SetJobEditUI();
                     }
-                    else
+                    else if (scheduleControl == null)
                     {
-                        //During postback this part must load and do not loese controls during postback.
+                        //During postback this part loads the control only when OnInit did not, so the
+                        //control that received the posted data is kept.
                         scheduleControl = (SPScheduleControl)this.LoadControl("ScheduleControls/" + scheduleTypeList.SelectedValue + "Control.ascx");
 
                         this.schedulePanel.Controls.Clear();
