@@ -475,8 +475,14 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             var LdapSearchQuery = string.Format("(&(objectCategory=group)(cn= " + EscapeLdapFilterValue(groupname) + "))");
             var dEntry = new DirectoryEntry("LDAP://" + strServerName + "/DC=" + strDomainName + "," + strTargetOU, strUser, strPass, AuthenticationTypes.Secure);
             var dSearcher = new DirectorySearcher(dEntry) { Filter = LdapSearchQuery, SearchScope = SearchScope.Subtree };
-            // FindOne returns null when no group matches, and the next line then throws.
+            // FindOne returns null when no group matches; that group adds no reviewers.
             SearchResult sResults = dSearcher.FindOne();
+            if (sResults == null)
+            {
+                Logger.Debug("Group not found: " + strGroupName);
+                Logger.Debug("Exiting...");
+                return;
+            }
             DirectoryEntry entry = sResults.GetDirectoryEntry();
 
             var userName = string.Empty;
