@@ -260,6 +260,8 @@ namespace Talberen.ralneDor.ApplicationPages
                             try
                             {
                                 CommonFunctions.CopyStream(zipStream, memStreamTemplateXML, false);
+                                // The copy leaves the buffer at its end; it is uploaded from the start.
+                                memStreamTemplateXML.Position = 0;
 
                                 strFolderURL = fileName.Remove(fileName.LastIndexOf("/"));
                                 string strFileName = Path.GetFileName(strFolderURL);
