@@ -100,9 +100,9 @@ namespace MelriTro.FR.Services
                             key: ((JValue)data["RuntimeId"]).Value.ToString(),
                             value: SharedInfra.CommonFunctions.CommonFunctions.TypeNameTOSystemType(typeString));
 
-                        // The SQL precision comes from the character length of the sample value.
-                        // For example, "12.34" has length 5 and gives decimal(4,2). A value of
-                        // length 1 or 0 falls through to the plain type with no precision.
+                        // A decimal uses the maximum SQL Server precision, with scale fixed at 2,
+                        // so values of any length fit. A value of length 1 or 0 falls through to
+                        // the plain type with no precision.
                         var lenght = ((JValue)data["value"]).Value.ToString().Length;
                         // Square brackets inside the RuntimeId are doubled, so the name stays one
                         // quoted identifier within the custom column list.
@@ -112,7 +112,7 @@ namespace MelriTro.FR.Services
                             customFields = customFields + " "
                                 + columnName
                                 + " " + SharedInfra.CommonFunctions.CommonFunctions.SystemTypeToDbType(typeString)
-                                + "(" + (lenght - 1).ToString() + ",2),";
+                                + "(38,2),";
                         }
                         else
                         {
