@@ -271,7 +271,9 @@ namespace MelriTro.FR.Services
             // with " AS " or IndexOf yields -1 and the offsets are wrong.
             var aliasTemp = applyqueryOpts.Substring(applyqueryOpts.IndexOf("[" + DataFileViewName + "] AS ") + ("[" + DataFileViewName + "] AS").Length + 1, applyqueryOpts.Substring(applyqueryOpts.IndexOf("[" + DataFileViewName + "] AS") + ("[" + DataFileViewName + "] AS").Length).IndexOf(']'));
             var result = applyqueryOpts;
-            result = result.Replace("[" + DataFileViewName + "] AS " + aliasTemp, "[" + DataFileViewName + "] as " + aliasTemp + " OUTER APPLY OPENJSON(PropPromotionValues) WITH(" + withclause + ") as [Prop]");
+            // With no promoted column, no join is added and the query is left as it is.
+            if (!string.IsNullOrWhiteSpace(withclause))
+                result = result.Replace("[" + DataFileViewName + "] AS " + aliasTemp, "[" + DataFileViewName + "] as " + aliasTemp + " OUTER APPLY OPENJSON(PropPromotionValues) WITH(" + withclause + ") as [Prop]");
             if (properties != null && ((JToken)properties).Children().Count() > 0)
             {
                 foreach (JToken propertyDataFileMapping in properties)
