@@ -46,6 +46,7 @@ namespace Microsoft.SharePoint
         private SPWebApplication webApplication;
         public bool AllowUnsafeUpdates { get; set; }
         public SPUserToken SystemAccount { get { return new SPUserToken(); } }
+        public SPUserToken UserToken { get { return new SPUserToken(); } }
         public string ServerRelativeUrl { get { return new Uri(Url).AbsolutePath; } }
 
         public SPWeb RootWeb
