@@ -238,7 +238,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
                             SPLimitedWebPartCollection existingWebParts = manager.WebParts;
                             for (int i = 0; i < existingWebParts.Count; i++)
                             {
-                                ListViewWebPart webPart = (ListViewWebPart)existingWebParts[i];
+                                System.Web.UI.WebControls.WebParts.WebPart webPart = existingWebParts[i];
                                 Logger.Debug("wp.Title : " + webPart.Title);
                                 if (pstrTitle.Equals(webPart.Title))
                                 {
@@ -416,15 +416,17 @@ namespace Talberen.ralneDor.ApplicationPages.Common
                                 objSPFolder = web.GetFolder(pstrFolderPath);
                                 if (objSPFolder.Exists)
                                 {
-                                    // The folder's parent list is opened again by its ID in a
-                                    // separate site and web.
-                                    objSPList = GetDocumentLibraryIfExist(pstrSiteURL, objSPFolder.ParentListId.ToString());
+                                    // The folder's parent list is opened by its ID in this
+                                    // web.
+                                    objSPList = web.Lists[objSPFolder.ParentListId];
 
 
                                     // check user permission
                                     if (objSPList != null)
                                     {
-                                        SPUser user = GetSPUserFromName(web, pstrUserName);
+                                        web.AllowUnsafeUpdates = true;
+                                        SPUser user = web.EnsureUser(pstrUserName);
+                                        web.AllowUnsafeUpdates = false;
 
                                         // The list is returned only if the named user can add
                                         // items to it; otherwise the result is null.
@@ -1147,9 +1149,9 @@ namespace Talberen.ralneDor.ApplicationPages.Common
                                             {
                                                 if (version.Fields.ContainsField(palstFields[i].ToString()))
                                                 {
-                                                    // The null test reads the current item, while the
-                                                    // value itself comes from the matching version.
-                                                    if (objItem[palstFields[i].ToString()] != null)
+                                                    // The null test and the value both come from the
+                                                    // matching version.
+                                                    if (version[palstFields[i].ToString()] != null)
                                                     {
                                                         objHstMetaInfo.Add(palstFields[i].ToString(), version[palstFields[i].ToString()].ToString());
                                                     }
@@ -1403,7 +1405,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
                                 // Loops over the history entries whose Item field matches the
                                 // workflow's item ID. Only entries with an Outcome value are
                                 // added, one per line.
-                                for (int i = 0; i < coll.Count - 1; i++)
+                                for (int i = 0; i < coll.Count; i++)
                                 {
                                     if (coll[i]["Outcome"] != null)
                                     {
@@ -1946,9 +1948,14 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         public static string GetLoggedInUser(string pstrSiteUrl)
         {
             string strLoggedInUser = string.Empty;
+            SPUserToken objUserToken = null;
+            using (SPSite objUserSite = new SPSite(pstrSiteUrl))
+            {
+                objUserToken = objUserSite.UserToken;
+            }
             SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
-                using (SPSite site = new SPSite(pstrSiteUrl))
+                using (SPSite site = new SPSite(pstrSiteUrl, objUserToken))
                 {
                     using (SPWeb web = site.OpenWeb())
                     {
@@ -2702,6 +2709,8 @@ namespace Talberen.ralneDor.ApplicationPages.Common
                         }
 
                         objSPListItemCollection = objSPList.GetItems(objSPQuery);
+                        // Count loads the items while the web is still open.
+                        int intItemCount = objSPListItemCollection.Count;
                     }
 
                 }
@@ -3648,7 +3657,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
 
                         if (fileexits)
                         {
-                            SPListItem objSPListItem1 = SPCommonFunctions.GetSPListItem(pstrSiteUrl, pstrResultFileName);
+                            SPListItem objSPListItem1 = objSPWeb.GetListItem(pstrResultFileName);
                             objSPListItem1.Web.AllowUnsafeUpdates = true;
                             // The existing file is checked out before SaveBinary, so the new
                             // content goes in through a check-out and check-in cycle.
@@ -3823,7 +3832,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
 
                                     if (!blnIsCompleted)
                                     {
-                                        if (strAssignedToFieldValue.Equals(objUser.Name, StringComparison.InvariantCultureIgnoreCase) || strAssignedToFieldValue.Equals(objUser.LoginName, StringComparison.InvariantCultureIgnoreCase))
+                                        if (objUser != null && (strAssignedToFieldValue.Equals(objUser.Name, StringComparison.InvariantCultureIgnoreCase) || strAssignedToFieldValue.Equals(objUser.LoginName, StringComparison.InvariantCultureIgnoreCase)))
                                         {
                                             Logger.Debug("Found active task for current user Parameter user name: " + pstrUserName + " User dsiplay name: " + objUser.Name + "User Login name:" + objUser.LoginName);
 
@@ -3975,6 +3984,10 @@ namespace Talberen.ralneDor.ApplicationPages.Common
                 {
                     string taskCT = SPResources.GetLocalizedString(web, "Core", "Task");
                     SPUser objUser = GetSPUserFromName(web, pstrUserName);
+                    if (objUser == null)
+                    {
+                        return;
+                    }
                     // The ID plus ';' is the start of a user lookup value ("12;#Name"). The
                     // trailing ';' stops ID 1 from matching 12 or 156.
                     string strFilterString = objUser.ID + ";";
