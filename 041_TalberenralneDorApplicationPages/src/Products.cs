@@ -131,7 +131,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
             //Collecting the maximum of products form the table and adding 1 to it for new product id.
             string strSqlQuery = " OPEN SYMMETRIC KEY ProductKey DECRYPTION BY CERTIFICATE serverSHUTTLEDBCert"
-                                  + " SELECT MAX(CONVERT(VARCHAR(50),DECRYPTBYKEY(PID))) FROM PRODUCTS";
+                                  + " SELECT ISNULL(MAX(CONVERT(INT, CONVERT(VARCHAR(50),DECRYPTBYKEY(PID)))), 0) FROM PRODUCTS";
             int intMaxId = (System.Convert.ToInt32(SqlHelper.ExecuteScalar(
                                           strConnection, CommandType.Text, strSqlQuery))) + 1;
 
