@@ -47,12 +47,12 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                 blnValue = CheckUserForRole(pstrSiteUrl, objSPUser, pstrRoleDefinition);
             }
 
-            if (!blnValue)
+            // A user that cannot be ensured has no login to look up groups for, so the check
+            // then returns false.
+            if (!blnValue && objSPUser != null)
             {
                 if (blnDomainGroupPreference)
                 {
-                    // This is reached even when objSPUser is null, so a user that cannot be
-                    // ensured fails here rather than returning false.
                     string strDomainUserName = objSPUser.LoginName;
                     strDomainUserName = SPCommonFunctions.DecodeAccountName(strDomainUserName, pstrSiteUrl);
 
@@ -851,7 +851,8 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                 GetQsDeveloperMetaData(pstrSiteUrl, objSPUser, ref alstProfLvlID, ref blnIsDDA, ref blnIsSystemPostDesignerQuery);
             }
 
-            // As in CheckRole, this line dereferences objSPUser even if EnsureUser returned null.
+            // This line dereferences objSPUser even if EnsureUser returned null; callers come here
+            // only after CheckRole granted the role, which needs an ensured user.
             string strDomainUserName = objSPUser.LoginName;
             strDomainUserName = SPCommonFunctions.DecodeAccountName(strDomainUserName, pstrSiteUrl);
 
@@ -1186,6 +1187,10 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                 {
                     return true;
                 }
+            }
+            else
+            {
+                return false;
             }
 
             string strDomainUserName = objSPUser.LoginName;
