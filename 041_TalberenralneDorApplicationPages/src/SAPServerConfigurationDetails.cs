@@ -84,9 +84,9 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             sqlParam[13] = new SqlParameter("@pstrSNCQop", pstrSNCQop);
             sqlParam[14] = new SqlParameter("@pstrEPLogonUsing", pstrEPLogonUsing);
             var strQuery = @"UPDATE SAPSERVERSCONFIGURATIONDETAILS" +
-                                  "(SystemName, AppServerAddress, SystemNumber, MsgServerGroup, MsgServerAddress, SNCPartnerName, EPUrl, SNCMode, RouterString, LogonType,SNCLib,SNCMyName,SNCQop,EPLogonUsing) " +
-                                  "VALUES" +
-                                  "(@pstrSystemName, @pstrAppServerAddress, @pstrSystemNumber, @pstrMsgServerGroup, @pstrMsgServerAddress, @pstrSNCPartnerName, @pstrEPUrl, @pstrSNCMode, @pstrRouterString, @pstrLogonType,@pstrSNCLib,@pstrSNCMyName,@pstrSNCQop,@pstrEPLogonUsing)" +
+                                  " SET SystemName = @pstrSystemName, AppServerAddress = @pstrAppServerAddress, SystemNumber = @pstrSystemNumber, MsgServerGroup = @pstrMsgServerGroup, MsgServerAddress = @pstrMsgServerAddress, " +
+                                  "SNCPartnerName = @pstrSNCPartnerName, EPUrl = @pstrEPUrl, SNCMode = @pstrSNCMode, RouterString = @pstrRouterString, LogonType = @pstrLogonType, " +
+                                  "SNCLib = @pstrSNCLib, SNCMyName = @pstrSNCMyName, SNCQop = @pstrSNCQop, EPLogonUsing = @pstrEPLogonUsing" +
                                   " WHERE SAPSevrerConfigurationDetailsID = @pintSAPSevrerConfigurationDetailsID";
 
             var intCount = Convert.ToInt32(SqlHelper.ExecuteNonQuery(strSQL, CommandType.Text, strQuery, sqlParam));
@@ -113,10 +113,10 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             var strSQL = DBConnection.SQLDBConnection;
             var sqlParam = new SqlParameter[1];
             sqlParam[0] = new SqlParameter("@pintSAPSevrerConfigurationDetailsID", pintSAPSevrerConfigurationDetailsID);
-            strQuery = "SELECT ( SAPSERVERSCONFIGURATIONDETAILS.SystemName, SAPSERVERSCONFIGURATIONDETAILS.AppServerAddress, " +
+            strQuery = "SELECT SAPSERVERSCONFIGURATIONDETAILS.SystemName, SAPSERVERSCONFIGURATIONDETAILS.AppServerAddress, " +
                         "SAPSERVERSCONFIGURATIONDETAILS.SystemNumber, SAPSERVERSCONFIGURATIONDETAILS.MsgServerGroup, " +
                         "SAPSERVERSCONFIGURATIONDETAILS.MsgServerAddress, SAPSERVERSCONFIGURATIONDETAILS.SNCPartnerName, SAPSERVERSCONFIGURATIONDETAILS.EPUrl, " +
-                        "SAPSERVERSCONFIGURATIONDETAILS.SNCMode, SAPSERVERSCONFIGURATIONDETAILS.RouterString, SAPSERVERSCONFIGURATIONDETAILS.LogonType " +
+                        "SAPSERVERSCONFIGURATIONDETAILS.SNCMode, SAPSERVERSCONFIGURATIONDETAILS.RouterString, SAPSERVERSCONFIGURATIONDETAILS.LogonType, " +
                         "SAPSERVERSCONFIGURATIONDETAILS.SNCLib,SAPSERVERSCONFIGURATIONDETAILS.SNCMyName, SAPSERVERSCONFIGURATIONDETAILS.SNCQop, SAPSERVERSCONFIGURATIONDETAILS.EPLogonUsing " +
                         "FROM SAPSERVERSCONFIGURATIONDETAILS WHERE SAPSERVERSCONFIGURATIONDETAILS.SAPSERVERSCONFIGURATIONDETAILSID = @pintSAPSevrerConfigurationDetailsID";
             var strConfigDetails = Convert.ToString(SqlHelper.ExecuteScalar(strSQL, CommandType.Text, strQuery, sqlParam));
