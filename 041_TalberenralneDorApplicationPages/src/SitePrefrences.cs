@@ -253,7 +253,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             {
                 case EnuProductType.DataRequestor:
                 case EnuProductType.SharePoint:
-                    if (ds.Tables[0].Rows[0]["ALLOWAUTOPOST"].ToString().Length == 0)
+                    if (ds.Tables[0].Rows.Count > 0 && ds.Tables[0].Rows[0]["ALLOWAUTOPOST"].ToString().Length == 0)
                     {
                         ds.Tables[0].Rows[0]["ALLOWAUTOPOST"] = "False";
                         ds.Tables[0].Rows[0]["SYSTEMPOST"] = "False";
