@@ -410,9 +410,10 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                 if (objDataSet.Tables.Count > 0)
                     objDataTable = objDataSet.Tables[0];
             Logger.Debug("Exiting...");
-            // At least one job that is not in status 3 must exist for the URL, or reading Rows[0]
-            // throws. With several matches, the first returned row's id is used.
-            intResult = Convert.ToInt32(objDataTable.Rows[0]["TimerJobQueueingID"].ToString());
+            // When no job outside status 3 exists for the URL, 0 is returned.
+            // With several matches, the first returned row's id is used.
+            if (objDataTable.Rows.Count > 0)
+                intResult = Convert.ToInt32(objDataTable.Rows[0]["TimerJobQueueingID"].ToString());
             return intResult;
         }
 
