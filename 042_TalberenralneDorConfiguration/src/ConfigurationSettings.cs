@@ -40,13 +40,14 @@ namespace Talberen.ralneDor.Configuration
                     // access queries the database again.
                     if (dt != null)
                     {
-                        sAppSettings = new System.Collections.Specialized.NameValueCollection();
+                        System.Collections.Specialized.NameValueCollection settings = new System.Collections.Specialized.NameValueCollection();
                         for (int i = 0; i < dt.Rows.Count; i++)
                         {
                             // NameValueCollection.Add appends rather than replaces, so duplicate
                             // keys come back as one comma-joined value.
-                            sAppSettings.Add(dt.Rows[i]["Key"].ToString(), dt.Rows[i]["Value"].ToString());
+                            settings.Add(dt.Rows[i]["Key"].ToString(), dt.Rows[i]["Value"].ToString());
                         }
+                        sAppSettings = settings;
                     }
                 }
 
@@ -66,11 +67,12 @@ namespace Talberen.ralneDor.Configuration
 
                     if (dt != null)
                     {
-                        sMailTemplates = new System.Collections.Specialized.NameValueCollection();
+                        System.Collections.Specialized.NameValueCollection templates = new System.Collections.Specialized.NameValueCollection();
                         for (int i = 0; i < dt.Rows.Count; i++)
                         {
-                            sMailTemplates.Add(dt.Rows[i]["Key"].ToString(), dt.Rows[i]["Value"].ToString());
+                            templates.Add(dt.Rows[i]["Key"].ToString(), dt.Rows[i]["Value"].ToString());
                         }
+                        sMailTemplates = templates;
                     }
                 }
                 return sMailTemplates;
