@@ -48,7 +48,10 @@ namespace Talberen.ralneDor
                     Console.WriteLine("Thanks!! Database Installer Sucessfully Completed . ");
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error running database installer :- " + ex);
+            }
         }
 
         private static void AddConnStringonFarm(string strConn)
