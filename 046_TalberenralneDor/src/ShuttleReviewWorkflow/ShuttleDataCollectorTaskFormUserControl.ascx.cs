@@ -545,7 +545,8 @@ namespace Talberen.ralneDor.ShuttleReviewWorkflow
                     if (Request.QueryString["CallApp"] == null &&
                         !Talberen.ralneDor.Configuration.ConfigurationSettings.AppSettings["CentralSPVersion"].ToString().StartsWith("14."))
                     {
-                        Response.Redirect((CommonFunctions.CombineUrl(Web.Url, "Lists/Tasks/AllItems.aspx")));
+                        Response.Redirect((CommonFunctions.CombineUrl(Web.Url, "Lists/Tasks/AllItems.aspx")), false);
+                        Context.ApplicationInstance.CompleteRequest();
                     }
                 }
                 else
