@@ -46,6 +46,7 @@ namespace Talberen.ralneDor.Workflows
         /// <param name="e"></param>
         protected override void OnPreInit(EventArgs e)
         {
+            base.OnPreInit(e);
             // The master page must be set in PreInit; ASP.NET rejects a MasterPageFile change once
             // the page has moved past this stage.
             string masterPageFileURL = string.Empty;
