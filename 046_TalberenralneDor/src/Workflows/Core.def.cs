@@ -508,7 +508,7 @@ namespace Talberen.ralneDor.Workflows
             correlationtoken12.Name = "RunmodificationToken";
             correlationtoken12.OwnerActivityName = "eventHandlingScopeActivity2";
             this.enableWorkflowModification2.CorrelationToken = correlationtoken12;
-            this.enableWorkflowModification2.ModificationId = new System.Guid("7fcf8024-9138-4e99-9772-e7bbdfa90f51");
+            this.enableWorkflowModification2.ModificationId = new System.Guid("51e16fd4-6722-43d0-b398-495d0db387cb");
             this.enableWorkflowModification2.Name = "enableWorkflowModification2";
             this.enableWorkflowModification2.MethodInvoking += new System.EventHandler(this.EnableWorkflowModification2_MethodInvoking);
             this.enableWorkflowModification2.SetBinding(Microsoft.SharePoint.WorkflowActions.EnableWorkflowModification.ContextDataProperty, activitybind29);
@@ -542,7 +542,7 @@ namespace Talberen.ralneDor.Workflows
             correlationtoken14.Name = "modificationToken";
             correlationtoken14.OwnerActivityName = "eventHandlingScopeActivity1";
             this.enableWorkflowModification1.CorrelationToken = correlationtoken14;
-            this.enableWorkflowModification1.ModificationId = new System.Guid("49645b6e-50f6-4afa-bc43-7d2433f20031");
+            this.enableWorkflowModification1.ModificationId = new System.Guid("7fcf8024-9138-4e99-9772-e7bbdfa90f51");
             this.enableWorkflowModification1.Name = "enableWorkflowModification1";
             this.enableWorkflowModification1.MethodInvoking += new System.EventHandler(this.EnableWorkflowModification1_MethodInvoking);
             this.enableWorkflowModification1.SetBinding(Microsoft.SharePoint.WorkflowActions.EnableWorkflowModification.ContextDataProperty, activitybind32);
@@ -2062,9 +2062,9 @@ namespace Talberen.ralneDor.Workflows
         void LogRunTaskChanged()
         {
             string outcome = "Run task updated";
-            // Assumes "Status" is present in the after-properties. A change that supplied only the
-            // field-id key would make ToString throw here.
-            TaskStatus = RunTaskAfterProperties.ExtendedProperties["Status"].ToString();
+            // Reads "Status" from the after-properties, falling back to the field-id key. With
+            // neither key present, the status text is empty.
+            TaskStatus = Convert.ToString(RunTaskAfterProperties.ExtendedProperties["Status"] ?? RunTaskAfterProperties.ExtendedProperties[RunTaskStatusFieldId]);
             string description = "Task status: " + TaskStatus;  
             CreateWorkflowHistoryEntry(description, outcome, string.Empty);
         }
@@ -2483,7 +2483,8 @@ namespace Talberen.ralneDor.Workflows
             if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["RunDateTime"] != null)
             {
                 // DateTime.Parse uses the current culture, and the parsed value has no UTC marker.
-                // The default a few lines up is UTC.
+                // The task forms store RunDateTime already converted to UTC, so it is queued as it
+                // is, like the UTC default a few lines up.
                 objRunDateTime = DateTime.Parse(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["RunDateTime"].ToString());
             }
             //Read the Data Review Process value
