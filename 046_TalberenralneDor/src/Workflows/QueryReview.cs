@@ -327,9 +327,10 @@ namespace Talberen.ralneDor.Workflows
             SPListItem thisItem = WorkflowProperties.Item;
             TaskProperties.SendEmailNotification = true;
 
-            // When the TaskStatus field is missing from the after-properties, nothing in this
-            // block runs; TaskStatus keeps its previous value and the loop continues.
-            if (TaskAfterProperties.ExtendedProperties[TaskStatusFieldId] != null)
+            // When both the TaskStatus field and the "Status" key are missing from the
+            // after-properties, nothing in this block runs; TaskStatus keeps its previous value
+            // and the loop continues.
+            if (TaskAfterProperties.ExtendedProperties[TaskStatusFieldId] != null || TaskAfterProperties.ExtendedProperties["Status"] != null)
             {
                 if (TaskAfterProperties.ExtendedProperties[TaskStatusFieldId] != null)
                 {
@@ -431,6 +432,7 @@ namespace Talberen.ralneDor.Workflows
         private void updateReviewTask_MethodInvoking(object sender, EventArgs e)
         {
             TaskAfterProperties.AssignedTo = Reviewer;
+            ((UpdateTask)sender).TaskProperties.AssignedTo = Reviewer;
         }
 
         /// <summary>
