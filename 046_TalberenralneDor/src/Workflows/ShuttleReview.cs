@@ -1420,7 +1420,7 @@ namespace Talberen.ralneDor.Workflows
             dataModifiedToken.Name = "DatamodificationToken";
             dataModifiedToken.OwnerActivityName = "eventHandlingScopeActivity2";
             this.onWorkflowModified2.CorrelationToken = dataModifiedToken;
-            this.onWorkflowModified2.ModificationId = new System.Guid("2cf5729a-a00e-45ca-a624-bd991bd4ab2f");
+            this.onWorkflowModified2.ModificationId = new System.Guid("72c24046-4011-4c00-a5b0-fff44ff085d9");
             this.onWorkflowModified2.Name = "onWorkflowModified2";
             this.onWorkflowModified2.SetBinding(OnWorkflowModified.ContextDataProperty, dataModifiedContextBind);
             // 
