@@ -434,7 +434,10 @@ namespace Talberen.ralneDor.Workflows
                         // configured version starts with "14.". In those cases the page stays put
                         // and shows the success message.
                         if(Request.QueryString["CallApp"]==null && !Talberen.ralneDor.Configuration.ConfigurationSettings.AppSettings["CentralSPVersion"].ToString().StartsWith("14."))
-                        Response.Redirect(Talberen.ralneDor.ApplicationPages.Common.CommonFunctions.CombineUrl(Web.Url, "Lists/Tasks/AllItems.aspx"));
+                        {
+                            Response.Redirect(Talberen.ralneDor.ApplicationPages.Common.CommonFunctions.CombineUrl(Web.Url, "Lists/Tasks/AllItems.aspx"), false);
+                            Context.ApplicationInstance.CompleteRequest();
+                        }
                     }
                     else
                     {
