@@ -23,7 +23,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 string csSPVersion = Configuration.ConfigurationSettings.AppSettings["CentralSPVersion"].ToString();
                 if (csSPVersion.StartsWith("15"))
                 {
-                    strUserName = SPCommonFunctions.EnsureUser(HttpContext.Current.User.Identity.Name, site.Url).LoginName;
+                    strUserName = SPCommonFunctions.EnsureUser(HttpContext.Current.User.Identity.Name, site.Url)?.LoginName ?? HttpContext.Current.User.Identity.Name;
                 }
                 else
                 {
