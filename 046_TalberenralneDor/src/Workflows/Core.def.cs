@@ -571,7 +571,7 @@ namespace Talberen.ralneDor.Workflows
             correlationtoken16.Name = "DataModificationToken";
             correlationtoken16.OwnerActivityName = "eventHandlingScopeActivity3";
             this.enableWorkflowModification3.CorrelationToken = correlationtoken16;
-            this.enableWorkflowModification3.ModificationId = new System.Guid("7fcf8024-9138-4e99-9772-e7bbdfa90f51");
+            this.enableWorkflowModification3.ModificationId = new System.Guid("51e16fd4-6722-43d0-b398-495d0db387cb");
             this.enableWorkflowModification3.Name = "enableWorkflowModification3";
             this.enableWorkflowModification3.MethodInvoking += new System.EventHandler(this.EnableWorkflowModification3_MethodInvoking);
             this.enableWorkflowModification3.SetBinding(Microsoft.SharePoint.WorkflowActions.EnableWorkflowModification.ContextDataProperty, activitybind35);
