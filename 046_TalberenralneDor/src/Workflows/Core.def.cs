@@ -1618,6 +1618,7 @@ namespace Talberen.ralneDor.Workflows
         void UpdateReviewTask_MethodInvoking(object sender, EventArgs e)
         {
             TaskAfterProperties.AssignedTo = this.Reviewer;
+            ((UpdateTask)sender).TaskProperties.AssignedTo = this.Reviewer;
         }
 
         #endregion
