@@ -129,10 +129,8 @@ namespace Talberen.ralneDor.Workflows
                 // success message stays on the page.
                 if (Request.QueryString["CallApp"] == null && !ConfigurationSettings.AppSettings["CentralSPVersion"].ToString().StartsWith("14."))
                 {
-                    // Response.Redirect ends the response with a ThreadAbortException, which this
-                    // catch also receives, so the error label may be overwritten on a redirect
-                    // that has already been sent.
-                    Response.Redirect(CommonFunctions.CombineUrl(Web.Url, "Lists/Tasks/AllItems.aspx"));
+                    Response.Redirect(CommonFunctions.CombineUrl(Web.Url, "Lists/Tasks/AllItems.aspx"), false);
+                    Context.ApplicationInstance.CompleteRequest();
                 }
 
             }
