@@ -43,6 +43,7 @@ namespace Talberen.ralneDor.ApplicationPages
         /// <param name="e">EventArgs object</param>       
         protected override void OnPreInit(EventArgs e)
         {
+            base.OnPreInit(e);
             string strMasterURL = @"~/_layouts/" + ConfigurationSettings.AppSettings["CentralDefaultTaskMaster"].ToString();  
             strMasterURL = @"~/_layouts/15/" + ConfigurationSettings.AppSettings["CentralDefaultTaskMaster"].ToString();
             Page.MasterPageFile = strMasterURL;
