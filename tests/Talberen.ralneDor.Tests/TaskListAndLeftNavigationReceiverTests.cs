@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Talberen.ralneDor.Tests
 {
-    /// <summary>Issue 50's cases for 038's application pages, receivers and features.</summary>
-    public class Mends50Pages38Tests
+    /// <summary>Cases for 038's application pages, receivers and features.</summary>
+    public class TaskListAndLeftNavigationReceiverTests
     {
         private static SPWeb NewWeb()
         {

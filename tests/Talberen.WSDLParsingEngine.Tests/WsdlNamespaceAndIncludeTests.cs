@@ -5,9 +5,9 @@ using Talberen.WSDLParsingEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 50's mends of the WSDL parser (032).
+/// Cases of the WSDL parser (032).
 /// </summary>
-public class Mends50CoreTests
+public class WsdlNamespaceAndIncludeTests
 {
     [Fact]
     public void AWsdlInTheDefaultNamespaceGivesItsFields()

@@ -5,9 +5,9 @@ using ZenteVex.SVCore;
 namespace Talberen.Common.Tests
 {
     /// <summary>
-    /// Issue 50's mends of the SV logging (029) and the SiteMinder sign-in (036).
+    /// Cases of the SV logging (029) and the SiteMinder sign-in (036).
     /// </summary>
-    public class Mends50CoreTests
+    public class LogMaskingAndSiteminderTests
     {
         [Fact]
         public void APasswordAfterTheDatabaseIsMaskedInTheLog()

@@ -8,7 +8,7 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// Repository (FR) calls of issue 48's mends: solution datasets of the same name in two libraries, a template
+    /// Repository (FR) calls: solution datasets of the same name in two libraries, a template
     /// published without its schema data, and a form item of a solution with promoted fields whose form was never deployed.
     /// </summary>
     public partial class RepositoryWorkflowJobsTests

@@ -21,10 +21,10 @@ using Xunit;
 namespace MelriTro.WF.Tests
 {
     /// <summary>
-    /// Workflow participant resolvers of issue 50's mends, on their services' stand-ins: an ODBC query participant whose
+    /// Workflow participant resolvers, on their services' stand-ins: an ODBC query participant whose
     /// query names the current user, and a site-group participant of type Person.
     /// </summary>
-    public class Mends50PerfTests
+    public class ParticipantResolverTests
     {
         /// <summary>Any interface, answered by method name (null when not answered).</summary>
         private class Fake<T> : RealProxy

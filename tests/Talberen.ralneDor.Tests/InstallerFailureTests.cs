@@ -6,8 +6,8 @@ using Xunit;
 
 namespace Talberen.ralneDor.Tests
 {
-    /// <summary>Issue 52's cases for 042's configuration and 045's database installer.</summary>
-    public class Mends52Config45Tests
+    /// <summary>Cases for 042's configuration and 045's database installer.</summary>
+    public class InstallerFailureTests
     {
         [Fact]
         public void InstallerMain_ReportsAFarmPropertyItCannotStore()

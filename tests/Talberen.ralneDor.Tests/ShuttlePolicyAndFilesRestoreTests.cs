@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Talberen.ralneDor.Tests
 {
-    public class Mends50Pages39Tests
+    public class ShuttlePolicyAndFilesRestoreTests
     {
         private static object Call(object target, string name, params object[] args)
         {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Talberen.ralneDor.Tests
 {
-    public class Mends52Pages40Tests
+    public class SPCommonFunctionsTests
     {
         private static SPWeb NewWeb()
         {

@@ -7,8 +7,8 @@ using Xunit;
 
 namespace MelriTro.Server.Tests
 {
-    /// <summary>UG calls of issue 50's mends: a service's unregistration, the teamspace names, a connection's policies and a title's rename.</summary>
-    public class Mends50UGTests
+    /// <summary>UG calls: a service's unregistration, the teamspace names, a connection's policies and a title's rename.</summary>
+    public class UgServiceCallsTests
     {
         private static readonly Guid Tenant = Guid.NewGuid(), Teamspace = Guid.NewGuid(), User = Guid.NewGuid();
 

@@ -13,8 +13,8 @@ using Xunit;
 
 namespace MelriTro.WF.Tests
 {
-    /// <summary>Issue 50's mends of the workflow's variables and of the form packager's text search.</summary>
-    public class Mends50WFTests
+    /// <summary>The workflow's variables and the form packager's text search.</summary>
+    public class ItemVariablesAndTextSearchTests
     {
         /// <summary>Any interface, answered by method name (null when not answered).</summary>
         private class Fake<T> : RealProxy

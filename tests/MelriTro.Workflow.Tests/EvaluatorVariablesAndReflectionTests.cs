@@ -13,9 +13,9 @@ using Xunit;
 namespace MelriTro.Workflow.Tests
 {
     /// <summary>
-    /// Issue 50's mends of the workflow engine (030) and its shared part (031).
+    /// Cases of the workflow engine (030) and its shared part (031).
     /// </summary>
-    public class Mends50CoreTests
+    public class EvaluatorVariablesAndReflectionTests
     {
         public class Amounts { public decimal Amount; }
         public class Header { public Amounts Item; }

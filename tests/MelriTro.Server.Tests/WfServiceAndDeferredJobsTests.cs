@@ -10,7 +10,7 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// Workflow (WF) calls and jobs of issue 50's mends: a task completed through the WF service without a sign-in, and the jobs
+    /// Workflow (WF) calls and jobs: a task completed through the WF service without a sign-in, and the jobs
     /// of the ExecutePowershell and deferred SetFormData actions and of the data archive.
     /// </summary>
     public partial class RepositoryWorkflowJobsTests
