@@ -13,7 +13,7 @@ JOIN "User" u ON u."UserId" = @UserId AND u."TenantId" = t."TenantId"
 WHERE t."State" = 0
   AND EXISTS (SELECT 1 FROM "UserPermissionMaskDetails" p WHERE p."UserId" = u."UserId" AND p."SSID" = t."SSID" AND p."Mask" = 16);
 
--- ==== FR (issue 31) ====
+-- ==== FR ====
 
 -- PROCEDURE CreateLibrary
 -- Makes a library of the teamspace (017 LibraryRepository.SaveLibraryAsync: POST api/v1/fr/library) and answers its
@@ -241,7 +241,7 @@ SELECT s."FileName" AS "SolutionName", l."id" AS "LibraryId", l."Name" AS "Libra
         ',' || l."Type" || ',') > 0)
   ORDER BY s."FileName";
 
--- ==== WF (issue 32) ====
+-- ==== WF ====
 
 -- PROCEDURE WS_UpdateAssignmentLockedStatus
 -- Locks or releases a task (017 TaskQueryRepository.LockTask and AssignmentRepository.LockTask: POST api/v1/wf/Task/lock, and
@@ -311,7 +311,7 @@ WHERE l."SolutionId" = @SolutionId AND l."ProcessId" <> p."ID"
   AND NOT EXISTS (SELECT 1 FROM "ASSIGNMENT_LifeCycle" d WHERE d."ProcessId" = p."ID" AND d."InternalTag" = l."InternalTag")
 GROUP BY l."InternalTag";
 
--- ==== WF (issue 36) ====
+-- ==== WF ====
 
 -- PROCEDURE ws_GetRecentActorByActivityName
 -- The most recent actor of an activity of a process (017 PerformerRepository.GetRecentActorOfActivity: the runner of 021's
@@ -323,7 +323,7 @@ SELECT a."Actor" FROM "WF_Assignment" a JOIN "WF_ActDef" d ON d."ProcDefID" = @P
 WHERE a."ProcessId" = @ProcessId AND d."Name" = @ActivityName
 ORDER BY a."CompletedDate" DESC LIMIT 1;
 
--- ==== UG (issue 30) ====
+-- ==== UG ====
 -- The user and group jobs (027 over 017's repositories). Common terms: a teamspace ("app") and its groups share the
 -- teamspace's SSID; the tenant's SSID is also its administration teamspace's (Type 0), whose groups (SystemAdministrator,
 -- EnterpriseLicenseAdmin, Visitor/Auditor, ReportsAdmin) are the tenant's; a user holds a permission on an SSID when

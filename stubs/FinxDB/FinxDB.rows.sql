@@ -45,7 +45,7 @@ INSERT INTO "RoleMask" ("RoleID", "RoleName", "RoleCodeName", "Description", "Ma
   ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e512', 'Viewer', 'Viewer', 'Viewer', 36864),
   ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e513', 'QueryDDA', 'QueryDDA', 'Query DDA', 131096),
   ('8e1f0a52-3b6c-4d7e-9f80-a1b2c3d4e514', 'SystemPostDesigner', 'SystemPostDesigner', 'System post designer', 65560);
--- ==== UG (issue 30) ====
+-- ==== UG ====
 -- The mail-template files a new tenant's master templates are read from (027 TenantService: bin\Resources\<FileName>.json).
 INSERT INTO "SystemConfiguration" ("SystemConfigurationId", "ConfigKey", "ConfigValue", "Category") VALUES
   ('6a0f4a8e-1c52-4b0e-9d4b-0c2b8f3f6a04', 'SupportedMailLanguage', '[{"FileName":"MailTemplates_en","LanguageId":1033}]', 'Mail');
@@ -61,7 +61,7 @@ CREATE TABLE "MasterMailTemplateConfiguration" ("TemplateId" uniqueidentifier NO
 -- (Manage_Data_File, DataItemManage: Manage, 16384), cancel another's process when he may abort it (Cancel_A_Task: Abort, 8192).
 INSERT INTO "PermissionMask" ("Permissions", "Mask") VALUES ('TeamspaceCreation', 16), ('CanUseBulkReassignment', 32),
   ('Manage_Data_File', 16384), ('DataItemManage', 16384), ('Cancel_A_Task', 8192);
--- ==== UG (issue 37) ====
+-- ==== UG ====
 -- The product's master values of the tenant settings 027 copies to a tenant that has none (GetGlobalApplicationDefaultByKey):
 -- each in the plainest form its readers take (LogsSettings as 025's LogSettings, an empty log folder standing for the server's).
 INSERT INTO "ApplicationMaster" ("Key", "Value") VALUES ('CompanyBranding', '{}'), ('LogsSettings', '{"DestinationPathForLogFiles":""}'),
@@ -71,7 +71,7 @@ INSERT INTO "ApplicationMaster" ("Key", "Value") VALUES ('CompanyBranding', '{}'
 INSERT INTO "TimeZone" ("TimeZoneId", "TimeZoneValue", "UtcTimeOffset") VALUES (1, '(UTC) Coordinated Universal Time', 0);
 INSERT INTO "Locales" ("LocaleId", "LocaleValue", "LocaleCode", "ShortDate", "LongDate", "ShortTime", "LongTime", "Number_DecimalSymbol",
   "ListSeparator", "ThousandSeparator") VALUES (1, 'English (United States)', 'en-US', 'M/d/yyyy', 'dddd, MMMM d, yyyy', 'h:mm tt', 'h:mm:ss tt', '.', ',', ',');
--- ==== UG (issue 42) ====
+-- ==== UG ====
 -- The master values of a new teamspace's own defaults, which CreateTeamspace and CreateTenant copy to each teamspace they make:
 -- what FinxSerializer writes for a new, empty object of the type each reader takes.
 INSERT INTO "ApplicationMaster" ("Key", "Value") VALUES ('preference', '<?xml version="1.0" encoding="utf-16"?>

@@ -9,7 +9,7 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// A person's task from launch to completion (issue 32, group 8's approval example): the form solution of the form-process
+    /// A person's task from launch to completion (group 8's approval example): the form solution of the form-process
     /// test with an Approval activity for the originator in place of its action, deployed and launched on an item.
     /// </summary>
     public partial class RepositoryWorkflowJobsTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// The workflow's Autopost action (issue 36, group 8's Autopost example): 021's AutopostPlugin schedules the autorun of the
+    /// The workflow's Autopost action (group 8's Autopost example): 021's AutopostPlugin schedules the autorun of the
     /// process's data item.
     /// </summary>
     public partial class RepositoryWorkflowJobsTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// The workflow's database actions through ODBC (issue 40, group 8): a PostgreSQL reached through Debian's unixODBC and its
+    /// The workflow's database actions through ODBC (group 8): a PostgreSQL reached through Debian's unixODBC and its
     /// PostgreSQL driver (.ci/run installs and starts them, with the role and database finx), in a table the test makes.
     /// </summary>
     public partial class RepositoryWorkflowJobsTests

@@ -10,7 +10,7 @@ namespace MelriTro.Server.Tests
 {
     /// <summary>
     /// A data item read by id, a process's approval tasks for its manager, the form markup of a deployed solution and the Set Column
-    /// action (issue 38), on the form solution of the form-process test.
+    /// action, on the form solution of the form-process test.
     /// </summary>
     public partial class RepositoryWorkflowJobsTests
     {

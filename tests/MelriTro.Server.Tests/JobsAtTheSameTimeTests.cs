@@ -10,7 +10,7 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// Jobs at the same time (issue 38): deferred actions launched together are due together, and the scheduler (023) runs their jobs
+    /// Jobs at the same time: deferred actions launched together are due together, and the scheduler (023) runs their jobs
     /// at once (up to 8), each completing its assignment in a transaction of its own on the one FinxDB file.
     /// </summary>
     public partial class RepositoryWorkflowJobsTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// A form item of a solution with a promoted column, the XslTransformation action on it, and the OData list of the teamspace's data dictionaries (issue 45).
+    /// A form item of a solution with a promoted column, the XslTransformation action on it, and the OData list of the teamspace's data dictionaries.
     /// </summary>
     public partial class RepositoryWorkflowJobsTests
     {

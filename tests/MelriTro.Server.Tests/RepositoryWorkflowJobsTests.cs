@@ -10,7 +10,7 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// The Repository (FR) and Workflow jobs of the started server (issue 16, groups 7 and 8), on rows each test makes.
+    /// The Repository (FR) and Workflow jobs of the started server (groups 7 and 8), on rows each test makes.
     /// </summary>
     public partial class RepositoryWorkflowJobsTests
     {
@@ -145,7 +145,7 @@ namespace MelriTro.Server.Tests
             }
         }
 
-        /// <summary>The import (issue 24): a multipart upload to <c>api/v1/wf/import/importfile</c>, read through HttpContext.Current.Request.</summary>
+        /// <summary>The import: a multipart upload to <c>api/v1/wf/import/importfile</c>, read through HttpContext.Current.Request.</summary>
         private static string Upload(FinxTestServer finx, string fileName)
         {
             var form = new MultipartFormDataContent { { new StringContent("uploadFile"), "action" }, { new ByteArrayContent(Encoding.UTF8.GetBytes("<transaction/>")), "file", fileName } };
@@ -165,7 +165,7 @@ namespace MelriTro.Server.Tests
             }
         }
 
-        // The repository's jobs on FinxDB's procedures (issue 31).
+        // The repository's jobs on FinxDB's procedures.
         [Fact]
         public void LibraryIsMadeAndListedToItsCreator()
         {
@@ -232,7 +232,7 @@ namespace MelriTro.Server.Tests
             }
         }
 
-        // Issue 48: the life cycle of a route run three times (100, 200 and 300 seconds) holds their mean and a spread within theirs.
+        // The life cycle of a route run three times (100, 200 and 300 seconds) holds their mean and a spread within theirs.
         [Fact]
         public void ARouteRunThreeTimesHoldsTheMeanOfItsRuns()
         {

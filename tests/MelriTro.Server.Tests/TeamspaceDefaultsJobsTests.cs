@@ -8,7 +8,7 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// A new teamspace's defaults (issue 42), as the README's setup makes them: the tenant by its first Windows call, then the
+    /// A new teamspace's defaults, as the README's setup makes them: the tenant by its first Windows call, then the
     /// teamspace `Finance` by its administrator, whose defaults FinxDB's CreateTeamspace makes with it.
     /// </summary>
     public class TeamspaceDefaultsJobsTests

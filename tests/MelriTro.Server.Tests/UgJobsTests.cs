@@ -9,7 +9,7 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// The UG jobs (groups 1-4 of issue 16) through the started server on the SQLite FinxDB: each group's main call on
+    /// The UG jobs (groups 1-4) through the started server on the SQLite FinxDB: each group's main call on
     /// rows the test makes, and one refused call.
     /// </summary>
     public class UgJobsTests

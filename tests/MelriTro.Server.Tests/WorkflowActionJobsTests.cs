@@ -17,7 +17,7 @@ using Xunit;
 namespace MelriTro.Server.Tests
 {
     /// <summary>
-    /// The Rename, SendEmail and FormProcessLaunch actions (issue 39): each plug-in of 021 in place of the form-process test's rename,
+    /// The Rename, SendEmail and FormProcessLaunch actions: each plug-in of 021 in place of the form-process test's rename,
     /// launched on a form item of its solution, and its job run by the scheduler.
     /// </summary>
     public partial class RepositoryWorkflowJobsTests
