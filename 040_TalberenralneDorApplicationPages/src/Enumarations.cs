@@ -1,3 +1,0 @@
-namespace Talberen.ralneDor.ApplicationPages.Common
-{
-}
