@@ -37,12 +37,11 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             SqlParameter[] parameters = { new SqlParameter("@intSiteConfigID", nSiteConfigID) };
             // Role 1 is the only thing that separates this list from the others; the nine getters
             // map to role numbers 1 through 9 in declaration order.
-            string ccomm = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 1";
+            string strSQL = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 1";
 
             // A role with no users still returns a DataSet; callers should check the row count
             // rather than null.
-            DataSet dtQueryInsights = SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, ccomm, parameters);
-            return dtQueryInsights;
+            return SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, strSQL, parameters);
         }
 
         /// <summary>
@@ -59,10 +58,9 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             SqlParameter[] parameters = { new SqlParameter("@intSiteConfigID", nSiteConfigID) };
             // Role 2 selects the reviewers; changing the number here changes which users are
             // returned with no other sign.
-            string ccomm = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 2";
+            string strSQL = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 2";
 
-            DataSet dtQueryInsights = SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, ccomm, parameters);
-            return dtQueryInsights;
+            return SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, strSQL, parameters);
         }
 
         /// <summary>
@@ -78,10 +76,9 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string DBConnection = Talberen.ralneDor.SQL.DBConnection.SQLDBConnection;
             SqlParameter[] parameters = { new SqlParameter("@intSiteConfigID", nSiteConfigID) };
             // Role 3 selects the runners for the site.
-            string ccomm = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 3";
+            string strSQL = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 3";
 
-            DataSet dtQueryInsights = SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, ccomm, parameters);
-            return dtQueryInsights;
+            return SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, strSQL, parameters);
         }
         #endregion
 
@@ -100,10 +97,9 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string DBConnection = Talberen.ralneDor.SQL.DBConnection.SQLDBConnection;
             SqlParameter[] parameters = { new SqlParameter("@intSiteConfigID", nSiteConfigID) };
             // Role 4 selects the data reviewers, the first of the feature-specific roles.
-            string ccomm = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 4";
+            string strSQL = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 4";
 
-            DataSet dtQueryInsights = SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, ccomm, parameters);
-            return dtQueryInsights;
+            return SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, strSQL, parameters);
         }
 
         /// <summary>
@@ -119,10 +115,9 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string DBConnection = Talberen.ralneDor.SQL.DBConnection.SQLDBConnection;
             SqlParameter[] parameters = { new SqlParameter("@intSiteConfigID", nSiteConfigID) };
             // Role 5 selects the licence administrators listed for the site.
-            string ccomm = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 5";
+            string strSQL = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 5";
 
-            DataSet dtQueryInsights = SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, ccomm, parameters);
-            return dtQueryInsights;
+            return SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, strSQL, parameters);
         }
 
         /// <summary>
@@ -138,10 +133,9 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string DBConnection = Talberen.ralneDor.SQL.DBConnection.SQLDBConnection;
             SqlParameter[] parameters = { new SqlParameter("@intSiteConfigID", nSiteConfigID) };
             // Role 6 selects the site administrators.
-            string ccomm = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 6";
+            string strSQL = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 6";
 
-            DataSet dtQueryInsights = SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, ccomm, parameters);
-            return dtQueryInsights;
+            return SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, strSQL, parameters);
         }
 
         /// <summary>
@@ -157,10 +151,9 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string DBConnection = Talberen.ralneDor.SQL.DBConnection.SQLDBConnection;
             SqlParameter[] parameters = { new SqlParameter("@intSiteConfigID", nSiteConfigID) };
             // Role 7 selects the query developers.
-            string ccomm = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 7";
+            string strSQL = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 7";
 
-            DataSet dtQueryInsights = SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, ccomm, parameters);
-            return dtQueryInsights;
+            return SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, strSQL, parameters);
         }
 
         /// <summary>
@@ -176,10 +169,9 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string DBConnection = Talberen.ralneDor.SQL.DBConnection.SQLDBConnection;
             SqlParameter[] parameters = { new SqlParameter("@intSiteConfigID", nSiteConfigID) };
             // Role 8 selects the query reviewers.
-            string ccomm = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 8";
+            string strSQL = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 8";
 
-            DataSet dtQueryInsights = SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, ccomm, parameters);
-            return dtQueryInsights;
+            return SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, strSQL, parameters);
         }
 
         /// <summary>
@@ -196,10 +188,9 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             SqlParameter[] parameters = { new SqlParameter("@intSiteConfigID", nSiteConfigID) };
             // Role 9 selects the query runners; a new role needs both a new number here and
             // matching ROLEASSIGNMENT rows.
-            string ccomm = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 9";
+            string strSQL = "SELECT SHUTTLEUSERNAME FROM ROLEASSIGNMENT  WHERE SITECONFIGID = @intSiteConfigID AND ROLEID = 9";
 
-            DataSet dtQueryInsights = SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, ccomm, parameters);
-            return dtQueryInsights;
+            return SqlHelper.ExecuteDataset(DBConnection, CommandType.Text, strSQL, parameters);
         }
         #endregion
         #endregion
