@@ -1259,10 +1259,10 @@ namespace Talberen.ralneDor.ApplicationPages
                 if (!string.IsNullOrEmpty(strAddedUsers))
                 {
                     SiteConfiguration objsite = new SiteConfiguration();
-                    int ilid = objsite.GetSiteConfigIDBySiteID(this.Web.ID.ToString());
+                    int siteConfigId = objsite.GetSiteConfigIDBySiteID(this.Web.ID.ToString());
 
                     AuditLogManager.AddPolicyUsersAuditLog(mintPolicyId, strAddedUsers, this.Web.CurrentUser.LoginName,
-                        ilid, EnuProductType.TransactionShuttle);
+                        siteConfigId, EnuProductType.TransactionShuttle);
                 }
             }
         }
@@ -1341,10 +1341,10 @@ namespace Talberen.ralneDor.ApplicationPages
                     if (!string.IsNullOrEmpty(strDeletedUsers))
                     {
                         SiteConfiguration objsite = new SiteConfiguration();
-                        int ilid = objsite.GetSiteConfigIDBySiteID(this.Web.ID.ToString());
+                        int siteConfigId = objsite.GetSiteConfigIDBySiteID(this.Web.ID.ToString());
 
                         AuditLogManager.DeletedPolicyUsersAuditLog(mintPolicyId, strDeletedUsers, this.Web.CurrentUser.LoginName,
-                            ilid, EnuProductType.TransactionShuttle);
+                            siteConfigId, EnuProductType.TransactionShuttle);
                     }
                 }
                 catch (Exception ex)
