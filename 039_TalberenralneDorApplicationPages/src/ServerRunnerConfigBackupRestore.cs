@@ -364,10 +364,10 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                                                      + "Site config id " + pintSiteConfigID + "Logged In user name " + pstrLoggedInUserName
                                                      + "Current date time " + pstrCurrentDateTime + "Lcid" + puintLcid);
             string strError = string.Empty;
-            CentralServerRunnerCofig objCentralServerRabbitCofig = new CentralServerRunnerCofig();
+            CentralServerRunnerCofig objCentralServerRunnerCofig = new CentralServerRunnerCofig();
             // The test result is read by position: index 0 holds the connected flag and index 1
             // the reason text that is appended to the skip message.
-            ArrayList objResult = objCentralServerRabbitCofig.TestConnection(pdrow["SERVERRUNNERURL"].ToString().Trim());
+            ArrayList objResult = objCentralServerRunnerCofig.TestConnection(pdrow["SERVERRUNNERURL"].ToString().Trim());
             bool blnConnected = Convert.ToBoolean(objResult[0]);
             Talberen.ralneDor.Logging.Logger.Debug("Test connection " + blnConnected);
 
@@ -488,10 +488,10 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             Talberen.ralneDor.Logging.Logger.Debug("Parameters: "); 
             string strError = string.Empty;
            
-            CentralServerRunnerCofig objCentralServerRabbitCofig = new CentralServerRunnerCofig();
+            CentralServerRunnerCofig objCentralServerRunnerCofig = new CentralServerRunnerCofig();
             // The same connection test is used as for the transaction server; index 0 is the
             // connected flag and index 1 the reason text.
-            ArrayList objResult = objCentralServerRabbitCofig.TestConnection(pdrow["SERVERRUNNERURL"].ToString().Trim());
+            ArrayList objResult = objCentralServerRunnerCofig.TestConnection(pdrow["SERVERRUNNERURL"].ToString().Trim());
             bool blnConnected = Convert.ToBoolean(objResult[0]);
             Talberen.ralneDor.Logging.Logger.Debug("Test connection " + blnConnected);
 
