@@ -58,8 +58,8 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
             // Rows come from the per-site copy made above, so later updates and deletes by
             // QS_SECURITYID touch only this site's entries and never the defaults.
-            DataSet dsCource = SqlHelper.ExecuteDataset(strSQLConnection, CommandType.Text, strSQL, parameters);
-            return dsCource.Tables[0];
+            DataSet dsQsSecurity = SqlHelper.ExecuteDataset(strSQLConnection, CommandType.Text, strSQL, parameters);
+            return dsQsSecurity.Tables[0];
         }
 
         /// <summary>
