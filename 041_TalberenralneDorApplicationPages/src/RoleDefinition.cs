@@ -923,8 +923,8 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             Logger.Debug("Parameters: pstrSiteUrl: " + pstrSiteUrl);
 
             DataSet objDataSetReviewers = new DataSet();
-            DataTable dtbount = GetUserslistForRoleDefinition(pstrSiteUrl, SPCommonFunctions.GetRoleDefinationNameFromSiteURl(pstrSiteUrl, () => Resources.Talberen_Common.RoleDefinationName_Reviewers));
-            objDataSetReviewers.Tables.Add(dtbount);
+            DataTable dtblReviewers = GetUserslistForRoleDefinition(pstrSiteUrl, SPCommonFunctions.GetRoleDefinationNameFromSiteURl(pstrSiteUrl, () => Resources.Talberen_Common.RoleDefinationName_Reviewers));
+            objDataSetReviewers.Tables.Add(dtblReviewers);
             Logger.Debug("Exiting...");
             return objDataSetReviewers;
         }
@@ -938,8 +938,8 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             Logger.Debug("Parameters: pstrSiteUrl: " + pstrSiteUrl);
 
             DataSet objDataSetReviewers = new DataSet();
-            DataTable dtbount = GetUserslistForRoleDefinition(pstrSiteUrl, SPCommonFunctions.GetRoleDefinationNameFromSiteURl(pstrSiteUrl, () => Resources.Talberen_Common.RoleDefinationName_DataReviewers));
-            objDataSetReviewers.Tables.Add(dtbount);
+            DataTable dtblReviewers = GetUserslistForRoleDefinition(pstrSiteUrl, SPCommonFunctions.GetRoleDefinationNameFromSiteURl(pstrSiteUrl, () => Resources.Talberen_Common.RoleDefinationName_DataReviewers));
+            objDataSetReviewers.Tables.Add(dtblReviewers);
             Logger.Debug("Exiting...");
             return objDataSetReviewers;
         }
@@ -954,8 +954,8 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             Logger.Debug("Parameters: pstrSiteUrl: " + pstrSiteUrl);
 
             DataSet objDataSetReviewers = new DataSet();
-            DataTable dtbount = GetUserslistForRoleDefinition(pstrSiteUrl, SPCommonFunctions.GetRoleDefinationNameFromSiteURl(pstrSiteUrl, () => Resources.Talberen_Common.RoleDefinationName_QueryReviewers));
-            objDataSetReviewers.Tables.Add(dtbount);
+            DataTable dtblReviewers = GetUserslistForRoleDefinition(pstrSiteUrl, SPCommonFunctions.GetRoleDefinationNameFromSiteURl(pstrSiteUrl, () => Resources.Talberen_Common.RoleDefinationName_QueryReviewers));
+            objDataSetReviewers.Tables.Add(dtblReviewers);
             Logger.Debug("Exiting...");
             return objDataSetReviewers;
         }
