@@ -92,17 +92,17 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string pstrSQLAddTimerConfig = @" INSERT INTO TIMERJOBCONFIGURATION(SITECONFIGID,Recurrence,RecurrenceTime,CREATEDBY,CREATEDON) "
                 + @" VALUES( @pintSiteConfigID, @pintRecurrence, @pintRecurrenceTime,@pstrShuttleUserName,@strCurrentDateTime)"; 
             
-            bool insupd = false;
+            bool blnInserted = false;
             // Returns true once at least one row is inserted; a database error throws rather than
             // returning false.
             int intRecordAffected = Convert.ToInt32(SqlHelper.ExecuteNonQuery(pstrSQLConnection, System.Data.CommandType.Text, pstrSQLAddTimerConfig, prm));
 
             if (intRecordAffected > 0)
             {
-                insupd = true;
+                blnInserted = true;
             }
 
-            return insupd;
+            return blnInserted;
 
         }
         /// <summary>
