@@ -115,11 +115,11 @@ namespace Talberen.ralneDor.ApplicationPages.Features.ResourceDeployment
         }
 
 
-        private bool IsJobExistsOnFarm(string jobName, SPFarm spfamr)
+        private bool IsJobExistsOnFarm(string jobName, SPFarm spFarm)
         {
             bool bResult = false;
             Logger.Debug("Check Talberen timer job Name exists :-  " + jobName);
-            foreach (var job in spfamr.TimerService.JobDefinitions)
+            foreach (var job in spFarm.TimerService.JobDefinitions)
             {
                 if (job.Name == jobName)
                 {
@@ -130,10 +130,10 @@ namespace Talberen.ralneDor.ApplicationPages.Features.ResourceDeployment
             return bResult;
         }
 
-        private void EnableIfJobIsDisabledOnFarm(string jobName, SPFarm spfam)
+        private void EnableIfJobIsDisabledOnFarm(string jobName, SPFarm spFarm)
         {
             Logger.Debug("Enable Talberen timer job, Name =  " + jobName);
-            foreach (var job in spfam.TimerService.JobDefinitions)
+            foreach (var job in spFarm.TimerService.JobDefinitions)
             {
                 if (job.Name == jobName)
                 {
