@@ -54,7 +54,7 @@ namespace Talberen.ralneDor.ApplicationPages.Features.PreRequisites
                 // administrators. A failure there is logged and does not stop activation.
                 if (objSPWeb.CurrentUser.IsSiteAdmin)
                 {
-                    SPSecurity.CodeToRunElevated signarl = new SPSecurity.CodeToRunElevated(delegate
+                    SPSecurity.CodeToRunElevated elevatedCode = new SPSecurity.CodeToRunElevated(delegate
                     {
                     SPFarm.Local.Services.GetValue<SPWebService>().ApplyApplicationContentToLocalServer();
                     objSPWeb.Site.WebApplication.WebService.ApplyApplicationContentToLocalServer();
@@ -62,7 +62,7 @@ namespace Talberen.ralneDor.ApplicationPages.Features.PreRequisites
 
                     try
                     {
-                        SPSecurity.RunWithElevatedPrivileges(signarl);
+                        SPSecurity.RunWithElevatedPrivileges(elevatedCode);
                         Logger.Debug("Merging ralneDor SiteMap successful.");
                     }
                     catch (Exception exc)
