@@ -774,11 +774,11 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                   contentType.Update(true);
                   break;
               }
-              SPEventReceiverDefinition ered = contentType.EventReceivers.Add();
-              ered.Class = FolderHander;
-              ered.Assembly = AssemblyName;
-              ered.Type = SPEventReceiverType.ItemDeleting;
-              ered.Update();
+              SPEventReceiverDefinition eventReceiver = contentType.EventReceivers.Add();
+              eventReceiver.Class = FolderHander;
+              eventReceiver.Assembly = AssemblyName;
+              eventReceiver.Type = SPEventReceiverType.ItemDeleting;
+              eventReceiver.Update();
 
               // Passing true pushes the content type change, including the new ItemDeleting
               // receiver, down to the lists that use this content type.
