@@ -401,25 +401,25 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
                         currentWeb.AllowUnsafeUpdates = true;
 
-                        SPListItem ltemSource = currentWeb.GetListItem(fileUrl);
+                        SPListItem itemSource = currentWeb.GetListItem(fileUrl);
                         
                        
 
                         if(Configuration.ConfigurationSettings.AppSettings["CentralSPVersion"].ToString().StartsWith("12"))
                         {
-                            SPFieldCollection itemFields = ltemSource.Fields;
+                            SPFieldCollection itemFields = itemSource.Fields;
 
                             object metadataFieldValue = null;
                             foreach (SPField internalFieldName in itemFields)
                             {                               
                                 if(internalFieldName.ReadOnlyField == false)
                                 {
-                                   if(ltemSource[internalFieldName.InternalName] != null)
+                                   if(itemSource[internalFieldName.InternalName] != null)
                                     {
-                                        if (!string.IsNullOrEmpty(ltemSource[internalFieldName.InternalName].ToString()))
+                                        if (!string.IsNullOrEmpty(itemSource[internalFieldName.InternalName].ToString()))
                                         {
                                             metadataFieldValue = null;
-                                            metadataFieldValue = ltemSource[internalFieldName.InternalName];
+                                            metadataFieldValue = itemSource[internalFieldName.InternalName];
                                             hstableMetaInfo.Add(internalFieldName, metadataFieldValue);
                                         }
                                     }                           
@@ -432,18 +432,18 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                         // add delay at code for updating metadata
                         int intFileUploadSleepMilliSec = Convert.ToInt32(Configuration.ConfigurationSettings.AppSettings["FileUploadSleepMilliSec"].ToString());
 
-                        ltemSource.File.CheckOut();
+                        itemSource.File.CheckOut();
 
                         System.Threading.Thread.Sleep(intFileUploadSleepMilliSec);
 
-                        ltemSource.File.SaveBinary(dataFileBinary); 
-                        ltemSource.File.Update(); 
+                        itemSource.File.SaveBinary(dataFileBinary); 
+                        itemSource.File.Update(); 
 
                         System.Threading.Thread.Sleep(intFileUploadSleepMilliSec);
 
-                        if (SPCommonFunctions.IsFileCheckedOut(ltemSource.File))
+                        if (SPCommonFunctions.IsFileCheckedOut(itemSource.File))
                         {
-                            ltemSource.File.CheckIn("Auto Post check in",SPCheckinType.MajorCheckIn);
+                            itemSource.File.CheckIn("Auto Post check in",SPCheckinType.MajorCheckIn);
                         }                        
 
                     currentWeb.AllowUnsafeUpdates = false;
