@@ -670,19 +670,19 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             #endregion
 
 
-            DataTable objdtblUsersList2 = null;
+            DataTable objdtblUsersList = null;
 
             // When the product type matches neither branch, no groups are gathered and null is
             // returned.
             if (dtAllGroup == null)
-            { return objdtblUsersList2; }
+            { return objdtblUsersList; }
 
-            objdtblUsersList2 = GetUsersList(pstrSiteUrl, intSiteConfigID, dtAllGroup);
+            objdtblUsersList = GetUsersList(pstrSiteUrl, intSiteConfigID, dtAllGroup);
 
             objSiteConfiguration = null;
             Logger.Debug("Exiting...");
 
-            return objdtblUsersList2;
+            return objdtblUsersList;
         }
 
         /// <summary>
@@ -707,16 +707,16 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 dr["RoleDefinition"] = pstrGroup;
             }
 
-            DataTable objdtblUsersList2 = null;
+            DataTable objdtblUsersList = null;
 
             if (dtCurrentGroup == null)
-            { return objdtblUsersList2; }
+            { return objdtblUsersList; }
 
-            objdtblUsersList2 = GetUsersList(pstrSiteUrl, intSiteConfigID, dtCurrentGroup);
+            objdtblUsersList = GetUsersList(pstrSiteUrl, intSiteConfigID, dtCurrentGroup);
 
             Logger.Debug("Exiting...");
 
-            return objdtblUsersList2;
+            return objdtblUsersList;
         }
 
         public static DataSet GetShuttleReviewers(string pstrSiteUrl, string pstrUserName)
