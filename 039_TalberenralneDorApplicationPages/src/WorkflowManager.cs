@@ -102,15 +102,15 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
         {
             System.Data.DataTable dataTable = null;            
             DataSet ds = new DataSet();
-            DataTable table2 = null;
+            DataTable tasksTable = null;
             dataTable = new DataTable("WorkFlow");
             dataTable.Columns.Add("WorkFlowStart", typeof(string));
             dataTable.Columns.Add("WorkFlowHistory", typeof(string));
-            table2 = new DataTable("Tasks");
-            table2.Columns.Add("Title", typeof(string));
-            table2.Columns.Add("EditURL", typeof(string));
+            tasksTable = new DataTable("Tasks");
+            tasksTable.Columns.Add("Title", typeof(string));
+            tasksTable.Columns.Add("EditURL", typeof(string));
             ds.Tables.Add(dataTable);
-            ds.Tables.Add(table2);
+            ds.Tables.Add(tasksTable);
             return ds;
         }
 
