@@ -449,8 +449,8 @@ namespace Talberen.ralneDor.ApplicationPages
             Logger.Debug("Entering...");
             Logger.Debug("Parameters:  site: " + site.Url + ",pstrAssignedTo: " + pstrAssignedTo);
             int intUserid = GetUserIdFromName(site, pstrAssignedTo);
-            string str1 = intUserid.ToString();
-            string id = str1 + ";#" + pstrAssignedTo;
+            string strUserId = intUserid.ToString();
+            string id = strUserId + ";#" + pstrAssignedTo;
             Logger.Debug("Exiting...");
             return id;
         }
