@@ -328,10 +328,9 @@ namespace Talberen.ralneDor.ApplicationPages
             string strUserName = txtUserName.Text.Trim();
             string strPassword = this.txtPassword.Text;
             string strEPLogonUsing = "0";
-            int sapServerId1 = Convert.ToInt32(this.ddlSAPServer.SelectedValue);
             ShuttleServices objShuttleServices = new ShuttleServices();
             DataSet dsSapServer = objShuttleServices.GetSapServers(Web.Url);
-            DataRow[] dr = dsSapServer.Tables[0].Select("ID = " + sapServerId1);
+            DataRow[] dr = dsSapServer.Tables[0].Select("ID = " + sapServerId);
             if (dr != null && dr.Length > 0)
             {
                 strEPLogonUsing = dr[0]["EPLogonUsing"].ToString();
