@@ -29,8 +29,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 // H, m and s, but the year needs four digits. Any blank or out-of-range box throws
                 // FormatException.
                 DateTime dateTime = DateTime.ParseExact(dateString, "d/M/yyyy H:m:s", CultureInfo.InvariantCulture);
-                Microsoft.SharePoint.SPOneTimeSchedule schedule = new Microsoft.SharePoint.SPOneTimeSchedule(dateTime);
-                return schedule;
+                return new Microsoft.SharePoint.SPOneTimeSchedule(dateTime);
             }
             set
             {

@@ -66,8 +66,7 @@ namespace Talberen.ralneDor.ApplicationPages
         public DataSet GetAuthorizationTable(string pstrSiteURL)
         {
             ShuttleServices objSS = new ShuttleServices();
-            DataSet objDS = objSS.GetAuthorizationTable(pstrSiteURL);
-            return objDS;
+            return objSS.GetAuthorizationTable(pstrSiteURL);
         }
 
 

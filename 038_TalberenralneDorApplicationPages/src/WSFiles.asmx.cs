@@ -65,24 +65,21 @@ namespace Talberen.ralneDor.ApplicationPages
         public DataTable GetFileMataInfo(string pstrSiteURL, string pstrFileURL)
         {
             ShuttleServices objShuttleServices = new ShuttleServices();
-            DataTable dt = objShuttleServices.GetFileMataInfo(pstrSiteURL, pstrFileURL);
-            return dt;
+            return objShuttleServices.GetFileMataInfo(pstrSiteURL, pstrFileURL);
         }
 
         [WebMethod]
         public XmlNode GetFileList(string pstrlistName, string pstrFolderUrl, string pstrSiteUrl)
         {
             ShuttleServices objShuttleServices = new ShuttleServices();
-            XmlNode xn = objShuttleServices.GetFileList(pstrlistName, pstrFolderUrl, pstrSiteUrl);
-            return xn;
+            return objShuttleServices.GetFileList(pstrlistName, pstrFolderUrl, pstrSiteUrl);
         }
 
         [WebMethod]
         public DataTable GetDoclib(string pstrSiteUrl)
         {
             ShuttleServices objShuttleServices = new ShuttleServices();
-            DataTable dtReturn = objShuttleServices.GetDocLibList(pstrSiteUrl);
-            return dtReturn;
+            return objShuttleServices.GetDocLibList(pstrSiteUrl);
         }
 
         [WebMethod]
@@ -90,8 +87,7 @@ namespace Talberen.ralneDor.ApplicationPages
         {
             pstrUserName = SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl);
             WorkflowManager objWKManager = new WorkflowManager();
-            DataTable dt = objWKManager.GetTaskListForCurrentUser(pstrSiteUrl, pstrUserName);
-            return dt;
+            return objWKManager.GetTaskListForCurrentUser(pstrSiteUrl, pstrUserName);
         }
     }
 }

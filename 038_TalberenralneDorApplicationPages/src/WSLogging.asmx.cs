@@ -60,8 +60,7 @@ namespace Talberen.ralneDor.ApplicationPages
         public DataSet ReadLogList(string pstrSiteUrl, string pstrUserName, int pintPID)
         {
             pstrUserName = Talberen.ralneDor.ApplicationPages.Common.SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl);
-            DataSet alstResult = ShuttleServices.ReadLog(pstrSiteUrl, pstrUserName, pintPID);
-            return alstResult;
+            return ShuttleServices.ReadLog(pstrSiteUrl, pstrUserName, pintPID);
         }
 
         /// <summary>

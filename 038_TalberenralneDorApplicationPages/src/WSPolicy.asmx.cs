@@ -16,8 +16,7 @@ namespace Talberen.ralneDor.ApplicationPages
         public ArrayList CheckPolicy(string pstrSiteURL,string pstrUserName, string pstrServerName, string pstrClient,
             string pstrServerType,string pstrTCode)
         {
-            ArrayList alActions = new ArrayList();
-            return alActions;
+            return new ArrayList();
         }
 
         [WebMethod]

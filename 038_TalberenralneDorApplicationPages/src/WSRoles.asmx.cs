@@ -20,8 +20,7 @@ namespace Talberen.ralneDor.ApplicationPages
 
             pstrUserName = SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl);
 
-            DataSet dsetRole = ShuttleServices.GetRoles(pstrSiteUrl, pstrUserName, (EnuProductType)pintProductType);
-            return dsetRole;
+            return ShuttleServices.GetRoles(pstrSiteUrl, pstrUserName, (EnuProductType)pintProductType);
         }
 
         [WebMethod]
@@ -30,8 +29,7 @@ namespace Talberen.ralneDor.ApplicationPages
 
             pstrUserName = SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl);
             
-            DataSet dsetRole = ShuttleServices.GetRoles(pstrSiteUrl, pstrUserName, EnuProductType.ralneDor);
-            return dsetRole;
+            return ShuttleServices.GetRoles(pstrSiteUrl, pstrUserName, EnuProductType.ralneDor);
         }
 
         [WebMethod]
@@ -39,8 +37,7 @@ namespace Talberen.ralneDor.ApplicationPages
         {
             pstrUserName = SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl);
 
-            DataSet dsetRole = ShuttleServices.GetShuttleReviewers(pstrSiteUrl, pstrUserName);
-            return dsetRole;
+            return ShuttleServices.GetShuttleReviewers(pstrSiteUrl, pstrUserName);
         }
 
         [WebMethod]
@@ -48,8 +45,7 @@ namespace Talberen.ralneDor.ApplicationPages
         {
             pstrUserName = SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl);
 
-            DataSet dsetRole = ShuttleServices.GetDataReviewers(pstrSiteUrl, pstrUserName);
-            return dsetRole;
+            return ShuttleServices.GetDataReviewers(pstrSiteUrl, pstrUserName);
         }
 
         [WebMethod]
@@ -57,8 +53,7 @@ namespace Talberen.ralneDor.ApplicationPages
         {
             pstrUserName = SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl);
 
-            DataSet dsetRole = ShuttleServices.GetQueryReviewers(pstrSiteUrl, pstrUserName);
-            return dsetRole;
+            return ShuttleServices.GetQueryReviewers(pstrSiteUrl, pstrUserName);
         }
 
         [WebMethod]
@@ -71,8 +66,7 @@ namespace Talberen.ralneDor.ApplicationPages
                 pstrUserName = SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl);
             }
 
-            int intUserID = Convert.ToInt32(ShuttleServices.GetUserIDByName(pstrUserName, pstrSiteUrl));
-            return intUserID;
+            return Convert.ToInt32(ShuttleServices.GetUserIDByName(pstrUserName, pstrSiteUrl));
         }
 
         [WebMethod]
@@ -90,22 +84,19 @@ namespace Talberen.ralneDor.ApplicationPages
                     lngUserLocale = (uint)System.Threading.Thread.CurrentThread.CurrentUICulture.LCID;
                 }
             }
-            ArrayList arrOffendingActions = ShuttleServices.CheckRoleByRoleId(pstrSiteUrl, pstrUserName, pintRoleID, lngUserLocale);
-            return arrOffendingActions;
+            return ShuttleServices.CheckRoleByRoleId(pstrSiteUrl, pstrUserName, pintRoleID, lngUserLocale);
         }
 
         [WebMethod]
         public string GetUserNameByID(int pintUserID, string pstrSiteUrl)
         {
-            string strUserName = ShuttleServices.GetUserNameByID(pintUserID, pstrSiteUrl);
-            return strUserName;
+            return ShuttleServices.GetUserNameByID(pintUserID, pstrSiteUrl);
         }
 
         [WebMethod]
         public DataSet GetUserHavingCredentialWithSpecificRole(string pstrSiteUrl, string pstrServerId, string pstrClientId, string pstrRoleDefinitionName)
         {
-            DataSet dsetUsers = CentralServerRunnerCofig.GetUserHavingCredentialWithSpecificRole(pstrSiteUrl, pstrServerId, pstrClientId, pstrRoleDefinitionName);
-            return dsetUsers;
+            return CentralServerRunnerCofig.GetUserHavingCredentialWithSpecificRole(pstrSiteUrl, pstrServerId, pstrClientId, pstrRoleDefinitionName);
         }
     }
 }

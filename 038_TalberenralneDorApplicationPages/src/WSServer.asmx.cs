@@ -29,22 +29,19 @@ namespace Talberen.ralneDor.ApplicationPages
                     UICultureInfo = ((UInt32)(Thread.CurrentThread.CurrentUICulture.LCID));
             ShuttleServices objShuttleServices = new ShuttleServices();
 
-            DataSet dsReturn = objShuttleServices.CheckServerType(pstrSiteUrl, pstrSystemID, pintClient, UICultureInfo);
-            return dsReturn;
+            return objShuttleServices.CheckServerType(pstrSiteUrl, pstrSystemID, pintClient, UICultureInfo);
         }
 
         [WebMethod]
         public bool IsServerProduction(string siteUrl, string systemID, string client)
         {
-            bool returnValue = ShuttleServices.CheckServerProduction(siteUrl, systemID, client);
-            return returnValue;
+            return ShuttleServices.CheckServerProduction(siteUrl, systemID, client);
         }
 
         [WebMethod]
         public bool IsServerNonProduction(string siteUrl, string systemID, string client)
         {
-            bool returnValue = ShuttleServices.CheckServerNonProduction(siteUrl, systemID, client);
-            return returnValue;
+            return ShuttleServices.CheckServerNonProduction(siteUrl, systemID, client);
         }
 
         [WebMethod]
@@ -52,16 +49,14 @@ namespace Talberen.ralneDor.ApplicationPages
         {
             ShuttleServices objShuttleServices = new ShuttleServices();
 
-            bool blnReturn = objShuttleServices.SAPApplicationServerExists(pstrSiteUrl, pstrSystemID, pstrClient);
-            return blnReturn;
+            return objShuttleServices.SAPApplicationServerExists(pstrSiteUrl, pstrSystemID, pstrClient);
         }
 
         [WebMethod]
         public DataSet GetSapServers(string pstrSiteUrl)
         {
             ShuttleServices objShuttleServices = new ShuttleServices();
-            DataSet dset = objShuttleServices.GetSapServers(pstrSiteUrl);
-            return dset;
+            return objShuttleServices.GetSapServers(pstrSiteUrl);
         }
 
         [WebMethod]
@@ -69,8 +64,7 @@ namespace Talberen.ralneDor.ApplicationPages
         {
             pstrUserName = SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl);
             SAPCredentialsManager objSAPCredentialsManager = new SAPCredentialsManager();
-            bool blnValue = objSAPCredentialsManager.SaveCredentials(pstrSiteUrl, pstrUserName, pstrServerID, pstrClient, pstrConnectionString);
-            return blnValue;
+            return objSAPCredentialsManager.SaveCredentials(pstrSiteUrl, pstrUserName, pstrServerID, pstrClient, pstrConnectionString);
         }
 
         [WebMethod]
@@ -78,8 +72,7 @@ namespace Talberen.ralneDor.ApplicationPages
         {
             pstrUserName = SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl);
             ShuttleServices objShuttleServices = new ShuttleServices();
-            bool blnValue = objShuttleServices.SAPCredentialsExists(pstrSiteUrl, pstrUserName, pstrServerID, pstrClient);
-            return blnValue;
+            return objShuttleServices.SAPCredentialsExists(pstrSiteUrl, pstrUserName, pstrServerID, pstrClient);
         }
 
         [WebMethod]
@@ -87,8 +80,7 @@ namespace Talberen.ralneDor.ApplicationPages
         {
             pstrUserName = SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl);
             ShuttleServices objShuttleServices = new ShuttleServices();
-            bool blnValue = objShuttleServices.UpdateSAPCredentials(pstrSiteUrl, pstrUserName, pstrServerID, pstrClient, pstrConnectionString);
-            return blnValue;
+            return objShuttleServices.UpdateSAPCredentials(pstrSiteUrl, pstrUserName, pstrServerID, pstrClient, pstrConnectionString);
         }
 
         [WebMethod]
@@ -116,8 +108,7 @@ namespace Talberen.ralneDor.ApplicationPages
             {
                 pdtblServerDetails.Rows[0]["ShuttleUserName"] = Microsoft.SharePoint.SPContext.Current.Web.CurrentUser.LoginName;
             }
-            bool blnReturn = objShuttleServices.AddSAPServerWithDetails(pstrSiteUrl, pdtblServerDetails, _UICultureInfo);
-            return blnReturn;
+            return objShuttleServices.AddSAPServerWithDetails(pstrSiteUrl, pdtblServerDetails, _UICultureInfo);
         }
 
         [WebMethod]
@@ -135,8 +126,7 @@ namespace Talberen.ralneDor.ApplicationPages
             {
                 userName = Microsoft.SharePoint.SPContext.Current.Web.CurrentUser.LoginName;
             }
-            bool blnReturn = ShuttleServices.DeleteSAPServer(pintSAPServerConfigId, userName, _UICultureInfo);
-            return blnReturn;
+            return ShuttleServices.DeleteSAPServer(pintSAPServerConfigId, userName, _UICultureInfo);
         }
     }
 }

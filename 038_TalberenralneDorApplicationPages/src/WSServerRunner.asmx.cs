@@ -55,8 +55,7 @@ namespace Talberen.ralneDor.ApplicationPages
              Talberen.ralneDor.ApplicationPages.BusinessAccessLayer.CentralServerRunnerCofig
                 centralServerRunnerCofig = new BusinessAccessLayer.CentralServerRunnerCofig();
 
-            string result = centralServerRunnerCofig.AutoPostDataFile(siteURL, dataFilePath, shuttleFilePath, sapSystem, sapClient, sheetName, false);
-            return result;
+            return centralServerRunnerCofig.AutoPostDataFile(siteURL, dataFilePath, shuttleFilePath, sapSystem, sapClient, sheetName, false);
         }
 
         public string ValidateTransactionOnServer(string siteURL, string shuttleFilePath, string dataFilePath, string sapSystem, string sapClient, string sheetName)
@@ -64,8 +63,7 @@ namespace Talberen.ralneDor.ApplicationPages
             Talberen.ralneDor.ApplicationPages.BusinessAccessLayer.CentralServerRunnerCofig
             centralServerRunnerCofig = new BusinessAccessLayer.CentralServerRunnerCofig();
 
-            string result = centralServerRunnerCofig.AutoPostDataFile(siteURL, dataFilePath, shuttleFilePath, sapSystem, sapClient, sheetName, true);
-            return result;
+            return centralServerRunnerCofig.AutoPostDataFile(siteURL, dataFilePath, shuttleFilePath, sapSystem, sapClient, sheetName, true);
         }
         [WebMethod]
         public FileStatus CheckCallBackSuccess(string autoPostId)

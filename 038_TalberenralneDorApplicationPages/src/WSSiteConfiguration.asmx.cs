@@ -16,8 +16,7 @@ namespace Talberen.ralneDor.ApplicationPages
         [WebMethod]
         public DataSet GetSiteConfiguration(string pstrSiteUrl)
         {
-            DataSet dsetSiteConfiguration = ShuttleServices.GetSiteConfiguration(pstrSiteUrl);
-            return dsetSiteConfiguration;
+            return ShuttleServices.GetSiteConfiguration(pstrSiteUrl);
         }
 
         [WebMethod]
@@ -36,29 +35,25 @@ namespace Talberen.ralneDor.ApplicationPages
         [WebMethod]
         public DataSet GetSitePrefrences(string pstrSiteUrl)
         {
-            DataSet dsetSitePrefrences = ShuttleServices.GetSitePrefrences(pstrSiteUrl, EnuProductType.ralneDor);
-            return dsetSitePrefrences;
+            return ShuttleServices.GetSitePrefrences(pstrSiteUrl, EnuProductType.ralneDor);
         }
 
         [WebMethod]
         public DataSet GetSitePrefrencesByProductType(string pstrSiteUrl, int pintProductID)
         {
-            DataSet dsetSitePrefrences = ShuttleServices.GetSitePrefrences(pstrSiteUrl, (EnuProductType)pintProductID);
-            return dsetSitePrefrences;
+            return ShuttleServices.GetSitePrefrences(pstrSiteUrl, (EnuProductType)pintProductID);
         }
 
         [WebMethod]
         public DataSet GetReviewProcessList(string pstrSiteUrl)
         {
-            DataSet dsetStatus = ShuttleServices.GetReviewProcessList(pstrSiteUrl);
-            return dsetStatus;
+            return ShuttleServices.GetReviewProcessList(pstrSiteUrl);
         }
 
         [WebMethod]
         public DataSet GetSystemUsageLevelsList(string pstrSiteUrl)
         {
-            DataSet dsetStatus = ShuttleServices.GetSystemUsageLevelsList(pstrSiteUrl);
-            return dsetStatus;
+            return ShuttleServices.GetSystemUsageLevelsList(pstrSiteUrl);
         }
 
         [WebMethod]
@@ -91,8 +86,7 @@ namespace Talberen.ralneDor.ApplicationPages
         {
             pstrUserName = SPCommonFunctions.GetUserAccountName(pstrUserName, pstrSiteUrl); 
             
-            DataSet dsetUserDefaults = ShuttleServices.GetUserDefaults(pstrUserName, pstrSiteUrl, pintProductType);
-            return dsetUserDefaults;
+            return ShuttleServices.GetUserDefaults(pstrUserName, pstrSiteUrl, pintProductType);
         }
 
         [WebMethod]
