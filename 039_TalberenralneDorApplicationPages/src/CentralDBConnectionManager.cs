@@ -57,8 +57,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
         public static bool TestConnectionString(string pstrConnectionString)
         {
-            bool blnConnected = CentralDBConnection.TestConnectionString(pstrConnectionString);
-            return blnConnected;
+            return CentralDBConnection.TestConnectionString(pstrConnectionString);
         }
 
         public static string GetConnStringFromParams(bool pblnIntegratedSec, string pstrSQLServer, string pstrDBName, string pstrUserName, string pstrPassword)

@@ -15,15 +15,13 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
         public DataTable GetEmailTemplates()
         {
             EmailTemplates oEmailTemplates = new EmailTemplates();
-            DataTable oDataTable = oEmailTemplates.GetEmailTemplatesNames();
-            return oDataTable;
+            return oEmailTemplates.GetEmailTemplatesNames();
         }
 
         public DataTable GetEmailTemplatesWithBody()
         {
             EmailTemplates oEmailTemplates = new EmailTemplates();
-            DataTable oDataTable = oEmailTemplates.GetEmailTemplatesWithBody();
-            return oDataTable;
+            return oEmailTemplates.GetEmailTemplatesWithBody();
         }
 
         /// <summary>

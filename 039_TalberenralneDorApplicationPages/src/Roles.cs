@@ -41,8 +41,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
         public bool CheckralneDorSiteAdmin(SPWeb site)
         {
-            bool blnRetVal = CheckRole(EnuUserRolesOnServer.ralneDorSiteAdministrator, site);
-            return blnRetVal;
+            return CheckRole(EnuUserRolesOnServer.ralneDorSiteAdministrator, site);
         }
 
         public bool CheckralneDorLicenseAdmin(SPWeb site)
@@ -52,8 +51,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
         }
         public bool CheckeReportsViewerRole(SPWeb site)
         {
-            bool blnRetVal = CheckRole(EnuUserRolesOnServer.ReportsViewer, site);
-            return blnRetVal;
+            return CheckRole(EnuUserRolesOnServer.ReportsViewer, site);
         }
     }
 }

@@ -586,8 +586,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             SAPCredentials objSapCredentialConfiguration = new SAPCredentials();
             int iSiteConfigId = objSiteConfiguration.GetSiteConfigIDBySiteUrl(pstrSiteURL);
             int iUserId = objShuttleUsers.GetUserIdByUsername(pstrUserName);
-            DataTable dtblServerID = objSapCredentialConfiguration.GetSapServerListBySiteIdAndUserID(iSiteConfigId, iUserId);
-            return dtblServerID;
+            return objSapCredentialConfiguration.GetSapServerListBySiteIdAndUserID(iSiteConfigId, iUserId);
         }
         #endregion
 
@@ -684,8 +683,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
         public static bool CheckSystemPostDesignerRole(string pstrSiteUrl, string pstrUserName)
         {
-            bool blnCanPostToDesigner = RoleDefinition.CheckSystemPostDesignerRole(pstrSiteUrl, pstrUserName);
-            return blnCanPostToDesigner;
+            return RoleDefinition.CheckSystemPostDesignerRole(pstrSiteUrl, pstrUserName);
         }
     }
 }

@@ -484,8 +484,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
           // Adds the scheduled job configuration for the site and user; the result reports whether
           // the configuration was stored.
-          bool flag = objTimerJobConfiguration.AddTimerJobConfig(3, 15, pstrSiteUrl, pstrUserName);
-          return flag;
+          return objTimerJobConfiguration.AddTimerJobConfig(3, 15, pstrSiteUrl, pstrUserName);
       }
 
       #endregion
