@@ -440,8 +440,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
             // For 1:50:00, the hour goes to 2 and the result is 2:00.
             int totalMinutes = finalMinutes > 45 ? inputHours * 60 : inputHours * 60 + finalMinutes;
 
-            TimeSpan convertedTime = TimeSpan.FromMinutes(totalMinutes);
-            return convertedTime;
+            return TimeSpan.FromMinutes(totalMinutes);
         }
 
         /// <summary>
@@ -654,8 +653,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         {
             // The message is appended without URL encoding, so characters such as '&' or '#' in it
             // change the query string.
-            string strURL = "Error.aspx?msg=" + pstrMessage;
-            return strURL;
+            return "Error.aspx?msg=" + pstrMessage;
         }
 
         /// <summary>
@@ -934,8 +932,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
                 // the character count.
                 byte[] encData_byte = new byte[data.Length];
                 encData_byte = System.Text.Encoding.UTF8.GetBytes(data);
-                string encodedData = Convert.ToBase64String(encData_byte);
-                return encodedData;
+                return Convert.ToBase64String(encData_byte);
             }
             catch (Exception ex)
             {
@@ -1038,8 +1035,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
             // Parses with US month/day order whatever the server culture is. Unparsable text
             // throws FormatException.
             IFormatProvider cultureProvider = new System.Globalization.CultureInfo("en-US", true);
-            DateTime dtExecution = Convert.ToDateTime(pstrDateTime, cultureProvider);
-            return dtExecution;
+            return Convert.ToDateTime(pstrDateTime, cultureProvider);
         }
 
         /// <summary>

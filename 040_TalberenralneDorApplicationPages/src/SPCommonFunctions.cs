@@ -669,8 +669,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
             {
                 using (SPWeb web = site.OpenWeb())
                 {
-                    string strGuidId = web.ID.ToString();
-                    return strGuidId;
+                    return web.ID.ToString();
                 }
             }
         }
@@ -3143,8 +3142,7 @@ namespace Talberen.ralneDor.ApplicationPages.Common
         public static string GetFormattedSPUser(String pstrAssignedTo, SPWeb objSPWeb)
         {
             string iUserId = GetUserIdFromName(objSPWeb, pstrAssignedTo).ToString();
-            string iFormattedUser = iUserId + ";#" + pstrAssignedTo;
-            return iFormattedUser;
+            return iUserId + ";#" + pstrAssignedTo;
         }
         /// <summary>
         /// To Get Role Defination MameFromSiteURI
