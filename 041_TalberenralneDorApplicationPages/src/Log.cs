@@ -29,8 +29,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             "WHERE SITECONFIGID= @pintSiteConfigId ";
 
             DataSet objDataSet = SqlHelper.ExecuteDataset(strSQLconnstring, CommandType.Text, strSQLQuery, arrSqlParam);
-            DataTable objdtmUserNames = objDataSet.Tables[0];
-            return objdtmUserNames;
+            return objDataSet.Tables[0];
         }
 
         public DataTable GetSAPUserList(int pintSiteConfigId)
@@ -48,8 +47,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             "WHERE SITECONFIGID= @pintSiteConfigId ";
 
             DataSet objDataSet = SqlHelper.ExecuteDataset(strSQLconnstring, CommandType.Text, strSQLQuery, arrSqlParam);
-            DataTable objdtmSAPUserNames = objDataSet.Tables[0];
-            return objdtmSAPUserNames;
+            return objDataSet.Tables[0];
         }
 
         public DataTable GetSAPSystemsList(int pintSiteConfigId)
@@ -67,8 +65,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             "WHERE SITECONFIGID= @pintSiteConfigId ";
 
             DataSet objDataSet = SqlHelper.ExecuteDataset(strSQLconnstring, CommandType.Text, strSQLQuery, arrSqlParam);
-            DataTable objSAPSystemNames = objDataSet.Tables[0];
-            return objSAPSystemNames;
+            return objDataSet.Tables[0];
         }
     }
 }

@@ -50,8 +50,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string spQuery = "SELECT DISTINCT(SHUTTLEUSERNAME) FROM QS_LOG WHERE SITECONFIGID= @pintSiteConfigId ";
 
             DataSet dstShuttleUserName = SqlHelper.ExecuteDataset(connectionStringForReports, CommandType.Text, spQuery, spArray);
-            DataTable result = dstShuttleUserName.Tables[0];
-            return result;
+            return dstShuttleUserName.Tables[0];
         }
 
         public DataTable GetSAPUserList(int pintSiteConfigId)
@@ -64,8 +63,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string spQuery = "SELECT DISTINCT(SAPUSER) FROM QS_LOG WHERE SITECONFIGID= @pintSiteConfigId ";
 
             DataSet dstSAPUser = SqlHelper.ExecuteDataset(connectionStringForReports, CommandType.Text, spQuery, spArray);
-            DataTable result = dstSAPUser.Tables[0];
-            return result;
+            return dstSAPUser.Tables[0];
         }
 
         public DataTable GetSAPSystemsList(int pintSiteConfigId)
@@ -78,8 +76,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string spQuery = "SELECT DISTINCT(SAPSystem) FROM QS_LOG WHERE SITECONFIGID= @pintSiteConfigId ";
 
             DataSet dsSAPSystems = SqlHelper.ExecuteDataset(connectionStringForReports, CommandType.Text, spQuery, spArray);
-            DataTable result = dsSAPSystems.Tables[0];
-            return result;
+            return dsSAPSystems.Tables[0];
         }
 
         public DataTable GetSystemUsageLevelsList(int pintSiteConfigId)
@@ -92,8 +89,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string spQuery = "SELECT DISTINCT(SystemUsageLevel) FROM QS_LOG WHERE SITECONFIGID= @pintSiteConfigId ";
 
             DataSet dsSystemUsageLevels = SqlHelper.ExecuteDataset(connectionStringForReports, CommandType.Text, spQuery, spArray);
-            DataTable result = dsSystemUsageLevels.Tables[0];
-            return result;
+            return dsSystemUsageLevels.Tables[0];
         }
 
         public DataTable ViewLog(string pstrConditionVariable, string pstrProductName)
@@ -108,8 +104,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             spQuery += "FROM QS_Log LEFT JOIN Qs_UnattendedLog ON QS_LOG.UNATTENDEDLOGID = Qs_UnattendedLog.UNATTENDEDLOGID " + pstrConditionVariable;
 
             DataSet dstLog = SqlHelper.ExecuteDataset(connectionStringForReports, CommandType.Text, spQuery,par1);
-            DataTable result = dstLog.Tables[0];
-            return result;
+            return dstLog.Tables[0];
         }
 
         public DataTable ViewLogForExport(string pstrConditionVariable, string pstrProductName)
@@ -124,8 +119,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             spQuery += "FROM QS_Log LEFT JOIN Qs_UnattendedLog ON QS_LOG.UNATTENDEDLOGID = Qs_UnattendedLog.UNATTENDEDLOGID " + pstrConditionVariable;
 
             DataSet dstLog = SqlHelper.ExecuteDataset(connectionStringForReports, CommandType.Text, spQuery,par1);
-            DataTable result = dstLog.Tables[0];
-            return result;
+            return dstLog.Tables[0];
         }
 
         public bool WriteLog(string pstrLog, string pstrUnattendedLog)
@@ -372,8 +366,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string spConnection = DBConnection.SQLDBConnection;
             string spAddRunLog = "AddRunLog_QS";
             SqlHelper.ExecuteNonQuery(spConnection, CommandType.StoredProcedure, spAddRunLog, par);
-            bool ReturnValue = Convert.ToBoolean(par[16].Value);
-            return ReturnValue;
+            return Convert.ToBoolean(par[16].Value);
         }
 
         public DataTable GetColumns()
@@ -391,8 +384,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
         private string GetFormatedDateTIme(string pstrDateTime)
         {
-            string result = SPCommonFunctions.GetISO8601FormattedString(DateTime.Parse(pstrDateTime));
-            return result;
+            return SPCommonFunctions.GetISO8601FormattedString(DateTime.Parse(pstrDateTime));
         }
     }
 }

@@ -192,8 +192,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             // ExecuteScalar returns the first column of the first matching row. Convert.ToInt32
             // turns a null result into 0, so 0 means no exact match on all six values. If
             // duplicates exist, only one id is returned.
-            int iQs_SecurityID = Convert.ToInt32(SqlHelper.ExecuteScalar(strSQLConnection, CommandType.Text, strSQL, parameters));
-            return iQs_SecurityID;
+            return Convert.ToInt32(SqlHelper.ExecuteScalar(strSQLConnection, CommandType.Text, strSQL, parameters));
         }
 
         /// <summary>

@@ -159,8 +159,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             }
             DataSet ds = SqlHelper.ExecuteDataset(strConn, CommandType.Text, strQuery, param);
             // Assumes the query always returns one table, even when it has no rows.
-            DataTable dtblResult = ds.Tables[0];
-            return dtblResult;
+            return ds.Tables[0];
         }
 
         /// <summary>

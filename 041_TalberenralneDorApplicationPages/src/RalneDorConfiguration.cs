@@ -59,8 +59,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             DataSet result = SqlHelper.ExecuteDataset(strConnectionString, CommandType.StoredProcedure, strSQLQuery, arrPrams);
             // Unlike GetConfiguration, the rows are passed through SPResources.GetLocalizedTable
             // before being returned.
-            DataTable dtbResult = SPResources.GetLocalizedTable(result.Tables[0]);
-            return dtbResult;
+            return SPResources.GetLocalizedTable(result.Tables[0]);
             
         }
 			

@@ -26,8 +26,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             //Pulling ralneDor log table contents  form the database
             DataSet dsRalnedorLogger = SqlHelper.ExecuteDataset(strConnection, CommandType.Text,
                                                                   strSqlQuery);
-            DataTable dtRalnedorLogger = dsRalnedorLogger.Tables[0];
-            return dtRalnedorLogger;
+            return dsRalnedorLogger.Tables[0];
         }
 
         /// <summary>

@@ -1295,8 +1295,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string[] strFieldNames = new string[] { "User Name", "Is System Post Designer" };
             // A value of "1" is what a CAML Boolean comparison expects for true.
             string[] strFieldValues = new string[] { strUserName, "1" };
-            bool blnReturnValue = GetListItemByField(pstrSiteURL, objSPList, strFieldNames, strFieldValues);
-            return blnReturnValue;
+            return GetListItemByField(pstrSiteURL, objSPList, strFieldNames, strFieldValues);
         }
 
         /// <summary>

@@ -57,8 +57,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
             // Convert.ToString turns a missing row (null) into an empty string, so an unknown id
             // gives "" rather than null.
-            string strRoleName = Convert.ToString(SqlHelper.ExecuteScalar(strSQLconnstring, CommandType.Text, strSQLQuery, arrSqlParam));
-            return strRoleName;
+            return Convert.ToString(SqlHelper.ExecuteScalar(strSQLconnstring, CommandType.Text, strSQLQuery, arrSqlParam));
         }
 
         public DataTable GetAdminRolesList()

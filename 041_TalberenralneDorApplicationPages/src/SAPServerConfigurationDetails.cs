@@ -119,8 +119,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                         "SAPSERVERSCONFIGURATIONDETAILS.SNCMode, SAPSERVERSCONFIGURATIONDETAILS.RouterString, SAPSERVERSCONFIGURATIONDETAILS.LogonType, " +
                         "SAPSERVERSCONFIGURATIONDETAILS.SNCLib,SAPSERVERSCONFIGURATIONDETAILS.SNCMyName, SAPSERVERSCONFIGURATIONDETAILS.SNCQop, SAPSERVERSCONFIGURATIONDETAILS.EPLogonUsing " +
                         "FROM SAPSERVERSCONFIGURATIONDETAILS WHERE SAPSERVERSCONFIGURATIONDETAILS.SAPSERVERSCONFIGURATIONDETAILSID = @pintSAPSevrerConfigurationDetailsID";
-            var strConfigDetails = Convert.ToString(SqlHelper.ExecuteScalar(strSQL, CommandType.Text, strQuery, sqlParam));
-            return strConfigDetails;
+            return Convert.ToString(SqlHelper.ExecuteScalar(strSQL, CommandType.Text, strQuery, sqlParam));
         }
 
         /// <summary>

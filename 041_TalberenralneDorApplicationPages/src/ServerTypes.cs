@@ -48,8 +48,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
             // An unknown id gives an empty string, since Convert.ToString maps a missing (null)
             // result to "".
-            string strServerType = Convert.ToString(SqlHelper.ExecuteScalar(strSQLconnstring, CommandType.Text, strSQLQuery, arrSqlParam));
-            return strServerType;
+            return Convert.ToString(SqlHelper.ExecuteScalar(strSQLconnstring, CommandType.Text, strSQLQuery, arrSqlParam));
 
         }
 

@@ -208,8 +208,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
             // Any non-zero output counts as true and zero as false; if the procedure never sets
             // it, the conversion of the unset value decides the result.
-            bool boolreturnValue = Convert.ToBoolean(parameters[3].Value);
-            return boolreturnValue;
+            return Convert.ToBoolean(parameters[3].Value);
         }
 
 

@@ -36,8 +36,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             };
 
             string strcommand = "SELECT NAME FROM TX_DATAREVIEWPROCESS WHERE REVIEWPROCESSID = @intReviewProcessID";
-            string strResult = System.Convert.ToString(SqlHelper.ExecuteScalar(strDb, CommandType.Text, strcommand, parameter));
-            return strResult;
+            return System.Convert.ToString(SqlHelper.ExecuteScalar(strDb, CommandType.Text, strcommand, parameter));
         }
 
         public DataTable GetSitePrefrenceList(EnuProductType objenuProductType)
@@ -76,8 +75,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             };
 
             string strcommand = "SELECT DOMAINGROUP FROM SITEPREFERENCES WHERE SITECONFIGID= @pintSiteConfigID";
-            bool strResult = System.Convert.ToBoolean(SqlHelper.ExecuteScalar(strDb, CommandType.Text, strcommand, parameter));
-            return strResult;
+            return System.Convert.ToBoolean(SqlHelper.ExecuteScalar(strDb, CommandType.Text, strcommand, parameter));
         }
 
         public DataSet GetSitePreferencesBySiteConfigID(int intSiteConfigID)
@@ -94,8 +92,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                                     "TX_DATAREVIEWPROCESS.NAME AS NAME " +
                                     "FROM TX_SITEPREFERENCES, TX_DATAREVIEWPROCESS WHERE  TX_SITEPREFERENCES.REVIEWPROCESSID = TX_DATAREVIEWPROCESS.REVIEWPROCESSID  " +
                                     "AND TX_SITEPREFERENCES.SITECONFIGID = @intSiteConfigID";
-            DataSet ds = SqlHelper.ExecuteDataset(strDb, CommandType.Text, strcommand, parameter);
-            return ds;
+            return SqlHelper.ExecuteDataset(strDb, CommandType.Text, strcommand, parameter);
         }
 
         public bool GetSelfApprovalBySiteConfigID(int pintSiteConfigId)
@@ -188,8 +185,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                                 "SITECONFIGURATION ON SITECONFIGURATION.SITECONFIGID=TX_SITEPREFERENCES.SITECONFIGID WHERE " +
                                 " SITECONFIGURATION.SITEIDENTIFIER = @pstrSiteIdentifier";
 
-            int intResult = System.Convert.ToInt32(SqlHelper.ExecuteScalar(strDb, CommandType.Text, strcommand, parameter));
-            return intResult;
+            return System.Convert.ToInt32(SqlHelper.ExecuteScalar(strDb, CommandType.Text, strcommand, parameter));
         }
 
         public DataSet GetMoveToRunCompleteSitePrefrences(int intSiteConfigID)
@@ -208,8 +204,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                        " FROM TX_SITEPREFERENCES" +
                        " WHERE TX_SITEPREFERENCES.SITECONFIGID = @intSiteConfigID";
 
-            DataSet ds = SqlHelper.ExecuteDataset(strDb, CommandType.Text, strParameterized, parameter);
-            return ds;
+            return SqlHelper.ExecuteDataset(strDb, CommandType.Text, strParameterized, parameter);
         }
 
         public DataSet GetSitePrefrencesBySiteConfigID(int intSiteConfigID, EnuProductType objenuProductType)
@@ -278,8 +273,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                                             " (SELECT REVIEWPROCESSID FROM TX_SITEPREFERENCES " +
                                             " WHERE SITECONFIGID = @intSiteConfigID)";
 
-            DataSet ds = SqlHelper.ExecuteDataset(strDb, CommandType.Text, strcommand,parameter);
-            return ds;
+            return SqlHelper.ExecuteDataset(strDb, CommandType.Text, strcommand,parameter);
         }
 
         public DataSet GetReviewProcessList(int intSiteConfigID)
@@ -290,8 +284,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             string strcommand = "SELECT REVIEWPROCESSID, NAME FROM TX_DATAREVIEWPROCESS ORDER BY " +
                                     " REVIEWPROCESSID ";
 
-            DataSet ds = SqlHelper.ExecuteDataset(strDb, CommandType.Text, strcommand);
-            return ds;
+            return SqlHelper.ExecuteDataset(strDb, CommandType.Text, strcommand);
         }
 
         public DataSet GetSystemUsageLevelsList(int intSiteConfigID)
@@ -301,8 +294,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
             string strcommand = "SELECT SystemUsageMSTRID, NAME, DESCRIPTION FROM QS_SystemUsageMSTR ORDER BY SystemUsageMSTRID ";
 
-            DataSet ds = SqlHelper.ExecuteDataset(strDb, CommandType.Text, strcommand);
-            return ds;
+            return SqlHelper.ExecuteDataset(strDb, CommandType.Text, strcommand);
         }
 
         public bool GetItemLevelPermissionPrefernce(int pintSiteConfigId)
@@ -366,8 +358,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                 new SqlParameter("@pintProductType", (int)pEnuProductType)
             };
             string strcommand = "BackUpSitePrefrenceData";
-            DataSet ds = SqlHelper.ExecuteDataset(strDb, CommandType.StoredProcedure, strcommand, parameter);
-            return ds;
+            return SqlHelper.ExecuteDataset(strDb, CommandType.StoredProcedure, strcommand, parameter);
         }
 
         public bool AddSitePrefrencesBySiteID(int intSiteConfigId, bool blnDomainGroup)

@@ -123,8 +123,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             // of values ChangeTimeZoneInfo may remap.
             string pstrSQLQuery = @"SELECT DISTINCT(TimeZoneId) FROM Policy WHERE SITECONFIGID= @pintSiteConfigId ";
             DataSet pdstRecord = SqlHelper.ExecuteDataset(pstrSQLConnection, CommandType.Text, pstrSQLQuery, sqlarrParam);
-            DataTable objDataTableTimeZone = pdstRecord.Tables[0];
-            return objDataTableTimeZone;
+            return pdstRecord.Tables[0];
         }
        
 

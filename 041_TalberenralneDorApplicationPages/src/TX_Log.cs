@@ -34,8 +34,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                               " ShuttleUploadTime, TimeSaved, TotalTimeSaved, RecordingMode, RunFailReason, RunTime, ScheduledTask" +
                               " FROM TX_LOG WHERE SITECONFIGID= @intSiteConfigID AND SHUTTLEUSERNAME = @pstrUserName";
 
-            var dsResult = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, commandText, commandParameters);
-            return dsResult;
+            return SqlHelper.ExecuteDataset(connectionString, CommandType.Text, commandText, commandParameters);
         }
 
 
@@ -178,8 +177,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
             DataSet dsResult = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, commandText,
                                                    commandParameters);
-            var dtResult = dsResult.Tables[0];
-            return dtResult;
+            return dsResult.Tables[0];
         }
 
 
@@ -200,8 +198,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
             DataSet dsResult = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, commandText,
                                                    commandParameters);
-            var dtResult = dsResult.Tables[0];
-            return dtResult;
+            return dsResult.Tables[0];
         }
 
         /// <summary>
@@ -222,8 +219,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
             DataSet dsResult = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, commandText,
                                                    commandParameters);
-            var dtResult = dsResult.Tables[0];
-            return dtResult;
+            return dsResult.Tables[0];
         }
 
         /// <summary>
@@ -237,8 +233,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             var commandText = "SELECT DISTINCT(SAPSystem) FROM TX_LOG WHERE SAPSystem <> ''";
 
             DataSet dsResult = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, commandText);
-            var dtResult = dsResult.Tables[0];
-            return dtResult;
+            return dsResult.Tables[0];
         }
 
 
@@ -261,8 +256,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
             DataSet dsResult = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, commandText,
                                                    commandParameters);
-            var dtResult = dsResult.Tables[0];
-            return dtResult;
+            return dsResult.Tables[0];
         }
 
 
@@ -288,8 +282,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                               "FROM Tx_Log " + pstrConditionVariable;
 
             DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, commandText, commandParameters);
-            var dt = ds.Tables[0];
-            return dt;
+            return ds.Tables[0];
         }
 
 
@@ -316,8 +309,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                               "FROM Tx_Log " + pstrConditionVariable;
 
             DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, commandText, commandParameters);
-            var dt = ds.Tables[0];
-            return dt;
+            return ds.Tables[0];
         }
 
 
@@ -334,8 +326,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                               "WHERE TABLE_NAME = 'Tx_log' " +
                               "ORDER BY ORDINAL_POSITION";
             DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, commandText);
-            var dt = ds.Tables[0];
-            return dt;
+            return ds.Tables[0];
         }
 
 
@@ -384,8 +375,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
                                 "DROP TABLE #TEMP";
 
             DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, commandText, commandParameters);
-            var dt = ds.Tables[0];
-            return dt;
+            return ds.Tables[0];
         }
 
         public DataTable GetROITable(int lastXDays, string xAxis, string yAxis, string sapSystem, int topValue)

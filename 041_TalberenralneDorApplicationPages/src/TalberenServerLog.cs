@@ -216,8 +216,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             // Only the first result set is returned; any further tables the procedure produces are
             // dropped.
             DataSet dst = SqlHelper.ExecuteDataset(strConnectionString, CommandType.StoredProcedure, strSQL, sqlarrParam);
-            DataTable dtbl = dst.Tables[0];
-            return dtbl;
+            return dst.Tables[0];
         }
 
     }

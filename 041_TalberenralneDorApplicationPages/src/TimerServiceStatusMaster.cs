@@ -19,8 +19,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             // Only the id and description columns are read, so callers binding this list see just
             // those two columns and no ordering is guaranteed.
             var strQuery = @"SELECT STATUSID, DESCRIPTION FROM TIMERSERVICESTATUSMASTER";
-            var dsTimerServiceStatusList = SQL.SqlHelper.ExecuteDataset(strSQL, CommandType.Text, strQuery);
-            return dsTimerServiceStatusList;
+            return SQL.SqlHelper.ExecuteDataset(strSQL, CommandType.Text, strQuery);
         }
     }
 }
