@@ -203,7 +203,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
               #region Variables
 
-              SPList list2 = site.Lists["CENTRAL Workflow History"];
+              SPList workflowHistoryList = site.Lists["CENTRAL Workflow History"];
               ArrayList lst = new ArrayList();
               lst.Add("ShuttleFileDoc");
               lst.Add("MetaInfoShuttleFileDoc");
@@ -221,7 +221,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                    workFlowTemplate.AutoStartCreate = true;
                    // The association points at the Tasks list and the history list by title, so
                    // both lists must keep these titles for the workflow to start.
-                   workflowAssocation = SPWorkflowAssociation.CreateSiteContentTypeAssociation(workFlowTemplate, "TRANSACTION Script Review Workflow", tasksListItem.Title, list2.Title);
+                   workflowAssocation = SPWorkflowAssociation.CreateSiteContentTypeAssociation(workFlowTemplate, "TRANSACTION Script Review Workflow", tasksListItem.Title, workflowHistoryList.Title);
                    workflowAssocation.AllowManual = true;
                    workflowAssocation.AutoStartChange = true;
                    workflowAssocation.AutoStartCreate = true;
@@ -255,7 +255,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
               ctype = lists["Data Files"].ContentTypes["DataFileDoc"];
               workFlowTemplate = site.WorkflowTemplates.GetTemplateByName("CENTRAL DataReviewWorkflow", CultureInfo.CurrentCulture);
               workFlowTemplate.AutoStartCreate = true;
-              workflowAssocation = SPWorkflowAssociation.CreateSiteContentTypeAssociation(workFlowTemplate, "Data File Review Workflow", tasksListItem.Title, list2.Title);
+              workflowAssocation = SPWorkflowAssociation.CreateSiteContentTypeAssociation(workFlowTemplate, "Data File Review Workflow", tasksListItem.Title, workflowHistoryList.Title);
               workflowAssocation.AllowManual = true;
               workflowAssocation.AutoStartChange = true;
               workflowAssocation.AutoStartCreate = true;
@@ -291,7 +291,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                    ctypeQuery = lists["QUERY scripts"].ContentTypes[lstQuery[j].ToString()];
                    workFlowTemplateQuery = site.WorkflowTemplates.GetTemplateByName("CENTRAL QueryReviewWorkflow", CultureInfo.CurrentCulture);
                    workFlowTemplateQuery.AutoStartCreate = true;
-                   workflowAssocationQuery = SPWorkflowAssociation.CreateSiteContentTypeAssociation(workFlowTemplateQuery, "QUERY Script Review Workflow", tasksListItem.Title, list2.Title);
+                   workflowAssocationQuery = SPWorkflowAssociation.CreateSiteContentTypeAssociation(workFlowTemplateQuery, "QUERY Script Review Workflow", tasksListItem.Title, workflowHistoryList.Title);
                    workflowAssocationQuery.AllowManual = true;
                    workflowAssocationQuery.AutoStartChange = true;
                    workflowAssocationQuery.AutoStartCreate = true;
