@@ -104,7 +104,7 @@ namespace Talberen.ralneDor.ApplicationPages
         
         private int intJobId;
         private TriggerType jobTriggerType;
-        private int intProductId = 1003;
+        private int intProductId = (int)ProductId.Query;
         private DataTable dtbJobDetails;
         private string strFileUrl = String.Empty;
 
@@ -269,7 +269,7 @@ namespace Talberen.ralneDor.ApplicationPages
 
                     ScheduledJobService objJobService = new ScheduledJobService();
 
-                    jobTriggerType = intProductId == 1003 ? ((TriggerType)ddlPerformTask.SelectedIndex) : (TriggerType)scheduleTypeList.SelectedIndex;
+                    jobTriggerType = intProductId == (int)ProductId.Query ? ((TriggerType)ddlPerformTask.SelectedIndex) : (TriggerType)scheduleTypeList.SelectedIndex;
 
                     executionTime = new DateTime();
 
@@ -281,7 +281,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         executionTime = GetOnceExecutionTime();
                         
                     }
-                    else if (intProductId == 1003)
+                    else if (intProductId == (int)ProductId.Query)
                     {
                         Logger.Debug("Editing is for QUERY.");
                         int selectedDayOfMonth = 0;
@@ -318,7 +318,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         executionTime = objQueryScheduling.SetNextExecutionTime(SPCommonFunctions.GetUTCDateTimeForUser(selectedTime), strCronString, strUTCOffsetForUser);
 
                     }
-                    else if (intProductId == 5001)
+                    else if (intProductId == (int)ProductId.CentralAdmin)
                     {
                         if(scheduleTypeList.SelectedIndex != 0)
                         strCronString = scheduleControl.Schedule.ToString();
@@ -426,7 +426,7 @@ namespace Talberen.ralneDor.ApplicationPages
                     Logger.Debug("Resuming the job.");
 
                     DataTable dtbTimerJob = objJobService.GetScheduledJobDetails(intJobId);
-                    if ((Convert.ToInt32(dtbTimerJob.Rows[0]["ProductId"].ToString()) == 1003) && (Convert.ToInt32(dtbTimerJob.Rows[0]["TriggerType"].ToString()) > 0))
+                    if ((Convert.ToInt32(dtbTimerJob.Rows[0]["ProductId"].ToString()) == (int)ProductId.Query) && (Convert.ToInt32(dtbTimerJob.Rows[0]["TriggerType"].ToString()) > 0))
                     {
                        
                             Logger.Debug("Query Reccurring type job.");
@@ -505,9 +505,9 @@ namespace Talberen.ralneDor.ApplicationPages
                     objHistory.InsertHistoryLog(strFileUrl, "Cancelled", Web.CurrentUser.LoginName, Web.Url, dtbTimerJob.Rows[0]["CreatedBy"].ToString(), dtbTimerJob.Rows[0]["ReviewedBy"].ToString(), intProductId);
                     Logger.Debug("Logged in timer job history.");
 
-                    string strFileNameInURL = intProductId == 5001 ? dtbTimerJob.Rows[0]["FileURL"].ToString() : dtbTimerJob.Rows[0]["FileURL"].ToString().Replace(" ", "%20");
+                    string strFileNameInURL = intProductId == (int)ProductId.CentralAdmin ? dtbTimerJob.Rows[0]["FileURL"].ToString() : dtbTimerJob.Rows[0]["FileURL"].ToString().Replace(" ", "%20");
                     SendJobDeletedEmail(dtbTimerJob.Rows[0]["SiteURL"].ToString(), strFileNameInURL, dtbTimerJob.Rows[0]["Runner"].ToString());
-                    if (Convert.ToInt32(dtbTimerJob.Rows[0]["ProductId"].ToString()) == 1001)
+                    if (Convert.ToInt32(dtbTimerJob.Rows[0]["ProductId"].ToString()) == (int)ProductId.Transaction)
                     {
                         UpdateItemStatus(dtbTimerJob.Rows[0]["FileURL"].ToString());
                         objHistory.SPDataReviewRunTaskComplete(dtbTimerJob.Rows[0]["SiteURL"].ToString(), dtbTimerJob.Rows[0]["FileURL"].ToString(), Convert.ToBoolean(dtbTimerJob.Rows[0]["OutOfBoxWorkflow"].ToString()));
@@ -542,17 +542,17 @@ namespace Talberen.ralneDor.ApplicationPages
            
             switch (intProductId)
             {
-                case 1001: //Transaction
+                case (int)ProductId.Transaction:
                     executionTime = dtTxRunDateTime.SelectedDate;
                     break;
-                case 1003: //Query
+                case (int)ProductId.Query:
 
                     DateTime selectedDate = dtQsRunDateOnly.SelectedDate;
                     executionTime = new DateTime(selectedDate.Year, dtQsRunDateOnly.SelectedDate.Month, dtQsRunDateOnly.SelectedDate.Day, 
                                                     dtQsRunTimeOnly.SelectedDate.Hour, dtQsRunTimeOnly.SelectedDate.Minute, dtQsRunTimeOnly.SelectedDate.Second);
 
                     break;
-                case 5001: //Central Admin service
+                case (int)ProductId.CentralAdmin: //Central Admin service
 
                     executionTime = scheduleControl.Schedule.NextOccurrence(SPCommonFunctions.GetCurrentDateTimeForUser());
 
@@ -669,7 +669,7 @@ namespace Talberen.ralneDor.ApplicationPages
 
             switch (intProductId)
             {
-                case 1001:
+                case (int)ProductId.Transaction:
                     transactionDiv.Visible = true;
 
                     if (dtbJobDetails.Rows[0]["ExecutionTime"] != null)
@@ -683,7 +683,7 @@ namespace Talberen.ralneDor.ApplicationPages
                     }
 
                     break;
-                case 1003:
+                case (int)ProductId.Query:
                     queryDiv.Visible = true;
 
                     //Fill Day Of Week Control
@@ -692,7 +692,7 @@ namespace Talberen.ralneDor.ApplicationPages
                     BindWeekOfMonthDropDown(0);
                     SetQueryJobUI(); // second half of this function set the selected one from joblistitem
                     break;
-                case 5001:
+                case (int)ProductId.CentralAdmin:
 
                     centralDiv.Visible = true;
                     SetCentralJobUI();
@@ -862,21 +862,21 @@ namespace Talberen.ralneDor.ApplicationPages
             try
             {
 
-                jobTriggerType = intProductId == 1003 ? ((TriggerType)ddlPerformTask.SelectedIndex) : (TriggerType)scheduleTypeList.SelectedIndex;
+                jobTriggerType = intProductId == (int)ProductId.Query ? ((TriggerType)ddlPerformTask.SelectedIndex) : (TriggerType)scheduleTypeList.SelectedIndex;
 
                 if (jobTriggerType == TriggerType.Once)
                 {
                     DateTime selectedTime = SPCommonFunctions.GetCurrentDateTimeForUser();
                     switch (intProductId)
                     {
-                        case 1001: //Transaction
+                        case (int)ProductId.Transaction:
                             selectedTime = dtTxRunDateTime.SelectedDate;
                             break;
-                        case 1003: //Query
+                        case (int)ProductId.Query:
                             DateTime selectedDate = dtQsRunDateOnly.SelectedDate;
                             selectedTime = new DateTime(selectedDate.Year, dtQsRunDateOnly.SelectedDate.Month, dtQsRunDateOnly.SelectedDate.Day, dtQsRunTimeOnly.SelectedDate.Hour, dtQsRunTimeOnly.SelectedDate.Minute, dtQsRunTimeOnly.SelectedDate.Second);
                             break;
-                        case 5001: //Central Admin service
+                        case (int)ProductId.CentralAdmin: //Central Admin service
                             selectedTime = scheduleControl.Schedule.NextOccurrence((SPCommonFunctions.GetCurrentDateTimeForUser()));
                             break;
                         case 1002:

@@ -872,7 +872,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     case (int)ProductId.CentralAdmin:
                         // CentralAdmin jobs are fetched with no queue limit, using product id
                         // 5001.
-                        DataTable dtbCentralJobs = objJobQueueing.GetJobsForServerExecution(int.MaxValue, strWebAppId, 5001);//long running query for queue of 15 is 60 seconds
+                        DataTable dtbCentralJobs = objJobQueueing.GetJobsForServerExecution(int.MaxValue, strWebAppId, (int)ProductId.CentralAdmin);//long running query for queue of 15 is 60 seconds
                         if (dtbCentralJobs != null)
                         {
                             if (dtbCentralJobs.Rows.Count > 0)

@@ -85,11 +85,11 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
                 switch (mQueuedJobInfo.ProductId)
                 {   
-                    case 1001:
+                    case (int)ProductId.Transaction:
                         CallBackForTransaction(pblnAutoPostSuccess, pdtblLogDetails, pstrErrorMessage, pDataSource, mQueuedJobInfo.SiteURL, mQueuedJobInfo.FileUrl, mQueuedJobInfo.Runner, mQueuedJobInfo.OutOfBoxWorkflow);
                         break;
 
-                    case 1003:
+                    case (int)ProductId.Query:
                         //Service Query
                         QueryScheduling lobjQueryScheduling = new QueryScheduling();
                         lobjQueryScheduling.CallBackForQuery(pblnAutoPostSuccess, pdtblLogDetails,

@@ -71,9 +71,9 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 AutoPost objAutoPost = new AutoPost();
                 // 1001, 1003 and 5001 are the product ids whose queued work this job posts for the
                 // current web application.
-                objAutoPost.ExecuteAutoPost(1001, this.WebApplication.Id.ToString());
-                objAutoPost.ExecuteAutoPost(1003, this.WebApplication.Id.ToString());
-                objAutoPost.ExecuteAutoPost(5001, this.WebApplication.Id.ToString());
+                objAutoPost.ExecuteAutoPost((int)ProductId.Transaction, this.WebApplication.Id.ToString());
+                objAutoPost.ExecuteAutoPost((int)ProductId.Query, this.WebApplication.Id.ToString());
+                objAutoPost.ExecuteAutoPost((int)ProductId.CentralAdmin, this.WebApplication.Id.ToString());
             }
             catch (Exception ex)
             {
@@ -102,7 +102,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
             // Only product 1003 gets extra handling: the data source on the list item chooses the
             // job type, and Excel sources also get a result file path.
-            if (pintProductId == 1003)
+            if (pintProductId == (int)ProductId.Query)
             {
                 //RunLater and RunNow Server Execution
                 DateTime queryTimezone = SPCommonFunctions.GetUserDateTimeFromUTC(pdtExecutionTime, webUrl, string.Empty);
