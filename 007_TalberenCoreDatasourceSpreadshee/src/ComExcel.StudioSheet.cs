@@ -33,27 +33,27 @@ namespace Talberen.Core.Datasource.Spreadsheet
             {
                 addrss = FindEmptyCellForPublish("G");
             }
-            string publishxml4 = GetPublishXDoc(templateDetails).ToString();
-            publishxml4 = EncryptionHandler.EncryptString(publishxml4);
+            string publishXml = GetPublishXDoc(templateDetails).ToString();
+            publishXml = EncryptionHandler.EncryptString(publishXml);
 
-            var publishxml5 = new List<string>();
+            var publishChunks = new List<string>();
 
             // Chunks are 30000 characters, under Excel's 32767-character cell limit. A
             // 70000-character string gives three cells: 30000, 30000 and 10000.
-            int publishxml7 = 30000;
-            for (int i = 0; i < publishxml4.Length; i += publishxml7)
+            int chunkSize = 30000;
+            for (int i = 0; i < publishXml.Length; i += chunkSize)
             {
-                if (i + publishxml7 <= publishxml4.Length)
+                if (i + chunkSize <= publishXml.Length)
                 {
                     // The leading apostrophe makes Excel store the chunk as literal text, so it is
                     // not read as a number or formula. It does not become part of the cell value.
-                    publishxml5.Add("'" + publishxml4.Substring(i, publishxml7));
+                    publishChunks.Add("'" + publishXml.Substring(i, chunkSize));
                 }
                 else
                 {
                     // The last, shorter chunk ends the loop. When the length is an exact multiple
                     // of the chunk size, the loop ends through the for condition instead.
-                    publishxml5.Add("'" + publishxml4.Substring(i));
+                    publishChunks.Add("'" + publishXml.Substring(i));
                     break;
                 }
             }
@@ -63,19 +63,19 @@ namespace Talberen.Core.Datasource.Spreadsheet
             {
                 // Column 7 is G, which matches the column passed to FindEmptyCellForPublish.
                 int n = 7;
-                for (int i = 0; i < publishxml5.Count; i++)
+                for (int i = 0; i < publishChunks.Count; i++)
                 {
-                    string part1 = ConvertNumberToColumnName(n);
+                    string columnName = ConvertNumberToColumnName(n);
                     try
                     {
-                        var rg = mobjWorkbook.Worksheets[hiddenSheetName].Range[part1 + addrss];
+                        var rg = mobjWorkbook.Worksheets[hiddenSheetName].Range[columnName + addrss];
                         // A protected target cell stops the write and names the workbook in the
                         // error. Chunks already written to earlier cells stay in place.
                         if (!rg.AllowEdit)
                         {
                             throw new DataSourceException(string.Format(CoreResourceLocator.Current.GetValue(Talberen.Core.ClientData.Resources.ResourceManagerName.CoreResourceManager, "IDM_ReadOnlyFile"), mobjWorkbook.Name));
                         }
-                        rg.Value = publishxml5[i];
+                        rg.Value = publishChunks[i];
                         n++;
                         rg.WrapText = true;
                         rg.RowHeight = 12;
@@ -88,7 +88,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
             }
             validate_result = templateDetails.ScriptDoc.Root.GetValueOfElement<string>("SheetNameLocked");
-            return new string[] { addrss, publishxml5.Count.ToString(), validate_result };
+            return new string[] { addrss, publishChunks.Count.ToString(), validate_result };
 
         }
 
