@@ -47,8 +47,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
                     }
                 }
 
-                var _x = Talberen.Core.ClientUtility.EncryptionHandler.DecryptString(xmlString.ToString());
-                xmlDoc = XDocument.Parse(_x);
+                xmlDoc = XDocument.Parse(Talberen.Core.ClientUtility.EncryptionHandler.DecryptString(xmlString.ToString()));
             }
             catch
             {

@@ -68,7 +68,7 @@ namespace Talberen.Studio.Central.FinxHelper.Services
                 }
 
                 dynamic scriptInfo = Data["ScriptInfo"][0];
-                int temp = 1;
+                int fileNumber = 1;
                 // Exactly one script file means a single-file document, so the Multiple content
                 // types and the numbered FILENAME_Multi keys are used only when there are two or
                 // more.
@@ -115,21 +115,21 @@ namespace Talberen.Studio.Central.FinxHelper.Services
                     }
                     item.Add("ParentFileName", libName + "/" + scriptInfo.Title.ToString());
 
-                    // temp starts at 1 and only increases, so the keys are numbered from 1 in sort
+                    // fileNumber starts at 1 and only increases, so the keys are numbered from 1 in sort
                     // order. For example, three files give FILENAME_Multi1, FILENAME_Multi2 and
                     // FILENAME_Multi3.
-                    if (!isQueryDoc && temp > 0)
+                    if (!isQueryDoc && fileNumber > 0)
                     {
-                        fileContent.Add("FILENAME_Multi" + temp, item["Title"].ToString());
-                        fileContent.Add("FILENAME_Multi_DocumentProps" + temp, item);
-                        fileContent.Add("FILENAME_Multi_Id" + temp, item["FileId"].ToString());
-                        fileContent.Add("FILENAME_Multi_Url" + temp, libName + "/" + item["Title"].ToString());
+                        fileContent.Add("FILENAME_Multi" + fileNumber, item["Title"].ToString());
+                        fileContent.Add("FILENAME_Multi_DocumentProps" + fileNumber, item);
+                        fileContent.Add("FILENAME_Multi_Id" + fileNumber, item["FileId"].ToString());
+                        fileContent.Add("FILENAME_Multi_Url" + fileNumber, libName + "/" + item["Title"].ToString());
                     }
 
                     // Only the first file sets FILENAME and the solution name. The solution name
                     // comes from ParentFileName with its extension removed, which is always set
                     // just above.
-                    if (temp == 1)
+                    if (fileNumber == 1)
                     {
                         fileContent.Add("FILENAME", libName + "/" + item["Title"].ToString());
                         if (item["ParentFileName"] != null && !string.IsNullOrWhiteSpace(item["ParentFileName"].ToString()))
@@ -141,7 +141,7 @@ namespace Talberen.Studio.Central.FinxHelper.Services
                             fileContent.Add(SolutionName, System.IO.Path.GetFileNameWithoutExtension(item["Title"].ToString()).Trim('\\'));
                         }
                     }
-                    temp += 1;
+                    fileNumber += 1;
                 }
 
                 var scriptFile = scriptFiles[0];
