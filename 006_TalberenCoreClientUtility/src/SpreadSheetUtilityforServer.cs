@@ -245,8 +245,7 @@ namespace Talberen.Core.ClientUtility
             string columnAsString = GetColumnNamefromCell(celladdress);
             // An address with no leading uppercase letters gives an empty name, and that comes
             // back as -1.
-            int columnNumber = GetColumnNumberForSSG(columnAsString);
-            return columnNumber;
+            return GetColumnNumberForSSG(columnAsString);
         }
 
         /// <summary>

@@ -213,8 +213,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
             {
                 GetWorkbookLock();
                 IRange pobjRange = mobjWorkbook.Worksheets[RowSourceName].Range[range];
-                bool res = pobjRange.MergeCells;
-                return res;
+                return pobjRange.MergeCells;
             }
             finally
             {

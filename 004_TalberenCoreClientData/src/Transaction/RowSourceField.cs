@@ -102,8 +102,7 @@ namespace Talberen.Core.ClientData.Transaction
 
         public RowSourceField Clone()
         {
-            RowSourceField s = (RowSourceField)MemberwiseClone();
-            return s;
+            return (RowSourceField)MemberwiseClone();
         }
 
         /// <summary>

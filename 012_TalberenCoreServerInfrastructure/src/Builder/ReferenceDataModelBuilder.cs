@@ -85,8 +85,7 @@ namespace Talberen.Core.ServerInfrastructure.Builder
         {
             // The result is whatever the deserializer gives, so a null or empty JSON input is not
             // turned into an empty list here.
-            List<ReferenceDataModel> resultFields = FinxServiceProxy.Data.UtilityClasses.JsonConverter.DeserializeObject<List<ReferenceDataModel>>(jsonFields);
-            return resultFields;
+            return FinxServiceProxy.Data.UtilityClasses.JsonConverter.DeserializeObject<List<ReferenceDataModel>>(jsonFields);
         }
     }
 }

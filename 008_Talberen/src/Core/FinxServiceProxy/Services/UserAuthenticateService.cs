@@ -79,8 +79,7 @@ namespace Talberen.Core.FinxServiceProxy.Services
                 httpContent =
                     new StringContent("{\"ApplicationName\":\"Studio\"}", Encoding.UTF8, UserAuthenticateService.contenttype_applicationJson);
                 HttpResponseMessage response = httpClient.PostAsync(finalurl, httpContent).Result;
-                string responsestring = response.Content.ReadAsStringAsync().Result;
-                return responsestring;
+                return response.Content.ReadAsStringAsync().Result;
             }
         }
         public virtual void ManipulateToken()
