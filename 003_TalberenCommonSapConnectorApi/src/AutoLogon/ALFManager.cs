@@ -789,8 +789,8 @@ namespace Talberen.Common.SapConnectorApi.AutoLogon
                 Cipher128 Cipher = new Cipher128();
                 pstrFileBuffer = Cipher.Decrypt(pstrFileBuffer, McstrALFKey);
 
-                chrPos1 = pstrFileBuffer.IndexOf('ô', (int)0) + 1;
-                chrPos2 = pstrFileBuffer.IndexOf('ó', (int)0);
+                chrPos1 = pstrFileBuffer.IndexOf('ô', 0) + 1;
+                chrPos2 = pstrFileBuffer.IndexOf('ó', 0);
                 string temp = Decrpyt(pstrFileBuffer.Substring(chrPos1, chrPos2 - chrPos1));
                 if (temp.Length > 0)
                 {
@@ -798,39 +798,39 @@ namespace Talberen.Common.SapConnectorApi.AutoLogon
                     SapConnectorMsgServer connector = (SapConnectorMsgServer)sapConnector;
 
                     connector.MsgServerAddress = Decrpyt(pstrFileBuffer.Substring(chrPos1, chrPos2 - chrPos1));
-                    chrPos1 = pstrFileBuffer.IndexOf('ÿ', (int)0) + 1;
-                    chrPos2 = pstrFileBuffer.IndexOf('ô', (int)0);
+                    chrPos1 = pstrFileBuffer.IndexOf('ÿ', 0) + 1;
+                    chrPos2 = pstrFileBuffer.IndexOf('ô', 0);
                     connector.MsgServerGroup = Decrpyt(pstrFileBuffer.Substring(chrPos1, chrPos2 - chrPos1));
                     chrPos1 = 1;
-                    chrPos2 = pstrFileBuffer.IndexOf('õ', (int)0) + 1;
+                    chrPos2 = pstrFileBuffer.IndexOf('õ', 0) + 1;
                     connector.MsgServerSystemName = Decrpyt(pstrFileBuffer.Substring(chrPos1 - 1, chrPos2 - chrPos1));
                 }
                 else
                 {
                     sapConnector = new SapConnectorAppServer();
                     SapConnectorAppServer connector = (SapConnectorAppServer)sapConnector;
-                    chrPos1 = pstrFileBuffer.IndexOf('÷', (int)0) + 1;
-                    chrPos2 = pstrFileBuffer.IndexOf('ø', (int)0);
+                    chrPos1 = pstrFileBuffer.IndexOf('÷', 0) + 1;
+                    chrPos2 = pstrFileBuffer.IndexOf('ø', 0);
                     connector.AppServerAddress = Decrpyt(pstrFileBuffer.Substring(chrPos1, chrPos2 - chrPos1));
-                    chrPos1 = pstrFileBuffer.IndexOf('þ', (int)0) + 1;
-                    chrPos2 = pstrFileBuffer.IndexOf('ÿ', (int)0);
+                    chrPos1 = pstrFileBuffer.IndexOf('þ', 0) + 1;
+                    chrPos2 = pstrFileBuffer.IndexOf('ÿ', 0);
                     connector.SystemNumber = Decrpyt(pstrFileBuffer.Substring(chrPos1, chrPos2 - chrPos1));
                 }
 
                 chrPos1 = 1;
-                chrPos2 = pstrFileBuffer.IndexOf('õ', (int)0) + 1;
+                chrPos2 = pstrFileBuffer.IndexOf('õ', 0) + 1;
                 sapConnector.SystemName = Decrpyt(pstrFileBuffer.Substring(chrPos1 - 1, chrPos2 - chrPos1));
-                chrPos1 = pstrFileBuffer.IndexOf('ö', (int)0) + 1;
-                chrPos2 = pstrFileBuffer.IndexOf('÷', (int)0);
+                chrPos1 = pstrFileBuffer.IndexOf('ö', 0) + 1;
+                chrPos2 = pstrFileBuffer.IndexOf('÷', 0);
                 sapConnector.Language = Decrpyt(pstrFileBuffer.Substring(chrPos1, chrPos2 - chrPos1));
-                chrPos1 = pstrFileBuffer.IndexOf('ú', (int)0) + 1;
-                chrPos2 = pstrFileBuffer.IndexOf('û', (int)0);
+                chrPos1 = pstrFileBuffer.IndexOf('ú', 0) + 1;
+                chrPos2 = pstrFileBuffer.IndexOf('û', 0);
                 sapConnector.Client = Decrpyt(pstrFileBuffer.Substring(chrPos1, chrPos2 - chrPos1));
-                chrPos1 = pstrFileBuffer.IndexOf('û', (int)0) + 1;
-                chrPos2 = pstrFileBuffer.IndexOf('ü', (int)0);
+                chrPos1 = pstrFileBuffer.IndexOf('û', 0) + 1;
+                chrPos2 = pstrFileBuffer.IndexOf('ü', 0);
                 sapConnector.UserName = Decrpyt(pstrFileBuffer.Substring(chrPos1, chrPos2 - chrPos1));
-                chrPos1 = pstrFileBuffer.IndexOf('ü', (int)0) + 1;
-                chrPos2 = pstrFileBuffer.IndexOf('ý', (int)0);
+                chrPos1 = pstrFileBuffer.IndexOf('ü', 0) + 1;
+                chrPos2 = pstrFileBuffer.IndexOf('ý', 0);
                 sapConnector.Password = Decrpyt(pstrFileBuffer.Substring(chrPos1, chrPos2 - chrPos1));
 
                 sapConnector.EPUrl = string.Empty;

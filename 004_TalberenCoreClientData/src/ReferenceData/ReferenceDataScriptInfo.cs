@@ -161,7 +161,7 @@ namespace Talberen.Core.ClientData.ReferenceData
             // The read order does not matter, because each part reads its own child element of the
             // root. A missing header, log or run-options element makes that part's ReadXml throw,
             // while a missing field list gives an empty list.
-            Type = (string)scriptDoc.Root.GetValueOfAttribute<string>("Type");
+            Type = scriptDoc.Root.GetValueOfAttribute<string>("Type");
             Header.ReadXml(scriptDoc.Root.Element("ReferenceDataHeader"));
             LogDataField.ReadXml(scriptDoc.Root.Element("ReferenceDataLogData"));
             DataSourceInfo.ReadXml(scriptDoc.Root.Element("ReferenceDataSourceInfo"));
