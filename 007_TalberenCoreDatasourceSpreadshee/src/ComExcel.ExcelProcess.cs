@@ -179,19 +179,19 @@ namespace Talberen.Core.Datasource.Spreadsheet
         /// </summary>
         protected string GetUsagedRangeCount()
         {
-            string aaa = mobjWorkbook.Worksheets[RowSourceName].UsedRange.Address;
-            string[] aaaa = aaa.Split(':');
-            string bbb;
-            if (aaaa.Length > 1)
+            string usedAddress = mobjWorkbook.Worksheets[RowSourceName].UsedRange.Address;
+            string[] addressParts = usedAddress.Split(':');
+            string lastCell;
+            if (addressParts.Length > 1)
             {
-                bbb = aaaa[1].Replace("$", "");
+                lastCell = addressParts[1].Replace("$", "");
             }
             else
             {
-                bbb = aaaa[0].Replace("$", "");
+                lastCell = addressParts[0].Replace("$", "");
             }
 
-            return bbb;
+            return lastCell;
         }
     }
 }

@@ -776,8 +776,8 @@ namespace Talberen.Core.FinxServiceProxy.Data.SAPUpload
                                 // it becomes a double. For example, 1536 bytes gives "1 Kb",
                                 // anything under 1024 bytes gives "0 Kb", and an unparsable size
                                 // also gives "0 Kb".
-                                double ckz = sz / 1024;
-                                _fileSize = ckz.ToString() + " Kb";
+                                double sizeInKb = sz / 1024;
+                                _fileSize = sizeInKb.ToString() + " Kb";
                             }
                         }
 
