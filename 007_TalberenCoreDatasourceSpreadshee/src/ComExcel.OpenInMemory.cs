@@ -39,8 +39,8 @@ namespace Talberen.Core.Datasource.Spreadsheet
                 {
                     ComRetryAction.Action.Execute(() =>
                     {
-                        // LanguageID[2] is retried on transient COM failures.
-                        excelLanguageID = excelApp.LanguageSettings.LanguageID[2];
+                        // The UI language ID is retried on transient COM failures.
+                        excelLanguageID = excelApp.LanguageSettings.LanguageID[Microsoft.Office.Interop.Excel.MsoAppLanguageID.msoLanguageIDUI];
                     });
                 }
                 catch

@@ -51,16 +51,16 @@ namespace Talberen.Core.Datasource.Spreadsheet {
         }
 
         void ReadLanguageID() {
-            // Index 2 selects one language ID from LanguageSettings, and that ID is used as the
-            // culture for FormulaLocal above.
-            excelLanguageID = excelApp.LanguageSettings.LanguageID[2];
+            // The UI language ID from LanguageSettings is used as the culture for FormulaLocal
+            // above.
+            excelLanguageID = excelApp.LanguageSettings.LanguageID[Microsoft.Office.Interop.Excel.MsoAppLanguageID.msoLanguageIDUI];
         }
 
         void ShowMinimized() {
             // The window is made visible before the state is set, so the application ends up shown
             // as minimized.
             excelApp.Visible = true;
-            excelApp.WindowState = -4140; //minimized
+            excelApp.WindowState = Microsoft.Office.Interop.Excel.XlWindowState.xlMinimized;
         }
 
         void StartInvisible() {
