@@ -177,7 +177,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
         /// Returns the bottom-right cell of the sheet's used range without dollar signs, for
         /// example "$A$1:$D$20" gives "D20". A single-cell range such as "$B$3" gives "B3".
         /// </summary>
-        protected string GetUsagedRangeCount()
+        protected string GetUsedRangeLastCell()
         {
             string usedAddress = mobjWorkbook.Worksheets[RowSourceName].UsedRange.Address;
             string[] addressParts = usedAddress.Split(':');
