@@ -71,7 +71,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
         {
             TalberenLogger.Instance.LogDebug("Get universal path of a file");
             int lError = 0;
-            int lError1 = 234;
+            int lErrorMoreData = 234;
             int lInfoLevel = 1;
 
             //if path is already in UNC format return it.
@@ -91,7 +91,7 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
             // 234 is the Win32 ERROR_MORE_DATA code: the structure was too small, and bufSize now
             // holds the size the second call needs.
-            if (lError1 == retVal)
+            if (lErrorMoreData == retVal)
             {
                 IntPtr ptrBuf = System.Runtime.InteropServices.Marshal.AllocHGlobal(bufSize); //allocate the memory
                 try
