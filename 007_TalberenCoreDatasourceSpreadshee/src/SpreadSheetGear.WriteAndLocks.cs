@@ -224,9 +224,9 @@ namespace Talberen.Core.Datasource.Spreadsheet
 
         /// <summary>
         /// Workbook Maintain culture information for internal use && Three Default is Excel Local Culture Data.
-        /// Bug fix #131329: DataDate property, DataDefaults table, when written to the excel slot, did not write
+        /// DataDate property, DataDefaults table, when written to the excel slot, did not write
         /// exactly as intended (format lost).
-        /// REASON: this fix was toexpect correct behaviour for another issue 128828, which got fixed by enabling 
+        /// REASON: this fix was toexpect correct behaviour for another fault, which got fixed by enabling 
         /// Excel date exception handling
         /// </summary>
         /// <param name="strValues"></param>

@@ -24,7 +24,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 {
     public partial class ShuttleServices
     {
-        //S026
         public void CheckPolicy(string pstrSiteUrl, string pstrUserName, string pstrServerName, string pstrClient, EnuSapServerType penuSapServerType, string pstrSapObjectName, DateTime objDateTime, ref DataRow pdrow, uint puintLcid)
         {
             string strError = string.Empty;
@@ -37,7 +36,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 // The row starts denied. Every early return below leaves CanExecuteAction false
                 // with an Error text, and only the end of the method sets it true.
                 pdrow["CanExecuteAction"] = blnCanExecuteAction;
-                //S026
                 DataSet objFullPolicyHeader = GetFullPolicy(pstrSiteUrl, pstrUserName, PolicyAccessType.PolicyHeaderItems, EnuProductType.ralneDorServerEnterprise);
                 DataTable dtFullPolicyHeader = objFullPolicyHeader.Tables[0];
                 if (dtFullPolicyHeader.Rows.Count == 0)
@@ -144,7 +142,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             }
         }
 
-        #region #1024
+        #region User details by site
         /// <summary>
         /// This builds one DataSet holding the user's active policy headers, allowed access per day
         /// and roles for the given product.
@@ -166,13 +164,13 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             DataTable dtblRoles = null;
 
             SPSite site = null;
-            //S026 - Site User Check performance improvement code
+            // Site User Check performance improvement code
             string strSiteID = SPCommonFunctions.GetSiteNameFromSiteURL(pstrSiteUrl);
             SPWeb web = null;
             try
             {
                 site = new SPSite(pstrSiteUrl);
-                //S026 - Site User Check performance improvement code
+                // Site User Check performance improvement code
                 web = site.OpenWeb(strSiteID);
 
                 dset = new DataSet();
@@ -225,7 +223,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             }
             finally
             {
-                //S026 - Site User Check performance improvement code
+                // Site User Check performance improvement code
                 if (web != null)
                 {
                     web.Dispose();
@@ -248,12 +246,12 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             Logger.Debug("Exiting...");
             return dset;
         }
-        #endregion #1024
+        #endregion User details by site
 
         #region Client Features
 
         /// <summary>
-        /// S026 - This function is used to get client features by site URL
+        /// This function is used to get client features by site URL
         /// </summary>
         /// <param name="pstrSiteURL">Site URL</param>
         /// <returns>Returns all the client features of the site</returns>
@@ -269,7 +267,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 Logger.Debug("Entering...");
                 objclsClientFeatures = new ClientFeatures();
                 objclsSiteConfiguration = new SiteConfiguration();
-                //S026 - Site User Check performance improvement code
+                // Site User Check performance improvement code
                 strSiteID = SPCommonFunctions.GetSiteIDBySiteUrl(pstrSiteURL);
                 // The site URL is resolved to its site ID and then to the site configuration ID.
                 // Client features are stored per configuration ID.
@@ -291,7 +289,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             return objDsetClientFeatures;
         }
         /// <summary>
-        /// S026 - This function is used to update user selected client features by site config ID
+        /// This function is used to update user selected client features by site config ID
         /// </summary>
         /// <param name="pintSiteConfigId">SIte config ID</param>
         /// <param name="pintClientFeatureId">Cliect feature ID</param>
@@ -484,11 +482,10 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             return strUserName;
         }
 
-        #region #299
+        #region Query execution
 
         #region Wrapper for query execution
 
-        //S026
         public DataSet CanExecuteAction_Qs(string pstrSiteUrl, string pstrUsername, string pstrSystemId, string pstrClient, 
                                            int pintQuerySystemUsageLevel, int pintFileStatus, int pintUserRoleOnFile, 
                                            string pstrTablesUsed, uint puintLCID, DateTime objDateTime)
@@ -503,7 +500,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             {
                 Logger.Debug("Entering...");
                 dset = new DataSet();
-                //S026
                 dset = CreateCanExecuteActionDset_Qs();
                 // Rows[0] relies on CreateCanExecuteActionDset_Qs building a table with exactly
                 // one row to fill in.
@@ -521,7 +517,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     penuSapServerType = EnuSapServerType.NonProduction;
                 }
 
-                //S026
                 alist = CheckFileStatus_Role_ServerType_Qs(pstrSiteUrl, pstrUsername, pstrSystemId, pstrClient, enFileStatus, pintUserRoleOnFile, out penuSapServerType, puintLCID);
                 // penuSapServerType is also an out argument of the call above. The value passed on
                 // to CheckPolicy_Qs and shown in SapServerType is the one that call assigns.
@@ -534,7 +529,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 }
                 else
                 {
-                    //S026
                     CheckPolicy_Qs(pstrSiteUrl, pstrUsername, pstrSystemId, pstrClient, pintQuerySystemUsageLevel, pstrTablesUsed, penuSapServerType, ref drow, puintLCID, objDateTime);
                     //#497 - Display Server Type in the UI.
                     drow["SapServerType"] = penuSapServerType.ToString();
@@ -566,7 +560,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             {
                 Logger.Debug("Entering...");
                 dset = new DataSet();
-                //S026
                 dset = CreateCanExecuteActionDset_Qs();
                 drow = dset.Tables[0].Rows[0];
                 EnuFileStatus enFileStatus = (EnuFileStatus)pintFileStatus;
@@ -579,7 +572,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 {
                     penuSapServerType = EnuSapServerType.NonProduction;
                 }
-                //S026
                 alist = CheckFileStatus_Role_ServerType_Qs(pstrSiteUrl, pstrUsername, pstrSystemId, pstrClient, enFileStatus, pintUserRoleOnFile, out penuSapServerType, puintLCID);
                 blnIsAllowed = Convert.ToBoolean(alist[0]);
                 if (!blnIsAllowed)
@@ -592,7 +584,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 }
                 else
                 {
-                    //S026
                     CheckPolicy_Qs(pstrSiteUrl, pstrUsername, pstrSystemId, pstrClient, pintQuerySystemUsageLevel, pstrTablesUsed, penuSapServerType, ref drow, puintLCID, objDateTime);
                     //#497 - Display Server Type in the UI.
                     drow["SapServerType"] = penuSapServerType.ToString();
@@ -624,7 +615,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             {
                 Logger.Debug("Entering...");
                 dset = new DataSet();
-                //S026
                 dset = CreateCanExecuteActionDset_Qs();
                 drow = dset.Tables[0].Rows[0];
                 EnuFileStatus enFileStatus = (EnuFileStatus)pintFileStatus;
@@ -638,7 +628,6 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     penuSapServerType = EnuSapServerType.NonProduction;
                 }
 
-                //S026
                 CheckPolicy_Qs(pstrSiteUrl, pstrUsername, pstrSystemId, pstrClient, pintQuerySystemUsageLevel, pstrTablesUsed, penuSapServerType, ref drow, puintLCID);
                 //#497 - Display Server Type in the UI.
                 drow["SapServerType"] = penuSapServerType.ToString();
@@ -658,7 +647,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
 
         #endregion Wrapper for query execution
 
-        #endregion #299
+        #endregion Query execution
         #endregion
     }
 }

@@ -67,7 +67,7 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
 
                 }
             }
-            // To fix ticket #5637 we have to check that there is a supporting file before the submission.
+            // We have to check that there is a supporting file before the submission.
 
             if (submissionDataModel.SupportingFiles.Count() == 0)
             {
