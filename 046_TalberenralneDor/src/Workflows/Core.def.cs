@@ -1226,18 +1226,18 @@ namespace Talberen.ralneDor.Workflows
         /// </summary>
         void OnWorkflowActivated1_Invoked(object sender, ExternalDataEventArgs e)
         {
-            this.WorkflowId = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).WorkflowId;
-            this.UserID = ((SPMember)(((SPWorkflowActivationProperties)(this.WorkflowProperties)).OriginatorUser)).ID;
+            this.WorkflowId = this.WorkflowProperties.WorkflowId;
+            this.UserID = this.WorkflowProperties.OriginatorUser.ID;
 
             // Items that are not documents have no SPFile. Their Title is used as the display name
             // instead.
-            if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File != null)
+            if (this.WorkflowProperties.Item.File != null)
             {
-                this.ItemName = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File.Name;
+                this.ItemName = this.WorkflowProperties.Item.File.Name;
             }
             else
             {
-                this.ItemName = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Title;
+                this.ItemName = this.WorkflowProperties.Item.Title;
             }
 
             LogWorkflowActivated();
@@ -1252,7 +1252,7 @@ namespace Talberen.ralneDor.Workflows
 
             // The originator's id is set here again, after the history write, so later history
             // entries are attributed to the person who started the workflow.
-            this.UserID = ((SPMember)(((SPWorkflowActivationProperties)(this.WorkflowProperties)).OriginatorUser)).ID;
+            this.UserID = this.WorkflowProperties.OriginatorUser.ID;
         }
         #endregion
         #region ReviewTaskMethods
@@ -1265,27 +1265,27 @@ namespace Talberen.ralneDor.Workflows
         private void SetItemStatusToReview(object sender, EventArgs e)
         {
 
-            this.Reviewer = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Reviewer")).LoginName;
+            this.Reviewer = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Reviewer")).LoginName;
 
-            if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["AutoPost"] != null)
+            if (this.WorkflowProperties.Item["AutoPost"] != null)
             {
-                IsAutoPost = Convert.ToBoolean(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["AutoPost"].ToString());
+                IsAutoPost = Convert.ToBoolean(this.WorkflowProperties.Item["AutoPost"].ToString());
             }
             else
             {
                 IsAutoPost = false;
             }
 
-            if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["SystemPost"] != null)
+            if (this.WorkflowProperties.Item["SystemPost"] != null)
             {
-                IsSystemPost = Convert.ToBoolean(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["SystemPost"].ToString());
+                IsSystemPost = Convert.ToBoolean(this.WorkflowProperties.Item["SystemPost"].ToString());
             }
             else
             {
                 IsSystemPost = false;
             }
 
-            SPListItem item = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+            SPListItem item = this.WorkflowProperties.Item;
             // The item is marked "Review" before the review task exists, so the library shows the
             // state even if task creation fails.
             item["Status"] = "Review";
@@ -1315,14 +1315,14 @@ namespace Talberen.ralneDor.Workflows
             this.TaskProperties.HasCustomEmailBody = true;
 
             //Set Email Properties
-            SPUser author = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Author"));
-            SPUser reviewer = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Reviewer"));
-            string strFileName = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File.Name;
+            SPUser author = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Author"));
+            SPUser reviewer = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Reviewer"));
+            string strFileName = this.WorkflowProperties.Item.File.Name;
             string userInformation = string.Empty;
 
-            if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.ContainsField("SupportingDocuments") && ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["SupportingDocuments"] != null)
+            if (this.WorkflowProperties.Item.Fields.ContainsField("SupportingDocuments") && this.WorkflowProperties.Item["SupportingDocuments"] != null)
             {
-                userInformation = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["SupportingDocuments"].ToString();
+                userInformation = this.WorkflowProperties.Item["SupportingDocuments"].ToString();
                 // The last six characters of the supporting-documents text are dropped. A value of
                 // exactly six characters becomes empty here; the other two copies of this code
                 // need more than six characters before they trim.
@@ -1330,24 +1330,24 @@ namespace Talberen.ralneDor.Workflows
                     userInformation = userInformation.Substring(0, userInformation.Length - 6);
             }
             string emailBody = string.Empty;
-            WorkFlowEmailBody_DataReview.TaskCreated(strFileName, author.LoginName, userInformation, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl, ref emailBody,((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale .LCID );
+            WorkFlowEmailBody_DataReview.TaskCreated(strFileName, author.LoginName, userInformation, this.WorkflowProperties.WebUrl, ref emailBody,this.WorkflowProperties.Web.Locale .LCID );
             this.TaskProperties.EmailBody = emailBody;
 
-            string serverRelativeUrl = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url;
+            string serverRelativeUrl = this.WorkflowProperties.Web.Url;
             // Item-level permissions are only set when the site preference asks for them. Even
             // then, only files whose source metadata has RunnerRequired=true give the reviewer
             // access.
             if (ShuttleServices.GetItemLevelPermissionPreference(serverRelativeUrl))
             {
-                if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["ShuttleFilePath"] !=null)
+                if (this.WorkflowProperties.Item["ShuttleFilePath"] !=null)
                 {
 
-                    var shuttleFilePath = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["ShuttleFilePath"].ToString();
+                    var shuttleFilePath = this.WorkflowProperties.Item["ShuttleFilePath"].ToString();
 
                     ArrayList aryMetaDataFields = new ArrayList();
                     aryMetaDataFields.Add("RunnerRequired");
 
-                    Hashtable hashMetaData = SPCommonFunctions.GetListItemMetaInfo(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, shuttleFilePath, aryMetaDataFields);
+                    Hashtable hashMetaData = SPCommonFunctions.GetListItemMetaInfo(this.WorkflowProperties.Web.Url, shuttleFilePath, aryMetaDataFields);
                     bool isRunnerRequired = false;
                     // A missing RunnerRequired value counts as false here, so no reviewer
                     // permission is added.
@@ -1372,7 +1372,7 @@ namespace Talberen.ralneDor.Workflows
             this.TaskProperties.ExtendedProperties[TaskStatusFieldId] = "Not Started";
             // Item["Reviewer"] already holds the "id;#login" text. GetFormattedSPUser is called on
             // that whole string.
-            string strReviewer = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["Reviewer"].ToString();
+            string strReviewer = this.WorkflowProperties.Item["Reviewer"].ToString();
             string userInfo = GetFormattedSPUser(strReviewer);
             this.TaskProperties.AssignedTo = userInfo;
             this.TaskStatus = "Not Started";
@@ -1423,7 +1423,7 @@ namespace Talberen.ralneDor.Workflows
         void OnReviewTaskChanged_Invoked(object sender, ExternalDataEventArgs e)
         {
             CreateWorkflowHistoryEntry("Review Task changed invoked", "Review Task changed invoked", string.Empty);
-            SPListItem item = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+            SPListItem item = this.WorkflowProperties.Item;
 
             this.TaskProperties.SendEmailNotification = true;
 
@@ -1472,14 +1472,14 @@ namespace Talberen.ralneDor.Workflows
                     // The old reviewer is read before Reviewer is overwritten on the next lines,
                     // because the reassign mail and the permission removal both need the previous
                     // user.
-                    SPUser oldReviewer = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Reviewer"));
+                    SPUser oldReviewer = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Reviewer"));
                     item["Reviewer"] = userInfo;
                     item.SystemUpdate(false);
 
-                    string serverRelativeUrl = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url;
+                    string serverRelativeUrl = this.WorkflowProperties.Web.Url;
                     if (ShuttleServices.GetItemLevelPermissionPreference(serverRelativeUrl))
                     {
-                        SPUser author = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Author"));
+                        SPUser author = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Author"));
                         // When the author was also the old reviewer, no assignment is removed, so
                         // the author keeps access. Only the new reviewer is granted Reader.
                         if (!author.LoginName.Equals(oldReviewer.LoginName, StringComparison.InvariantCultureIgnoreCase))
@@ -1513,7 +1513,7 @@ namespace Talberen.ralneDor.Workflows
 
             // The history entry is attributed to the user who changed the task. If the name cannot
             // be resolved, UserID becomes -1.
-            UserID = GetUserIdFromName(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web, ExecutingUser);
+            UserID = GetUserIdFromName(this.WorkflowProperties.Web, ExecutingUser);
             LogReviewTaskChanged();
         }
 
@@ -1524,25 +1524,25 @@ namespace Talberen.ralneDor.Workflows
         private void SendReassignMail(string strOldReviewer)
         {
             CreateWorkflowHistoryEntry("Exiting: SendReassignMail", "Exiting: SendReassignMail", string.Empty);
-            SPUser author = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Author"));
-            SPUser reviewer = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Reviewer"));
-            string strFileName = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File.Name;
+            SPUser author = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Author"));
+            SPUser reviewer = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Reviewer"));
+            string strFileName = this.WorkflowProperties.Item.File.Name;
             string userInformation = string.Empty;
 
-            if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["SupportingDocuments"] != null)
+            if (this.WorkflowProperties.Item["SupportingDocuments"] != null)
             {
-                userInformation = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["SupportingDocuments"].ToString();
+                userInformation = this.WorkflowProperties.Item["SupportingDocuments"].ToString();
                 if (userInformation.Length > 6)
                     userInformation = userInformation.Substring(0, userInformation.Length - 6);
 
             }
-            SPWeb objWeb = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web;
+            SPWeb objWeb = this.WorkflowProperties.Web;
             string strFromEmail = string.Empty;
             string emailBody=string.Empty;
             string strDateReviewTime = DateTime.Today.ToShortDateString();
             // strDateReviewTime is the server's current date in short format for the current
             // thread culture.
-            WorkFlowEmailBody_DataReview.TaskReassigned(strFileName, reviewer.LoginName, userInformation, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl, WorkflowComments, ref emailBody, ref strFromEmail, strOldReviewer, strDateReviewTime, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
+            WorkFlowEmailBody_DataReview.TaskReassigned(strFileName, reviewer.LoginName, userInformation, this.WorkflowProperties.WebUrl, WorkflowComments, ref emailBody, ref strFromEmail, strOldReviewer, strDateReviewTime, this.WorkflowProperties.Web.Locale.LCID);
             SPUtility.SendEmail(objWeb, true, false, reviewer.Email, strFromEmail, emailBody);
             CreateWorkflowHistoryEntry("Exiting: SendReassignMail", "Exiting: SendReassignMail", string.Empty);
 
@@ -1632,7 +1632,7 @@ namespace Talberen.ralneDor.Workflows
         /// </summary>
         void SetStatusToProduction_ExecuteCode(object sender, EventArgs e)
         {
-            SPListItem item = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+            SPListItem item = this.WorkflowProperties.Item;
             item["Status"] = "Ready to Run";
             item["Comments"] = WorkflowComments;
             
@@ -1728,7 +1728,7 @@ namespace Talberen.ralneDor.Workflows
         /// </summary>
         void SetStatusToApprovalDenied_ExecuteCode(object sender, EventArgs e)
         {
-            SPListItem item = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+            SPListItem item = this.WorkflowProperties.Item;
             item["Status"] = "Approval Denied";
             item["ApprovalDate"] = DateTime.Now;
             item["Comments"] = WorkflowComments;
@@ -1747,16 +1747,16 @@ namespace Talberen.ralneDor.Workflows
         /// </summary>
         void CreateRejectionEmail_ExecuteCode(object sender, EventArgs e)
         {
-            SPUser author = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Author"));
-            SPUser reviewer = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Reviewer"));
+            SPUser author = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Author"));
+            SPUser reviewer = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Reviewer"));
             sendEmailNotification.From = author.Email;
-            sendEmailNotification.To = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File.Author.Email;
+            sendEmailNotification.To = this.WorkflowProperties.Item.File.Author.Email;
             string strSubject = String.Empty;
             string strBody = string.Empty;
-            string fileName = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File.Name;
+            string fileName = this.WorkflowProperties.Item.File.Name;
             // ApprovalDate must be set on the item, otherwise ToString throws.
             // SetStatusToApprovalDenied sets it first.
-            WorkFlowEmailBody_DataReview.TaskRejected(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, fileName, reviewer.LoginName, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["ApprovalDate"].ToString(), WorkflowComments, ref strSubject, ref strBody, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
+            WorkFlowEmailBody_DataReview.TaskRejected(this.WorkflowProperties.Web.Url, fileName, reviewer.LoginName, this.WorkflowProperties.Item["ApprovalDate"].ToString(), WorkflowComments, ref strSubject, ref strBody, this.WorkflowProperties.Web.Locale.LCID);
             sendEmailNotification.Subject = strSubject;
             sendEmailNotification.Body = strBody;
         }
@@ -1869,23 +1869,23 @@ namespace Talberen.ralneDor.Workflows
         /// </summary>
         private void CreateRunTask_MethodInvoking(object sender, EventArgs e)
         {
-            SPListItem item = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+            SPListItem item = this.WorkflowProperties.Item;
             // File.Author.ToString() yields the user's login name, which is the form AssignedTo
             // accepts.
-            Assignee = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File.Author.ToString();
+            Assignee = this.WorkflowProperties.Item.File.Author.ToString();
             if (item["DataReviewProcess"].ToString() == "Review and Post - Separately")
             {
-                Assignee = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File.Author.ToString();
+                Assignee = this.WorkflowProperties.Item.File.Author.ToString();
             }
             else if (item["DataReviewProcess"].ToString() == "Review and Post - One Step")
             {
-                Reviewer = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Reviewer")).LoginName;
+                Reviewer = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Reviewer")).LoginName;
                 Assignee = Reviewer;
 
             }
             else
             {
-                Assignee = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File.Author.ToString();
+                Assignee = this.WorkflowProperties.Item.File.Author.ToString();
                 SetItemLevelPermissions(WorkflowTasks.CreateAutoApproveRunTask);
             }
 
@@ -1905,9 +1905,9 @@ namespace Talberen.ralneDor.Workflows
 
             string outEmailSubject = string.Empty;
             string outEmailBody = string.Empty;
-            string fileName = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File.Name;
+            string fileName = this.WorkflowProperties.Item.File.Name;
 
-            if (!((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["DataReviewProcess"].ToString().Equals("No Data Review Process",
+            if (!this.WorkflowProperties.Item["DataReviewProcess"].ToString().Equals("No Data Review Process",
                 StringComparison.InvariantCultureIgnoreCase))
             {
                 // Auto or system posting needs no person to act, so no task mail is sent.
@@ -1918,16 +1918,16 @@ namespace Talberen.ralneDor.Workflows
                 else
                 {
                     this.RunTaskProperties.SendEmailNotification = true;
-                    WorkFlowEmailBody_DataReview.RunRequired(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, fileName, WorkflowComments, ref outEmailSubject, ref outEmailBody,((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale .LCID);
+                    WorkFlowEmailBody_DataReview.RunRequired(this.WorkflowProperties.Web.Url, fileName, WorkflowComments, ref outEmailSubject, ref outEmailBody,this.WorkflowProperties.Web.Locale .LCID);
                     this.RunTaskProperties.EmailBody = outEmailBody;
                 }
             }
             else
             {
-                SPWeb objWeb = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web;
-                SPUser author = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Author"));
+                SPWeb objWeb = this.WorkflowProperties.Web;
+                SPUser author = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Author"));
                 this.RunTaskProperties.SendEmailNotification = false;
-                var shuttleFilePath = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["ShuttleFilePath"].ToString();
+                var shuttleFilePath = this.WorkflowProperties.Item["ShuttleFilePath"].ToString();
 
                 // Only the file name of the shuttle path is kept. For "a/b/c.txt", LastIndexOf
                 // gives 3 and the result is "c.txt". With no '/', the index is -1 and the whole
@@ -1935,7 +1935,7 @@ namespace Talberen.ralneDor.Workflows
                 int strFilePathPosition = shuttleFilePath.LastIndexOf('/');
                 shuttleFilePath = shuttleFilePath.Substring(strFilePathPosition + 1);
                 // The run-complete text built here is kept in local variables only.
-                WorkFlowEmailBody_DataReview.RunComplete(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, fileName, string.Empty, shuttleFilePath, ref outEmailSubject, ref outEmailBody, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
+                WorkFlowEmailBody_DataReview.RunComplete(this.WorkflowProperties.Web.Url, fileName, string.Empty, shuttleFilePath, ref outEmailSubject, ref outEmailBody, this.WorkflowProperties.Web.Locale.LCID);
             }
             LogRunTaskCreated();
         }
@@ -1978,19 +1978,19 @@ namespace Talberen.ralneDor.Workflows
                 }
                 else
                 {
-                    listItem = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+                    listItem = this.WorkflowProperties.Item;
                     currentListItemPath = CommonFunctions.CombineUrl(listItem.Web.Url, listItem.Url);
                     IsOutOfBoxWorkflow = objAutoPost.CheckIfOutOfBoxWorkflow(currentListItemPath);
                 }
             }
             else
             {
-                listItem = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+                listItem = this.WorkflowProperties.Item;
                 currentListItemPath = CommonFunctions.CombineUrl(listItem.Web.Url, listItem.Url);
                 IsOutOfBoxWorkflow = objAutoPost.CheckIfOutOfBoxWorkflow(currentListItemPath);
             }
 
-            SPListItem item = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+            SPListItem item = this.WorkflowProperties.Item;
 
             if (RunTaskAfterProperties.ExtendedProperties[RunTaskStatusFieldId] != null
                 || RunTaskAfterProperties.ExtendedProperties["Status"] != null)
@@ -2028,7 +2028,7 @@ namespace Talberen.ralneDor.Workflows
                     }
                     else
                     {
-                        var fileUrl = CommonFunctions.CombineUrl(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Url);
+                        var fileUrl = CommonFunctions.CombineUrl(this.WorkflowProperties.Web.Url, this.WorkflowProperties.Item.Url);
                         throw new Exception(string.Format(SPResources.GetLocalizedString<string>(Talberen.ralneDor.Localization.Resources.Talberen_Common.ResourceManager.BaseName, () => Talberen_Common.Messages_IDM_MetaDataNotFound),
                             fileUrl, "Status"));
                     }
@@ -2055,7 +2055,7 @@ namespace Talberen.ralneDor.Workflows
                 }
                 HistoryOutcome = DumpHashtable(RunTaskAfterProperties.ExtendedProperties);
             }
-            UserID = GetUserIdFromName(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web, ExecutingUser);
+            UserID = GetUserIdFromName(this.WorkflowProperties.Web, ExecutingUser);
 
             LogRunTaskChanged();
         }
@@ -2085,12 +2085,12 @@ namespace Talberen.ralneDor.Workflows
         /// </summary>
         void CompleteWorkflow()
         {
-            SPListItem listItem = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+            SPListItem listItem = this.WorkflowProperties.Item;
             var currentListItemPath = CommonFunctions.CombineUrl(listItem.Web.Url, listItem.Url);
             
             AutoPost objAutoPost = new AutoPost();
             if (!IsOutOfBoxWorkflow)           
-                objAutoPost.AutoPostCompleted(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item);
+                objAutoPost.AutoPostCompleted(this.WorkflowProperties.Item);
         }
 
         void SendWorkflowCompleteEmail(SPListItem pobjSPListItem)
@@ -2118,7 +2118,7 @@ namespace Talberen.ralneDor.Workflows
                 filePathForRunner = pobjSPListItem["ShuttleFilePath"].ToString();
             }
 
-            WorkFlowEmailBody_DataReview.RunComplete(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, pobjSPListItem.File.Name, this.WorkflowComments, filePathForRunner, ref strSubject, ref strEmailBody, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale.LCID);
+            WorkFlowEmailBody_DataReview.RunComplete(this.WorkflowProperties.Web.Url, pobjSPListItem.File.Name, this.WorkflowComments, filePathForRunner, ref strSubject, ref strEmailBody, this.WorkflowProperties.Web.Locale.LCID);
             SPUtility.SendEmail(pobjSPListItem.Web, true, false, strFrom, strSubject, strEmailBody,false);
         }
 
@@ -2146,9 +2146,9 @@ namespace Talberen.ralneDor.Workflows
         /// </summary>
         void EnsureUserIsRecognized(string user)
         {
-            if (this.GetUserIdFromName(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web, user) == -1)
+            if (this.GetUserIdFromName(this.WorkflowProperties.Web, user) == -1)
             {
-                ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.SiteUsers.Add(user, string.Empty, string.Empty, string.Empty);
+                this.WorkflowProperties.Web.SiteUsers.Add(user, string.Empty, string.Empty, string.Empty);
             }
         }
 
@@ -2183,7 +2183,7 @@ namespace Talberen.ralneDor.Workflows
 
         private string GetFormattedSPUser(string pstrAssignedTo)
         {
-            string userId = GetUserIdFromName(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web, pstrAssignedTo).ToString();
+            string userId = GetUserIdFromName(this.WorkflowProperties.Web, pstrAssignedTo).ToString();
             string userInfo = userId + ";#" + pstrAssignedTo;
             return userInfo;
         }
@@ -2197,11 +2197,11 @@ namespace Talberen.ralneDor.Workflows
         {
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                using (SPSite spSite = new SPSite(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url))
+                using (SPSite spSite = new SPSite(this.WorkflowProperties.Web.Url))
                 {
                     using (SPWeb spWeb = spSite.OpenWeb())
                     {
-                        SPListItem spListItem = spWeb.GetListItem(spWeb.Url + "/" + ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Url);
+                        SPListItem spListItem = spWeb.GetListItem(spWeb.Url + "/" + this.WorkflowProperties.Item.Url);
                         SPUser spUserPermissions = null;
                         switch (penuWorkflowTask)
                         {
@@ -2246,11 +2246,11 @@ namespace Talberen.ralneDor.Workflows
         /// </summary>
         private void SetItemLevelPermissions(SPUser pobjRemoveUsersPermissions)
         {
-            if (!((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.HasUniqueRoleAssignments)
+            if (!this.WorkflowProperties.Item.HasUniqueRoleAssignments)
             {
-                ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.BreakRoleInheritance(false);
+                this.WorkflowProperties.Item.BreakRoleInheritance(false);
             }
-            ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.RoleAssignments.Remove(pobjRemoveUsersPermissions);
+            this.WorkflowProperties.Item.RoleAssignments.Remove(pobjRemoveUsersPermissions);
             SetItemLevelPermissions(WorkflowTasks.CreateReviewTask);
         }
 
@@ -2263,11 +2263,11 @@ namespace Talberen.ralneDor.Workflows
             RunTaskNotComplete = false;
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                using (SPSite spSite = new SPSite(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url))
+                using (SPSite spSite = new SPSite(this.WorkflowProperties.Web.Url))
                 {
                     using (SPWeb spWeb = spSite.OpenWeb())
                     {
-                        SPListItem spListItem = spWeb.GetListItem(spWeb.Url + "/" + ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Url);
+                        SPListItem spListItem = spWeb.GetListItem(spWeb.Url + "/" + this.WorkflowProperties.Item.Url);
                         spListItem["Status"] = "Completed";
                         spListItem["ApprovalError"] = string.Empty;
                         spListItem.SystemUpdate(false);
@@ -2285,7 +2285,7 @@ namespace Talberen.ralneDor.Workflows
         {
 
             CreateWorkflowHistoryEntry("Empty existing metadata", "Empty existing metadata", string.Empty);
-            SPListItem item = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+            SPListItem item = this.WorkflowProperties.Item;
             if (item.Fields.ContainsField("Runner"))
                 item["Runner"] = string.Empty;
 
@@ -2316,13 +2316,13 @@ namespace Talberen.ralneDor.Workflows
 
         void SetItemLevelPermissionInitial()
         {
-            if (ShuttleServices.GetItemLevelPermissionPreference(((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl))
+            if (ShuttleServices.GetItemLevelPermissionPreference(this.WorkflowProperties.WebUrl))
             {
                 SetItemLevelPermissions(WorkflowTasks.ListItemPermissionInitial);
             }
             else
             {
-                SPCommonFunctions.MakeSPListItemReadOnly(((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl, CommonFunctions.CombineUrl(((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).ItemUrl));
+                SPCommonFunctions.MakeSPListItemReadOnly(this.WorkflowProperties.WebUrl, CommonFunctions.CombineUrl(this.WorkflowProperties.WebUrl, this.WorkflowProperties.ItemUrl));
             }
         }
         #endregion
@@ -2342,7 +2342,7 @@ namespace Talberen.ralneDor.Workflows
             this._collectorTaskProperties.Title = "Data required for " + this.ItemName;
             this._collectorTaskProperties.Description = "Please fill the data for the file " + this.ItemName;
 
-            this._author = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Author")).LoginName;
+            this._author = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Author")).LoginName;
 
             this._collectorTaskProperties.AssignedTo = this._author;
             this._collectorTaskProperties.PercentComplete = 0;
@@ -2352,23 +2352,23 @@ namespace Talberen.ralneDor.Workflows
             this._collectorTaskProperties.HasCustomEmailBody = true;
 
             //Set Email Properties
-            SPUser author = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Author"));
-            string strFileName = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.File.Name;
+            SPUser author = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Author"));
+            string strFileName = this.WorkflowProperties.Item.File.Name;
             string userInformation = string.Empty;
 
-            if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["SupportingDocuments"] != null)
+            if (this.WorkflowProperties.Item["SupportingDocuments"] != null)
             {
-                userInformation = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["SupportingDocuments"].ToString();
+                userInformation = this.WorkflowProperties.Item["SupportingDocuments"].ToString();
                 if (userInformation.Length > 6)
                     userInformation = userInformation.Substring(0, userInformation.Length - 6);
             }
 
             string emailBody = string.Empty;
             WorkFlowEmailBody_DataReview.DataCollectorTaskCreated(strFileName, author.LoginName, userInformation, 
-                ((SPWorkflowActivationProperties)(this.WorkflowProperties)).WebUrl, ref emailBody,((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Locale .LCID );
+                this.WorkflowProperties.WebUrl, ref emailBody,this.WorkflowProperties.Web.Locale .LCID );
             this._collectorTaskProperties.EmailBody = emailBody;
 
-            string serverRelativeUrl = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url;
+            string serverRelativeUrl = this.WorkflowProperties.Web.Url;
             if (ShuttleServices.GetItemLevelPermissionPreference(serverRelativeUrl))
             {
                 SetItemLevelPermissions(WorkflowTasks.ListItemPermissionInitial);
@@ -2406,7 +2406,7 @@ namespace Talberen.ralneDor.Workflows
         void OnDataTaskChanged_Invoked(object sender, ExternalDataEventArgs e)
         {
             CreateWorkflowHistoryEntry("Data Collector Task changed invoked", "Data Collector Task changed invoked", string.Empty);
-            SPListItem item = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+            SPListItem item = this.WorkflowProperties.Item;
             CollectorTaskProperties.SendEmailNotification = true;
 
             if (CollectorTaskAfterProperties.ExtendedProperties[TaskStatusFieldId] != null || CollectorTaskAfterProperties.ExtendedProperties["Status"] != null)
@@ -2428,7 +2428,7 @@ namespace Talberen.ralneDor.Workflows
                 HistoryOutcome = DumpHashtable(CollectorTaskAfterProperties.ExtendedProperties);
             }
 
-            UserID = GetUserIdFromName(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web, ExecutingUser);
+            UserID = GetUserIdFromName(this.WorkflowProperties.Web, ExecutingUser);
             LogDataTaskChanged();
         }
 
@@ -2481,49 +2481,49 @@ namespace Talberen.ralneDor.Workflows
 
             //Read the DateTime value
             DateTime objRunDateTime = DateTime.Now.ToUniversalTime();
-            if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["RunDateTime"] != null)
+            if (this.WorkflowProperties.Item["RunDateTime"] != null)
             {
                 // DateTime.Parse uses the current culture, and the parsed value has no UTC marker.
                 // The task forms store RunDateTime already converted to UTC, so it is queued as it
                 // is, like the UTC default a few lines up.
-                objRunDateTime = DateTime.Parse(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["RunDateTime"].ToString());
+                objRunDateTime = DateTime.Parse(this.WorkflowProperties.Item["RunDateTime"].ToString());
             }
             //Read the Data Review Process value
             string strDataReviewProcess = string.Empty;
 
-            if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["DataReviewProcess"] != null)
-                strDataReviewProcess = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["DataReviewProcess"].ToString();
+            if (this.WorkflowProperties.Item["DataReviewProcess"] != null)
+                strDataReviewProcess = this.WorkflowProperties.Item["DataReviewProcess"].ToString();
 
             string requestedBy = string.Empty;
-            if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.ContainsField("Author"))
-                requestedBy = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item,
-                    ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Author")).LoginName;
+            if (this.WorkflowProperties.Item.Fields.ContainsField("Author"))
+                requestedBy = SPCommonFunctions.GetUser(this.WorkflowProperties.Item,
+                    this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Author")).LoginName;
 
             string requestedfor = string.Empty;
             // requestedfor stays empty when no reviewer is set. requestedBy is filled whenever the
             // list has an Author field.
-            if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["Reviewer"] != null)
-                requestedfor = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item,
-                    ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Reviewer")).LoginName;
+            if (this.WorkflowProperties.Item["Reviewer"] != null)
+                requestedfor = SPCommonFunctions.GetUser(this.WorkflowProperties.Item,
+                    this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Reviewer")).LoginName;
 
             bool blnIsSystemPost = false;
-            if (((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["SystemPost"] != null)
-                blnIsSystemPost = Convert.ToBoolean(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["SystemPost"].ToString());
+            if (this.WorkflowProperties.Item["SystemPost"] != null)
+                blnIsSystemPost = Convert.ToBoolean(this.WorkflowProperties.Item["SystemPost"].ToString());
             else
                 blnIsSystemPost = false;
 
             //Get Runner
             string outError = string.Empty;
             // outError is not read; the runner string is queued as it is.
-            string strRunner = objAutoPost.GetRunner(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, blnIsSystemPost, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, ref outError);
+            string strRunner = objAutoPost.GetRunner(this.WorkflowProperties.Item, blnIsSystemPost, this.WorkflowProperties.Web.Url, ref outError);
 
-            var fileUrl = CommonFunctions.CombineUrl(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Url);
+            var fileUrl = CommonFunctions.CombineUrl(this.WorkflowProperties.Web.Url, this.WorkflowProperties.Item.Url);
 
-            objTimerJobTask.AddUpdateJobToQueue(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, fileUrl,
-                ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Name, 
-                ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item,
+            objTimerJobTask.AddUpdateJobToQueue(this.WorkflowProperties.Web.Url, fileUrl,
+                this.WorkflowProperties.Item.Name, 
+                this.WorkflowProperties.Item,
                 0, DateTime.Now, System.Guid.Empty, TimerJobStatus.InQueue, objRunDateTime,
-                ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Site.WebApplication.Id,
+                this.WorkflowProperties.Web.Site.WebApplication.Id,
                 SPResources.GetPropertyName<string>(() => Talberen_Common._TimerJobType_IDS_AutoPost__),
                 strRunner, requestedBy, requestedfor, false, DateTime.Now, string.Empty, string.Empty, string.Empty,
                 1001, 0, string.Empty);
@@ -2538,15 +2538,15 @@ namespace Talberen.ralneDor.Workflows
             dtbLog.Columns.Add("SiteUrl");
             dtbLog.Columns.Add("PID");
             dtbLog.Columns.Add("ShuttleUserName");
-            SPUser objRunnerSPUser = SPCommonFunctions.GetUser(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Fields.GetFieldByInternalName("Runner"));
+            SPUser objRunnerSPUser = SPCommonFunctions.GetUser(this.WorkflowProperties.Item, this.WorkflowProperties.Item.Fields.GetFieldByInternalName("Runner"));
 
-            dtbLog.Rows[0]["SiteUrl"] = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url;
+            dtbLog.Rows[0]["SiteUrl"] = this.WorkflowProperties.Web.Url;
             dtbLog.Rows[0]["PID"] = Convert.ToInt32(TimerJobProcessID.AutoPost).ToString();
             dtbLog.Rows[0]["ShuttleUserName"] = objRunnerSPUser.LoginName;
             
-            var shuttleFilePath = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item["ShuttleFilePath"].ToString();
+            var shuttleFilePath = this.WorkflowProperties.Item["ShuttleFilePath"].ToString();
             dtbLog.Rows[0]["TxrTitle"] = shuttleFilePath;
-            dtbLog.Rows[0]["DATAFILE"] = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url + "/" + ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Url;
+            dtbLog.Rows[0]["DATAFILE"] = this.WorkflowProperties.Web.Url + "/" + this.WorkflowProperties.Item.Url;
         }
 
 
@@ -2601,9 +2601,9 @@ namespace Talberen.ralneDor.Workflows
         /// </summary>
         private void CreateWorkflowHistoryEntry(string outcome, string description, string otherData)
         {
-            string itemPath = CommonFunctions.CombineUrl(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item.Url);
+            string itemPath = CommonFunctions.CombineUrl(this.WorkflowProperties.Web.Url, this.WorkflowProperties.Item.Url);
 
-            SPCommonFunctions.WriteToWorkflowHistory(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, itemPath, outcome, description, otherData);
+            SPCommonFunctions.WriteToWorkflowHistory(this.WorkflowProperties.Web.Url, itemPath, outcome, description, otherData);
         }
 
         /// <summary>
@@ -2614,7 +2614,7 @@ namespace Talberen.ralneDor.Workflows
         private void CheckNoDataReviewProcess(object sender, ConditionalEventArgs e)
         {
             CreateWorkflowHistoryEntry("Check No Data Review Process Code condition started.", "Check No Data Review Process Code condition started.", string.Empty);
-            SPListItem item = ((SPWorkflowActivationProperties)(this.WorkflowProperties)).Item;
+            SPListItem item = this.WorkflowProperties.Item;
             string filename = item["ShuttleFilePath"].ToString();
             string strFileVersion = item["ShuttleFileVersion"].ToString();
 
@@ -2622,7 +2622,7 @@ namespace Talberen.ralneDor.Workflows
             myARayList.Add("RunnerRequired");
             myARayList.Add("DataReviewProcess");
 
-            Hashtable myMetDatahash = SPCommonFunctions.GetListItemMetaInfo(((SPWorkflowActivationProperties)(this.WorkflowProperties)).Web.Url, filename, myARayList, strFileVersion);
+            Hashtable myMetDatahash = SPCommonFunctions.GetListItemMetaInfo(this.WorkflowProperties.Web.Url, filename, myARayList, strFileVersion);
             bool strRunnerRequired = true;
             // A missing RunnerRequired key counts as true, so the tasks are created. A key present
             // with a null value throws.
