@@ -2618,33 +2618,33 @@ namespace Talberen.ralneDor.Workflows
             string filename = item["ShuttleFilePath"].ToString();
             string strFileVersion = item["ShuttleFileVersion"].ToString();
 
-            ArrayList myARayList = new ArrayList();
-            myARayList.Add("RunnerRequired");
-            myARayList.Add("DataReviewProcess");
+            ArrayList aryMetaDataFields = new ArrayList();
+            aryMetaDataFields.Add("RunnerRequired");
+            aryMetaDataFields.Add("DataReviewProcess");
 
-            Hashtable myMetDatahash = SPCommonFunctions.GetListItemMetaInfo(this.WorkflowProperties.Web.Url, filename, myARayList, strFileVersion);
-            bool strRunnerRequired = true;
+            Hashtable hashMetaData = SPCommonFunctions.GetListItemMetaInfo(this.WorkflowProperties.Web.Url, filename, aryMetaDataFields, strFileVersion);
+            bool blnRunnerRequired = true;
             // A missing RunnerRequired key counts as true, so the tasks are created. A key present
             // with a null value throws.
-            if (myMetDatahash.ContainsKey("RunnerRequired"))
-                strRunnerRequired = Convert.ToBoolean(myMetDatahash["RunnerRequired"].ToString());
+            if (hashMetaData.ContainsKey("RunnerRequired"))
+                blnRunnerRequired = Convert.ToBoolean(hashMetaData["RunnerRequired"].ToString());
 
-            if (!strRunnerRequired)
+            if (!blnRunnerRequired)
             {
                 // When no runner is needed, the source file's process is copied onto the item,
                 // because SetStatusToProduction and CreateRunTask both read it next. It is not
                 // saved with SystemUpdate here.
-                item["DataReviewProcess"] = myMetDatahash["DataReviewProcess"].ToString();
+                item["DataReviewProcess"] = hashMetaData["DataReviewProcess"].ToString();
             }
 
             // True means no runner is needed: the empty first branch is taken and the workflow
             // goes straight to approval handling.
-            e.Result = !strRunnerRequired;
+            e.Result = !blnRunnerRequired;
             // The outcome is preset, so a skipped review still reaches the approval branch with a
             // defined value.
             this._workflowOutcome = "Approval In Progress";
 
-            CreateWorkflowHistoryEntry("File Runner Required is" + strRunnerRequired, "File Runner Required is" + strRunnerRequired, string.Empty);
+            CreateWorkflowHistoryEntry("File Runner Required is" + blnRunnerRequired, "File Runner Required is" + blnRunnerRequired, string.Empty);
         }
 
         /// <summary>
@@ -2675,12 +2675,12 @@ namespace Talberen.ralneDor.Workflows
         /// </summary>
         void DelayTime(int ms)
         {
-            int timeOut = System.Environment.TickCount;
+            int startTickCount = System.Environment.TickCount;
             bool check = true;
             while (check)
             {
                 //timer is in milliseconds
-                if ((System.Environment.TickCount - timeOut) >= ms)
+                if ((System.Environment.TickCount - startTickCount) >= ms)
                     check = false;
             }
         }
