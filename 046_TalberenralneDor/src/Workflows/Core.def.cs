@@ -2526,7 +2526,7 @@ namespace Talberen.ralneDor.Workflows
                 this.WorkflowProperties.Web.Site.WebApplication.Id,
                 SPResources.GetPropertyName<string>(() => Talberen_Common._TimerJobType_IDS_AutoPost__),
                 strRunner, requestedBy, requestedfor, false, DateTime.Now, string.Empty, string.Empty, string.Empty,
-                1001, 0, string.Empty);
+                (int)ProductId.SPDataReview, 0, string.Empty);
         }
         /// <summary>
         /// Adds site, process id and runner columns to a log table, and fills row 0, so the table
