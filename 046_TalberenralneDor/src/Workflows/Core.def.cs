@@ -2184,8 +2184,7 @@ namespace Talberen.ralneDor.Workflows
         private string GetFormattedSPUser(string pstrAssignedTo)
         {
             string userId = GetUserIdFromName(this.WorkflowProperties.Web, pstrAssignedTo).ToString();
-            string userInfo = userId + ";#" + pstrAssignedTo;
-            return userInfo;
+            return userId + ";#" + pstrAssignedTo;
         }
 
         /// <summary>

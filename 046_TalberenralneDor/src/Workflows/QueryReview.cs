@@ -550,8 +550,7 @@ namespace Talberen.ralneDor.Workflows
         private string GetFormattedSPUser(string pstrAssignedTo)
         {
             string strUserId = GetUserIdFromName(WorkflowProperties.Web, pstrAssignedTo).ToString();
-            string strAssignedTo = strUserId + ";#" + pstrAssignedTo;
-            return strAssignedTo;
+            return strUserId + ";#" + pstrAssignedTo;
         }
 
 

@@ -925,8 +925,7 @@ namespace Talberen.ralneDor.Workflows
 
             string strUserId = GetUserIdFromName(WorkflowProperties.Web, pstrAssignedTo).ToString();
             // Lookup/user field form "id;#login". An unresolved login gives "-1;#login".
-            string strFormattedSPUser = strUserId + ";#" + pstrAssignedTo;
-            return strFormattedSPUser;
+            return strUserId + ";#" + pstrAssignedTo;
 
         }
 
@@ -1104,8 +1103,7 @@ namespace Talberen.ralneDor.Workflows
 
         private string CombineUrl(string path1, string path2)
         {
-            string text1 = path1.TrimEnd('/');
-            return (text1 + '/' + path2.TrimStart('/'));
+            return (path1.TrimEnd('/') + '/' + path2.TrimStart('/'));
         }
         #endregion
 
