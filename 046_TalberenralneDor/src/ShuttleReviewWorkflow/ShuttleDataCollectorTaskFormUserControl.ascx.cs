@@ -748,26 +748,26 @@ namespace Talberen.ralneDor.ShuttleReviewWorkflow
                         alstFields.Add("SAPSystemID");
                         alstFields.Add("SAPClient");
 
-                        Hashtable htblTempMetaInfo2 = SPCommonFunctions.GetListItemMetaInfo(Web.Url, shuttleFilePath, alstFields, shuttleFileVersion);
+                        Hashtable htblShuttleFileMetaInfo = SPCommonFunctions.GetListItemMetaInfo(Web.Url, shuttleFilePath, alstFields, shuttleFileVersion);
                         blnAllowAutoPost = false;
                         blnAllowSystemPost = false;
                         rdoAutoPostNow.Checked = true;
-                        if (htblTempMetaInfo2["AutoPost"] != null)
+                        if (htblShuttleFileMetaInfo["AutoPost"] != null)
                         {
-                            blnAllowAutoPost = Convert.ToBoolean(htblTempMetaInfo2["AutoPost"].ToString());
+                            blnAllowAutoPost = Convert.ToBoolean(htblShuttleFileMetaInfo["AutoPost"].ToString());
                         }
 
-                        if (htblTempMetaInfo2["SystemPost"] != null)
+                        if (htblShuttleFileMetaInfo["SystemPost"] != null)
                         {
-                            blnAllowSystemPost = Convert.ToBoolean(htblTempMetaInfo2["SystemPost"].ToString());
+                            blnAllowSystemPost = Convert.ToBoolean(htblShuttleFileMetaInfo["SystemPost"].ToString());
                         }
 
                         if (blnAllowAutoPost || blnAllowSystemPost)
                         {
                             ShuttleServices objShuttleServices = new ShuttleServices();
                             DataSet dsetSap = objShuttleServices.GetSapServers(Web.Url);
-                            string strSAPSystemID = htblTempMetaInfo2["SAPSystemID"].ToString();
-                            string strSAPClient = htblTempMetaInfo2["SAPClient"].ToString();
+                            string strSAPSystemID = htblShuttleFileMetaInfo["SAPSystemID"].ToString();
+                            string strSAPClient = htblShuttleFileMetaInfo["SAPClient"].ToString();
 
                             // The stored system ID and client must match a configured server. A
                             // result of 0 or less stops the page with an error.
