@@ -177,11 +177,9 @@ namespace Talberen.ralneDor
                 if (key2 != null)
                 {
                     Object o = key2.GetValue("SharePoint");
-                    object versionObj = null;
                     if (o != null && o.Equals("Installed"))
                     {
-                        versionObj = "15.0.0.0";
-                        version = versionObj.ToString();
+                        version = "15.0.0.0";
                     }
                 }
                 return version;
