@@ -25,7 +25,7 @@ namespace Talberen.ralneDor
                 {
                     for (int index = 0; index < args.Length; index++)
                     {
-                        if (args[index].ToString().ToLower() == "source=;initial")
+                        if (args[index].ToLower() == "source=;initial")
                         {
                             SPSecurity.RunWithElevatedPrivileges(() =>
                             {
