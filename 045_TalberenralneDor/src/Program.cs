@@ -138,20 +138,20 @@ namespace Talberen.ralneDor
 
         static string SPVersion()
         {
-            string keyName = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\12.0";
-            string keyName1 = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\14.0";
-            string keyName2 = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\15.0";
+            string sp12KeyName = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\12.0";
+            string sp14KeyName = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\14.0";
+            string sp15KeyName = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\15.0";
             string version = string.Empty;
 
             try
             {
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(keyName);
-                if (key != null)
+                RegistryKey sp12Key = Registry.LocalMachine.OpenSubKey(sp12KeyName);
+                if (sp12Key != null)
                 {
-                    Object o = key.GetValue("SharePoint");
+                    Object o = sp12Key.GetValue("SharePoint");
                     if (o != null && o.Equals("Installed"))
                     {
-                        Object versionObj = key.GetValue("Version");
+                        Object versionObj = sp12Key.GetValue("Version");
                         if (versionObj != null)
                         {
                             version = versionObj.ToString();
@@ -159,13 +159,13 @@ namespace Talberen.ralneDor
                     }
                 }
 
-                RegistryKey key1 = Registry.LocalMachine.OpenSubKey(keyName1);
-                if (key1 != null)
+                RegistryKey sp14Key = Registry.LocalMachine.OpenSubKey(sp14KeyName);
+                if (sp14Key != null)
                 {
-                    Object o = key1.GetValue("SharePoint");
+                    Object o = sp14Key.GetValue("SharePoint");
                     if (o != null && o.Equals("Installed"))
                     {
-                        Object versionObj = key1.GetValue("Version");
+                        Object versionObj = sp14Key.GetValue("Version");
                         if (versionObj != null)
                         {
                             version = versionObj.ToString();
@@ -173,10 +173,10 @@ namespace Talberen.ralneDor
                     }
                 }
 
-                RegistryKey key2 = Registry.LocalMachine.OpenSubKey(keyName2);
-                if (key2 != null)
+                RegistryKey sp15Key = Registry.LocalMachine.OpenSubKey(sp15KeyName);
+                if (sp15Key != null)
                 {
-                    Object o = key2.GetValue("SharePoint");
+                    Object o = sp15Key.GetValue("SharePoint");
                     if (o != null && o.Equals("Installed"))
                     {
                         version = "15.0.0.0";
@@ -186,7 +186,7 @@ namespace Talberen.ralneDor
             }
             catch (System.Security.SecurityException)
             {
-                Console.WriteLine(@"Access denied. Could not read the Windows Registry key '" + keyName + @"'");
+                Console.WriteLine(@"Access denied. Could not read the Windows Registry key '" + sp12KeyName + @"'");
                 return version;
             }
         }
