@@ -669,29 +669,29 @@ namespace Talberen.ralneDor.Workflows
 
         private bool CheckReviewer()
         {
-            bool bFlag = false;
+            bool blnIsReviewer = false;
             string strMsg = string.Empty;
 
             // Site administrators skip both the role check and the assigned reviewer check.
             if (Web.CurrentUser.IsSiteAdmin)
             {
-                bFlag = true;
+                blnIsReviewer = true;
             }
             else
             {
                 Roles objRoles = new Roles();
                 if (objEnuFileType == EnuFileType.DataFile)
                 {
-                    bFlag = objRoles.CheckRole(EnuUserRolesOnServer.DataReviewer, Web);
+                    blnIsReviewer = objRoles.CheckRole(EnuUserRolesOnServer.DataReviewer, Web);
                     strMsg = SPResources.GetLocalizedString<String>(Talberen_Common.ResourceManager.BaseName, () => Talberen_Common.Messages_IDM_DataRevRoleReqd);
                 }
                 else
                 {
-                    bFlag = objRoles.CheckRole(EnuUserRolesOnServer.ShuttleReviewer, Web);
+                    blnIsReviewer = objRoles.CheckRole(EnuUserRolesOnServer.ShuttleReviewer, Web);
                     strMsg = SPResources.GetLocalizedString<String>(Talberen_Common.ResourceManager.BaseName, () => Talberen_Common.Messages_IDM_TxRevRoleReqd);
                 }
 
-                if (bFlag)
+                if (blnIsReviewer)
                 {
                     // The field list is added to rather than cleared, so earlier field names from
                     // this request are fetched again along with Reviewer.
@@ -713,7 +713,7 @@ namespace Talberen.ralneDor.Workflows
                         if (!(strReviewerName.Equals(strTaskAssignee, StringComparison.InvariantCultureIgnoreCase) ||
                             strReviewerName.Equals(strTaskAssigneeName, StringComparison.InvariantCultureIgnoreCase)))
                         {
-                            bFlag = false;
+                            blnIsReviewer = false;
                             strMsg = SPResources.GetLocalizedString<String>(Talberen_Common.ResourceManager.BaseName, () => Talberen_Common.Messages_IDM_UserNotReviewer);
                         }
                     }
@@ -722,13 +722,13 @@ namespace Talberen.ralneDor.Workflows
 
             // Both failure cases, missing role and not the assigned reviewer, report their message
             // through the shared label.
-            if (!bFlag)
+            if (!blnIsReviewer)
             {
                 lblMessage.Text = strMsg;
                 lblMessage.CssClass = "ms-error";
             }
 
-            return bFlag;
+            return blnIsReviewer;
         }
     }
 }
