@@ -406,9 +406,9 @@ namespace Talberen.ralneDor.Workflows
 
             // A missing DataSourceName becomes an empty string, so the XMLForms test below never
             // sees null.
-            string strTemp = (WorkflowProperties.Item["DataSourceName"] != null) ? WorkflowProperties.Item["DataSourceName"].ToString() : string.Empty;
+            string strDataSourceName = (WorkflowProperties.Item["DataSourceName"] != null) ? WorkflowProperties.Item["DataSourceName"].ToString() : string.Empty;
 
-            if (strTemp.Equals("XMLForms", StringComparison.InvariantCultureIgnoreCase))
+            if (strDataSourceName.Equals("XMLForms", StringComparison.InvariantCultureIgnoreCase))
             {
                 isXMLFormsFile = true;
             }
