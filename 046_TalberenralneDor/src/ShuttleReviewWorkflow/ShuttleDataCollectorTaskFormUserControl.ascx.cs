@@ -399,7 +399,7 @@ namespace Talberen.ralneDor.ShuttleReviewWorkflow
                                 // Empty entries in the XML are skipped.
                                 if (node.ChildNodes.Count != 0)
                                 {
-                                    strTempFilePath = node["FilePath"].InnerText.ToString();
+                                    strTempFilePath = node["FilePath"].InnerText;
                                     SPCommonFunctions.UpdateItem(web, strTempFilePath, htblMetaInfoMultiple, true);
                                 }
                             }
@@ -913,9 +913,9 @@ namespace Talberen.ralneDor.ShuttleReviewWorkflow
                 if (node.ChildNodes.Count != 0)
                 {
                     dr = dt.NewRow();
-                    dr["FileName"] = node["FileName"].InnerText.ToString();
-                    dr["DataReviewProcess"] = node["DataReviewProcess"].InnerText.ToString();
-                    dr["FilePath"] = node["FilePath"].InnerText.ToString();
+                    dr["FileName"] = node["FileName"].InnerText;
+                    dr["DataReviewProcess"] = node["DataReviewProcess"].InnerText;
+                    dr["FilePath"] = node["FilePath"].InnerText;
                     dt.Rows.Add(dr);
                 }
             }

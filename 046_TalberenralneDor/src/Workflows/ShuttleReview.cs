@@ -1005,7 +1005,7 @@ namespace Talberen.ralneDor.Workflows
                 // FilePath element throws on the next line.
                 if (pxmlChildNode.ChildNodes.Count != 0)
                 {
-                    strFilePath = pxmlChildNode["FilePath"].InnerText.ToString();
+                    strFilePath = pxmlChildNode["FilePath"].InnerText;
                     if (!string.IsNullOrEmpty(strFilePath))
                     {
                         // GetListItem throws if the listed path does not exist in this web.
@@ -1048,7 +1048,7 @@ namespace Talberen.ralneDor.Workflows
             {
                 if (pxmlChildNode.ChildNodes.Count != 0)
                 {
-                    strFilePath = pxmlChildNode["FilePath"].InnerText.ToString();
+                    strFilePath = pxmlChildNode["FilePath"].InnerText;
                     if (!string.IsNullOrEmpty(strFilePath))
                     {
                         currentListItem = WorkflowProperties.Web.GetListItem(strFilePath);
