@@ -360,17 +360,17 @@ namespace MelriTro.UG.Services
                             {
                                 for (int i = 1; i <= 7; i++)
                                 {
-                                    ulong num2 = 0;
+                                    ulong powerOfTwo = 0;
                                     if (powerOfTwos.ContainsKey(i))
                                     {
-                                        num2 = powerOfTwos[i];
+                                        powerOfTwo = powerOfTwos[i];
                                     }
                                     else
                                     {
-                                        num2 = (ulong)Math.Pow(2, i);
-                                        powerOfTwos.Add(i, num2);
+                                        powerOfTwo = (ulong)Math.Pow(2, i);
+                                        powerOfTwos.Add(i, powerOfTwo);
                                     }
-                                    if ((int)num2 == (int)x.Day)
+                                    if ((int)powerOfTwo == (int)x.Day)
                                     {
                                         x.Day = i;
                                         break;
@@ -398,17 +398,17 @@ namespace MelriTro.UG.Services
                                 for (int i = 1; i <= 31; i++)
                                 {
                                     count += 1;
-                                    ulong num2 = 0;
+                                    ulong powerOfTwo = 0;
                                     if (powerOfTwos.ContainsKey(i - 1))
                                     {
-                                        num2 = powerOfTwos[i - 1];
+                                        powerOfTwo = powerOfTwos[i - 1];
                                     }
                                     else
                                     {
-                                        num2 = (ulong)Math.Pow(2, i - 1);
-                                        powerOfTwos.Add(i - 1, num2);
+                                        powerOfTwo = (ulong)Math.Pow(2, i - 1);
+                                        powerOfTwos.Add(i - 1, powerOfTwo);
                                     }
-                                    if ((x.Day & (long)num2) != 0)
+                                    if ((x.Day & (long)powerOfTwo) != 0)
                                     {
                                         daysOfMonth.Add(i);
                                     }
@@ -515,17 +515,17 @@ namespace MelriTro.UG.Services
                             {
                                 for (int i = 1; i <= 7; i++)
                                 {
-                                    ulong num2 = 0;
+                                    ulong powerOfTwo = 0;
                                     if (powerOfTwos.ContainsKey(i - 1))
                                     {
-                                        num2 = powerOfTwos[i - 1];
+                                        powerOfTwo = powerOfTwos[i - 1];
                                     }
                                     else
                                     {
-                                        num2 = (ulong)Math.Pow(2, i - 1);
-                                        powerOfTwos.Add(i - 1, num2);
+                                        powerOfTwo = (ulong)Math.Pow(2, i - 1);
+                                        powerOfTwos.Add(i - 1, powerOfTwo);
                                     }
-                                    if ((int)num2 == (int)x.Day)
+                                    if ((int)powerOfTwo == (int)x.Day)
                                     {
                                         x.Day = i;
                                         break;
@@ -553,17 +553,17 @@ namespace MelriTro.UG.Services
                                 for (int i = 1; i <= 31; i++)
                                 {
                                     count += 1;
-                                    ulong num2 = 0;
+                                    ulong powerOfTwo = 0;
                                     if (powerOfTwos.ContainsKey(i - 1))
                                     {
-                                        num2 = powerOfTwos[i - 1];
+                                        powerOfTwo = powerOfTwos[i - 1];
                                     }
                                     else
                                     {
-                                        num2 = (ulong)Math.Pow(2, i - 1);
-                                        powerOfTwos.Add(i - 1, num2);
+                                        powerOfTwo = (ulong)Math.Pow(2, i - 1);
+                                        powerOfTwos.Add(i - 1, powerOfTwo);
                                     }
-                                    if ((x.Day & (long)num2) != 0)
+                                    if ((x.Day & (long)powerOfTwo) != 0)
                                     {
                                         daysOfMonth.Add(i);
                                     }
