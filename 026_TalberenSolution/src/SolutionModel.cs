@@ -153,10 +153,10 @@ namespace Talberen.Solution
 			// A variant whose signature was already known is reused, so any state it carries
 			// survives a rescan. Only its default value is refreshed from the newly scanned
 			// instance. A signature seen for the first time keeps the new instance.
-			DeploymentVariant dv1 = (DeploymentVariant)theOldDeploymentVariantsHashtable[dvNew.GetSignature()];
-			if (dv1 != null)
+			DeploymentVariant oldVariant = (DeploymentVariant)theOldDeploymentVariantsHashtable[dvNew.GetSignature()];
+			if (oldVariant != null)
 			{
-				dv = dv1;
+				dv = oldVariant;
 				if (dv.GetDefaultValue() != dvNew.GetDefaultValue())
 				{
 					dv.DefaultValue = dvNew.GetDefaultValue();
@@ -1525,11 +1525,11 @@ namespace Talberen.Solution
 			FormViewModel theView = (FormViewModel)this.form.GetFormViewById(theFormViewId);
 			Debug.Assert(theView != null);
 
-			IFormViewLayoutModel theResult2 = theView.GetFormViewLayoutBySignature(theIndexerValueSignature);
+			IFormViewLayoutModel theExistingLayout = theView.GetFormViewLayoutBySignature(theIndexerValueSignature);
 
 			// A layout can be created only when no layout of this view already has the same
 			// indexer signature.
-			theResult = (theResult2 == null);
+			theResult = (theExistingLayout == null);
 
 			if (!theResult)
 			{
