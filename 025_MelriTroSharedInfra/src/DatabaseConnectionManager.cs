@@ -369,12 +369,12 @@ namespace MelriTro.SharedInfra
 
                 try
                 {
-                    var conn1 = new SqlConnection(connectionString);
-                    conn1.Open();
+                    var sqlConnection = new SqlConnection(connectionString);
+                    sqlConnection.Open();
                     logger.LogInformation("Sql Connection Opened");
                     isTestSucceed = true;
                     response.ResponseStatus = ResponseStatus.Success;
-                    conn1.Close();
+                    sqlConnection.Close();
                     logger.LogInformation("Sql Connection Closed");
                 }
                 catch

@@ -136,8 +136,8 @@ namespace MelriTro.SharedInfra
                         tb.SetCustomAttribute(attrBuilder);
 
                         // Adding JsonObject Attribute.
-                        Type[] typeArray1 = new Type[] { typeof(string) };
-                        ConstructorInfo JsonObjectAttributeConstructor = typeof(JsonObjectAttribute).GetConstructor(typeArray1);
+                        Type[] constructorParameterTypes = new Type[] { typeof(string) };
+                        ConstructorInfo JsonObjectAttributeConstructor = typeof(JsonObjectAttribute).GetConstructor(constructorParameterTypes);
                         CustomAttributeBuilder JsonObjectAttrBuilder = new CustomAttributeBuilder(JsonObjectAttributeConstructor, new object[] { viewname });
                         tb.SetCustomAttribute(JsonObjectAttrBuilder);
 

@@ -31,9 +31,9 @@ namespace MelriTro.SharedInfra.Encryption
                 {
                     if (theFields != null && theFields.Count > 0)
                     {
-                        foreach (string encXpath1 in theFields)
+                        foreach (string theFieldXpath in theFields)
                         {
-                            XmlNodeList nodes = processedXml.SelectNodes(encXpath1, theNameSpaceManager);
+                            XmlNodeList nodes = processedXml.SelectNodes(theFieldXpath, theNameSpaceManager);
                             if (nodes != null)
                             {
                                 if (nodes.Count > 0)
