@@ -59,9 +59,9 @@ namespace Services
                         createRFQActionData.ScriptProps = scriptProps;
                         break;
                 }
-                var clstmp = new CreateRFQAction();
+                var createRFQAction = new CreateRFQAction();
                 logger.LogDebug($"Creating RFQ script");
-                var outData = clstmp.Action(createRFQActionData);
+                var outData = createRFQAction.Action(createRFQActionData);
                 // If the action returns some other output type, ReferenceDataFileBlob becomes null
                 // while the status is still set to Success.
                 var res = new DownloadSchemaOutputmodel { ReferenceDataFileBlob = (outData as CreateRFQActionOutputData)?.ScriptBlob };
