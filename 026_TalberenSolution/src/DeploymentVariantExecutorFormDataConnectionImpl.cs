@@ -84,8 +84,8 @@ namespace Talberen.Solution
             {
                 // Only the first space-separated token of attribute names the XML attribute; the
                 // rest is ignored when writing but still counts in the signature.
-                string[] cancated = attribute.Split(' ');
-                myNode.Attributes[cancated[0]].Value = theValue;
+                string[] attributeTokens = attribute.Split(' ');
+                myNode.Attributes[attributeTokens[0]].Value = theValue;
                 // Unlike the workflow executors, the manifest is written with false as the second
                 // argument to GetString.
                 string myDocAsString = SolutionUtility.GetString(myDocument, false);
