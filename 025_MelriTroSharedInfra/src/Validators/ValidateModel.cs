@@ -19,9 +19,9 @@ namespace MelriTro.SharedInfra.Validators
 
                 if (actionContext.ModelState.Values != null && actionContext.ModelState.Values.Count > 0)
                 {
-                    var moderValuesErrors = actionContext.ModelState.Values.ToList();
+                    var modelStateValues = actionContext.ModelState.Values.ToList();
 
-                    foreach (var val in moderValuesErrors)
+                    foreach (var val in modelStateValues)
                     {
                         foreach (var errorMsg in val.Errors)
                         {
