@@ -243,8 +243,7 @@ namespace MelriTro.SharedInfra
         {
             logger.LogInformation("Get Connection Details for " + connectionName);
 
-            Databases Database = await conRepository.GetSingle(x => x.ConnectionName == connectionName.Trim() && x.TenantId == (Guid)finxContext.TenantId);
-            return Database;
+            return await conRepository.GetSingle(x => x.ConnectionName == connectionName.Trim() && x.TenantId == (Guid)finxContext.TenantId);
         }
 
         /// <summary>

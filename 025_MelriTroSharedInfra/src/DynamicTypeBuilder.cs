@@ -70,8 +70,7 @@ namespace MelriTro.SharedInfra
         {
             try
             {
-                Type calculatedType = BuildType(null, viewname, properties, customAttributeBuilders, reinitializeAssembly);
-                return calculatedType;
+                return BuildType(null, viewname, properties, customAttributeBuilders, reinitializeAssembly);
             }
             catch (DynamicTypeBuilderException)
             {

@@ -290,8 +290,7 @@ namespace MelriTro.SharedInfra.Services
         {
             // Names carry no positions, so same-named siblings give the same path. A null node
             // gives "/".
-            string lResult = "/" + GetFullPathInternal(theNode);
-            return lResult;
+            return "/" + GetFullPathInternal(theNode);
         }
 
         public static string GetXPath(XmlDocument theXmlDocument, XmlNamespaceManager theNamespaceManager, string thePrefix, XmlNode theElementNode)

@@ -27,8 +27,7 @@ namespace Talberen.IntSvr.Server.Controllers
         [Route("")]
         public HttpResponseMessage Head()
         {
-            var response = new HttpResponseMessage(HttpStatusCode.OK);
-            return response;
+            return new HttpResponseMessage(HttpStatusCode.OK);
         }
 
         [HttpGet]
