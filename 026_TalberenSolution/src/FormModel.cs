@@ -125,8 +125,7 @@ namespace Talberen.Solution
         /// </summary>
         public IFormViewModel[] GetViews()
         {
-            IFormViewModel[] binds = this.formViews.ToArray();
-            return binds;
+            return this.formViews.ToArray();
         }
 
         public bool IsFormViewCreatable(string theName, out string theMessage, bool CheckForDuplicates)
@@ -164,8 +163,7 @@ namespace Talberen.Solution
         /// <returns>Initial view.</returns>
         public IFormViewModel GetDefaultFormView()
         {
-            IFormViewModel view = this.GetFormViewById(this.defaultFormViewId);
-            return view;
+            return this.GetFormViewById(this.defaultFormViewId);
         }
 
         /// <summary>

@@ -75,8 +75,7 @@ namespace Talberen.Solution
          }
          s.Close();
 
-         string hexSignature = SolutionUtility.GetHexSignature(s.ToString());
-         return hexSignature;
+         return SolutionUtility.GetHexSignature(s.ToString());
       }
 
       /// <summary>

@@ -84,14 +84,12 @@ namespace Talberen.Solution
 
        public INameTemplate GetNameTemplateByGuid(Guid guid)
        {
-           INameTemplate result = _nametemplates.Find((NameTemplate l) => { return l.Id == guid; });
-           return result;
+           return _nametemplates.Find((NameTemplate l) => { return l.Id == guid; });
        }
 
        public INameTemplate GetNameTemplateByName(string Name)
        {
-           INameTemplate result = _nametemplates.Find((NameTemplate l) => { return string.Compare(l.Name, Name, StringComparison.InvariantCultureIgnoreCase) == 0; });
-           return result;
+           return _nametemplates.Find((NameTemplate l) => { return string.Compare(l.Name, Name, StringComparison.InvariantCultureIgnoreCase) == 0; });
        }
 
        /// <summary>

@@ -46,8 +46,7 @@ namespace Talberen.Solution
         /// </summary>
         public bool Delete(string nametemplateName)
         {
-            bool result = _nameTemplates.RemoveNameTemplate(nametemplateName);
-            return result;
+            return _nameTemplates.RemoveNameTemplate(nametemplateName);
         }
 
         public INameTemplate GetNameTemplateByName(string nametemplateName)

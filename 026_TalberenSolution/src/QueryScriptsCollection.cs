@@ -99,14 +99,12 @@ namespace Talberen.Solution
 
         public ITalberenScript GetScriptByGuid(Guid guid)
         {
-            ITalberenScript result = _scripts.Find((QueryScript l) => { return l.Id == guid; });
-            return result;
+            return _scripts.Find((QueryScript l) => { return l.Id == guid; });
         }
 
         public ITalberenScript GetScriptByName(string scriptName)
         {
-            ITalberenScript result = _scripts.Find((QueryScript l) => { return string.Compare(l.ScriptName, scriptName, StringComparison.InvariantCultureIgnoreCase) == 0; });
-            return result;
+            return _scripts.Find((QueryScript l) => { return string.Compare(l.ScriptName, scriptName, StringComparison.InvariantCultureIgnoreCase) == 0; });
         }
 
         public bool IsDuplicateScript(string scriptName)

@@ -702,8 +702,7 @@ namespace Talberen.Solution
 			BinaryFormatter serializer = new BinaryFormatter();
 			serializer.Serialize(ms, o);
 			ms.Close();
-			byte[] bytes = ms.GetBuffer();
-			return bytes;
+			return ms.GetBuffer();
 		}
 
 		public static string Serialize(Type theType, Object o)
@@ -712,8 +711,7 @@ namespace Talberen.Solution
 			TextWriter textWriter = new StringWriter();
 			xmlserializer.Serialize(textWriter, o);
 			textWriter.Close();
-			string theOutput = textWriter.ToString();
-			return theOutput;
+			return textWriter.ToString();
 		}
 
 		/// <summary>
@@ -935,8 +933,7 @@ namespace Talberen.Solution
 			// UTF-8 bytes.
 			byteArray = System.Text.Encoding.UTF8.GetBytes(data);
 			//Convert the byte array to a Base 64 string
-			string encodedData = Convert.ToBase64String(byteArray);
-			return encodedData;
+			return Convert.ToBase64String(byteArray);
 			}
 
 			catch(Exception exp)

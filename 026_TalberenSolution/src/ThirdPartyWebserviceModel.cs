@@ -72,8 +72,7 @@ namespace Talberen.Solution
                 // The file is deleted first. If it is missing, the list entry stays and an
                 // exception is thrown instead.
                 File.Delete(strWSDLFile);
-                bool blnDeleted = lstWebservices.RemoveWebserviceByPseudoName(pstrFileName);
-                return blnDeleted;
+                return lstWebservices.RemoveWebserviceByPseudoName(pstrFileName);
             }
             else
             {
