@@ -174,8 +174,7 @@ namespace MelriTro.UG.Services
 
 		public bool CanEditJob(System.Guid processId)
 		{
-			bool result = iSchedulerJobDetailsRepository.Get(x => x.ProcessId == processId && x.Status == 0 && x.ProductType == 0).Any();
-			return result;
+			return iSchedulerJobDetailsRepository.Get(x => x.ProcessId == processId && x.Status == 0 && x.ProductType == 0).Any();
 		}
 
 		public async Task<ServiceResponse<bool>> AddJob(List<ScheduleJobDetail> scheduleJobDetails)

@@ -542,8 +542,7 @@ namespace MelriTro.UG.Services
                 Type = teamSpace_Dal.Type,
                 CreatedBy = teamSpace_Dal.User.UserName
             };
-            var json = JsonConvert.SerializeObject(response);
-            return json;
+            return JsonConvert.SerializeObject(response);
         }
         private string BaseTeamspace_ModelValues(BaseTeamspace_Model teamSpace_Dal)
         {
@@ -556,8 +555,7 @@ namespace MelriTro.UG.Services
                 QueryDDAUsers = teamSpace_Dal.QueryDDAUsers == null? new[] { string.Empty }:(teamSpace_Dal.QueryDDAUsers.Select(x => x.UserName)),
                 SystemPostDesignerUsers = teamSpace_Dal.SystemPostDesignerUsers == null ? new[] { string.Empty } : (teamSpace_Dal.SystemPostDesignerUsers.Select(x => x.UserName))
             };
-            var json = JsonConvert.SerializeObject(response);
-            return json;
+            return JsonConvert.SerializeObject(response);
         }
         private string TeamSpaceModelUpdateValues(TeamspaceAndAdminUserDetails teamSpace_Dal)
         {
@@ -569,8 +567,7 @@ namespace MelriTro.UG.Services
                 AppQueryDDA = teamSpace_Dal.AppQueryDDA,
                 AppSystemPostDesigner = teamSpace_Dal.AppSystemPostDesigner
             };
-            var json = JsonConvert.SerializeObject(response);
-            return json;
+            return JsonConvert.SerializeObject(response);
         }
         private string TeamSpaceModelValuesListValues(List<TeamSpace> teamSpace_Dal)
         {
