@@ -37,7 +37,7 @@ namespace MelriTro.UG.Executor
         /// </summary>
         public async Task<JobResponse> Run(JobModel jobModel)
         {
-            jobAruguments = jobModel.JobData as Dictionary<object, object>;
+            jobAruguments = jobModel.JobData;
             JobResponse jobResponse = new JobResponse();
             jobResponse.JobId = jobModel.JobId;
             DateTime InitialStartDate = Convert.ToDateTime(jobAruguments["InitialStartDate"]);

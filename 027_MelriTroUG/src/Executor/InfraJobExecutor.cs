@@ -28,7 +28,7 @@ namespace MelriTro.UG.Executor
             JobResponse jobResponse = new JobResponse();
             // The arguments come in as a JSON string under InfraJobData inside the job data, not
             // as the dictionary itself.
-            jobAruguments = JsonConvert.DeserializeObject<Dictionary<object, object>>(((Dictionary<object, object>)jobModel.JobData)["InfraJobData"].ToString());
+            jobAruguments = JsonConvert.DeserializeObject<Dictionary<object, object>>(jobModel.JobData["InfraJobData"].ToString());
             // ServiceId holds one or more service ids separated by semicolons; each part must
             // parse as a Guid or the run throws.
             string[] serviceId = jobAruguments["ServiceId"].ToString().Split(';');

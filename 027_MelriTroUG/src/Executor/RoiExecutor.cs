@@ -24,7 +24,7 @@ namespace MelriTro.UG.Executor
         public async Task<JobResponse> Run(JobModel jobModel)
         {
             // Arguments come in as a JSON string under RoiJobData; TenantId must parse as a Guid.
-            jobAruguments = JsonConvert.DeserializeObject<Dictionary<object, object>>(((Dictionary<object, object>)jobModel.JobData)["RoiJobData"].ToString());
+            jobAruguments = JsonConvert.DeserializeObject<Dictionary<object, object>>(jobModel.JobData["RoiJobData"].ToString());
             Guid TenantId = Guid.Parse(jobAruguments["TenantId"].ToString());
             JobResponse jobResponse = new JobResponse();
 

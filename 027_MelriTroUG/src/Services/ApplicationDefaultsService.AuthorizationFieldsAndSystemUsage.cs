@@ -66,7 +66,7 @@ namespace MelriTro.UG.Services
             var serializextemdata1 = ser.FinxSerialize<GetAuthorizationField>(AuthorizationFieldData);
             // The response holds the same deserialized object that was just extended, so it
             // already includes the new field with its assigned id.
-            getResourceItemListResponse.Result = (GetAuthorizationField)AuthorizationFieldData;
+            getResourceItemListResponse.Result = AuthorizationFieldData;
             // The full list, including the added field, is serialized back into the one KeyValue
             // column. There is no per-field row.
             data.KeyValue = ser.FinxSerialize<GetAuthorizationField>(AuthorizationFieldData);
@@ -346,7 +346,7 @@ namespace MelriTro.UG.Services
             logger.LogInformation("Fetching System Usage Default Values" + value);
             logger.LogDebug("System Usage Default Values Fetched Successfully");
             GetSystemUsage AuthorizationFieldData = ser.FinxDeserialize<GetSystemUsage>(value);
-            getResourceItemListResponse.Result = (GetSystemUsage)AuthorizationFieldData;
+            getResourceItemListResponse.Result = AuthorizationFieldData;
             logger.LogDebug("Exiting");
             return getResourceItemListResponse;
         }
@@ -361,7 +361,7 @@ namespace MelriTro.UG.Services
             ServiceResponse<string> getResourceItemListResponse = new ServiceResponse<string>();
 
             var data =  await applicationDefaultDal.Get(x => x.TeamspaceId == finxContext.TeamspaceId.Value && x.ResourceType == 0 && x.KeyCategory == (byte)EnumKeyCategory.OdcTemplate && x.Scope == (byte)EnumScope.System && x.Key == "odcTemplate").Select(x=>x.KeyValue).FirstOrDefaultAsync();
-            getResourceItemListResponse.Result = (string)data;
+            getResourceItemListResponse.Result = data;
             Console.WriteLine("in application default");
             logger.LogDebug("Exiting");
             return getResourceItemListResponse;
@@ -420,7 +420,7 @@ namespace MelriTro.UG.Services
             logger.LogDebug("Fetching Dev Prof Values");
             logger.LogInformation("Fetching default values of Dev Prof Level" + value);
             GetdevProflevel AuthorizationFieldData = ser.FinxDeserialize<GetdevProflevel>(value);
-            getResourceItemListResponse.Result = (GetdevProflevel)AuthorizationFieldData;
+            getResourceItemListResponse.Result = AuthorizationFieldData;
             logger.LogDebug("Exiting");
             return getResourceItemListResponse;
         }

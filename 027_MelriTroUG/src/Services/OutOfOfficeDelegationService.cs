@@ -62,7 +62,7 @@ namespace MelriTro.UG.Services
             outOfOfficeDelegation_Dal.Ordinal = count + 1;
             outOfOfficeDelegation_Dal.Status = (short)ExportDataStatus.ACTIVE;
             outOfOfficeDelegation_Dal.ModifiedDate = DateTime.UtcNow;
-            outOfOfficeDelegation_Dal.Type = (short)outOfOfficeDelegation_Model.Type;
+            outOfOfficeDelegation_Dal.Type = outOfOfficeDelegation_Model.Type;
             outOfOfficeDelegation_Dal.ModifiedBy = finxContext.LoggedInUserId.Value;
             outOfOfficeDelegation_Dal.TeamspaceId = finxContext.TeamspaceId.Value;
             outOfOfficeDelegation_Dal.TenantId = finxContext.TenantId.Value;

@@ -333,9 +333,9 @@ namespace Talberen.IntSvr.Server.Services
                 serviceResponse.Result = outputData.Result;
 
                 var userdetails = await userService.GetById(finxContext.LoggedInUserId.Value);
-                if (((IOutputData)outputData).RoiLog != null && ((IOutputData)outputData).RoiLog.Count > 0)
+                if (outputData.RoiLog != null && outputData.RoiLog.Count > 0)
                 {
-                    var logs = RoiLogsConverter.SetRoiLogs(((IOutputData)outputData).RoiLog, productType, userdetails.Result);
+                    var logs = RoiLogsConverter.SetRoiLogs(outputData.RoiLog, productType, userdetails.Result);
 
                     if (productType == ProductType.Transaction)
                     {
@@ -585,7 +585,7 @@ namespace Talberen.IntSvr.Server.Services
 
             IAction publishAction = new PublishAction();
             var outputData = publishAction.Action(data) as PublishActionOutputData;
-            if (((IOutputData)outputData).Success)
+            if (outputData.Success)
             {
                 string serviceUrl = string.Format("{0}t/{1}/a/{2}?{3}{4}", this.BaseUrl(), tenant, teamspace, "name=", publishEntity.PublishProperties.ServiceName);
 
@@ -634,7 +634,7 @@ namespace Talberen.IntSvr.Server.Services
             else
             {
                 serviceResponse.ResponseStatus = ResponseStatus.BadRequest;
-                foreach (var error in ((IOutputData)outputData).Error)
+                foreach (var error in outputData.Error)
                 {
                     serviceResponse.AddError("PublishFailed", error);
                 }
