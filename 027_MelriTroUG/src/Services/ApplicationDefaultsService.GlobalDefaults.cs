@@ -248,7 +248,7 @@ namespace MelriTro.UG.Services
                 JobModel job = ScheduleAuditingLoggingJob(false, logLevel, fileSize, maxRollingCount, path);
                 // The job is queued before the new setting is saved, so the job can run even if
                 // SaveChangesAsync later fails.
-                await jobManager.AddJob(job, true, (byte)1);
+                await jobManager.AddJob(job, true, (byte)JobExecutionType.All);
                 logger.LogInformation("Added job for logging auditing settings");
                 response.KeyValue = updateApplicationsModel.KeyValue;
 
@@ -261,7 +261,7 @@ namespace MelriTro.UG.Services
                 // must contain at least one item.
                 string enableAuditing = json[0]["EnableAuditing"].ToString();
                 JobModel job = ScheduleAuditingLoggingJob(true, 0, "", "", "", enableAuditing);
-                await jobManager.AddJob(job, true, (byte)1);
+                await jobManager.AddJob(job, true, (byte)JobExecutionType.All);
                 response.KeyValue = updateApplicationsModel.KeyValue;
             }
             else
