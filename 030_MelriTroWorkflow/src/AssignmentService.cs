@@ -604,7 +604,7 @@ namespace MelriTro.Workflow
                     //fetch delegate at this point
                     LoggerExtensions.LogInformation(this.Logger, "About to retrieve delegates.");
                     List<OdataOutOfOfficeDelegationModel> toSuggest = null;
-                    OdataOutOfOfficeDelegationModel delegate1 = null;
+                    OdataOutOfOfficeDelegationModel matchedDelegation = null;
                     // Result blocks synchronously on the delegation query. Only delegations active
                     // now from this actor are considered, and the first one whose rule matches
                     // wins.
@@ -621,15 +621,15 @@ namespace MelriTro.Workflow
                         string theValue;
                         for (int _index = 0; _index < toSuggest.Count; _index++)
                         {
-                            delegate1 = toSuggest[_index];
-                            switch (delegate1.Type)
+                            matchedDelegation = toSuggest[_index];
+                            switch (matchedDelegation.Type)
                             {
                                 case EnumOutOfOfficeDelegationType.All:
                                     LoggerExtensions.LogInformation(this.Logger, "Found a delegation that matches everything.");
                                     break;
                                 case EnumOutOfOfficeDelegationType.NameStartsWith:
                                     LoggerExtensions.LogInformation(this.Logger, "About to test if the process name starts with the value.");
-                                    theValue = delegate1.Value;
+                                    theValue = matchedDelegation.Value;
                                     if (theValue != null && theValue.Length > 0)
                                     {
                                         //We are checking to see if process name section or title section
@@ -637,7 +637,7 @@ namespace MelriTro.Workflow
                                         if (!process.TaskItemTitle.StartsWith(theValue) && !process.Name.StartsWith(theValue))
                                         {
                                             LoggerExtensions.LogInformation(this.Logger, "The process name does not start with the value.");
-                                            delegate1 = null;
+                                            matchedDelegation = null;
                                         }
                                         else
                                         {
@@ -646,12 +646,12 @@ namespace MelriTro.Workflow
                                     }
                                     else
                                     {
-                                        delegate1 = null;
+                                        matchedDelegation = null;
                                     }
                                     break;
                                 case EnumOutOfOfficeDelegationType.NameEndsWith:
                                     LoggerExtensions.LogInformation(this.Logger, "About to test if the process name ends with the value.");
-                                    theValue = delegate1.Value;
+                                    theValue = matchedDelegation.Value;
                                     if (theValue != null && theValue.Length > 0)
                                     {
                                         //We are checking to see if process name section or title section
@@ -659,7 +659,7 @@ namespace MelriTro.Workflow
                                         if (!procdefModel.Name.EndsWith(theValue) && !process.TaskItemTitle.EndsWith(theValue))
                                         {
                                             LoggerExtensions.LogInformation(this.Logger, "The process name does not end with the value.");
-                                            delegate1 = null;
+                                            matchedDelegation = null;
                                         }
                                         else
                                         {
@@ -668,12 +668,12 @@ namespace MelriTro.Workflow
                                     }
                                     else
                                     {
-                                        delegate1 = null;
+                                        matchedDelegation = null;
                                     }
                                     break;
                                 case EnumOutOfOfficeDelegationType.NameContains:
                                     LoggerExtensions.LogInformation(this.Logger, "About to test if the process name contains the value.");
-                                    theValue = delegate1.Value;
+                                    theValue = matchedDelegation.Value;
                                     if (theValue != null && theValue.Length > 0)
                                     {
                                         //We are checking to see if process name section contains
@@ -682,7 +682,7 @@ namespace MelriTro.Workflow
                                         if (process.Name.IndexOf(theValue) == -1)
                                         {
                                             LoggerExtensions.LogInformation(this.Logger, "The process name does not contain the value.");
-                                            delegate1 = null;
+                                            matchedDelegation = null;
                                         }
                                         else
                                         {
@@ -691,32 +691,30 @@ namespace MelriTro.Workflow
                                     }
                                     else
                                     {
-                                        delegate1 = null;
+                                        matchedDelegation = null;
                                     }
                                     break;
                             }
 
-                            if (delegate1 != null) break;
+                            if (matchedDelegation != null) break;
                         }
 
-                        if (delegate1 != null)
+                        if (matchedDelegation != null)
                         {
-                            OdataOutOfOfficeDelegationModel model5 = delegate1;
-
-                            WFPerformerModel wfPerformerModel1 = new WFPerformerModel(process.ID, rm.PerformerDefName, model5.ToUserName, model5.ToUserId, model5.ToUserDisplayName, model5.ToUserName, "key");
+                            WFPerformerModel wfPerformerModel1 = new WFPerformerModel(process.ID, rm.PerformerDefName, matchedDelegation.ToUserName, matchedDelegation.ToUserId, matchedDelegation.ToUserDisplayName, matchedDelegation.ToUserName, "key");
                             WFAllowAction action1 = WFAllowAction.IncludeNotification;
 
                             // The reassignment is applied to the original assignEntity, not the
                             // clone in assgn, while the note is written to assgn.
-                            ReAssignPerformer(context, processEntity, assignEntity, procDefModel, model5.ToUserName, model5.ToUserId, action1);
-                            assgn.Note = "Delegated to " + model5.ToUserDisplayName;
+                            ReAssignPerformer(context, processEntity, assignEntity, procDefModel, matchedDelegation.ToUserName, matchedDelegation.ToUserId, action1);
+                            assgn.Note = "Delegated to " + matchedDelegation.ToUserDisplayName;
 
                         }
                     }
 
                     // When a delegation applied, ReAssignPerformer has already queued the
                     // AssignmentCreated event, so none is added here.
-                    if (delegate1 == null)
+                    if (matchedDelegation == null)
                     {
                         LoggerExtensions.LogInformation(this.Logger, "No delegates existed.");
                         theEvent = new WFEvent(assgn, this.IVariablesImpl, assgn.InternalTag, WFEventType.Assignment, actDef.EmailFormattingType, _svDT);
