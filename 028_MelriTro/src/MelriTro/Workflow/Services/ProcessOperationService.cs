@@ -698,10 +698,10 @@ namespace MelriTro.Workflow.Services
                 var result = queryOptions.ApplyTo(dyn, Microsoft.AspNet.OData.Query.AllowedQueryOptions.OrderBy | Microsoft.AspNet.OData.Query.AllowedQueryOptions.Top | Microsoft.AspNet.OData.Query.AllowedQueryOptions.Skip);
                 var dbQuery1 = (System.Data.Entity.Infrastructure.DbQuery)result;
                 string query1 = dbQuery1.Sql;
-                var qry2 = dbQuery1.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Where(f => f.Name.Equals("_internalQuery")).FirstOrDefault();
-                var qry21 = qry2.GetValue(dbQuery1);
-                var field1 = qry21.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Where(f => f.Name.Equals("_objectQuery")).FirstOrDefault();
-                var oq11 = field1.GetValue(qry21) as System.Data.Entity.Core.Objects.ObjectQuery;
+                var internalQueryField = dbQuery1.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Where(f => f.Name.Equals("_internalQuery")).FirstOrDefault();
+                var internalQuery = internalQueryField.GetValue(dbQuery1);
+                var objectQueryField = internalQuery.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Where(f => f.Name.Equals("_objectQuery")).FirstOrDefault();
+                var objectQuery = objectQueryField.GetValue(internalQuery) as System.Data.Entity.Core.Objects.ObjectQuery;
 
                     string rawQuery = ManipulateQuery(properties, withclause, ViewName, query1, Threshold, thresholdUnits);
                     // The count query reuses the paged SQL and swaps everything between the first
@@ -709,15 +709,15 @@ namespace MelriTro.Workflow.Services
                     // select list coming before any bracketed FROM, so the text must keep the
                     // shape that ManipulateQuery produces.
                     string sQuery = rawQuery.Replace(rawQuery.Substring(rawQuery.IndexOf("SELECT") + 6, rawQuery.IndexOf("FROM [") - (rawQuery.IndexOf("SELECT") + 6)), " Count(1) ");
-                    var searchparam1 = new List<System.Data.SqlClient.SqlParameter>();
-                    foreach (var param in oq11.Parameters)
+                    var countParameters = new List<System.Data.SqlClient.SqlParameter>();
+                    foreach (var param in objectQuery.Parameters)
                     {
-                        searchparam1.Add(new System.Data.SqlClient.SqlParameter(param.Name, param.Value));
+                        countParameters.Add(new System.Data.SqlClient.SqlParameter(param.Name, param.Value));
                     }
-                    var list1 = dbcontext.Database.SqlQuery(typeof(int), sQuery, searchparam1.ToArray()).ToListAsync().Result;
+                    var countResult = dbcontext.Database.SqlQuery(typeof(int), sQuery, countParameters.ToArray()).ToListAsync().Result;
                 
                 // A missing count result gives 0, because FirstOrDefault returns the int default.
-                output.Add("@odata.count", Convert.ToInt64(System.Linq.Enumerable.FirstOrDefault(list1)));
+                output.Add("@odata.count", Convert.ToInt64(System.Linq.Enumerable.FirstOrDefault(countResult)));
             }
             output.Add("value", jarray);
             
