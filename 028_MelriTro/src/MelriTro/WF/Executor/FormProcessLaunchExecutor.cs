@@ -669,10 +669,10 @@ namespace MelriTro.WF.Executor
 
                                 // itemId is the parent form item taken from the job arguments, so
                                 // the source XML is the parent's current form data.
-                                var obj2 = Task.Run(async () => await formRenderingService.GetFormItemByIdAsync(itemId)).Result;
+                                var formItemResult = Task.Run(async () => await formRenderingService.GetFormItemByIdAsync(itemId)).Result;
                                 // FormXml is read by reflection. The call throws if the returned
                                 // object has no such property or if its value is null.
-                                string formContent = obj2.GetType().GetProperty("FormXml").GetValue(obj2).ToString();
+                                string formContent = formItemResult.GetType().GetProperty("FormXml").GetValue(formItemResult).ToString();
                                 logger.LogInformation("Got the FormXml.");
 
                                 xmlDocSource = new XmlDocument();
@@ -687,14 +687,14 @@ namespace MelriTro.WF.Executor
 
                                 logger.LogInformation("About to get the Form Zombie.");
 
-                                FormFileZombie obj1 = Task.Run(async () => await formService.GetFormZombiebyProcDefIDAsync(procDefModel.ID, "fz", viewName)).Result.Result;
+                                FormFileZombie formZombie = Task.Run(async () => await formService.GetFormZombiebyProcDefIDAsync(procDefModel.ID, "fz", viewName)).Result.Result;
                                 logger.LogInformation("Got the Form Zombie.");
 
                                 XmlDocument xmlDocTemplate = new XmlDocument();
 
                                 logger.LogInformation("About to load the template XML.");
 
-                                xmlDocTemplate.LoadXml(obj1.FormContentZombie.TemplateXml);
+                                xmlDocTemplate.LoadXml(formZombie.FormContentZombie.TemplateXml);
 
                                 logger.LogInformation("Loaded the template XML.");
 
@@ -902,8 +902,8 @@ namespace MelriTro.WF.Executor
 
                             logger.LogInformation("About to get the FormXml.");
 
-                            var obj2 = Task.Run(async () => await formRenderingService.GetFormItemByIdAsync(itemId)).Result;
-                            string formContent = obj2.GetType().GetProperty("FormXml").GetValue(obj2).ToString();
+                            var formItemResult = Task.Run(async () => await formRenderingService.GetFormItemByIdAsync(itemId)).Result;
+                            string formContent = formItemResult.GetType().GetProperty("FormXml").GetValue(formItemResult).ToString();
 
                             logger.LogInformation("Got the FormXml.");
 
@@ -922,14 +922,14 @@ namespace MelriTro.WF.Executor
 
                             logger.LogInformation("About to get the Form Zombie.");
 
-                            FormFileZombie obj1 = Task.Run(async () => await formService.GetFormZombiebyProcDefIDAsync(procDefModel.ID, "fz", viewName)).Result.Result;
+                            FormFileZombie formZombie = Task.Run(async () => await formService.GetFormZombiebyProcDefIDAsync(procDefModel.ID, "fz", viewName)).Result.Result;
                             logger.LogInformation("Got the Form Zombie.");
 
                             XmlDocument xmlDocTemplate = new XmlDocument();
 
                             logger.LogInformation("About to load the template XML.");
 
-                            xmlDocTemplate.LoadXml(obj1.FormContentZombie.TemplateXml);
+                            xmlDocTemplate.LoadXml(formZombie.FormContentZombie.TemplateXml);
 
                             logger.LogInformation("Loaded the template XML.");
 

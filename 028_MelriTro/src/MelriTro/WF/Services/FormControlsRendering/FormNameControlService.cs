@@ -97,17 +97,17 @@ namespace MelriTro.WF.Services.FormControlsRendering
                                     _logger.LogInformation("FormDefinitionVersion XPath is non-null.");
                                     _logger.LogInformation("FormDefinitionVersion XPath: {0}", s);
 
-                                    XmlNode x1 = theXmlDocument.SelectSingleNode(s, theNamespaceManager);
+                                    XmlNode versionNode = theXmlDocument.SelectSingleNode(s, theNamespaceManager);
 
-                                    if (x1 != null)
+                                    if (versionNode != null)
                                     {
                                         _logger.LogInformation("FormDefinitionVersion node is non-null.");
 
-                                        if (String.IsNullOrEmpty(x1.InnerText))
+                                        if (String.IsNullOrEmpty(versionNode.InnerText))
                                         {
                                             _logger.LogInformation("About to update the node.");
 
-                                            x1.InnerText = formDefinitionVersion;
+                                            versionNode.InnerText = formDefinitionVersion;
                                             bUpdate = true;
                                         }
                                     }
@@ -274,19 +274,19 @@ namespace MelriTro.WF.Services.FormControlsRendering
                     {
                         _logger.LogDebug("XPath: {0}", s);
 
-                        XmlNode n1 = theXmlDocument.SelectSingleNode(s, theNamespaceManager);
+                        XmlNode urlNode = theXmlDocument.SelectSingleNode(s, theNamespaceManager);
 
                         _logger.LogInformation("Selected the node.");
 
-                        if (n1 != null)
+                        if (urlNode != null)
                         {
-                            if (String.IsNullOrEmpty(n1.InnerText))
+                            if (String.IsNullOrEmpty(urlNode.InnerText))
                             {
                                 _logger.LogInformation("Inner text is null.  About to set value.");
 
                                 string sURL = GetUrl(processState, procDefName, procDefId, libraryId, processId, formRunningProcessView, formCompletedProcessView, scriptSolutionId, itemId, solutionId.ToString(), hasExternalContent, baseUrl);
 
-                                n1.InnerText = sURL;
+                                urlNode.InnerText = sURL;
 
                                 bUpdate = true;
 
@@ -309,17 +309,17 @@ namespace MelriTro.WF.Services.FormControlsRendering
                     {
                         _logger.LogDebug("ProcessDefinitionName XPath: {0}", s);
 
-                        XmlNode n1 = theXmlDocument.SelectSingleNode(s, theNamespaceManager);
+                        XmlNode nameNode = theXmlDocument.SelectSingleNode(s, theNamespaceManager);
 
-                        if (n1 != null)
+                        if (nameNode != null)
                         {
                             _logger.LogInformation("ProcessDefinitionName node is non-null.");
 
-                            if (String.IsNullOrEmpty(n1.InnerText))
+                            if (String.IsNullOrEmpty(nameNode.InnerText))
                             {
                                 _logger.LogInformation("Node inner text is empty.");
 
-                                n1.InnerText = procDefName;
+                                nameNode.InnerText = procDefName;
 
                                 bUpdate = true;
                             }
@@ -333,15 +333,15 @@ namespace MelriTro.WF.Services.FormControlsRendering
                     {
                         _logger.LogDebug("ProcessDefinitionVersion XPath: {0}", s);
 
-                        XmlNode n1 = theXmlDocument.SelectSingleNode(s, theNamespaceManager);
+                        XmlNode versionNode = theXmlDocument.SelectSingleNode(s, theNamespaceManager);
 
-                        if (n1 != null)
+                        if (versionNode != null)
                         {
                             _logger.LogInformation("ProcessDefinitionVersion node is non-null.");
 
-                            if (String.IsNullOrEmpty(n1.InnerText))
+                            if (String.IsNullOrEmpty(versionNode.InnerText))
                             {
-                                n1.InnerText = procDefVersion;
+                                versionNode.InnerText = procDefVersion;
                                 bUpdate = true;
                             }
                         }
