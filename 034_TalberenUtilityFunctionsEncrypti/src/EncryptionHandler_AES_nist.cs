@@ -13,7 +13,7 @@ namespace Talberen.UtilityFunctions.EncryptionDecryption
         public static string EncryptString(string pstrInputText, string encryptKey)
         {
             string lstrResult = string.Empty;
-            byte[] lbtIV = { 0x50, 0x6c, 0x61, 0x63, 0x65, 0x68, 0x6f, 0x6c, 0x64, 0x65, 0x72, 0x21, 0x21 };
+            byte[] lbtSalt = { 0x50, 0x6c, 0x61, 0x63, 0x65, 0x68, 0x6f, 0x6c, 0x64, 0x65, 0x72, 0x21, 0x21 };
             AesCryptoServiceProvider aesKeyHandler = null;
             Rfc2898DeriveBytes KeyData = null;
             MemoryStream objmemstream = null;
@@ -22,12 +22,12 @@ namespace Talberen.UtilityFunctions.EncryptionDecryption
             try
             {
                 aesKeyHandler = new AesCryptoServiceProvider();
-                KeyData = new Rfc2898DeriveBytes(encryptKey, lbtIV);
+                KeyData = new Rfc2898DeriveBytes(encryptKey, lbtSalt);
                 byte[] lbtKey = KeyData.GetBytes(aesKeyHandler.KeySize / 8);
-                byte[] lbtIV_1 = KeyData.GetBytes(aesKeyHandler.BlockSize / 8);
+                byte[] lbtIV = KeyData.GetBytes(aesKeyHandler.BlockSize / 8);
                 byte[] btByteArray = Encoding.UTF8.GetBytes(pstrInputText);
                 objmemstream = new MemoryStream();
-                objcryptostream = new CryptoStream(objmemstream, aesKeyHandler.CreateEncryptor(lbtKey, lbtIV_1), CryptoStreamMode.Write);
+                objcryptostream = new CryptoStream(objmemstream, aesKeyHandler.CreateEncryptor(lbtKey, lbtIV), CryptoStreamMode.Write);
                 objcryptostream.Write(btByteArray, 0, btByteArray.Length);
                 objcryptostream.FlushFinalBlock();
                 lstrResult = Convert.ToBase64String(objmemstream.ToArray());
@@ -54,7 +54,7 @@ namespace Talberen.UtilityFunctions.EncryptionDecryption
         public static string DecryptString(string pstrInputText, string decryptKey)
         {
             string lstrResult = string.Empty;
-            byte[] lbtIV = { 0x50, 0x6c, 0x61, 0x63, 0x65, 0x68, 0x6f, 0x6c, 0x64, 0x65, 0x72, 0x21, 0x21 };
+            byte[] lbtSalt = { 0x50, 0x6c, 0x61, 0x63, 0x65, 0x68, 0x6f, 0x6c, 0x64, 0x65, 0x72, 0x21, 0x21 };
             byte[] lbtDatabytearray = new byte[pstrInputText.Length + 1];
             AesCryptoServiceProvider aesKeyHandler = null;
             Rfc2898DeriveBytes objkey = null;
@@ -63,12 +63,12 @@ namespace Talberen.UtilityFunctions.EncryptionDecryption
             try
             {
                 aesKeyHandler = new AesCryptoServiceProvider();
-                objkey = new Rfc2898DeriveBytes(decryptKey, lbtIV);
+                objkey = new Rfc2898DeriveBytes(decryptKey, lbtSalt);
                 byte[] lbtKey = objkey.GetBytes(aesKeyHandler.KeySize / 8);
-                byte[] lbtIV_1 = objkey.GetBytes(aesKeyHandler.BlockSize / 8);
+                byte[] lbtIV = objkey.GetBytes(aesKeyHandler.BlockSize / 8);
                 lbtDatabytearray = Convert.FromBase64String(pstrInputText);
                 objmemstream = new MemoryStream();
-                objcryptostream = new CryptoStream(objmemstream, aesKeyHandler.CreateDecryptor(lbtKey, lbtIV_1), CryptoStreamMode.Write);
+                objcryptostream = new CryptoStream(objmemstream, aesKeyHandler.CreateDecryptor(lbtKey, lbtIV), CryptoStreamMode.Write);
                 objcryptostream.Write(lbtDatabytearray, 0, lbtDatabytearray.Length);
                 objcryptostream.FlushFinalBlock();
                 Encoding objstrencoding = Encoding.UTF8;
