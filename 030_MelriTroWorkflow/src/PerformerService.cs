@@ -33,31 +33,27 @@ namespace MelriTro.Workflow
             // Matches on OriginalProcId, so this returns cleared performers as well as active
             // ones.
             var wfPerformer = performerRepository.Get(x => x.OriginalProcId == procId).ToList();
-            var wfModel = WFMap.mapper.Map<IEnumerable<WF_Performer>, IEnumerable<WFPerformerModel>>(wfPerformer);
-            return wfModel;
+            return WFMap.mapper.Map<IEnumerable<WF_Performer>, IEnumerable<WFPerformerModel>>(wfPerformer);
         }
 
         ///<inheritdoc/>
         public IEnumerable<WFPerformerModel> GetPerformersByProcessIdAndUserId(Guid procId, Guid UserId)
         {
             var wfPerformer = performerRepository.Get(x => x.OriginalProcId == procId && x.UserId==UserId).ToList();
-            var wfModel = WFMap.mapper.Map<IEnumerable<WF_Performer>, IEnumerable<WFPerformerModel>>(wfPerformer);
-            return wfModel;
+            return WFMap.mapper.Map<IEnumerable<WF_Performer>, IEnumerable<WFPerformerModel>>(wfPerformer);
         }
 
         ///<inheritdoc/>
         public IEnumerable<WFPerformerModel> QueryByPerformerName(string performerDefName, Guid procId)
         {
             // A null key falls to the name-only branch of Query, which matches on ProcId.
-            var wfModel = this.Query(performerDefName, null, procId, false);
-            return wfModel;
+            return this.Query(performerDefName, null, procId, false);
         }
 
         ///<inheritdoc/>
         public IEnumerable<WFPerformerModel> QueryByPerformerNameAndKey(string performerDefName, string lookupKey, Guid procId)
         {
-            var wfModel = this.Query(performerDefName, lookupKey, procId, false);
-            return wfModel;
+            return this.Query(performerDefName, lookupKey, procId, false);
         }
 
         ///<inheritdoc/>
@@ -65,8 +61,7 @@ namespace MelriTro.Workflow
         {
             // Matches on OriginalProcId, so performers whose ProcId was cleared are still
             // returned.
-            var wfModel = this.Query(performerDefName, lookupKey, procId, true);
-            return wfModel;
+            return this.Query(performerDefName, lookupKey, procId, true);
         }
 
         ///<inheritdoc/>
@@ -109,8 +104,7 @@ namespace MelriTro.Workflow
                 }
             }
             logger.LogDebug("Exiting PerformerService Query method");
-            var data = WFMap.mapper.Map<IEnumerable<WF_Performer>, IEnumerable<WFPerformerModel>>(performers);
-            return data;
+            return WFMap.mapper.Map<IEnumerable<WF_Performer>, IEnumerable<WFPerformerModel>>(performers);
         }
 
         ///<inheritdoc/>
@@ -220,8 +214,7 @@ namespace MelriTro.Workflow
             // The lookup by internalTag, procId and procDefId is left to the repository; its
             // projection is mapped as is.
             fetchedTopPerformer = performerRepository.GetTopPerformerForSwimlane(internalTag, procId, procDefId);
-            var answer = WFMap.mapper.Map<WFPerformerProjection, WFPerformerModel>(fetchedTopPerformer);
-            return answer;
+            return WFMap.mapper.Map<WFPerformerProjection, WFPerformerModel>(fetchedTopPerformer);
         }
 
         ///<inheritdoc/>

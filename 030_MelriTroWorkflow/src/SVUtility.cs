@@ -112,8 +112,7 @@ namespace MelriTro.Workflow
 
         public static string ReplaceExtendedAttributes(string theSource, Shared.WFProcDefModel procDefModel)
         {
-            string expandedXaml = theSource;
-            return expandedXaml;
+            return theSource;
         }
 
         /// <summary>

@@ -246,8 +246,7 @@ namespace MelriTro.Workflow
         /// </summary>
         public static WFDelegation HasDelegate(Shared.WFContext context, string key)
         {
-            WFDelegation wfd = null;
-            return wfd;
+            return null;
         }
 
         /// <summary>
@@ -255,8 +254,7 @@ namespace MelriTro.Workflow
         /// </summary>
         private static WFDelegation CreateInstance()
         {
-            WFDelegation newObj = null;
-            return newObj;
+            return null;
         }
 
         /// <summary>

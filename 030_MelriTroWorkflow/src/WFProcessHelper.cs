@@ -110,8 +110,7 @@ namespace MelriTro.Workflow
                     doc.AppendChild(historyEle);
                 }
 
-                var xmlString = doc.OuterXml.ToString();
-                return xmlString;
+                return doc.OuterXml.ToString();
             }
             catch
             {

@@ -53,9 +53,7 @@ namespace MelriTro.Workflow.Shared {
 
 		public Hashtable GetHashtable() {
 			EnsureValidGlobalConfiguration();
-			Hashtable tempHashtable = globalConfiguration.GetHashtable();
-
-			return tempHashtable;
+			return globalConfiguration.GetHashtable();
 		}
 
 		/// <summary>
@@ -68,8 +66,7 @@ namespace MelriTro.Workflow.Shared {
 		}
 
 		public string GetValue(string theKey) {
-			string result = GetValue(theKey, null);
-			return result;
+			return GetValue(theKey, null);
 		}
 
 		public string GetValue(string theKey, string theDefault) {
@@ -109,9 +106,7 @@ namespace MelriTro.Workflow.Shared {
 			Guid teamSpaceGuid = (theTeamSpaceGuid != null && theTeamSpaceGuid.Length > 0 ? new Guid(theTeamSpaceGuid) : Guid.Empty);
 			Guid guidList = (theListGuid != null && theListGuid.Length > 0 ? new Guid(theListGuid) : Guid.Empty);
 
-			string result = GetValue(theKey, theDefault, tenantGuid, teamSpaceGuid, guidList);
-
-			return result;
+			return GetValue(theKey, theDefault, tenantGuid, teamSpaceGuid, guidList);
 		}
 
 		public string GetValue(string theKey, string theDefault, Guid theTenantGuid, Guid theTeamSpaceGuid, Guid theListGuid) {
@@ -217,8 +212,7 @@ namespace MelriTro.Workflow.Shared {
 		public bool IsValid() {
 			// Both must hold: the wrapped configuration is still valid, and the current UTC time
 			// is before the expiry set at construction.
-			bool result = globalConfiguration.IsValid() && DateTime.UtcNow.CompareTo(reloadDateTime) < 0;
-			return result;
+			return globalConfiguration.IsValid() && DateTime.UtcNow.CompareTo(reloadDateTime) < 0;
 		}
 
 		public SVConfigurationContext GetConfigurationContext() {

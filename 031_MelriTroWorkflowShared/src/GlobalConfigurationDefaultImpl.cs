@@ -199,8 +199,7 @@ namespace MelriTro.Workflow.Shared
 		{
 			// Shallow copy, so callers can change the table without affecting lookups here. It
 			// holds raw stored values, and prefixed ones stay encrypted.
-			Hashtable theReturn = (Hashtable)values.Clone();
-			return theReturn;
+			return (Hashtable)values.Clone();
 		}
 		/// <summary>
 		/// Returns the Path

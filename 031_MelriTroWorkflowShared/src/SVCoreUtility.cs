@@ -662,8 +662,7 @@ namespace MelriTro.Workflow.Shared
 
 			serializer.Serialize(writer, o);
 			writer.Close();
-			string result = writer.ToString();
-			return result;
+			return writer.ToString();
 		}
 
 		public static object Deserialize(Type theType, string theXml)
@@ -719,8 +718,7 @@ namespace MelriTro.Workflow.Shared
 
 		public static string GetDefaultWebAppGuid()
 		{
-			string defaultWebAppGuid= string.Empty;
-			return defaultWebAppGuid;
+			return string.Empty;
 		}
 
 		public static void SetOfflineHistoryReadyStatus(Guid pobjSiteGuid, Guid pobjWebGuid, Guid pobjListGuid, int pintItemID, bool pblnStatus)
@@ -734,9 +732,7 @@ namespace MelriTro.Workflow.Shared
 			var t = Task.Run(async () => await dataFileService.GetFormItemDbObject(documentId));
 			t.Wait();
 			var serviceResponse = t.Result;
-			string strFormXML = ((FR_FileInfo_DataFiles)serviceResponse.Result).FormXml;
-		
-			return strFormXML;
+			return ((FR_FileInfo_DataFiles)serviceResponse.Result).FormXml;
 		}
 
 		#endregion UnusedMethods

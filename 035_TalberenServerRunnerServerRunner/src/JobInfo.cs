@@ -448,8 +448,7 @@ namespace Talberen.ServerRunner.ServerRunnerInterface
             // EmailAddresses has no default, unlike the other string fields, so it must be set
             // before this call. An empty string yields an array with one empty entry, and spaces
             // after a comma stay in the entries.
-            string[] arrStr = EmailAddresses.Split(EMAIL_ADDRESS_SEPERATOR);
-            return arrStr;
+            return EmailAddresses.Split(EMAIL_ADDRESS_SEPERATOR);
         }
 
         /// <summary>

@@ -66,9 +66,7 @@ namespace Talberen.ServerRunner.ServerRunnerInterface
             // WriteSchema embeds the column types, so on reading, DateTime, int and bool columns
             // come back typed and not as plain strings.
             dtblJobInfo.WriteXml(strWriter, XmlWriteMode.WriteSchema);
-            string strXml = strWriter.ToString();
-
-            return strXml;
+            return strWriter.ToString();
         }
 
         public static JobInfo FromXML(JobInfo pobjJobInfo, string pstrJobInfoXml)

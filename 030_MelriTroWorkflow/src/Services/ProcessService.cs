@@ -1149,7 +1149,7 @@ namespace MelriTro.Workflow.Services
         /// </summary>
         public IQueryable<ProcessDueDateCountModel> GetProcessWithDueDates(FinxContext finxContext, int threshold, List<Guid> teamspaces)
         {
-            var wf_processList = this.processRepository.GetProcessesWithDueDate(finxContext.TenantId, threshold, teamspaces).Select(
+            return this.processRepository.GetProcessesWithDueDate(finxContext.TenantId, threshold, teamspaces).Select(
                x => new ProcessDueDateCountModel
                {
                    AppName = x.AppName,
@@ -1163,7 +1163,6 @@ namespace MelriTro.Workflow.Services
                    Opentoday = x.Opentoday,
                    Faulted = x.Faulted
                });
-            return wf_processList;
         }
 
         #endregion
@@ -1171,8 +1170,7 @@ namespace MelriTro.Workflow.Services
         {
             // A single & is used here, so both conditions are evaluated; the result is the same as
             // with &&.
-            bool isExists = this.processRepository.Get(x => x.ID == processId & x.SubStatus == (int)WFProcessSubState.StartingApp).Any();
-            return isExists;
+            return this.processRepository.Get(x => x.ID == processId & x.SubStatus == (int)WFProcessSubState.StartingApp).Any();
         }
 
         public void AddUpdateProcessLifeCycleMOdel(ProcessLifeCycleModel processLifeCycleMOdel)

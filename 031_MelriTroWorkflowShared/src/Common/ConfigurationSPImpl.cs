@@ -54,8 +54,7 @@ namespace MelriTro.Workflow.Shared.Common
 
         public string GetValue(string theKey)
         {
-            string value = GetValue(theKey, null);
-            return value;
+            return GetValue(theKey, null);
         }
 
         /// <summary>

@@ -392,9 +392,7 @@ namespace MelriTro.Workflow.Shared.MessageResolver
         protected virtual string ModifySharePointColumnValue(string theValue)
         {
             // default is simply to hide the ID
-            string newValue = StripId(theValue);
-
-            return newValue;
+            return StripId(theValue);
         }
 
 

@@ -385,8 +385,7 @@ namespace MelriTro.Workflow.Shared.SapPosting
         /// <returns></returns>
         public bool FetchBool(string theDataType)
 		{
-            bool ret = SVCoreUtility.IsAffirmative(FetchString(theDataType));
-			return ret;
+            return SVCoreUtility.IsAffirmative(FetchString(theDataType));
 		}
 	}
 }

@@ -335,8 +335,7 @@ namespace Talberen.IntSvr.Business.DataPreparator
                 policyData = XDocument.Parse("<Policies/>");
             }
 
-            XElement policies = policyData.Root;
-            return policies;
+            return policyData.Root;
         }
 
         private XElement PrepareActionData(XElement systemUsage, string username, SAPServerConfigurationGet sapServerDetails)
@@ -368,8 +367,7 @@ namespace Talberen.IntSvr.Business.DataPreparator
             XElement currentUserData = new XElement("CurrentUserDetails", new XElement("UserName", username));
 
             // Preparing ActionData value
-            XElement actionData = new XElement("ActionData", new XElement(erpObj), new XElement(timeOfDay), new XElement(erpData), new XElement(currentUserData));
-            return actionData;
+            return new XElement("ActionData", new XElement(erpObj), new XElement(timeOfDay), new XElement(erpData), new XElement(currentUserData));
         }
         private XElement PrepareLicenseData(List<MyInfoLicenseModel> infoLicenseModels)
         {

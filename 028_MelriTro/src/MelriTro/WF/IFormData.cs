@@ -85,9 +85,7 @@ namespace MelriTro.WF
 
             writer.Close();
 
-            string retVal = writer.ToString();
-
-            return retVal;
+            return writer.ToString();
         }
 
         /// <summary>
@@ -180,9 +178,7 @@ namespace MelriTro.WF
 
         public object[] getVariables(String varName)
         {
-            object[] retVal = new object[] { };
-
-            return retVal; ;
+            return new object[] { };
         }
 
 

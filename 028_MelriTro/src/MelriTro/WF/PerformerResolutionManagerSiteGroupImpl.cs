@@ -233,9 +233,7 @@ namespace MelriTro.WF
                 }
 
                 theStringWriter.Close();
-                String theMarkup = theStringWriter.ToString();
-
-                return theMarkup;
+                return theStringWriter.ToString();
             }
             catch (Exception error)
             {

@@ -50,8 +50,7 @@ namespace MelriTro.WF
         {
             // Guid.Empty as the list id means only tenant-level and team-space-level settings
             // apply.
-            WFContext WFContext = GetOpenContext(finxContext, Guid.Empty);
-            return WFContext;
+            return GetOpenContext(finxContext, Guid.Empty);
         }
 
 

@@ -86,8 +86,7 @@ namespace Talberen.IntSvr.Business.ProcessorActions.Actions
             EvaluateExcelFormula actionInputData = actionData as EvaluateExcelFormula;
             ISpreadsheetActions _spreadsheetActions = new SpreadsheetActions();
 
-            FormulaOutputData spreadsheetGetTemplateSchemaActionOutputData = new FormulaOutputData();
-            return spreadsheetGetTemplateSchemaActionOutputData;
+            return new FormulaOutputData();
         }
     }
 

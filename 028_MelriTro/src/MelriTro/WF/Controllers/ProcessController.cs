@@ -82,8 +82,7 @@ namespace MelriTro.WF.Controllers
         [FinxSolutionAuthorization(SolutionAuthLevel.ChildNode, "dataitemid", EnumAuthorization.ViewSolution)]
         public bool ChildProcessExists([FromUri]Guid processId)
         {
-            var result = processOperationService.GetChildProcesssExists(processId);
-            return result;
+            return processOperationService.GetChildProcesssExists(processId);
         }
 
         [HttpPost]
@@ -191,8 +190,7 @@ namespace MelriTro.WF.Controllers
         [ValidateModel]
         public int GetProcessLockedTaskCount([FromUri] Guid processid)
         {
-            var result = processOperationService.GetProcessLockedTaskCount(processid);
-            return result;
+            return processOperationService.GetProcessLockedTaskCount(processid);
         }
 
         [HttpGet]
@@ -202,8 +200,7 @@ namespace MelriTro.WF.Controllers
         [ValidateModel]
         public bool UnlockAllTask([FromUri] Guid processid)
         {
-            var result = iAssignmentService.UnlockAllTasks(processid);
-            return result;
+            return iAssignmentService.UnlockAllTasks(processid);
         }
 
         [HttpGet]

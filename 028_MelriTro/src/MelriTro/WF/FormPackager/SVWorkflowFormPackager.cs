@@ -715,14 +715,12 @@ namespace MelriTro.WF.FormPackager
 			// Each archive gets a new GUID name inside the given directory.
 			string tempFile = theTemporaryDirectory + "\\" + Guid.NewGuid().ToString() + ".mht";
 			SVUtility.WriteFile(tempFile, strMht.ToString());
-			FormPackagerResults frm = new FormPackagerResults(tempFile, theTemporaryDirectory, (string[])theAttachments.ToArray(typeof(string)));
-			return frm;
+			return new FormPackagerResults(tempFile, theTemporaryDirectory, (string[])theAttachments.ToArray(typeof(string)));
 		}
 
 		protected FormPackagerResults CreateMhtFromXml(string theUrl, string theFormXml, string theAttachmentXml, string theProcessXml, string theProcessXslFilename, string theReferenceId, string theViewName, bool theAutoTransformToReadOnly, bool useDefaultView, bool theEmbeddImagesInline)
 		{
-			FormPackagerResults fi = null;
-			return fi;
+			return null;
 		}
 
 		private FormPackagerResults InternalCreateHeadlessWrapper(string theUrl, string theReferenceId, string theViewName, bool theIncludeAttachments, bool theAutoTransformToReadOnly, bool useDefaultView, bool theEmbeddImagesInline)
@@ -756,8 +754,7 @@ namespace MelriTro.WF.FormPackager
 
 		protected FormPackagerResults CreateMhtFromListItem(string theUrl, string theReferenceId, string theViewName, bool theIncludeAttachments, bool theAutoTransformToReadOnly, bool useDefaultView, bool theEmbeddImagesInline)
 		{
-			FormPackagerResults fi = CreateMhtFromListItem(theUrl, theReferenceId, (string)null, (string)null, theViewName, theIncludeAttachments, theAutoTransformToReadOnly, useDefaultView, theEmbeddImagesInline);
-			return fi;
+			return CreateMhtFromListItem(theUrl, theReferenceId, (string)null, (string)null, theViewName, theIncludeAttachments, theAutoTransformToReadOnly, useDefaultView, theEmbeddImagesInline);
 		}
 
 		protected FormPackagerResults CreateMhtFromListItem(string theUrl, string theReferenceId, string theProcessXml, string theProcessXslFilename, string theViewName, bool theIncludeAttachments, bool theAutoTransformToReadOnly, bool useDefaultView, bool theEmbeddImagesInline)
@@ -774,20 +771,17 @@ namespace MelriTro.WF.FormPackager
 
 		public virtual FormPackagerResults CreatePackageFromXml(string theUrl, string theFormXml, string theAttachmentXml, string theProcessXml, string theProcessXslFilename, string theReferenceId, string theViewName, bool theAutoTransformToReadOnly, bool useDefaultView, bool theEmbeddImagesInline)
 		{
-			FormPackagerResults frm = CreateMhtFromXml(theUrl, theFormXml, theAttachmentXml, theProcessXml, theProcessXslFilename, theReferenceId, theViewName, theAutoTransformToReadOnly, useDefaultView, theEmbeddImagesInline);
-			return frm;
+			return CreateMhtFromXml(theUrl, theFormXml, theAttachmentXml, theProcessXml, theProcessXslFilename, theReferenceId, theViewName, theAutoTransformToReadOnly, useDefaultView, theEmbeddImagesInline);
 		}
 
 		public virtual FormPackagerResults CreatePackageFromListItem(string theUrl, string theReferenceId, string theViewName, bool theIncludeAttachments, bool theAutoTransformToReadOnly, bool useDefaultView, bool theEmbeddImagesInline)
 		{
-			FormPackagerResults frm = CreatePackageFromListItem(theUrl, theReferenceId, (string)null, (string)null, theViewName, theIncludeAttachments, theAutoTransformToReadOnly, useDefaultView, theEmbeddImagesInline);
-			return frm;
+			return CreatePackageFromListItem(theUrl, theReferenceId, (string)null, (string)null, theViewName, theIncludeAttachments, theAutoTransformToReadOnly, useDefaultView, theEmbeddImagesInline);
 		}
 
 		public virtual FormPackagerResults CreatePackageFromListItem(string theUrl, string theReferenceId, string theProcessXml, string theProcessXslFilename, string theViewName, bool theIncludeAttachments, bool theAutoTransformToReadOnly, bool useDefaultView, bool theEmbeddImagesInline)
 		{
-			FormPackagerResults frm = CreateMhtFromListItem(theUrl, theReferenceId, theProcessXml, theProcessXslFilename, theViewName, theIncludeAttachments, theAutoTransformToReadOnly, useDefaultView, theEmbeddImagesInline);
-			return frm;
+			return CreateMhtFromListItem(theUrl, theReferenceId, theProcessXml, theProcessXslFilename, theViewName, theIncludeAttachments, theAutoTransformToReadOnly, useDefaultView, theEmbeddImagesInline);
 		}
 
 		public string GetDefaultExt()

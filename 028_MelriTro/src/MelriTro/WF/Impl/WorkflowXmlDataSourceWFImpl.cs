@@ -60,8 +60,7 @@ namespace MelriTro.WF.Impl
         /// </summary>
         public string GetXml(WFContext theContext, long theProcessId, string thePrefix, string theNamespaceUri, SVDateTime svDT)
         {
-            string theReturn = String.Empty;
-            return theReturn;
+            return String.Empty;
         }
         public async Task<string> GetXml(Guid dataItemId, WFContext theContext, string thePrefix, string theNamespaceUri, WorkflowXmlDataSourceReturnType theType, UserModel currentUser)
         {
@@ -195,24 +194,20 @@ namespace MelriTro.WF.Impl
         /// </summary>
         public string GetProcessDataXml(WFContext theContext, string theReferenceId, string theReferenceId2, string thePrefix, string theNamespaceUri, WorkflowXmlDataSourceReturnType[] theTypes, SVDateTime svDT)
         {
-            string theReturn = String.Empty;
-
-            return theReturn;
+            return String.Empty;
         }
 
 
         public string GetProcessDataXml(WFContext theContext, string thePrefix, string theNamespaceUri, WorkflowXmlDataSourceReturnType[] theTypes, SVDateTime svDT)
         {
-            string theReturn = GetProcessDataXml(theContext, null, thePrefix, theNamespaceUri, theTypes, svDT);
-            return theReturn;
+            return GetProcessDataXml(theContext, null, thePrefix, theNamespaceUri, theTypes, svDT);
         }
 
 
 
         public string GetProcessDataXml(WFContext theContext, string theReferenceId, string thePrefix, string theNamespaceUri, WorkflowXmlDataSourceReturnType[] theTypes, SVDateTime svDT)
         {
-            string theReturn = GetProcessDataXml(theContext, theReferenceId, (string)null, thePrefix, theNamespaceUri, theTypes, svDT);
-            return theReturn;
+            return GetProcessDataXml(theContext, theReferenceId, (string)null, thePrefix, theNamespaceUri, theTypes, svDT);
         }
 
 
@@ -234,8 +229,7 @@ namespace MelriTro.WF.Impl
             XmlDocument theXmlDocument = new XmlDocument();
             XmlNode theXmlNode = await GetProcessStateNode(theContext, theProcessDef, theProcess, theXmlDocument, thePrefix, theNamespaceUri);
             theXmlDocument.AppendChild(theXmlNode);
-            string theReturn = GetString(theXmlDocument, false);
-            return theReturn;
+            return GetString(theXmlDocument, false);
         }
 
         /// <summary>
@@ -657,9 +651,7 @@ namespace MelriTro.WF.Impl
 
         public string getStatusText(WFAssignmentModel theAssignment)
         {
-            string theReturn = SVUtility.GetStatusText(theAssignment);
-
-            return theReturn;
+            return SVUtility.GetStatusText(theAssignment);
         }
 
         private XmlNode GetCommentNode(string theComment, XmlDocument theXmlDocument, string thePrefix, string theNamespaceUri)

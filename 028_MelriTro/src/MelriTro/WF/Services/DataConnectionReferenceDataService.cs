@@ -39,12 +39,11 @@ namespace MelriTro.WF.Services
             }).ToList());
             // Reading Result blocks the calling thread until the store call completes. A faulted
             // call surfaces as an AggregateException.
-            List<DataConnectionResult> result = referenceDataModelResp.Result.Select(c => new DataConnectionResult
+            return referenceDataModelResp.Result.Select(c => new DataConnectionResult
             {
                 DataConnectionName = c.UniqueName,
                 DataResult = c.SolutionData
             }).ToList();
-            return result;
         }
     }
 }

@@ -415,8 +415,7 @@ namespace MelriTro.WF.Services
 
         private static string ReplaceNzInXsl(Match m)
         {
-            string attribName = m.Groups[1].ToString();
-            return attribName;
+            return m.Groups[1].ToString();
         }
 
         // This function copies attributes from the originalNode to the newNode. Useful to copy

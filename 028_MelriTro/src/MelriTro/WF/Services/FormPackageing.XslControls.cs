@@ -792,8 +792,7 @@ namespace MelriTro.WF.Services
         }
         private string ReplaceGetNamedNodeProperty(System.Text.RegularExpressions.Match m)
         {
-            string x = m.Groups[1].ToString();
-            return x;
+            return m.Groups[1].ToString();
         }
         /// <summary>
         /// Adds controller attributes to each repeating section's opening tag and adds insert links

@@ -602,8 +602,7 @@ namespace MelriTro.WF.Services
             {
                 attachmentCustomControlValues.Add("AttachmentCustomControl", fcc.processCustomControl());
                 attachmentCustomControlValues.Add("AttachmentMatch", matchString);
-                String resultFormat = Utils.ReplaceKeys(Properties.Resource.AttachmentCustomControl, attachmentCustomControlValues);
-                return resultFormat;
+                return Utils.ReplaceKeys(Properties.Resource.AttachmentCustomControl, attachmentCustomControlValues);
             }
         }
 

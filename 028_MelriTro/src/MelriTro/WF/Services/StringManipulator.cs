@@ -102,14 +102,12 @@ namespace MelriTro.WF.Services
         private int Search(string theFind, int theStartIndex, int theLength, bool caseInsensitive)
         {
             WFSearch wFSearch = GetSearch(theFind);
-            int index = wFSearch.Match(stringBuilder, theStartIndex, theLength, caseInsensitive);
-			return index;
+            return wFSearch.Match(stringBuilder, theStartIndex, theLength, caseInsensitive);
         }
 
         private int Search(string theFind, bool caseInsensitive)
         {
-            int index = Search(theFind, position, stringBuilder.Length - position, caseInsensitive);
-			return index;
+            return Search(theFind, position, stringBuilder.Length - position, caseInsensitive);
         }
 
 		/// <summary>

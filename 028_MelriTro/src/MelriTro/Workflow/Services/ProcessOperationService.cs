@@ -846,10 +846,8 @@ namespace MelriTro.Workflow.Services
 
             // Returns the Where call expression itself, not a query. The caller builds the query
             // with the set's provider.
-            System.Linq.Expressions.MethodCallExpression methodCallExp =
-                System.Linq.Expressions.Expression.Call(typeof(System.Linq.Queryable), "Where",
+            return System.Linq.Expressions.Expression.Call(typeof(System.Linq.Queryable), "Where",
                     new Type[] { dbset.ElementType }, dbset.Expression, lambda);
-            return methodCallExp;
         }
 
         public ServiceResponse<List<ProcessHistoryModel>> GetProcessHistoryByProcessId(Guid solutionId, Guid Id,

@@ -206,13 +206,12 @@ namespace MelriTro.WF.Services.FormControlsRendering
                 theAttachmentXml = SVCoreUtility.GetString(xmlDoc, false);
             }
             // AttachmentsInfo
-            var attachmentInfo = new AttachmentsInfo
+            return new AttachmentsInfo
             {
                 AttachmentNodeMap = attachmentNodeMap,
                 AttachmentXml = theAttachmentXml,
                 AttachmentXsl = attachmentXsl
             };
-            return attachmentInfo;
         }
 
         public string GetAttachmentValidations(FormZombie fz)
