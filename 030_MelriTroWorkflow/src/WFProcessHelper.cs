@@ -110,7 +110,7 @@ namespace MelriTro.Workflow
                     doc.AppendChild(historyEle);
                 }
 
-                return doc.OuterXml.ToString();
+                return doc.OuterXml;
             }
             catch
             {

@@ -296,7 +296,7 @@ namespace MelriTro.WF.Executor
             }
             document.AppendChild(element);
             // Only the root element is serialized, with no XML declaration.
-            outputXmlString = document.OuterXml.ToString();
+            outputXmlString = document.OuterXml;
             return outputXmlString;
         }
 

@@ -676,7 +676,7 @@ namespace MelriTro.WF.Executor
                                 logger.LogInformation("Got the FormXml.");
 
                                 xmlDocSource = new XmlDocument();
-                                xmlDocSource.LoadXml(formContent.ToString());
+                                xmlDocSource.LoadXml(formContent);
 
                                 logger.LogInformation("Loaded the source XML.");
                             }
@@ -911,7 +911,7 @@ namespace MelriTro.WF.Executor
 
                             logger.LogInformation("About to load the source XML.");
 
-                            xmlDocSource.LoadXml(formContent.ToString());
+                            xmlDocSource.LoadXml(formContent);
 
                             logger.LogInformation("Loaded the source XML.");
                         }
