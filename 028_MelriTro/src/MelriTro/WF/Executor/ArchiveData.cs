@@ -282,13 +282,13 @@ namespace MelriTro.WF.Executor
                 XmlElement childOfchildelement = document.CreateElement("SupportingDocuments");
                 // An empty SupportingDocuments element is still appended when a version has no
                 // documents.
-                foreach (MelriTro.SharedInfra.Models.SupportingDocument item1 in item.SupportingDocuments)
+                foreach (MelriTro.SharedInfra.Models.SupportingDocument supportingDocument in item.SupportingDocuments)
                 {
-                    XmlElement document1element = document.CreateElement("Document");
-                    document1element.SetAttribute(nameof(item1.FileId), item1.FileId == null ? string.Empty : item1.FileId.ToString());
-                    document1element.SetAttribute(nameof(item1.Title), item1.Title == null ? string.Empty : item1.Title.ToString());
-                    document1element.SetAttribute(nameof(item1.Version), item1.Version == null ? string.Empty : item1.Version.ToString());
-                    childOfchildelement.AppendChild(document1element);
+                    XmlElement documentElement = document.CreateElement("Document");
+                    documentElement.SetAttribute(nameof(supportingDocument.FileId), supportingDocument.FileId == null ? string.Empty : supportingDocument.FileId.ToString());
+                    documentElement.SetAttribute(nameof(supportingDocument.Title), supportingDocument.Title == null ? string.Empty : supportingDocument.Title.ToString());
+                    documentElement.SetAttribute(nameof(supportingDocument.Version), supportingDocument.Version == null ? string.Empty : supportingDocument.Version.ToString());
+                    childOfchildelement.AppendChild(documentElement);
                 }
 
                 childelement.AppendChild(childOfchildelement);
