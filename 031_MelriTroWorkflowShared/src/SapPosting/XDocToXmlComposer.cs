@@ -75,18 +75,18 @@ namespace MelriTro.Workflow.Shared.SapPosting
 
 			ArrayList p = new ArrayList();
 
-			foreach (TalberenMappingData out0 in mappingDataCollection)
+			foreach (TalberenMappingData mappingData in mappingDataCollection)
 			{
 
 				// Repeating mappings are gathered first so rows exist before single values are
 				// written.
-				if (out0.Repeating == true)
+				if (mappingData.Repeating == true)
 				{
-					p.Add(out0.WebServiceField);
+					p.Add(mappingData.WebServiceField);
 				}
 
 				// One "//my:" path is recorded per mapping, whether or not the node exists.
-				updatedXPaths.Add("//my:" + out0.FormField);
+				updatedXPaths.Add("//my:" + mappingData.FormField);
 			}
 
 			if (p.Count > 0)

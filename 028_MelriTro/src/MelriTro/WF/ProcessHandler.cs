@@ -784,10 +784,10 @@ namespace MelriTro.WF
                         if (tran.OwnTransaction) tran.CommitTran();
                         #endregion
 
-                        ServiceResponse<string> res1 = new ServiceResponse<string>();
-                        res1.Result = true.ToString();
-                        res1.ResponseStatus = ResponseStatus.Success;
-                        return res1;
+                        ServiceResponse<string> reassignResponse = new ServiceResponse<string>();
+                        reassignResponse.Result = true.ToString();
+                        reassignResponse.ResponseStatus = ResponseStatus.Success;
+                        return reassignResponse;
                     }
                     catch (Exception ex)
                     {
