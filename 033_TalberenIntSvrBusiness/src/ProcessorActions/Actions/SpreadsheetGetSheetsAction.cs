@@ -69,10 +69,10 @@ namespace Talberen.IntSvr.Business.ProcessorActions.Actions
             evaluationModel.Fields = actionInputData.Fields;
             evaluationModel.Formula = actionInputData.Formula;
             var result = _spreadsheetActions.validateExcelFormula(evaluationModel);
-            SpreadsheetEvaluateExcelFormulaOutputData spreadsheetGetTemplateSchemaActionOutputData = new SpreadsheetEvaluateExcelFormulaOutputData();
-            spreadsheetGetTemplateSchemaActionOutputData.IsValid = result;
+            SpreadsheetEvaluateExcelFormulaOutputData evaluateFormulaOutputData = new SpreadsheetEvaluateExcelFormulaOutputData();
+            evaluateFormulaOutputData.IsValid = result;
             // Success is never set; callers should read IsValid.
-            return spreadsheetGetTemplateSchemaActionOutputData;
+            return evaluateFormulaOutputData;
         }
     }
 
@@ -136,10 +136,10 @@ namespace Talberen.IntSvr.Business.ProcessorActions.Actions
 
             var result = _spreadsheetActions.GetSheets(spreadsheetDetails);
 
-            SpreadsheetGetSheetsActionOutputData spreadsheetGetTemplateSchemaActionOutputData = new SpreadsheetGetSheetsActionOutputData();
-            spreadsheetGetTemplateSchemaActionOutputData.Sheets = result;
-            spreadsheetGetTemplateSchemaActionOutputData.Success = true;
-            return spreadsheetGetTemplateSchemaActionOutputData;
+            SpreadsheetGetSheetsActionOutputData getSheetsOutputData = new SpreadsheetGetSheetsActionOutputData();
+            getSheetsOutputData.Sheets = result;
+            getSheetsOutputData.Success = true;
+            return getSheetsOutputData;
         }
     }
 }
