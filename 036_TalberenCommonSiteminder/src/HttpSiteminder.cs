@@ -34,13 +34,13 @@ namespace Talberen.Common.Siteminder
             HttpWebResponse response = null;
             string responseString = null;
 
-            StreamWriter sr;
+            StreamWriter requestWriter;
             NameValueCollection col = null;
 
             string strURI = null;
             string strParams = null;
             string strLoginParams = null;
-            string ss = null;
+            string responseDetails = null;
             try
             {
                 strParams = "";
@@ -75,7 +75,7 @@ namespace Talberen.Common.Siteminder
                 ShowResponse(response);
 
                 int i = 0;
-                ss = null;
+                responseDetails = null;
 
                 strbExecutionStatus.AppendLine("-----------------------------------------------------------------------------------------");
                 strbExecutionStatus.AppendLine("Step 2: Get the redirection location");
@@ -85,13 +85,13 @@ namespace Talberen.Common.Siteminder
                     if (response.Cookies.Count > 0)
                     {
                         for (i = 0; i <= response.Cookies.Count - 1; i++)
-                        { ss = ss + response.Cookies[i].Name + " = " + response.Cookies[i].Value + "\n"; }
+                        { responseDetails = responseDetails + response.Cookies[i].Name + " = " + response.Cookies[i].Value + "\n"; }
                     }
                 }
 
-                ss = "";
+                responseDetails = "";
                 if (response.Headers.Count > 0)
-                { for (i = 0; i <= response.Headers.Count - 1; i++) { ss = ss + response.Headers[i] + "\n"; } }
+                { for (i = 0; i <= response.Headers.Count - 1; i++) { responseDetails = responseDetails + response.Headers[i] + "\n"; } }
 
                 strbExecutionStatus.AppendLine("-----------------------------------------------------------------------------------------");
                 strbExecutionStatus.AppendLine("Step 3: Open a connection to the redirect and load the login form, from this screen we will capture the required form fields.");
@@ -139,10 +139,10 @@ namespace Talberen.Common.Siteminder
                 req.Method = POST_METHOD;
                 req.AllowAutoRedirect = false;   
 
-                sr = new StreamWriter(req.GetRequestStream());
-                sr.Write(strParams + strLoginParams);
-                sr.Flush();
-                sr.Close();
+                requestWriter = new StreamWriter(req.GetRequestStream());
+                requestWriter.Write(strParams + strLoginParams);
+                requestWriter.Flush();
+                requestWriter.Close();
                 
 
                 strbExecutionStatus.AppendLine("-----------------------------------------------------------------------------------------");
@@ -188,10 +188,10 @@ namespace Talberen.Common.Siteminder
                 req.AllowAutoRedirect = false;
                 req.UserAgent = "Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 6.1; WOW64; Trident/4.0; SLCC2; .NET CLR 2.0.50727; .NET CLR 3.5.30729; .NET CLR 3.0.30729; Media Center PC 6.0; .NET4.0C; .NET4.0E; MS-RTC LM 8; InfoPath.2)";
 
-                sr = new StreamWriter(req.GetRequestStream());
-                sr.Write(strParams + "&" + strLoginParams);
-                sr.Flush();
-                sr.Close();
+                requestWriter = new StreamWriter(req.GetRequestStream());
+                requestWriter.Write(strParams + "&" + strLoginParams);
+                requestWriter.Flush();
+                requestWriter.Close();
 
                 strbExecutionStatus.AppendLine("Step 6-1: Response from > " + destination);
 
