@@ -8,6 +8,7 @@ using MelriTro.DAL;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Services;
 using MelriTro.Workflow;
+using MelriTro.WF.Common;
 using _Utils = MelriTro.SharedInfra.Services.Utils;
 
 namespace MelriTro.WF.Services
@@ -637,8 +638,8 @@ namespace MelriTro.WF.Services
         private void ProcessButtonPressHandler(FormView theView)
         {
             // Browsers that support/want XML handle this differently - so process XML and HTML seperately		
-            ProcessButtonPressHandler(3, theView);
-            ProcessButtonPressHandler(6, theView);
+            ProcessButtonPressHandler(Constants.eXMLDOCUMENT_MSXML3, theView);
+            ProcessButtonPressHandler(Constants.eXMLDOCUMENT_MSXML6, theView);
         }
 
         /// <summary>
@@ -746,8 +747,8 @@ namespace MelriTro.WF.Services
         {
             // The versions 3 and 6 view files are processed separately, the same way as for the
             // button handlers.
-            ProcessWorkflowCustomControls(3, theView, theManifest);
-            ProcessWorkflowCustomControls(6, theView, theManifest);
+            ProcessWorkflowCustomControls(Constants.eXMLDOCUMENT_MSXML3, theView, theManifest);
+            ProcessWorkflowCustomControls(Constants.eXMLDOCUMENT_MSXML6, theView, theManifest);
         }
     }
 }

@@ -15,6 +15,7 @@ using MelriTro.SharedInfra.Services;
 using MelriTro.ComposerFormPackager;
 
 using MelriTro.Workflow;
+using MelriTro.WF.Common;
 
 
 namespace MelriTro.WF.Services
@@ -71,7 +72,7 @@ namespace MelriTro.WF.Services
                 attr = xmlViewDoc.CreateAttribute("id");
                 attr.Value = "SVComments";
                 currentNode.Attributes.Append(attr);
-                if (theMsxmlVersion == 6)
+                if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
                 {
                     // The document with the new attributes goes onto the view. xsl is then reread
                     // from disk, so these attribute changes are not in the text the later passes
@@ -95,7 +96,7 @@ namespace MelriTro.WF.Services
                 attr = xmlViewDoc.CreateAttribute("id");
                 attr.Value = "SVFormName";
                 formName.Attributes.Append(attr);
-                if (theMsxmlVersion == 6)
+                if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
                 {
                     theView.Document6 = xmlViewDoc;
                 }

@@ -5,6 +5,7 @@ using System.Xml;
 using System.Text.RegularExpressions;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Services;
+using MelriTro.WF.Common;
 namespace MelriTro.WF.Services
 {
     internal partial class FormPackageing : IFormPackageing
@@ -15,8 +16,8 @@ namespace MelriTro.WF.Services
         /// </summary>
         private void ProcessXslDatePickerTextBox(FormView theView)
         {
-            ProcessXslDatePickerTextBox(3, theView);
-            ProcessXslDatePickerTextBox(6, theView);
+            ProcessXslDatePickerTextBox(Constants.eXMLDOCUMENT_MSXML3, theView);
+            ProcessXslDatePickerTextBox(Constants.eXMLDOCUMENT_MSXML6, theView);
         }
 
         /// <summary>
@@ -155,7 +156,7 @@ namespace MelriTro.WF.Services
             }
 
 
-            if (theMsxmlVersion == 6)
+            if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
             {
                 theView.Document6 = viewDoc;
             }
@@ -171,8 +172,8 @@ namespace MelriTro.WF.Services
         /// </summary>
         private void ProcessXslImages(FormView theView, string thePublicPath)
         {
-	        ProcessXslImages(3, theView, thePublicPath);
-	        ProcessXslImages(6, theView, thePublicPath);
+	        ProcessXslImages(Constants.eXMLDOCUMENT_MSXML3, theView, thePublicPath);
+	        ProcessXslImages(Constants.eXMLDOCUMENT_MSXML6, theView, thePublicPath);
         }
 
         /// <summary>
@@ -196,7 +197,7 @@ namespace MelriTro.WF.Services
             }
 
             XmlDocument viewDoc;
-            if (theMsxmlVersion == 6)
+            if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
             {
                 viewDoc = theView.Document6;
             }
@@ -247,7 +248,7 @@ namespace MelriTro.WF.Services
                 }
             }
 
-            if (theMsxmlVersion == 6)
+            if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
             {
                 theView.Document6 = viewDoc;
             }
@@ -340,8 +341,8 @@ namespace MelriTro.WF.Services
         /// </summary>
         private void ProcessXslExpressionBox(FormView theView)
         {
-            ProcessXslExpressionBox(3, theView);
-            ProcessXslExpressionBox(6, theView);
+            ProcessXslExpressionBox(Constants.eXMLDOCUMENT_MSXML3, theView);
+            ProcessXslExpressionBox(Constants.eXMLDOCUMENT_MSXML6, theView);
         }
 
         /// <summary>
@@ -357,7 +358,7 @@ namespace MelriTro.WF.Services
             XmlNamespaceManager nsmgr = null;
 
             XmlDocument viewDoc;
-            if (theMsxmlVersion == 6)
+            if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
             {
                 viewDoc = theView.Document6;
             }
@@ -439,7 +440,7 @@ namespace MelriTro.WF.Services
             }
 
             // Now save it
-            if (theMsxmlVersion == 6)
+            if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
             {
                 theView.Document6 = viewDoc;
             }
@@ -451,8 +452,8 @@ namespace MelriTro.WF.Services
 
         private void ProcessXslTextBox(FormView theView, XmlDocument theManifest)
         {
-            ProcessXslTextBox(3, theView, theManifest);
-            ProcessXslTextBox(6, theView, theManifest);
+            ProcessXslTextBox(Constants.eXMLDOCUMENT_MSXML3, theView, theManifest);
+            ProcessXslTextBox(Constants.eXMLDOCUMENT_MSXML6, theView, theManifest);
         }
         /// <summary>
         /// Replaces editable plain and rich text controls with HTML inputs or textareas that the
@@ -461,7 +462,7 @@ namespace MelriTro.WF.Services
         private void ProcessXslTextBox(int theMsxmlVersion, FormView theView, XmlDocument theManifest)
         {
             XmlDocument viewDoc;
-            if (theMsxmlVersion == 6)
+            if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
             {
                 viewDoc = theView.Document6;
             }
@@ -568,7 +569,7 @@ namespace MelriTro.WF.Services
                 isReadOnly = false;
             }
 
-            if (theMsxmlVersion == 6)
+            if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
             {
                 theView.Document6 = viewDoc;
             }
@@ -580,8 +581,8 @@ namespace MelriTro.WF.Services
 
         private void ProcessXslRepeatingTable(FormView theView, XmlDocument theManifest)
         {
-	        ProcessXslRepeatingTable(3, theView, theManifest);
-	        ProcessXslRepeatingTable(6, theView, theManifest);
+	        ProcessXslRepeatingTable(Constants.eXMLDOCUMENT_MSXML3, theView, theManifest);
+	        ProcessXslRepeatingTable(Constants.eXMLDOCUMENT_MSXML6, theView, theManifest);
         }
 
         /// <summary>
@@ -762,8 +763,8 @@ namespace MelriTro.WF.Services
         }
         private void ProcessXslRepeatingSection(FormView theView, XmlDocument theManifest)
         {
-	        ProcessXslRepeatingSection(3, theView, theManifest);
-	        ProcessXslRepeatingSection(6, theView, theManifest);
+	        ProcessXslRepeatingSection(Constants.eXMLDOCUMENT_MSXML3, theView, theManifest);
+	        ProcessXslRepeatingSection(Constants.eXMLDOCUMENT_MSXML6, theView, theManifest);
         }
 
         /// <summary>
@@ -913,8 +914,8 @@ namespace MelriTro.WF.Services
 
         private void ProcessXslBulletedList(FormView theView, XmlDocument theManifest)
         {
-	        ProcessXslBulletedList(3, theView, theManifest);
-	        ProcessXslBulletedList(6, theView, theManifest);
+	        ProcessXslBulletedList(Constants.eXMLDOCUMENT_MSXML3, theView, theManifest);
+	        ProcessXslBulletedList(Constants.eXMLDOCUMENT_MSXML6, theView, theManifest);
         }
 
         /// <summary>
@@ -925,7 +926,7 @@ namespace MelriTro.WF.Services
 
         {
             XmlDocument viewDoc;
-            if (theMsxmlVersion == 6)
+            if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
             {
                 viewDoc = theView.Document6;
             }
@@ -981,7 +982,7 @@ namespace MelriTro.WF.Services
             }
 
             // Now save it
-            if (theMsxmlVersion == 6)
+            if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
             {
                 theView.Document6 = viewDoc;
             }

@@ -11,6 +11,7 @@ using System.Xml;
 using System.Xml.Schema;
 
 using MelriTro.SharedInfra.IServices;
+using MelriTro.WF.Common;
 
 using IO = System.IO;
 
@@ -1123,7 +1124,7 @@ function SVReplaceString(theSource, theReplace, theWith)
                                 // msxsl:format-date. translate turns the space in a value like
                                 // "YYYY-MM-DD hh:mm:ss" into 'T', which gives the xsd:dateTime
                                 // form format-date reads.
-                                if (theMsxmlVersion == 6)
+                                if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML6)
                                 {
                                     isCurrencyCalc = true;
                                     String theOption = theMatch.Groups[2].Value;
@@ -1188,7 +1189,7 @@ function SVReplaceString(theSource, theReplace, theWith)
                                 // to the injected script's prefix. For example,
                                 // "xdFormatting:formatString(my:d,...)" becomes
                                 // "zenteVexFormatting:formatString(my:d,...)".
-                                if (theMsxmlVersion == 3 && boundMatch.Groups[0].Value.IndexOf("date") != -1)
+                                if (theMsxmlVersion == Constants.eXMLDOCUMENT_MSXML3 && boundMatch.Groups[0].Value.IndexOf("date") != -1)
                                 {
                                     String theString2 = boundMatch.Groups[0].Value;
                                     theString2 = theString2.Replace("xdFormatting:", "zenteVexFormatting:");

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Xml;
 using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Services;
+using MelriTro.WF.Common;
 
 namespace MelriTro.WF.Services
 {
@@ -14,10 +15,10 @@ namespace MelriTro.WF.Services
         private void ProcessXslStructure(FormView theView, XmlDocument theManifest, Hashtable theViewToDependentFields, Hashtable theManifestFields)
         {
             string pXslRawContent = Utils.ReadFile(theView.Filename);
-            ProcessXslStructure(3, pXslRawContent, theView, theManifest, theViewToDependentFields, theManifestFields);
+            ProcessXslStructure(Constants.eXMLDOCUMENT_MSXML3, pXslRawContent, theView, theManifest, theViewToDependentFields, theManifestFields);
             // Both passes share the same raw content and tables, so the second pass sees whatever
             // the first one added.
-            ProcessXslStructure(6, pXslRawContent, theView, theManifest, theViewToDependentFields, theManifestFields);
+            ProcessXslStructure(Constants.eXMLDOCUMENT_MSXML6, pXslRawContent, theView, theManifest, theViewToDependentFields, theManifestFields);
         }
     }
 }

@@ -523,7 +523,7 @@ namespace MelriTro.WF.Services
                 {
                     string viewXslFile = viewXslFiles[vxf];
 
-                    File.Copy(viewXslFile, Utils.GetViewFilename(6, viewXslFile));
+                    File.Copy(viewXslFile, Utils.GetViewFilename(MelriTro.WF.Common.Constants.eXMLDOCUMENT_MSXML6, viewXslFile));
                 }
 
                 //-----------
