@@ -168,9 +168,8 @@ namespace MelriTro.Workflow.Services
         public bool IsProcessRunning(Guid ReferenceId, Guid itemid)
         {
             logger.LogDebug("Entering");
-            // Status 2 is compared as a raw number and is scoped to the current tenant and
-            // teamspace.
-            int iCount = this.processRepository.Get(x => x.SolutionId_LibraryId == ReferenceId && x.DataFileId == itemid && x.Status == 2 && x.TenantId == this.finxContext.TenantId && x.TeamspaceId == this.finxContext.TeamspaceId).Count();
+            // Only running processes count, scoped to the current tenant and teamspace.
+            int iCount = this.processRepository.Get(x => x.SolutionId_LibraryId == ReferenceId && x.DataFileId == itemid && x.Status == (int)WFProcessState.Running && x.TenantId == this.finxContext.TenantId && x.TeamspaceId == this.finxContext.TeamspaceId).Count();
             logger.LogDebug("Exiting");
             return iCount > 0;
         }
