@@ -89,7 +89,7 @@ namespace MelriTro.WF
             // Matches active users (State 0) case-insensitively on user ID, email, user name or
             // "First Last". Task.Run keeps the blocking wait from running the async call on the
             // request's synchronization context.
-            var result = Task.Run(async () => await userService.Get(TenantId, x => (x.State == 0 && (x.UserId.ToString().ToLower() == sValueLower || x.Email.ToLower() == sValueLower || x.UserName.ToLower() == sValueLower || (x.FirstName + " " + x.LastName).ToLower() == sValueLower)))).Result;
+            var result = Task.Run(async () => await userService.Get(TenantId, x => (x.State == UserStates.Active && (x.UserId.ToString().ToLower() == sValueLower || x.Email.ToLower() == sValueLower || x.UserName.ToLower() == sValueLower || (x.FirstName + " " + x.LastName).ToLower() == sValueLower)))).Result;
 
             if (result != null)
             {

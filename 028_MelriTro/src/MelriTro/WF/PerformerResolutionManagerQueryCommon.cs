@@ -236,7 +236,7 @@ namespace MelriTro.WF
 			string sValueLower = theLoginName.ToString().ToLower();
 			Task<ServiceResponse<List<object>>> response = Task.Run(async () =>
 			{
-				return await this.userService.Get(TenantId, (x => (x.State == 0) && (x.UserId.ToString().ToLower() == sValueLower || x.Email.ToLower() == sValueLower || x.UserName.ToLower() == sValueLower || (x.FirstName + " " + x.LastName).ToLower() == sValueLower)));
+				return await this.userService.Get(TenantId, (x => (x.State == UserStates.Active) && (x.UserId.ToString().ToLower() == sValueLower || x.Email.ToLower() == sValueLower || x.UserName.ToLower() == sValueLower || (x.FirstName + " " + x.LastName).ToLower() == sValueLower)));
 			});
 			var UserList = response.Result;
 

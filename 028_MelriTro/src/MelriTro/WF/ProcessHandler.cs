@@ -952,9 +952,9 @@ namespace MelriTro.WF
         public async Task<ServiceResponse<bool>> BulkReassignmentAsync(FinxContext bradadorContext, BulkReassingmentModel JsonData)
         {
             ServiceResponse<bool> serviceResponse = new ServiceResponse<bool>();
-            var bulkReassignmentPerformer = await userRepository.GetSingle(x => x.UserId == bradadorContext.LoggedInUserId && x.State != 2);
-            var assignToUser = await userRepository.GetSingle(x => x.UserId == JsonData.ToUser && x.State != 2);
-            var fromUser = await userRepository.GetSingle(x => x.UserId == JsonData.FromUser && x.State != 2);
+            var bulkReassignmentPerformer = await userRepository.GetSingle(x => x.UserId == bradadorContext.LoggedInUserId && x.State != (short)MelriTro.UG.UserState.Deleted);
+            var assignToUser = await userRepository.GetSingle(x => x.UserId == JsonData.ToUser && x.State != (short)MelriTro.UG.UserState.Deleted);
+            var fromUser = await userRepository.GetSingle(x => x.UserId == JsonData.FromUser && x.State != (short)MelriTro.UG.UserState.Deleted);
 
 
             for (int i = 0; i < JsonData.TaskAssignments.Count; i++)
