@@ -24,9 +24,9 @@ namespace MelriTro.DAL
         /// </summary>
         public IQueryable<ApplicationDefaultsForWorkflow> GetWorkflowConfigOptions(Expression<Func<ApplicationDefaults, bool>> condition)
         {
-            return from d in pp.ApplicationDefaults.Where(condition)
-                   from s in pp.FR_FileInfo_ScriptFiles.Where(s => s.ScriptId == d.SolutionId && s.IsLatest).DefaultIfEmpty()
-                   from l in pp.FrLibraries.Where(l => s != null && l.id == s.StoreId).DefaultIfEmpty()
+            return from d in context.ApplicationDefaults.Where(condition)
+                   from s in context.FR_FileInfo_ScriptFiles.Where(s => s.ScriptId == d.SolutionId && s.IsLatest).DefaultIfEmpty()
+                   from l in context.FrLibraries.Where(l => s != null && l.id == s.StoreId).DefaultIfEmpty()
                    select new ApplicationDefaultsForWorkflow
                    {
                        ApplicationDefaultsId = d.ApplicationDefaultsId,

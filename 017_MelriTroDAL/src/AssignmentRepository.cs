@@ -8,7 +8,7 @@ using MelriTro.DAL.Repositories;
 namespace MelriTro.DAL
 {
     /// <summary>
-    /// Repository over WF_Assignment rows; pp is the shared context used by every query and command
+    /// Repository over WF_Assignment rows; context is the shared context used by every query and command
     /// here.
     /// </summary>
     public  class AssignmentRepository : Repository<WF_Assignment>, IAssignmentRepository
@@ -55,7 +55,7 @@ namespace MelriTro.DAL
         {
             // Any tracked state other than Unchanged counts as modified, including Added, Deleted
             // and Detached.
-            if(pp.Entry(assignentity).State != System.Data.Entity.EntityState.Unchanged)
+            if(context.Entry(assignentity).State != System.Data.Entity.EntityState.Unchanged)
             {
                 return true;
             }
@@ -68,7 +68,7 @@ namespace MelriTro.DAL
         /// </summary>
         public string GetLeastBusyActorForSolution(Guid SolutionId, List<string> usernameList)
         {
-            var counts = pp.WFAssignment.Where(assign => assign.SolutionID == SolutionId && assign.Status == 1 && usernameList.Contains(assign.Actor))
+            var counts = context.WFAssignment.Where(assign => assign.SolutionID == SolutionId && assign.Status == 1 && usernameList.Contains(assign.Actor))
                 .GroupBy(assign => assign.Actor).Select(g => new { Actor = g.Key, Count = g.Count() }).ToList();
             return usernameList.OrderBy(u => counts.Where(c => string.Equals(c.Actor, u, StringComparison.OrdinalIgnoreCase)).Sum(c => c.Count)).FirstOrDefault();
         }
@@ -80,7 +80,7 @@ namespace MelriTro.DAL
         /// </summary>
         public bool hasLockedTasks(Guid? ProcessId,Guid? AssignmentId,int InternalTag)
         {
-            int count = pp.WFAssignment.Cast<WF_Assignment>().Where(assign => assign.ProcessId == ProcessId && assign.ID != AssignmentId && assign.InternalTag == InternalTag && assign.TaskReleaseDate >= DateTime.UtcNow).Count();
+            int count = context.WFAssignment.Cast<WF_Assignment>().Where(assign => assign.ProcessId == ProcessId && assign.ID != AssignmentId && assign.InternalTag == InternalTag && assign.TaskReleaseDate >= DateTime.UtcNow).Count();
             return count > 0;
         }
 
@@ -90,7 +90,7 @@ namespace MelriTro.DAL
         /// </summary>
         public string fetchLockingUser(Guid? ProcessId, int InternalTag)
         {
-            var assignments=pp.WFAssignment.Cast<WF_Assignment>().Where(assign => assign.ProcessId == ProcessId && assign.InternalTag == InternalTag && (assign.TaskReleaseDate < DateTime.UtcNow || assign.TaskReleaseDate == null));
+            var assignments=context.WFAssignment.Cast<WF_Assignment>().Where(assign => assign.ProcessId == ProcessId && assign.InternalTag == InternalTag && (assign.TaskReleaseDate < DateTime.UtcNow || assign.TaskReleaseDate == null));
             return assignments.FirstOrDefault().Actor;
         }
 
@@ -106,11 +106,11 @@ namespace MelriTro.DAL
                     // instead of a date.
                     if (TaskReleaseDate == DateTime.MinValue)
                     {
-                       result = await pp.Database.ExecuteSqlCommandAsync("exec WS_UpdateAssignmentLockedStatus @ProcessId, @AssignmentId,@internaltag,@TaskReleaseDate", new SqlParameter("@ProcessId", ProcessId), new SqlParameter("@AssignmentId", AssignmentId), new SqlParameter("@internaltag", InternalTag), new SqlParameter("@TaskReleaseDate", System.DBNull.Value));
+                       result = await context.Database.ExecuteSqlCommandAsync("exec WS_UpdateAssignmentLockedStatus @ProcessId, @AssignmentId,@internaltag,@TaskReleaseDate", new SqlParameter("@ProcessId", ProcessId), new SqlParameter("@AssignmentId", AssignmentId), new SqlParameter("@internaltag", InternalTag), new SqlParameter("@TaskReleaseDate", System.DBNull.Value));
                     }
                     else
                     {
-                        result = await pp.Database.ExecuteSqlCommandAsync("exec WS_UpdateAssignmentLockedStatus @ProcessId, @AssignmentId,@internaltag,@TaskReleaseDate", new SqlParameter("@ProcessId", ProcessId), new SqlParameter("@AssignmentId", AssignmentId), new SqlParameter("@internaltag", InternalTag), new SqlParameter("@TaskReleaseDate", TaskReleaseDate));
+                        result = await context.Database.ExecuteSqlCommandAsync("exec WS_UpdateAssignmentLockedStatus @ProcessId, @AssignmentId,@internaltag,@TaskReleaseDate", new SqlParameter("@ProcessId", ProcessId), new SqlParameter("@AssignmentId", AssignmentId), new SqlParameter("@internaltag", InternalTag), new SqlParameter("@TaskReleaseDate", TaskReleaseDate));
 
                     }
                     // Commit or roll back only when this call opened the transaction, so an outer

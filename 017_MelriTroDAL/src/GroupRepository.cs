@@ -14,7 +14,7 @@ namespace MelriTro.DAL
     {
 
         /// <summary>
-        /// The shared context comes from the base repository as pp, so queries here take part in
+        /// The shared context comes from the base repository as context, so queries here take part in
         /// the caller's unit of work.
         /// </summary>
         public GroupRepository(FinxDbContext finxDbContext) : base(finxDbContext)
@@ -29,7 +29,7 @@ namespace MelriTro.DAL
         {
             // Users are eager-loaded so callers can read group members after the query without
             // further lazy loads.
-            return await pp.Group.Include(u => u.Users).Where(condition).ToListAsync();
+            return await context.Group.Include(u => u.Users).Where(condition).ToListAsync();
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace MelriTro.DAL
         {
             // Loads both users and policies in one query; the condition is applied after the
             // includes.
-            return await pp.Group.Include(u => u.Users).Include(y => y.Policies).Where(condition).ToListAsync();
+            return await context.Group.Include(u => u.Users).Include(y => y.Policies).Where(condition).ToListAsync();
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace MelriTro.DAL
             // Arguments are positional in the order teamspace, tenant, group name. The parameter
             // name @TenantID differs in case from @TenantId in the text, which SQL Server resolves
             // case-insensitively under the usual collation.
-            data = await pp.Database.SqlQuery<UsersForPermission>("EXEC GetUserinGroupByNameAndTeamspace  @teamspaceId,@TenantId,@GroupName",
+            data = await context.Database.SqlQuery<UsersForPermission>("EXEC GetUserinGroupByNameAndTeamspace  @teamspaceId,@TenantId,@GroupName",
                 new SqlParameter("@teamspaceId", teamspaceId), new SqlParameter("@TenantID", TenantId), new SqlParameter("@GroupName", GroupName)).ToListAsync();
             return data;
         }

@@ -25,7 +25,7 @@ namespace MelriTro.DAL
         /// </summary>
         public IEnumerable<CRMLicenseIdProjection> GetAllCRMLicenseIdsWithProjection(Expression<Func<License, bool>> condition, Expression<Func<License, CRMLicenseIdProjection>> projection)
         {
-            return pp.Licenses.Where(condition).Select(projection).ToList();
+            return context.Licenses.Where(condition).Select(projection).ToList();
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace MelriTro.DAL
         /// </summary>
         public async Task<ICollection<License>> GetAllValidLicenseForUser(Expression<Func<License, bool>> condition)
         {
-            return await pp.Licenses.Include(path => path.User).Include(path => path.Product).Include(path => path.LicenseType)
+            return await context.Licenses.Include(path => path.User).Include(path => path.Product).Include(path => path.LicenseType)
                 .Where(condition).ToListAsync();
         }
 
@@ -42,7 +42,7 @@ namespace MelriTro.DAL
         {
             // A null argument makes its SqlParameter carry no value, which the procedure may
             // reject as missing, so callers should pass DBNull.Value where a value is absent.
-            List<CheckedoutLicense> result = await pp.Database.SqlQuery<CheckedoutLicense>(
+            List<CheckedoutLicense> result = await context.Database.SqlQuery<CheckedoutLicense>(
                 "exec CheckoutLicense  @username, @productfamily, @clientsignature, @clientip, @onpremise, @clientversion, @siteIdentifier", 
                 new SqlParameter("@username", username),
                 new SqlParameter("@productfamily", productFamily),
@@ -58,7 +58,7 @@ namespace MelriTro.DAL
         {
             // Returns the rows-affected count from ExecuteSqlCommandAsync, which may be -1 when
             // the procedure sets NOCOUNT ON.
-            int result = await pp.Database.ExecuteSqlCommandAsync(
+            int result = await context.Database.ExecuteSqlCommandAsync(
                 "exec UpdateLicenseVersion  @LicenseId, @Version",
                 new SqlParameter("@LicenseId", licenseId),
                 new SqlParameter("@Version", version));
@@ -69,7 +69,7 @@ namespace MelriTro.DAL
         {
             // licenseIds goes through as one string in @inputstring; splitting it into ids is left
             // to the CheckInLicense procedure.
-            int result = await pp.Database.ExecuteSqlCommandAsync(
+            int result = await context.Database.ExecuteSqlCommandAsync(
                 "exec CheckInLicense  @clientsignature, @inputstring, @productFamily",
                 new SqlParameter("@clientsignature", clientSignature),
                 new SqlParameter("@inputstring", licenseIds),
@@ -84,7 +84,7 @@ namespace MelriTro.DAL
         {
             // Returns a deferred query, so the condition and any further operators run only when
             // the caller enumerates it, while the context is still alive.
-            return pp.Licenses.Include(path => path.LicenseOwner).Include(path => path.User)
+            return context.Licenses.Include(path => path.LicenseOwner).Include(path => path.User)
                 .Where(condition);
         }
 
@@ -95,7 +95,7 @@ namespace MelriTro.DAL
         {
             // Reads the scalar function result; FirstOrDefault yields 0 when no row comes back,
             // which callers cannot tell apart from zero moves left.
-            var result = pp.Database.SqlQuery<int>(
+            var result = context.Database.SqlQuery<int>(
                     "select dbo.GetAvailableMovesPerLicense(@licenseId,@tenantId) as AvailableMoves",
 
                     new SqlParameter("@licenseId", licenseId),
@@ -113,7 +113,7 @@ namespace MelriTro.DAL
         {
             // The parameter is named @tenantId while the command text uses @TenantId; this works
             // because SQL Server parameter names are case-insensitive under the usual collations.
-            List<LicenseProductAndTypeEntity> result = await pp.Database.SqlQuery<LicenseProductAndTypeEntity>(
+            List<LicenseProductAndTypeEntity> result = await context.Database.SqlQuery<LicenseProductAndTypeEntity>(
                                 "exec GetLicensesProductAndType  @TenantId",
                                 new SqlParameter("@tenantId", TenantId)).ToListAsync();
             return result;
@@ -129,7 +129,7 @@ namespace MelriTro.DAL
         {
             // Parameters bind by name, so @isAdmin listed before @UserId still reaches the right
             // slot.
-            var allLicenses = await pp.Database.SqlQuery<LicenseProductAndTypeCountEntity>(
+            var allLicenses = await context.Database.SqlQuery<LicenseProductAndTypeCountEntity>(
                 "exec GetLicensesProductAndTypeAndCount  @TenantId, @UserId, @isAdmin",
                 new SqlParameter("@TenantId", TenantId),
                 new SqlParameter("@isAdmin", isAdmin),
@@ -188,7 +188,7 @@ namespace MelriTro.DAL
         /// </summary>
         public IQueryable<AvailableProductProjection> GetAvailableProductsForAssignment(Expression<Func<License, bool>> condition)
         {
-            return pp.Licenses.Where(condition)
+            return context.Licenses.Where(condition)
                               .Include(x => x.Product)
                               .Select(x => new AvailableProductProjection() { Name = x.Product.Name, ProductId = x.ProductId });
         }

@@ -23,7 +23,7 @@ namespace MelriTro.DAL
         /// </summary>
         public async Task<int> IfExists(Expression<Func<WF_Performer, bool>> condition)
         {
-            return await pp.WFPerformer.Where(condition).CountAsync();
+            return await context.WFPerformer.Where(condition).CountAsync();
         }
 
         /// <summary>
@@ -32,8 +32,8 @@ namespace MelriTro.DAL
         /// </summary>
         public int UpdatePerformers(Expression<Func<WF_Performer, bool>> condition, Guid procID)
         {
-            pp.WFPerformer.Where(condition).ToList().ForEach(x => x.ProcId = procID);
-            return pp.SaveChanges();
+            context.WFPerformer.Where(condition).ToList().ForEach(x => x.ProcId = procID);
+            return context.SaveChanges();
         }
 
 
@@ -43,7 +43,7 @@ namespace MelriTro.DAL
         /// </summary>
         public IEnumerable<WF_Performer> GetLocalPerformers(Func<WF_Performer, bool> condition)
         {
-            return pp.Set<WF_Performer>().Local.Where(condition).ToList();
+            return context.Set<WF_Performer>().Local.Where(condition).ToList();
         }
 
 
@@ -53,7 +53,7 @@ namespace MelriTro.DAL
         /// </summary>
         public void UpdatePerformerforBulk(System.Linq.Expressions.Expression<Func<WF_Performer, bool>> condition, Guid procID)
         {
-            pp.WFPerformer.Where(condition).ToList().ForEach(x => x.ProcId = procID);
+            context.WFPerformer.Where(condition).ToList().ForEach(x => x.ProcId = procID);
         }
 
 
@@ -63,14 +63,14 @@ namespace MelriTro.DAL
         /// </summary>
         public WFPerformerProjection GetTopPerformerForSwimlane(int internalTag, Guid procId, Guid procDefId)
         {
-            return (from wp in pp.WFPerformer join wa in pp.ActDef on wp.PerformerDefName equals wa.Performer where wa.InternalTag == internalTag && wp.ProcId == procId && wa.ProcDefID == procDefId select new WFPerformerProjection { Name = wp.Name, PerformerDefName = wp.PerformerDefName, Email = wp.Email, LookupKey = wp.LookupKey, ProcId = wp.ProcId, FullName = wp.FullName, ID = wp.ID, OriginalProcId = wp.OriginalProcId, UserId = wp.UserId }).FirstOrDefault();
+            return (from wp in context.WFPerformer join wa in context.ActDef on wp.PerformerDefName equals wa.Performer where wa.InternalTag == internalTag && wp.ProcId == procId && wa.ProcDefID == procDefId select new WFPerformerProjection { Name = wp.Name, PerformerDefName = wp.PerformerDefName, Email = wp.Email, LookupKey = wp.LookupKey, ProcId = wp.ProcId, FullName = wp.FullName, ID = wp.ID, OriginalProcId = wp.OriginalProcId, UserId = wp.UserId }).FirstOrDefault();
         }
 
         public string GetRecentActorOfActivity(Guid procId, Guid procDefId, string activityName)
         {
             string errMsg = "";
             // Returns null when the procedure yields no rows.
-            string activityActor = pp.Database.SqlQuery<string>("exec ws_GetRecentActorByActivityName  @ProcDefId, @ProcessId, @ActivityName,@Error_MSG", new SqlParameter("@ProcDefId", procDefId), new SqlParameter("@ProcessId", procId), new SqlParameter("@ActivityName", activityName), new SqlParameter("@Error_MSG", errMsg)).FirstOrDefault();
+            string activityActor = context.Database.SqlQuery<string>("exec ws_GetRecentActorByActivityName  @ProcDefId, @ProcessId, @ActivityName,@Error_MSG", new SqlParameter("@ProcDefId", procDefId), new SqlParameter("@ProcessId", procId), new SqlParameter("@ActivityName", activityName), new SqlParameter("@Error_MSG", errMsg)).FirstOrDefault();
             return activityActor;
         }
     }

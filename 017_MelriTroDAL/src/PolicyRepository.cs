@@ -22,7 +22,7 @@ namespace MelriTro.DAL
         {
             // Schedules, users and groups are eager-loaded so the returned list can be used after
             // the context's tracking scope.
-            return  pp.Policy.Include(path => path.PolicySchedules).Include(path => path.Users).Include(path => path.Groups).Where(condition).ToList();
+            return  context.Policy.Include(path => path.PolicySchedules).Include(path => path.Users).Include(path => path.Groups).Where(condition).ToList();
         }
 
          /// <summary>
@@ -33,7 +33,7 @@ namespace MelriTro.DAL
             // ToList takes a copy first, because removing items from the set while walking the
             // live collection would change it during the loop. The removals are only marked here
             // and take effect on the caller's SaveChanges.
-            policy.PolicySchedules.ToList().ForEach(x => pp.Set<PolicySchedule>().Remove(x));
+            policy.PolicySchedules.ToList().ForEach(x => context.Set<PolicySchedule>().Remove(x));
             return policy;
         }
 
@@ -45,7 +45,7 @@ namespace MelriTro.DAL
         {
             // The query is deferred and runs when the caller enumerates it, so the context must
             // still be alive at that point.
-            return pp.Policy.Include(path => path.Users).Include(path => path.Groups).Where(condition);
+            return context.Policy.Include(path => path.Users).Include(path => path.Groups).Where(condition);
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace MelriTro.DAL
         public IQueryable<Policy> GetPolicyOfAllSite(Expression<Func<Policy, bool>> condition)
         {
             // This is deferred like the method above, with only TeamSpace eager-loaded.
-            return pp.Policy.Include(path => path.TeamSpace).Where(condition);
+            return context.Policy.Include(path => path.TeamSpace).Where(condition);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace MelriTro.DAL
         /// </summary>
         public IQueryable<ExcelSolutionProjection> GetExcelSolutionQuery(Expression<Func<ExcelSolutionDetails, bool>> condition)
         {
-            var query = pp.ExcelQueryDetails.Where(condition).Select(tsk => new ExcelSolutionProjection
+            var query = context.ExcelQueryDetails.Where(condition).Select(tsk => new ExcelSolutionProjection
             {
                 SolutionId = tsk.SolutionId,
                 SolutionName = tsk.SolutionName,
@@ -71,7 +71,7 @@ namespace MelriTro.DAL
     public IQueryable<FormSolutionProjection> GetFormSolutionQuery(Expression<Func<ProcDefWithPermissionView, bool>> condition)
         {
 
-            var query = pp.ProcDefWithPermissionView.Where(condition).Select(tsk => new FormSolutionProjection
+            var query = context.ProcDefWithPermissionView.Where(condition).Select(tsk => new FormSolutionProjection
             {
                 CreationDate = tsk.CreationDate,
                 DefaultViewName = tsk.DefaultViewName,
@@ -95,10 +95,10 @@ namespace MelriTro.DAL
         /// </summary>
         public ProcDef GetProcessDefinationByName(Guid TenantId, string teamspaceName, string libraryName, string Name)
         {
-            return (from proc in pp.ProcDef.Where(x => x.TenantId == TenantId && x.Name == Name)
-                    join pkg in pp.FR_FileInfo_ComposerPkg.Where(x => x.IsLatest) on proc.SolutionId equals pkg.ExcelSolutionId.Value
-                    join lib in pp.FrLibraries.Where(x => x.Name == libraryName) on pkg.LibraryId equals lib.id
-                    join ts in pp.TeamSpace.Where(x => x.Name == teamspaceName) on pkg.TeamspaceID equals ts.TeamSpaceId
+            return (from proc in context.ProcDef.Where(x => x.TenantId == TenantId && x.Name == Name)
+                    join pkg in context.FR_FileInfo_ComposerPkg.Where(x => x.IsLatest) on proc.SolutionId equals pkg.ExcelSolutionId.Value
+                    join lib in context.FrLibraries.Where(x => x.Name == libraryName) on pkg.LibraryId equals lib.id
+                    join ts in context.TeamSpace.Where(x => x.Name == teamspaceName) on pkg.TeamspaceID equals ts.TeamSpaceId
                     orderby proc.Version descending
                     select proc).FirstOrDefault();
         }

@@ -20,9 +20,9 @@ namespace MelriTro.DAL
           
             //getting current Running process's activity route
        string route = string.Join(",",
-         pp.ASSIGNMENT_LifeCycle.Where(x => x.ProcessId == processLifeCycle.ProcessId).OrderByDescending(x => x.CompletedDate).Select(p => p.InternalTag.ToString()));
+         context.ASSIGNMENT_LifeCycle.Where(x => x.ProcessId == processLifeCycle.ProcessId).OrderByDescending(x => x.CompletedDate).Select(p => p.InternalTag.ToString()));
             // checking duplicate records 
-            var checkPLC = pp.ProcessLifeCycle.Where(x => x.DefId == processLifeCycle.DefId && x.Route == route).FirstOrDefault();
+            var checkPLC = context.ProcessLifeCycle.Where(x => x.DefId == processLifeCycle.DefId && x.Route == route).FirstOrDefault();
             // A row is keyed by definition id plus exact route, so each distinct route of a
             // definition gets one row.
             if (checkPLC == null)//insert if duplicate does not exists 
@@ -33,8 +33,8 @@ namespace MelriTro.DAL
                 // completion, joined by commas, e.g. "C,B,A".
                 processLifeCycle.Route = route;
 
-                pp.ProcessLifeCycle.Add(processLifeCycle);
-                pp.SaveChanges();
+                context.ProcessLifeCycle.Add(processLifeCycle);
+                context.SaveChanges();
             }
             else //update existing record
             {
@@ -59,8 +59,8 @@ namespace MelriTro.DAL
                 checkPLC.Variance = iVariance;
                 checkPLC.StandardDeviation = Math.Sqrt(iVariance);
                 // Marking the row as modified makes SaveChanges write every column of the row.
-                pp.Entry(checkPLC).State = EntityState.Modified;
-                pp.SaveChanges();
+                context.Entry(checkPLC).State = EntityState.Modified;
+                context.SaveChanges();
             }
         }
 
@@ -74,13 +74,13 @@ namespace MelriTro.DAL
         public async Task<ProcessLifeCycle> GetProcessLifeCycleView(Guid ProcessId, Guid SolutionId, Guid procdefid)
         {
             ProcessLifeCycle processLifeCycle = null;
-            DbSet<ProcessLifeCycle> processlifedata = pp.ProcessLifeCycle;
+            DbSet<ProcessLifeCycle> processlifedata = context.ProcessLifeCycle;
 
             var processLifecycleList = processlifedata.Where(x => x.SolutionId == SolutionId).ToList();
             if (processLifecycleList != null && processLifecycleList.Count > 0)
             {
                 //processlifecycle list from excacutedprocesses(runnnining)
-                var parent = pp.ASSIGNMENT_LifeCycle.Where(x => x.ProcessId == ProcessId)
+                var parent = context.ASSIGNMENT_LifeCycle.Where(x => x.ProcessId == ProcessId)
                         .OrderByDescending(x => x.CompletedDate).ToList();
 
                 //concatinate running process's  activity pattern
@@ -96,7 +96,7 @@ namespace MelriTro.DAL
                 {
                     // The process row is taken to exist here. A missing row would throw on the
                     // next line.
-                    var ProcesssIns = pp.WFProcess.Where(x => x.ID == ProcessId).Select(x => new { x.Name, x.CreationDate }).FirstOrDefault();//running process data
+                    var ProcesssIns = context.WFProcess.Where(x => x.ID == ProcessId).Select(x => new { x.Name, x.CreationDate }).FirstOrDefault();//running process data
                     //Assigning running Process names 
                     processLifeCycle.CompletionDate = ProcesssIns.CreationDate.AddSeconds(processLifeCycle.ProcessTime);
                     // These values are written onto a tracked entity, so a later SaveChanges on
@@ -106,7 +106,7 @@ namespace MelriTro.DAL
                     processLifeCycle.ProcessId = ProcessId;
                     processLifeCycle.SolutionId = SolutionId;
 
-                    DbSet<AssignmentViewLifeCycle> pLC = pp.AssignmentViewLifeCycle;
+                    DbSet<AssignmentViewLifeCycle> pLC = context.AssignmentViewLifeCycle;
                     var lifecyclevar = pLC.Where(x => x.ProcDefID == procdefid && x.ProcessId == ProcessId).OrderByDescending(x => x.CompletedDate).ToList();
                     processLifeCycle.Assignments = lifecyclevar;
 
@@ -124,7 +124,7 @@ namespace MelriTro.DAL
         {
             // Both ids are passed as SQL parameters to the stored procedure, not built into the
             // command text.
-            var result = await pp.Database.SqlQuery<AssignmentViewLifeCycle>("exec GetFutureAssignmentsforViewLifeCycle @ProcessId, @SolutionId",
+            var result = await context.Database.SqlQuery<AssignmentViewLifeCycle>("exec GetFutureAssignmentsforViewLifeCycle @ProcessId, @SolutionId",
                       new SqlParameter("@ProcessId", ProcessId),
                       new SqlParameter("@SolutionId", SolutionId)
                       ).ToListAsync();

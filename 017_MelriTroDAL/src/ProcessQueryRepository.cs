@@ -21,13 +21,13 @@ namespace MelriTro.DAL
         {
             // Runs a stored procedure with all arguments passed as SQL parameters. The query runs
             // at once and the rows are materialized before returning.
-            var processHistory = pp.Database.SqlQuery<ProcessHistoryProjection>("EXEC GetProcessHistoryByFileId @TenantId, @TeamspaceId, @StoreId, @FileId, @IncludeChild", new SqlParameter("@TenantId", TenantId), new SqlParameter("@TeamspaceId", TeamspaceId), new SqlParameter("@StoreId", storeId), new SqlParameter("@FileId", FileId), new SqlParameter("@IncludeChild", IncludeChild)).ToList();
+            var processHistory = context.Database.SqlQuery<ProcessHistoryProjection>("EXEC GetProcessHistoryByFileId @TenantId, @TeamspaceId, @StoreId, @FileId, @IncludeChild", new SqlParameter("@TenantId", TenantId), new SqlParameter("@TeamspaceId", TeamspaceId), new SqlParameter("@StoreId", storeId), new SqlParameter("@FileId", FileId), new SqlParameter("@IncludeChild", IncludeChild)).ToList();
             return processHistory;
         }
         public IQueryable<ProcessHistoryProjection> GetProcessHistoryByProcessId(Guid TenantId, Guid TeamspaceId, Guid Id)
         {
             // Filters by process id within the given tenant and teamspace.
-            var processHistory = pp.ProcessView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.Id == Id).Select(pv => new ProcessHistoryProjection
+            var processHistory = context.ProcessView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.Id == Id).Select(pv => new ProcessHistoryProjection
             {
                 Id = pv.Id,
                 DataFileId = pv.FileId,
@@ -50,7 +50,7 @@ namespace MelriTro.DAL
         {
             // processIds.Contains is translated to an IN list by Entity Framework; an empty list
             // yields no rows. The query is deferred and runs when the caller enumerates it.
-            var processHistory = pp.ProcessView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && processIds.Contains(x.ParentProcessId)).Select(pv => new ProcessHistoryProjection
+            var processHistory = context.ProcessView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && processIds.Contains(x.ParentProcessId)).Select(pv => new ProcessHistoryProjection
             {
                 Id = pv.Id,
                 Name = pv.Name,
@@ -70,7 +70,7 @@ namespace MelriTro.DAL
         {
             // Deferred query scoped by tenant and teamspace; an empty processIds list yields no
             // rows.
-            var assignmentHistory = pp.AssignmentView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && processIds.Contains(x.ProcessId)).Select(ag => new AssignmentHistoryProjection
+            var assignmentHistory = context.AssignmentView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && processIds.Contains(x.ProcessId)).Select(ag => new AssignmentHistoryProjection
             {
                 Id = ag.Id,
                 Assignee = ag.Assignee,
@@ -92,11 +92,11 @@ namespace MelriTro.DAL
         /// </summary>
         public IQueryable<WF_ProcessDetailsView> GetByAccess(Expression<Func<WF_ProcessDetailsView, bool>> condition)
         {
-            IQueryable<WF_ProcessDetailsView> query = pp.Set<WF_ProcessDetailsView>();
+            IQueryable<WF_ProcessDetailsView> query = context.Set<WF_ProcessDetailsView>();
 
             if (condition != null)
             {
-                query = pp.WF_ProcessDetailsView.Where(condition).AsQueryable();
+                query = context.WF_ProcessDetailsView.Where(condition).AsQueryable();
             }
 
             return query;
@@ -107,7 +107,7 @@ namespace MelriTro.DAL
         /// </summary>
         public bool GetChildProcessExistsByProcessId(Guid processId)
         {
-            WF_Process processHistory = pp.WFProcess.Where(x => x.ParentProcessId == processId).FirstOrDefault();
+            WF_Process processHistory = context.WFProcess.Where(x => x.ParentProcessId == processId).FirstOrDefault();
             if (processHistory != null)
             {
                 return true;
@@ -118,7 +118,7 @@ namespace MelriTro.DAL
         {
             // Restricts children to those started from one parent assignment, besides tenant,
             // teamspace and parent process.
-            var processHistory = pp.ProcessView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.ParentProcessId == processId && x.ParentAssignmentId == ParentAssignmentId).Select(pv => new ProcessHistoryProjection
+            var processHistory = context.ProcessView.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.ParentProcessId == processId && x.ParentAssignmentId == ParentAssignmentId).Select(pv => new ProcessHistoryProjection
             {
                 Id = pv.Id,
                 DataFileId = pv.FileId,
@@ -143,11 +143,11 @@ namespace MelriTro.DAL
         /// </summary>
         public IQueryable<AssignmentView> GetAllAssignments(Expression<Func<AssignmentView, bool>> condition)
         {
-            IQueryable<AssignmentView> query = pp.Set<AssignmentView>(); ;
+            IQueryable<AssignmentView> query = context.Set<AssignmentView>(); ;
 
             if (condition != null)
             {
-                query = pp.AssignmentView.Where(condition).AsQueryable();
+                query = context.AssignmentView.Where(condition).AsQueryable();
             }
 
             return query;
@@ -158,12 +158,12 @@ namespace MelriTro.DAL
             // The inner join keeps one entry per performer definition of the process's definition,
             // even with no performers assigned, because the performers come in through a group
             // join. A process id with no match or with no definitions yields an empty list.
-            IList<SwimlaneList> performers = pp.WFProcess.Where(x => x.ID == processId)
-                                               .Join(pp.PerformerDef,
+            IList<SwimlaneList> performers = context.WFProcess.Where(x => x.ID == processId)
+                                               .Join(context.PerformerDef,
                                                      proc => proc.DefId,
                                                      d => d.ProcDefID,
                                                      (proc, d) => new { proc, d })
-                                               .GroupJoin(pp.WFPerformer.Where(x => x.ProcId == processId),
+                                               .GroupJoin(context.WFPerformer.Where(x => x.ProcId == processId),
                                                      proc => proc.d.Name, perf => perf.PerformerDefName,
                                                      (process, performer) => new SwimlaneList()
                                                      {
@@ -193,14 +193,14 @@ namespace MelriTro.DAL
         /// </summary>
         public IQueryable<WF_ProcessDetailsView> GetProcessDetailsViewWithoutCustomColumn(Expression<Func<WF_ProcessDetailsView, bool>> condition, bool CheckDataItemPermission)
         {
-            IQueryable<WF_ProcessDetailsView> query = pp.Set<WF_ProcessDetailsView>();
+            IQueryable<WF_ProcessDetailsView> query = context.Set<WF_ProcessDetailsView>();
 
             if (condition != null)
             {
                 if (CheckDataItemPermission)
-                    query = pp.WF_ProcessDetailsView_DataItemPermission.Where(condition).AsQueryable();
+                    query = context.WF_ProcessDetailsView_DataItemPermission.Where(condition).AsQueryable();
                 else
-                    query = pp.WF_ProcessDetailsView_withoutPermission.Where(condition).AsQueryable();
+                    query = context.WF_ProcessDetailsView_withoutPermission.Where(condition).AsQueryable();
             }
 
             return query;
@@ -214,10 +214,10 @@ namespace MelriTro.DAL
         {
             // Status 2 is the in-progress state. The tenant filter uses the teamSpaces list, not
             // the TeamSpaceId parameter; an empty list yields no rows.
-            var result = from pv in pp.ProcessView.Where(x => x.TenantId == TenantId
+            var result = from pv in context.ProcessView.Where(x => x.TenantId == TenantId
                                                           && teamSpaces.Contains(x.TeamspaceId)
                                                           && x.Status == 2) //In Progress
-                         join perf in pp.WFPerformer
+                         join perf in context.WFPerformer
                          on pv.Id equals perf.ProcId
                          where perf.UserId == UserId
                          select new BulkReassignmentProcess
@@ -253,8 +253,8 @@ namespace MelriTro.DAL
         /// </summary>
         public string GetPerfomerForBulkReassignment(Guid taskAssignmentId)
         {
-            return (from assign in pp.WFAssignment.Where(x => x.ID == taskAssignmentId)
-                    join perf in pp.WFPerformer on assign.ProcessId equals perf.ProcId
+            return (from assign in context.WFAssignment.Where(x => x.ID == taskAssignmentId)
+                    join perf in context.WFPerformer on assign.ProcessId equals perf.ProcId
                     where perf.UserId == assign.ActorUserId
                     select perf.PerformerDefName).FirstOrDefault();
         }
@@ -264,7 +264,7 @@ namespace MelriTro.DAL
         /// </summary>
         public IQueryable<ProcessDetailProjection> GetSolutionProcessesForSite(Guid TenantId, Guid TeamSpaceId, Guid LibraryId, Guid SoluionId)
         {
-            return pp.WF_ProcessDetailsView_withoutPermission.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamSpaceId
+            return context.WF_ProcessDetailsView_withoutPermission.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamSpaceId
                 && x.LibraryId == LibraryId && x.SolutionId == SoluionId).Select(x => new ProcessDetailProjection
             {
                 ID = x.ID,

@@ -15,7 +15,7 @@ using MelriTro.DAL.Repositories;
 namespace MelriTro.DAL
 {
     /// <summary>
-    /// Repository for workflow processes; queries go through the shared context exposed as pp, and
+    /// Repository for workflow processes; queries go through the shared context exposed as context, and
     /// changes are saved through the base repository.
     /// </summary>
     public class ProcessRepository : Repository<WF_Process>, IProcessRepository
@@ -130,8 +130,8 @@ namespace MelriTro.DAL
             // a process due in 10 hours counts as DueSoon and one due in 30 hours as NotDueSoon. A
             // difference of exactly 24 hours counts in neither, and a process due now counts in
             // none of the three. Opentoday counts processes created within the last 24 hours.
-            var query = pp.WFProcess.Where(x => x.TenantId == tenantId && teamspaces.Contains(x.TeamspaceId) && (x.ProcessDataItemType == (int)ProcessDataItemType.Script || x.ProcessDataItemType == (int)ProcessDataItemType.Data) && (x.Status == (int)WFStatus.WaitOnAssignee || x.Status == (int)WFStatus.Faulted)).Join(
-                            pp.TeamSpace,
+            var query = context.WFProcess.Where(x => x.TenantId == tenantId && teamspaces.Contains(x.TeamspaceId) && (x.ProcessDataItemType == (int)ProcessDataItemType.Script || x.ProcessDataItemType == (int)ProcessDataItemType.Data) && (x.Status == (int)WFStatus.WaitOnAssignee || x.Status == (int)WFStatus.Faulted)).Join(
+                            context.TeamSpace,
                             processess => processess.TeamspaceId,
                             app => app.TeamSpaceId,
                             (processess, app) => new
@@ -167,7 +167,7 @@ namespace MelriTro.DAL
         /// </summary>
         public async Task<Guid> GetDataFileIdToArchive(Guid TenantId, Guid TeamspaceId, Guid SolutionId, DateTime ArchiveDataBeforeDate)
         {
-            var DataFileIdToArchive = await pp.WFProcess.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.SolutionId_LibraryId == SolutionId && x.CreationDate < ArchiveDataBeforeDate)
+            var DataFileIdToArchive = await context.WFProcess.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.SolutionId_LibraryId == SolutionId && x.CreationDate < ArchiveDataBeforeDate)
                 .Select(x => x.DataFileId).Take(1).FirstOrDefaultAsync();
             return DataFileIdToArchive;
         }
@@ -178,7 +178,7 @@ namespace MelriTro.DAL
         /// </summary>
         public List<WF_Process> GetAllProcessForDataFile(Guid TenantId, Guid TeamspaceId, Guid SolutionId, Guid DataFileId)
         {
-            var AllProcessForDataFile = pp.WFProcess.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && 
+            var AllProcessForDataFile = context.WFProcess.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && 
                 x.SolutionId_LibraryId == SolutionId && x.DataFileId == DataFileId).ToList();
 
             return AllProcessForDataFile;

@@ -29,7 +29,7 @@ namespace MelriTro.DAL
         /// </summary>
         public List<ServerConfigurationProjection> ServerConfiguration()
         {
-            var query = (from item in pp.ServerConfiguration
+            var query = (from item in context.ServerConfiguration
                 where item.Type == ServerConfigurationType.Plugin && item.Status == ServerConfigurationStatus.Active
                 select new ServerConfigurationProjection
                 {
@@ -42,7 +42,7 @@ namespace MelriTro.DAL
         /// </summary>
         public IQueryable<ServerConfigurationProjection> GetPluginsQuery(Expression<Func<ServerConfiguration, bool>> condition)
         {
-            var query = pp.ServerConfiguration.Where(condition).Select(config => new ServerConfigurationProjection
+            var query = context.ServerConfiguration.Where(condition).Select(config => new ServerConfigurationProjection
             {
                 Id = config.Id,
                 TenantId = config.TenantId,

@@ -27,7 +27,7 @@ namespace MelriTro.DAL
         {
             // The projection runs in SQL, so only these columns are selected; a field added to
             // TaskProjection stays at its default until it is mapped here as well.
-            return (from tsk in pp.TaskQueryDetails.Where(condition)
+            return (from tsk in context.TaskQueryDetails.Where(condition)
                     select new TaskProjection()
                     {
                         CreatedDate = tsk.CreatedDate,
@@ -78,9 +78,9 @@ namespace MelriTro.DAL
         {
             // Assignment status 1 and process status 2 are the only rows counted; the join to
             // TeamSpace supplies the name shown for each group.
-            return (from assign in pp.WFAssignment.Where(x => x.Status == 1)
-                    join process in pp.WFProcess.Where(x => x.Status == 2 && teamSpaces.Contains(x.TeamspaceId)) on assign.ProcessId equals process.ID
-                    join teamspace in pp.TeamSpace.Where(x => teamSpaces.Contains(x.TeamSpaceId)) on process.TeamspaceId equals teamspace.TeamSpaceId
+            return (from assign in context.WFAssignment.Where(x => x.Status == 1)
+                    join process in context.WFProcess.Where(x => x.Status == 2 && teamSpaces.Contains(x.TeamspaceId)) on assign.ProcessId equals process.ID
+                    join teamspace in context.TeamSpace.Where(x => teamSpaces.Contains(x.TeamSpaceId)) on process.TeamspaceId equals teamspace.TeamSpaceId
                     group new { assign, process, teamspace } by new { teamspace.TeamSpaceId, assign.Actor } into u
                     select new TasksForOperations
                     {
@@ -118,7 +118,7 @@ namespace MelriTro.DAL
                     // datetime cannot hold year 1 and would fail.
                     if (TaskReleaseDate == DateTime.MinValue)
                     {
-                        result = await pp.Database.ExecuteSqlCommandAsync("exec WS_UpdateAssignmentLockedStatus @ProcessId, @AssignmentId,@internaltag,@TaskReleaseDate",
+                        result = await context.Database.ExecuteSqlCommandAsync("exec WS_UpdateAssignmentLockedStatus @ProcessId, @AssignmentId,@internaltag,@TaskReleaseDate",
                                                                            new SqlParameter("@ProcessId", ProcessId),
                                                                            new SqlParameter("@AssignmentId", AssignmentId),
                                                                            new SqlParameter("@internaltag", InternalTag),
@@ -126,7 +126,7 @@ namespace MelriTro.DAL
                     }
                     else
                     {
-                        result = await pp.Database.ExecuteSqlCommandAsync("exec WS_UpdateAssignmentLockedStatus @ProcessId, @AssignmentId,@internaltag,@TaskReleaseDate",
+                        result = await context.Database.ExecuteSqlCommandAsync("exec WS_UpdateAssignmentLockedStatus @ProcessId, @AssignmentId,@internaltag,@TaskReleaseDate",
                                                                            new SqlParameter("@ProcessId", ProcessId),
                                                                            new SqlParameter("@AssignmentId", AssignmentId),
                                                                            new SqlParameter("@internaltag", InternalTag),

@@ -28,7 +28,7 @@ namespace MelriTro.DAL
         {
             // SingleOrDefaultAsync returns null when nothing matches and throws when the condition
             // matches more than one configuration, so the condition must pick out a single row.
-            return await pp.TenantLicConfigurations.Include(x=>x.Tenant).Where(condition).SingleOrDefaultAsync();
+            return await context.TenantLicConfigurations.Include(x=>x.Tenant).Where(condition).SingleOrDefaultAsync();
         }
     }
 }

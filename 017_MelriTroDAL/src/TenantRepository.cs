@@ -51,13 +51,13 @@ namespace MelriTro.DAL
                 {
                     // Master mail templates are created before the tenant, inside the same
                     // transaction. The row count is not checked.
-                    int DefaultMasterMailTemplateResult = await pp.Database.ExecuteSqlCommandAsync(
+                    int DefaultMasterMailTemplateResult = await context.Database.ExecuteSqlCommandAsync(
                                           @"exec CreateDefaultMasterMailTemplates @MasterEmailTemplateConfig",
                                           param);
 
                     // Every parameter name here must match a placeholder in the command text.
                     // @serverDateTime takes the app server's UTC time, not the database clock.
-                    int result = await pp.Database.ExecuteSqlCommandAsync(
+                    int result = await context.Database.ExecuteSqlCommandAsync(
                             @"exec CreateTenant @AppPoolUserUserName,@SystemAdminFirstName,@SystemAdminLastName,
                             @SystemAdminUserName,@SystemAdminEmail,@SystemAdminDisplayName,@Dept_HumanResource,
                             @Dept_Administration,@Dept_FinanceAndLegal,@Dept_BusinessAnalyst,@Title_MarketingManager,@Title_Projectmanager,

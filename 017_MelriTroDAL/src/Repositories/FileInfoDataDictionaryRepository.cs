@@ -35,10 +35,10 @@ namespace MelriTro.DAL.Repositories
         public DataDictionaryProjectionEnt GetDataDictionaryByName(Guid tenantId, Guid teamspaceId, Guid UserId, string FileName, long Mask, ref int Acesss)
         {
             DataDictionaryProjectionEnt dataDictionaryEnt = null;
-            DbCommand dbCmd = pp.Database.Connection.CreateCommand();
+            DbCommand dbCmd = context.Database.Connection.CreateCommand();
             bool TranAct = IsTransactionRunning() == false ? true : false;
             if (!TranAct)
-                dbCmd.Transaction = pp.Database.CurrentTransaction.UnderlyingTransaction;
+                dbCmd.Transaction = context.Database.CurrentTransaction.UnderlyingTransaction;
             dbCmd.CommandText = "[GetDataDictionaryByName]";
             dbCmd.CommandType = System.Data.CommandType.StoredProcedure;
 
@@ -81,11 +81,11 @@ namespace MelriTro.DAL.Repositories
             DbDataReader reader = null;
             try
             {
-                if (TranAct && pp.Database.Connection.State != System.Data.ConnectionState.Open)
-                    pp.Database.Connection.Open();
+                if (TranAct && context.Database.Connection.State != System.Data.ConnectionState.Open)
+                    context.Database.Connection.Open();
                 reader = dbCmd.ExecuteReader();
 
-                List<DataDictionaryUserAccessEnt> userAccessEnt = ((IObjectContextAdapter)pp).ObjectContext.Translate<DataDictionaryUserAccessEnt>(reader).ToList();
+                List<DataDictionaryUserAccessEnt> userAccessEnt = ((IObjectContextAdapter)context).ObjectContext.Translate<DataDictionaryUserAccessEnt>(reader).ToList();
                 
                 reader.NextResult();
 
@@ -98,11 +98,11 @@ namespace MelriTro.DAL.Repositories
                     Acesss = 1;
                 }
                 
-                List<DataDictionaryWithFileEnt> dictionaryFiles = ((IObjectContextAdapter)pp).ObjectContext.Translate<DataDictionaryWithFileEnt>(reader).ToList();
+                List<DataDictionaryWithFileEnt> dictionaryFiles = ((IObjectContextAdapter)context).ObjectContext.Translate<DataDictionaryWithFileEnt>(reader).ToList();
                 reader.NextResult();
                 reader.Close();
-                if (TranAct && pp.Database.Connection.State != System.Data.ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (TranAct && context.Database.Connection.State != System.Data.ConnectionState.Closed)
+                    context.Database.Connection.Close();
 
                 if (dictionaryFiles != null)
                 {
@@ -121,8 +121,8 @@ namespace MelriTro.DAL.Repositories
                 if (reader != null)
                     reader.Dispose();
                 dbCmd.Dispose();
-                if (TranAct && pp.Database.Connection.State != System.Data.ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (TranAct && context.Database.Connection.State != System.Data.ConnectionState.Closed)
+                    context.Database.Connection.Close();
             }
         }
 
@@ -135,15 +135,15 @@ namespace MelriTro.DAL.Repositories
         /// <returns>File info</returns>
         public IQueryable<FR_FileInfo_DataDictionary> GetByAccess(Expression<Func<FR_FileInfo_DataDictionary, bool>> condition, Guid UserId, long Mask)
         {
-            IQueryable<FR_FileInfo_DataDictionary> files = pp.Set<FR_FileInfo_DataDictionary>();
+            IQueryable<FR_FileInfo_DataDictionary> files = context.Set<FR_FileInfo_DataDictionary>();
             if (condition != null)
             {
                 files = files.Where(condition);
             }
             files = files
                   .Where(x =>
-                      x.CreatedBy == UserId || (from UPMD in pp.UserPermissionMaskDetails
-                                                join FrLib in pp.FrLibraries on UPMD.SSID equals FrLib.SSID
+                      x.CreatedBy == UserId || (from UPMD in context.UserPermissionMaskDetails
+                                                join FrLib in context.FrLibraries on UPMD.SSID equals FrLib.SSID
                                                 where UPMD.UserId == UserId && UPMD.Mask == Mask
                                                 select FrLib).FirstOrDefault() != null);
             return files;

@@ -26,7 +26,7 @@ namespace MelriTro.DAL.Repositories
             Database.SetInitializer<DbContext>(null);
             // The model is built against the existing context's connection so that the provider
             // metadata matches.
-            DbCompiledModel compiledModel = dbModelBuilder.Build(pp.Database.Connection).Compile();
+            DbCompiledModel compiledModel = dbModelBuilder.Build(context.Database.Connection).Compile();
             string val = string.Format("name=FinxDB");
             DbContext meaningContext = new DbContext(val, compiledModel);
             return meaningContext;
@@ -34,14 +34,14 @@ namespace MelriTro.DAL.Repositories
 
         public void RunSql(string Sql)
         {
-            pp.Database.ExecuteSqlCommand(Sql);
+            context.Database.ExecuteSqlCommand(Sql);
         }
         public bool DeleteCascading(FR_FileInfo_DataFiles entity)
         {
             // The blob is removed together with its info row and nothing is saved here; the caller
             // has to save the context.
-            pp.FR_FileBlob_DataFiles.Remove(entity.FR_FileBlob_DataFiles);
-            pp.FR_FileInfo_DataFiles.Remove(entity);
+            context.FR_FileBlob_DataFiles.Remove(entity.FR_FileBlob_DataFiles);
+            context.FR_FileInfo_DataFiles.Remove(entity);
             return true;
         }
 
@@ -51,7 +51,7 @@ namespace MelriTro.DAL.Repositories
 
             // SingleOrDefault throws when the condition matches more than one row, and it returns
             // null when nothing matches.
-            lockdata = pp.FR_FileInfo_DataFiles
+            lockdata = context.FR_FileInfo_DataFiles
                 .Where(condition)
                     .SingleOrDefault();
             return lockdata;
@@ -62,12 +62,12 @@ namespace MelriTro.DAL.Repositories
             DataFileProjectionEnt returnresult = null;
 
 
-            var cmd = pp.Database.Connection.CreateCommand();
+            var cmd = context.Database.Connection.CreateCommand();
             // Inside an EF transaction the command has to enlist in it and the connection must
             // stay open; outside one, this method opens the connection and closes it again.
             var closeConnection = !IsTransactionRunning();
 
-            if (!closeConnection) cmd.Transaction = pp.Database.CurrentTransaction.UnderlyingTransaction;
+            if (!closeConnection) cmd.Transaction = context.Database.CurrentTransaction.UnderlyingTransaction;
 
             cmd.CommandText = "[GetDataFileById]";
             cmd.CommandType = CommandType.StoredProcedure;
@@ -102,21 +102,21 @@ namespace MelriTro.DAL.Repositories
 
             try
             {
-                if (closeConnection && pp.Database.Connection.State != ConnectionState.Open) pp.Database.Connection.Open();
+                if (closeConnection && context.Database.Connection.State != ConnectionState.Open) context.Database.Connection.Open();
                 var result = cmd.ExecuteReader();
-                var spResults = ((IObjectContextAdapter)pp)
+                var spResults = ((IObjectContextAdapter)context)
                  .ObjectContext
                  .Translate<DataFileWithFileEnt>(result).ToList();
                 // The procedure returns data files first and then supporting documents, and each
                 // Translate call reads exactly one result set, so their order has to match the
                 // procedure's.
                 result.NextResult();
-                var spResults2 = ((IObjectContextAdapter)pp)
+                var spResults2 = ((IObjectContextAdapter)context)
                 .ObjectContext
                 .Translate<SupportingDocumentEnt>(result).ToList();
                 result.NextResult();
                 result.Close();
-                if (closeConnection && pp.Database.Connection.State != ConnectionState.Closed) pp.Database.Connection.Close();
+                if (closeConnection && context.Database.Connection.State != ConnectionState.Closed) context.Database.Connection.Close();
 
                 // ToList never returns null, so a projection is returned even when both lists are
                 // empty.
@@ -138,22 +138,22 @@ namespace MelriTro.DAL.Repositories
             {
                 // This runs after the close in the try block as well; the state check keeps the
                 // second close from doing anything.
-                if (closeConnection && pp.Database.Connection.State != ConnectionState.Closed) pp.Database.Connection.Close();
+                if (closeConnection && context.Database.Connection.State != ConnectionState.Closed) context.Database.Connection.Close();
             }
         }
 
         public IQueryable<FR_FileInfo_DataFiles> GetByAccess(Expression<Func<FR_FileInfo_DataFiles, bool>> condition, Guid UserId, long Mask, Guid StoreId)
         {
-            IQueryable<FR_FileInfo_DataFiles> queryable = pp.Set<FR_FileInfo_DataFiles>();
+            IQueryable<FR_FileInfo_DataFiles> queryable = context.Set<FR_FileInfo_DataFiles>();
             // When condition is null, only the access check below is applied.
             if (condition != null)
             {
                 queryable = queryable.Where(condition);
             }
             queryable = (from FR1 in queryable
-                         where 1 == (from FRLib in pp.FrLibraries
+                         where 1 == (from FRLib in context.FrLibraries
                                      where FRLib.id == StoreId
-                                     join FR_perms in pp.UserPermissionMaskDetails.Where(FR_Perm => FR_Perm.UserId == UserId && FR_Perm.Mask == Mask) on FRLib.SSID equals FR_perms.SSID
+                                     join FR_perms in context.UserPermissionMaskDetails.Where(FR_Perm => FR_Perm.UserId == UserId && FR_Perm.Mask == Mask) on FRLib.SSID equals FR_perms.SSID
                                      select 1).FirstOrDefault()
                          select FR1).AsQueryable();
             return queryable;
@@ -161,16 +161,16 @@ namespace MelriTro.DAL.Repositories
 
         public IQueryable<FR_FileInfo_DataItemDetailsView> GetByAccess(Expression<Func<FR_FileInfo_DataItemDetailsView, bool>> condition)
         {
-            IQueryable<FR_FileInfo_DataItemDetailsView> queryable = pp.Set<FR_FileInfo_DataItemDetailsView>();
+            IQueryable<FR_FileInfo_DataItemDetailsView> queryable = context.Set<FR_FileInfo_DataItemDetailsView>();
             if (condition != null)
             {
-                queryable = pp.FR_FileInfo_DataItemDetailsViews.Where(condition).AsQueryable();
+                queryable = context.FR_FileInfo_DataItemDetailsViews.Where(condition).AsQueryable();
             }
             return queryable;
         }
         public async Task<object> GetSolutionSupportingDocument(Guid SupportingDocumentId)
         {
-            var supportingFileInfo = (await pp.FR_FileInfo_SupportingDocuments.Where(x => x.SupportingDocumentID == SupportingDocumentId).ToListAsync()).Select(b => new SupportingDocumentWithFileEnt
+            var supportingFileInfo = (await context.FR_FileInfo_SupportingDocuments.Where(x => x.SupportingDocumentID == SupportingDocumentId).ToListAsync()).Select(b => new SupportingDocumentWithFileEnt
             {
                 FileContent = b.FR_FileBlob_SupportingDocuments.FileContent,
                 CreatedByDisplayName = b.CreatedByUser.DisplayName,
@@ -195,7 +195,7 @@ namespace MelriTro.DAL.Repositories
             Guid? tenantId, Guid? teamspaceId)
         {
             // Only documents linked to the given data item are returned.
-            var supportingFileInfo = pp.FR_FileInfo_SupportingDocuments.Where(x => supportingFiles.Contains(x.FileName) && x.FR_FileInfo_DataFiles.Any(z => z.DataFileID == dataItemId)
+            var supportingFileInfo = context.FR_FileInfo_SupportingDocuments.Where(x => supportingFiles.Contains(x.FileName) && x.FR_FileInfo_DataFiles.Any(z => z.DataFileID == dataItemId)
             && x.TenantId == tenantId && x.TeamspaceId == teamspaceId && x.IsLatest == true && x.State == (int)DataItemStateEnt.New).Select(b => new SupportingDocumentWithFileEnt
             {
                 FileContent = b.FR_FileBlob_SupportingDocuments.FileContent,
@@ -210,7 +210,7 @@ namespace MelriTro.DAL.Repositories
 
             // Only the latest version in the New state counts, and the document must be linked
             // to the given data file.
-            var supportingFileInfo = pp.FR_FileInfo_SupportingDocuments.Where(x => x.FileName == SupportingDocumentname && x.FR_FileInfo_DataFiles.Any(z => z.DataFileID == fileId) && x.IsLatest == true && x.State == (int)DataItemStateEnt.New).Select(b => new SupportingDocumentWithFileEnt
+            var supportingFileInfo = context.FR_FileInfo_SupportingDocuments.Where(x => x.FileName == SupportingDocumentname && x.FR_FileInfo_DataFiles.Any(z => z.DataFileID == fileId) && x.IsLatest == true && x.State == (int)DataItemStateEnt.New).Select(b => new SupportingDocumentWithFileEnt
             {
                 FileContent = b.FR_FileBlob_SupportingDocuments.FileContent
 
@@ -219,7 +219,7 @@ namespace MelriTro.DAL.Repositories
         }
         public async Task<object> GetSolutionSupportingDocumentByFileId(List<Guid> fileId)
         {
-            var supportingFileInfo = pp.FR_FileInfo_SupportingDocuments.Where(x => fileId.Contains(x.SupportingDocumentID))
+            var supportingFileInfo = context.FR_FileInfo_SupportingDocuments.Where(x => fileId.Contains(x.SupportingDocumentID))
             .Select(b => new SupportingDocumentWithFileEnt
             {
                 FileName = b.FileName,
@@ -244,7 +244,7 @@ namespace MelriTro.DAL.Repositories
             };
             // The output parameter names end in spaces, yet the SQL text uses @CannotbeDeleted and
             // @Logs. The result is read from the output parameter, not from the return value.
-            var result = await pp.Database.ExecuteSqlCommandAsync("exec CheckIfObjectCanBeDeleted  @ObjectId, @ObjectType,@CannotbeDeleted OUT,@Logs OUT", new SqlParameter("@ObjectId", ids), new SqlParameter("@ObjectType", ItemLevel), allowdelete, SqlLogs);
+            var result = await context.Database.ExecuteSqlCommandAsync("exec CheckIfObjectCanBeDeleted  @ObjectId, @ObjectType,@CannotbeDeleted OUT,@Logs OUT", new SqlParameter("@ObjectId", ids), new SqlParameter("@ObjectType", ItemLevel), allowdelete, SqlLogs);
             // Convert.ToBoolean treats any non-zero value as true. If the output parameter comes
             // back as DBNull, this line throws.
             bool AllowdeleteFlag = Convert.ToBoolean(allowdelete.Value);
@@ -252,7 +252,7 @@ namespace MelriTro.DAL.Repositories
         }
         public async Task<bool> MarkForDeletion(List<Guid> DataFileIds)
         {
-            List<FR_FileInfo_DataFiles> DataFiles = await pp.FR_FileInfo_DataFiles.Where(f => DataFileIds.Contains(f.DataFileID)).ToListAsync();
+            List<FR_FileInfo_DataFiles> DataFiles = await context.FR_FileInfo_DataFiles.Where(f => DataFileIds.Contains(f.DataFileID)).ToListAsync();
             // This only changes the tracked entities; nothing is written until the context is
             // saved. Ids that have no row are skipped.
             DataFiles.ForEach(a => a.State = (int)DataItemStateEnt.ToBeDeleted);

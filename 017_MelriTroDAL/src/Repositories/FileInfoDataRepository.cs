@@ -18,9 +18,9 @@ namespace MelriTro.DAL.Repositories
         {
             // Every row that shares a ScriptId with a matched row is deleted, not only the matched
             // rows.
-            var scriptId = await pp.FR_FileInfo_ReferenceData.Where(condition).Select(x => x.ScriptId).ToListAsync();
+            var scriptId = await context.FR_FileInfo_ReferenceData.Where(condition).Select(x => x.ScriptId).ToListAsync();
             // The removal is only staged here; it takes effect when the context is saved.
-            pp.FR_FileInfo_ReferenceData.RemoveRange(pp.FR_FileInfo_ReferenceData.Where(x => scriptId.Contains(x.ScriptId)));
+            context.FR_FileInfo_ReferenceData.RemoveRange(context.FR_FileInfo_ReferenceData.Where(x => scriptId.Contains(x.ScriptId)));
 
             return true;
         }
@@ -29,13 +29,13 @@ namespace MelriTro.DAL.Repositories
         {
             if (schemaFileBlob.FileID == System.Guid.Empty)
                 schemaFileBlob.FileID = System.Guid.NewGuid();
-            pp.FR_FileBlob_DataTemplates.Add(schemaFileBlob);
+            context.FR_FileBlob_DataTemplates.Add(schemaFileBlob);
             return schemaFileBlob.FileID;
         }
 
         public FR_FileInfo_DataTemplates GetLatestDataTemplatesFileInfoBySchemaGUID(System.Guid? teamspaceId, string fileName, out short version, out System.Guid dataTemplateId)
         {
-            var latest = pp.FR_FileInfo_DataTemplates.Where(x => x.TeamspaceId == teamspaceId && x.FileName == fileName && x.IsLatest)
+            var latest = context.FR_FileInfo_DataTemplates.Where(x => x.TeamspaceId == teamspaceId && x.FileName == fileName && x.IsLatest)
                 .OrderByDescending(x => x.Version).FirstOrDefault();
             version = (short)(latest == null ? 1 : latest.Version + 1);
             dataTemplateId = latest == null ? System.Guid.NewGuid() : latest.DataTemplateID;
@@ -44,7 +44,7 @@ namespace MelriTro.DAL.Repositories
 
         public FR_FileInfo_DataTemplates Add(FR_FileInfo_DataTemplates entity)
         {
-            return pp.FR_FileInfo_DataTemplates.Add(entity);
+            return context.FR_FileInfo_DataTemplates.Add(entity);
         }
     }
 }

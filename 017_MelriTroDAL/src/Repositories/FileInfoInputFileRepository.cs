@@ -9,7 +9,7 @@ using MelriTro.DAL.Entities;
 namespace MelriTro.DAL.Repositories
 {
     /// <summary>
-    /// Repository for input file records; "pp" is the context from the base Repository and is used
+    /// Repository for input file records; "context" is the context from the base Repository and is used
     /// for every query and removal here.
     /// </summary>
     public class FileInfoInputFileRepository : Repository<FR_FileInfo_InputFiles>, IFileInfoInputFileRepository
@@ -24,22 +24,22 @@ namespace MelriTro.DAL.Repositories
         /// </summary>
         public bool DeleteCascading(FR_FileInfo_InputFiles entity)
         {
-            pp.FR_FileBlob_InputFiles.Remove(entity.FR_FileBlob_InputFiles);
-            pp.FR_FileInfo_InputFiles.Remove(entity);
+            context.FR_FileBlob_InputFiles.Remove(entity.FR_FileBlob_InputFiles);
+            context.FR_FileInfo_InputFiles.Remove(entity);
             return true;
         }
 
         public InputFileProjectionEnt GetInputFileById(Guid tenantId, Guid teamspaceId, Guid StoreId, Guid InputFileId, Guid UserId, long Mask,ref int Acesss)
         {
             InputFileProjectionEnt inputFileEnt = null;
-            var sqlConnection = pp.Database.Connection;
+            var sqlConnection = context.Database.Connection;
             var bulkCommand = sqlConnection.CreateCommand();
             // When a transaction is already running, the command joins that transaction and the
             // connection is left as found. Otherwise this method opens and closes the connection
             // itself.
             bool ownsConnection = !IsTransactionRunning();
             if (!ownsConnection)
-                bulkCommand.Transaction = pp.Database.CurrentTransaction.UnderlyingTransaction;
+                bulkCommand.Transaction = context.Database.CurrentTransaction.UnderlyingTransaction;
 
             bulkCommand.CommandText = "[GetInputFileById]";
             bulkCommand.CommandType = CommandType.StoredProcedure;
@@ -85,7 +85,7 @@ namespace MelriTro.DAL.Repositories
                 if (ownsConnection && sqlConnection.State != ConnectionState.Open)
                     sqlConnection.Open();
                 var r = bulkCommand.ExecuteReader();
-                List<DataTemplateUserAccessEnt> ab = ((System.Data.Entity.Infrastructure.IObjectContextAdapter)this.pp).ObjectContext.Translate<DataTemplateUserAccessEnt>(r).ToList();
+                List<DataTemplateUserAccessEnt> ab = ((System.Data.Entity.Infrastructure.IObjectContextAdapter)this.context).ObjectContext.Translate<DataTemplateUserAccessEnt>(r).ToList();
                 // The procedure returns the access rows first and the file rows second, so the
                 // reads must stay in this order.
                 r.NextResult();
@@ -98,7 +98,7 @@ namespace MelriTro.DAL.Repositories
                 }
                 // Acesss is set to 1 as soon as access is found, even if no file row follows.
                 Acesss = 1;
-                List<InputFileWithFileEnt> inputFileWithFileEnts = ((System.Data.Entity.Infrastructure.IObjectContextAdapter)this.pp).ObjectContext.Translate<InputFileWithFileEnt>(r).ToList();
+                List<InputFileWithFileEnt> inputFileWithFileEnts = ((System.Data.Entity.Infrastructure.IObjectContextAdapter)this.context).ObjectContext.Translate<InputFileWithFileEnt>(r).ToList();
                 r.NextResult();
 
                 r.Close();
@@ -133,16 +133,16 @@ namespace MelriTro.DAL.Repositories
 
         public IQueryable<FR_FileInfo_InputFiles> GetByAccess(Expression<Func<FR_FileInfo_InputFiles, bool>> condition, Guid UserId, long Mask, Guid StoreId)
         {
-            IQueryable<FR_FileInfo_InputFiles> query = pp.Set<FR_FileInfo_InputFiles>();
+            IQueryable<FR_FileInfo_InputFiles> query = context.Set<FR_FileInfo_InputFiles>();
             // With a null condition the whole set comes back and no access filter is applied.
             if (condition != null)
             {
                 // A file passes if the user created it, or if the store has at least one
                 // permission-mask row for this user with exactly this Mask on the same SSID.
-                query = pp.FR_FileInfo_InputFiles.Where(condition)
+                query = context.FR_FileInfo_InputFiles.Where(condition)
                     .Where(x => x.CreatedBy == UserId
-                        || 1 == pp.FrLibraries.Where(m => m.id == StoreId)
-                            .Join(pp.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),
+                        || 1 == context.FrLibraries.Where(m => m.id == StoreId)
+                            .Join(context.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),
                                 library => library.SSID,
                                 detail => detail.SSID,
                                 (library, detail) => 1)

@@ -31,37 +31,37 @@ namespace MelriTro.DAL.Repositories
         public bool DeleteCascading(FR_FileInfo_ScriptFiles entity)
         {
             //remove blob file first
-            pp.FR_FileBlob_ScriptFiles.RemoveRange(entity.ScriptFiles.Select(x => x.FR_FileBlob_ScriptFiles));
-            pp.FR_MetaInfo_ScriptFiles.RemoveRange(entity.ScriptFiles);
+            context.FR_FileBlob_ScriptFiles.RemoveRange(entity.ScriptFiles.Select(x => x.FR_FileBlob_ScriptFiles));
+            context.FR_MetaInfo_ScriptFiles.RemoveRange(entity.ScriptFiles);
 
             // now remove FR_FileInfo_ScriptFiles
-            pp.FR_FileInfo_ScriptFiles.Remove(entity);
+            context.FR_FileInfo_ScriptFiles.Remove(entity);
             return true;
         }
 
         public async Task<bool> DeleteAsync(short version, Expression<Func<FR_FileInfo_ScriptFiles, bool>> condition)
         {
-            var fileIds = await pp.FR_FileInfo_ScriptFiles.Where(condition).Select(x => x.ScriptId).ToListAsync();
+            var fileIds = await context.FR_FileInfo_ScriptFiles.Where(condition).Select(x => x.ScriptId).ToListAsync();
             //remove metainfo and meta data columns
             if (version != -1)//soft version delete
             {
-                pp.FR_MetaInfo_ScriptFiles.RemoveRange(pp.FR_MetaInfo_ScriptFiles.Where(x => fileIds.Contains(x.ScriptId) && x.Version == version));
-                pp.DataStoreSchemaColumns.RemoveRange(pp.DataStoreSchemaColumns.Where(x => fileIds.Contains(x.ScriptId) && x.Version == version));
+                context.FR_MetaInfo_ScriptFiles.RemoveRange(context.FR_MetaInfo_ScriptFiles.Where(x => fileIds.Contains(x.ScriptId) && x.Version == version));
+                context.DataStoreSchemaColumns.RemoveRange(context.DataStoreSchemaColumns.Where(x => fileIds.Contains(x.ScriptId) && x.Version == version));
             }
             else
             {
-                pp.FR_MetaInfo_ScriptFiles.RemoveRange(pp.FR_MetaInfo_ScriptFiles.Where(x => fileIds.Contains(x.ScriptId)));
-                pp.DataStoreSchemaColumns.RemoveRange(pp.DataStoreSchemaColumns.Where(x => fileIds.Contains(x.ScriptId)));
+                context.FR_MetaInfo_ScriptFiles.RemoveRange(context.FR_MetaInfo_ScriptFiles.Where(x => fileIds.Contains(x.ScriptId)));
+                context.DataStoreSchemaColumns.RemoveRange(context.DataStoreSchemaColumns.Where(x => fileIds.Contains(x.ScriptId)));
             }
             //now remove file info
-            pp.FR_FileInfo_ScriptFiles.RemoveRange(pp.FR_FileInfo_ScriptFiles.Where(condition));
+            context.FR_FileInfo_ScriptFiles.RemoveRange(context.FR_FileInfo_ScriptFiles.Where(condition));
 
             return true;
         }
 
         public FinxDbContext GetFinxDbContext()
         {
-            return pp;
+            return context;
         }
         /// <summary>
         /// This method is for External Repository services, this is NOT a test method
@@ -75,10 +75,10 @@ namespace MelriTro.DAL.Repositories
         public ScriptProjectionEnt GetScriptById(Guid tenantId, Guid teamspaceId, Guid StoreId, Guid scriptId, string BlobType = "Rfq")
         {
             ScriptProjectionEnt ScriptProjectionEnt = null;
-            DbCommand cmd = pp.Database.Connection.CreateCommand();
+            DbCommand cmd = context.Database.Connection.CreateCommand();
 
             if (IsTransactionRunning())
-                cmd.Transaction = pp.Database.CurrentTransaction.UnderlyingTransaction;
+                cmd.Transaction = context.Database.CurrentTransaction.UnderlyingTransaction;
 
             cmd.CommandText = "[GetScriptById]";
             cmd.CommandType = CommandType.StoredProcedure;
@@ -117,26 +117,26 @@ namespace MelriTro.DAL.Repositories
             try
             {
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Open)
-                    pp.Database.Connection.Open();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Open)
+                    context.Database.Connection.Open();
 
                 DbDataReader reader = cmd.ExecuteReader();
-                var x = ((IObjectContextAdapter)pp).ObjectContext.Translate<ScriptFileInfoEnt>(reader).ToList();
+                var x = ((IObjectContextAdapter)context).ObjectContext.Translate<ScriptFileInfoEnt>(reader).ToList();
 
                 //MANDATORY YOU MUST READ IN SAME ORDER AS THE SELECT QUERY
                 reader.NextResult();
-                var scriptInfo = ((IObjectContextAdapter)pp).ObjectContext.Translate<ScriptMetaInfoEntRaw>(reader).ToList();
+                var scriptInfo = ((IObjectContextAdapter)context).ObjectContext.Translate<ScriptMetaInfoEntRaw>(reader).ToList();
 
                 reader.NextResult();
-                var Data_Templates = ((IObjectContextAdapter)pp).ObjectContext.Translate<DataTemplateListItemWithFileEnt>(reader).ToList();
+                var Data_Templates = ((IObjectContextAdapter)context).ObjectContext.Translate<DataTemplateListItemWithFileEnt>(reader).ToList();
                 reader.NextResult();
-                var SupportingDocuments = ((IObjectContextAdapter)pp).ObjectContext.Translate<SupportingDocumentEnt>(reader).ToList();
+                var SupportingDocuments = ((IObjectContextAdapter)context).ObjectContext.Translate<SupportingDocumentEnt>(reader).ToList();
                 reader.NextResult();
-                var InputFiles = ((IObjectContextAdapter)pp).ObjectContext.Translate<InputFileEnt>(reader).ToList();
+                var InputFiles = ((IObjectContextAdapter)context).ObjectContext.Translate<InputFileEnt>(reader).ToList();
                 reader.Close();
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
 
                 var scriptInfo1 = x.FirstOrDefault();
                 if (Data_Templates != null)
@@ -208,18 +208,18 @@ namespace MelriTro.DAL.Repositories
             }
             finally
             {
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
             }
         }
 
         public ScriptProjectionEnt GetScriptWithInfoOnly(Guid tenantId, Guid teamspaceId, Guid StoreId, Guid scriptId)
         {
             ScriptProjectionEnt ScriptProjectionEnt = null;
-            DbCommand cmd = pp.Database.Connection.CreateCommand();
+            DbCommand cmd = context.Database.Connection.CreateCommand();
 
             if (IsTransactionRunning())
-                cmd.Transaction = pp.Database.CurrentTransaction.UnderlyingTransaction;
+                cmd.Transaction = context.Database.CurrentTransaction.UnderlyingTransaction;
 
             cmd.CommandText = "[GetScriptById]";
             cmd.CommandType = CommandType.StoredProcedure;
@@ -258,26 +258,26 @@ namespace MelriTro.DAL.Repositories
             try
             {
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Open)
-                    pp.Database.Connection.Open();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Open)
+                    context.Database.Connection.Open();
 
                 DbDataReader reader = cmd.ExecuteReader();
-                var x = ((IObjectContextAdapter)pp).ObjectContext.Translate<ScriptFileInfoEnt>(reader).ToList();
+                var x = ((IObjectContextAdapter)context).ObjectContext.Translate<ScriptFileInfoEnt>(reader).ToList();
 
                 //MANDATORY YOU MUST READ IN SAME ORDER AS THE SELECT QUERY
                 reader.NextResult();
-                var scriptInfo = ((IObjectContextAdapter)pp).ObjectContext.Translate<ScriptMetaInfoEntRaw>(reader).ToList();
+                var scriptInfo = ((IObjectContextAdapter)context).ObjectContext.Translate<ScriptMetaInfoEntRaw>(reader).ToList();
 
                 reader.NextResult();
-                var Data_Templates = ((IObjectContextAdapter)pp).ObjectContext.Translate<DataTemplateEnt>(reader).ToList();
+                var Data_Templates = ((IObjectContextAdapter)context).ObjectContext.Translate<DataTemplateEnt>(reader).ToList();
                 reader.NextResult();
-                var SupportingDocuments = ((IObjectContextAdapter)pp).ObjectContext.Translate<SupportingDocumentEnt>(reader).ToList();
+                var SupportingDocuments = ((IObjectContextAdapter)context).ObjectContext.Translate<SupportingDocumentEnt>(reader).ToList();
                 reader.NextResult();
-                var InputFiles = ((IObjectContextAdapter)pp).ObjectContext.Translate<InputFileEnt>(reader).ToList();
+                var InputFiles = ((IObjectContextAdapter)context).ObjectContext.Translate<InputFileEnt>(reader).ToList();
                 reader.Close();
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
 
 
                 var ScriptFileBlob = scriptInfo.Where(y => y.ScriptOrder == 1).OrderBy(y => y.BlobType == 1 ? 0 : 1).Select(i => new ScriptBlobEnt { FileContent = i.FileContent, Id = i.BlobFileId }).FirstOrDefault();//for job files
@@ -310,8 +310,8 @@ namespace MelriTro.DAL.Repositories
             }
             finally
             {
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
             }
 
         }
@@ -319,10 +319,10 @@ namespace MelriTro.DAL.Repositories
         public ScriptProjectionWithVersionEnt GetScriptWithInfoOnlyVersion(Guid tenantId, Guid teamspaceId, Guid StoreId, Guid scriptId, short Version)
         {
             ScriptProjectionWithVersionEnt ScriptProjectionEnt = null;
-            DbCommand cmd = pp.Database.Connection.CreateCommand();
+            DbCommand cmd = context.Database.Connection.CreateCommand();
 
             if (IsTransactionRunning())
-                cmd.Transaction = pp.Database.CurrentTransaction.UnderlyingTransaction;
+                cmd.Transaction = context.Database.CurrentTransaction.UnderlyingTransaction;
 
             cmd.CommandText = "[GetScriptByIdVersion]";
             cmd.CommandType = CommandType.StoredProcedure;
@@ -369,26 +369,26 @@ namespace MelriTro.DAL.Repositories
             try
             {
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Open)
-                    pp.Database.Connection.Open();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Open)
+                    context.Database.Connection.Open();
 
                 DbDataReader reader = cmd.ExecuteReader();
-                var x = ((IObjectContextAdapter)pp).ObjectContext.Translate<ScriptFileInfoEnt>(reader).ToList();
+                var x = ((IObjectContextAdapter)context).ObjectContext.Translate<ScriptFileInfoEnt>(reader).ToList();
 
                 //MANDATORY YOU MUST READ IN SAME ORDER AS THE SELECT QUERY
                 reader.NextResult();
-                var scriptInfo = ((IObjectContextAdapter)pp).ObjectContext.Translate<ScriptMetaInfoEntRaw>(reader).ToList();
+                var scriptInfo = ((IObjectContextAdapter)context).ObjectContext.Translate<ScriptMetaInfoEntRaw>(reader).ToList();
 
                 reader.NextResult();
-                var Data_Templates = ((IObjectContextAdapter)pp).ObjectContext.Translate<DataTemplateEnt>(reader).FirstOrDefault();
+                var Data_Templates = ((IObjectContextAdapter)context).ObjectContext.Translate<DataTemplateEnt>(reader).FirstOrDefault();
                 reader.NextResult();
-                var SupportingDocuments = ((IObjectContextAdapter)pp).ObjectContext.Translate<SupportingDocumentEnt>(reader).ToList();
+                var SupportingDocuments = ((IObjectContextAdapter)context).ObjectContext.Translate<SupportingDocumentEnt>(reader).ToList();
                 reader.NextResult();
-                var InputFiles = ((IObjectContextAdapter)pp).ObjectContext.Translate<InputFileWithVersionEnt>(reader).ToList();
+                var InputFiles = ((IObjectContextAdapter)context).ObjectContext.Translate<InputFileWithVersionEnt>(reader).ToList();
                 reader.Close();
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
 
 
                 var ScriptFileBlob = scriptInfo.Where(y => y.ScriptOrder == 1).Select(i => new ScriptBlobEnt { FileContent = i.FileContent, Id = i.BlobFileId }).SingleOrDefault();//for job files
@@ -421,8 +421,8 @@ namespace MelriTro.DAL.Repositories
             }
             finally
             {
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
             }
 
         }
@@ -437,15 +437,15 @@ namespace MelriTro.DAL.Repositories
         /// <returns>FR_FileInfo_ScriptFiles JSON result</returns>
         public IQueryable<FR_FileInfo_ScriptFiles> GetByAccess(System.Linq.Expressions.Expression<System.Func<FR_FileInfo_ScriptFiles, bool>> condition, Guid UserId, long Mask, Guid StoreId)
         {
-            var returnData = pp.Set<FR_FileInfo_ScriptFiles>().AsQueryable();
+            var returnData = context.Set<FR_FileInfo_ScriptFiles>().AsQueryable();
 
             if (condition != null)
             {
                 returnData = returnData.Where(condition);
             }
             returnData = returnData
-                .Where(x => 1 == pp.FrLibraries.Where(m => m.id == StoreId)                   //linking Solutions library so that it can be relevant to the library
-                                .Join(pp.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),  //linking user details so that it can be relevant to document access
+                .Where(x => 1 == context.FrLibraries.Where(m => m.id == StoreId)                   //linking Solutions library so that it can be relevant to the library
+                                .Join(context.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),  //linking user details so that it can be relevant to document access
                                        FrLibrary => FrLibrary.SSID,
                                        UserPermissionMaskDetails => UserPermissionMaskDetails.SSID,
                                        (FrLibrary, UserPermissionMaskDetails) => 1)
@@ -464,14 +464,14 @@ namespace MelriTro.DAL.Repositories
         /// <returns>FR_FileInfo_ScriptFiles result</returns>
         public IQueryable<FR_FileInfo_ScriptFiles> GetByAccess(System.Linq.Expressions.Expression<System.Func<FR_FileInfo_ScriptFiles, bool>> condition, Guid UserId, long Mask)
         {
-            var returnData = pp.Set<FR_FileInfo_ScriptFiles>().AsQueryable();
+            var returnData = context.Set<FR_FileInfo_ScriptFiles>().AsQueryable();
 
             if (condition != null)
             {
                 returnData = returnData.Where(condition);
             }
             returnData = returnData
-                .Join(pp.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),
+                .Join(context.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),
                                        FR_FileInfo_ScriptFiles => FR_FileInfo_ScriptFiles.SSID,
                                        UserPermissionMaskDetails => UserPermissionMaskDetails.SSID,
                                        (FR_FileInfo_ScriptFiles, UserPermissionMaskDetails) => FR_FileInfo_ScriptFiles)
@@ -483,10 +483,10 @@ namespace MelriTro.DAL.Repositories
         {
 
             ScriptProjectionEnt ScriptProjectionEnt = null;
-            DbCommand cmd = pp.Database.Connection.CreateCommand();
+            DbCommand cmd = context.Database.Connection.CreateCommand();
 
             if (IsTransactionRunning())
-                cmd.Transaction = pp.Database.CurrentTransaction.UnderlyingTransaction;
+                cmd.Transaction = context.Database.CurrentTransaction.UnderlyingTransaction;
 
             cmd.CommandText = "[GetScriptById]";
             cmd.CommandType = CommandType.StoredProcedure;
@@ -545,26 +545,26 @@ namespace MelriTro.DAL.Repositories
             try
             {
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Open)
-                    pp.Database.Connection.Open();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Open)
+                    context.Database.Connection.Open();
 
                 DbDataReader reader = cmd.ExecuteReader();
-                var x = ((IObjectContextAdapter)pp).ObjectContext.Translate<ScriptFileInfoEnt>(reader).ToList();
+                var x = ((IObjectContextAdapter)context).ObjectContext.Translate<ScriptFileInfoEnt>(reader).ToList();
 
                 //MANDATORY YOU MUST READ IN SAME ORDER AS THE SELECT QUERY
                 reader.NextResult();
-                var scriptInfo = ((IObjectContextAdapter)pp).ObjectContext.Translate<ScriptMetaInfoEntRaw>(reader).ToList();
+                var scriptInfo = ((IObjectContextAdapter)context).ObjectContext.Translate<ScriptMetaInfoEntRaw>(reader).ToList();
 
                 reader.NextResult();
-                var Data_Templates = ((IObjectContextAdapter)pp).ObjectContext.Translate<DataTemplateListItemWithFileEnt>(reader).ToList();
+                var Data_Templates = ((IObjectContextAdapter)context).ObjectContext.Translate<DataTemplateListItemWithFileEnt>(reader).ToList();
                 reader.NextResult();
-                var SupportingDocuments = ((IObjectContextAdapter)pp).ObjectContext.Translate<SupportingDocumentEnt>(reader).ToList();
+                var SupportingDocuments = ((IObjectContextAdapter)context).ObjectContext.Translate<SupportingDocumentEnt>(reader).ToList();
                 reader.NextResult();
-                var InputFiles = ((IObjectContextAdapter)pp).ObjectContext.Translate<InputFileEnt>(reader).ToList();
+                var InputFiles = ((IObjectContextAdapter)context).ObjectContext.Translate<InputFileEnt>(reader).ToList();
                 reader.Close();
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
 
 
                 if (Data_Templates != null)
@@ -620,15 +620,15 @@ namespace MelriTro.DAL.Repositories
             }
             finally
             {
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
             }
 
         }
 
         public async Task<object> GetSolutionInputfile(Guid InputFileId)
         {
-            var inputFiles = await pp.FR_FileInfo_InputFiles.Where(x => x.InputFileID == InputFileId && x.State == 0).ToListAsync();
+            var inputFiles = await context.FR_FileInfo_InputFiles.Where(x => x.InputFileID == InputFileId && x.State == 0).ToListAsync();
             var q = inputFiles.Select(b => new InputFileWithFileEnt
             {
                 FileContent = b.FR_FileBlob_InputFiles.FileContent,
@@ -649,7 +649,7 @@ namespace MelriTro.DAL.Repositories
         }
         public async Task<object> GetSolutionSupportingDocument(Guid SupportingDocumentId)
         {
-            var supportingDocuments = await pp.FR_FileInfo_SupportingDocuments.Where(x => x.SupportingDocumentID == SupportingDocumentId).ToListAsync();
+            var supportingDocuments = await context.FR_FileInfo_SupportingDocuments.Where(x => x.SupportingDocumentID == SupportingDocumentId).ToListAsync();
             var q = supportingDocuments.Select(b => new SupportingDocumentWithFileEnt
             {
                 FileContent = b.FR_FileBlob_SupportingDocuments.FileContent,
@@ -677,10 +677,10 @@ namespace MelriTro.DAL.Repositories
             Logger.LogDebug("Entering GetDataTemplateById");
             Logger.LogInformation($"Requesting Template with tenantId {tenantId}, teamspaceId {teamspaceId}, StoreId {StoreId}, DataTemplateId {DataTemplateId}");
             DataTemplateProjectionEnt DataTemplateProjectionEnt = null;
-            DbCommand cmd = pp.Database.Connection.CreateCommand();
+            DbCommand cmd = context.Database.Connection.CreateCommand();
 
             if (IsTransactionRunning())
-                cmd.Transaction = pp.Database.CurrentTransaction.UnderlyingTransaction;
+                cmd.Transaction = context.Database.CurrentTransaction.UnderlyingTransaction;
 
             cmd.CommandText = "[GetDataTemplateById]";
             cmd.CommandType = CommandType.StoredProcedure;
@@ -720,20 +720,20 @@ namespace MelriTro.DAL.Repositories
             try
             {
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Open)
-                    pp.Database.Connection.Open();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Open)
+                    context.Database.Connection.Open();
 
                 DbDataReader reader = cmd.ExecuteReader();
-                var x = ((IObjectContextAdapter)pp).ObjectContext.Translate<DataTemplateWithFileEnt>(reader).ToList();
+                var x = ((IObjectContextAdapter)context).ObjectContext.Translate<DataTemplateWithFileEnt>(reader).ToList();
 
                 //MANDATORY YOU MUST READ IN SAME ORDER AS THE SELECT QUERY
                 reader.NextResult();
-                var ScriptInfo = ((IObjectContextAdapter)pp).ObjectContext.Translate<ScriptFileListItemEnt>(reader).ToList();
+                var ScriptInfo = ((IObjectContextAdapter)context).ObjectContext.Translate<ScriptFileListItemEnt>(reader).ToList();
                 reader.NextResult();
                 reader.Close();
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
 
                 if (x != null && x.Count > 0)
                 {
@@ -750,8 +750,8 @@ namespace MelriTro.DAL.Repositories
             }
             finally
             {
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
                 Logger.LogDebug("Exiting GetDataTemplateById");
             }
 
@@ -767,7 +767,7 @@ namespace MelriTro.DAL.Repositories
         {
             List<PermissionGrouping> SolutionPermission = new List<PermissionGrouping>();
 
-            SolutionPermission = pp.LibraySolutionPermissionEntities.Where(x => x.SSID == scriptInfo.SSID && x.SSID != null && x.RoleCodeName != "Owner")
+            SolutionPermission = context.LibraySolutionPermissionEntities.Where(x => x.SSID == scriptInfo.SSID && x.SSID != null && x.RoleCodeName != "Owner")
                          .GroupBy(db => db.RoleCodeName)
                          .Select(dbrole => new PermissionGrouping
                          {
@@ -792,8 +792,8 @@ namespace MelriTro.DAL.Repositories
             IQueryable<ScripsInfowithLibName> ScripsInfo;
             if (TeamspaceId == null)
             {
-                ScripsInfo = pp.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.State == 0 && x.IsLatest == true)
-                                        .Join(pp.FrLibraries,   //linking Solutions library so that it can be relevant to the library
+                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.State == 0 && x.IsLatest == true)
+                                        .Join(context.FrLibraries,   //linking Solutions library so that it can be relevant to the library
                                                     scriptFiles => scriptFiles.StoreId,
                                                     Library => Library.id,
                                                     (scriptFiles, Library) => new ScripsInfowithLibName
@@ -805,8 +805,8 @@ namespace MelriTro.DAL.Repositories
             }
             else
             {
-                ScripsInfo = pp.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.State == 0 && x.IsLatest == true)
-                                        .Join(pp.FrLibraries,  //linking Solutions library so that it can be relevant to the library
+                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.State == 0 && x.IsLatest == true)
+                                        .Join(context.FrLibraries,  //linking Solutions library so that it can be relevant to the library
                                         scriptFiles => scriptFiles.StoreId,
                                         Library => Library.id,
                                         (scriptFiles, Library) => new ScripsInfowithLibName
@@ -832,21 +832,21 @@ namespace MelriTro.DAL.Repositories
             List<FR_SolutionInfo> ScripsInfo;
             if (TeamspaceId == null)
             {
-                ScripsInfo = pp.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && (x.Scope == 1 || x.Scope == 2) && x.State == 0 && x.IsLatest)
-               .Join(pp.FrLibraries.Where(x => x.Type == 12),   //linking Solutions library so that it can be relevant to the library
+                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && (x.Scope == 1 || x.Scope == 2) && x.State == 0 && x.IsLatest)
+               .Join(context.FrLibraries.Where(x => x.Type == 12),   //linking Solutions library so that it can be relevant to the library
                                                scriptFiles => scriptFiles.StoreId,
                                                Library => Library.id,
-                                               (scriptFiles, Library) => new { scriptFiles, Library }).Join(pp.TeamSpace, teamspace => teamspace.scriptFiles.TeamspaceId, teamspace => teamspace.TeamSpaceId,
+                                               (scriptFiles, Library) => new { scriptFiles, Library }).Join(context.TeamSpace, teamspace => teamspace.scriptFiles.TeamspaceId, teamspace => teamspace.TeamSpaceId,
                                                (teamspace, Library) => new FR_SolutionInfo { LibraryName = teamspace.Library.Name, TeamspaceName = Library.Name, scriptFiles = teamspace.scriptFiles }).ToList();
 
             }
             else
             {
-                ScripsInfo = pp.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && (x.TeamspaceId == TeamspaceId || x.Scope == 2) && x.State == 0 && x.IsLatest)
-                        .Join(pp.FrLibraries.Where(x => x.Type == 12),  //linking Solutions library so that it can be relevant to the library
+                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && (x.TeamspaceId == TeamspaceId || x.Scope == 2) && x.State == 0 && x.IsLatest)
+                        .Join(context.FrLibraries.Where(x => x.Type == 12),  //linking Solutions library so that it can be relevant to the library
                                                 scriptFiles => scriptFiles.StoreId,
                                                 Library => Library.id,
-                                                (scriptFiles, Library) => new { scriptFiles, Library }).Join(pp.TeamSpace, teamspace => teamspace.scriptFiles.TeamspaceId, teamspace => teamspace.TeamSpaceId,
+                                                (scriptFiles, Library) => new { scriptFiles, Library }).Join(context.TeamSpace, teamspace => teamspace.scriptFiles.TeamspaceId, teamspace => teamspace.TeamSpaceId,
                                                (teamspace, Library) => new FR_SolutionInfo { LibraryName = teamspace.Library.Name, TeamspaceName = Library.Name, scriptFiles = teamspace.scriptFiles }).ToList();
 
             }
@@ -860,7 +860,7 @@ namespace MelriTro.DAL.Repositories
         /// <returns>return list of binary content from the script blob file</returns>
         public object GetSolutionWorkflowFile(Guid workflowId)
         {
-            return pp.FR_FileInfo_ComposerPkg.Where(x => x.ComposerPkgID == workflowId).Select(b => new FR_FileBlob_SolutionFiles { FileContent = b.FR_FileBlob_SolutionFiles.FileContent, FileID = b.FileID }).FirstOrDefault();
+            return context.FR_FileInfo_ComposerPkg.Where(x => x.ComposerPkgID == workflowId).Select(b => new FR_FileBlob_SolutionFiles { FileContent = b.FR_FileBlob_SolutionFiles.FileContent, FileID = b.FileID }).FirstOrDefault();
         }
 
         #region Not being used, cross RI issue
@@ -876,10 +876,10 @@ namespace MelriTro.DAL.Repositories
         public ScriptProjectionWithoutContentEnt GetSolutionWithoutContentByIdAsync(Guid tenantId, Guid teamspaceId, Guid StoreId, Guid scriptId)
         {
             ScriptProjectionWithoutContentEnt ScriptProjectionEnt = null;
-            DbCommand cmd = pp.Database.Connection.CreateCommand();
+            DbCommand cmd = context.Database.Connection.CreateCommand();
 
             if (IsTransactionRunning())
-                cmd.Transaction = pp.Database.CurrentTransaction.UnderlyingTransaction;
+                cmd.Transaction = context.Database.CurrentTransaction.UnderlyingTransaction;
 
             cmd.CommandText = "[GetScriptById]";
             cmd.CommandType = CommandType.StoredProcedure;
@@ -918,25 +918,25 @@ namespace MelriTro.DAL.Repositories
             try
             {
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Open)
-                    pp.Database.Connection.Open();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Open)
+                    context.Database.Connection.Open();
 
                 DbDataReader reader = cmd.ExecuteReader();
-                var x = ((IObjectContextAdapter)pp).ObjectContext.Translate<ScriptFileInfoEnt>(reader).ToList();
+                var x = ((IObjectContextAdapter)context).ObjectContext.Translate<ScriptFileInfoEnt>(reader).ToList();
 
                 //MANDATORY YOU MUST READ IN SAME ORDER AS THE SELECT QUERY
                 reader.NextResult();
-                var scriptInfo = ((IObjectContextAdapter)pp).ObjectContext.Translate<ScriptMetaInfoEntRaw>(reader).ToList();
+                var scriptInfo = ((IObjectContextAdapter)context).ObjectContext.Translate<ScriptMetaInfoEntRaw>(reader).ToList();
                 reader.NextResult();
-                var Data_Templates = ((IObjectContextAdapter)pp).ObjectContext.Translate<DataTemplateListItemEnt>(reader).ToList();
+                var Data_Templates = ((IObjectContextAdapter)context).ObjectContext.Translate<DataTemplateListItemEnt>(reader).ToList();
                 reader.NextResult();
-                var SupportingDocuments = ((IObjectContextAdapter)pp).ObjectContext.Translate<SupportingDocumentEnt>(reader).ToList();
+                var SupportingDocuments = ((IObjectContextAdapter)context).ObjectContext.Translate<SupportingDocumentEnt>(reader).ToList();
                 reader.NextResult();
-                var InputFiles = ((IObjectContextAdapter)pp).ObjectContext.Translate<InputFileEnt>(reader).ToList();
+                var InputFiles = ((IObjectContextAdapter)context).ObjectContext.Translate<InputFileEnt>(reader).ToList();
                 reader.Close();
 
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
 
 
                 var ScriptFiles = scriptInfo.Select(i => new ScriptMetaInfoEnt
@@ -970,8 +970,8 @@ namespace MelriTro.DAL.Repositories
             }
             finally
             {
-                if (!IsTransactionRunning() && pp.Database.Connection.State != ConnectionState.Closed)
-                    pp.Database.Connection.Close();
+                if (!IsTransactionRunning() && context.Database.Connection.State != ConnectionState.Closed)
+                    context.Database.Connection.Close();
             }
 
         }
@@ -984,7 +984,7 @@ namespace MelriTro.DAL.Repositories
         public System.Data.Entity.DbContext CreateNewDBContext(System.Data.Entity.DbModelBuilder dbModelBuilder)
         {
             Database.SetInitializer<DbContext>(null);
-            System.Data.Entity.DbContext finxDBContext = new System.Data.Entity.DbContext("name=FinxDB", dbModelBuilder.Build(pp.Database.Connection).Compile());
+            System.Data.Entity.DbContext finxDBContext = new System.Data.Entity.DbContext("name=FinxDB", dbModelBuilder.Build(context.Database.Connection).Compile());
 
             return finxDBContext;
         }
@@ -1098,7 +1098,7 @@ namespace MelriTro.DAL.Repositories
 
             var newview = string.Format(tempQuery, solutionViewName, DynamicProperties, crossQuery, StoreId.ToString(), ScriptId.ToString());
             string query = string.Format(completeQuery, solutionViewName, newview);
-            await this.pp.Database.ExecuteSqlCommandAsync(query);
+            await this.context.Database.ExecuteSqlCommandAsync(query);
             return true;
         }
 
@@ -1114,8 +1114,8 @@ namespace MelriTro.DAL.Repositories
         public IQueryable<ScripsInfowithLibName> getSolutionHistory(Guid TeamspaceId, Guid TenantId, Guid libraryId, Guid solutionId)
         {
             IQueryable<ScripsInfowithLibName> ScripsInfo;
-            ScripsInfo = pp.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.ScriptId == solutionId && x.StoreId == libraryId && x.State == 0)
-                                    .Join(pp.FrLibraries,   //linking Solutions library so that it can be relevant to the library
+            ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.ScriptId == solutionId && x.StoreId == libraryId && x.State == 0)
+                                    .Join(context.FrLibraries,   //linking Solutions library so that it can be relevant to the library
                                     scriptFiles => scriptFiles.StoreId,
                                     Library => Library.id,
                                     (scriptFiles, Library) => new ScripsInfowithLibName
@@ -1134,11 +1134,11 @@ namespace MelriTro.DAL.Repositories
         /// <returns></returns>
         public IQueryable<AppSolutionsLibraryProcesseswithPermission> GetAppSolutionswithProcessCount(System.Linq.Expressions.Expression<System.Func<AppSolutionsLibraryProcesseswithPermission, bool>> condition)
         {
-            var returnData = pp.Set<AppSolutionsLibraryProcesseswithPermission>().AsQueryable();
+            var returnData = context.Set<AppSolutionsLibraryProcesseswithPermission>().AsQueryable();
 
             if (condition != null)
             {
-                returnData = pp.AppSolutionsWithProcessCount.Where(condition).AsQueryable();
+                returnData = context.AppSolutionsWithProcessCount.Where(condition).AsQueryable();
             }
             return returnData;
         }
@@ -1150,11 +1150,11 @@ namespace MelriTro.DAL.Repositories
         /// <returns></returns>
         public IQueryable<AppSolutionsLibraryTask> GetAppSolutionswithTaskCount(System.Linq.Expressions.Expression<System.Func<AppSolutionsLibraryTask, bool>> condition)
         {
-            var returnData = pp.Set<AppSolutionsLibraryTask>().AsQueryable();
+            var returnData = context.Set<AppSolutionsLibraryTask>().AsQueryable();
 
             if (condition != null)
             {
-                returnData = pp.AppSolutionsLibraryTask.Where(condition).AsQueryable();
+                returnData = context.AppSolutionsLibraryTask.Where(condition).AsQueryable();
             }
             return returnData;
         }
@@ -1169,7 +1169,7 @@ namespace MelriTro.DAL.Repositories
         public async Task<List<AppSolutionsWithDataItemCount>> GetAppSolutionswithDataItemCount(Guid UserId, Guid TeamspaceId, Guid TenantId, string filters)
 
         {
-            return await pp.Database.SqlQuery<AppSolutionsWithDataItemCount>(@"exec SolutionListwithDataCount @TenantId,@TeamspaceId,@Filters,@UserId",
+            return await context.Database.SqlQuery<AppSolutionsWithDataItemCount>(@"exec SolutionListwithDataCount @TenantId,@TeamspaceId,@Filters,@UserId",
           new SqlParameter("@TenantId", TenantId),
           new SqlParameter("@TeamspaceId", TeamspaceId), new SqlParameter("@Filters", filters), new SqlParameter("@UserId", UserId)).ToListAsync();
         }
@@ -1182,7 +1182,7 @@ namespace MelriTro.DAL.Repositories
         /// <returns></returns>
         public async Task<object> GetSolutionSupportingDocument(Guid solutionId, string SupportingDocumentname)
         {
-            return await pp.FR_FileInfo_SupportingDocuments.Where(x => x.FR_FileInfo_DataFiles.All(z => z.ScriptStoreId == solutionId) && x.FileName == SupportingDocumentname && x.IsLatest == true && x.State == 0).Select(b => new SupportingDocumentWithFileEnt
+            return await context.FR_FileInfo_SupportingDocuments.Where(x => x.FR_FileInfo_DataFiles.All(z => z.ScriptStoreId == solutionId) && x.FileName == SupportingDocumentname && x.IsLatest == true && x.State == 0).Select(b => new SupportingDocumentWithFileEnt
             {
                 FileId = b.FR_FileBlob_SupportingDocuments.FileID,
                 FileContent = b.FR_FileBlob_SupportingDocuments.FileContent
@@ -1196,8 +1196,8 @@ namespace MelriTro.DAL.Repositories
         /// <returns></returns>
         public IQueryable<ExcelTemplates> GetSolutionsByLibraryId(System.Linq.Expressions.Expression<System.Func<FR_FileInfo_ScriptFiles, bool>> condition, Guid? UserId)
         {
-            var returnData = pp.FR_FileInfo_ScriptFiles.Where(condition)
-                      .GroupJoin(pp.Favorites.Where(x => ((Guid?)x.UserId) == UserId),
+            var returnData = context.FR_FileInfo_ScriptFiles.Where(condition)
+                      .GroupJoin(context.Favorites.Where(x => ((Guid?)x.UserId) == UserId),
                       scriptFiles => scriptFiles.ScriptId,
                       Favorites => Favorites.ObjectId,
                       (scriptFiles, db) => new { scriptFiles, db })
@@ -1231,7 +1231,7 @@ namespace MelriTro.DAL.Repositories
                Direction = ParameterDirection.Output
            };
 
-            int result = await this.pp.Database.ExecuteSqlCommandAsync("exec CheckIfObjectCanBeDeleted  @ObjectId, @ObjectType,@CannotbeDeleted OUT,@Logs OUT",
+            int result = await this.context.Database.ExecuteSqlCommandAsync("exec CheckIfObjectCanBeDeleted  @ObjectId, @ObjectType,@CannotbeDeleted OUT,@Logs OUT",
                         new SqlParameter("@ObjectId", ids),
                         new SqlParameter("@ObjectType", ItemLevel), allowdelete, SqlLogs);
 
@@ -1242,7 +1242,7 @@ namespace MelriTro.DAL.Repositories
 
         public async Task<bool> MarkForDeletion(List<Guid> SolutionIds)
         {
-            var SolutionFiles = await this.pp.FR_FileInfo_ScriptFiles.Where(f => SolutionIds.Contains(f.ScriptId)).ToListAsync();
+            var SolutionFiles = await this.context.FR_FileInfo_ScriptFiles.Where(f => SolutionIds.Contains(f.ScriptId)).ToListAsync();
             SolutionFiles.ForEach(a => a.State = 2);
             return true;
         }
@@ -1254,8 +1254,8 @@ namespace MelriTro.DAL.Repositories
         public IQueryable<ExcelTemplates> getAllAppTemplates(Guid UserId, Guid TeamspaceId, Guid TenantId, long Mask)
         {
             return GetByAccess(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.State == 0 && x.IsLatest, UserId, Mask)
-                .Join(pp.FrLibraries, scriptFiles => scriptFiles.StoreId, Library => Library.id, (scriptFiles, Library) => new { scriptFiles, Library })
-                .GroupJoin(pp.Favorites.Where(x => x.UserId == UserId), h => h.scriptFiles.ScriptId, Favorites => Favorites.ObjectId, (h, db) => new { h, db })
+                .Join(context.FrLibraries, scriptFiles => scriptFiles.StoreId, Library => Library.id, (scriptFiles, Library) => new { scriptFiles, Library })
+                .GroupJoin(context.Favorites.Where(x => x.UserId == UserId), h => h.scriptFiles.ScriptId, Favorites => Favorites.ObjectId, (h, db) => new { h, db })
                 .SelectMany(g => g.db.DefaultIfEmpty(), (g, sub) => new ExcelTemplates
                 {
                     LibraryName = g.h.Library.Name,
@@ -1271,10 +1271,10 @@ namespace MelriTro.DAL.Repositories
         /// </summary>
         public IQueryable<AppSolutionsWithTaskProcessCount> GetAppSolutionswithTaskCountV2(Guid UserId, Guid TeamspaceId, Guid TenantId)
         {
-            return from task in pp.AppSolutionsLibraryTask.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.ActorUserId == UserId)
-                   join assign in pp.WFAssignment on task.AssignId equals assign.ID
-                   join process in pp.WFProcess on assign.ProcessId equals process.ID
-                   join library in pp.FrLibraries on task.LibraryId equals library.id
+            return from task in context.AppSolutionsLibraryTask.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.ActorUserId == UserId)
+                   join assign in context.WFAssignment on task.AssignId equals assign.ID
+                   join process in context.WFProcess on assign.ProcessId equals process.ID
+                   join library in context.FrLibraries on task.LibraryId equals library.id
                    group task by new { task.SolutionId, task.SolutionName, task.LibraryId, task.LibraryName, library.Type, process.ProcessDataItemType } into g
                    select new AppSolutionsWithTaskProcessCount
                    {
@@ -1294,9 +1294,9 @@ namespace MelriTro.DAL.Repositories
         /// </summary>
         public FR_FileInfo_ScriptFiles GetSolutionMetadata(string teamspaceName, string libraryName, string solutionName)
         {
-            return (from script in pp.FR_FileInfo_ScriptFiles.Where(x => x.FileName == solutionName && x.IsLatest)
-                    join library in pp.FrLibraries.Where(x => x.Name == libraryName) on script.StoreId equals library.id
-                    join teamspace in pp.TeamSpace.Where(x => x.Name == teamspaceName) on script.TeamspaceId equals teamspace.TeamSpaceId
+            return (from script in context.FR_FileInfo_ScriptFiles.Where(x => x.FileName == solutionName && x.IsLatest)
+                    join library in context.FrLibraries.Where(x => x.Name == libraryName) on script.StoreId equals library.id
+                    join teamspace in context.TeamSpace.Where(x => x.Name == teamspaceName) on script.TeamspaceId equals teamspace.TeamSpaceId
                     select script).FirstOrDefault();
         }
 
@@ -1306,7 +1306,7 @@ namespace MelriTro.DAL.Repositories
         public async Task<List<T>> ExecuteReaderCommand<T>(string storedProcedureName, SqlParameter[] prm)
         {
             string command = "exec " + storedProcedureName + " " + string.Join(", ", prm.Select(p => p.ParameterName));
-            return await pp.Database.SqlQuery<T>(command, prm.Cast<object>().ToArray()).ToListAsync();
+            return await context.Database.SqlQuery<T>(command, prm.Cast<object>().ToArray()).ToListAsync();
         }
     }
 }

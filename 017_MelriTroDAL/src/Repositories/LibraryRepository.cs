@@ -31,7 +31,7 @@ namespace MelriTro.DAL.Repositories
         {
             // The count runs in the database; a null condition is not guarded here, unlike the
             // query methods below.
-            var query = await this.pp.FrLibraries.Where(condition).CountAsync();
+            var query = await this.context.FrLibraries.Where(condition).CountAsync();
 
             return query;
         }
@@ -45,12 +45,12 @@ namespace MelriTro.DAL.Repositories
         {
             // With a null condition the whole library set is returned, with no user or mask filter
             // applied.
-            IQueryable<FrLibrary> query = this.pp.Set<FrLibrary>();
+            IQueryable<FrLibrary> query = this.context.Set<FrLibrary>();
             if (condition != null)
             {
                 // The join keeps only libraries whose SSID has a permission row for this exact
                 // user and mask; a library with several such rows would appear once per row.
-                query = this.pp.FrLibraries.Where(condition).Join(this.pp.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask), FrLibrary => FrLibrary.SSID, UserPermissionMaskDetails => UserPermissionMaskDetails.SSID, (FrLibrary, UserPermissionMaskDetails) => FrLibrary).AsQueryable();
+                query = this.context.FrLibraries.Where(condition).Join(this.context.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask), FrLibrary => FrLibrary.SSID, UserPermissionMaskDetails => UserPermissionMaskDetails.SSID, (FrLibrary, UserPermissionMaskDetails) => FrLibrary).AsQueryable();
             }
 
             return query;
@@ -62,10 +62,10 @@ namespace MelriTro.DAL.Repositories
         public IQueryable<GroupRoleView> GetLibraryGroupPermissions(Expression<Func<GroupRoleView, bool>> condition)
         {
             // A null condition yields every group role entry rather than none.
-            IQueryable<GroupRoleView> query = this.pp.Set<GroupRoleView>();
+            IQueryable<GroupRoleView> query = this.context.Set<GroupRoleView>();
             if (condition != null)
             {
-                query = this.pp.GroupRoleView.Where(condition).Select(GroupRoleView => GroupRoleView).AsQueryable();
+                query = this.context.GroupRoleView.Where(condition).Select(GroupRoleView => GroupRoleView).AsQueryable();
             }
 
             return query;
@@ -112,7 +112,7 @@ namespace MelriTro.DAL.Repositories
             }
 
             // The store id is a Guid, so its text holds only hex digits and hyphens.
-            await this.pp.Database.ExecuteSqlCommandAsync(string.Format(completeQuery, DataFileViewName, string.Format(CreateViewQuery, DataFileViewName, DynamicProperties, CrossQuery, StoreId.ToString())));
+            await this.context.Database.ExecuteSqlCommandAsync(string.Format(completeQuery, DataFileViewName, string.Format(CreateViewQuery, DataFileViewName, DynamicProperties, CrossQuery, StoreId.ToString())));
 
             return true;
         }
@@ -139,7 +139,7 @@ namespace MelriTro.DAL.Repositories
         {
             // The procedure must return at most one row; SingleOrDefault throws on more and gives
             // null on none.
-            FrLibrary query = this.pp.Database.SqlQuery<FrLibrary>(
+            FrLibrary query = this.context.Database.SqlQuery<FrLibrary>(
                 "exec CreateLibrary  @TenantId, @TeamSpaceId, @Name, @Description, @Type,@Versioning, @WorkflowType,@CreatedBy",
                 new SqlParameter("@TenantId", lib.TenantId),
                 new SqlParameter("@TeamSpaceId", lib.TeamspaceId),
@@ -160,11 +160,11 @@ namespace MelriTro.DAL.Repositories
         {
             List<PermissionGrouping> LibraryPermission = new List<PermissionGrouping>();
             // Library permissions come from the library SSID and leave out the Viewer role.
-            LibraryPermission = await this.pp.LibraySolutionPermissionEntities.Where(x => x.SSID == lib.SSID && x.SSID != null && x.RoleCodeName != "Viewer").GroupBy(db => db.RoleCodeName).Select(dbrole => new PermissionGrouping { RoleCodeName = dbrole.Key, PermissionMode = "Library", Groups = dbrole.Select(x => new AllowedGroup { Name = x.Name, GroupId = x.GroupId }).ToList() }).ToListAsync();
+            LibraryPermission = await this.context.LibraySolutionPermissionEntities.Where(x => x.SSID == lib.SSID && x.SSID != null && x.RoleCodeName != "Viewer").GroupBy(db => db.RoleCodeName).Select(dbrole => new PermissionGrouping { RoleCodeName = dbrole.Key, PermissionMode = "Library", Groups = dbrole.Select(x => new AllowedGroup { Name = x.Name, GroupId = x.GroupId }).ToList() }).ToListAsync();
             List<PermissionGrouping> SolutionPermission = new List<PermissionGrouping>();
             // Solution permissions come from ChildSSID and leave out the Owner role, then are
             // appended after the library groups.
-            SolutionPermission = await this.pp.LibraySolutionPermissionEntities.Where(x => x.SSID == lib.ChildSSID && x.SSID != null && x.RoleCodeName != "Owner").GroupBy(db => db.RoleCodeName).Select(dbrole => new PermissionGrouping { RoleCodeName = dbrole.Key, PermissionMode = "Solution", Groups = dbrole.Select(x => new AllowedGroup { Name = x.Name, GroupId = x.GroupId }).ToList() }).ToListAsync();
+            SolutionPermission = await this.context.LibraySolutionPermissionEntities.Where(x => x.SSID == lib.ChildSSID && x.SSID != null && x.RoleCodeName != "Owner").GroupBy(db => db.RoleCodeName).Select(dbrole => new PermissionGrouping { RoleCodeName = dbrole.Key, PermissionMode = "Solution", Groups = dbrole.Select(x => new AllowedGroup { Name = x.Name, GroupId = x.GroupId }).ToList() }).ToListAsync();
             LibraryPermission.AddRange(SolutionPermission);
             return LibraryPermission;
         }
@@ -174,10 +174,10 @@ namespace MelriTro.DAL.Repositories
         /// <returns> The matching libraries ordered by name. </returns>
         public IQueryable<LibrariesWithSolutionCount> GetLibraryWithSolutionCount(Expression<Func<LibrariesWithSolutionCount, bool>> condition)
         {
-            IQueryable<LibrariesWithSolutionCount> query = this.pp.Set<LibrariesWithSolutionCount>();
+            IQueryable<LibrariesWithSolutionCount> query = this.context.Set<LibrariesWithSolutionCount>();
             if (condition != null)
             {
-                query = this.pp.LibrariesWithSolutionCount.Where(condition).AsQueryable().OrderBy(x => x.Name);
+                query = this.context.LibrariesWithSolutionCount.Where(condition).AsQueryable().OrderBy(x => x.Name);
             }
 
             return query;
@@ -205,7 +205,7 @@ namespace MelriTro.DAL.Repositories
                 Direction = ParameterDirection.Output,
             };
             // The Logs output is requested but not read.
-            await this.pp.Database.ExecuteSqlCommandAsync(
+            await this.context.Database.ExecuteSqlCommandAsync(
                 "exec CheckIfObjectCanBeDeleted  @ObjectId, @ObjectType,@CannotbeDeleted OUT,@Logs OUT",
                 new SqlParameter("@ObjectId", ids),
                 new SqlParameter("@ObjectType", ItemLevel),
@@ -223,7 +223,7 @@ namespace MelriTro.DAL.Repositories
         public async Task<bool> MarkForDeletion(List<Guid> LibraryIds)
         {
             // Ids with no matching library are ignored, and an empty list changes nothing.
-            List<FrLibrary> Libraries = await this.pp.FrLibraries.Where(f => LibraryIds.Contains(f.id)).ToListAsync();
+            List<FrLibrary> Libraries = await this.context.FrLibraries.Where(f => LibraryIds.Contains(f.id)).ToListAsync();
             // The state is changed only on tracked entities; nothing is saved here, so the caller
             // must save the context.
             Libraries.ForEach(a => a.State = (byte)Entities.Constants.State.InActive);

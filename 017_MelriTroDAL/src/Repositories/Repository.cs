@@ -19,7 +19,7 @@ namespace MelriTro.DAL.Repositories
         /// Every derived repository reads and writes through this one context, so they share its
         /// change tracker and transaction.
         /// </summary>
-        protected readonly FinxDbContext pp = null;
+        protected readonly FinxDbContext context = null;
         /// <summary>
         /// Created lazily by BeginTransManaged and reused for every later transaction on this
         /// repository.
@@ -27,17 +27,17 @@ namespace MelriTro.DAL.Repositories
         protected IFinxDBTransactionManager finxDBTransactionManager = null;
         public Repository(FinxDbContext dbContext)
         {
-            pp = dbContext;
+            context = dbContext;
         }
 
         /// <summary>
         /// Other names under which the derived repositories use the shared context and its set.
         /// </summary>
-        protected FinxDbContext FinxDbContext => pp;
-        protected FinxDbContext finxDbContext => pp;
-        protected FinxDbContext _DbContext => pp;
-        protected FinxDbContext _context => pp;
-        protected DbSet<T> _dbSet => pp.Set<T>();
+        protected FinxDbContext FinxDbContext => context;
+        protected FinxDbContext finxDbContext => context;
+        protected FinxDbContext _DbContext => context;
+        protected FinxDbContext _context => context;
+        protected DbSet<T> _dbSet => context.Set<T>();
 
         /// <summary>
         /// Checks whether the transaction is active.
@@ -47,7 +47,7 @@ namespace MelriTro.DAL.Repositories
         {
             // Looks only at a transaction begun through this context's Database, not one begun
             // elsewhere.
-            return pp.Database.CurrentTransaction != null;
+            return context.Database.CurrentTransaction != null;
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace MelriTro.DAL.Repositories
         /// <returns>DBContextTransaction: DbContext transaction that is to be returned in begin tran.</returns>
         private DbContextTransaction BeginTran()
         {
-            return pp.Database.BeginTransaction();
+            return context.Database.BeginTransaction();
         }
         /// <summary>
         /// Begins the transaction.
@@ -87,7 +87,7 @@ namespace MelriTro.DAL.Repositories
         /// <returns>DBContextTransaction: DbContext transaction that is to be returned in begin tran.</returns>
         private DbContextTransaction BeginTran(System.Data.IsolationLevel isolationLevel)
         {
-            return pp.Database.BeginTransaction(isolationLevel);
+            return context.Database.BeginTransaction(isolationLevel);
         }
         /// <summary>
         /// Commits the transacttion to the database.
@@ -117,7 +117,7 @@ namespace MelriTro.DAL.Repositories
         {
             // Builds the query without running it; nothing hits the database until the caller
             // enumerates it.
-            IQueryable<T> lambda = pp.Set<T>();
+            IQueryable<T> lambda = context.Set<T>();
             if (includes != null)
             {
                 // Each include is chained onto the previous one; null skips eager loading and an
@@ -142,7 +142,7 @@ namespace MelriTro.DAL.Repositories
         public IQueryable<T> Get(Expression<Func<T, bool>> condition)
         {
             // A null condition gives the whole table, still as a query that has not run.
-            IQueryable<T> lambda = pp.Set<T>();
+            IQueryable<T> lambda = context.Set<T>();
 
             if (condition != null)
             {
@@ -158,7 +158,7 @@ namespace MelriTro.DAL.Repositories
         /// <returns>Task<ICollection<T>>: Task result.</returns>
         public async Task<ICollection<T>> GetAllAsync(Expression<Func<T, bool>> condition)
         {
-            IQueryable<T> lambda = pp.Set<T>();
+            IQueryable<T> lambda = context.Set<T>();
 
             if (condition != null)
             {
@@ -179,7 +179,7 @@ namespace MelriTro.DAL.Repositories
         public async Task<T> GetSingle(Expression<Func<T, bool>> condition)
         {
             // Returns null when nothing matches and throws when more than one row matches.
-            return await pp.Set<T>().Where(condition).SingleOrDefaultAsync();
+            return await context.Set<T>().Where(condition).SingleOrDefaultAsync();
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace MelriTro.DAL.Repositories
         public T Add(T entity)
         {
             // Only starts tracking the entity; the row is inserted at the next SaveChanges.
-            return pp.Set<T>().Add(entity);
+            return context.Set<T>().Add(entity);
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace MelriTro.DAL.Repositories
         {
             // Marks every column as modified, so the next save writes all of them, including any
             // left at default values.
-            pp.Entry(entity).State = EntityState.Modified;
+            context.Entry(entity).State = EntityState.Modified;
 
             return entity;
         }
@@ -215,14 +215,14 @@ namespace MelriTro.DAL.Repositories
         public T Delete(T entity)
         {
             // The entity must be tracked or attachable; the row is deleted only at the next save.
-            return pp.Set<T>().Remove(entity);
+            return context.Set<T>().Remove(entity);
         }
         /// <summary>
         /// An empty sequence removes nothing.
         /// </summary>
         public IEnumerable<T> DeleteRange(IEnumerable<T> entity)
         {
-            return pp.Set<T>().RemoveRange(entity);
+            return context.Set<T>().RemoveRange(entity);
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace MelriTro.DAL.Repositories
         /// <returns>Task<int>: Task result.</returns>
         public Task<int> SaveChangesAsync()
         {
-            return pp.SaveChangesAsync();
+            return context.SaveChangesAsync();
         }
 
         /// <summary>
@@ -239,7 +239,7 @@ namespace MelriTro.DAL.Repositories
         /// </summary>
         public int SaveChanges()
         {
-            return this.pp.SaveChanges();
+            return this.context.SaveChanges();
         }
 
     }

@@ -28,7 +28,7 @@ namespace MelriTro.DAL.Repositories
         /// <returns>FinxDbContext</returns>
         public FinxDbContext GetFinxDbContext()
         {
-            return pp;
+            return context;
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace MelriTro.DAL.Repositories
         public DbContext CreateNewDBContext(DbModelBuilder dbModelBuilder)
         {
             Database.SetInitializer<DbContext>(null);
-            DbContext dbContext = new DbContext("name=FinxDB", dbModelBuilder.Build(pp.Database.Connection).Compile());
+            DbContext dbContext = new DbContext("name=FinxDB", dbModelBuilder.Build(context.Database.Connection).Compile());
             return dbContext;
         }
 
@@ -51,16 +51,16 @@ namespace MelriTro.DAL.Repositories
         public async Task<bool> DeleteAsync(Expression<Func<FR_SolutionDataset, bool>> condition)
         {
             // fetch the script id from FR_SolutionDataset, return is list of Guid
-            List<Guid> ScriptIds = await pp.FR_SolutionDataset.Where(condition).Select(x => x.DatasetId).ToListAsync();
+            List<Guid> ScriptIds = await context.FR_SolutionDataset.Where(condition).Select(x => x.DatasetId).ToListAsync();
 
             // condition to get ids to set due to FR_RefereceData which does not have datasetId but ScriptId
             if (!(ScriptIds is null))
             {
                 // Remove the data from FR_FileInfo_ReferenceSchemaInfo where all the 'ScriptId' matched from the previous list
-                pp.DataStoreSchemaColumns.RemoveRange(pp.DataStoreSchemaColumns.Where(x => ScriptIds.Contains(x.ScriptId)));
+                context.DataStoreSchemaColumns.RemoveRange(context.DataStoreSchemaColumns.Where(x => ScriptIds.Contains(x.ScriptId)));
             }
 
-            pp.FR_SolutionDataset.RemoveRange(pp.FR_SolutionDataset.Where(condition));
+            context.FR_SolutionDataset.RemoveRange(context.FR_SolutionDataset.Where(condition));
             return true;
         }
 
@@ -72,13 +72,13 @@ namespace MelriTro.DAL.Repositories
         public async Task<bool> DeleteFieldsAsync(Expression<Func<FR_SolutionDataset, bool>> condition)
         {
             // fetch the script id from FR_SolutionDataset, return is list of Guid
-            List<Guid> ScriptIds = await pp.FR_SolutionDataset.Where(condition).Select(x => x.DatasetId).ToListAsync();
+            List<Guid> ScriptIds = await context.FR_SolutionDataset.Where(condition).Select(x => x.DatasetId).ToListAsync();
 
             // condition to get ids to set due to FR_RefereceData which does not have datasetId but ScriptId
             if (!(ScriptIds is null))
             {
                 // Remove the data from FR_FileInfo_ReferenceSchemaInfo where all the 'ScriptId' matched from the previous list
-                pp.DataStoreSchemaColumns.RemoveRange(pp.DataStoreSchemaColumns.Where(x => ScriptIds.Contains(x.ScriptId)));
+                context.DataStoreSchemaColumns.RemoveRange(context.DataStoreSchemaColumns.Where(x => ScriptIds.Contains(x.ScriptId)));
             }
             return true;
         }
@@ -156,9 +156,9 @@ namespace MelriTro.DAL.Repositories
         /// </summary>
         public FR_SolutionDataset GetSolutionDatasetMetadata(string teamspaceName, string libraryName, string solutionName)
         {
-            return (from dataset in pp.FR_SolutionDataset.Include(x => x.FR_FileInfo_ReferenceSchemaInfo).Where(x => x.Name == solutionName)
-                    join library in pp.FrLibraries.Where(x => x.Name == libraryName) on dataset.LibraryId equals library.id
-                    join teamspace in pp.TeamSpace.Where(x => x.Name == teamspaceName) on dataset.TeamspaceId equals teamspace.TeamSpaceId
+            return (from dataset in context.FR_SolutionDataset.Include(x => x.FR_FileInfo_ReferenceSchemaInfo).Where(x => x.Name == solutionName)
+                    join library in context.FrLibraries.Where(x => x.Name == libraryName) on dataset.LibraryId equals library.id
+                    join teamspace in context.TeamSpace.Where(x => x.Name == teamspaceName) on dataset.TeamspaceId equals teamspace.TeamSpaceId
                     select dataset).FirstOrDefault();
         }
     }

@@ -20,7 +20,7 @@ namespace MelriTro.DAL.Repositories.IS
         /// </summary>
         public byte GetJobStatus(Guid condition)
         {
-            var query = pp.IS_JobDetails.Where(x => x.Id == condition).FirstOrDefault();
+            var query = context.IS_JobDetails.Where(x => x.Id == condition).FirstOrDefault();
             return query.CurrentState;
         }
         /// <summary>
@@ -28,13 +28,13 @@ namespace MelriTro.DAL.Repositories.IS
         /// </summary>
         public List<IS_JobDetail> GetJobOfStatus(byte status)
         {
-            IQueryable<IS_JobDetail> query = pp.IS_JobDetails.Where(x => x.CurrentState == status);
+            IQueryable<IS_JobDetail> query = context.IS_JobDetails.Where(x => x.CurrentState == status);
             return query.ToList();
         }
         public IS_JobDetail GetJobDetail(Guid id)
         {
             // Returns null when no job has this id.
-            IS_JobDetail query = pp.IS_JobDetails.Where(x => x.Id == id).FirstOrDefault();
+            IS_JobDetail query = context.IS_JobDetails.Where(x => x.Id == id).FirstOrDefault();
             return query;
         }
     }

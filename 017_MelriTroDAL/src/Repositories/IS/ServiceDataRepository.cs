@@ -23,7 +23,7 @@ namespace MelriTro.DAL.Repositories.IS
         public async Task<bool> CheckServiceName(string wsdlName, Guid teamspaceId, Guid tenandId)
         {
             // The case-insensitive compare lowers both sides in the database.
-            var wsdlCount = await pp.IS_ServiceData.Where(x => x.ServiceName.ToLower() == wsdlName.ToLower() && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId)).CountAsync();
+            var wsdlCount = await context.IS_ServiceData.Where(x => x.ServiceName.ToLower() == wsdlName.ToLower() && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId)).CountAsync();
             if (wsdlCount > 0)
                 return true;
             else
@@ -34,14 +34,14 @@ namespace MelriTro.DAL.Repositories.IS
         {
             // Only the latest version is matched, and it throws if more than one latest row
             // exists.
-            var wsdlDetails = await pp.IS_ServiceData.Include(path => path.ServiceScriptsInfo).Where(x => x.ServiceName.ToLower() == wsdlName.ToLower() && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId) && x.IsLatest == true).SingleOrDefaultAsync();
+            var wsdlDetails = await context.IS_ServiceData.Include(path => path.ServiceScriptsInfo).Where(x => x.ServiceName.ToLower() == wsdlName.ToLower() && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId) && x.IsLatest == true).SingleOrDefaultAsync();
             return wsdlDetails;
         }
 
         public async Task<IS_ServiceData> GetServiceDetailsById(Guid serviceId, Guid teamspaceId, Guid tenandId)
         {
             // Throws if the same ServiceId has several rows, for example more than one version.
-            var wsdlDetails = await pp.IS_ServiceData.Where(x => x.ServiceId.Equals(serviceId) && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId)).SingleOrDefaultAsync();
+            var wsdlDetails = await context.IS_ServiceData.Where(x => x.ServiceId.Equals(serviceId) && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId)).SingleOrDefaultAsync();
             return wsdlDetails;
         }
 
@@ -50,7 +50,7 @@ namespace MelriTro.DAL.Repositories.IS
         /// </summary>
         public async Task<bool> CheckByServiceId(Guid serviceId, Guid teamspaceId, Guid tenandId)
         {
-            var wsdlCount = await pp.IS_ServiceData.Where(x => x.ServiceId == serviceId && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId)).CountAsync();
+            var wsdlCount = await context.IS_ServiceData.Where(x => x.ServiceId == serviceId && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId)).CountAsync();
             if (wsdlCount > 0)
                 return true;
             else

@@ -20,13 +20,13 @@ namespace MelriTro.DAL.Repositories.UG
             IQueryable<ActivationCode> result = null;
             if (states == null)
             {
-                result = from ac in pp.ActivationCodes
+                result = from ac in context.ActivationCodes
                          where ac.Code == activationCode.Trim() && ac.TenantId == teamspaceId
                          select ac;
             }
             else
             {
-                result = from ac in pp.ActivationCodes
+                result = from ac in context.ActivationCodes
                          where ac.Code == activationCode.Trim() && ac.TenantId == teamspaceId && states.Contains(ac.State)
                          select ac;
             }
@@ -40,7 +40,7 @@ namespace MelriTro.DAL.Repositories.UG
         /// </summary>
         public ActivationCode GetActivationCodeByID(Guid guid)
         {
-            var ActivationCode = (from ac in pp.ActivationCodes
+            var ActivationCode = (from ac in context.ActivationCodes
                                   where ac.ActivationCodeId == guid
                                   select ac).SingleOrDefault();
             return ActivationCode;

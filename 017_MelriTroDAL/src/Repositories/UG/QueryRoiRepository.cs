@@ -16,7 +16,7 @@ namespace MelriTro.DAL.Repositories.UG
         /// once.
         /// </summary>
         public List<QueryLogDAO> GetAllUnsyncedLogs()
-            => pp.QueryRoi
+            => context.QueryRoi
             .Where(x => x.IsLogSync == false)
             .ToList();
     }

@@ -19,7 +19,7 @@ namespace MelriTro.DAL.Repositories.UG
         public bool GetSAPServerValid(Expression<Func<SapServerConfiguration, bool>> condition, Guid? teamSpaceId)
         {
             // SingleOrDefault throws if the condition matches more than one server configuration.
-            var result = (from sap in pp.SapServerConfiguration.Where(condition)
+            var result = (from sap in context.SapServerConfiguration.Where(condition)
                          select new SapServerExistProjection()
                          {
                              ConnectionName = sap.ConnectionName,
@@ -38,7 +38,7 @@ namespace MelriTro.DAL.Repositories.UG
         /// </summary>
         public SapServerLogonType GetSAPServerAuthType(Expression<Func<SapServerConfiguration, bool>> condition, Guid? teamSpaceId)
         {
-            var result = (from sap in pp.SapServerConfiguration.Where(condition)
+            var result = (from sap in context.SapServerConfiguration.Where(condition)
                           select new SapServerLogonType()
                           {
                               AuthType = sap.AuthType,
@@ -63,8 +63,8 @@ namespace MelriTro.DAL.Repositories.UG
         {
                     //    ScopeId:0 Tenant
                     //        ScopeId:1 Teamspace
-            var query = this.pp.Set<SapCredsView>();
-            var result = (from SapCredsView in this.pp.SapCredsView
+            var query = this.context.Set<SapCredsView>();
+            var result = (from SapCredsView in this.context.SapCredsView
                          where (SapCredsView.ScopeId == 0 && SapCredsView.ScopeRefId == TenantID || SapCredsView.ScopeId == 1 && SapCredsView.ScopeRefId == TeamSpaceID || SapCredsView.ScopeRefId == null) && SapCredsView.UserId == UserID
                          select SapCredsView).AsQueryable<SapCredsView>();
 
@@ -73,8 +73,8 @@ namespace MelriTro.DAL.Repositories.UG
 
         public IQueryable<SapCredsView> GetUserAllCreds(Guid UserID)
         {
-            var query = this.pp.Set<SapCredsView>();
-            var result = (from SapCredsView in this.pp.SapCredsView
+            var query = this.context.Set<SapCredsView>();
+            var result = (from SapCredsView in this.context.SapCredsView
                           where SapCredsView.UserId == UserID
                           select SapCredsView).AsQueryable<SapCredsView>();
 
@@ -87,7 +87,7 @@ namespace MelriTro.DAL.Repositories.UG
         /// </summary>
         public IQueryable<SapConnectionNameView> GetServerWithoutCreds(Guid TeamSpaceID, Guid TenantID, Guid? UserID)
         {
-            var result = (from SapConnectionNameView in this.pp.SapConnectionNameView
+            var result = (from SapConnectionNameView in this.context.SapConnectionNameView
                           where SapConnectionNameView.UserId == UserID
                           select SapConnectionNameView).AsQueryable<SapConnectionNameView>();
 

@@ -15,7 +15,7 @@ namespace MelriTro.DAL.Repositories.UG
         /// once.
         /// </summary>
         public List<TransactionLogDAO> GetAllUnsyncedLogs()
-            => pp.TransactionRoi
+            => context.TransactionRoi
             .Where(x => x.IsLogSync == false)
             .ToList();
     }

@@ -27,7 +27,7 @@ namespace MelriTro.DAL.Repositories.WF
         public IQueryable<DraftProjection> GetDraftsWithoutRespectingProcDefId(Expression<Func<DraftView, bool>> condition)
         {
             // Projects into DraftProjection, so callers get plain objects that are not tracked.
-            return pp.DraftView
+            return context.DraftView
             .Where(condition)
             .Select(draft => new DraftProjection
             {
@@ -56,7 +56,7 @@ namespace MelriTro.DAL.Repositories.WF
         /// </summary>
         public IQueryable<DraftView> GetDraftsRespectingProcDefId(Guid TenantId, Guid TeamspaceId)
         {
-            return pp.DraftView
+            return context.DraftView
             .Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.ProcDefId == x.DefinitionId)
             .AsEnumerable()
             .Select(draft => new DraftView

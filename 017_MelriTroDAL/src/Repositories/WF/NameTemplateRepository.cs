@@ -33,11 +33,11 @@ namespace MelriTro.DAL.Repositories.WF
             // Any other mix gives an empty list, and SolutionId is never used.
             if (teamspaceId == null && typeId == 3)
             {
-                data = pp.SVNameGen.Where(m => m.Type == typeId).ToList();
+                data = context.SVNameGen.Where(m => m.Type == typeId).ToList();
             }
             else if (teamspaceId != null && typeId == 2)
             {
-                data = pp.SVNameGen.Where(m => m.Type == typeId && m.TeamSpaceId == teamspaceId.Value).ToList();
+                data = context.SVNameGen.Where(m => m.Type == typeId && m.TeamSpaceId == teamspaceId.Value).ToList();
             }
 
             return data;
@@ -55,11 +55,11 @@ namespace MelriTro.DAL.Repositories.WF
             {
                 var result = new SVNameGen();
                 // If several rows share these key fields, only the first one is updated.
-                result = pp.SVNameGen.Where(m => m.Name == model.Name && m.Type == model.Type && m.TeamSpaceId == model.TeamSpaceId && m.SolutionId == model.SolutionId && m.TenantID == model.TenantID).FirstOrDefault();
+                result = context.SVNameGen.Where(m => m.Name == model.Name && m.Type == model.Type && m.TeamSpaceId == model.TeamSpaceId && m.SolutionId == model.SolutionId && m.TenantID == model.TenantID).FirstOrDefault();
                 if (result == null)
                 {
-                    pp.SVNameGen.Add(model);
-                    pp.SaveChanges();
+                    context.SVNameGen.Add(model);
+                    context.SaveChanges();
                 }
                 else
                 {
@@ -67,8 +67,8 @@ namespace MelriTro.DAL.Repositories.WF
                     // ignored when the row already exists.
                     result.SeedValue = model.SeedValue;
                     result.Template = model.Template;
-                    pp.Entry(result).State = EntityState.Modified;
-                    pp.SaveChanges();
+                    context.Entry(result).State = EntityState.Modified;
+                    context.SaveChanges();
                 }
                 status = "Success";
             }
@@ -89,13 +89,13 @@ namespace MelriTro.DAL.Repositories.WF
             try
             {
                 var result = new SVNameGen();
-                result = pp.SVNameGen.Where(m => m.ID == id).FirstOrDefault();
+                result = context.SVNameGen.Where(m => m.ID == id).FirstOrDefault();
                 if (result != null)
                 {
                     result.SeedValue = model.SeedValue;
                     result.Template = model.Template;
-                    pp.Entry(result).State = EntityState.Modified;
-                    pp.SaveChanges();
+                    context.Entry(result).State = EntityState.Modified;
+                    context.SaveChanges();
                 }
             }
             catch (Exception msg)
@@ -117,7 +117,7 @@ namespace MelriTro.DAL.Repositories.WF
 
                 // Throws if more than one row matches, because the lookup is not inside the try
                 // block.
-                data = (from m in pp.SVNameGen where m.Name == name && m.Type == TypeId && m.SolutionId == SolutionId && m.TeamSpaceId == TeamSpaceId && m.TenantID == TenantId select m).SingleOrDefault();
+                data = (from m in context.SVNameGen where m.Name == name && m.Type == TypeId && m.SolutionId == SolutionId && m.TeamSpaceId == TeamSpaceId && m.TenantID == TenantId select m).SingleOrDefault();
 
                 if (data != null)
                 {
@@ -128,8 +128,8 @@ namespace MelriTro.DAL.Repositories.WF
                     data.TStamp = TStamp;
                     try
                     {
-                        pp.Entry(data).State = EntityState.Modified;
-                        pp.SaveChanges();
+                        context.Entry(data).State = EntityState.Modified;
+                        context.SaveChanges();
                         val = 1;
                     }
                     catch (Exception msg)
@@ -153,11 +153,11 @@ namespace MelriTro.DAL.Repositories.WF
             try
             {
                 SVNameGen data = new SVNameGen();
-                data = pp.SVNameGen.Find(Id);
+                data = context.SVNameGen.Find(Id);
                 if (data != null)
                 {
-                    pp.SVNameGen.Remove(data);
-                    pp.SaveChanges();
+                    context.SVNameGen.Remove(data);
+                    context.SaveChanges();
                     result = "Success";
                 }
                 else
@@ -187,15 +187,15 @@ namespace MelriTro.DAL.Repositories.WF
                 // an empty list.
                 if (SolutionID == null && TeamspaceID == null)
                 {
-                    data = pp.SVNameGen.Where(m => m.Name == Name && m.Type == TypeID && m.TenantID == TenantId).FirstOrDefault();
+                    data = context.SVNameGen.Where(m => m.Name == Name && m.Type == TypeID && m.TenantID == TenantId).FirstOrDefault();
                 }
                 else if (SolutionID != null && TeamspaceID != null)
                 {
-                    data = pp.SVNameGen.Where(m => m.Name == Name && m.SolutionId == SolutionID.Value && m.TeamSpaceId == TeamspaceID.Value && m.Type == TypeID && m.TenantID == TenantId).FirstOrDefault();
+                    data = context.SVNameGen.Where(m => m.Name == Name && m.SolutionId == SolutionID.Value && m.TeamSpaceId == TeamspaceID.Value && m.Type == TypeID && m.TenantID == TenantId).FirstOrDefault();
                 }
                 else if (SolutionID == null && TeamspaceID != null)
                 {
-                    data = pp.SVNameGen.Where(m => m.Name == Name && m.TeamSpaceId == TeamspaceID.Value && m.TenantID == TenantId && m.Type == TypeID).FirstOrDefault();
+                    data = context.SVNameGen.Where(m => m.Name == Name && m.TeamSpaceId == TeamspaceID.Value && m.TenantID == TenantId && m.Type == TypeID).FirstOrDefault();
                 }
                 // The list order is fixed: Template, SeedValue, ID, TStamp. Callers read the
                 // values by position.
