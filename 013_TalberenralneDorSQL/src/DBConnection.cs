@@ -62,8 +62,7 @@ namespace Talberen.ralneDor.SQL
         /// </summary>
         public static string GetEncryptedString(string pstrConnString)
         {
-            string encryptedPassword = EncryptEngine.Encrypt(pstrConnString, true);
-            return encryptedPassword;
+            return EncryptEngine.Encrypt(pstrConnString, true);
         }
 
     }

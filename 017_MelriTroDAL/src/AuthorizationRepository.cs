@@ -80,8 +80,7 @@ namespace MelriTro.DAL
             {
                 // TenantId.Value and UserId.Value throw when either argument is null; if no user
                 // matches, the result is null.
-                var userDetails = context.User.Where(x => x.TenantId == TenantId.Value && x.UserId == UserId.Value).Select(y => y.UserName).FirstOrDefault();
-                return userDetails;
+                return context.User.Where(x => x.TenantId == TenantId.Value && x.UserId == UserId.Value).Select(y => y.UserName).FirstOrDefault();
             }
         }
 
@@ -94,8 +93,7 @@ namespace MelriTro.DAL
             {
                 // The match is on user name alone with no tenant filter, so the first match is
                 // returned when several tenants share a name.
-                var user = context.User.Where(x => x.UserName == username).FirstOrDefault();
-                return user;
+                return context.User.Where(x => x.UserName == username).FirstOrDefault();
             }
         }
 
@@ -106,8 +104,7 @@ namespace MelriTro.DAL
         {
             using (FinxDbContext context = new FinxDbContext())
             {
-                var user = context.UserPermissionMaskDetails.Where(x => x.UserId == userId).ToList();
-                return user;
+                return context.UserPermissionMaskDetails.Where(x => x.UserId == userId).ToList();
             }
         }
 
@@ -152,8 +149,7 @@ namespace MelriTro.DAL
         {
             using (FinxDbContext context = new FinxDbContext())
             {
-                var IdentityConfig = context.IdentityConfiguration.ToList();
-                return IdentityConfig;
+                return context.IdentityConfiguration.ToList();
             }
         }
 
@@ -211,8 +207,7 @@ namespace MelriTro.DAL
             using (FinxDbContext context = new FinxDbContext())
             {
                 // Returns null when no identifier has this Id.
-                var iv = context.Identifiers.Where(x => x.Id == IdentifierId).Select(x => x.PrivateIdentifier).FirstOrDefault();
-                return iv;
+                return context.Identifiers.Where(x => x.Id == IdentifierId).Select(x => x.PrivateIdentifier).FirstOrDefault();
             }
         }
 

@@ -34,8 +34,7 @@ namespace MelriTro.DAL
         /// </summary>
         public IFinxDBTransactionManager Initialize(DbContextTransaction dbContextTransaction)
         {
-            IFinxDBTransactionManager _transManager = new FinxDBTransactionManager(dbContextTransaction);
-            return _transManager;
+            return new FinxDBTransactionManager(dbContextTransaction);
         }
 
         public void CommitTran()

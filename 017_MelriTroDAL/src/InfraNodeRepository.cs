@@ -21,8 +21,7 @@ namespace MelriTro.DAL
         /// </summary>
         public async Task<InfraNodeDetails> CheckNode(string nodeName)
         {
-            var result = await finxDbContext.InfraNodeDetails.Where(x => x.NodeName == nodeName).SingleOrDefaultAsync();
-            return result;
+            return await finxDbContext.InfraNodeDetails.Where(x => x.NodeName == nodeName).SingleOrDefaultAsync();
         }
 
         /// <summary>
@@ -31,8 +30,7 @@ namespace MelriTro.DAL
         /// </summary>
         public async Task<InfraNodeDetails> GetNode(string nodeId)
         {
-            var result = await finxDbContext.InfraNodeDetails.Where(x => x.Id.ToString() == nodeId).SingleOrDefaultAsync();
-            return result;
+            return await finxDbContext.InfraNodeDetails.Where(x => x.Id.ToString() == nodeId).SingleOrDefaultAsync();
         }
     }
 }

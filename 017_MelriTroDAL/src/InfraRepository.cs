@@ -18,8 +18,7 @@ namespace MelriTro.DAL
         /// </summary>
         public string GetConnectionString()
         {
-            string sqlConnection = finxDbContext.Database.Connection.ConnectionString;
-            return sqlConnection;
+            return finxDbContext.Database.Connection.ConnectionString;
         }
     }
 }

@@ -20,8 +20,7 @@ namespace MelriTro.DAL
         /// </summary>
         public async Task<InfraServiceDetails> CheckService(string serviceName, string nodeId)
         {
-            var result = await finxDbContext.InfraServiceDetails.Where(x => x.ServiceName == serviceName && x.NodeId.ToString() == nodeId).SingleOrDefaultAsync();
-            return result;
+            return await finxDbContext.InfraServiceDetails.Where(x => x.ServiceName == serviceName && x.NodeId.ToString() == nodeId).SingleOrDefaultAsync();
         }
 
         /// <summary>
@@ -30,8 +29,7 @@ namespace MelriTro.DAL
         /// </summary>
         public async Task<InfraServiceDetails> GetService(string serviceId)
         {
-            var result = await finxDbContext.InfraServiceDetails.Where(x => x.Id.ToString() == serviceId).SingleOrDefaultAsync();
-            return result;
+            return await finxDbContext.InfraServiceDetails.Where(x => x.Id.ToString() == serviceId).SingleOrDefaultAsync();
         }
     }
 }

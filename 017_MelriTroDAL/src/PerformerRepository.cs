@@ -70,8 +70,7 @@ namespace MelriTro.DAL
         {
             string errMsg = "";
             // Returns null when the procedure yields no rows.
-            string activityActor = context.Database.SqlQuery<string>("exec ws_GetRecentActorByActivityName  @ProcDefId, @ProcessId, @ActivityName,@Error_MSG", new SqlParameter("@ProcDefId", procDefId), new SqlParameter("@ProcessId", procId), new SqlParameter("@ActivityName", activityName), new SqlParameter("@Error_MSG", errMsg)).FirstOrDefault();
-            return activityActor;
+            return context.Database.SqlQuery<string>("exec ws_GetRecentActorByActivityName  @ProcDefId, @ProcessId, @ActivityName,@Error_MSG", new SqlParameter("@ProcDefId", procDefId), new SqlParameter("@ProcessId", procId), new SqlParameter("@ActivityName", activityName), new SqlParameter("@Error_MSG", errMsg)).FirstOrDefault();
         }
     }
 }

@@ -21,8 +21,7 @@ namespace MelriTro.DAL
         {
             // Runs a stored procedure with all arguments passed as SQL parameters. The query runs
             // at once and the rows are materialized before returning.
-            var processHistory = context.Database.SqlQuery<ProcessHistoryProjection>("EXEC GetProcessHistoryByFileId @TenantId, @TeamspaceId, @StoreId, @FileId, @IncludeChild", new SqlParameter("@TenantId", TenantId), new SqlParameter("@TeamspaceId", TeamspaceId), new SqlParameter("@StoreId", storeId), new SqlParameter("@FileId", FileId), new SqlParameter("@IncludeChild", IncludeChild)).ToList();
-            return processHistory;
+            return context.Database.SqlQuery<ProcessHistoryProjection>("EXEC GetProcessHistoryByFileId @TenantId, @TeamspaceId, @StoreId, @FileId, @IncludeChild", new SqlParameter("@TenantId", TenantId), new SqlParameter("@TeamspaceId", TeamspaceId), new SqlParameter("@StoreId", storeId), new SqlParameter("@FileId", FileId), new SqlParameter("@IncludeChild", IncludeChild)).ToList();
         }
         public IQueryable<ProcessHistoryProjection> GetProcessHistoryByProcessId(Guid TenantId, Guid TeamspaceId, Guid Id)
         {

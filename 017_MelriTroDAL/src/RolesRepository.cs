@@ -34,15 +34,13 @@ namespace MelriTro.DAL
         {
             // The projection keeps id, names, user name and email, so the rest of each view row is
             // dropped before the data leaves the database.
-            List<UsersForRole> ret = _DbContext.GetUserByRoleOnResource.Where(x => x.RoleCodeName == name && x.SSID == SSID).Select(x => new UsersForRole { UserId = x.UserId, FirstName = x.FirstName, UserName = x.UserName, Email = x.Email, LastName = x.LastName }).ToList();
-            return ret;
+            return _DbContext.GetUserByRoleOnResource.Where(x => x.RoleCodeName == name && x.SSID == SSID).Select(x => new UsersForRole { UserId = x.UserId, FirstName = x.FirstName, UserName = x.UserName, Email = x.Email, LastName = x.LastName }).ToList();
         }
 
         public async Task<List<UsersForRole>> GetUsersForRoles(string roleName, Guid TeamspaceId, Guid TenantId)
         {
             // Positional order must stay teamspace, tenant, role name.
-            List<UsersForRole> result = await this._DbContext.Database.SqlQuery<UsersForRole>("EXEC GetAllUserForRole  @TeamspaceID,@TenantID,@RoleName", new SqlParameter("@TeamSpaceID", TeamspaceId), new SqlParameter("@TenantID", TenantId), new SqlParameter("@RoleName", roleName)).ToListAsync();
-            return result;
+            return await this._DbContext.Database.SqlQuery<UsersForRole>("EXEC GetAllUserForRole  @TeamspaceID,@TenantID,@RoleName", new SqlParameter("@TeamSpaceID", TeamspaceId), new SqlParameter("@TenantID", TenantId), new SqlParameter("@RoleName", roleName)).ToListAsync();
         }
     }
 }

@@ -100,8 +100,7 @@ namespace MelriTro.DAL
                 }
                 // The connection must already be open; ExecuteNonQuery does not open it. Returns
                 // affected rows, or -1 for statements that report none.
-                int res = SqlCommand.ExecuteNonQuery();
-                return res;
+                return SqlCommand.ExecuteNonQuery();
             }
         }
         /// <summary>
@@ -131,8 +130,7 @@ namespace MelriTro.DAL
                 }
                 // Same behaviour as UpdateDataSet: requires an open connection and returns the
                 // affected row count.
-                int res = SqlCommand.ExecuteNonQuery();
-                return res;
+                return SqlCommand.ExecuteNonQuery();
             }
         }
     }

@@ -140,16 +140,14 @@ namespace MelriTro.DAL
         {
             // The procedure's result columns must match the property names of UserTeamspaces, or
             // those properties stay at their defaults.
-            List<UserTeamspaces> result = await this._DbContext.Database.SqlQuery<UserTeamspaces>("EXEC GetTeamspacesOfUser  @UserId", new SqlParameter("@UserId", UserId)).ToListAsync();
-            return result;
+            return await this._DbContext.Database.SqlQuery<UserTeamspaces>("EXEC GetTeamspacesOfUser  @UserId", new SqlParameter("@UserId", UserId)).ToListAsync();
         }
 
         public async Task<List<TeamspaceAndgroupModel>> GetTeamspaceAndGroup(Guid TenantId)
         {
             // The tenant id is the only filter passed; each row is mapped by column name onto
             // TeamspaceAndgroupModel.
-            List<TeamspaceAndgroupModel> result = await this._DbContext.Database.SqlQuery<TeamspaceAndgroupModel>("EXEC GetAllTeamspacesAndGroups  @TenantID", new SqlParameter("@TenantID", TenantId)).ToListAsync();
-            return result;
+            return await this._DbContext.Database.SqlQuery<TeamspaceAndgroupModel>("EXEC GetAllTeamspacesAndGroups  @TenantID", new SqlParameter("@TenantID", TenantId)).ToListAsync();
         }
 
 
@@ -181,8 +179,7 @@ namespace MelriTro.DAL
             var result = await _DbContext.Database.ExecuteSqlCommandAsync("exec CheckIfObjectCanBeDeleted  @ObjectId, @ObjectType,@CannotbeDeleted OUT,@Logs OUT", new SqlParameter("@ObjectId", ids), new SqlParameter("@ObjectType", ItemLevel), allowdelete, SqlLogs);
             // A nonzero smallint gives true, zero gives false; a DBNull output makes Convert
             // throw, so the procedure must always set it.
-            bool AllowdeleteFlag = Convert.ToBoolean(allowdelete.Value);
-            return AllowdeleteFlag;
+            return Convert.ToBoolean(allowdelete.Value);
         }
 
         /// <summary>

@@ -30,8 +30,7 @@ namespace MelriTro.DAL
         /// </summary>
         public async Task<IEnumerable<ManagerIdProjection>> GetAllUsersWithProjection(Expression<Func<User, bool>> condition, Expression<Func<User, ManagerIdProjection>> projection)
         {
-            var users= await _dbSet.Where(condition).Distinct().Select(projection).ToListAsync();
-            return users;
+            return await _dbSet.Where(condition).Distinct().Select(projection).ToListAsync();
         }
 
         /// <summary>
@@ -40,8 +39,7 @@ namespace MelriTro.DAL
         /// </summary>
         public async Task<User> GetGroupsByUser(Expression<Func<User, bool>> condition)
         {
-            var user = await _dbSet.Include(u => u.Groups).Where(condition).FirstOrDefaultAsync();
-            return user;
+            return await _dbSet.Include(u => u.Groups).Where(condition).FirstOrDefaultAsync();
         }
 
         /// <summary>
@@ -49,8 +47,7 @@ namespace MelriTro.DAL
         /// </summary>
         public async Task<List<User>> GetGroupsAndPoliciesByUser(Expression<Func<User, bool>> condition)
         {
-            var user = await _dbSet.Include(u => u.Groups).Include(u => u.Policies).Where(condition).ToListAsync();
-            return user;
+            return await _dbSet.Include(u => u.Groups).Include(u => u.Policies).Where(condition).ToListAsync();
         }
 
         /// <summary>
@@ -70,8 +67,7 @@ namespace MelriTro.DAL
         /// </summary>
         public IQueryable<UserRoleDetails> GetRolesOfUser(Expression<Func<UserRoleDetails, bool>> condition)
         {
-            var roleQuery = _DbContext.RoleQueryDetails.Where(condition).AsQueryable();
-            return roleQuery;
+            return _DbContext.RoleQueryDetails.Where(condition).AsQueryable();
         }
 
         /// <summary>
@@ -79,8 +75,7 @@ namespace MelriTro.DAL
         /// at most one user.
         /// </summary>
         public async Task<User> GetUserByEmail(Expression<Func<User, bool>> condition) {
-            var user = await _dbSet.Include(path => path.Tenant).SingleOrDefaultAsync(condition);
-            return user;
+            return await _dbSet.Include(path => path.Tenant).SingleOrDefaultAsync(condition);
         }
 
         /// <summary>
@@ -94,8 +89,7 @@ namespace MelriTro.DAL
         {
             // @TeamSpaceID binds to @TeamspaceID because SQL Server parameter names are
             // case-insensitive.
-            List<UsersForRole> result = await this._DbContext.Database.SqlQuery<UsersForRole>("EXEC GetAllUserForRole  @TeamspaceID,@TenantID,@RoleName", new SqlParameter("@TeamSpaceID", TeamspaceId), new SqlParameter("@TenantID", TenantId), new SqlParameter("@RoleName", roleName)).ToListAsync();
-            return result;
+            return await this._DbContext.Database.SqlQuery<UsersForRole>("EXEC GetAllUserForRole  @TeamspaceID,@TenantID,@RoleName", new SqlParameter("@TeamSpaceID", TeamspaceId), new SqlParameter("@TenantID", TenantId), new SqlParameter("@RoleName", roleName)).ToListAsync();
         }
         
         /// <summary>
@@ -107,8 +101,7 @@ namespace MelriTro.DAL
         /// <returns></returns>
         public async Task<List<UsersForRoleDef>> GetUsersForRoleDesc(string RoleDesc, Guid TeamspaceId, Guid TenantId)
         {
-            List<UsersForRoleDef> result = await this._DbContext.Database.SqlQuery<UsersForRoleDef>("EXEC GetAllUserForRoleDesc  @TeamspaceID,@TenantID,@RoleDesc", new SqlParameter("@TeamSpaceID", TeamspaceId), new SqlParameter("@TenantID", TenantId), new SqlParameter("@RoleDesc", RoleDesc)).ToListAsync();
-            return result;
+            return await this._DbContext.Database.SqlQuery<UsersForRoleDef>("EXEC GetAllUserForRoleDesc  @TeamspaceID,@TenantID,@RoleDesc", new SqlParameter("@TeamSpaceID", TeamspaceId), new SqlParameter("@TenantID", TenantId), new SqlParameter("@RoleDesc", RoleDesc)).ToListAsync();
         }
 
         /// <summary>
@@ -138,8 +131,7 @@ namespace MelriTro.DAL
         public async Task<List<UsersForPermission>> GetUsersForPermission(string permission, Guid TenantId,Guid teamspaceId=default(Guid))
         {
             // When no teamspace is given it is sent as the all-zero Guid rather than as null.
-            List<UsersForPermission> result = await this._DbContext.Database.SqlQuery<UsersForPermission>("EXEC GetUsersForPermission  @TenantID,@InputPermission,@TeamspaceId", new SqlParameter("@TenantID", TenantId), new SqlParameter("@InputPermission", permission), new SqlParameter("@TeamspaceId", teamspaceId)).ToListAsync();
-            return result;
+            return await this._DbContext.Database.SqlQuery<UsersForPermission>("EXEC GetUsersForPermission  @TenantID,@InputPermission,@TeamspaceId", new SqlParameter("@TenantID", TenantId), new SqlParameter("@InputPermission", permission), new SqlParameter("@TeamspaceId", teamspaceId)).ToListAsync();
         }
 
 
@@ -152,14 +144,12 @@ namespace MelriTro.DAL
             if (userIds != null) {
                 concatenatedUserIds = userIds;
             }
-            List<LicensesAppsSummary> result = await _DbContext.Database.SqlQuery<LicensesAppsSummary>("EXEC GetUserLicensesAppsSummary  @UserIds", new SqlParameter("@UserIds", concatenatedUserIds)).ToListAsync();
-            return result;
+            return await _DbContext.Database.SqlQuery<LicensesAppsSummary>("EXEC GetUserLicensesAppsSummary  @UserIds", new SqlParameter("@UserIds", concatenatedUserIds)).ToListAsync();
         }
 
         public async Task<List<TeamspaceAndgroupModel>> GetGroupsOfAUserOnBasisOfApps(Guid TenantId, Guid userId)
         {
-            List<TeamspaceAndgroupModel> result = await this._DbContext.Database.SqlQuery<TeamspaceAndgroupModel>("EXEC GetGroupsOfAUserOnBasisOfApps  @TenantID,@UserId", new SqlParameter("@TenantID", TenantId), new SqlParameter("@UserId", userId)).ToListAsync();
-            return result;
+            return await this._DbContext.Database.SqlQuery<TeamspaceAndgroupModel>("EXEC GetGroupsOfAUserOnBasisOfApps  @TenantID,@UserId", new SqlParameter("@TenantID", TenantId), new SqlParameter("@UserId", userId)).ToListAsync();
         }
 
         /// <summary>

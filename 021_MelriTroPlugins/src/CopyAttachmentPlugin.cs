@@ -109,8 +109,7 @@ namespace MelriTro.Plugins
                 if (Guid.TryParse(TargetProcessId, out targetProcess))
                 {
                     var targetProcessGetTask = System.Threading.Tasks.Task.Run(async () => {
-                        var targetprocess = await processService.GetProcess(targetProcess);
-                        return targetprocess;
+                        return await processService.GetProcess(targetProcess);
                     });
 
                     // Blocks until the target process is loaded. Its DataFileId identifies where

@@ -28,8 +28,7 @@ namespace MelriTro.Plugins
 
         public override bool OnWorkFlowEvent(string theXml)
         {
-            bool output = true;
-            return output;
+            return true;
         }
 
         public bool OnWorkFlowEvent()

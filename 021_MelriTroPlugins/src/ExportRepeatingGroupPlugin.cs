@@ -399,8 +399,7 @@ namespace MelriTro.Plugins
 
         private string stripEscape(String inStr)
         {
-            String outStr = Regex.Replace(inStr, @"[\[\]]", string.Empty);
-            return outStr;
+            return Regex.Replace(inStr, @"[\[\]]", string.Empty);
         }
 
     }

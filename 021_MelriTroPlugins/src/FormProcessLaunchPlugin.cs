@@ -1573,8 +1573,7 @@ namespace MelriTro.Plugins
         {
             // Blocks on the lookup. It returns the service response's payload, which callers treat
             // as unresolved when null.
-            var loadResult =(Task.Run(async () => await userService.GetByName(theUser))).Result.Result;
-            return loadResult;
+            return (Task.Run(async () => await userService.GetByName(theUser))).Result.Result;
         }
     }
 

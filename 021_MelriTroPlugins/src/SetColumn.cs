@@ -206,8 +206,7 @@ namespace MelriTro.Plugins
 
 
             Task<bool> t = Task.Run<bool>(async () => await filePropertiesService.Update(fields, finxContext));
-            bool res = t.Result;
-            return res;
+            return t.Result;
         }
         private string getFieldTitle(string token)
         {

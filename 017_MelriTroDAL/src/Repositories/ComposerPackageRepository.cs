@@ -25,8 +25,7 @@ namespace MelriTro.DAL.Repositories
         {
             // The count runs in the database and returns zero when no composer package matches; a
             // null condition is not guarded here.
-            int query = await this.context.FR_FileInfo_ComposerPkg.Where(condition).CountAsync();
-            return query;
+            return await this.context.FR_FileInfo_ComposerPkg.Where(condition).CountAsync();
         }
     }
 }

@@ -28,8 +28,7 @@ namespace MelriTro.DAL.Repositories
         /// </summary>
         public IQueryable<UsersFavorites> GetUsersFavoritesFromView(Expression<Func<UsersFavorites, bool>> condition)
         {
-            var data = context.UserFavoritesView.Where(condition);
-            return data;            
+            return context.UserFavoritesView.Where(condition);
         }
     }
 }

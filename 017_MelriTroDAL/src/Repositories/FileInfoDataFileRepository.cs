@@ -28,8 +28,7 @@ namespace MelriTro.DAL.Repositories
             // metadata matches.
             DbCompiledModel compiledModel = dbModelBuilder.Build(context.Database.Connection).Compile();
             string val = string.Format("name=FinxDB");
-            DbContext meaningContext = new DbContext(val, compiledModel);
-            return meaningContext;
+            return new DbContext(val, compiledModel);
         }
 
         public void RunSql(string Sql)
@@ -247,8 +246,7 @@ namespace MelriTro.DAL.Repositories
             var result = await context.Database.ExecuteSqlCommandAsync("exec CheckIfObjectCanBeDeleted  @ObjectId, @ObjectType,@CannotbeDeleted OUT,@Logs OUT", new SqlParameter("@ObjectId", ids), new SqlParameter("@ObjectType", ItemLevel), allowdelete, SqlLogs);
             // Convert.ToBoolean treats any non-zero value as true. If the output parameter comes
             // back as DBNull, this line throws.
-            bool AllowdeleteFlag = Convert.ToBoolean(allowdelete.Value);
-            return AllowdeleteFlag;
+            return Convert.ToBoolean(allowdelete.Value);
         }
         public async Task<bool> MarkForDeletion(List<Guid> DataFileIds)
         {

@@ -25,8 +25,7 @@ namespace MelriTro.DAL.Repositories
         {
             // The count runs in the database and returns zero when no form file matches; a null
             // condition is not guarded here.
-            var query = await this.context.FR_FileBlob_FormsFile.Where(condition).CountAsync();
-            return query;
+            return await this.context.FR_FileBlob_FormsFile.Where(condition).CountAsync();
         }
     }
 }

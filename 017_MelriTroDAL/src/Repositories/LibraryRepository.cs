@@ -213,8 +213,7 @@ namespace MelriTro.DAL.Repositories
                 SqlLogs);
             // A database NULL in the output becomes false through Convert.ToBoolean, and any
             // nonzero value becomes true.
-            bool AllowdeleteFlag = Convert.ToBoolean(allowdelete.Value);
-            return AllowdeleteFlag;
+            return Convert.ToBoolean(allowdelete.Value);
         }
 
         /// <summary> Method to mark libraries as inactive. </summary>

@@ -39,8 +39,7 @@ namespace MelriTro.DAL.Repositories
         public DbContext CreateNewDBContext(DbModelBuilder dbModelBuilder)
         {
             Database.SetInitializer<DbContext>(null);
-            DbContext dbContext = new DbContext("name=FinxDB", dbModelBuilder.Build(context.Database.Connection).Compile());
-            return dbContext;
+            return new DbContext("name=FinxDB", dbModelBuilder.Build(context.Database.Connection).Compile());
         }
 
         /// <summary>

@@ -327,8 +327,7 @@ namespace MelriTro.FR.Services
                             sqlManager.CreateParameter("@JSON_Modfify", json_modify, DbType.String)
                         };
 
-                int rowsAffected = sqlManager.UpdateDataSet(procName, CommandType.StoredProcedure, connection, parameters1.ToArray());
-                return rowsAffected;
+                return sqlManager.UpdateDataSet(procName, CommandType.StoredProcedure, connection, parameters1.ToArray());
             }
         }
 

@@ -264,8 +264,7 @@ namespace MelriTro.FR.Services
                 FR_FileInfo_ScriptFiles scriptFile, List<FR_FileInfo_ReferenceSchemaInfo> schemaColumns)
         {
             // Always returns null. Neither parameter is used.
-            FR_FileInfo_ReferenceSchemaInfo dataStoreColumn = null;
-            return dataStoreColumn;
+            return null;
         }
 
 

@@ -183,8 +183,7 @@ namespace MelriTro.FR.Services
         /// </summary>
         public async Task<bool> MarkForDeletion(Guid[] Id)
         {
-            bool markedDelete = await iFileInfoScriptRepository.MarkForDeletion(Id.ToList());
-            return markedDelete;
+            return await iFileInfoScriptRepository.MarkForDeletion(Id.ToList());
 
         }
 

@@ -70,8 +70,7 @@ namespace MelriTro.FR.Services
                     x.State == (int)DAL.Entities.Constants.State.Active)
                         .Select(x => x.PropertyPromotionMetadata)
                         .FirstOrDefaultAsync();
-                FileProperties fileProperties = new FileProperties(finxContext, StoreId, libraryType, FileId, FileDetails, PropPromotionFileds, ModelType, EntityType);
-                return fileProperties;
+                return new FileProperties(finxContext, StoreId, libraryType, FileId, FileDetails, PropPromotionFileds, ModelType, EntityType);
             }
 
             // Reached both when no active latest record exists and when the library type is not

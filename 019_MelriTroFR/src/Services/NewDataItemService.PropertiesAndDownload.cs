@@ -433,8 +433,7 @@ namespace MelriTro.FR.Services
         }
         public async Task<bool> MarkForDeletion(System.Guid[] Id)
         {
-            bool markedDelete = await fileInfoDataFileRepository.MarkForDeletion(Id.ToList());
-            return markedDelete;
+            return await fileInfoDataFileRepository.MarkForDeletion(Id.ToList());
         }
     }
 }

@@ -182,8 +182,7 @@ namespace MelriTro.FR.Services
             var formItemAttachmentXML = fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
             // Blocks on the query. The item must exist; when no row matches, Result is null and
             // reading AttachmentXml throws.
-            string attachmentXML = formItemAttachmentXML.Result.AttachmentXml;
-            return attachmentXML;
+            return formItemAttachmentXML.Result.AttachmentXml;
         }
 
         

@@ -231,8 +231,7 @@ namespace MelriTro.FR.Services
         }
         public async Task<bool> MarkForDeletion(Guid[] Id)
         {
-            bool markedDelete = await iFileInfoScriptRepository.MarkForDeletion(Id.ToList());
-            return markedDelete;
+            return await iFileInfoScriptRepository.MarkForDeletion(Id.ToList());
         }
         public async Task<ServiceResponse<bool>> DeleteSolutionFiles(Guid[] SolutionIDs, Guid libraryId)
         {

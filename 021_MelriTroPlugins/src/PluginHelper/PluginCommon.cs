@@ -93,8 +93,7 @@ namespace MelriTro.Plugins.PluginHelper
             xtw.Formatting = Formatting.None;
             theNode.WriteTo(xtw);
             xtw.Flush();
-            string strXML = sw.ToString();
-            return strXML;
+            return sw.ToString();
         }
 
         /// <summary>

@@ -34,8 +34,7 @@ namespace MelriTro.DAL.Repositories.IS
         public IS_JobDetail GetJobDetail(Guid id)
         {
             // Returns null when no job has this id.
-            IS_JobDetail query = context.IS_JobDetails.Where(x => x.Id == id).FirstOrDefault();
-            return query;
+            return context.IS_JobDetails.Where(x => x.Id == id).FirstOrDefault();
         }
     }
 }

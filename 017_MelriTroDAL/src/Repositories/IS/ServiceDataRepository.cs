@@ -34,15 +34,13 @@ namespace MelriTro.DAL.Repositories.IS
         {
             // Only the latest version is matched, and it throws if more than one latest row
             // exists.
-            var wsdlDetails = await context.IS_ServiceData.Include(path => path.ServiceScriptsInfo).Where(x => x.ServiceName.ToLower() == wsdlName.ToLower() && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId) && x.IsLatest == true).SingleOrDefaultAsync();
-            return wsdlDetails;
+            return await context.IS_ServiceData.Include(path => path.ServiceScriptsInfo).Where(x => x.ServiceName.ToLower() == wsdlName.ToLower() && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId) && x.IsLatest == true).SingleOrDefaultAsync();
         }
 
         public async Task<IS_ServiceData> GetServiceDetailsById(Guid serviceId, Guid teamspaceId, Guid tenandId)
         {
             // Throws if the same ServiceId has several rows, for example more than one version.
-            var wsdlDetails = await context.IS_ServiceData.Where(x => x.ServiceId.Equals(serviceId) && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId)).SingleOrDefaultAsync();
-            return wsdlDetails;
+            return await context.IS_ServiceData.Where(x => x.ServiceId.Equals(serviceId) && x.TeamSpaceId.Equals(teamspaceId) && x.TenantId.Equals(tenandId)).SingleOrDefaultAsync();
         }
 
         /// <summary>
