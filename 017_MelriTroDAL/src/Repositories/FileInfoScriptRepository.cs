@@ -628,7 +628,7 @@ namespace MelriTro.DAL.Repositories
 
         public async Task<object> GetSolutionInputfile(Guid InputFileId)
         {
-            var inputFiles = await context.FR_FileInfo_InputFiles.Where(x => x.InputFileID == InputFileId && x.State == 0).ToListAsync();
+            var inputFiles = await context.FR_FileInfo_InputFiles.Where(x => x.InputFileID == InputFileId && x.State == (int)Entities.Constants.State.Active).ToListAsync();
             var q = inputFiles.Select(b => new InputFileWithFileEnt
             {
                 FileContent = b.FR_FileBlob_InputFiles.FileContent,
@@ -792,7 +792,7 @@ namespace MelriTro.DAL.Repositories
             IQueryable<ScripsInfowithLibName> ScripsInfo;
             if (TeamspaceId == null)
             {
-                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.State == 0 && x.IsLatest == true)
+                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.State == (int)Entities.Constants.State.Active && x.IsLatest == true)
                                         .Join(context.FrLibraries,   //linking Solutions library so that it can be relevant to the library
                                                     scriptFiles => scriptFiles.StoreId,
                                                     Library => Library.id,
@@ -805,7 +805,7 @@ namespace MelriTro.DAL.Repositories
             }
             else
             {
-                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.State == 0 && x.IsLatest == true)
+                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.State == (int)Entities.Constants.State.Active && x.IsLatest == true)
                                         .Join(context.FrLibraries,  //linking Solutions library so that it can be relevant to the library
                                         scriptFiles => scriptFiles.StoreId,
                                         Library => Library.id,
@@ -832,7 +832,7 @@ namespace MelriTro.DAL.Repositories
             List<FR_SolutionInfo> ScripsInfo;
             if (TeamspaceId == null)
             {
-                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && (x.Scope == 1 || x.Scope == 2) && x.State == 0 && x.IsLatest)
+                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && (x.Scope == 1 || x.Scope == 2) && x.State == (int)Entities.Constants.State.Active && x.IsLatest)
                .Join(context.FrLibraries.Where(x => x.Type == 12),   //linking Solutions library so that it can be relevant to the library
                                                scriptFiles => scriptFiles.StoreId,
                                                Library => Library.id,
@@ -842,7 +842,7 @@ namespace MelriTro.DAL.Repositories
             }
             else
             {
-                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && (x.TeamspaceId == TeamspaceId || x.Scope == 2) && x.State == 0 && x.IsLatest)
+                ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && (x.TeamspaceId == TeamspaceId || x.Scope == 2) && x.State == (int)Entities.Constants.State.Active && x.IsLatest)
                         .Join(context.FrLibraries.Where(x => x.Type == 12),  //linking Solutions library so that it can be relevant to the library
                                                 scriptFiles => scriptFiles.StoreId,
                                                 Library => Library.id,
@@ -1114,7 +1114,7 @@ namespace MelriTro.DAL.Repositories
         public IQueryable<ScripsInfowithLibName> getSolutionHistory(Guid TeamspaceId, Guid TenantId, Guid libraryId, Guid solutionId)
         {
             IQueryable<ScripsInfowithLibName> ScripsInfo;
-            ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.ScriptId == solutionId && x.StoreId == libraryId && x.State == 0)
+            ScripsInfo = context.FR_FileInfo_ScriptFiles.Where(x => x.TenantId == TenantId && x.ScriptId == solutionId && x.StoreId == libraryId && x.State == (int)Entities.Constants.State.Active)
                                     .Join(context.FrLibraries,   //linking Solutions library so that it can be relevant to the library
                                     scriptFiles => scriptFiles.StoreId,
                                     Library => Library.id,
@@ -1182,7 +1182,7 @@ namespace MelriTro.DAL.Repositories
         /// <returns></returns>
         public async Task<object> GetSolutionSupportingDocument(Guid solutionId, string SupportingDocumentname)
         {
-            return await context.FR_FileInfo_SupportingDocuments.Where(x => x.FR_FileInfo_DataFiles.All(z => z.ScriptStoreId == solutionId) && x.FileName == SupportingDocumentname && x.IsLatest == true && x.State == 0).Select(b => new SupportingDocumentWithFileEnt
+            return await context.FR_FileInfo_SupportingDocuments.Where(x => x.FR_FileInfo_DataFiles.All(z => z.ScriptStoreId == solutionId) && x.FileName == SupportingDocumentname && x.IsLatest == true && x.State == (int)Entities.Constants.State.Active).Select(b => new SupportingDocumentWithFileEnt
             {
                 FileId = b.FR_FileBlob_SupportingDocuments.FileID,
                 FileContent = b.FR_FileBlob_SupportingDocuments.FileContent
@@ -1253,7 +1253,7 @@ namespace MelriTro.DAL.Repositories
         /// </summary>
         public IQueryable<ExcelTemplates> getAllAppTemplates(Guid UserId, Guid TeamspaceId, Guid TenantId, long Mask)
         {
-            return GetByAccess(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.State == 0 && x.IsLatest, UserId, Mask)
+            return GetByAccess(x => x.TenantId == TenantId && x.TeamspaceId == TeamspaceId && x.State == (int)Entities.Constants.State.Active && x.IsLatest, UserId, Mask)
                 .Join(context.FrLibraries, scriptFiles => scriptFiles.StoreId, Library => Library.id, (scriptFiles, Library) => new { scriptFiles, Library })
                 .GroupJoin(context.Favorites.Where(x => x.UserId == UserId), h => h.scriptFiles.ScriptId, Favorites => Favorites.ObjectId, (h, db) => new { h, db })
                 .SelectMany(g => g.db.DefaultIfEmpty(), (g, sub) => new ExcelTemplates

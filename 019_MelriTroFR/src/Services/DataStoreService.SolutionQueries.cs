@@ -125,7 +125,7 @@ namespace MelriTro.FR.Services
         /// </summary>
         public ServiceResponse<SchemaStatus> GetSolutionStatusDetails(Guid libraryId, string schemaName)
         {
-            var versions = iFileInfoScriptRepository.Get(x => x.StoreId == libraryId && x.FileName == schemaName && x.TeamspaceId == finxContext.TeamspaceId && x.TenantId == finxContext.TenantId && x.State == 0);
+            var versions = iFileInfoScriptRepository.Get(x => x.StoreId == libraryId && x.FileName == schemaName && x.TeamspaceId == finxContext.TeamspaceId && x.TenantId == finxContext.TenantId && x.State == (int)DAL.Entities.Constants.State.Active);
             var latest = versions.FirstOrDefault(x => x.IsLatest);
             return Found(latest == null ? null : new SchemaStatus { IsEdited = versions.Any(x => x.Status == (int)EntityCommonState.InReview), SelectedWorkflow = latest.DataReviewProcess }, "Solution_NOT_FOUND");
         }

@@ -26,12 +26,12 @@ namespace MelriTro.FR.Services
         {
             ServiceResponse<bool> response = new ServiceResponse<bool>();
             StringBuilder str = new StringBuilder();
-            // State == 0 limits the lookup to active libraries, and the tenant and teamspace match
+            // State Active limits the lookup to active libraries, and the tenant and teamspace match
             // keeps callers inside their own scope.
             var lib = libraryRepository.Get(x => x.id == libraryId
                                                  && x.TeamspaceId == finxContext.TeamspaceId
                                                  && x.TenantId == finxContext.TenantId
-                                                 && x.State == 0);
+                                                 && x.State == (int)DAL.Entities.Constants.State.Active);
             if (lib != null)
             {
                 // Ids are joined as "a,b,c" with no trailing comma. An empty array sends an empty

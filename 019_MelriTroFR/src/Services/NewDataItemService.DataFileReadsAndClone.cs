@@ -254,7 +254,7 @@ namespace MelriTro.FR.Services
             ServiceResponse<object> serviceResponse = new ServiceResponse<object>();
             // Only the latest version in State 0 is returned. A missing row is still reported as
             // Success with a null Result.
-            FR_FileInfo_DataFiles Response = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == DataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
+            FR_FileInfo_DataFiles Response = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == DataItemId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active).SingleOrDefaultAsync();
             serviceResponse.ResponseStatus = ResponseStatus.Success;
             serviceResponse.Result = Response;
             Logger.LogDebug("Exiting");
@@ -268,7 +268,7 @@ namespace MelriTro.FR.Services
             ServiceResponse<object> serviceResponse = new ServiceResponse<object>();
             // Same as the lookup above, but the teamspace comes from the parameter while the
             // tenant still comes from the service context.
-            FR_FileInfo_DataFiles Response = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == teamspaceId && x.DataFileID == DataItemId && x.IsLatest && x.State == 0).SingleOrDefaultAsync();
+            FR_FileInfo_DataFiles Response = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == teamspaceId && x.DataFileID == DataItemId && x.IsLatest && x.State == (int)DAL.Entities.Constants.State.Active).SingleOrDefaultAsync();
             serviceResponse.ResponseStatus = ResponseStatus.Success;
             serviceResponse.Result = Response;
             Logger.LogDebug("Exiting");
@@ -294,7 +294,7 @@ namespace MelriTro.FR.Services
         {
             // The source must be the latest version in State 0, otherwise DataFile_NOT_FOUND is
             // thrown after the new item has already been created.
-            FR_FileInfo_DataFiles formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == sourceItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
+            FR_FileInfo_DataFiles formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == sourceItemId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active).SingleOrDefaultAsync();
 
             if (formItem == null)
             {

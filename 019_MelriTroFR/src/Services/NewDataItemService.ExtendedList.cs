@@ -48,7 +48,7 @@ namespace MelriTro.FR.Services
                 x.TeamspaceId == finxContext.TeamspaceId &&
                 x.ScriptId == SolutionId &&
                 x.IsLatest == true &&
-                x.State == 0)
+                x.State == (int)DAL.Entities.Constants.State.Active)
                 .Select(x => new { x.PropertyPromotionMetadata, x.RowVersion })
                 .SingleOrDefaultAsync();
 

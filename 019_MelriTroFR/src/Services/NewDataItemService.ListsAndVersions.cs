@@ -49,7 +49,7 @@ namespace MelriTro.FR.Services
         /// </summary>
         public ServiceResponse<IQueryable<DataFileListItemWithSupporitngDocsDetails>> GetDataFileAllVersions(FinxContext finxContext, Guid SolutionId, Guid DataItemId)
         {
-            var versions = fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == SolutionId && x.DataFileID == DataItemId && x.State == 0)
+            var versions = fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == SolutionId && x.DataFileID == DataItemId && x.State == (int)DAL.Entities.Constants.State.Active)
                 .ProjectTo<DataFileListItemWithSupporitngDocsDetails>(FRMap.mapper.ConfigurationProvider);
             return new ServiceResponse<IQueryable<DataFileListItemWithSupporitngDocsDetails>> { ResponseStatus = ResponseStatus.Success, Result = versions };
         }
@@ -57,7 +57,7 @@ namespace MelriTro.FR.Services
         private IQueryable<FR_FileInfo_DataItemDetailsView> AccessibleDataItems(FinxContext finxContext, Guid LibraryId, Guid SolutionId, Expression<Func<FR_FileInfo_DataItemDetailsView, bool>> condition)
         {
             return fileInfoDataFileRepository.GetByAccess(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.ScriptStoreId == LibraryId
-                && x.StoreId == SolutionId && x.UserId == finxContext.LoggedInUserId && x.State == 0).Where(condition);
+                && x.StoreId == SolutionId && x.UserId == finxContext.LoggedInUserId && x.State == (int)DAL.Entities.Constants.State.Active).Where(condition);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace MelriTro.FR.Services
 
             ServiceResponse<bool> response = new ServiceResponse<bool>();
 
-            FR_FileInfo_DataFiles ScriptFile = await fileInfoDataFileRepository.GetSingle(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.IsLatest == true && x.StoreId == StoreId && x.DataFileID == DataFileID && x.MovedToCompleted == false && x.State == 0);
+            FR_FileInfo_DataFiles ScriptFile = await fileInfoDataFileRepository.GetSingle(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.IsLatest == true && x.StoreId == StoreId && x.DataFileID == DataFileID && x.MovedToCompleted == false && x.State == (int)DAL.Entities.Constants.State.Active);
 
             if (ScriptFile != null)
             {

@@ -43,7 +43,7 @@ namespace MelriTro.FR.Services
                               && x.TeamspaceId == finxContext.TeamspaceId && x.ScriptStoreId == LibraryId
                               && x.StoreId == SolutionId
                               && x.DataFileID == ItemId
-                              && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
+                              && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active).SingleOrDefaultAsync();
 
             if (objDataFile == null)
             {

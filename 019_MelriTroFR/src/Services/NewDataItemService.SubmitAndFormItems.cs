@@ -147,7 +147,7 @@ namespace MelriTro.FR.Services
         {
             Logger.LogDebug("Entering");
             // Only the latest row in state 0 can be updated.
-            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
+            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active).SingleOrDefaultAsync();
             if (formItem == null)
             {
                 throw new FinxException("DataFile_NOT_FOUND", "Data File not Found");
@@ -179,7 +179,7 @@ namespace MelriTro.FR.Services
 
         public String GetFormAttachmentXML(Guid dataItemId)
         {
-            var formItemAttachmentXML = fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
+            var formItemAttachmentXML = fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active).SingleOrDefaultAsync();
             // Blocks on the query. The item must exist; when no row matches, Result is null and
             // reading AttachmentXml throws.
             return formItemAttachmentXML.Result.AttachmentXml;
@@ -192,7 +192,7 @@ namespace MelriTro.FR.Services
         public async Task AddFormItemAttachments(Guid dataItemId, List<FormAttachmentFile> filesToAdd, List<string> dontReplaceBindings)
         {
             Logger.LogDebug("Entering");
-            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
+            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active).SingleOrDefaultAsync();
             if (formItem == null)
             {
                 throw new FinxException("DataFile_NOT_FOUND", "Data File not Found");
@@ -331,7 +331,7 @@ namespace MelriTro.FR.Services
         public async Task DeleteFormAttachments(Guid dataItemId, List<string> filesToBeRemoved)
         {
             Logger.LogDebug("Entering");
-            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == 0).SingleOrDefaultAsync();
+            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active).SingleOrDefaultAsync();
             if (formItem == null)
             {
                 throw new FinxException("DataFile_NOT_FOUND", "Data File not Found");
@@ -399,7 +399,7 @@ namespace MelriTro.FR.Services
             Logger.LogDebug("Entering");
             // This query has no IsLatest filter. SingleOrDefault throws if several state-0 rows
             // share the same DataFileID.
-            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.State == 0).SingleOrDefaultAsync();
+            var formItem = await fileInfoDataFileRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.DataFileID == dataItemId && x.State == (int)DAL.Entities.Constants.State.Active).SingleOrDefaultAsync();
             if (formItem == null)
             {
                 throw new FinxException("DataFile_NOT_FOUND", "Data File not Found");

@@ -104,7 +104,7 @@ namespace MelriTro.FR.Services
         {
             Logger.LogDebug("Entering");
             var serviceResponse = new ServiceResponse<object>();
-            var result = ((await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == 0).Select(y => y.ScriptFiles.Where(z => z.FileName == ScriptFile.FileName).Select(b => new ScriptBlob() { Id = b.Id, FileContent = b.FR_FileBlob_ScriptFiles.FileContent })).FirstOrDefaultAsync()) ?? Enumerable.Empty<ScriptBlob>()).ToList();
+            var result = ((await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active).Select(y => y.ScriptFiles.Where(z => z.FileName == ScriptFile.FileName).Select(b => new ScriptBlob() { Id = b.Id, FileContent = b.FR_FileBlob_ScriptFiles.FileContent })).FirstOrDefaultAsync()) ?? Enumerable.Empty<ScriptBlob>()).ToList();
             if (result.Count > 0)
             {
                 serviceResponse.ResponseStatus = ResponseStatus.Success;
@@ -154,7 +154,7 @@ namespace MelriTro.FR.Services
                                                               x.TeamspaceId == finxContext.TeamspaceId &&
                                                               x.StoreId == LibraryId &&
                                                               x.ScriptId == SolutionId &&
-                                                              x.IsLatest == true && x.State == 0)
+                                                              x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active)
                                                         .Select(y => y.FR_FileInfo_InputFiles.Where(z => z.FileName == InputFile.FileName)
                                                         .Select(b => new ScriptBlob() { Id = b.FileID ?? Guid.Empty, FileContent = b.FR_FileBlob_InputFiles.FileContent }))
                                                         .FirstOrDefaultAsync()) ?? Enumerable.Empty<ScriptBlob>()).ToList();

@@ -121,7 +121,7 @@ namespace MelriTro.FR.Services
 
             // Reading permissions matches only the latest version (IsLatest) with State 0. The
             // reset, create and update methods match on State 0 without the IsLatest condition.
-            FR_FileInfo_ScriptFiles ScriptFiles = await iFileInfoScriptRepository.GetSingle(x => (x.TenantId == finxContext.TenantId.Value) && (x.TeamspaceId == (finxContext.TeamspaceId.Value)) && (x.StoreId == StoreId) && (x.ScriptId == SolutionId) && (x.IsLatest == true) && (x.State == 0));
+            FR_FileInfo_ScriptFiles ScriptFiles = await iFileInfoScriptRepository.GetSingle(x => (x.TenantId == finxContext.TenantId.Value) && (x.TeamspaceId == (finxContext.TeamspaceId.Value)) && (x.StoreId == StoreId) && (x.ScriptId == SolutionId) && (x.IsLatest == true) && (x.State == (int)DAL.Entities.Constants.State.Active));
             if (ScriptFiles != null)
             {
                 var LibEntity = await iFileInfoScriptRepository.GetSolutionPermissionPermissionsAsync(ScriptFiles);
@@ -143,7 +143,7 @@ namespace MelriTro.FR.Services
         {
             Logger.LogDebug("Entering");
             var response = new ServiceResponse<List<PermissionModel>>();
-            FR_FileInfo_ScriptFiles ScriptFile = await iFileInfoScriptRepository.GetSingle(x => (x.TenantId == finxContext.TenantId.Value) && (x.TeamspaceId == finxContext.TeamspaceId.Value) && (x.StoreId == StoreId) && (x.ScriptId == SolutionId) && (x.State == 0));
+            FR_FileInfo_ScriptFiles ScriptFile = await iFileInfoScriptRepository.GetSingle(x => (x.TenantId == finxContext.TenantId.Value) && (x.TeamspaceId == finxContext.TeamspaceId.Value) && (x.StoreId == StoreId) && (x.ScriptId == SolutionId) && (x.State == (int)DAL.Entities.Constants.State.Active));
             // Reset runs only when the file has unique permissions. A file that already uses
             // default permissions gets the same NotFound response as a missing file.
             if (ScriptFile != null && !ScriptFile.DefaultPermssion)
@@ -180,7 +180,7 @@ namespace MelriTro.FR.Services
         {
             Logger.LogDebug("Entering");
             var response = new ServiceResponse<List<PermissionModel>>();
-            FR_FileInfo_ScriptFiles ScriptFile = await iFileInfoScriptRepository.GetSingle(x => (x.TenantId == finxContext.TenantId.Value) && (x.TeamspaceId == finxContext.TeamspaceId.Value) && (x.StoreId == StoreId) && (x.ScriptId == solutionid) && (x.State == 0));
+            FR_FileInfo_ScriptFiles ScriptFile = await iFileInfoScriptRepository.GetSingle(x => (x.TenantId == finxContext.TenantId.Value) && (x.TeamspaceId == finxContext.TeamspaceId.Value) && (x.StoreId == StoreId) && (x.ScriptId == solutionid) && (x.State == (int)DAL.Entities.Constants.State.Active));
             // Unique permissions can be created only from the default state. A file that is
             // already unique gets NotFound, and UpdateSolutionPermission is the way to change it.
             if (ScriptFile != null && ScriptFile.DefaultPermssion)
@@ -262,7 +262,7 @@ namespace MelriTro.FR.Services
         {
             Logger.LogDebug("Entering");
             var response = new ServiceResponse<List<PermissionModel>>();
-            FR_FileInfo_ScriptFiles ScriptFile = await iFileInfoScriptRepository.GetSingle(x => (x.TenantId == finxContext.TenantId.Value) && (x.TeamspaceId == finxContext.TeamspaceId.Value) && (x.StoreId == storeId) && (x.ScriptId == solutionid) && (x.State == 0));
+            FR_FileInfo_ScriptFiles ScriptFile = await iFileInfoScriptRepository.GetSingle(x => (x.TenantId == finxContext.TenantId.Value) && (x.TeamspaceId == finxContext.TeamspaceId.Value) && (x.StoreId == storeId) && (x.ScriptId == solutionid) && (x.State == (int)DAL.Entities.Constants.State.Active));
             // Updating applies only to files with unique permissions. A default-permission file
             // must first go through CreateSolutionUniquePermission.
             if (ScriptFile != null && !ScriptFile.DefaultPermssion)

@@ -47,7 +47,7 @@ namespace MelriTro.FR.Services
             ServiceResponse<object> serviceResponse = new ServiceResponse<object>();
             // Only the latest row in state 0 is considered. When there is no such row, or when it
             // has no data template, the result is NotFound.
-            Guid? dataTemplateId = await this.iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == 0).Select(x => x.DataTemplateID).FirstOrDefaultAsync();
+            Guid? dataTemplateId = await this.iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active).Select(x => x.DataTemplateID).FirstOrDefaultAsync();
             if (dataTemplateId.HasValue)
             {
                 var response = this.iFileInfoScriptRepository.GetDataTemplateById(finxContext.TenantId.Value, finxContext.TeamspaceId.Value, SolutionId, dataTemplateId.Value);
@@ -165,7 +165,7 @@ namespace MelriTro.FR.Services
             }
             // The lookup matches on Title as well as ScriptId, so a resubmission under a different
             // file name is reported as not found.
-            var script = await this.iFileInfoScriptRepository.Get(x => x.ScriptId == ScriptId && x.FileName == Title && x.StoreId == StoreRefId && x.IsLatest == true && x.State == 0).FirstOrDefaultAsync();
+            var script = await this.iFileInfoScriptRepository.Get(x => x.ScriptId == ScriptId && x.FileName == Title && x.StoreId == StoreRefId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active).FirstOrDefaultAsync();
             if (script == null)
             {
                 this.Logger.LogError("Script File does not exists");

@@ -345,7 +345,7 @@ namespace MelriTro.FR.Services
             // The script must be the latest version in state 0 for this tenant, teamspace and
             // library. When no script matches, FirstOrDefaultAsync returns null, and
             // the ?? fallback turns that into an empty list, giving NOT_FOUND.
-            var result = ((await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == 0).Select(y => y.ScriptFiles.Select(b => new ScriptBlob { Id = b.Id, FileContent = b.FR_FileBlob_ScriptFiles.FileContent }).Where(z => z.Id == ScriptFileId)).FirstOrDefaultAsync()) ?? Enumerable.Empty<ScriptBlob>()).ToList();
+            var result = ((await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active).Select(y => y.ScriptFiles.Select(b => new ScriptBlob { Id = b.Id, FileContent = b.FR_FileBlob_ScriptFiles.FileContent }).Where(z => z.Id == ScriptFileId)).FirstOrDefaultAsync()) ?? Enumerable.Empty<ScriptBlob>()).ToList();
             if (result.Count > 0)
             {
                 serviceResponse.ResponseStatus = ResponseStatus.RETRIEVED;
@@ -424,7 +424,7 @@ namespace MelriTro.FR.Services
 
             // This existence check ties the input file to a latest, state-0 script in this tenant,
             // teamspace and store. Only after it passes is the file fetched by its ID alone.
-            var result = await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == 0 && x.FR_FileInfo_InputFiles.Where(z => z.InputFileID == InputFileId).Count() > 0).CountAsync();
+            var result = await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId && x.IsLatest == true && x.State == (int)DAL.Entities.Constants.State.Active && x.FR_FileInfo_InputFiles.Where(z => z.InputFileID == InputFileId).Count() > 0).CountAsync();
             if (result > 0)
             {
                 var response = await iFileInfoScriptRepository.GetSolutionInputfile(InputFileId);

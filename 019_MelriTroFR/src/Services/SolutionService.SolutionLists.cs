@@ -84,7 +84,7 @@ namespace MelriTro.FR.Services
             // GetSolutionsByLibraryId sets only the solution and favourite flag of ExcelTemplates (and EF allows no second,
             // different initializer of it in the query), so the library's name and type go into the projection as values.
             var library = libraryRepository.Get(x => x.id == LibraryId && x.TeamspaceId == finxContext.TeamspaceId).Select(x => new { x.Name, x.Type }).FirstOrDefault();
-            var result = iFileInfoScriptRepository.GetSolutionsByLibraryId(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.IsLatest && x.State == 0, finxContext.LoggedInUserId)
+            var result = iFileInfoScriptRepository.GetSolutionsByLibraryId(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.IsLatest && x.State == (int)DAL.Entities.Constants.State.Active, finxContext.LoggedInUserId)
                 .Where(condition)
                 .Select((Expression<Func<ExcelTemplates, ScriptFileInfo>>)new LibraryValues(library?.Name, library?.Type ?? 0).Visit(ToScriptFileInfo));
             return new ServiceResponse<IQueryable<ScriptFileInfo>> { ResponseStatus = ResponseStatus.Success, Result = result };

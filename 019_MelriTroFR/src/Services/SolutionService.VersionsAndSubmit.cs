@@ -103,7 +103,7 @@ namespace MelriTro.FR.Services
             var exist = await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId
             && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId 
             && x.Version == version 
-            && x.State == 0
+            && x.State == (int)DAL.Entities.Constants.State.Active
             && x.FR_FileInfo_InputFiles.Where(z => z.InputFileID == InputFileId).Count() > 0)
              .CountAsync();
 
@@ -136,7 +136,7 @@ namespace MelriTro.FR.Services
             SharedInfra.ServiceResponse<object> response = new SharedInfra.ServiceResponse<object>();
             var exist = await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId
             && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId
-            && x.State == 0
+            && x.State == (int)DAL.Entities.Constants.State.Active
             && x.IsLatest == true
             && x.FR_FileInfo_SupportingDocuments.Where(z => z.SupportingDocumentID == SupportingDocumentId).Count() > 0)
              .CountAsync();
@@ -168,7 +168,7 @@ namespace MelriTro.FR.Services
             var exist = await iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId
             && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == LibraryId && x.ScriptId == SolutionId
             &&x.Version == Version
-            && x.State == 0
+            && x.State == (int)DAL.Entities.Constants.State.Active
             && x.FR_FileInfo_SupportingDocuments.Where(z => z.SupportingDocumentID == SupportingDocumentId).Count() > 0)
              .CountAsync();
 
@@ -310,7 +310,7 @@ namespace MelriTro.FR.Services
                 // Duplicate check among active rows (State 0) in the same library, matching by
                 // either title or script id. A clash on either one rejects the submission.
                 var fileExist = iFileInfoScriptRepository.Get(x => x.TenantId == finxContext.TenantId
-                && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreRefId && x.State == 0
+                && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreRefId && x.State == (int)DAL.Entities.Constants.State.Active
                 && (x.FileName == Title || x.ScriptId == ScriptId)).FirstOrDefault();
                 if (fileExist != null)
                 {
