@@ -274,8 +274,8 @@ namespace MelriTro.FR.Controllers
         public async Task<IHttpActionResult> ValidateDeleteItem([FromBody] Guid[] dataFileIds, Guid libraryId, Guid solutionid)
         {
             
-            var abc = await newDataItemService.ValidateDeleteItemAsync(dataFileIds, libraryId, solutionid);
-            return GetResponse(abc);
+            var result = await newDataItemService.ValidateDeleteItemAsync(dataFileIds, libraryId, solutionid);
+            return GetResponse(result);
         }
 
         [Route("delete")]

@@ -172,8 +172,8 @@ namespace MelriTro.FR.Controllers
         [FinxAuthorization(EnumAuthorization.VALIDATE_BEFORE_DELETE)]
         public async Task<IHttpActionResult> ValidateDeleteItem([FromBody] Guid[] SolutionIds, Guid libraryId)
         {
-            var abc = await DataStoreService.ValidateDeleteItemAsync(SolutionIds, libraryId);
-            return GetResponse(abc);
+            var result = await DataStoreService.ValidateDeleteItemAsync(SolutionIds, libraryId);
+            return GetResponse(result);
         }
 
         [HttpPost]

@@ -394,9 +394,9 @@ namespace MelriTro.FR.Controllers
 
         public async Task<IHttpActionResult> ValidateDeleteItem([FromBody]Guid[] SolutionIds, Guid libraryId)
         {
-            ServiceResponse<Boolean> abc = await SolutionService.ValidateDeleteItemAsync(SolutionIds, libraryId);
+            ServiceResponse<Boolean> result = await SolutionService.ValidateDeleteItemAsync(SolutionIds, libraryId);
 
-            return base.GetResponse(abc);
+            return base.GetResponse(result);
         }
 
         [HttpPost]
@@ -405,9 +405,9 @@ namespace MelriTro.FR.Controllers
         {
             // This does not call the validate endpoint first; callers that want the checks must
             // call delete/validate themselves before this.
-            ServiceResponse<Boolean> abc = await SolutionService.DeleteSolutionFiles(SolutionIDs, libraryId);
+            ServiceResponse<Boolean> result = await SolutionService.DeleteSolutionFiles(SolutionIDs, libraryId);
 
-            return base.GetResponse(abc);
+            return base.GetResponse(result);
         }
     }
 }
