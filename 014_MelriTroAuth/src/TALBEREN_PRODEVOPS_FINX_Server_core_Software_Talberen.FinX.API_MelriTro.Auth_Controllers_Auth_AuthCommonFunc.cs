@@ -245,9 +245,7 @@ namespace MelriTro.Auth
             sh.MachineName = MachineName;
             sh.ServiceName = ServiceName;
             string jsonString = JsonConvert.SerializeObject(sh);
-            string EncryptedString = EncryptSHA(jsonString, Identifier.PublicXmlIdentifier);
-
-            return EncryptedString;
+            return EncryptSHA(jsonString, Identifier.PublicXmlIdentifier);
 
         }
 

@@ -173,9 +173,7 @@ namespace MelriTro.Plugins
 
             logger.LogDebug("Exiting");
 
-            bool output = true;
-
-            return output;
+            return true;
 
         }
 

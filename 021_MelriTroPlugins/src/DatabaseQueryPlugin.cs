@@ -142,9 +142,7 @@ namespace MelriTro.Plugins
             }
 
             logger.LogDebug("Exiting Database Query Plugin");
-            bool commonOutput = true;
-
-            return commonOutput;
+            return true;
         }
 
         private static string[] SplitStatements(string sql)

@@ -429,9 +429,7 @@ namespace MelriTro.Plugins
                 return inputName;
             }
 
-            string relativePath = inputName.Substring(index+1);
-
-            return relativePath;
+            return inputName.Substring(index+1);
         }
 
         #endregion IWFPluginAction Members

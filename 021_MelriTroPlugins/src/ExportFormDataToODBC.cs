@@ -457,9 +457,7 @@ namespace MelriTro.Plugins
             {
                 return inputName;
             }
-            string outStr = inputName.Substring(indexPos + 1);
-
-            return outStr;
+            return inputName.Substring(indexPos + 1);
         }
     }
 }

@@ -984,9 +984,7 @@ namespace MelriTro.DAL.Repositories
         public System.Data.Entity.DbContext CreateNewDBContext(System.Data.Entity.DbModelBuilder dbModelBuilder)
         {
             Database.SetInitializer<DbContext>(null);
-            System.Data.Entity.DbContext finxDBContext = new System.Data.Entity.DbContext("name=FinxDB", dbModelBuilder.Build(context.Database.Connection).Compile());
-
-            return finxDBContext;
+            return new System.Data.Entity.DbContext("name=FinxDB", dbModelBuilder.Build(context.Database.Connection).Compile());
         }
         #endregion
 
@@ -1235,9 +1233,7 @@ namespace MelriTro.DAL.Repositories
                         new SqlParameter("@ObjectId", ids),
                         new SqlParameter("@ObjectType", ItemLevel), allowdelete, SqlLogs);
 
-            bool AllowdeleteFlag = Convert.ToBoolean(allowdelete.Value);
-
-            return AllowdeleteFlag;
+            return Convert.ToBoolean(allowdelete.Value);
         }
 
         public async Task<bool> MarkForDeletion(List<Guid> SolutionIds)

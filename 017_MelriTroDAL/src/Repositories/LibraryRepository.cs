@@ -31,9 +31,7 @@ namespace MelriTro.DAL.Repositories
         {
             // The count runs in the database; a null condition is not guarded here, unlike the
             // query methods below.
-            var query = await this.context.FrLibraries.Where(condition).CountAsync();
-
-            return query;
+            return await this.context.FrLibraries.Where(condition).CountAsync();
         }
 
         /// <summary> Get Library by library User ID and mask.  </summary>

@@ -166,9 +166,7 @@ namespace MelriTro.DAL.Repositories
             }
 
             // Runs the query and loads every matching row into memory.
-            var list = await lambda.ToListAsync();
-
-            return list;
+            return await lambda.ToListAsync();
         }
 
         /// <summary>

@@ -857,9 +857,7 @@ namespace MelriTro.Plugins.PluginHelper
                 return fileProperties;
 
             var taskResult = Task.Run(async () => await filePropertiesService.GetFileProperties(finxContext, StoreId, librarytype, ItemId));
-            var filePorps = taskResult.Result;
-
-            return filePorps;
+            return taskResult.Result;
             
          
         }
