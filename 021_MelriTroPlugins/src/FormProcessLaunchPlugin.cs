@@ -501,29 +501,29 @@ namespace MelriTro.Plugins
                     foreach (string id in groupHash.Keys)
                     {
                         ArrayList swimList = (ArrayList)groupHash[id];
-                        String s1 = "";
-                        String s2 = "";
-                        String s3 = "";
-                        String s4 = "";
-                        bool bf = false;
-                        // The bucket's users are joined into comma-separated lists, with bf adding
+                        String loginNames = "";
+                        String emails = "";
+                        String displayNames = "";
+                        String userIds = "";
+                        bool addSeparator = false;
+                        // The bucket's users are joined into comma-separated lists, with addSeparator adding
                         // the separator from the second user on. For example, users a and b give
                         // "a,b" for names, and likewise for the other three fields.
                         foreach (UserModel u in swimList)
                         {
-                            if (bf)
-                                s1 = s1 + ",";
-                            s1 = s1 + u.UserName;
-                            if (bf)
-                                s2 = s2 + ",";
-                            s2 = s2 + u.Email;
-                            if (bf)
-                                s3 = s3 + ",";
-                            s3 = s3 + u.DisplayName;
-                            if (bf)
-                                s4 = s4 + ",";
-                            s4 = s4 + u.UserId.ToString();
-                            bf = true;
+                            if (addSeparator)
+                                loginNames = loginNames + ",";
+                            loginNames = loginNames + u.UserName;
+                            if (addSeparator)
+                                emails = emails + ",";
+                            emails = emails + u.Email;
+                            if (addSeparator)
+                                displayNames = displayNames + ",";
+                            displayNames = displayNames + u.DisplayName;
+                            if (addSeparator)
+                                userIds = userIds + ",";
+                            userIds = userIds + u.UserId.ToString();
+                            addSeparator = true;
                         }
 
 
@@ -571,10 +571,10 @@ namespace MelriTro.Plugins
 
                             jobParams.Add("FormName", plugin.formName);
                             jobParams.Add("SwimLane", capSwimLane);
-                            jobParams.Add("ParticipantLoginName", s1);
-                            jobParams.Add("ParticipantId", s4);
-                            jobParams.Add("ParticipantName", s3);
-                            jobParams.Add("ParticipantEmail", s2);
+                            jobParams.Add("ParticipantLoginName", loginNames);
+                            jobParams.Add("ParticipantId", userIds);
+                            jobParams.Add("ParticipantName", displayNames);
+                            jobParams.Add("ParticipantEmail", emails);
                             jobParams.Add("ParentProcessId", plugin.processId.ToString());
                             jobParams.Add("AutoSync", plugin.autoSync.ToString().ToLower());
                             jobParams.Add("ResolveSwimlanes", plugin.bRunChildParticipantResolvers.ToString().ToLower());
@@ -672,11 +672,11 @@ namespace MelriTro.Plugins
                                 try
                                 {
 
-                                    String s1 = "";
-                                    String s2 = "";
-                                    String s3 = "";
-                                    String s4 = "";
-                                    bool bf = false;
+                                    String loginNames = "";
+                                    String emails = "";
+                                    String displayNames = "";
+                                    String userIds = "";
+                                    bool addSeparator = false;
 
                                     // Primary-column users for this row. When the row resolved no
                                     // users, no job is queued for it, but the counters still
@@ -689,19 +689,19 @@ namespace MelriTro.Plugins
 
                                         foreach (UserModel user in repeatswimList)
                                         {
-                                            if (bf)
-                                                s1 = s1 + ",";
-                                            s1 = s1 + user.UserName;
-                                            if (bf)
-                                                s2 = s2 + ",";
-                                            s2 = s2 + user.Email;
-                                            if (bf)
-                                                s3 = s3 + ",";
-                                            s3 = s3 + user.DisplayName;
-                                            if (bf)
-                                                s4 = s4 + ",";
-                                            s4 = s4 + user.UserId.ToString();
-                                            bf = true;
+                                            if (addSeparator)
+                                                loginNames = loginNames + ",";
+                                            loginNames = loginNames + user.UserName;
+                                            if (addSeparator)
+                                                emails = emails + ",";
+                                            emails = emails + user.Email;
+                                            if (addSeparator)
+                                                displayNames = displayNames + ",";
+                                            displayNames = displayNames + user.DisplayName;
+                                            if (addSeparator)
+                                                userIds = userIds + ",";
+                                            userIds = userIds + user.UserId.ToString();
+                                            addSeparator = true;
                                         }
 
                                         logger.LogInformation("About to create a new list item.");
@@ -746,10 +746,10 @@ namespace MelriTro.Plugins
 
                                         jobParams.Add("FormName", plugin.formName);
                                         jobParams.Add("SwimLane", capSwimLane);
-                                        jobParams.Add("ParticipantLoginName", s1);
-                                        jobParams.Add("ParticipantId", s4);
-                                        jobParams.Add("ParticipantName", s3);
-                                        jobParams.Add("ParticipantEmail", s2);
+                                        jobParams.Add("ParticipantLoginName", loginNames);
+                                        jobParams.Add("ParticipantId", userIds);
+                                        jobParams.Add("ParticipantName", displayNames);
+                                        jobParams.Add("ParticipantEmail", emails);
                                         jobParams.Add("ParentProcessId", plugin.processId.ToString());
                                         jobParams.Add("AutoSync", plugin.autoSync.ToString().ToLower());
                                         jobParams.Add("ResolveSwimlanes", plugin.bRunChildParticipantResolvers.ToString().ToLower());
@@ -1150,28 +1150,28 @@ namespace MelriTro.Plugins
                         logger.LogInformation("BRANCH: Single Process is true.");
                         logger.LogInformation("About to create list of users.");
 
-                        String s1 = "";
-                        String s2 = "";
-                        String s3 = "";
-                        String s4 = "";
-                        bool bf = false;
+                        String loginNames = "";
+                        String emails = "";
+                        String displayNames = "";
+                        String userIds = "";
+                        bool addSeparator = false;
                         // userInGroup is filled by the site-group path or by the reference-data
                         // path. The joined strings follow the same order as that list.
                         foreach (UsersForRoleModel user in userInGroup)
                         {
-                            if (bf)
-                                s1 = s1 + ",";
-                            s1 = s1 + user.UserName;
-                            if (bf)
-                                s2 = s2 + ",";
-                            s2 = s2 + user.Email;
-                            if (bf)
-                                s3 = s3 + ",";
-                            s3 = s3 + user.DisplayName;
-                            if (bf)
-                                s4 = s4 + ",";
-                            s4 = s4 + user.UserId.ToString();
-                            bf = true;
+                            if (addSeparator)
+                                loginNames = loginNames + ",";
+                            loginNames = loginNames + user.UserName;
+                            if (addSeparator)
+                                emails = emails + ",";
+                            emails = emails + user.Email;
+                            if (addSeparator)
+                                displayNames = displayNames + ",";
+                            displayNames = displayNames + user.DisplayName;
+                            if (addSeparator)
+                                userIds = userIds + ",";
+                            userIds = userIds + user.UserId.ToString();
+                            addSeparator = true;
                         }
 
                         try
@@ -1218,10 +1218,10 @@ namespace MelriTro.Plugins
 
                             jobParams.Add("FormName", plugin.formName);
                             jobParams.Add("SwimLane", capSwimLane);
-                            jobParams.Add("ParticipantLoginName", s1);
-                            jobParams.Add("ParticipantId", s4);
-                            jobParams.Add("ParticipantName", s3);
-                            jobParams.Add("ParticipantEmail", s2);
+                            jobParams.Add("ParticipantLoginName", loginNames);
+                            jobParams.Add("ParticipantId", userIds);
+                            jobParams.Add("ParticipantName", displayNames);
+                            jobParams.Add("ParticipantEmail", emails);
                             jobParams.Add("ParentProcessId", plugin.processId.ToString());
                             jobParams.Add("AutoSync", plugin.autoSync.ToString().ToLower());
                             jobParams.Add("ResolveSwimlanes", plugin.bRunChildParticipantResolvers.ToString().ToLower());
