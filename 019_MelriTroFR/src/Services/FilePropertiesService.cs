@@ -102,23 +102,23 @@ namespace MelriTro.FR.Services
                 #endregion
                 #region          ScriptFolders
                 case LibraryType.ScriptFolders:
-                    var FileDetails1 = await fileInfoScriptRepository
+                    var FolderDetails = await fileInfoScriptRepository
                         .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreId && x.ScriptId == FileId && x.IsLatest == true && x.State == (int)(DAL.Entities.Constants.State.Active))
                         .SingleOrDefaultAsync();
-                    return (FileDetails1, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
+                    return (FolderDetails, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
                 #endregion 
 
                 #region          Scripts
                 case LibraryType.Transaction:
-                    var FileDetails2 = await fileInfoScriptRepository
+                    var TransactionDetails = await fileInfoScriptRepository
                      .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId && x.StoreId == StoreId && x.ScriptId == FileId  && x.IsLatest == true && x.State == (int)(DAL.Entities.Constants.State.Active)).SingleOrDefaultAsync();
-                    return (FileDetails2, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
+                    return (TransactionDetails, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
                 #endregion
                 #region          Validations
                 case LibraryType.Validations:
-                    var FileDetails4 = await fileInfoScriptRepository
+                    var ValidationDetails = await fileInfoScriptRepository
                     .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId &&  x.StoreId == StoreId && x.ScriptId == FileId && x.IsLatest == true  && x.State == (int)(DAL.Entities.Constants.State.Active)).SingleOrDefaultAsync();
-                    return (FileDetails4, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
+                    return (ValidationDetails, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
                 #endregion
                 #region          DataFile
                 case LibraryType.DataFile:
