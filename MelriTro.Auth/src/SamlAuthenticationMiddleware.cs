@@ -75,7 +75,7 @@ namespace MelriTro.Auth
                             context.Request.User = Identity;
                         }
                     }
-                    else if (!string.IsNullOrEmpty(header[AuthConstants.ServiceHeaderTokenComponent])) // parallel service call
+                    else if (!string.IsNullOrEmpty(header[AuthConstants.ServiceHeaderTokenComponent]) && AuthCommonFunc.ValidateServiceToken(header[AuthConstants.ServiceHeaderTokenComponent], header[AuthConstants.ServiceHeader])) // parallel service call
                     {
                         if (!string.IsNullOrEmpty(header[AuthConstants.FinxHeaderIdentifier]))
                         {

@@ -34,7 +34,7 @@ namespace MelriTro.Auth
 
                 IHeaderDictionary header = context.Request.Headers;
                 bool isAuthenticated = context.Request.User.Identity.IsAuthenticated;
-                if (isAuthenticated || !string.IsNullOrEmpty(header[AuthConstants.ServiceHeaderTokenComponent]))
+                if (isAuthenticated || (!string.IsNullOrEmpty(header[AuthConstants.ServiceHeaderTokenComponent]) && AuthCommonFunc.ValidateServiceToken(header[AuthConstants.ServiceHeaderTokenComponent], header[AuthConstants.ServiceHeader])))
                 {
                     if (!string.IsNullOrEmpty(header[AuthConstants.FinxHeaderIdentifier]))
                     {

@@ -57,6 +57,19 @@ namespace MelriTro.Auth.Tests
             };
         }
 
+        /// <summary>The ServiceAuth and s1 headers as a worker's BaseService sends them: the issued service token, and its service id AES-encrypted.</summary>
+        private static void AddServiceHeaders(Dictionary<string, string[]> headers)
+        {
+            Guid service = Guid.NewGuid();
+            string aesKey = "0123456789abcdef0123456789abcdef", iv = "fedcba9876543210";
+            byte[] cipher;
+            using (var aes = new AesCryptoServiceProvider { Key = Encoding.ASCII.GetBytes(aesKey), IV = Encoding.ASCII.GetBytes(iv) })
+                cipher = aes.CreateEncryptor().TransformFinalBlock(Encoding.ASCII.GetBytes(service.ToString()), 0, service.ToString().Length);
+            string token = AuthCommonFunc.CreateServiceToken(service, DateTime.UtcNow.AddDays(300).Ticks.ToString(), "Worker", "NODE1", "Worker", Key);
+            headers["ServiceAuth"] = new[] { HttpUtility.UrlEncode(token) };
+            headers["s1"] = new[] { HttpUtility.UrlEncode(Convert.ToBase64String(Rsa.Encrypt(Encoding.ASCII.GetBytes(aesKey), false)) + "#;#" + iv + "#;#" + Convert.ToBase64String(cipher) + "#;#" + Key.Id) };
+        }
+
         /// <summary>
         /// What a host does for IIS under Mono: an application virtual path (else Mono's System.Web cannot read
         /// appSettings while HttpContext.Current is set) and an HttpContext whose request headers can be changed.
@@ -119,12 +132,23 @@ namespace MelriTro.Auth.Tests
         public void WindowsMiddlewareAcceptsServiceCallOnlyWithServerKey()
         {
             var headers = ClientHeaders(Key.Id.ToString());
-            headers["ServiceAuth"] = new[] { "token" };
+            AddServiceHeaders(headers);
             Assert.Equal(Teamspace.ToString(), Run(n => new WindowsAuthenticationMiddleware(n), headers, new OwinContext())["TeamspaceId"]);
 
             headers = ClientHeaders(Guid.NewGuid().ToString());
-            headers["ServiceAuth"] = new[] { "token" };
+            AddServiceHeaders(headers);
             Assert.Null(Run(n => new WindowsAuthenticationMiddleware(n), headers, new OwinContext())["UserId"]);
+        }
+
+        [Fact]
+        public void SamlMiddlewareAcceptsServiceCallOnlyWithIssuedServiceToken()
+        {
+            var headers = ClientHeaders(Key.Id.ToString());
+            headers["ServiceAuth"] = new[] { "token" };
+            Assert.Null(Run(n => new SamlAuthenticationMiddleware(n), headers, new OwinContext())["TeamspaceId"]);
+
+            AddServiceHeaders(headers);
+            Assert.Equal(Teamspace.ToString(), Run(n => new SamlAuthenticationMiddleware(n), headers, new OwinContext())["TeamspaceId"]);
         }
 
         [Fact]
