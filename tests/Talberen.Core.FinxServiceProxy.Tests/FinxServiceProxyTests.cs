@@ -128,5 +128,14 @@ namespace Talberen.Core.FinxServiceProxy.Tests
             var doc = new Talberen.Core.FinxServiceProxy.Data.SAPDownload.SapDownloadMultipleScriptDoc { FileName = "Q&A, v2.Qsq" };
             Assert.Equal("ShuttleFiles_MultiQ_x0020_A_x0020__x0020_v2", doc.GetMetaInfo().Name.LocalName);
         }
+
+        [Fact]
+        public void GeneratedAesKeysKeepTheirBytesThroughAscii()
+        {
+            // A byte that ASCII cannot hold turns into '?': in 8 keys of 32 random bytes, about two '?' are by chance.
+            string keys = string.Concat(Enumerable.Range(0, 8).Select(i => new BaseService().GenerateAESKey().Key));
+            Assert.Equal(256, keys.Length);
+            Assert.True(keys.Count(c => c == '?') < 32);
+        }
     }
 }

@@ -459,9 +459,10 @@ namespace Talberen.Core.FinxServiceProxy.Services
         }
 
         /// <summary>
-        /// Key and IV bytes are turned into strings with ASCII. EncryptedHeader turns them back
-        /// with ASCII, so both sides must keep the same encoding for the round trip to give the
-        /// same bytes.
+        /// Key and IV bytes are turned into strings with ASCII, each byte with its top bit cleared
+        /// so that ASCII keeps it whole (a byte above 127 would become '?'). EncryptedHeader turns
+        /// them back with ASCII, so both sides must keep the same encoding for the round trip to
+        /// give the same bytes.
         /// </summary>
         public AESKeyIvModel GenerateAESKey()
         {
@@ -469,8 +470,8 @@ namespace Talberen.Core.FinxServiceProxy.Services
             var objAesCrypto = new AesCryptoServiceProvider();
             objAesCrypto.GenerateKey();
             objAesCrypto.GenerateIV();
-            aesEncryptionKey.Key = ASCIIEncoding.ASCII.GetString(objAesCrypto.Key);
-            aesEncryptionKey.IV = ASCIIEncoding.ASCII.GetString(objAesCrypto.IV);
+            aesEncryptionKey.Key = ASCIIEncoding.ASCII.GetString(objAesCrypto.Key.Select(b => (byte)(b & 0x7F)).ToArray());
+            aesEncryptionKey.IV = ASCIIEncoding.ASCII.GetString(objAesCrypto.IV.Select(b => (byte)(b & 0x7F)).ToArray());
 
             return aesEncryptionKey;
         }
