@@ -109,17 +109,15 @@ namespace MelriTro.Auth
                         }
                     }
                 }
-                await Next.Invoke(context);
             }
             catch (SecurityTokenExpiredException stex)
             {
                 HttpContext.Current.Request.Headers.Add("TokenStatus", "JwtExpired");
-                await Next.Invoke(context);
             }
             catch (Exception ex)
             {
-                await Next.Invoke(context);
             }
+            await Next.Invoke(context);
         }
 
     }

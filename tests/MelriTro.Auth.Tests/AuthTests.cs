@@ -161,6 +161,16 @@ namespace MelriTro.Auth.Tests
             Assert.Equal(1, failing.Calls);
         }
 
+        [Fact]
+        public void SamlMiddlewareRunsTheRestOfThePipelineOnceWhenItThrows()
+        {
+            NewHttpContext();
+            var failing = new Failing();
+            var thrown = Assert.Throws<AggregateException>(() => new SamlAuthenticationMiddleware(failing).Invoke(new OwinContext { Request = { User = new GenericPrincipal(new GenericIdentity("alice", "Federation"), null) } }).Wait());
+            Assert.IsType<InvalidOperationException>(thrown.InnerException);
+            Assert.Equal(1, failing.Calls);
+        }
+
         private class Failing : OwinMiddleware
         {
             public int Calls;
