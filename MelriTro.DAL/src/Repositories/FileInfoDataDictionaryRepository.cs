@@ -144,8 +144,8 @@ namespace MelriTro.DAL.Repositories
                   .Where(x =>
                       x.CreatedBy == UserId || (from UPMD in context.UserPermissionMaskDetails
                                                 join FrLib in context.FrLibraries on UPMD.SSID equals FrLib.SSID
-                                                where UPMD.UserId == UserId && UPMD.Mask == Mask
-                                                select FrLib).FirstOrDefault() != null);
+                                                where UPMD.UserId == UserId && UPMD.Mask == Mask && FrLib.id == x.StoreId
+                                                select FrLib).Any());
             return files;
         }
     }
