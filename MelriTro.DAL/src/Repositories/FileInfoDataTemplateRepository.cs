@@ -148,7 +148,7 @@ namespace MelriTro.DAL.Repositories
         }
 
         /// <summary>
-        /// A null condition returns every template unfiltered, skipping the access check.
+        /// A null condition applies the access check alone.
         /// </summary>
         public IQueryable<FR_FileInfo_DataTemplates> GetByAccess(
 Expression<System.Func<FR_FileInfo_DataTemplates, bool>> condition, System.Guid UserId, long Mask, System.Guid StoreId
@@ -159,11 +159,12 @@ Expression<System.Func<FR_FileInfo_DataTemplates, bool>> condition, System.Guid 
             IQueryable<FR_FileInfo_DataTemplates> query = _context.Set<FR_FileInfo_DataTemplates>();
             if (condition != null)
             {
-                // Keeps a row only if the library with StoreId and a permission row for UserId
-                // with exactly this Mask share an SSID; this yields either every row or none.
-                query = _context.FR_FileInfo_DataTemplates.Where(condition).Select(FR_FileInfo_DataTemplates => FR_FileInfo_DataTemplates).Where(x => 1 == _context.FrLibraries.Where(m => m.id == StoreId).Join(_context.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),
- FrLibrary => FrLibrary.SSID, UserPermissionMaskDetails => UserPermissionMaskDetails.SSID, (FrLibrary, UserPermissionMaskDetails) => 1).FirstOrDefault()).AsQueryable();
+                query = query.Where(condition);
             }
+            // Keeps a row only if the library with StoreId and a permission row for UserId
+            // with exactly this Mask share an SSID; this yields either every row or none.
+            query = query.Select(FR_FileInfo_DataTemplates => FR_FileInfo_DataTemplates).Where(x => 1 == _context.FrLibraries.Where(m => m.id == StoreId).Join(_context.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),
+ FrLibrary => FrLibrary.SSID, UserPermissionMaskDetails => UserPermissionMaskDetails.SSID, (FrLibrary, UserPermissionMaskDetails) => 1).FirstOrDefault()).AsQueryable();
             return query;
 
         }

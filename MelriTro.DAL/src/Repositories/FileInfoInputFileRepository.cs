@@ -134,22 +134,23 @@ namespace MelriTro.DAL.Repositories
         public IQueryable<FR_FileInfo_InputFiles> GetByAccess(Expression<Func<FR_FileInfo_InputFiles, bool>> condition, Guid UserId, long Mask, Guid StoreId)
         {
             IQueryable<FR_FileInfo_InputFiles> query = context.Set<FR_FileInfo_InputFiles>();
-            // With a null condition the whole set comes back and no access filter is applied.
+            // With a null condition only the access filter is applied.
             if (condition != null)
             {
-                // A file passes if the user created it, or if the store has at least one
-                // permission-mask row for this user with exactly this Mask on the same SSID.
-                query = context.FR_FileInfo_InputFiles.Where(condition)
-                    .Where(x => x.CreatedBy == UserId
-                        || 1 == context.FrLibraries.Where(m => m.id == StoreId)
-                            .Join(context.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),
-                                library => library.SSID,
-                                detail => detail.SSID,
-                                (library, detail) => 1)
-                            .FirstOrDefault())
-                    .Select(inputFile => inputFile)
-                    .AsQueryable();
+                query = query.Where(condition);
             }
+            // A file passes if the user created it, or if the store has at least one
+            // permission-mask row for this user with exactly this Mask on the same SSID.
+            query = query
+                .Where(x => x.CreatedBy == UserId
+                    || 1 == context.FrLibraries.Where(m => m.id == StoreId)
+                        .Join(context.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),
+                            library => library.SSID,
+                            detail => detail.SSID,
+                            (library, detail) => 1)
+                        .FirstOrDefault())
+                .Select(inputFile => inputFile)
+                .AsQueryable();
             return query;
         }
     }

@@ -172,7 +172,7 @@ namespace MelriTro.DAL.Repositories
         }
 
         /// <summary>
-        /// A null condition returns the whole set with no permission filter applied.
+        /// A null condition applies the permission filter alone.
         /// </summary>
         public IQueryable<FR_FileInfo_SupportingDocuments> GetByAccess(
 Expression<System.Func<FR_FileInfo_SupportingDocuments, bool>> condition, System.Guid UserId, long Mask, System.Guid StoreId
@@ -183,11 +183,12 @@ Expression<System.Func<FR_FileInfo_SupportingDocuments, bool>> condition, System
             IQueryable<FR_FileInfo_SupportingDocuments> query = _context.Set<FR_FileInfo_SupportingDocuments>();
             if (condition != null)
             {
-                // Keeps rows only when the store's library shares an SSID with a permission row
-                // for this user and exact mask; the check depends on StoreId, not on each row.
-                query = _context.FR_FileInfo_SupportingDocuments.Where(condition).Select(FR_FileInfo_SupportingDocuments => FR_FileInfo_SupportingDocuments).Where(x => 1 == _context.FrLibraries.Where(m => m.id == StoreId).Join(_context.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),
- FrLibrary => FrLibrary.SSID, UserPermissionMaskDetails => UserPermissionMaskDetails.SSID, (FrLibrary, UserPermissionMaskDetails) => 1).FirstOrDefault()).AsQueryable();
+                query = query.Where(condition);
             }
+            // Keeps rows only when the store's library shares an SSID with a permission row
+            // for this user and exact mask; the check depends on StoreId, not on each row.
+            query = query.Select(FR_FileInfo_SupportingDocuments => FR_FileInfo_SupportingDocuments).Where(x => 1 == _context.FrLibraries.Where(m => m.id == StoreId).Join(_context.UserPermissionMaskDetails.Where(y => y.UserId == UserId && y.Mask == Mask),
+ FrLibrary => FrLibrary.SSID, UserPermissionMaskDetails => UserPermissionMaskDetails.SSID, (FrLibrary, UserPermissionMaskDetails) => 1).FirstOrDefault()).AsQueryable();
             return query;
 
         }
