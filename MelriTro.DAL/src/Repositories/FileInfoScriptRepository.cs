@@ -1008,8 +1008,9 @@ namespace MelriTro.DAL.Repositories
                 crossQuery = "CROSS APPLY OPENJSON(Data) WITH( ";
                 foreach (JProperty item in properties.Children())
                 {
-                    DynamicProperties += $", Data.[{item.Name}]";
-                    crossQuery += $"[{item.Name}] {item.Value?.ToString()} ,";
+                    string name = item.Name.Replace("]", "]]");
+                    DynamicProperties += $", Data.[{name}]";
+                    crossQuery += $"[{name}] {item.Value?.ToString()} ,";
                 }
                 crossQuery = crossQuery.TrimEnd(',');
                 crossQuery += " ) Data  ";
@@ -1053,8 +1054,9 @@ namespace MelriTro.DAL.Repositories
                     string newFieldName = item.Name;
                     if (!fieldMappings.TryGetValue(item.Name, out newFieldName))
                         newFieldName = item.Name;
-                    DynamicProperties += $", Data.[{item.Name}]";
-                    crossQuery += $"[{item.Name}] {item.Value?.ToString()} N'$.\"{newFieldName}\"' ,";
+                    string name = item.Name.Replace("]", "]]");
+                    DynamicProperties += $", Data.[{name}]";
+                    crossQuery += $"[{name}] {item.Value?.ToString()} N'$.\"{newFieldName.Replace("'", "''")}\"' ,";
                 }
                 crossQuery = crossQuery.TrimEnd(',');
                 crossQuery += " ) Data  ";
@@ -1081,14 +1083,18 @@ namespace MelriTro.DAL.Repositories
             completeQuery += " EXECUTE ( 'Create {1} ') ";
             string crossQuery = null;
             solutionViewName = solutionViewName.Replace(" ", "");
+            // The name is a bracketed identifier inside the quoted statements, its brackets and quotes doubled.
+            solutionViewName = "[" + solutionViewName.Replace("]", "]]").Replace("'", "''") + "]";
             string tempQuery = " view {0} as SELECT RD.[ScriptId], RD.[Note],RD.[Data],RD.[Version],RD.[CreatedBy],RD.[CreatedDate],RD.[StoreId],RD.[ModifiedBy],RD.[ModifiedDate] {1} from FR_FileInfo_ReferenceData RD {2} where IsLatest = 1 and StoreId =''{3}'' and ScriptId= ''{4}''";
             if (properties != null)
             {
                 crossQuery = "CROSS APPLY OPENJSON(Data) WITH( ";
                 foreach (JProperty item in properties.Children())
                 {
-                    DynamicProperties += $", Data.[{item.Name}]";
-                    crossQuery += $"[{item.Name}] {item.Value?.ToString()} ,";
+                    // Within the quoted Create statement a quote of the name is doubled as well.
+                    string name = item.Name.Replace("]", "]]").Replace("'", "''");
+                    DynamicProperties += $", Data.[{name}]";
+                    crossQuery += $"[{name}] {item.Value?.ToString()} ,";
                 }
                 crossQuery = crossQuery.TrimEnd(',');
                 crossQuery += " ) Data  ";
