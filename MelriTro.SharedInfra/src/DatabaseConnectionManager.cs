@@ -17,6 +17,7 @@ using System.Data.Odbc;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.IServices;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 namespace MelriTro.SharedInfra
 {
@@ -38,6 +39,12 @@ namespace MelriTro.SharedInfra
         private IEncryption encryption = null;
         private readonly IAuditLog auditLogger = null;
         private IImpersonator impersonator = null;
+
+        /// <summary>
+        /// A table name as the schema query takes it: one name, or names joined by dots, each plain or quoted
+        /// in brackets, double quotes or backquotes, so that nothing but the name goes into the query.
+        /// </summary>
+        private static readonly Regex tableNamePattern = new Regex(@"^(?:[\w$#@]+|\[[^\]]+\]|""[^""]+""|`[^`]+`)(?:\.(?:[\w$#@]+|\[[^\]]+\]|""[^""]+""|`[^`]+`))*\z");
 
         /// <summary>
         /// Class constructor
@@ -882,6 +889,10 @@ namespace MelriTro.SharedInfra
             Hashtable hashTable = new Hashtable();
             DataTable objDataTable = new DataTable();
             DataSet objDataSet = new DataSet();
+            if (!tableNamePattern.IsMatch(tableName))
+            {
+                throw new Exception(string.Format("Invalid table name: {0}", tableName));
+            }
             if (databases.ConnectionType == (int)SqlConnectionType.ODBC)
             {
                 var adaptor = new OdbcDataAdapter("select * from " + tableName, connectionString);
