@@ -1,12 +1,22 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Security.Principal;
 using System.Threading.Tasks;
+using System.Web;
+using System.Web.Http.Results;
 using Microsoft.AspNet.OData.Builder;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.OData.Edm;
+using Newtonsoft.Json.Linq;
 using MelriTro.DAL.Entities;
+using MelriTro.DAL.Entities.UG;
+using MelriTro.FR.Controllers;
 using MelriTro.FR.Services;
 using MelriTro.SharedInfra;
+using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.FR;
@@ -71,6 +81,40 @@ namespace MelriTro.FR.Tests
             var columns = service.GetColumnList().Result.ToList();
 
             Assert.Equal(new[] { "A", "Z", "AA", "XFD" }, new[] { columns[0], columns[25], columns[26], columns.Last() });
+        }
+
+        [Fact]
+        public void AdminDownloadNamingATeamspaceTheUserCannotOpenIsForbidden()
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/svr/api/v1/fr/downloadfile/x/y/admin", ""), new HttpResponse(new StringWriter()));
+            Guid own = Guid.NewGuid(), other = Guid.NewGuid();
+            var context = new FinxContext { TenantId = Guid.NewGuid(), TeamspaceId = own, LoggedInUserId = Guid.NewGuid() };
+            var controller = new NewDataItemController(null, context, new TeamspaceAccess(own)) { User = new GenericPrincipal(new GenericIdentity("CORP\\bob"), null) };
+
+            var result = controller.GetDataFileByFileGuidForAdmin(Guid.NewGuid().ToString(), Guid.NewGuid().ToString(), new JObject { ["teamspaceId"] = other.ToString() });
+
+            Assert.Equal(HttpStatusCode.Forbidden, Assert.IsType<StatusCodeResult>(result).StatusCode);
+            Assert.Equal(own, context.TeamspaceId);
+        }
+
+        /// <summary>
+        /// Answers a permission check as held only on the one teamspace it is given.
+        /// </summary>
+        private class TeamspaceAccess : IAuthorizationService
+        {
+            private readonly Guid teamspaceId;
+
+            public TeamspaceAccess(Guid teamspaceId) { this.teamspaceId = teamspaceId; }
+
+            public bool CheckPermission(string Username, Guid TenantId, Guid TeamspaceId, Guid UserId, int AuthorizationToCheck) { return TeamspaceId == teamspaceId; }
+
+            public bool UpdateDataItemPermission(List<Guid> userlist, Guid dataitemId, long mask, int permissionUpdate) { throw new NotSupportedException(); }
+
+            public Task<ServiceResponse<bool>> UpdateDataItemPermission(Guid dataitemId, long mask, int permissionUpdate, List<Guid> UserId = null, bool ExecuteSaveChanges = true, string originatorName = null) { throw new NotSupportedException(); }
+
+            public Task<List<long>> GetPermissionMasksOfDataItemByUser(Guid TenantId, Guid TeamspaceId, Guid UserId, Guid libraryid, Guid DataItemId) { throw new NotSupportedException(); }
+
+            public string GetServiceToken(Guid ServiceId, string Username, string MachineName, string ServiceName, string ExpiryTicks, Identifiers identifiers) { throw new NotSupportedException(); }
         }
     }
 }

@@ -24,12 +24,14 @@ namespace MelriTro.FR.Controllers
 
         private readonly SharedInfra.IServices.INewDataItemService newDataItemService = null;
         private readonly SharedInfra.FinxContext finxContext = null;
+        private readonly SharedInfra.IServices.IAuthorizationService authorizationService = null;
 
-        public NewDataItemController(SharedInfra.IServices.INewDataItemService newDataItemService, SharedInfra.FinxContext finxContext)
+        public NewDataItemController(SharedInfra.IServices.INewDataItemService newDataItemService, SharedInfra.FinxContext finxContext, SharedInfra.IServices.IAuthorizationService authorizationService)
             : base(finxContext)
         {
             this.newDataItemService = newDataItemService;
             this.finxContext = finxContext;
+            this.authorizationService = authorizationService;
         }
 
         /// <summary>
@@ -230,7 +232,10 @@ namespace MelriTro.FR.Controllers
                 fileId = fileId.Substring(0, fileExt);
 
             Guid dataStoreFileGuid = new Guid(fileId);
-            finxContext.TeamspaceId = new Guid(jObject["teamspaceId"].ToString());
+            Guid teamspaceId = new Guid(jObject["teamspaceId"].ToString());
+            if (!authorizationService.CheckPermission(User.Identity.Name, finxContext.TenantId.GetValueOrDefault(), teamspaceId, finxContext.LoggedInUserId.GetValueOrDefault(), (int)EnumAuthorization.AccessTeamspace))
+                return StatusCode(HttpStatusCode.Forbidden);
+            finxContext.TeamspaceId = teamspaceId;
             ServiceResponse<DownloadDataFile> serviceResponse = newDataItemService.DownloadFileByIdAsync(new Guid(libraryId), dataStoreFileGuid);
             return GetResponse(serviceResponse);
         }
