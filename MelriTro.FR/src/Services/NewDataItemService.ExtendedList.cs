@@ -283,7 +283,9 @@ namespace MelriTro.FR.Services
 
             Expression<Func<FR_FileInfo_Data, bool>> dataFileS = y =>
                                     y.TenantId == finxContext.TenantId &&
+                                    y.TeamspaceId == finxContext.TeamspaceId &&
                                     y.LibraryId == LibraryId &&
+                                    y.SolutionId == SolutionId &&
                                     y.FileId == ItemId &&
                                     y.State == 0 &&
                                     y.IsLatest == true;
