@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Security;
+using System.Threading.Tasks;
 using System.Xml;
 using MelriTro.QMS.QueueContracts;
 using MelriTro.SharedInfra;
@@ -111,6 +115,63 @@ namespace MelriTro.WF.Tests
             }
         }
     
+        /// <summary>A serializable type that notes when a formatter makes one.</summary>
+        [Serializable]
+        private class Noted : ISerializable
+        {
+            public static bool Made;
+            public Noted() { }
+            protected Noted(SerializationInfo info, StreamingContext context) { Made = true; }
+            public void GetObjectData(SerializationInfo info, StreamingContext context) { }
+        }
+
+        private static byte[] Deflate(byte[] data)
+        {
+            using (var output = new MemoryStream())
+            {
+                using (var deflate = new DeflateStream(output, CompressionMode.Compress))
+                    deflate.Write(data, 0, data.Length);
+                return output.ToArray();
+            }
+        }
+
+        [Fact]
+        public void AFormsZombieFileIsReadBackAndNoOtherTypeIsMadeFromOne()
+        {
+            var container = new UnityContainer();
+            container.RegisterInstance(Fake<IFinxServiceBus>.Of());
+            WFServiceRegistration.RegisterServices(container);
+
+            string tmp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(tmp);
+            try
+            {
+                var doc = new XmlDocument();
+                doc.LoadXml("<SolutionModel><Form_JSON>" + SecurityElement.Escape(FormJson.Replace('\'', '"').Replace("\r", "").Replace("\n", "")) + "</Form_JSON><FormSchemaXml>"
+                    + SecurityElement.Escape("<my:myFields xmlns:my=\"urn:my\"><my:Link/></my:myFields>") + "</FormSchemaXml></SolutionModel>");
+                container.Resolve<IFormPackageing>().ProcessForm(doc, tmp, new SolutionModel { SolutionName = "Form" });
+
+                var other = new MemoryStream();
+                new BinaryFormatter().Serialize(other, new Noted());
+                var stored = new Dictionary<string, byte[]>
+                {
+                    { "Main", Deflate(File.ReadAllBytes(Path.Combine(tmp, "Main.fz"))) },
+                    { "Other", Deflate(other.ToArray()) }
+                };
+                var formFiles = Fake<IFormFileService>.Of((m, a) => Task.FromResult(new ServiceResponse<FormFile> { Result = new FormFile { Type = "fz", FileContent = stored[(string)a[2]] } }));
+                var forms = new FormService(formFiles, NullLogger<FormService>.Instance);
+
+                Assert.Equal("my", forms.GetFormZombiebyProcDefIDAsync(Guid.NewGuid(), "fz", "Main").Result.Result.FormContentZombie.MyPrefix);
+                var refused = Assert.Throws<AggregateException>(() => forms.GetFormZombiebyProcDefIDAsync(Guid.NewGuid(), "fz", "Other").Result);
+                Assert.IsType<SerializationException>(refused.InnerException);
+                Assert.False(Noted.Made);
+            }
+            finally
+            {
+                Directory.Delete(tmp, true);
+            }
+        }
+
         [Fact]
         public void InfoPathTemplateIsExtractedAndItsViewsRead()
         {

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Collections;
 using System.Threading.Tasks;
@@ -119,6 +120,7 @@ namespace MelriTro.WF.Services
                                 deflateStream.Close();
                                 deCompressedData.Seek(0, SeekOrigin.Begin);
                                 BinaryFormatter theFormatter = new BinaryFormatter();
+                                theFormatter.Binder = new FormZombieBinder();
                                 theResult = (FormZombie)theFormatter.Deserialize(deCompressedData);
                                 nameToFormZombie[theViewName] = theResult;
                             }
@@ -147,5 +149,30 @@ namespace MelriTro.WF.Services
             return theResult;
         }
 
+        /// <summary>
+        /// Binds only the types that FormPackageing writes a form zombie with: the zombie, its
+        /// encrypted fields and the collections that hold its settings. Any other type throws.
+        /// </summary>
+        private sealed class FormZombieBinder : SerializationBinder
+        {
+            private static readonly Type[] KnownTypes =
+            {
+                typeof(FormZombie), typeof(EncryptedField), typeof(Hashtable), typeof(ArrayList),
+                typeof(Dictionary<string, Dictionary<string, bool>>), typeof(KeyValuePair<string, Dictionary<string, bool>>),
+                typeof(Dictionary<string, bool>), typeof(KeyValuePair<string, bool>),
+                typeof(Dictionary<string, string>), typeof(KeyValuePair<string, string>),
+                EqualityComparer<string>.Default.GetType()
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type theType = Type.GetType(typeName + ", " + assemblyName);
+                if (Array.IndexOf(KnownTypes, theType) < 0)
+                {
+                    throw new SerializationException("Unexpected type in form file: " + typeName);
+                }
+                return theType;
+            }
+        }
     }
 }
