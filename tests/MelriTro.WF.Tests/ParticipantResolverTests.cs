@@ -89,5 +89,19 @@ namespace MelriTro.WF.Tests
 
             Assert.Contains("user.name = \"Bob\";", markup);
         }
+
+        [Fact]
+        public void ASiteGroupParticipantsNameAndDescriptionAreShownAsText()
+        {
+            var procDef = new WFProcDefModel { ID = Guid.NewGuid() };
+            var approver = new WFPerformerDefModel { ID = Guid.NewGuid(), Name = "Approver \"A\"", Description = "Checks R&D costs", Type = WFPerformerType.Person, UserID = "CORP\\bob", WfProcDef = procDef };
+            var siteGroup = new PerformerResolutionManagerSiteGroupImpl("display=true", Users(), null, null, NullLoggerFactory.Instance, null);
+
+            string markup = siteGroup.GetMarkup(new PerformerResolutionManagerGetMarkupContext(approver, procDef, new Hashtable(), new Hashtable(), "CORP\\alice",
+                Guid.NewGuid(), Tenant, null, null, Guid.Empty, Guid.Empty, Guid.Empty, null, new Hashtable()));
+
+            Assert.Contains("html += \"Approver &quot;A&quot;\";", markup);
+            Assert.Contains("html += \"Checks R&amp;D costs\";", markup);
+        }
     }
 }

@@ -337,7 +337,7 @@ namespace MelriTro.WF
 
 						string theUniqueIdentifier = thePerformer.GetUniqueIdentifier();
 
-						markupStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" name=\\\"Performer_" + theUniqueIdentifier.ToString() + "_" + theProcessDef.ID.ToString() + "\\\" value=\\\"" + thePerformer.Name + "\\\">\";");
+						markupStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" name=\\\"Performer_" + theUniqueIdentifier.ToString() + "_" + theProcessDef.ID.ToString() + "\\\" value=\\\"" + EncodeHtmlAttributeInJs(thePerformer.Name) + "\\\">\";");
 						markupStringWriter.WriteLine("var users = new Array();");
 
 						foreach (UserModel theUser in userList)
@@ -380,9 +380,9 @@ namespace MelriTro.WF
 								html += ""<td class=\""ms-authoringcontrols\"" style=\""width: 20%\"" align=\""right\"">"";");
 							markupStringWriter.WriteLine(@"
 								html += ""<table cellspacing=\""5\"" height=\""100%\""><tr><td align=\""center\"" class=\""sv-swimlane-name\"">"";");
-							markupStringWriter.WriteLine( "html += \"" + thePerformer.Name + "\";");
+							markupStringWriter.WriteLine( "html += \"" + EncodeHtmlAttributeInJs(thePerformer.Name) + "\";");
 							markupStringWriter.WriteLine(@"html += ""</td></tr><tr><td class=\""sv-swimlane-description\"">"";");
-							markupStringWriter.WriteLine( "html += \"" + thePerformer.Description + "\";");
+							markupStringWriter.WriteLine( "html += \"" + EncodeHtmlAttributeInJs(thePerformer.Description) + "\";");
 							markupStringWriter.WriteLine(@"html += ""</td></tr></table>"";");
 							markupStringWriter.WriteLine(@"
 								html += ""</td>"";

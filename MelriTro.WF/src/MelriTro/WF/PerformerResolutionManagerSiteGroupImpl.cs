@@ -171,7 +171,7 @@ namespace MelriTro.WF
                 if (theUsers != null && theUsers.Count > 0)
                 {
                     string theUniqueIdentifier = thePerformerDef.GetUniqueIdentifier();
-                    theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" name=\\\"Performer_" + theUniqueIdentifier.ToString() + "_" + theProcessDef.ID.ToString() + "\\\" value=\\\"" + thePerformerDef.Name + "\\\">\";");
+                    theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" name=\\\"Performer_" + theUniqueIdentifier.ToString() + "_" + theProcessDef.ID.ToString() + "\\\" value=\\\"" + EscapeForScript(thePerformerDef.Name) + "\\\">\";");
 
                     theStringWriter.WriteLine("var users = new Array();");
                     Hashtable theHashtable = new Hashtable();
@@ -210,9 +210,9 @@ namespace MelriTro.WF
 								html += ""<td class=\""ms-authoringcontrols\"" style=\""width: 20%\"" align=\""right\"">"";");
                         theStringWriter.WriteLine(@"
 								html += ""<table cellspacing=\""5\"" height=\""100%\""><tr><td align=\""center\"" class=\""sv-swimlane-name\"">"";");
-                        theStringWriter.WriteLine("html += \"" + thePerformerDef.Name + "\";");
+                        theStringWriter.WriteLine("html += \"" + EscapeForScript(thePerformerDef.Name) + "\";");
                         theStringWriter.WriteLine("html += \"</td></tr><tr class=\\\"sv-swimlane-description\\\"><td class=\\\"sv-swimlane-description\\\">\";");
-                        theStringWriter.WriteLine("html += \"" + thePerformerDef.Description + "\";");
+                        theStringWriter.WriteLine("html += \"" + EscapeForScript(thePerformerDef.Description) + "\";");
                         theStringWriter.WriteLine("html += \"</td></tr></table>\";");
 
                         theStringWriter.WriteLine(@"
