@@ -641,7 +641,7 @@ namespace MelriTro.WF.Services
                         theParentRepeatingSection = theRepeatingSections[j];
                     }
                 }
-                stringWriter.Write("\t{repeating:\"" + theParentRepeatingSection + "\", " + "xpath:\"" + target + "\", " + "f:\"" + processedFormulaField + "\", refresh:\"" + theRefreshAttr + "\"}");
+                stringWriter.Write("\t{repeating:\"" + Utils.ScriptEncode(theParentRepeatingSection) + "\", " + "xpath:\"" + Utils.ScriptEncode(target) + "\", " + "f:\"" + processedFormulaField + "\", refresh:\"" + Utils.ScriptEncode(theRefreshAttr) + "\"}");
                 if (i < theNodeList.Count - 1)
                 {
                     stringWriter.WriteLine(",");
@@ -760,8 +760,8 @@ namespace MelriTro.WF.Services
                                             theStringWriter.WriteLine(",");
                                         }
 
-                                        theStringWriter.Write("{ match:\"" + theMatch + "\", " +
-                                            "target:\"" + theTarget + "\", " +
+                                        theStringWriter.Write("{ match:\"" + Utils.ScriptEncode(theMatch) + "\", " +
+                                            "target:\"" + Utils.ScriptEncode(theTarget) + "\", " +
                                             "f:\"" + theExpression + "\", " +
                                             "condition: \"" + Utils.ScriptEncode(theCondition) + "\" }");
                                         theFirstFunction = true;
@@ -819,8 +819,8 @@ namespace MelriTro.WF.Services
                 {
                     theStringWriter.WriteLine(",");
                 }
-                theStringWriter.Write("{ match:\"" + theMatch + "\", " +
-                                      "expressionContext:\"" + theContext + "\", " +
+                theStringWriter.Write("{ match:\"" + Utils.ScriptEncode(theMatch) + "\", " +
+                                      "expressionContext:\"" + Utils.ScriptEncode(theContext) + "\", " +
                                       "f:\"" + theExpression + "\", " +
                                       "shortMessage: \"" + Utils.ScriptEncode(theShortMessage) + "\", " +
                                       "message: \"" + Utils.ScriptEncode(theErrorMessage) + "\" }");
