@@ -14,9 +14,10 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
         /// <summary>
         /// Views the ralnedor log.
         /// </summary>
-        /// <param name="pstrConditionVariable">The string condition variable.</param>
+        /// <param name="pstrConditionVariable">The string condition variable; it names its values as parameters (@name).</param>
+        /// <param name="parrParams">The parameters the condition names.</param>
         /// <returns></returns>
-        public DataTable ViewRalnedorLog(string pstrConditionVariable)
+        public DataTable ViewRalnedorLog(string pstrConditionVariable, params SqlParameter[] parrParams)
         {
             Logger.Debug("Parameters:  pstrConditionVariable: " + pstrConditionVariable);
             string strConnection = DBConnection.SQLDBConnection;
@@ -25,7 +26,7 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
 
             //Pulling ralneDor log table contents  form the database
             DataSet dsRalnedorLogger = SqlHelper.ExecuteDataset(strConnection, CommandType.Text,
-                                                                  strSqlQuery);
+                                                                  strSqlQuery, parrParams);
             return dsRalnedorLogger.Tables[0];
         }
 
