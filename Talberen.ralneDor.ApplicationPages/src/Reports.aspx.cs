@@ -832,7 +832,8 @@ namespace Talberen.ralneDor.ApplicationPages
 
                         try
                         {
-                            logDS.ReadXml(xmlFileUpload.PostedFile.InputStream);
+                            // A schema inside the file is skipped: its columns are read as text and no type it names is loaded.
+                            logDS.ReadXml(xmlFileUpload.PostedFile.InputStream, XmlReadMode.InferSchema);
                         }
                         catch
                         {
