@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Security;
 using System.Xml;
+using Newtonsoft.Json;
 using Talberen.Composer;
 using Xunit;
 
@@ -51,6 +52,28 @@ namespace Talberen.Composer.Tests
                 Assert.DoesNotContain(">my:Link<", view);
                 Assert.Contains(">-1<", view);
                 Assert.Contains("<xsf:view name=\"Main\" caption=\"Main view\">", File.ReadAllText(Path.Combine(outDir, "manifest.xsf")));
+            }
+            finally
+            {
+                Directory.Delete(tmp, true);
+            }
+        }
+
+        [Fact]
+        public void ProcessFormRefusesATypeNameOutsideTheFormModel()
+        {
+            string tmp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(tmp);
+            try
+            {
+                string json = FormJson.Replace("'View': [", "'View': { '$type': 'System.Collections.ObjectModel.Collection`1[[Talberen.Composer.ComposerFormView, Talberen.Composer]], mscorlib', '$values': [")
+                    .Replace("true } ] } ],", "true } ] } ] },");
+                var doc = new XmlDocument();
+                doc.LoadXml("<SolutionModel><Form_JSON>" + SecurityElement.Escape(json.Replace('\'', '"')) + "</Form_JSON><FormSchemaXml>"
+                    + SecurityElement.Escape("<my:myFields xmlns:my=\"urn:my\"><my:Link/></my:myFields>") + "</FormSchemaXml></SolutionModel>");
+
+                Assert.Throws<JsonSerializationException>(() =>
+                    new BFFormXsnPackagerImpl { SolutionName = "Form" }.ProcessForm(doc, tmp, Path.Combine(tmp, "Form.xsn"), new DeploymentProfile()));
             }
             finally
             {

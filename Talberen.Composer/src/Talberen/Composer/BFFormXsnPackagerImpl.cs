@@ -180,6 +180,7 @@ namespace Talberen.Composer
                 String formSourceJSON = n_form.InnerText;
                 JsonSerializerSettings settings = new JsonSerializerSettings();
                 settings.TypeNameHandling = TypeNameHandling.All;
+                settings.SerializationBinder = new FormModelBinder();
                 theFormModel = JsonConvert.DeserializeObject<FormModel>(formSourceJSON, settings);
                 log.Debug("Deserialized form model from JSON");
                 String theFormSchemaXml = theXmlDocument.SelectSingleNode("/SolutionModel/FormSchemaXml").InnerText;
@@ -632,6 +633,7 @@ namespace Talberen.Composer
             {
                 JsonSerializerSettings settings = new JsonSerializerSettings();
                 settings.TypeNameHandling = TypeNameHandling.Auto;
+                settings.SerializationBinder = new FormModelBinder();
                 DataConnection aDC = JsonConvert.DeserializeObject<DataConnection>(anDC.InnerText, settings);
                 log.Debug("Deserialized data connection from JSON");
                 sb.Append(processDataObject(aDC, filesToArchive, tmpDir, dp));
@@ -1226,6 +1228,35 @@ namespace Talberen.Composer
                 return imgFilePath;
             }
             return null;
+        }
+
+        // Lets the form and data connection JSON name only the form model's own types, the
+        // generic collections of them and simple values in its $type properties.
+        private sealed class FormModelBinder : Newtonsoft.Json.Serialization.DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = base.BindToType(assemblyName, typeName);
+                if (!IsAllowed(type))
+                {
+                    throw new JsonSerializationException("Type is not allowed: " + typeName);
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if (type.IsGenericType)
+                {
+                    return type.GetGenericTypeDefinition().Namespace == "System.Collections.Generic"
+                        && type.GetGenericArguments().All(IsAllowed);
+                }
+                return type.IsPrimitive || type == typeof(string) || type.Assembly == typeof(FormModel).Assembly;
+            }
         }
     }
 }
