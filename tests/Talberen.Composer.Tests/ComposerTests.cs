@@ -82,6 +82,31 @@ namespace Talberen.Composer.Tests
         }
 
         [Fact]
+        public void ProcessFormWritesAnImageNamedWithAParentPartInsideTheTempFolder()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string tmp = Path.Combine(root, "work");
+            Directory.CreateDirectory(tmp);
+            try
+            {
+                string json = FormJson.Replace("'images': {}", "'images': { '../logo.png': 'data:image/png;base64,iVBORw0KGgo=' }");
+                var doc = new XmlDocument();
+                doc.LoadXml("<SolutionModel><Form_JSON>" + SecurityElement.Escape(json.Replace('\'', '"')) + "</Form_JSON><FormSchemaXml>"
+                    + SecurityElement.Escape("<my:myFields xmlns:my=\"urn:my\"><my:Link/></my:myFields>") + "</FormSchemaXml></SolutionModel>");
+                string xsn = Path.Combine(tmp, "Form.xsn");
+
+                new BFFormXsnPackagerImpl { SolutionName = "Form" }.ProcessForm(doc, tmp, xsn, new DeploymentProfile());
+
+                Assert.True(File.Exists(Path.Combine(tmp, "logo.png")));
+                Assert.False(File.Exists(Path.Combine(root, "logo.png")));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
         public void ServicesUrlPointsAtTheSiteServiceOrTheAppServiceForTheHost()
         {
             var deployer = new SolutionDeployer();

@@ -1198,7 +1198,7 @@ namespace Talberen.Composer
                 }
                 if (imgKey != null && name != null)
                 {
-                    String imgFilePath = Path.Combine(tmpDir, name);
+                    String imgFilePath = Path.Combine(tmpDir, Path.GetFileName(name));
                     try
                     {
                         if (!images.ContainsKey(name))
@@ -1214,7 +1214,7 @@ namespace Talberen.Composer
             }
             else
             {
-                String imgFilePath = Path.Combine(tmpDir, imgSource);
+                String imgFilePath = Path.Combine(tmpDir, Path.GetFileName(imgSource));
                 try
                 {
                     if (!images.ContainsKey(imgSource))
