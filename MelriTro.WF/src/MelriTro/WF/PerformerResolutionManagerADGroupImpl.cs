@@ -303,7 +303,7 @@ namespace MelriTro.WF
                     sw.WriteLine("\r\n" +
                     "                    html += \"<tr>\";\r\n" +
                     "                    html += \"<td style=\\\"width: 20%\\\" align=\\\"right\\\" class=\\\"sv-swimlane-name\\\">\";");
-                    sw.WriteLine(@"html += """ + System.Web.HttpUtility.JavaScriptStringEncode(System.Web.HttpUtility.HtmlEncode(def.Name)) + @""";");
+                    sw.WriteLine(@"html += """ + EncodeHtmlForScript(def.Name) + @""";");
                     sw.WriteLine("\r\n" +
                     "                    html += \"</td>\";\r\n" +
                     "                    html += \"<td style=\\\"width: 80%\\\">&nbsp;</td></tr>\";");

@@ -336,5 +336,15 @@ namespace MelriTro.WF
             logger.LogDebug("Existing PerformerResolutionManagerListCommon: Process(PerformerResolutionManagerProcessContext theContext) ");
             return returnList;
         }
+
+        /// <summary>
+        /// The value ends up as HTML built inside a JavaScript string, so it is HTML-encoded first
+        /// and then script-encoded. Reversing the order would leave the script escapes
+        /// HTML-encoded.
+        /// </summary>
+        protected static string EncodeHtmlForScript(string theValue)
+        {
+            return System.Web.HttpUtility.JavaScriptStringEncode(System.Web.HttpUtility.HtmlEncode(theValue));
+        }
     }
 }

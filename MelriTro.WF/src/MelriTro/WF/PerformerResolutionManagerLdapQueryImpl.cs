@@ -352,7 +352,7 @@ namespace MelriTro.WF
 				}
 				if (userModels.Count > 0) {
 					string theId = thePerformer.ID.ToString();
-					theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" name=\\\"Performer_" + theId.ToString() + "_" + theProcDef.ID.ToString() + "\\\" value=\\\"" + System.Web.HttpUtility.JavaScriptStringEncode(System.Web.HttpUtility.HtmlEncode(thePerformer.Name)) + "\\\">\";");
+					theStringWriter.WriteLine("html += \"<input type=\\\"hidden\\\" name=\\\"Performer_" + theId.ToString() + "_" + theProcDef.ID.ToString() + "\\\" value=\\\"" + EncodeHtmlForScript(thePerformer.Name) + "\\\">\";");
 					theStringWriter.WriteLine("var users = new Array();");
 					for (int i = 0; i < userModels.Count; i++) {
 						UserModel UserModel = userModels[i];
@@ -376,7 +376,7 @@ namespace MelriTro.WF
 						theStringWriter.WriteLine(@"
 								html += ""<tr>"";
 								html += ""<td style=\""width: 20%\"" align=\""right\"" class=\""sv-swimlane-name\"">"";");
-						theStringWriter.WriteLine("html += \"" + System.Web.HttpUtility.JavaScriptStringEncode(System.Web.HttpUtility.HtmlEncode(thePerformer.Name)) + "\";");
+						theStringWriter.WriteLine("html += \"" + EncodeHtmlForScript(thePerformer.Name) + "\";");
 						theStringWriter.WriteLine(@"
 								html += ""</td>"";
 								html += ""<td style=\""width: 80%\"">"";");

@@ -1091,16 +1091,6 @@ namespace MelriTro.WF
         }
 
         /// <summary>
-        /// The value ends up as HTML built inside a JavaScript string, so it is HTML-encoded first
-        /// and then script-encoded. Reversing the order would leave the script escapes
-        /// HTML-encoded.
-        /// </summary>
-        private static string EncodeHtmlForScript(string theValue)
-        {
-            return System.Web.HttpUtility.JavaScriptStringEncode(System.Web.HttpUtility.HtmlEncode(theValue));
-        }
-
-        /// <summary>
         /// Exposes the base class's site-group resolution to subclasses.
         /// </summary>
         protected Task<ParticipantResolverResult> GetSiteGroupUsers(PerformerResolutionManagerGetMarkupContext theContext)
