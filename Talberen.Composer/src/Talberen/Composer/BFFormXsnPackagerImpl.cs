@@ -1229,34 +1229,5 @@ namespace Talberen.Composer
             }
             return null;
         }
-
-        // Lets the form and data connection JSON name only the form model's own types, the
-        // generic collections of them and simple values in its $type properties.
-        private sealed class FormModelBinder : Newtonsoft.Json.Serialization.DefaultSerializationBinder
-        {
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                Type type = base.BindToType(assemblyName, typeName);
-                if (!IsAllowed(type))
-                {
-                    throw new JsonSerializationException("Type is not allowed: " + typeName);
-                }
-                return type;
-            }
-
-            private static bool IsAllowed(Type type)
-            {
-                if (type.IsArray)
-                {
-                    return IsAllowed(type.GetElementType());
-                }
-                if (type.IsGenericType)
-                {
-                    return type.GetGenericTypeDefinition().Namespace == "System.Collections.Generic"
-                        && type.GetGenericArguments().All(IsAllowed);
-                }
-                return type.IsPrimitive || type == typeof(string) || type.Assembly == typeof(FormModel).Assembly;
-            }
-        }
     }
 }

@@ -193,7 +193,7 @@ namespace MelriTro.WF.Services
                 string formJSONStr = formJSON.InnerText;
                 JsonSerializerSettings settings = new JsonSerializerSettings();
                 settings.TypeNameHandling = TypeNameHandling.All;
-                settings.SerializationBinder = new FormModelBinder();
+                settings.SerializationBinder = new FormModelBinder(typeof(DataConnection).Assembly);
                 FormModel model = JsonConvert.DeserializeObject<FormModel>(formJSONStr, settings);
 
                 var schemaXml = theXmlDocument.SelectSingleNode("/SolutionModel/FormSchemaXml").InnerText;
@@ -748,48 +748,6 @@ namespace MelriTro.WF.Services
             return schema;
         }
 
-        private sealed class FormModelBinder : Newtonsoft.Json.Serialization.DefaultSerializationBinder
-        {
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                Type type = base.BindToType(assemblyName, typeName);
-                if (!IsAllowed(type))
-                {
-                    throw new JsonSerializationException("Type is not allowed: " + typeName);
-                }
-                return type;
-            }
-
-            private static bool IsAllowed(Type type)
-            {
-                if (type.IsArray)
-                {
-                    return IsAllowed(type.GetElementType());
-                }
-                if (type.IsGenericType)
-                {
-                    if (type.GetGenericArguments().Any(t => !IsAllowed(t)))
-                    {
-                        return false;
-                    }
-                    Type definition = type.GetGenericTypeDefinition();
-                    if (definition.Namespace == "System.Collections.Generic" || definition == typeof(Nullable<>))
-                    {
-                        return true;
-                    }
-                }
-                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
-                    || type == typeof(DateTime) || type == typeof(Guid))
-                {
-                    return true;
-                }
-                return type.Assembly == typeof(FormModel).Assembly
-                    || type.Assembly == typeof(FormElement).Assembly
-                    || type.Assembly == typeof(ComposerFormView).Assembly
-                    || type.Assembly == typeof(FormDataSchema).Assembly
-                    || type.Assembly == typeof(DataConnection).Assembly;
-            }
-        }
         #endregion
     }
 }
