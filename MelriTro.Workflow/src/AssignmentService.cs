@@ -952,9 +952,9 @@ namespace MelriTro.Workflow
         {
             Logger.LogDebug("Entering");
             // Returns null when the assignment is missing, belongs to another user, or is not in
-            // an open state; Reassigned counts as open here.
+            // an open state; a reassigned one is closed.
             WF_Assignment EntityAssignment = await iAssignRep.GetSingle(a => a.ID == assignmentId && a.ActorUserId == userId 
-            && (a.Status == (int)WFAssignmentState.Assigned || a.Status == (int)WFAssignmentState.Active || a.Status == (int)WFAssignmentState.ReAssigned));
+            && (a.Status == (int)WFAssignmentState.Assigned || a.Status == (int)WFAssignmentState.Active));
 
             Logger.LogDebug("Exiting");
             return WFMap.mapper.Map<WFAssignmentModel>(EntityAssignment);
