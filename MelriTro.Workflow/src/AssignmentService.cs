@@ -53,6 +53,7 @@ namespace MelriTro.Workflow
             this.Logger = new Logger<AssignmentService>(loggerFactory);
             this.loggerFactory = loggerFactory;
             this.wfDateTime = wfDateTime;
+            this._svDT = new SVDateTime(loggerFactory);
             this.wfPluginFactory = wfPluginFactory;
             this.finxContext = finxContext;
             this.evaluatorFactory = evaluatorFactory;
@@ -1016,7 +1017,7 @@ namespace MelriTro.Workflow
 
             }
 
-            DateTime _ccDate = assignEntity.CompletedDate.Value;
+            DateTime _ccDate = assignEntity.CompletedDate.GetValueOrDefault();
             string _dueDate = _svDT.GetLocalizedTime(assignEntity.DueDate.Value, "");
             _actParms = _actParms.Replace("[$Activity.DueDate]", _dueDate);
             string _assignedDate = _svDT.GetLocalizedTime(assignEntity.AssignedDate.Value, "");

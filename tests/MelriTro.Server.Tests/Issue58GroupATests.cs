@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MelriTro.Server.Tests
 {
-    /// <summary>A task taken over by another user.</summary>
+    /// <summary>A task taken over by another user and a Set activity.</summary>
     public partial class RepositoryWorkflowJobsTests
     {
         [Fact]
@@ -35,6 +35,19 @@ namespace MelriTro.Server.Tests
                 var controls = Call(finx, HttpMethod.Get, "api/v1/wf/form/" + process.SolutionId_LibraryId + "/" + package + "/" + process.DefId + "/controls/markup?viewName=Main&assignmentType=4&assignmentId=" + task.Id + "&processId=" + task.Process);
                 Assert.Equal(HttpStatusCode.OK, controls.StatusCode);
                 Assert.DoesNotContain("ButtonType", controls.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void ASetActivityWithSetParametersIsPassedAndTheProcessCompletes()
+        {
+            using (var finx = WithUser())
+            {
+                Guid library = Guid.NewGuid(), solution = Guid.NewGuid();
+                string procDef = Deployed(finx, library, solution, Solution.Replace("<Activity Name='Rename' Tag='2' Type='Action' PlugInName='Rename' ", "<Activity Name='Stamp' Tag='2' Type='Set' SetParms='Total=1 + 2' "));
+                Assert.Equal("true", Call(finx, HttpMethod.Post, "api/v1/wf/library/" + library + "/solutions/" + solution + "/procdef/" + procDef + "/formprocess", "{\"ItemId\":\"" + Guid.NewGuid() + "\",\"ItemTitle\":\"Invoice\"}").Content.ReadAsStringAsync().Result);
+                using (var db = finx.Db())
+                    Assert.Equal(3, db.WFProcess.Single().Status);
             }
         }
     }
