@@ -93,9 +93,9 @@ namespace MelriTro.DAL
                         TeamspaceId = u.FirstOrDefault().teamspace.TeamSpaceId,
                         OverDue = u.Sum(r => (DbFunctions.DiffSeconds(DateTime.UtcNow, r.assign.DueDate) < 0 ? 1 : 0)),
                         Normal = u.Sum(r => ((DbFunctions.DiffSeconds(DateTime.UtcNow, r.assign.DueDate) > 0)
-                    && (DbFunctions.DiffHours(DateTime.UtcNow, r.assign.DueDate) < threshold) ? 1 : 0)),
+                    && (DbFunctions.DiffHours(DateTime.UtcNow, r.assign.DueDate) > threshold) ? 1 : 0)),
                         CloseToDue = u.Sum(r => ((DbFunctions.DiffSeconds(DateTime.UtcNow, r.assign.DueDate) > 0)
-                    && (DbFunctions.DiffHours(DateTime.UtcNow, r.assign.DueDate) > threshold) ? 1 : 0))
+                    && (DbFunctions.DiffHours(DateTime.UtcNow, r.assign.DueDate) < threshold) ? 1 : 0))
 
                     });
         }

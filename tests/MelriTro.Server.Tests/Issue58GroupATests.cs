@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MelriTro.Server.Tests
 {
-    /// <summary>A task taken over by another user and a Set activity.</summary>
+    /// <summary>A task taken over by another user, the operations task counts and a Set activity.</summary>
     public partial class RepositoryWorkflowJobsTests
     {
         [Fact]
@@ -35,6 +35,26 @@ namespace MelriTro.Server.Tests
                 var controls = Call(finx, HttpMethod.Get, "api/v1/wf/form/" + process.SolutionId_LibraryId + "/" + package + "/" + process.DefId + "/controls/markup?viewName=Main&assignmentType=4&assignmentId=" + task.Id + "&processId=" + task.Process);
                 Assert.Equal(HttpStatusCode.OK, controls.StatusCode);
                 Assert.DoesNotContain("ButtonType", controls.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void OperationsCountATaskDueWithinTheWarningThresholdAsCloseToDue()
+        {
+            using (var finx = WithUser())
+            {
+                using (var db = finx.Db())
+                {
+                    db.TeamSpace.Add(new TeamSpace { TeamSpaceId = Teamspace, Name = "Finance", Description = "Finance", CreatedBy = User, ModifiedBy = User, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow, TenantId = Tenant, SSID = Teamspace, LanguageId = 1033, Type = 2 });
+                    var process = new WF_Process { ID = Guid.NewGuid(), DefId = Guid.NewGuid(), TenantId = Tenant, TeamspaceId = Teamspace, Name = "Review", CreationDate = DateTime.UtcNow, Status = 2 };
+                    db.WFProcess.Add(process);
+                    // Open tasks due in 2 hours, 30 days and 31 days; the warning threshold is 7 days unless set.
+                    foreach (int due in new[] { 2, 24 * 30, 24 * 31 })
+                        db.WFAssignment.Add(new WF_Assignment { ID = Guid.NewGuid(), ProcessId = process.ID, ActorUserId = User, Actor = "CORP\\alice", AssignedDate = DateTime.UtcNow, DueDate = DateTime.UtcNow.AddHours(due), Status = 1 });
+                    db.SaveChanges();
+                }
+                string counts = Call(finx, HttpMethod.Get, "odata/v1/OdataWF/GetTasksForOperations()").Content.ReadAsStringAsync().Result;
+                Assert.Contains("\"OverDue\":0,\"Normal\":2,\"CloseToDue\":1", counts);
             }
         }
 
