@@ -65,12 +65,11 @@ namespace MelriTro.SharedInfra.Models.UG
     public class GetInfraServicedetails
     {
         public string ServiceName { get; set; }
+        public Guid NodeId { get; set; }
         /// <summary>
-        /// The key is NodeId rather than ServiceId, so for OData several services on one node share
-        /// a key.
+        /// The key is ServiceId, so for OData each service on a node is an entity of its own.
         /// </summary>
         [Key]
-        public Guid NodeId { get; set; }
         public Guid ServiceId { get; set; }
         public EnumInfraState State { get; set; }
         public EnumInfraSubState SubState { get; set; }
