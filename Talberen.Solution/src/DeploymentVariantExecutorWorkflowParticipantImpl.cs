@@ -68,17 +68,17 @@ namespace Talberen.Solution
         }
 
         /// <summary>
-        /// Replaces the first quote-delimited "key=..." segment with "key=value". For example, with
-        /// key "Group", the text Group=Old,"Group=Old" is split at quotes, "Group=Old" is found and
-        /// both occurrences are replaced. If no segment matches, resolvePath stays empty;
-        /// string.Replace throws on an empty search string.
+        /// Replaces the first quote- or comma-delimited "key=..." segment with "key=value". For
+        /// example, with key "Group", the text Site=x,"Group=Old" is split at quotes and commas,
+        /// "Group=Old" is found and every occurrence is replaced. If no segment matches, resolvePath
+        /// stays empty; string.Replace throws on an empty search string.
         /// </summary>
         private string ReplaceValueForKey(string original, string value)
         {
             if (original != null && key != null)
             {
                 string resolvePath = "";
-                string[] variableContainer = Regex.Split(original, "\"");
+                string[] variableContainer = Regex.Split(original, "[\",]");
                 if (variableContainer.Length > 0)
                 {
                     for(int i = 0; i < variableContainer.Length; i ++)

@@ -65,7 +65,7 @@ namespace Talberen.Solution
                                 string resolveItem_Value = Resolve_Item.Substring(Resolve_Item.IndexOf("=") + 1);
                                 string xPath = SolutionUtility.GetXPath(myObjectNode, true);
                                 string entryName = myObjectNode.Attributes["Name"].Value;
-                                DeploymentVariant variant = new DeploymentVariantExecutorWorkflowParticipantImpl(xPath, entryName, resolveItem_Key, String.Format(MelriTro.Solution.Properties.Resources.ParticipantSiteSummary, resolveItem_Key, strTypename, entryName), String.Format(MelriTro.Solution.Properties.Resources.ParticipantSiteDetail, strTypename), resolveItem_Value, " " + entryName);
+                                DeploymentVariant variant = new DeploymentVariantExecutorWorkflowParticipantImpl(xPath, entryName, resolveItem_Key, String.Format(MelriTro.Solution.Properties.Resources.ParticipantSiteSummary, resolveItem_Key, strTypename, entryName), String.Format(MelriTro.Solution.Properties.Resources.ParticipantSiteDetail, strTypename, resolveItem_Value), resolveItem_Value, " " + entryName);
                                 theVariantContainer.Add(variant);	  
                             }       
                         }

@@ -145,4 +145,22 @@ public class SolutionModelTests
         Assert.Equal(DeploymentProfileEntryDisposition.Current, production.GetEntries().Single().GetDisposition());
         Directory.Delete(dir, true);
     }
+    [Fact]
+    public void SavedPackageCarriesAParticipantArgumentFromAnUnquotedList()
+    {
+        string dir = TempDir(), expanded = TempDir(), cab = TempDir() + ".wssln";
+        SolutionModel model = NewSolution(dir);
+        File.WriteAllText(Path.Combine(dir, "workflow", "workflow.svp"), "<HomeNet><Process><Participant Name=\"Checkers\" Role=\"\" User=\"\" RoleResolution=\"Users From Group\" RoleResolutionArguments=\"Site=dev,Group=Old\" /></Process></HomeNet>");
+        model.SetParticipantResolverVariantNames("Users From Group|Group");
+        model.Update();
+        IDeploymentProfile production = model.GetDeploymentProfiles().Single();
+        model.LoadDeploymentProfile(production.Id, model.GetDeploymentVariants());
+        ((DeploymentProfileEntry)production.GetEntry(model.GetDeploymentVariants().Single())).Value = "New";
+
+        model.Save(production.Id, cab);
+        SolutionFactory.Create(expanded, cab);
+
+        Assert.Contains("RoleResolutionArguments=\"Site=dev,Group=New\"", File.ReadAllText(Path.Combine(expanded, "workflow", "workflow.svp")));
+        Directory.Delete(dir, true); Directory.Delete(expanded, true); File.Delete(cab);
+    }
 }
