@@ -137,5 +137,17 @@ namespace Talberen.Core.FinxServiceProxy.Tests
             Assert.Equal(256, keys.Length);
             Assert.True(keys.Count(c => c == '?') < 32);
         }
+
+        [Fact]
+        public void EachMetaInfoOfAMultipleScriptBatchGetsItsOwnScriptType()
+        {
+            var documents = new[] { "Orders(Link)", "Vendors(Multi)" }.Select(d => (Talberen.Core.FinxServiceProxy.Data.Models.Document)new Talberen.Core.FinxServiceProxy.Data.SAPUpload.TxMetaInfoDocument
+                { Title = d, FileDestination = d, StoreRefId = Guid.NewGuid().ToString(), DataReviewProcess = "None" }).ToList();
+            var controller = new Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel.SubmissionModelConverterController();
+
+            controller.CreateJsonForDocuments(documents, out _, out _, out _, out _);
+
+            Assert.Equal(new[] { "Link", "Multi" }, controller.dataModel.ScriptInfo.Select(x => x.MultipleScriptType.ToString()));
+        }
     }
 }

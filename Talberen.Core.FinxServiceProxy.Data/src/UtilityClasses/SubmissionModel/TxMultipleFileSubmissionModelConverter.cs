@@ -41,10 +41,9 @@ namespace Talberen.Core.FinxServiceProxy.Data.UtilityClasses.SubmissionModel
                     TalberenLogger.Instance.LogInformation($"Calling CreateJson for metainfo");
                     TxMetaInfoDocument metaInfoDocument = documentItem as TxMetaInfoDocument;
                     submissionDataModel.ScriptInfo.Add(CreateMetaInfo(metaInfoDocument));
-                    // Always writes to the first ScriptInfo entry, so with several metadata
-                    // documents the last one's destination sets the type of the first. A
+                    // Sets the type of the entry just added from its own document's destination. A
                     // destination ending in "(Link)" marks a reference; anything else is reusable.
-                    submissionDataModel.ScriptInfo[0].MultipleScriptType = documentItem.FileDestination.EndsWith("(Link)") ? MultipleScriptType.Link : MultipleScriptType.Multi;
+                    submissionDataModel.ScriptInfo.Last().MultipleScriptType = documentItem.FileDestination.EndsWith("(Link)") ? MultipleScriptType.Link : MultipleScriptType.Multi;
                 }
                 if (documentItem.GetFileType().Equals("ScriptFiles"))
                 {
