@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity.Infrastructure;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Net;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Security.Principal;
 using System.Threading.Tasks;
 using System.Web;
@@ -11,6 +15,7 @@ using Microsoft.AspNet.OData.Builder;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.OData.Edm;
 using Newtonsoft.Json.Linq;
+using MelriTro.DAL;
 using MelriTro.DAL.Entities;
 using MelriTro.DAL.Entities.UG;
 using MelriTro.FR.Controllers;
@@ -20,6 +25,7 @@ using MelriTro.SharedInfra.IServices;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.Models;
 using MelriTro.SharedInfra.Models.FR;
+using MelriTro.SharedInfra.Models.UG;
 using Xunit;
 
 namespace MelriTro.FR.Tests
@@ -95,6 +101,92 @@ namespace MelriTro.FR.Tests
 
             Assert.Equal(HttpStatusCode.Forbidden, Assert.IsType<StatusCodeResult>(result).StatusCode);
             Assert.Equal(own, context.TeamspaceId);
+        }
+
+        [Fact]
+        public async Task ANewVersionOfAReleasedSolutionIsSaved()
+        {
+            var stored = new FR_FileInfo_ComposerPkg { ComposerPkgID = Guid.NewGuid(), IsLatest = true, Status = 1, Version = 1, FileName = "Vendors", WorkflowType = (short)LibraryType.Solutions };
+            var calls = new List<string>();
+            var packages = Fake<IComposerPackageRepository>.Of((m, a) =>
+            {
+                calls.Add(m);
+                return m == "GetSingle" ? Task.FromResult(stored) : m == "Add" ? a[0] : m == "SaveChangesAsync" ? Task.FromResult(1) : (object)null;
+            });
+            var service = new SolutionService(null, new FinxContext(), NullLogger<SolutionService>.Instance, null, null, null, null, null, null, null, null, null, packages, null, null, null, null);
+
+            var response = await service.UpdateSolutionFileAsync(new SolutionFile { FileContent = "<solution/>", WorkflowType = LibraryType.Solutions }, stored.ComposerPkgID);
+
+            Assert.Equal(ResponseStatus.INSERTED, response.ResponseStatus);
+            Assert.Equal(new[] { "GetSingle", "Add", "SaveChangesAsync" }, calls);
+            Assert.False(stored.IsLatest);
+        }
+
+        [Fact]
+        public async Task AnExistingTemplateNameIsFound()
+        {
+            var templates = Fake<ITemplateRepository>.Of((m, a) => Task.FromResult(new AppTemplate { Name = "Welcome", LanguageId = 1033 }));
+            var service = new TemplateService(templates, new FinxContext { TeamspaceId = Guid.NewGuid() }, NullLogger<TemplateService>.Instance, null);
+
+            var response = await service.head("Welcome", 1033);
+
+            Assert.Equal(ResponseStatus.Success, response.ResponseStatus);
+            Assert.True(response.Result);
+        }
+
+        [Fact]
+        public async Task AValidationsItemsPropertiesAreStoredAsItsNextVersion()
+        {
+            var context = new FinxContext { TenantId = Guid.NewGuid(), TeamspaceId = Guid.NewGuid(), LoggedInUserId = Guid.NewGuid() };
+            var item = new FR_FileInfo_DataFiles { TenantId = context.TenantId.Value, TeamspaceId = context.TeamspaceId.Value, StoreId = Guid.NewGuid(), DataFileID = Guid.NewGuid(), IsLatest = true, Version = 1, Description = "Acme" };
+            var added = new List<FR_FileInfo_DataFiles>();
+            var items = Fake<IFileInfoDataFileRepository>.Of((m, a) =>
+            {
+                if (m == "Add") added.Add((FR_FileInfo_DataFiles)a[0]);
+                return m == "Get" ? new AsyncRows<FR_FileInfo_DataFiles>(new[] { item }, a[0]) : m == "SaveChangesAsync" ? Task.FromResult(1) : a.FirstOrDefault();
+            });
+            var scripts = Fake<IFileInfoScriptRepository>.Of((m, a) => new AsyncRows<FR_FileInfo_ScriptFiles>(new FR_FileInfo_ScriptFiles[0], a[0]));
+            var service = new FilePropertiesService(NullLogger<FilePropertiesService>.Instance, items, scripts);
+
+            var properties = await service.GetFileProperties(context, item.StoreId, LibraryType.Validations, item.DataFileID);
+            properties["Description"].Value = "Acme Corp";
+            await service.Update(properties, context);
+
+            Assert.Equal(new short[] { 2 }, added.Select(x => x.Version));
+            Assert.Equal("Acme Corp", added.Single().Description);
+            Assert.False(item.IsLatest);
+        }
+
+        /// <summary>Rows that Entity Framework's async reads take, filtered by the repository's condition.</summary>
+        private class AsyncRows<T> : IQueryable<T>, IDbAsyncQueryProvider
+        {
+            private readonly IQueryable<T> rows;
+            public AsyncRows(IQueryable<T> rows) { this.rows = rows; }
+            public AsyncRows(IEnumerable<T> rows, object condition) : this(rows.AsQueryable().Where((Expression<Func<T, bool>>)condition)) { }
+            public Type ElementType => rows.ElementType;
+            public Expression Expression => rows.Expression;
+            public IQueryProvider Provider => this;
+            public IEnumerator<T> GetEnumerator() => rows.GetEnumerator();
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => rows.GetEnumerator();
+            public IQueryable CreateQuery(Expression expression) => throw new NotSupportedException();
+            public IQueryable<TElement> CreateQuery<TElement>(Expression expression) => new AsyncRows<TElement>(rows.Provider.CreateQuery<TElement>(expression));
+            public object Execute(Expression expression) => rows.Provider.Execute(expression);
+            public TResult Execute<TResult>(Expression expression) => rows.Provider.Execute<TResult>(expression);
+            public Task<object> ExecuteAsync(Expression expression, System.Threading.CancellationToken cancellationToken) => Task.FromResult(Execute(expression));
+            public Task<TResult> ExecuteAsync<TResult>(Expression expression, System.Threading.CancellationToken cancellationToken) => Task.FromResult(Execute<TResult>(expression));
+        }
+
+        /// <summary>Any interface, answered by method name (null when not answered).</summary>
+        private class Fake<T> : RealProxy
+        {
+            private readonly Func<string, object[], object> answer;
+            private Fake(Func<string, object[], object> answer) : base(typeof(T)) { this.answer = answer; }
+            public static T Of(Func<string, object[], object> answer) => (T)new Fake<T>(answer).GetTransparentProxy();
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(answer(call.MethodName, call.Args), null, 0, call.LogicalCallContext, call);
+            }
         }
 
         /// <summary>

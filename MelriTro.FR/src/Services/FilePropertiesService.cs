@@ -116,9 +116,9 @@ namespace MelriTro.FR.Services
                 #endregion
                 #region          Validations
                 case LibraryType.Validations:
-                    var ValidationDetails = await fileInfoScriptRepository
-                    .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId &&  x.StoreId == StoreId && x.ScriptId == FileId && x.IsLatest == true  && x.State == (int)(DAL.Entities.Constants.State.Active)).SingleOrDefaultAsync();
-                    return (ValidationDetails, typeof(ScriptFile), typeof(FR_FileInfo_ScriptFiles));
+                    var ValidationDetails = await fileInfoDataFileRepository
+                    .Get(x => x.TenantId == finxContext.TenantId && x.TeamspaceId == finxContext.TeamspaceId &&  x.StoreId == StoreId && x.DataFileID == FileId && x.IsLatest == true  && x.State == (int)(DAL.Entities.Constants.State.Active)).SingleOrDefaultAsync();
+                    return (ValidationDetails, typeof(DataFileListItem), typeof(FR_FileInfo_DataFiles));
                 #endregion
                 #region          DataFile
                 case LibraryType.DataFile:

@@ -232,8 +232,7 @@ namespace MelriTro.FR.Services
 
                             var AddedFile = composerPackageRepository.Add(ComposerPackageRecord);
                             // The old row is retired here but is only written when
-                            // SaveChangesAsync runs. No save follows on the non-SolutionFor10
-                            // path.
+                            // SaveChangesAsync runs, after the SolutionFor10 step below.
                             ResultFile.IsLatest = false;
                             ResultFile.State = (short)0;
 
@@ -292,12 +291,12 @@ namespace MelriTro.FR.Services
                                 // service.
                                 Script.IsLatest = false;
                                 iFileInfoScriptRepository.Update(Script);
-                                // One SaveChangesAsync on the composer package repository commits
-                                // the new package, the retired old row and the script changes
-                                // together. This holds only if both repositories share one
-                                // context, so it is not safe to reorder or split.
-                                await composerPackageRepository.SaveChangesAsync();
                             }
+                            // One SaveChangesAsync on the composer package repository commits
+                            // the new package, the retired old row and any script changes
+                            // together. This holds only if both repositories share one
+                            // context, so it is not safe to reorder or split.
+                            await composerPackageRepository.SaveChangesAsync();
                             var Response = FRMap.mapper.Map<FR_FileInfo_ComposerPkg, SolutionFile>(AddedFile);
                             Logger.LogDebug("New version created");
                             serviceResponse.ResponseStatus = ResponseStatus.INSERTED;

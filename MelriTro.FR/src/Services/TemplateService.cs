@@ -194,8 +194,8 @@ namespace MelriTro.FR.Services
         }
 
         /// <summary>
-        /// A found template sets RECORDNOTFOUND with no error, while a missing one gets an error
-        /// and NOT_FOUND; callers tell the two apart by status.
+        /// A found template sets SUCCESS and a true result with no error, while a missing one gets
+        /// an error and NOT_FOUND; callers tell the two apart by status.
         /// </summary>
         public async Task<ServiceResponse<Boolean>> head(string name,int languageId)
         {
@@ -208,7 +208,8 @@ namespace MelriTro.FR.Services
                 Logger.LogDebug("Entering");
 
                
-                serviceResponse.ResponseStatus = ResponseStatus.RECORDNOTFOUND;
+                serviceResponse.ResponseStatus = ResponseStatus.SUCCESS;
+                serviceResponse.Result = true;
 
                 return serviceResponse;
             }
