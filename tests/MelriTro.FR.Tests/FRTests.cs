@@ -31,8 +31,8 @@ using Xunit;
 namespace MelriTro.FR.Tests
 {
     /// <summary>
-    /// Runs without the FinX database: the OData model, the mappings and what the reference data
-    /// service answers before it queries anything.
+    /// Runs without the FinX database: the OData model, the mappings, what the reference data
+    /// service answers before it queries anything, and services on stand-ins of their repositories.
     /// </summary>
     public class FRTests
     {
