@@ -75,7 +75,8 @@ namespace MelriTro.UG.Controllers
         [FinxAuthorization(EnumAuthorization.EndUser)]
         public async System.Threading.Tasks.Task<IHttpActionResult> GetJobDetail(SchedulerJobUpdateModel schedulerJobUpdateModel)
         {
-            var response = await _schedulerService.UpdateJob(schedulerJobUpdateModel);
+            Guid jobId = Guid.Parse(schedulerJobUpdateModel.JobId);
+            var response = _schedulerService.GetAllSystemJobs(x => x.ID == jobId);
             return GetResponse(response);
         }
 
