@@ -187,7 +187,7 @@ namespace MelriTro.UG.Services
             //getting the group of user if exists
             var teamspace = await iTeamSpaceDal.GetSingle(y => y.TeamSpaceId == finxContext.TeamspaceId);
             var groupDal = IncludeScope
-                ? await groupRepository.GetSingle(x => x.Name == Name && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId && (x.SSID == teamspace.SSID || x.Scope == (int)EnumGroupScope.Teamspace))
+                ? await groupRepository.GetSingle(x => x.Name == Name && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId && (x.SSID == teamspace.SSID || x.Scope == (int)EnumGroupScope.Tenant))
                 : await groupRepository.GetSingle(x => x.Name == Name && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId && x.SSID == teamspace.SSID);
 
             if (groupDal == null)
