@@ -173,7 +173,7 @@ namespace MelriTro.UG.Services
                     //Begin Audit logging
                     if (AuditLogger.IsAuditEnabled())
                     {
-                        AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, Guid.NewGuid(), oldValues, "", "it soft deletes", EnumActivity.Delete);
+                        AuditLogger.Audit(finxContext.LoggedInUserId, EnumResourceType.User, userId, oldValues, "", "it soft deletes", EnumActivity.Delete);
                     }
                 }
                 foreach (Guid id in alreadyDeletedGroupId)
