@@ -2,9 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading.Tasks;
 using MelriTro.DAL;
+using MelriTro.DAL.Entities;
 using MelriTro.DAL.Entities.UG;
+using MelriTro.DAL.IRepositories;
+using MelriTro.SharedInfra;
+using MelriTro.SharedInfra.Enums;
 
 namespace MelriTro.UG.Tests
 {
@@ -27,6 +33,39 @@ namespace MelriTro.UG.Tests
     }
 
     internal class SystemConfigurations : ListRepository<SystemConfiguration>, ISystemConfigurationRepository { }
+
+    internal class SchedulerJobs : ListRepository<SchedulerJobDetails>, ISchedulerJobDetailsRepository
+    {
+        public IScheduledJobsHistoryRepository scheduledJobsHistoryRepository { get; set; }
+    }
+
+    internal class Groups : ListRepository<Group>, IGroupRepository
+    {
+        public Task<List<Group>> GetUsersInGroup(Expression<Func<Group, bool>> condition) => throw new NotSupportedException();
+        public Task<List<Group>> GetUsersAndPoliciesInGroup(Expression<Func<Group, bool>> condition) => throw new NotSupportedException();
+        public Task<List<UsersForPermission>> GetUserinGroupByNameAndTeamspace(string GroupName, Guid TenantId, Guid teamspaceId) => throw new NotSupportedException();
+    }
+
+    /// <summary>Audit entries kept in a list, auditing on.</summary>
+    internal class AuditEntries : IAuditLog
+    {
+        public readonly List<Guid> ResourceIds = new List<Guid>();
+        public void Audit(Guid? userId, EnumResourceType resourceType, Guid resourceId, string oldValues, string newValues, string description, EnumActivity activity) => ResourceIds.Add(resourceId);
+        public bool IsAuditEnabled() => true;
+    }
+
+    /// <summary>Any interface, answered by method name (null when not answered).</summary>
+    internal class Fake<T> : RealProxy
+    {
+        private readonly Func<string, object[], object> answer;
+        private Fake(Func<string, object[], object> answer) : base(typeof(T)) { this.answer = answer; }
+        public static T Of(Func<string, object[], object> answer) => (T)new Fake<T>(answer).GetTransparentProxy();
+        public override IMessage Invoke(IMessage msg)
+        {
+            var call = (IMethodCallMessage)msg;
+            return new ReturnMessage(answer(call.MethodName, call.Args), null, 0, call.LogicalCallContext, call);
+        }
+    }
 
     internal class IdentityConfigurations : IAuthorizationRepository
     {

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Results;
@@ -10,10 +12,13 @@ using Microsoft.AspNet.OData.Builder;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.OData.Edm;
 using MelriTro.DAL;
+using MelriTro.DAL.Entities;
 using MelriTro.DAL.Entities.UG;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
+using MelriTro.SharedInfra.Enums;
 using MelriTro.SharedInfra.Models;
+using MelriTro.SharedInfra.Models.UG;
 using MelriTro.UG.Controllers;
 using MelriTro.UG.OrderProcessing;
 using MelriTro.UG.Services;
@@ -87,6 +92,55 @@ namespace MelriTro.UG.Tests
 
             Assert.NotNull(model.EntityContainer.FindEntitySet("OdataUG"));
             Assert.Equal(27, model.SchemaElements.OfType<IEdmFunction>().Count());
+        }
+
+        [Fact]
+        public void JobDetailReadsTheJobAndLeavesItAsItWas()
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/svr/api/v1/ug/scheduler/getDetail", ""), new HttpResponse(new StringWriter()));
+            var jobs = new SchedulerJobs();
+            var job = new SchedulerJobDetails { ID = Guid.NewGuid(), JobName = "Vendors.xlsx", Type = "AutoRun", Comments = "", Status = 0, StartDate = new DateTime(2030, 1, 7, 9, 30, 0), FrequencyRule = "FREQ=Daily;WKST=SU;" };
+            jobs.Rows.Add(job);
+            var controller = new SchedulerController(new SchedulerService(new FinxContext(), NullLogger<SchedulerService>.Instance, null, null, null, jobs), new FinxContext());
+
+            var detail = controller.GetJobDetail(new SchedulerJobUpdateModel { JobId = job.ID.ToString() }).Result;
+
+            Assert.Equal(new DateTime(2030, 1, 7, 9, 30, 0), job.StartDate);
+            Assert.Equal("FREQ=Daily;WKST=SU;", job.FrequencyRule);
+            Assert.Equal("Vendors.xlsx", Assert.Single(((OkNegotiatedContentResult<IQueryable<SystemJobDetailsGet>>)detail).Content).JobName);
+        }
+
+        [Fact]
+        public void GroupByNameIsTheTeamspacesOwnWhenAnotherTeamspaceHasAGroupOfThatName()
+        {
+            Guid tenant = Guid.NewGuid();
+            var finance = new TeamSpace { TeamSpaceId = Guid.NewGuid(), SSID = Guid.NewGuid() };
+            var groups = new Groups();
+            foreach (Guid ssid in new[] { Guid.NewGuid(), finance.SSID })
+                groups.Rows.Add(new Group { GroupId = Guid.NewGuid(), Name = "Approvers", TenantId = tenant, SSID = ssid, Scope = (int)EnumGroupScope.Teamspace });
+            var service = new GroupService(groups, null, new FinxContext { TenantId = tenant, TeamspaceId = finance.TeamSpaceId }, NullLogger<GroupService>.Instance,
+                null, Fake<ITeamSpaceRepository>.Of((m, a) => Task.FromResult(finance)), null, null, null);
+
+            var found = service.GetByName("Approvers").Result;
+
+            Assert.Equal(finance.SSID, found.Result.SSID);
+        }
+
+        [Fact]
+        public void RemovingGroupsFromAUserIsAuditedUnderThatUser()
+        {
+            var group = new Group { GroupId = Guid.NewGuid(), Name = "Approvers" };
+            var user = new User { UserId = Guid.NewGuid(), Groups = new List<Group> { group } };
+            var groups = new Groups();
+            groups.Rows.Add(group);
+            var audit = new AuditEntries();
+            var service = new UserService(Fake<IUserRepository>.Of((m, a) => Task.FromResult(user)), new FinxContext(), null, groups, NullLogger<UserService>.Instance,
+                null, null, null, null, null, null, null, null, null, null, null, null, null, audit, null, null, null);
+
+            service.DeleteGroupsToUser(new[] { group.GroupId }, user.UserId).Wait();
+
+            Assert.Empty(user.Groups);
+            Assert.Equal(user.UserId, Assert.Single(audit.ResourceIds));
         }
     }
 }
