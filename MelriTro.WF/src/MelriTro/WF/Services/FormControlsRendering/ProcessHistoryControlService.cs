@@ -139,7 +139,7 @@ namespace MelriTro.WF.Services.FormControlsRendering
 
                         #region #Highlight Activity
 
-                        if (highlightActivity)
+                        if (highlightActivity || historyInTooltips || historyInLightBox)
                         {
                             _logger.LogInformation("Active tasks will be highlighted.");
                             //Active tasks are highlighted
@@ -217,8 +217,11 @@ namespace MelriTro.WF.Services.FormControlsRendering
                                 }
                             }
                             // The directive carries the names of all active tasks. The list may be
-                            // empty when nothing is active.
-                            theDirective = new WorkflowGraphicPackagerDirective((string[])al.ToArray(typeof(string)));
+                            // empty when nothing is active. Without highlighting there is none.
+                            if (highlightActivity)
+                            {
+                                theDirective = new WorkflowGraphicPackagerDirective((string[])al.ToArray(typeof(string)));
+                            }
                         }
                         #endregion #Highlight Activity
 
