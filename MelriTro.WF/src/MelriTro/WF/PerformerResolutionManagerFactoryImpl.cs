@@ -55,7 +55,7 @@ namespace MelriTro.WF
 
             if (theType == "RandomFromRole")
             {
-                retVal = new PerformerResolutionManagerSelectRandomImpl(userService, groupService, assignService, logFactory);
+                retVal = new PerformerResolutionManagerSelectRandomImpl(userService, groupService, performerService, assignService, logFactory);
 
             }
             else if (theType == "SelectFromGroup" || theType == "SelectFromRole")

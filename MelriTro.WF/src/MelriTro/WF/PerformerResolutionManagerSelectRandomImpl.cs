@@ -23,10 +23,11 @@ namespace MelriTro.WF
 		private readonly IPerformerService performerService						= null;
 		private readonly IAssignmentService assignService						= null;
 
-		public PerformerResolutionManagerSelectRandomImpl( IUserService userService, IGroupService groupService, IAssignmentService assignService, ILoggerFactory logFactory)
+		public PerformerResolutionManagerSelectRandomImpl( IUserService userService, IGroupService groupService, IPerformerService performerService, IAssignmentService assignService, ILoggerFactory logFactory)
 			: base(groupService, userService, logFactory)
         {
 			this.groupService	         = groupService;
+			this.performerService = performerService;
 			this.assignService = assignService;
 			logger               = new Logger<PerformerResolutionManagerSelectRandomImpl>(logFactory);
 		}
@@ -101,6 +102,8 @@ namespace MelriTro.WF
                 string currentUserName = theContext.CurrentUserName;
                 IList users = null;
 				var groupResponse = groupService.GetByName(performerDef.RoleID, true).Result;
+				if (groupResponse.Result != null)
+					users = groupService.GetUsersInGroup(groupResponse.Result.GroupId).Result.Result?.Select(u => (IList)new object[] { u.UserId, u.DisplayName, u.UserName, u.Email }).ToList();
 				if (users != null && users.Count > 0)
 				{
 					string includeSelfString = options["IncludeSelf"] != null ? options["IncludeSelf"].ToString() : "true";
