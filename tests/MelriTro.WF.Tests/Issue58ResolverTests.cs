@@ -58,18 +58,20 @@ namespace MelriTro.WF.Tests
             Func<User, UserModel> model = u => new UserModel { UserId = u.UserId, UserName = u.UserName, DisplayName = u.DisplayName, Email = u.Email };
             if (m == "Get")
                 return Task.FromResult(new ServiceResponse<List<dynamic>> { Result = users.Where(((Expression<Func<User, bool>>)a[1]).Compile()).Select(model).Cast<dynamic>().ToList() });
+            if (m == "GetByName")
+                return Task.FromResult(new ServiceResponse<UserModel> { Result = users.Where(u => u.UserName == (string)a[0]).Select(model).FirstOrDefault() });
             return null;
         });
 
         /// <summary>Resolves one participant of the given type through the factory; returns the performers it stored.</summary>
-        private static List<WFPerformerModel> Resolve(string type, IGroupService groups, WFPerformerDefModel performerDef)
+        private static List<WFPerformerModel> Resolve(string type, IGroupService groups, WFPerformerDefModel performerDef, string currentUser = "CORP\\alice")
         {
             var stored = new List<WFPerformerModel>();
             var performers = Fake<IPerformerService>.Of((m, a) => { if (m == "Store") stored.Add((WFPerformerModel)a[0]); return null; });
             var factory = new PerformerResolutionManagerFactoryImpl(Users(), groups, performers, null, Context, NullLogger<PerformerResolutionManagerFactoryImpl>.Instance, null, null, null, null, null, null, null);
             var process = new WFProcessModel { ID = Guid.NewGuid(), TenantId = Tenant, WFProcDefModel = performerDef.WfProcDef, DefName = "Review" };
             factory.GetPerformerResolutionManager(type, "", NullLoggerFactory.Instance, null, null)
-                   .Process(new PerformerResolutionManagerProcessContext(process, performerDef, Context.TeamspaceId.Value, "CORP\\alice", new Hashtable(), null, null, false, null, Tenant));
+                   .Process(new PerformerResolutionManagerProcessContext(process, performerDef, Context.TeamspaceId.Value, currentUser, new Hashtable(), null, null, false, null, Tenant));
             return stored;
         }
 
@@ -106,6 +108,15 @@ namespace MelriTro.WF.Tests
 
             Assert.Equal("CORP\\alice", performer.Name);
             Assert.Equal("alice@corp.example", performer.Email);
+        }
+
+        [Fact]
+        public void AUserProfileParticipantWhoseCurrentUserIsUnknownIsResolvedFromItsDefinition()
+        {
+            var procDef = new WFProcDefModel { ID = Guid.NewGuid() };
+            var approver = new WFPerformerDefModel { ID = Guid.NewGuid(), Name = "Approver", Type = WFPerformerType.Person, UserID = "CORP\\bob", WfProcDef = procDef };
+
+            Assert.Equal("CORP\\bob", Assert.Single(Resolve("GetFromUserProfile", null, approver, "CORP\\scheduler")).Name);
         }
 
         [Fact]

@@ -68,7 +68,7 @@ namespace MelriTro.WF
 
             else if (theType == "GetFromUserProfile")
             {
-                retVal = new PerformerResolutionManagerGetFromUserProfileImpl(theArguments, userService, groupService, logFactory);
+                retVal = new PerformerResolutionManagerGetFromUserProfileImpl(theArguments, userService, groupService, performerService, logFactory);
             }
             else if (theType == "AdoNetQuery")
             {

@@ -22,10 +22,12 @@ namespace MelriTro.WF
         private ILoggerFactory logFactory = null;
         private readonly ConfigurationFactoryDefaultImpl configurationFactoryDefaultImpl = null;
 
-        public PerformerResolutionManagerGetFromUserProfileImpl(string theArguments, IUserService userService, IGroupService groupService, ILoggerFactory logFactory) : base(groupService, userService, logFactory)
+        public PerformerResolutionManagerGetFromUserProfileImpl(string theArguments, IUserService userService, IGroupService groupService, IPerformerService performerService, ILoggerFactory logFactory) : base(groupService, userService, logFactory)
         {
             this.userService = userService;
             this.groupService = groupService;
+            this.performerService = performerService;
+            this.logFactory = logFactory;
             this.logger = new Logger<PerformerResolutionManagerGetFromUserProfileImpl>(logFactory);
 
             Hashtable myArgs = Utils.ParseArguments(theArguments);
