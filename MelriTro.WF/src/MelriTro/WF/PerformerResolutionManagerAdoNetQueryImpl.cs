@@ -136,7 +136,7 @@ namespace MelriTro.WF
 
                                     try
                                     {
-                                        object fieldOrVariableValue = theFileProperties?[argument];
+                                        object fieldOrVariableValue = theFileProperties?[argument]?.Value;
                                         var fieldOrVariable = theFileProperties?[argument];
                                         var fieldOrVariableType = fieldOrVariable?.Type;
 

@@ -76,7 +76,7 @@ namespace MelriTro.WF
                                     Type theCheckType = theFoundProp?.Type;
                                     try
                                     {
-                                        object theFoundObject = theFileProps?[inputField];
+                                        object theFoundObject = theFileProps?[inputField]?.Value;
                                         if (theFoundObject == null || (theFoundObject.GetType() == typeof(string) && ((string)theFoundObject).Length == 0))
                                         {
                                             //no filter to perform
