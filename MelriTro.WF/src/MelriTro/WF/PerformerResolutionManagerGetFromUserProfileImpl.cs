@@ -110,13 +110,13 @@ namespace MelriTro.WF
                    
                 if (personDetails != null && personDetails.Count > 0)
                 {
-                    int ID = (int)(personDetails[0]);
-                    string FullName = (string)(personDetails[1]);
-                    string Email = (string)(personDetails[2]);
-                    string Domain = (string)(personDetails[3]);
+                    UserModel person = (UserModel)personDetails[0];
+                    string FullName = person.DisplayName;
+                    string Email = person.Email;
+                    string UserName = person.UserName;
 
-                    WFPerformerModel thePerformer = new WFPerformerModel(theProcess.ID, thePerformerDef.Name, Email,
-                                            Guid.Empty,Domain,FullName,Email);
+                    WFPerformerModel thePerformer = new WFPerformerModel(theProcess.ID, thePerformerDef.Name, UserName,
+                                            Guid.Empty,Email,FullName,UserName);
                     thePerformer.ID = Guid.NewGuid();
                     performerService.Store(thePerformer);
                 }
