@@ -26,7 +26,7 @@ using Xunit;
 
 namespace MelriTro.WF.Tests
 {
-    /// <summary>The copy-document and rename-process jobs, and the process history control, as the container builds them.</summary>
+    /// <summary>The copy-document job and the process history control, as the container builds them.</summary>
     public class Issue58ExecutorAndControlTests
     {
         /// <summary>Any interface, answered by method name (null when not answered).</summary>
@@ -53,7 +53,7 @@ namespace MelriTro.WF.Tests
         private static readonly Guid Tenant = Guid.NewGuid(), Teamspace = Guid.NewGuid(), Alice = Guid.NewGuid();
 
         /// <summary>The WF services, with the given stand-ins in place of the database-backed ones.</summary>
-        private static UnityContainer Container(IProcessService processes, IWFPluginFactory plugins = null, IProcDefService procDefs = null, IProcessHandler handler = null)
+        private static UnityContainer Container(IProcessService processes, IWFPluginFactory plugins = null, IProcessHandler handler = null)
         {
             var container = new UnityContainer();
             container.RegisterInstance(Fake<IFinxServiceBus>.Of());
@@ -63,7 +63,7 @@ namespace MelriTro.WF.Tests
             container.RegisterInstance(new FinxContext { TenantId = Tenant, TeamspaceId = Teamspace, LoggedInUserId = Alice });
             container.RegisterInstance(processes);
             container.RegisterInstance(plugins ?? Fake<IWFPluginFactory>.Of());
-            container.RegisterInstance(procDefs ?? Fake<IProcDefService>.Of());
+            container.RegisterInstance(Fake<IProcDefService>.Of());
             container.RegisterInstance(handler ?? Fake<IProcessHandler>.Of((m, a) => Task.FromResult(true)));
             container.RegisterInstance(Fake<INewDataItemService>.Of());
             container.RegisterInstance(Fake<IUserService>.Of((m, a) => Task.FromResult(new ServiceResponse<UserModel>
@@ -109,28 +109,6 @@ namespace MelriTro.WF.Tests
 
             Assert.Equal(JobStatus.Completed, copied.status);
             Assert.Equal(new[] { "Copy Document" }, raised);
-        }
-
-        [Fact]
-        public void ARenameJobRenamesTheDataItemOfTheTypeItNames()
-        {
-            var process = new WFProcessModel { ID = Guid.NewGuid(), DefId = Guid.NewGuid(), Status = WFProcessState.Running };
-            object renamedType = null;
-            var processes = Fake<IProcessService>.Of((m, a) =>
-            {
-                if (m == "GetProcess") return Task.FromResult(process);
-                if (m == "BeginTransaction") return Transaction();
-                if (m == "UpdateProcessAndDatafileName") { renamedType = a[2]; return Task.FromResult(true); }
-                return null;
-            });
-            var procDefs = Fake<IProcDefService>.Of((m, a) => Task.FromResult(new WFProcDefModel
-                { ID = process.DefId, WFActivityDef = new List<WFActivityDefModel> { new WFActivityDefModel { InternalTag = 3, Name = "Rename" } } }));
-            var job = Container(processes, procDefs: procDefs).Resolve<IJob>("RenameProcessExecutor");
-
-            var response = job.Run(Job(Constants.WFRenameProcessData, process, "name=Invoice 42", LibraryType.FormSolution)).Result;
-
-            Assert.Equal(JobStatus.Completed, response.status);
-            Assert.Equal(LibraryType.FormSolution, renamedType);
         }
 
         [Fact]

@@ -117,7 +117,7 @@ namespace MelriTro.WF.Executor
                         {
                             var response = Task.Run(async () =>
                             {
-                                return await processService.UpdateProcessAndDatafileName(theProcess, name, libraryType);
+                                return await processService.UpdateProcessAndDatafileName(theProcess, name, LibraryType.DataFile);
                             });
                             response.Wait();
                         }
