@@ -94,7 +94,7 @@ namespace MelriTro.WF.Executor
                     logger.LogDebug("Process Status: " + "{0}", theProcess.Status);
                     logger.LogDebug("ProcessId: " + "{0}", theProcess.ID);
                 }
-                if ((!shouldWaitForProcessEnd || (theProcess.Status != WFProcessState.Running)) || (theProcess.Status == WFProcessState.Completed))
+                if (!shouldWaitForProcessEnd || (theProcess.Status != WFProcessState.Running))
                 {
                     logger.LogInformation("About to call ExecutePlugin: Copy Document");
 
