@@ -7,11 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading.Tasks;
 using System.Web;
-using User = MelriTro.DAL.User;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
 using MelriTro.SharedInfra.IServices;
@@ -29,39 +26,13 @@ namespace MelriTro.WF.Tests
     /// Participant resolvers as the resolver factory makes them: the user-profile and random-from-role
     /// participants, and the query participants' argument overrides read from the chosen document.
     /// </summary>
-    public class Issue58ResolverTests
+    public partial class ParticipantResolverTests
     {
-        /// <summary>Any interface, answered by method name (null when not answered).</summary>
-        private class Fake<T> : RealProxy
-        {
-            private readonly Func<string, object[], object> answer;
-            private Fake(Func<string, object[], object> answer) : base(typeof(T)) { this.answer = answer; }
-            public static T Of(Func<string, object[], object> answer = null) => (T)new Fake<T>(answer ?? ((m, a) => null)).GetTransparentProxy();
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                return new ReturnMessage(answer(call.MethodName, call.Args), null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         /// <summary>A document's model and its stored row: the model's Department is the row's Dept.</summary>
         private class Doc { [MelriTro.DAL.FileProperty(InternalName = "Dept")] public string Department { get; set; } }
         private class DocRow { public string Dept { get; set; } }
 
-        private static readonly Guid Tenant = Guid.NewGuid(), Alice = Guid.NewGuid(), Bob = Guid.NewGuid();
         private static readonly FinxContext Context = new FinxContext { TenantId = Tenant, TeamspaceId = Guid.NewGuid(), LoggedInUserId = Alice };
-
-        private static IUserService Users() => Fake<IUserService>.Of((m, a) =>
-        {
-            var users = new[] { new User { UserId = Alice, UserName = "CORP\\alice", DisplayName = "Alice", Email = "alice@corp.example" },
-                                new User { UserId = Bob, UserName = "CORP\\bob", DisplayName = "Bob", Email = "bob@corp.example" } };
-            Func<User, UserModel> model = u => new UserModel { UserId = u.UserId, UserName = u.UserName, DisplayName = u.DisplayName, Email = u.Email };
-            if (m == "Get")
-                return Task.FromResult(new ServiceResponse<List<dynamic>> { Result = users.Where(((Expression<Func<User, bool>>)a[1]).Compile()).Select(model).Cast<dynamic>().ToList() });
-            if (m == "GetByName")
-                return Task.FromResult(new ServiceResponse<UserModel> { Result = users.Where(u => u.UserName == (string)a[0]).Select(model).FirstOrDefault() });
-            return null;
-        });
 
         /// <summary>Resolves one participant of the given type through the factory; returns the performers it stored.</summary>
         private static List<WFPerformerModel> Resolve(string type, IGroupService groups, WFPerformerDefModel performerDef, string currentUser = "CORP\\alice")

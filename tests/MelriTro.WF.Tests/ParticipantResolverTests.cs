@@ -24,7 +24,7 @@ namespace MelriTro.WF.Tests
     /// Workflow participant resolvers, on their services' stand-ins: an ODBC query participant whose
     /// query names the current user, and a site-group participant of type Person.
     /// </summary>
-    public class ParticipantResolverTests
+    public partial class ParticipantResolverTests
     {
         /// <summary>Any interface, answered by method name (null when not answered).</summary>
         private class Fake<T> : RealProxy
@@ -41,7 +41,7 @@ namespace MelriTro.WF.Tests
 
         private static readonly Guid Tenant = Guid.NewGuid(), Alice = Guid.NewGuid(), Bob = Guid.NewGuid();
 
-        /// <summary>The tenant's users, as UserService answers them: GetById, and Get with its condition on the users.</summary>
+        /// <summary>The tenant's users, as UserService answers them: GetById, GetByName, and Get with its condition on the users.</summary>
         private static IUserService Users() => Fake<IUserService>.Of((m, a) =>
         {
             var users = new[] { new User { UserId = Alice, UserName = "CORP\\alice", DisplayName = "Alice", Email = "alice@corp.example" },
@@ -51,6 +51,8 @@ namespace MelriTro.WF.Tests
                 return Task.FromResult(new ServiceResponse<UserModel> { Result = users.Where(u => u.UserId == (Guid)a[0]).Select(model).FirstOrDefault() });
             if (m == "Get")
                 return Task.FromResult(new ServiceResponse<List<dynamic>> { Result = users.Where(((Expression<Func<User, bool>>)a[1]).Compile()).Select(model).Cast<dynamic>().ToList() });
+            if (m == "GetByName")
+                return Task.FromResult(new ServiceResponse<UserModel> { Result = users.Where(u => u.UserName == (string)a[0]).Select(model).FirstOrDefault() });
             return null;
         });
 

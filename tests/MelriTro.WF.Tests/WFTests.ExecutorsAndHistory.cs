@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.QMS.QueueContracts;
@@ -27,33 +25,12 @@ using Xunit;
 namespace MelriTro.WF.Tests
 {
     /// <summary>The copy-document job and the process history control, as the container builds them.</summary>
-    public class Issue58ExecutorAndControlTests
+    public partial class WFTests
     {
-        /// <summary>Any interface, answered by method name (null when not answered).</summary>
-        private class Fake<T> : RealProxy
-        {
-            private readonly Func<string, object[], object> answer;
-            private Fake(Func<string, object[], object> answer) : base(typeof(T)) { this.answer = answer; }
-            public static T Of(Func<string, object[], object> answer = null) => (T)new Fake<T>(answer ?? ((m, a) => null)).GetTransparentProxy();
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                return new ReturnMessage(answer(call.MethodName, call.Args), null, 0, call.LogicalCallContext, call);
-            }
-        }
-
-        /// <summary>The workflow configuration without its database: every key has its default value.</summary>
-        private class DefaultsConfigurationFactory : ConfigurationFactoryDefaultImpl
-        {
-            public DefaultsConfigurationFactory() : base(NullLoggerFactory.Instance, null) { }
-            public override IConfiguration GetConfiguration(SVConfigurationContext theConfigurationContext)
-                => Fake<IConfiguration>.Of((m, a) => m == "GetValue" && a.Length > 1 ? a[1] : null);
-        }
-
         private static readonly Guid Tenant = Guid.NewGuid(), Teamspace = Guid.NewGuid(), Alice = Guid.NewGuid();
 
         /// <summary>The WF services, with the given stand-ins in place of the database-backed ones.</summary>
-        private static UnityContainer Container(IProcessService processes, IWFPluginFactory plugins = null, IProcessHandler handler = null)
+        private static UnityContainer Container(IProcessService processes, IWFPluginFactory plugins = null)
         {
             var container = new UnityContainer();
             container.RegisterInstance(Fake<IFinxServiceBus>.Of());
@@ -64,7 +41,7 @@ namespace MelriTro.WF.Tests
             container.RegisterInstance(processes);
             container.RegisterInstance(plugins ?? Fake<IWFPluginFactory>.Of());
             container.RegisterInstance(Fake<IProcDefService>.Of());
-            container.RegisterInstance(handler ?? Fake<IProcessHandler>.Of((m, a) => Task.FromResult(true)));
+            container.RegisterInstance(Fake<IProcessHandler>.Of((m, a) => Task.FromResult(true)));
             container.RegisterInstance(Fake<INewDataItemService>.Of());
             container.RegisterInstance(Fake<IUserService>.Of((m, a) => Task.FromResult(new ServiceResponse<UserModel>
                 { Result = new UserModel { UserId = Alice, UserName = "CORP\\alice", DisplayName = "Alice", Email = "alice@corp.example" } })));

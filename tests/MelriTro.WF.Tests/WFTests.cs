@@ -26,7 +26,7 @@ using Xunit;
 
 namespace MelriTro.WF.Tests
 {
-    public class WFTests
+    public partial class WFTests
     {
         // InfoPath templates are unpacked with extrac32, which stubs/CabTools stands in for.
         static WFTests() => Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(SourceDir(), "../../stubs/CabTools")) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
