@@ -610,9 +610,8 @@ namespace MelriTro.Workflow.Services
             }
 
 
-            // ParentProcessId.Value throws an InvalidOperationException when the process has no
-            // parent.
-            if (processEntity.ParentProcessId.Value != default(Guid))
+            // A process with no parent (null or the empty Guid) has no parent registry to update.
+            if (processEntity.ParentProcessId.GetValueOrDefault() != default(Guid))
             {
                 this.updateParentRegistry(context, processEntity);
             }
