@@ -439,13 +439,12 @@ namespace MelriTro.Workflow
                     // while "1e" stops before the 'e', leaving it to start a VAR token.
                     char nextChar = this.getNextCharacter(1);
                     char nnextChar = this.getNextCharacter(2);
-                    // getCurrentCharacter(3) adds 3 and then steps once more. That is one past the
-                    // exponent digit, which is skipped unchecked, so multi-digit exponents
-                    // continue in the loop from there.
+                    // getCurrentCharacter(n) adds n and then steps once more, so it lands just past
+                    // the first exponent digit, and the loop checks the character there.
                     if ((nextChar == '-' || nextChar == '+') && char.IsDigit(nnextChar))
-                        this.getCurrentCharacter(3);
-                    else if (char.IsDigit(nextChar))
                         this.getCurrentCharacter(2);
+                    else if (char.IsDigit(nextChar))
+                        this.getCurrentCharacter(1);
                     else break;
                     continue;
                 }
