@@ -137,6 +137,8 @@ namespace MelriTro.Workflow.Services
                 catch (Exception ex)
                 {
                     Logger.LogError(ex, "Exception occured while deploying solution");
+                    packageResult = new ServiceResponse<DeployResult>().AddError("Deploy_Failure", ex.Message);
+                    packageResult.ResponseStatus = ResponseStatus.Error;
                     if (dBTransactionManager.OwnTransaction)
                     {
                         dBTransactionManager.RollbackTran();
