@@ -61,9 +61,9 @@ namespace MelriTro.Workflow.Services
                 var resultAssignment = GetAssignmentByProcessIds(processIds);
                 if (resultAssignment != null && resultAssignment.Count > 0)
                 {
-                    // Every process returned, children included, becomes a top-level entry here.
-                    // GetChildProcesss then attaches the children again below each parent.
-                    var pprocesses = GetParentProcesss(process).ToList();
+                    // With IncludeChild, a child whose parent is in the list is left out of the
+                    // top level here; GetChildProcesss attaches it below its parent instead.
+                    var pprocesses = GetParentProcesss(process.Where(x => !IncludeChild || !processIds.Contains(x.ParentProcessId)).ToList()).ToList();
                     var cprocesses = new List<ProcessHistoryModel>();
                     foreach (var pprocess in pprocesses)
                     {
@@ -246,7 +246,7 @@ namespace MelriTro.Workflow.Services
                         CompletionDate = ag.CompletionDate,
                         Status = ag.Status,
                         Comments = ag.Comments,
-                        AssignmentDueStatus = ((((ag.DueDate.Value - (ag.CompletionDate??DateTime.UtcNow)).TotalSeconds) < 0) ? ProcessDueStatus.OverDue :
+                        AssignmentDueStatus = ag.DueDate == null ? ProcessDueStatus.Normal : ((((ag.DueDate.Value - (ag.CompletionDate??DateTime.UtcNow)).TotalSeconds) < 0) ? ProcessDueStatus.OverDue :
                                                 (theThresholdUnits == ThresholdUnits.percentage ?
                                                         (((ag.DueDate.Value - (ag.CompletionDate ?? DateTime.UtcNow)).TotalSeconds / (ag.DueDate.Value - ag.AssignedDate).TotalSeconds) * 100 < Threshold ? ProcessDueStatus.ClosedtoDue : ProcessDueStatus.Normal)
                                                         : (((ag.DueDate.Value - (ag.CompletionDate ?? DateTime.UtcNow)).TotalSeconds) < Threshold ? ProcessDueStatus.ClosedtoDue : ProcessDueStatus.Normal))),
