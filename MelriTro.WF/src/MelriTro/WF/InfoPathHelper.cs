@@ -62,9 +62,8 @@ namespace MelriTro.WF
 
 		/// <summary>
 		/// Unpacks the template into ExpandDir with extrac32, defaulting to a shared InfoTemp
-		/// folder under the temp path when no directory was given. Every exception, including a
-		/// missing template, is swallowed, so callers learn of failure only when a later read finds
-		/// no manifest.xsf.
+		/// folder under the temp path when no directory was given. A missing template or an
+		/// extraction tool that cannot start throws to the caller.
 		/// </summary>
 		public void extract()
 		{
@@ -118,6 +117,7 @@ namespace MelriTro.WF
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 			
 		}
