@@ -277,9 +277,8 @@ namespace MelriTro.WF.Services
 			        {
                         string nameEndStr = "name=\"src\">";
 				        nameEndPos = xslContents.IndexOf(nameEndStr, pos);
-				        // If no name="src"> follows a match, nameEndPos is -1 and searchPos goes
-				        // back to the start. The same picture is then found again on every pass
-				        // and the loop never ends.
+				        // If no name="src"> follows a match, no later picture has one either, so the
+				        // search stops there.
 				        if (nameEndPos != -1)
 				        {
 					        string newXslContents = xslContents.Substring(0, nameEndPos + nameEndStr.Length);
@@ -322,6 +321,10 @@ namespace MelriTro.WF.Services
 						        xslContents = newXslContents;
 						        changed = true;
 					        }
+				        }
+				        else
+				        {
+					        break;
 				        }
 			        }
 		        }
