@@ -140,7 +140,7 @@ namespace MelriTro.Plugins
 
             bool firstNode = false;
             // For example, nodes "a", "b" and "c" give "a,b,c". With no matching nodes the value
-            // stays empty, and converting that to Numeric or Date throws.
+            // stays empty.
             foreach (XmlNode node in nodeList)
             {
                 if (firstNode)
@@ -168,7 +168,13 @@ namespace MelriTro.Plugins
             }
 
             valueObj = val;
-            if (fieldType == "Numeric")
+            // No matching node clears a property that may be empty; the empty string is no
+            // number or date.
+            if (val.Length == 0 && Nullable.GetUnderlyingType(fld.Type) != null)
+            {
+                valueObj = null;
+            }
+            else if (fieldType == "Numeric")
             {
                 valueObj = Convert.ToDouble(val);
             }
