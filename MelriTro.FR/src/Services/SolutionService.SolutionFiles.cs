@@ -275,10 +275,9 @@ namespace MelriTro.FR.Services
                                 FormSolution.SSID = Script.SSID;
                                 FormSolution.DefaultPermssion = Script.DefaultPermssion;
 
-                                // The new script row points at the ComposerPkgID sent in by the
-                                // caller, not at the freshly generated ID of the package added
-                                // above.
-                                FormSolution.ComposerPkgID = solutionFile.ComposerPkgID;
+                                // The new script row points at the freshly generated ID of the
+                                // package added above.
+                                FormSolution.ComposerPkgID = AddedFile.ComposerPkgID;
                                 FormSolution.Autorun = false;
                                 FormSolution.SystemPost = false;
                                 FormSolution.Runnable = false;
