@@ -689,6 +689,13 @@ namespace MelriTro.UG.Services
 
             var teamspace = await iTeamSpaceDal.GetSingle(y => y.Name == teamspaceName && y.TenantId == finxContext.TenantId);
 
+            if (teamspace == null)
+            {
+                serviceResponse.ResponseStatus = ResponseStatus.NotFound;
+                serviceResponse.AddError("TeamSpace_NotFound", string.Format("TeamSpace : {0} doesNot exists!", teamspaceName));
+                return serviceResponse;
+            }
+
             var groupDal = groupRepository.Get(x => x.Name == name && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId);
 
             if (groupDal == null)
