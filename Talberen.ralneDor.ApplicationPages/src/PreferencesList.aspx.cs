@@ -67,17 +67,16 @@ namespace Talberen.ralneDor.ApplicationPages
                         string strSiteID = oWeb.ID.ToString().ToUpper();
                         Logger.Debug("Page load started.");
 
-                        /// Code to call the binding to Preferences
-                        BindGridToPreferences();
-                        // Called after BindGridToPreferences because it walks the grid rows that
-                        // binding creates.
-                        SetSitePrefrences();
-                        
-                        // The review process radio buttons, the account setting and the library
-                        // drop-downs are filled only on the first request, so a user's choice
-                        // survives the postback that saves it.
+                        // The preference grids and checkboxes, the review process radio buttons,
+                        // the account setting and the library drop-downs are filled only on the
+                        // first request, so a user's choice survives the postback that saves it.
                         if (IsPostBack == false)
                         {
+                            /// Code to call the binding to Preferences
+                            BindGridToPreferences();
+                            // Called after BindGridToPreferences because it walks the grid rows that
+                            // binding creates.
+                            SetSitePrefrences();
                             SetReviewProcess();
                             FillSPListAccountSetting();
                             BindRunCompletedDocLib();
