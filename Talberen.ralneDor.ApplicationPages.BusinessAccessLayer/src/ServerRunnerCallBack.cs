@@ -490,35 +490,36 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     {
                         objSPWeb = loSPWeb;
                         spListItem = loSPWeb.GetListItem(pstrFileURL);
+
+                        // The web and item are used before the using blocks dispose them.
+                        objSPWeb.AllowUnsafeUpdates = true;
+
+                        string strFieldTitle = string.Empty;
+
+                        //Apply the Metadata
+                        IDictionaryEnumerator enu = hstblMetaInfo.GetEnumerator();
+
+                        while (enu.MoveNext())
+                        {
+                            if (spListItem.Fields.ContainsField(enu.Key.ToString()))
+                            {
+                                spListItem[enu.Key.ToString()] = enu.Value;
+                            }
+                        }
+
+                        if (SPCommonFunctions.CheckIfWorkflowInProgress(pstrFileURL, pstrSiteURL))
+                        {
+                            spListItem.SystemUpdate(false);
+                        }
+                        else
+                        {
+                            spListItem.SystemUpdate(false,true);
+                        }
+
+                        objSPWeb.AllowUnsafeUpdates = false;
                     }
                 }
             });
-            
-            objSPWeb.AllowUnsafeUpdates = true;
-            
-            string strFieldTitle = string.Empty;                            
-                        
-            //Apply the Metadata
-            IDictionaryEnumerator enu = hstblMetaInfo.GetEnumerator();
-
-            while (enu.MoveNext())
-            {
-                if (spListItem.Fields.ContainsField(enu.Key.ToString()))
-                {
-                    spListItem[enu.Key.ToString()] = enu.Value;
-                }
-            }
-            
-            if (SPCommonFunctions.CheckIfWorkflowInProgress(pstrFileURL, pstrSiteURL))
-            {
-                spListItem.SystemUpdate(false);
-            }
-            else
-            {
-                spListItem.SystemUpdate(false,true);
-            }
-
-            objSPWeb.AllowUnsafeUpdates = false;
 
             Logger.Debug("Update MetaData After Upload Completed");
 
