@@ -39,10 +39,10 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                 if (strTalberenServerURL != string.Empty)
                 {
                     ProductEnum SMPROIDataProductEnum = ProductEnum.DataMaint;
-                    SyncLogs(SMPROIDataProductEnum, EnuProductType.queryShuttle, strTalberenServerURL, intLogFetchCount);
+                    SyncLogs(SMPROIDataProductEnum, EnuProductType.QueryServer, strTalberenServerURL, intLogFetchCount);
 
                     ProductEnum DeveloperProductEnum = ProductEnum.Developer;
-                    SyncLogs(DeveloperProductEnum, EnuProductType.ShuttleQsDeveloper, strTalberenServerURL, intLogFetchCount);
+                    SyncLogs(DeveloperProductEnum, EnuProductType.QueryDesigner, strTalberenServerURL, intLogFetchCount);
                 }
             }
             catch (Exception ex)
@@ -85,9 +85,8 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
             
             if (!String.IsNullOrEmpty(strReportSessionID))
             {
-                // The earlier session is always looked up for ShuttleQs, whatever penuProductType
-                // is.
-                string  strPreReportSessionID = objDB.VerifySessionIDCleanUp(EnuProductType.queryShuttle);
+                // The earlier session is looked up for the product being synchronized.
+                string  strPreReportSessionID = objDB.VerifySessionIDCleanUp(penuProductType);
                 
                 if (strPreReportSessionID != string.Empty)
                 {
