@@ -34,7 +34,7 @@ namespace Talberen.IntSvr.Business.ProcessorActions.Actions
             // bytes are returned.
             string result = processor.GetRFQBlob<string>(actionInputData.ScriptProps, actionInputData.ScriptBlob, actionInputData.JsonString);
             GetSchemaActionOutputData getSchemaAction = new GetSchemaActionOutputData();
-            // Success is never set, so it stays false even when a schema is returned.
+            getSchemaAction.Success = true;
             getSchemaAction.JSonString = result;
             return getSchemaAction;
         }
