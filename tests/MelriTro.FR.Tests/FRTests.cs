@@ -34,7 +34,7 @@ namespace MelriTro.FR.Tests
     /// Runs without the FinX database: the OData model, the mappings, what the reference data
     /// service answers before it queries anything, and services on stand-ins of their repositories.
     /// </summary>
-    public class FRTests
+    public partial class FRTests
     {
         [Fact]
         public void ODataModelHasLibrarySetAndItsFunctions()

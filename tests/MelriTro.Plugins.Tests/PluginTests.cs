@@ -22,7 +22,7 @@ namespace MelriTro.Plugins.Tests
     /// Each plug-in is created by name through WFPluginFactory, the way the workflow engine runs it;
     /// the services it calls are answered in memory.
     /// </summary>
-    public class PluginTests
+    public partial class PluginTests
     {
         /// <summary>Any interface, answered by method name; an unanswered Task&lt;T&gt; call gets an empty T.</summary>
         private class Fake<T> : RealProxy

@@ -26,7 +26,7 @@ using Xunit;
 
 namespace MelriTro.UG.Tests
 {
-    public class UGTests
+    public partial class UGTests
     {
         [Fact]
         public void SamlLoginSendsTheUserToTheIdentityProviderWithTheDeflatedAuthnRequest()

@@ -17,7 +17,7 @@ using Talberen.IntSvr.Business.DataPreparator;
 using Talberen.IntSvr.Business.ProcessorActions.Actions;
 using Xunit;
 
-public class IntSvrTests
+public partial class IntSvrTests
 {
     public IntSvrTests() => ClientCompositionHelper.AssembleComponents();
 

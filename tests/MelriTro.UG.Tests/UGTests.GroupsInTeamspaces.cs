@@ -9,7 +9,7 @@ using Xunit;
 
 namespace MelriTro.UG.Tests
 {
-    public class UGFindsTests
+    public partial class UGTests
     {
         [Fact]
         public void UsersOfAGroupInAnUnknownTeamspaceAreNotFound()

@@ -1,13 +1,10 @@
 using System.Text;
 using System.Xml.Linq;
-using Talberen.Core.ServerInfrastructure.Helpers;
 using Talberen.IntSvr.Business.ProcessorActions.Actions;
 using Xunit;
 
-public class IntSvrFindsTests
+public partial class IntSvrTests
 {
-    public IntSvrFindsTests() => ClientCompositionHelper.AssembleComponents();
-
     [Fact]
     public void Schema_request_that_returns_a_schema_reports_success()
     {

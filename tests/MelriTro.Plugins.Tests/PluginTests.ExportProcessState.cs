@@ -1,6 +1,4 @@
 using System;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading.Tasks;
 using MelriTro.SharedInfra;
 using MelriTro.SharedInfra.Constant;
@@ -11,21 +9,8 @@ using Xunit;
 
 namespace MelriTro.Plugins.Tests
 {
-    public class PluginsFindsTests
+    public partial class PluginTests
     {
-        /// <summary>Any interface, answered by method name.</summary>
-        private class Fake<T> : RealProxy
-        {
-            private readonly Func<string, object[], object> answer;
-            private Fake(Func<string, object[], object> answer) : base(typeof(T)) { this.answer = answer; }
-            public static T Of(Func<string, object[], object> answer) => (T)new Fake<T>(answer).GetTransparentProxy();
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                return new ReturnMessage(answer(call.MethodName, call.Args), null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         private class Doc { [MelriTro.DAL.FileProperty(InternalName = "Due")] public DateTime? DueDate { get; set; } }
         private class DocRow { public DateTime? Due { get; set; } = new DateTime(2020, 1, 2); }
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MelriTro.Server.Tests
 {
-    public class DalFindsTests
+    public class UserByRoleOnResourceTests
     {
         [Fact]
         public void AUserWithTwoRolesOnTwoResourcesIsReadAsTwoRows()
