@@ -232,7 +232,7 @@ namespace MelriTro.Workflow.Shared
 		/// <summary>
 		/// Finds the first dotted field whose ancestor segment equals the loop name, searching one
 		/// level further up per pass. For items "a.loop.x" and "a.b.loop.y" with loop "loop", pass
-		/// 1 finds "a.loop.x" and returns it. Returns empty when nothing matches or when any item
+		/// 1 finds "a.loop.x" and returns it. Returns empty when nothing matches once every item
 		/// has run out of dots.
 		/// </summary>
 		public static string GetFirstField(ArrayList plstSomething, string pstrLoopName)
@@ -244,7 +244,7 @@ namespace MelriTro.Workflow.Shared
 			{
 				while (true)
 				{
-					bool lblnKeepGoing = true;
+					bool lblnKeepGoing = false;
 					// Items must be strings, or the foreach cast throws.
 					foreach (string lstrItem in plstSomething)
 					{
@@ -254,7 +254,8 @@ namespace MelriTro.Workflow.Shared
 						{
 							if (lstrNewItem.Contains("."))
 							{
-								lblnKeepGoing = true;
+								// An item with a dot at this pass's last level can be searched a level further.
+								if (i == lintLevel - 1) lblnKeepGoing = true;
 								lstrNewItem = lstrNewItem.Substring(0, lstrNewItem.LastIndexOf("."));
 								string[] larrItems = lstrNewItem.Split('.');
 								if (larrItems != null && larrItems.Length > 0)
@@ -268,10 +269,6 @@ namespace MelriTro.Workflow.Shared
 							}
 							else
 							{
-								// The flag is per pass, so it reflects only the last item checked;
-								// a short last item can end the search before deeper items are
-								// reached.
-								lblnKeepGoing = false;
 								break;
 							}
 						}
