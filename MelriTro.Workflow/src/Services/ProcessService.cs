@@ -1010,6 +1010,7 @@ namespace MelriTro.Workflow.Services
                     logger.LogError(ex, "Exception thrown on updating process");
                     if (transaction.OwnTransaction)
                         transaction.RollbackTran();
+                    throw;
                 }
             }
             logger.LogDebug("Exiting");
