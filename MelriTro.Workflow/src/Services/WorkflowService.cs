@@ -270,7 +270,8 @@ namespace MelriTro.Workflow.Services
             Guid teamSpaceGuid = (Guid) finxContext.TeamspaceId;
 
             // Handle the change in teamspace
-            bool result = await UpdateSolutionFileAsPerTeamspace(deploymentProfile, solFile, sol, teamSpaceGuid, serviceResponse);
+            bool result;
+            (result, teamSpaceGuid) = await UpdateSolutionFileAsPerTeamspace(deploymentProfile, solFile, sol, teamSpaceGuid, serviceResponse);
             if (!result)// Some Error
                 return PrepareDeployResult(sol.WorkflowType == LibraryType.FormSolution, theDocument, serviceResponse);
             #endregion
@@ -449,10 +450,11 @@ namespace MelriTro.Workflow.Services
 
         /// <summary>
         /// When the profile names a different teamspace, this saves the solution file into it,
-        /// either by creating a new package or by updating the one already there. It returns false
-        /// only when the profile's Teamspace value is the empty Guid.
+        /// either by creating a new package or by updating the one already there. It returns the
+        /// teamspace to publish to, and false only when the profile's Teamspace value is the empty
+        /// Guid.
         /// </summary>
-        private async Task<bool> UpdateSolutionFileAsPerTeamspace(DeploymentProfile deploymentProfile, SolutionFile solFile, SolutionModel sol, 
+        private async Task<(bool, Guid)> UpdateSolutionFileAsPerTeamspace(DeploymentProfile deploymentProfile, SolutionFile solFile, SolutionModel sol, 
             Guid teamSpaceGuid, ServiceResponse<Guid> serviceResponse)
         {
             Logger.LogDebug("Entering");
@@ -468,11 +470,10 @@ namespace MelriTro.Workflow.Services
                     #endregion
                     serviceResponse.AddError("No_WS_TS_Found", "No teamspace found.");
                     serviceResponse.ResponseStatus = ResponseStatus.NotFound;
-                    return result;
+                    return (result, teamSpaceGuid);
                 }
-                // The new teamspace and solution file are assigned only to local copies:
-                // teamSpaceGuid is a value parameter and solFile is a reassigned reference. The
-                // caller keeps publishing with the original teamspace.
+                // The caller publishes with the solution file object it passed in, which the
+                // branches below change in place; the file the service answers stays local.
                 teamSpaceGuid = (Guid)dpTeamspace.value;
 
                 ServiceResponse<SolutionFile> responseSolFileDeploy = null;
@@ -517,7 +518,7 @@ namespace MelriTro.Workflow.Services
             Logger.LogDebug("Teamspace updated successfully");
             Logger.LogDebug("Exiting");
             #endregion
-            return result;
+            return (result, teamSpaceGuid);
         }
 
         /// <summary>
