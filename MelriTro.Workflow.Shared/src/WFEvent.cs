@@ -684,8 +684,9 @@ namespace MelriTro.Workflow.Shared
             bool gotTime = false;
             if (null != dynamicDelayTime && dynamicDelayTime.Length > 0)
             {
-                // Only the first bracketed token of the override is used, and null means none.
-                dynamicDelayTime = getVariable(dynamicDelayTime);
+                // The first bracketed token of the override is used, or the whole override when
+                // it has none.
+                dynamicDelayTime = getVariable(dynamicDelayTime) ?? dynamicDelayTime;
                 string ddt = dynamicDelayTime;
                 // strip the bracket
                 ddt = ddt.Replace("[", "");
