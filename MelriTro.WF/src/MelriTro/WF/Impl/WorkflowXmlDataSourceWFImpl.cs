@@ -103,7 +103,7 @@ namespace MelriTro.WF.Impl
                     }
                     // Processes without their own SVDateTime share a single instance created for
                     // this call. GetStringAndTicks needs one to localize dates; without it every
-                    // date shows as the current UTC time.
+                    // set date shows as the current UTC time.
                     if (model.svDt == null)
                     {
                         model.svDt = svDt;
@@ -819,9 +819,9 @@ namespace MelriTro.WF.Impl
 
             theDateTicks = "0";
 
-            // A null date, DateTime.MinValue or a missing SVDateTime falls through to the current
-            // UTC time rather than an empty value. An unset due or completion date therefore shows
-            // as "now", and its ticks are never "0" despite the initial value.
+            // A null date or DateTime.MinValue keeps the empty text and ticks "0", so an unset due
+            // or completion date stays empty. A set date without an SVDateTime falls through to
+            // the current UTC time.
             if (theDateTime != null && theDateTime != DateTime.MinValue && svDT != null)
             {
                 // convert to local time zone
@@ -832,7 +832,7 @@ namespace MelriTro.WF.Impl
                 theDateString = ldt.ToString();
                 theDateTicks = ldt.Ticks.ToString();
             }
-            else
+            else if (theDateTime != null && theDateTime != DateTime.MinValue)
             {
                 DateTime ldt = DateTime.UtcNow;
                 theDateString = ldt.ToString();
