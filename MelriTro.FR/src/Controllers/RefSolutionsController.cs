@@ -435,9 +435,9 @@ namespace MelriTro.FR.Controllers
         [FinxAuthorization(EnumAuthorization.VIEW)]
         [FinxSolutionAuthorization(Param: "libraryId", Level: SolutionAuthLevel.INDIVIDUAL_SOLUTION)]
         [ValidateModel]
-        public async Task<IHttpActionResult> ReSubmitSolutionDSSync([FromUri] Guid libraryId, [FromBody] SolutionDatasetPut updateSolutionSchemaModel)
+        public async Task<IHttpActionResult> ReSubmitSolutionDSSync([FromUri] Guid libraryId, string solutionDSName, [FromBody] SolutionDatasetPut updateSolutionSchemaModel)
         {
-            var result = await DataStoreService.UpdateSolutionDatasetSchema(updateSolutionSchemaModel, updateSolutionSchemaModel.Name, libraryId);
+            var result = await DataStoreService.UpdateSolutionDatasetSchema(updateSolutionSchemaModel, solutionDSName, libraryId);
             return GetResponse(result);
         }
 

@@ -208,6 +208,7 @@ namespace MelriTro.FR.Services
 
                     //This make sure that changes are made to the same object in the dbcontext of UpdateSolutionDataset scope, this will prevent id duplication errors
                     FR_SolutionDataset schema_obj = solutionCollection.SingleOrDefault();
+                    schema_obj.Name = solDataset.Name;
                     schema_obj.Description = solDataset.Description;
                     schema_obj.ModifiedBy = finxContext.LoggedInUserId.Value;
                     schema_obj.ModifiedDate = solDataset.ModifiedDate;
