@@ -56,7 +56,7 @@ namespace MelriTro.FR.Services
                        .Select(y => new SolutionFile
                        {
                            ComposerPkgID = y.ComposerPkgID,
-                           FileContent = global::System.Text.Encoding.UTF8.GetString(y.FR_FileBlob_SolutionFiles.FileContent),
+                           FileContentByteArray = y.FR_FileBlob_SolutionFiles.FileContent,
                            ExcelSolutionID = y.ExcelSolutionId,
                            FileName = y.FileName,
                        }).SingleOrDefaultAsync();
@@ -64,6 +64,7 @@ namespace MelriTro.FR.Services
 
                 if (result != null)
                 {
+                    result.FileContent = global::System.Text.Encoding.UTF8.GetString(result.FileContentByteArray);
                     response.ResponseStatus = ResponseStatus.RETRIEVED;
                     response.Result = result as SolutionFile;
                     Logger.LogDebug("Solution file found.");
