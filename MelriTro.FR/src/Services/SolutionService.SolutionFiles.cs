@@ -303,15 +303,15 @@ namespace MelriTro.FR.Services
                             serviceResponse.Result = Response;
                         }
                     }
-                    // This runs after both the draft and released branches, and also after the
-                    // "not latest" rejection. ResultFile there is the row that was looked up, so
-                    // its ComposerPkgID is the old ID even when a new version was just created.
+                    // This runs after the draft and released branches, not after the "not
+                    // latest" rejection, which leaves no result. The result is the saved package,
+                    // so its ComposerPkgID is the new ID when a new version was just created.
                     // The returned response from the metadata update is not checked.
-                    if (ResultFile.ExcelSolutionId != null)
+                    if (serviceResponse.Result != null && ResultFile.ExcelSolutionId != null)
                     {
                         Dictionary<string, string> metaData = new Dictionary<string, string>();
                         ServiceResponse<bool> response = new ServiceResponse<bool>();
-                        metaData.Add("ComposerPkgID", ResultFile.ComposerPkgID.ToString());
+                        metaData.Add("ComposerPkgID", serviceResponse.Result.ComposerPkgID.ToString());
                         // Casting LibraryId to Guid throws InvalidOperationException if it is
                         // null, even though ExcelSolutionId was checked.
                         response = await UpdateScriptFileMetadata((Guid)ResultFile.LibraryId, (Guid)ResultFile.ExcelSolutionId, metaData);
