@@ -290,14 +290,14 @@ namespace MelriTro.UG.Services
 
             var group = (await groupRepository.GetUsersInGroup(x => x.GroupId == groupId && x.State == (short)FinxState.Active && x.TenantId == finxContext.TenantId)).FirstOrDefault();
 
-            IEnumerable<User> existingUsers = group.Users.Where(x => userIds.Contains(x.UserId));
+            IEnumerable<User> existingUsers = group.Users?.Where(x => userIds.Contains(x.UserId));
 
             if (existingUsers == null)
             {
-                group.Users = new List<User>();
+                existingUsers = group.Users = new List<User>();
             }
 
-            IEnumerable<Guid> existingUsersId = group.Users.Select(x => x.UserId);
+            IEnumerable<Guid> existingUsersId = existingUsers.Select(x => x.UserId);
             var existingUserIDList = existingUsersId.ToList();
 
             IEnumerable<Guid> newUsersIds = userIds.Where(u => !existingUsersId.Contains(u));
