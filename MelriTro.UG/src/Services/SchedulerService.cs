@@ -325,8 +325,7 @@ namespace MelriTro.UG.Services
 				string moreInfo = jsonObj.ToString();
 
 				// The job runs by the executor class name "AutoRunJobExecutor" and is always
-				// registered as a recurring job. EndDate is set to the current UTC time, not to
-				// the detail's EndDate.
+				// registered as a recurring job. EndDate is the detail's EndDate.
 				JobModel job = new JobModel
 				{
 					JobData = jobdata,
@@ -348,7 +347,7 @@ namespace MelriTro.UG.Services
 					JobName = JobName,
 					Comments = "",
 					SolutionType=scheduleJobDetail.SolutionType,
-					EndDate = System.DateTime.UtcNow,
+					EndDate = scheduleJobDetail.EndDate,
 					FrequencyRule = scheduleJobDetail.FrequencyRule,
 					ScheduleType = SchedulerJobType.RecurringJob,
 				};
