@@ -58,9 +58,11 @@ namespace MelriTro.Plugins
                 return await fileProcessingService.UpdateFileMetadata(StoreId, ItemId, _fileMetaData);
             });
 
-            // Blocking on Result makes the step wait for the metadata update; the returned
-            // response is not checked and the step always reports true.
+            // Blocking on Result makes the step wait for the metadata update; a failed update
+            // throws with the service's errors instead of reporting the step done.
             ServiceResponse<bool> updateMetadataRet = updateMetadataTask.Result;
+            if (updateMetadataRet.ResponseStatus != ResponseStatus.Success)
+                throw new FinxException(updateMetadataRet.Errors);
 
             logger.LogDebug("Exiting");
             return true;
