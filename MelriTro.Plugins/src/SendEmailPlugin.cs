@@ -194,7 +194,7 @@ namespace MelriTro.Plugins
             {
                 logger.LogDebug("Connection string supplied.");
                 // Place arguments in a string array.
-                string[] argsArr = theArguments.Split(',');
+                string[] argsArr = theArguments == null ? new string[0] : theArguments.Split(',');
 
                 // Get the column name.
                 // Odbc does not support parameterized queries, 
