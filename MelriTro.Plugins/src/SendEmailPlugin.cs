@@ -232,22 +232,23 @@ namespace MelriTro.Plugins
                                     throw new Exception("Plugin.SendEmailPlugin.FieldError");
                                 }
 
-                                // Every argument adds a parameter under the same name "@theField".
-                                // With more than one argument, the names repeat.
+                                // The first argument is the parameter "@theField"; each further one
+                                // adds its position to the name: "@theField1", "@theField2", ...
+                                string theName = i == 0 ? "@theField" : "@theField" + i;
                                 if (theColumn.Type == typeof(int))
                                 {
-                                    cmd.Parameters.Add("@theField", SqlDbType.Int);
-                                    cmd.Parameters["@theField"].Value = Convert.ToInt32(theColumn);
+                                    cmd.Parameters.Add(theName, SqlDbType.Int);
+                                    cmd.Parameters[theName].Value = Convert.ToInt32(theColumn.Value);
                                 }
                                 else if (theColumn.Type == typeof(DateTime))
                                 {
-                                    cmd.Parameters.Add("@theField", SqlDbType.DateTime);
-                                    cmd.Parameters["@theField"].Value = Convert.ToDateTime(theColumn);
+                                    cmd.Parameters.Add(theName, SqlDbType.DateTime);
+                                    cmd.Parameters[theName].Value = Convert.ToDateTime(theColumn.Value);
                                 }
                                 else
                                 {
-                                    cmd.Parameters.Add("@theField", SqlDbType.NVarChar);
-                                    cmd.Parameters["@theField"].Value = Convert.ToString(theColumn);
+                                    cmd.Parameters.Add(theName, SqlDbType.NVarChar);
+                                    cmd.Parameters[theName].Value = Convert.ToString(theColumn.Value);
                                 }
                             }
                             catch (Exception theException)
