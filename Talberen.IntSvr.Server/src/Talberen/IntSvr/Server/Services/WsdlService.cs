@@ -98,6 +98,11 @@ namespace Talberen.IntSvr.Server.Services
 
 
             var serviceData = await serviceDataRepository.GetServiceDetailsById(serviceId, finxContext.TeamspaceId.Value, finxContext.TenantId.Value);
+            if (serviceData == null)
+            {
+                serviceResponse.AddError("SERVICE_NOT_FOUND", "the given service id does not exists").ResponseStatus = ResponseStatus.NotFound;
+                return serviceResponse;
+            }
             string wsdl = serviceData.WSDL;
             wsdl = UpdateWsdlContents(wsdl);
             serviceResponse.Result = XDocument.Parse(wsdl);
