@@ -39,6 +39,8 @@ namespace Talberen.IntSvr.Server.Controllers
         {
             string serviceName = HttpContext.Current.Request.QueryString["name"];
             var serviceResponse = await _wsdlService.GetWsdl(serviceName, teamspaceid, tenantId);
+            if (serviceResponse.ResponseStatus == ResponseStatus.NotFound)
+                return Request.CreateResponse(HttpStatusCode.NotFound, serviceResponse.Errors);
 
             var httpResponse = new HttpResponseMessage();
             httpResponse.Content = new StringContent(serviceResponse.Result.ToString(), Encoding.UTF8, "application/xml");

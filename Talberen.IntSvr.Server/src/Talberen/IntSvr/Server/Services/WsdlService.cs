@@ -122,6 +122,11 @@ namespace Talberen.IntSvr.Server.Services
             logger.LogInformation("Getting WSDL  for Service Name {0} , TeamSpace {1} , Tenant {2} ", serviceName, teamspaceId, tenantId);
 
             MelriTro.DAL.Entities.IS.IS_ServiceData serviceData = await serviceDataRepository.GetServiceDetails(serviceName, teamspaceId, tenantId);
+            if (serviceData == null)
+            {
+                serviceResponse.AddError("SERVICE_NOT_FOUND", "the given service name does not exists").ResponseStatus = ResponseStatus.NotFound;
+                return serviceResponse;
+            }
             string wsdl = serviceData.WSDL;
             wsdl = UpdateWsdlContents(wsdl);
             serviceResponse.Result = XDocument.Parse(wsdl);
