@@ -334,9 +334,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     objPolicy.Add(pobjXPathNavigator.GetAttribute("NAME", string.Empty), Convert.ToInt32(pobjXPathNavigator.GetAttribute("TRANSACTIONPERJOB", string.Empty)), pintSiteConfigId, pobjXPathNavigator.GetAttribute("DESCRIPTION", string.Empty), pobjXPathNavigator.GetAttribute("ALLOWTRANSACTION", string.Empty), pobjXPathNavigator.GetAttribute("DISALLOWTRANSACTION", string.Empty), pobjXPathNavigator.GetAttribute("TIMEZONEID", string.Empty), pstrCurrentUser);
 
                     Logger.Debug("Policy added successfully.");
-                    // The new policy id is taken as the highest id after the insert, which assumes
-                    // no other insert takes place between the two calls.
-                    pintPolicyId = objPolicy.GetMaxPolicyId();
+                    pintPolicyId = objPolicy.GetPolicyIDByPolicyNameforProductForSite(pobjXPathNavigator.GetAttribute("NAME", string.Empty), intProductTypeId, pintSiteConfigId);
                     objPolicyServer.Add(pintPolicyId, pintSapServerConfigId, blnServerType, pstrCurrentUser);
                     Logger.Debug("Policy Server added successfully.");
                 }
@@ -345,7 +343,7 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     objPolicy.Add(pobjXPathNavigator.GetAttribute("NAME", string.Empty), Convert.ToInt32(pobjXPathNavigator.GetAttribute("RECORDSPERRUN", string.Empty)), pintSiteConfigId, pobjXPathNavigator.GetAttribute("DESCRIPTION", string.Empty), pobjXPathNavigator.GetAttribute("ALLOWTABLE", string.Empty), pobjXPathNavigator.GetAttribute("DISALLOWTABLE", string.Empty), pobjXPathNavigator.GetAttribute("TIMEZONEID", string.Empty), Convert.ToInt32(pobjXPathNavigator.GetAttribute("ALLOWEDSystemUsageLEVELS", string.Empty)), pstrCurrentUser);
 
                     Logger.Debug("Policy added successfully.");
-                    pintPolicyId = objPolicy.GetMaxPolicyId();
+                    pintPolicyId = objPolicy.GetPolicyIDByPolicyNameforProductForSite(pobjXPathNavigator.GetAttribute("NAME", string.Empty), intProductTypeId, pintSiteConfigId);
                     objPolicyServer.Add(pintPolicyId, pintSapServerConfigId, blnServerType, pstrCurrentUser);
                     Logger.Debug("Policy Server added successfully.");
                 }

@@ -1088,7 +1088,7 @@ namespace Talberen.ralneDor.ApplicationPages
                         {
                             throw new Exception(SPResources.GetLocalizedString<string>(Resources.Talberen_Products.ResourceManager.BaseName, () => Resources.Talberen_Products.ServerPolicy_IDM_ErrorCreating));
                         }
-                        mintPolicyId = objPolicy.GetMaxPolicyId();
+                        mintPolicyId = objPolicy.GetPolicyIDByPolicyNameforProductForSite(txtName.Text, (int)EnuProductType.TransactionShuttle, mintSiteConfigId);
 
                         //ADD A POLICY SERVER
                         Boolean blnServerId = false;

@@ -542,8 +542,8 @@ namespace  Talberen.ralneDor.ApplicationPages
                             throw new Exception(SPResources.GetLocalizedString<string>(Resources.Talberen_Products.ResourceManager.BaseName, () => Resources.Talberen_Products.ServerPolicy_IDM_ErrorCreating));
                         }
 
-                        //Get Max of PolicyId
-                        mintPolicyId = policyObj.GetMaxPolicyId();
+                        //Get the PolicyId of the policy just added by its name
+                        mintPolicyId = policyObj.GetPolicyIDByPolicyNameforProductForSite(txtName.Text, (int)Common.EnuProductType.queryShuttle, intSiteconfigid);
 
                         //Add in PolicyServer
                         bool isServerTypeSelected = false;
