@@ -779,6 +779,7 @@ namespace Talberen.ralneDor.Workflows
             // Runs after OnWorkflowModified1_Invoked in eventDrivenActivity1, so the task is
             // reassigned to the Reviewer taken from the modification form.
             TaskAfterProperties.AssignedTo = Reviewer;
+            ((UpdateTask)sender).TaskProperties.AssignedTo = Reviewer;
             CreateWorkflowHistoryEntry("Exiting: UpdateReviewTask_MethodInvoking", "Exiting: UpdateReviewTask_MethodInvoking", string.Empty);
 
         }
@@ -1344,6 +1345,7 @@ namespace Talberen.ralneDor.Workflows
             updateReviewTaskProperties.TaskType = 0;
             updateReviewTaskProperties.Title = null;
             this.updateReviewTask.TaskProperties = updateReviewTaskProperties;
+            this.updateReviewTask.MethodInvoking += new System.EventHandler(this.UpdateReviewTask_MethodInvoking);
             this.updateReviewTask.SetBinding(UpdateTask.TaskIdProperty, updateReviewTaskIdBind);
             // 
             // logModified
@@ -1367,12 +1369,13 @@ namespace Talberen.ralneDor.Workflows
             modifiedUserBind.Name = "ShuttleReview";
             modifiedUserBind.Path = "ExecutingUser";
             modifiedContextBind.Name = "ShuttleReview";
-            modifiedContextBind.Path = "StrModificationContextData";
+            modifiedContextBind.Path = "ModificationContextData";
             modificationToken.Name = "modificationToken";
             modificationToken.OwnerActivityName = "eventHandlingScopeActivity1";
             this.onWorkflowModified1.CorrelationToken = modificationToken;
             this.onWorkflowModified1.ModificationId = new System.Guid("2cf5729a-a00e-45ca-a624-bd991bd4ab2f");
             this.onWorkflowModified1.Name = "onWorkflowModified1";
+            this.onWorkflowModified1.Invoked += new System.EventHandler<ExternalDataEventArgs>(this.OnWorkflowModified1_Invoked);
             this.onWorkflowModified1.SetBinding(OnWorkflowModified.ContextDataProperty, modifiedContextBind);
             this.onWorkflowModified1.SetBinding(OnWorkflowModified.UserProperty, modifiedUserBind);
             // 
@@ -1473,10 +1476,11 @@ namespace Talberen.ralneDor.Workflows
             // enableWorkflowModification1
             // 
             enableModificationContextBind.Name = "ShuttleReview";
-            enableModificationContextBind.Path = "StrModificationContextData";
+            enableModificationContextBind.Path = "ModificationContextData";
             this.enableWorkflowModification1.CorrelationToken = modificationToken;
             this.enableWorkflowModification1.ModificationId = new System.Guid("2cf5729a-a00e-45ca-a624-bd991bd4ab2f");
             this.enableWorkflowModification1.Name = "enableWorkflowModification1";
+            this.enableWorkflowModification1.MethodInvoking += new System.EventHandler(this.EnableWorkflowModification1_MethodInvoking);
             this.enableWorkflowModification1.SetBinding(EnableWorkflowModification.ContextDataProperty, enableModificationContextBind);
             // 
             // eventDrivenActivity2
