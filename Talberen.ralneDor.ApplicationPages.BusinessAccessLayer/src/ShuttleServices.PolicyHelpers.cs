@@ -862,10 +862,10 @@ namespace Talberen.ralneDor.ApplicationPages.BusinessAccessLayer
                     intRecords = (Convert.ToInt32(drow["RECORDSPERRUN"].ToString()));
 
                     // A RECORDSPERRUN of 0 is skipped, so it never becomes the minimum; for rows
-                    // 0, 500 and 200 the result is 200, but it stays 0 if the first row is 0.
+                    // 0, 500 and 200 the result is 200. It is 0 only when every row is 0.
                     if (intRecords != 0)
                     {
-                        if (intRecords < intMinRecord)
+                        if (intRecords < intMinRecord || intMinRecord == 0)
                         {
                             intMinRecord = intRecords;
                         }
