@@ -272,15 +272,13 @@ namespace Talberen.ralneDor.ApplicationPages.DataAccessLayer
             // Only the job id identifies the row to update; the site config id argument is not
             // sent as a parameter.
             sqlParam[6] = new SqlParameter("@pstrJobID", pstrJobID ?? string.Empty);
-            // The number of records is written into MAXNUMOFRECS, the same column AddJob fills
-            // from the max records argument, so after an update that column holds the last run's
-            // count.
+            // The number of records is not written: MAXNUMOFRECS holds the maximum that AddJob
+            // stores for the job, and a run's count must not replace it.
             var strQuery = @"UPDATE SCHEDULEDJOBS " +
                                   "SET LASTSTATUS = @pstrLastStatus, " +
                                    "LASTEXCEPTION = @pstrLastException, " +
                                    "LASTRUNTIME = @pstrLastRunTime, " +
                                    "NEXTRUNTIME = @pstrNextRunTime, " +
-                                   "MAXNUMOFRECS = @pintNumOfRecs, " +
                                    "QUERYEXECTIMESECS = @pintQueryTimeSecs " +
                                    "WHERE SCHEDULEDJOBS.JOBID = @pstrJobID ";
             
