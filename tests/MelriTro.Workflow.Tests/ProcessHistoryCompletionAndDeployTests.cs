@@ -18,7 +18,7 @@ namespace MelriTro.Workflow.Tests
     /// <summary>
     /// Process history, process completion, number tokens and deployment of the workflow engine (030).
     /// </summary>
-    public class ProcessHistoryCompletionAndDeployTests
+    public partial class ProcessHistoryCompletionAndDeployTests
     {
         /// <summary>An interface whose calls the given function answers by method name and arguments.</summary>
         private class Fake<T> : RealProxy

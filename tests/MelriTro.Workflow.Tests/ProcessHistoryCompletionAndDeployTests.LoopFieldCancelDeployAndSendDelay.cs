@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading.Tasks;
 using MelriTro.DAL;
 using MelriTro.SharedInfra;
@@ -21,21 +19,8 @@ namespace MelriTro.Workflow.Tests
     /// The loop field of a repeating section, a cancellation whose save fails, a deployment to the
     /// profile's teamspace and a notification whose send delay names a variable.
     /// </summary>
-    public class LoopFieldCancelDeployAndSendDelayTests
+    public partial class ProcessHistoryCompletionAndDeployTests
     {
-        /// <summary>An interface whose calls the given function answers by method name and arguments.</summary>
-        private class Fake<T> : RealProxy
-        {
-            private readonly Func<string, object[], object> answer;
-            private Fake(Func<string, object[], object> answer) : base(typeof(T)) { this.answer = answer; }
-            public static T Of(Func<string, object[], object> answer) => (T)new Fake<T>(answer).GetTransparentProxy();
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                return new ReturnMessage(answer(call.MethodName, call.Args), null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         [Fact]
         public void AFieldBelowTheLoopIsFoundWhenTheLastItemHasNoDot()
         {

@@ -13,7 +13,7 @@ using Xunit;
 namespace MelriTro.UG.Tests
 {
     /// <summary>A recurring auto-run job added with its end date.</summary>
-    public class AutoRunJobEndDateTests
+    public partial class UGTests
     {
         [Fact]
         public async Task ARecurringAutoRunJobEndsOnTheGivenEndDate()

@@ -13,7 +13,7 @@ using Xunit;
 namespace MelriTro.UG.Tests
 {
     /// <summary>Users added to a group that already has members.</summary>
-    public class GroupAddUsersTests
+    public partial class UGTests
     {
         [Fact]
         public async Task AddingAUserAnswersOnlyForTheRequestedUser()
